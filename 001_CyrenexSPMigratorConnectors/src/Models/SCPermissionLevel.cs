@@ -1,0 +1,11 @@
+namespace Cyrenex.SPMigrator.Connectors.Models
+{
+    /// <summary>
+    /// SCPermissionLevel
+    /// </summary>
+    public class SCPermissionLevel
+    {
+       
+         
+    }
+}

@@ -1,0 +1,20 @@
+using Cyrenex.SPMigrator.WPF.App.Extentions;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
+{
+    /// <summary>
+    /// Interaction logic for AddGovernanceConnectionView.xaml
+    /// </summary>
+    public partial class AddGovernanceConnectionView : UserControl
+    {
+        /// <summary>
+        /// Loads the XAML only; controls are bound to the view model by name.
+        /// </summary>
+        public AddGovernanceConnectionView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using MahApps.Metro.SimpleChildWindow;
+using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SPMigrator.Controls;
+using Cyrenex.SPMigrator.WPF.App.Projects;
+using System.Windows.Controls;
+
+namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
+{
+    /// <summary>
+    /// Interaction logic for ErrorsDetailsDialogView.xaml
+    /// </summary>
+    public partial class ErrorsDetailsDialogView : ChildWindow
+    {
+        /// <summary>
+        /// InitializeComponent creates HistoryDataGrid from the XAML, so it must run before the
+        /// grid is touched.
+        /// </summary>
+        public ErrorsDetailsDialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interactivity;
+using MahApps.Metro.Controls;
+using System.Windows.Markup;
+namespace Cyrenex.SPMigrator.WPF.App
+{
+    /// <summary>
+    /// Interaction logic for LeftNavShellView.xaml
+    /// </summary>
+    public partial class LeftNavShellView : UserControl
+    {
+        public LeftNavShellView()
+        {
+        }
+    }
+}

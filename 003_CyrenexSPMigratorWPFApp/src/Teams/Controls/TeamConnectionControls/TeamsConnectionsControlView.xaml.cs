@@ -1,0 +1,12 @@
+namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls
+{
+	/// <summary>
+	/// Interaction logic for TeamsConnectionsControlView.xaml
+	/// </summary>
+	public partial class TeamsConnectionsControlView
+	{
+		public TeamsConnectionsControlView()
+		{
+		}
+	}
+}

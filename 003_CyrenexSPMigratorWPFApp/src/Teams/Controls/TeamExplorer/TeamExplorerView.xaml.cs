@@ -1,0 +1,18 @@
+namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamExplorer
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    using Cyrenex.SKGovernance.Services.Model;
+
+    public partial class TeamExplorerView : UserControl
+    {
+        /// <summary>
+        /// Caliburn.Micro binds the x:Name elements to view-model members by convention.
+        /// </summary>
+        public TeamExplorerView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

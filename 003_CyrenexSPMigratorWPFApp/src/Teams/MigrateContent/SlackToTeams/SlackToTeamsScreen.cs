@@ -1,0 +1,16 @@
+namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
+{
+    /// <summary>
+    /// Steps 1 to 7 without gaps; 0 is not a defined screen.
+    /// </summary>
+    public enum SlackToTeamsScreen
+    {
+        SourceConnection = 1,
+        TargetConnection = 2,
+        SlackConfiguration=3,
+        Mappings = 4,
+        GlobalSettings = 5,        
+        ReviewScreen = 6,        
+        StartMigration = 7
+    }
+}
