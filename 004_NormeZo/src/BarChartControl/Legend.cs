@@ -93,6 +93,28 @@ namespace NormeZo.BarChartControl
             }
         }
 
+        /// <summary>
+        /// The chart finds a bar's position by Id, so each new legend gets its own.
+        /// </summary>
+        public System.Guid Id { get; set; } = System.Guid.NewGuid();
+
+        /// <summary>
+        /// Name written under the bar.
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Height of the bar.
+        /// </summary>
+        public double Value { get; set; }
+
+        /// <summary>
+        /// Single tooltip text; when empty, Tooltips is shown instead.
+        /// </summary>
+        public string Tooltip { get; set; }
+
+        public System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> Tooltips { get; set; }
+
         public event RoutedEventHandler IsVisibleChanged;
 
         /// <summary>
