@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interactivity;
 using MahApps.Metro.Controls;
 using System.Windows.Markup;
 namespace Cyrenex.SPMigrator.WPF.App
@@ -12,6 +11,7 @@ namespace Cyrenex.SPMigrator.WPF.App
     {
         public LeftNavShellView()
         {
+            InitializeComponent();
         }
     }
 }

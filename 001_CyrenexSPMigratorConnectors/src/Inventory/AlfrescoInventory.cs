@@ -11,10 +11,8 @@ using Cyrenex.SPMigrator.SKModels.MessageType;
 using System.Collections.Generic;
 using System;
 using Cyrenex.SPMigrator.Connectors.Models;
-using Cyrenex.SPMigrator.Helper.Resources;
 using Cyrenex.SPMigrator.SKModels;
 using System.Linq;
-using Cyrenex.SPMigrator.Alfresco.Models.Propertyconfig;
 using System.Web;
 using System.Threading.Tasks;
 

@@ -4,24 +4,16 @@ using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
-using Cyrenex.SPMigrator.SKModels.Resource;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.Services.Migration;
 using System.Threading.Tasks;
-using Cyrenex.SPMigrator.Services.Contracts.Template;
-using Cyrenex.SPMigrator.Services.Migration.Item;
 using Cyrenex.SPMigrator.SKModels.MessageType;
-using Cyrenex.SPMigrator.SKModels.SPFSObjectType;
 using SKMigrationConstant = Cyrenex.SPMigrator.SKModels.SharePoint.SKMigrationConstant;
 using Cyrenex.SPMigrator.SKModels.Cloud;
-using Cyrenex.SPMigrator.SKModels.Sharepoint;
-using Cyrenex.SPMigrator.SKModels.Enum;
-using Cyrenex.SPMigrator.SKModels.Factories;
 using Cyrenex.SPMigrator.Connectors.Models;
 using Cyrenex.SPMigrator.Services.Factory;
-using Cyrenex.SPMigrator.Services.Contracts.Permission;
 
 namespace Cyrenex.SPMigrator.Connectors.Migration
 {

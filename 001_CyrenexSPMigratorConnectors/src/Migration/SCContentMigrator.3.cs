@@ -1,17 +1,13 @@
 using Cyrenex.SharePoint.Client;
-using Cyrenex.SPMigrator.Connectors.Base;
 using Cyrenex.SPMigrator.Connectors.Contracts;
 using Cyrenex.SPMigrator.Connectors.Models;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.Extraction;
 using Cyrenex.SPMigrator.Helper.Migration;
-using Cyrenex.SPMigrator.Helper.Migration.Base;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
 using Cyrenex.SPMigrator.Services.Contracts.ListContentMigration;
 using Cyrenex.SPMigrator.Services.Migration;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.Extraction;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using System;
@@ -213,7 +209,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
             List<MigratedItemInfo> result = new List<MigratedItemInfo>();
             if (filesInfo != null && filesInfo.Count > 0)
             {
-                var tasks = filesInfo.Select(file => Task.Run(() => FileVersionsMigration(file, cloudResource, srcSiteUrl, destSiteUrl)))
+                var tasks = filesInfo.Select(file => Task.Run(() => FileVersionsMigration(file, batchFiles, destList, cloudResource, srcSiteUrl, destSiteUrl, reportItems)))
                    .ToArray();
                 await Task.WhenAll(tasks.ToList());
                 // Reading Result here does not block, because WhenAll has already completed every

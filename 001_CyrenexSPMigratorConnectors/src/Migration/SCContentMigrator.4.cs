@@ -11,11 +11,6 @@ using Cyrenex.SPMigrator.Connectors.Models;
 using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Connectors.Contracts;
 using Cyrenex.SPMigrator.Services.Helper;
-using Cyrenex.SPMigrator.Services.Helper.Migration;
-using Cyrenex.SPMigrator.Services.Enumerations;
-using Cyrenex.SPMigrator.Connectors.Enumeration;
-using Cyrenex.SPMigrator.Connectors.Migration.Extended;
-using Cyrenex.SPMigrator.Connectors.Helper;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.SKModels.Migration;
@@ -24,7 +19,6 @@ using Cyrenex.SPMigrator.Services.Contracts.ListContentMigration;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
 using ResourceFolder = Cyrenex.SPMigrator.Services.Properties.Resources;
 using SharepointClient = Cyrenex.SharePoint.Client;
-using Cyrenex.SPMigrator.SKModels.SharePoint.Client.Model;
 
 namespace Cyrenex.SPMigrator.Connectors.Migration
 {

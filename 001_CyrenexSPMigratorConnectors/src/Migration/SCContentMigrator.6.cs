@@ -16,7 +16,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
 
             if (OMigrationConfigPackage.MigrationModule == MigrationModule.ALFRESCO)
             {
-                using (var alfrescoService = MigrationBaseFactory.GetInstance<Alfresco.Services.Contracts.IAlfrescoService>())
+                using (var alfrescoService = MigrationBaseFactory.GetInstance<global::Cyrenex.SPMigrator.Alfresco.Services.Contracts.IAlfrescoService>())
                 {
                     // A fresh service and access token are obtained on every call, and the service
                     // is disposed when the block ends.
@@ -35,7 +35,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
 
             if (OMigrationConfigPackage.MigrationModule == MigrationModule.ALFRESCO)
             {
-                using (var alfrescoService = MigrationBaseFactory.GetInstance<Alfresco.Services.Contracts.IAlfrescoService>())
+                using (var alfrescoService = MigrationBaseFactory.GetInstance<global::Cyrenex.SPMigrator.Alfresco.Services.Contracts.IAlfrescoService>())
                 {
                     alfrescoService.Token = await alfrescoService.InitializeAccessToken(OMigrationConfigPackage.AlfrescoConnection);
                     versionproperties = await alfrescoService.GetNodeVersionMetadata(OMigrationConfigPackage.AlfrescoConnection.SiteUrl, itemId, versionId);
@@ -59,10 +59,10 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
             {
                 if (OMigrationConfigPackage.MigrationModule == MigrationModule.ALFRESCO)
                 {
-                    using (var alfrescoService = MigrationBaseFactory.GetInstance<Alfresco.Services.Contracts.IAlfrescoService>())
+                    using (var alfrescoService = MigrationBaseFactory.GetInstance<global::Cyrenex.SPMigrator.Alfresco.Services.Contracts.IAlfrescoService>())
                     {
                         alfrescoService.Token = await alfrescoService.InitializeAccessToken(OMigrationConfigPackage.AlfrescoConnection);
-                        Alfresco.Models.PermissionsInfo pInfo = await alfrescoService.GetNodePermissions(OMigrationConfigPackage.AlfrescoConnection.SiteUrl, itemId);
+                        global::Cyrenex.SPMigrator.Alfresco.Models.PermissionsInfo pInfo = await alfrescoService.GetNodePermissions(OMigrationConfigPackage.AlfrescoConnection.SiteUrl, itemId);
 
                         // Explicit permissions are read only when inheritance is turned off; when
                         // pInfo is null or inheritance is on, the list stays empty.

@@ -11,21 +11,13 @@ using Cyrenex.SPMigrator.Services.Migration;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using System;
-using Cyrenex.SPMigrator.SKModels.ConfigModels;
-using Cyrenex.SPMigrator.Helper.Constant;
 using Cyrenex.SPMigrator.Services.Contracts.ListContentMigration;
-using Cyrenex.SPMigrator.SKModels.Exceptions;
 using System.Collections.Generic;
 using System.Xml;
 using System.Threading.Tasks;
 using System.Linq;
-using Cyrenex.SPMigrator.SKModels.SharePoint.Filters;
 using Cyrenex.SPMigrator.SKModels.PostMigration.FileSystem;
-using Cyrenex.SPMigrator.SKModels.CSV;
-using Cyrenex.SPMigrator.SKModels.PreMigration;
-using Cyrenex.SPMigrator.SKModels.PrePostMigration.FileSystem;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
-using Cyrenex.SPMigrator.SKModels.Migration.FileSystemToSP;
 
 namespace Cyrenex.SPMigrator.Connectors.Migration
 {

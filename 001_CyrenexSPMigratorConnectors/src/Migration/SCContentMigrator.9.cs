@@ -12,6 +12,7 @@ using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.PostMigration.FileSystem;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.Services.Migration;
+using Cyrenex.SPMigrator.Services.Contracts.Helper;
 
 
 namespace Cyrenex.SPMigrator.Connectors.Migration
@@ -26,8 +27,10 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
         /// empty list also means versioning is off or no versions were found, and in that case the
         /// file is uploaded here directly.
         /// </summary>
-        public async Task<List<FileVersionInfo>> MigrateFileInVersions(SCFile @file)
+        public async Task<List<FileVersionInfo>> MigrateFileInVersions(SCFile @file, SKCloudResource cloudResource, Dictionary<TransferredItem, string> reportItems, string destFolderUrl, int urlLimit,
+            string destinationLibraryUrl, string srcSiteUrl, string srcSiteName, bool isVersionEnabled, ISKFileSystemToSPHelper fileSystemToSPHelper)
         {
+            var lt = this;
             var migratedVersions = new List<FileVersionInfo>();
             // The report item is found by value, so a file id that appears twice maps to the first
             // matching entry. If the id is absent, the default pair gives a null Key and the

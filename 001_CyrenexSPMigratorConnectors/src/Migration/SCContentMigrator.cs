@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Cyrenex.SPMigrator.Alfresco.Constants;
 using Cyrenex.SPMigrator.Alfresco.Services.Contracts;
 using Cyrenex.SPMigrator.Connectors.Contracts;
-using Cyrenex.SPMigrator.Connectors.Contracts.Noco;
 using Cyrenex.SPMigrator.Connectors.Models;
-using Cyrenex.SPMigrator.Connectors.Noco.Models;
-using Cyrenex.SPMigrator.Connectors.Parser;
-using Cyrenex.SPMigrator.Connectors.Parser.QueryParser.Sql;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Services.Migration;
 using Cyrenex.SPMigrator.SKModels;
@@ -19,7 +14,6 @@ using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
 using Cyrenex.SPMigrator.Services.Contracts.ListContentMigration;
-using Cyrenex.SPMigrator.Connectors.SharePoint.Services.Moss.Contracts;
 
 namespace Cyrenex.SPMigrator.Connectors.Migration
 {
@@ -187,7 +181,11 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
             using var alfrescoService = MigrationBaseFactory.GetInstance<IAlfrescoService>();
             // Each file's lambda returns on the first version it processes, so each per-file list
             // holds at most one FileVersionInfo, while an empty version set gives an empty list.
-            var tasks = batchFiles.Select(async file =>
+            // Alfresco files are resolved by MigrateFileInVersions, which reads every version of the
+            // node and checks the destination path; other sources use the lambda below.
+            var tasks = OMigrationConfigPackage.MigrationModule == MigrationModule.Alfresco
+                ? batchFiles.Select(file => MigrateFileInVersions(file, cloudResource, reportItems, destFolderUrl, urlLimit, destinationLibraryUrl, srcSiteUrl, srcSiteName, isVersionEnabled, fileSystemToSPHelper))
+                : batchFiles.Select(async file =>
             {
                 file.SrcSiteUrl = srcSiteUrl;
                 var fileName = file.Name;

@@ -1,17 +1,13 @@
 using Cyrenex.SPMigrator.Connectors.Contracts;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Contracts;
-using Cyrenex.SPMigrator.SKModels.Resource;
 using Cyrenex.SPMigrator.Connectors.Models;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.SKModels.Permission;
 using System.Collections.Concurrent;
 using Cyrenex.SPMigrator.Helper;
-using Cyrenex.SPMigrator.SKModels.Sharepoint;
-using Cyrenex.SPMigrator.SKModels.SPFSObjectType;
 
 namespace Cyrenex.SPMigrator.Connectors.Migration
 {

@@ -9,7 +9,6 @@ using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.Services.Migration;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
-using Cyrenex.SPMigrator.SKModels.Resource;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ namespace Cyrenex.SPMigrator.Connectors.Models
     /// SCListMigrationInfo 
     /// </summary>
     /// <seealso cref="Cyrenex.SPMigrator.SKModels.SharePoint.SKMigrationProperties" />
-    public class SCListMigrationInfo : SKMigrationProperties   
+    public class SCListMigrationInfo : SCMigrationProperties   
     {
         /// <summary>
         /// Gets or sets the source list.

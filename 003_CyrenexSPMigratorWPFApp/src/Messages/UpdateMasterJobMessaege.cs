@@ -1,5 +1,3 @@
-using Cyrenex.SPMigrator.WPF.App.Common;
-
 namespace Cyrenex.SPMigrator.WPF.App.Messages
 {
     /// <summary>

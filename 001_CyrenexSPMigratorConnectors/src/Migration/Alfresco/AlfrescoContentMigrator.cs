@@ -1,30 +1,21 @@
-using Microsoft.SharePoint.Client;
-using MimeTypeMap.List;
 using Cyrenex.SPMigrator.Alfresco.Models;
 using Cyrenex.SPMigrator.Alfresco.Services.Contracts;
 using Cyrenex.SPMigrator.Connectors.Contracts;
 using Cyrenex.SPMigrator.Connectors.Contracts.Alfresco;
-using Cyrenex.SPMigrator.Connectors.Helper;
 using Cyrenex.SPMigrator.Connectors.Models;
-using Cyrenex.SPMigrator.Connectors.Utilities;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.DestinationReport;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
-using Cyrenex.SPMigrator.Services.Contracts.Template;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.Connectors.Migration;
-using Cyrenex.SPMigrator.Services.Migration.Item;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Alfresco;
 using Cyrenex.SPMigrator.SKModels.Cloud;
-using Cyrenex.SPMigrator.SKModels.Factories;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.MessageType;
-using Cyrenex.SPMigrator.SKModels.Permission;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using System;
 using System.Collections.Generic;
@@ -33,10 +24,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using SKMigrationConstant = Cyrenex.SPMigrator.SKModels.SharePoint.SKMigrationConstant;
-using Cyrenex.SPMigrator.SKModels.Enum;
-using Cyrenex.SPMigrator.SKModels.Resource;
-using Cyrenex.SPMigrator.SKModels.SPFSObjectType;
-using Cyrenex.SPMigrator.SKModels.Sharepoint;
 
 namespace Cyrenex.SPMigrator.Connectors.Migration.Alfresco
 {

@@ -6,16 +6,12 @@ using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Factory;
-using Cyrenex.SPMigrator.Services.Migration.Item;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Alfresco;
 using Cyrenex.SPMigrator.SKModels.Cloud;
-using Cyrenex.SPMigrator.SKModels.Factories;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.MessageType;
-using Cyrenex.SPMigrator.SKModels.Resource;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
-using Cyrenex.SPMigrator.SKModels.SPFSObjectType;
 using System.Threading.Tasks;
 
 namespace Cyrenex.SPMigrator.Connectors.Migration.Alfresco

@@ -1,0 +1,10 @@
+namespace Cyrenex.SPMigrator.WPF.App
+{
+    public partial class AppBootstrapper
+    {
+        partial void InitializeMappings()
+        {
+            AutoMapperBootstrapper.Initialize();
+        }
+    }
+}

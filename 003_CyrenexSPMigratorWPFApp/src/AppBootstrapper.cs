@@ -1,0 +1,95 @@
+using Autofac;
+using Caliburn.Micro;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.Services.NotificationManager;
+using Cyrenex.SPMigrator.Services.Registration;
+using Cyrenex.SPMigrator.WPF.App.Messages;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace Cyrenex.SPMigrator.WPF.App
+{
+    /// <summary>
+    /// The program's start: builds the Autofac container, runs the AutoMapper maps, shows the
+    /// left-nav shell, applies the licence and opens the Migration screen the shell highlights.
+    /// </summary>
+    public partial class AppBootstrapper : BootstrapperBase
+    {
+        private IContainer _container;
+
+        public AppBootstrapper()
+        {
+            Initialize();
+        }
+
+        protected override void Configure()
+        {
+            var builder = new ContainerBuilder();
+
+            // The services, connectors and managers the screens take in their constructors or get
+            // from IMigrationBaseFactory, each under the interfaces it implements.
+            builder.RegisterAssemblyTypes(typeof(ILicensingService).Assembly).AsImplementedInterfaces();
+            // Resolved in the lifetime scope of each run, where the run's MigrationConfigPackage is registered.
+            builder.RegisterType<MigrationBaseFactory>().As<IMigrationBaseFactory>();
+            builder.RegisterType<NotificationHistoryManager>().As<INotificationHistoryManager>().SingleInstance();
+            builder.RegisterType<LicensingService>().As<ILicensingService>().SingleInstance();
+
+            builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
+            builder.RegisterType<AppWindowManager>().As<IWindowManager>().SingleInstance();
+
+            // Every view model, a new one each time it is asked for; the shell and its conductor
+            // are one for the program.
+            builder.RegisterAssemblyTypes(typeof(AppBootstrapper).Assembly)
+                .Where(t => t.Name.EndsWith("ViewModel") && !t.IsAbstract)
+                .AsSelf();
+            builder.RegisterType<LeftNavShellViewModel>().AsSelf().SingleInstance();
+            builder.RegisterType<MenuConductor>().AsSelf().SingleInstance();
+
+            _container = builder.Build();
+        }
+
+        protected override object GetInstance(Type service, string key)
+        {
+            return string.IsNullOrEmpty(key) ? _container.Resolve(service) : _container.ResolveNamed(key, service);
+        }
+
+        protected override IEnumerable<object> GetAllInstances(Type service)
+        {
+            return ((IEnumerable<object>)_container.Resolve(typeof(IEnumerable<>).MakeGenericType(service))).ToList();
+        }
+
+        protected override void BuildUp(object instance)
+        {
+            _container.InjectProperties(instance);
+        }
+
+        protected override void OnStartup(object sender, StartupEventArgs e)
+        {
+            InitializeMappings();
+
+            // The conductor subscribes before any menu is published.
+            var conductor = _container.Resolve<MenuConductor>();
+            DisplayRootViewFor<LeftNavShellViewModel>();
+
+            ApplyLicense();
+            conductor.Handle(MigratorMenu.Migration);
+        }
+
+        /// <summary>
+        /// Publishes the licence the licensing service grants; the shell and the screens switch
+        /// their licensed modules on or off from its packages.
+        /// </summary>
+        private void ApplyLicense()
+        {
+            var license = _container.Resolve<ILicensingService>().LicenseObject();
+            _container.Resolve<IEventAggregator>().PublishOnUIThread(license);
+        }
+
+        /// <summary>
+        /// Runs AutoMapperBootstrapper.Initialize (AppBootstrapper.Mappings.cs) while that file is in the build.
+        /// </summary>
+        partial void InitializeMappings();
+    }
+}

@@ -1,0 +1,5 @@
+using Cyrenex.SPMigrator.WPF.App;
+using Cyrenex.SPMigrator.WPF.App.Messages;
+using Cyrenex.SPMigrator.WPF.App.ScheduledMigration;
+
+[assembly: MenuRoute(MigratorMenu.SchedulingMigration, typeof(ScheduledHomeViewModel))]

@@ -1,0 +1,12 @@
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>
+    /// How a URL is turned into a path (see the helpers' GetAbsoultePathFromUrl).
+    /// </summary>
+    public enum DecodeType
+    {
+        SpRelativeUrl,
+        DecodeDestination,
+        FileName
+    }
+}

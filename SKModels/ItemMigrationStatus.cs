@@ -1,0 +1,27 @@
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>
+    /// Outcome of one report row.
+    /// The connectors spell one outcome several ways; each group below is one value, because the same
+    /// rows are set with one spelling and tested with another:
+    /// Failed = Error = ERROR = Failure (the "rows with errors" check reads ERROR on rows set Failed/Error),
+    /// Success = Successful = SUCCESSFULL = Migrated (a file row ends Migrated or Error, an item row Success or Failure),
+    /// Warning = WARN, Cancelled = ABORTED (a cancelled run marks its rows aborted and saves them).
+    /// </summary>
+    public enum ItemMigrationStatus
+    {
+        Success,
+        Successful = Success,
+        SUCCESSFULL = Success,
+        Migrated = Success,
+        Warning,
+        WARN = Warning,
+        Failed,
+        Error = Failed,
+        ERROR = Failed,
+        Failure = Failed,
+        Skipped,
+        Cancelled,
+        ABORTED = Cancelled
+    }
+}

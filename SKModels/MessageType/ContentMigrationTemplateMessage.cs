@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace Cyrenex.SPMigrator.SKModels.MessageType
+{
+    /// <summary>
+    /// The settings a content migration runs with: column mappings, permissions, existing-item behaviour.
+    /// </summary>
+    public class ContentMigrationTemplateMessage
+    {
+        public ContentMigrationTemplate ContentMigrationTemplate { get; set; }
+        public List<SKFieldMappingInfo> ColumnMappings { get; set; }
+        public List<SKFieldMappingInfo> FileSystemColumnMappings { get; set; }
+        /// <summary>Source column whose value tells whether an item already exists in the destination.</summary>
+        public string BehaviourColumn { get; set; }
+        public SilentModeActionBehaviour SilentModeActionBehaviour { get; set; }
+        public bool IsUniquePermissions { get; set; }
+        public bool CanMigrateShortcuts { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Cyrenex.SPMigrator.SKModels.MessageType
+{
+    /// <summary>
+    /// Options of an import: name and URL rules of the destination.
+    /// </summary>
+    public class ImportCopyOptionsMessage
+    {
+        /// <summary>Whether characters SharePoint refuses are replaced (with ReplaceWith).</summary>
+        public bool CanAllowSpecialChars { get; set; }
+        public string ReplaceWith { get; set; }
+        /// <summary>Whether destination URLs are kept within the URL length limit.</summary>
+        public bool IsLimitto256 { get; set; }
+        public SharePointVersion SPVersion { get; set; }
+    }
+}

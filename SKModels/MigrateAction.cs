@@ -1,0 +1,26 @@
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>
+    /// What was done to the object of a report row.
+    /// Spellings of one action are one value: ADD = Add = Added = Create = Insert = Copy (an object created
+    /// in the destination; a column's creation is Insert when it succeeds and Copy when it fails),
+    /// UPDATE = Edit (an existing object changed), Skip = SkipItem = Skipped (nothing done to it).
+    /// </summary>
+    public enum MigrateAction
+    {
+        NONE,
+        ADD,
+        Add = ADD,
+        Added = ADD,
+        Create = ADD,
+        Insert = ADD,
+        Copy = ADD,
+        UPDATE,
+        Edit = UPDATE,
+        Skip,
+        SkipItem = Skip,
+        Skipped = Skip,
+        Read,
+        Overwritten
+    }
+}

@@ -1,0 +1,21 @@
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>
+    /// The product module (source kind) a migration runs for.
+    /// ALFRESCO and Alfresco both guard the Alfresco-only code of the connectors, so they are one value.
+    /// </summary>
+    public enum MigrationModule
+    {
+        Alfresco,
+        ALFRESCO = Alfresco,
+        Documents,
+        FileStructure,
+        FileSystem,
+        // Licensed parts of the program the shell's menu switches on: the CAML query builder (User),
+        // Security Manager, Governance and PowerShell (Turbo).
+        User,
+        SecurityManager,
+        Governance,
+        Turbo
+    }
+}

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>
+    /// Fixed values shared by the migrators: limits of SharePoint, batch size and report labels.
+    /// </summary>
+    public static class SKConstant
+    {
+        /// <summary>Separator of the segments of a source path.</summary>
+        public const string PathSplitter = "/";
+
+        /// <summary>Name of the folder SharePoint keeps for list forms (lower case: it is matched in lowered URLs).</summary>
+        public const string Forms = "forms";
+
+        /// <summary>Number of items handled at once in one batch of tasks.</summary>
+        public const int Max_Threads = 10;
+
+        /// <summary>Longest decoded URL SharePoint Online accepts.</summary>
+        public const int O365UrlLimit = 400;
+
+        /// <summary>Longest URL SharePoint on premises accepts.</summary>
+        public const int OnPremUrlLimit = 260;
+
+        /// <summary>Longest file or folder name SharePoint Online accepts.</summary>
+        public const int O365FolderNameLimit = 255;
+
+        /// <summary>Longest file or folder name SharePoint on premises (before 2016) accepts.</summary>
+        public const int OnpremFolderNameLimit = 128;
+
+        /// <summary>Longest file or folder name SharePoint 2016 accepts.</summary>
+        public const int Onprem2016FolderNameLimit = 260;
+
+        /// <summary>Size in megabytes from which a file is uploaded in chunks (online).</summary>
+        public const double MinLargeFileSize = 10;
+
+        /// <summary>Largest file size in gigabytes SharePoint on premises accepts.</summary>
+        public const double OnPremFileSize = 2;
+
+        /// <summary>Label of each kind of site object, written into the report rows.</summary>
+        public static readonly Dictionary<SharePointSiteObject, string> SiteObjectTypes = new Dictionary<SharePointSiteObject, string>
+        {
+            { SharePointSiteObject.Content, "Content" },
+            { SharePointSiteObject.File, "File" },
+            { SharePointSiteObject.Folder, "Folder" },
+            { SharePointSiteObject.Library, "Library" },
+            { SharePointSiteObject.List, "List" },
+            { SharePointSiteObject.ListAndLibrary, "List/Library" },
+            { SharePointSiteObject.ListColumnMapping, "Column Mapping" },
+            { SharePointSiteObject.ListSiteColumn, "List Column" }
+        };
+
+        /// <summary>
+        /// The packages a licence may list, each with the module it unlocks. The licence server is
+        /// not rebuilt, so each id is the name of its module.
+        /// </summary>
+        public static readonly List<LicensePackage> Packages = new List<LicensePackage>
+        {
+            new LicensePackage { Id = nameof(MigrationModule.User), Module = MigrationModule.User },
+            new LicensePackage { Id = nameof(MigrationModule.SecurityManager), Module = MigrationModule.SecurityManager },
+            new LicensePackage { Id = nameof(MigrationModule.Governance), Module = MigrationModule.Governance },
+            new LicensePackage { Id = nameof(MigrationModule.Turbo), Module = MigrationModule.Turbo }
+        };
+    }
+}

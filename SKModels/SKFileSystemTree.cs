@@ -1,0 +1,23 @@
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>
+    /// A source file or folder as the import steps handle it.
+    /// </summary>
+    public class SKFileSystemTree
+    {
+        public string ID { get; set; }
+        public string Name { get; set; }
+        public string NameWithOutExtension { get; set; }
+        public string Extension { get; set; }
+        public string Url { get; set; }
+        public string FullUrl { get; set; }
+        public string AbsoluteUrl { get; set; }
+        public string SourceItemTitle { get; set; }
+        public double Size { get; set; }
+        public string Author { get; set; }
+        public string Created { get; set; }
+        public string Modified { get; set; }
+        /// <summary>Content type (or kind) of the source item; matched by name against mapped content types.</summary>
+        public object Type { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>
+    /// How a report row is written when an item is notified as transferred.
+    /// INSERT = New = Initialize: the first write of a row, made before any work on its object starts.
+    /// UPDATE = Edit = Info: a later write of a row already written (the same rows of a batch).
+    /// Save: the final write of a row first written with Initialize.
+    /// Append: a row added to the report (a new row, or the last state of a row written before).
+    /// Csv: a row written to the log file only.
+    /// </summary>
+    public enum SaveMode
+    {
+        INSERT,
+        New = INSERT,
+        Initialize = INSERT,
+        UPDATE,
+        Edit = UPDATE,
+        Info = UPDATE,
+        Save,
+        Append,
+        Csv
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cyrenex.SPMigrator.SKModels.SharePoint
+{
+    /// <summary>
+    /// What a date column holds.
+    /// </summary>
+    public enum DateTimeFormat
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cyrenex.SPMigrator.SKModels.SharePoint.FieldValues
+{
+    /// <summary>
+    /// A choice of a choice column, with the question it jumps to.
+    /// </summary>
+    public class SKChoiceValue
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace Cyrenex.SPMigrator.SKModels.SharePoint
+{
+    /// <summary>
+    /// A SharePoint column (of a list or a site).
+    /// </summary>
+    public class SKField
+    {
+        public string Id { get; set; }
+        public string InternalName { get; set; }
+        public string DisplayName { get; set; }
+        public string FieldTypeAsString { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>
+    /// What to do with a site object (list, library) that already exists in the destination.
+    /// </summary>
+    public enum SiteObjectExistsBehaviour
+    {
+        Skip
+    }
+}

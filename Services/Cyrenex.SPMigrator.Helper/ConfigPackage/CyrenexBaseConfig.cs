@@ -1,0 +1,23 @@
+using System;
+using System.Threading;
+using Autofac;
+using Cyrenex.SPMigrator.Helper.Logger;
+
+namespace Cyrenex.SPMigrator.Helper.ConfigPackage
+{
+    /// <summary>
+    /// What every run (migration, report, scheduled job) carries: its id, its logger, the token
+    /// that cancels it and the container scope its services are resolved from.
+    /// </summary>
+    public class CyrenexBaseConfig
+    {
+        public Guid Id { get; set; } = Guid.NewGuid();
+
+        public ISKLogger Logger { get; set; }
+
+        public CancellationToken CancellationToken { get; set; }
+
+        /// <summary>The lifetime scope, begun for this run, that its factory resolves services from.</summary>
+        public ILifetimeScope Scope { get; set; }
+    }
+}

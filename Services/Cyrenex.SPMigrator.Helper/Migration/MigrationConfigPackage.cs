@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrenex.SPMigrator.Alfresco.Models;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.ConfigPackage;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Alfresco;
+using Cyrenex.SPMigrator.SKModels.Migration;
+
+namespace Cyrenex.SPMigrator.Helper.Migration
+{
+    /// <summary>
+    /// The context of one migration run: its connections, template and current webs, and the
+    /// report it writes. Every report row the run notifies is kept in ReportItems and raised
+    /// through ItemTransferred, so the screen (or a test) can follow and read the outcome.
+    /// </summary>
+    public class MigrationConfigPackage : CyrenexBaseConfig
+    {
+        private readonly object _reportLock = new object();
+        private readonly List<TransferredItem> _reportItems = new List<TransferredItem>();
+        private double _migratedSize;
+
+        public MigrationModule MigrationModule { get; set; }
+
+        public ActionType ActionType { get; set; }
+
+        public Connection DestinationConnection { get; set; }
+
+        public AlfrescoConnection AlfrescoConnection { get; set; }
+
+        /// <summary>People of the Alfresco source, read once at the start of a migration.</summary>
+        public List<AlfrescoPerson> AlfrescoUsers { get; set; } = new List<AlfrescoPerson>();
+
+        public SKWebInfo CurrentSourceWeb { get; set; }
+
+        public SKWebInfo CurrentDestinationWeb { get; set; }
+
+        public bool IsSp2010Source { get; set; }
+
+        /// <summary>Token grouping the items of this run so they can be rolled back together.</summary>
+        public string ItemRollBackToken { get; set; }
+
+        /// <summary>Keys of the site objects created in this run.</summary>
+        public List<string> ProcessedObjects { get; set; } = new List<string>();
+
+        public SKMigrationTemplate Template { get; set; }
+
+        /// <summary>Raised for every report row notified, with the mode it was saved in.</summary>
+        public event Action<TransferredItem, SaveMode> ItemTransferred;
+
+        /// <summary>Raised with each progress message.</summary>
+        public event Action<string> ProgressChanged;
+
+        /// <summary>The last progress message.</summary>
+        public string ProgressMessage { get; private set; }
+
+        /// <summary>Bytes of content migrated so far.</summary>
+        public double MigratedSize
+        {
+            get { lock (_reportLock) return _migratedSize; }
+        }
+
+        /// <summary>A copy of the report rows, in the order they were first notified.</summary>
+        public List<TransferredItem> ReportItems
+        {
+            get { lock (_reportLock) return _reportItems.ToList(); }
+        }
+
+        /// <summary>
+        /// Saves a report row. An insert adds the row. Other modes update it: the same row object
+        /// is kept (it was changed in place); a new object for an item already reported (same
+        /// source id and path) takes the old row's place; anything else is added.
+        /// </summary>
+        public void NotifyItemTransferred(TransferredItem item, SaveMode saveMode = SaveMode.INSERT)
+        {
+            if (item == null)
+                return;
+            lock (_reportLock)
+            {
+                if (!_reportItems.Contains(item))
+                {
+                    int index = saveMode == SaveMode.INSERT || string.IsNullOrEmpty(item.SourceObjectId) ? -1
+                        : _reportItems.FindIndex(r => r.SourceObjectId == item.SourceObjectId && string.Equals(r.SourcePath, item.SourcePath, StringComparison.OrdinalIgnoreCase));
+                    if (index >= 0)
+                        _reportItems[index] = item;
+                    else
+                        _reportItems.Add(item);
+                }
+            }
+            ItemTransferred?.Invoke(item, saveMode);
+        }
+
+        public void NotifyItemTransferred(List<TransferredItem> items, SaveMode saveMode = SaveMode.INSERT)
+        {
+            foreach (var item in items ?? new List<TransferredItem>())
+                NotifyItemTransferred(item, saveMode);
+        }
+
+        public void NotifyProgress(string message)
+        {
+            ProgressMessage = message;
+            Logger?.LogInfoMessage(message);
+            ProgressChanged?.Invoke(message);
+        }
+
+        /// <summary>Adds the size of a migrated file to the run's total.</summary>
+        public void SetItemSize(double size)
+        {
+            lock (_reportLock)
+                _migratedSize += size;
+        }
+    }
+}

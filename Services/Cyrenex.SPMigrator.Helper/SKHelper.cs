@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Cloud;
+
+namespace Cyrenex.SPMigrator.Helper
+{
+    /// <summary>URL, text, stream and error helpers used across the migration.</summary>
+    public static class SKHelper
+    {
+        /// <summary>
+        /// The message to report for an exception: the innermost message of an aggregate or
+        /// wrapped exception, which is the one that says what went wrong.
+        /// </summary>
+        public static string GetExceptionMessage(this Exception ex)
+        {
+            if (ex == null)
+                return string.Empty;
+            if (ex is AggregateException aggregate && aggregate.InnerExceptions.Count == 1)
+                return GetExceptionMessage(aggregate.InnerExceptions[0]);
+            Exception inner = ex;
+            while (inner.InnerException != null)
+                inner = inner.InnerException;
+            return inner.Message;
+        }
+
+        /// <summary>The Guid in text, or Guid.Empty when the text is no Guid.</summary>
+        public static Guid ParseGuid(string value)
+        {
+            return Guid.TryParse(value?.Trim('{', '}', ' '), out var guid) ? guid : Guid.Empty;
+        }
+
+        /// <summary>The two parts joined by exactly one '/'; an empty part gives the other.</summary>
+        public static string UrlCombine(string url, string relativeUrl)
+        {
+            if (string.IsNullOrEmpty(url))
+                return relativeUrl ?? string.Empty;
+            if (string.IsNullOrEmpty(relativeUrl))
+                return url;
+            return url.TrimEnd('/') + "/" + relativeUrl.TrimStart('/');
+        }
+
+        /// <summary>
+        /// The server-relative, unescaped path of an absolute URL ("http://h/sites/a%20b/Docs" gives
+        /// "/sites/a b/Docs"); the root gives "/". Text that is no absolute URL is returned unescaped.
+        /// </summary>
+        public static string GetAbsoultePathFromUrl(string url, DecodeType decodeType = DecodeType.SpRelativeUrl)
+        {
+            if (string.IsNullOrEmpty(url))
+                return url;
+            string path = Uri.TryCreate(url, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
+                ? uri.AbsolutePath : url;
+            path = Uri.UnescapeDataString(path);
+            if (path.Length > 1)
+                path = path.TrimEnd('/');
+            return path;
+        }
+
+        /// <summary>Scheme and authority of an absolute URL ("http://h:81"), or the text itself.</summary>
+        public static string GetDomianUrl(string url)
+        {
+            return Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri.GetLeftPart(UriPartial.Authority) : url;
+        }
+
+        /// <summary>
+        /// Replaces oldValue in input, matching case only when caseSensitive, every occurrence or
+        /// only the first one.
+        /// </summary>
+        public static string Replace(string input, string oldValue, string newValue, bool caseSensitive, bool firstOnly)
+        {
+            if (string.IsNullOrEmpty(input) || string.IsNullOrEmpty(oldValue))
+                return input;
+            var regex = new Regex(Regex.Escape(oldValue), caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
+            return regex.Replace(input, (newValue ?? string.Empty).Replace("$", "$$"), firstOnly ? 1 : -1);
+        }
+
+        /// <summary>
+        /// Copies the stream to a local file (a new temporary file when localPath is empty) for
+        /// uploads that read from disk; a failure is returned as the output's message.
+        /// </summary>
+        public static FileCopyOutput CopyStreamToLocalPath(Stream stream, string localPath)
+        {
+            var output = new FileCopyOutput();
+            try
+            {
+                string path = string.IsNullOrEmpty(localPath) ? Path.GetTempFileName() : localPath;
+                using (var file = File.Create(path))
+                {
+                    if (stream.CanSeek)
+                        stream.Position = 0;
+                    stream.CopyTo(file);
+                }
+                output.FullFilePath = path;
+            }
+            catch (Exception ex)
+            {
+                output.ExceptionMessage = ex.GetExceptionMessage();
+            }
+            finally
+            {
+                stream?.Dispose();
+            }
+            return output;
+        }
+
+        /// <summary>Logs the exception of a report row, adds its message to the row and saves the row.</summary>
+        public static void ExceptionLog(TransferredItem item, MigrationConfigPackage migrationConfig, SaveMode saveMode, ReportLogParams reportLogParams)
+        {
+            Exception ex = reportLogParams?.Ex;
+            if (ex != null)
+            {
+                migrationConfig?.Logger?.LogException(ex, $"{item?.Title}: {item?.Details}");
+                if (item != null)
+                    item.Details = string.IsNullOrEmpty(item.Details) ? ex.GetExceptionMessage() : $"{item.Details} {ex.GetExceptionMessage()}";
+            }
+            migrationConfig?.NotifyItemTransferred(item, saveMode);
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Net;
+using System.Xml;
+using Cyrenex.SPMigrator.Helper;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.SKModels;
+
+namespace Cyrenex.SharePoint.Client
+{
+    /// <summary>
+    /// Calls to SharePoint's SOAP web services of one site: it creates the service proxies for the
+    /// site and makes the calls that need them.
+    /// </summary>
+    public class SKWebService : IDisposable
+    {
+        private readonly Connection _connection;
+        private readonly string _siteUrl;
+        private readonly MigrationConfigPackage _migrationConfig;
+
+        public SKWebService(Connection connection, string siteUrl, MigrationConfigPackage migrationConfig)
+        {
+            _connection = connection;
+            _siteUrl = string.IsNullOrEmpty(siteUrl) ? connection?.SiteUrl : siteUrl;
+            _migrationConfig = migrationConfig;
+        }
+
+        /// <summary>A proxy of the service T for this site, sending the caller's default credentials.</summary>
+        public T CreateWebService<T>() where T : SKSoapService, new()
+        {
+            var service = new T();
+            service.Url = SKHelper.UrlCombine(_siteUrl, "_vti_bin/" + service.ServicePage);
+            service.Credentials = CredentialCache.DefaultCredentials;
+            service.Timeout = 10 * 60 * 1000;
+            return service;
+        }
+
+        /// <summary>
+        /// Updates a column of the list from its field schema (a Field element) through the Lists
+        /// service; the reply holds ErrorCode 0x00000000 when the update was applied.
+        /// </summary>
+        public XmlNode UpdateListColumn(SKListOrLibrary list, string schemaXml, SKListWebService listService)
+        {
+            var document = new XmlDocument();
+            var fields = document.CreateElement("Fields");
+            var method = document.CreateElement("Method");
+            method.SetAttribute("ID", "1");
+            method.SetAttribute("Cmd", "Update");
+            var schema = new XmlDocument();
+            schema.LoadXml(schemaXml);
+            method.AppendChild(document.ImportNode(schema.DocumentElement, true));
+            fields.AppendChild(method);
+            document.AppendChild(fields);
+            _migrationConfig?.Logger?.LogInfoMessage($"UpdateListColumn: updating a column of list '{list.Title}' at {_siteUrl}");
+            return listService.UpdateList(list.Id.ToString("B"), null, null, fields, null, null);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

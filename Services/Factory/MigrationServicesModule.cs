@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using Autofac;
+using Cyrenex.SPMigrator.Alfresco.Services;
+using Cyrenex.SPMigrator.Alfresco.Services.Contracts;
+using Cyrenex.SPMigrator.Services.Common;
+using Cyrenex.SPMigrator.Services.Contracts;
+using Cyrenex.SPMigrator.Services.Contracts.Helper;
+using Cyrenex.SPMigrator.Services.Contracts.ListContentMigration;
+using Cyrenex.SPMigrator.Services.Helper;
+using Cyrenex.SPMigrator.Services.Migration;
+
+namespace Cyrenex.SPMigrator.Services.Factory
+{
+    /// <summary>
+    /// Registers the migration services, the connectors and the factory that gives them out. The
+    /// program registers this module in its container; each run then begins a lifetime scope with
+    /// its MigrationConfigPackage registered and resolves IMigrationBaseFactory in it.
+    /// Services are owned by their callers, who dispose them (using blocks).
+    /// </summary>
+    public class MigrationServicesModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<MigrationBaseFactory>().As<IMigrationBaseFactory>().InstancePerLifetimeScope();
+            builder.RegisterType<SKMigrationHelper>().As<ISKMigrationHelper>().SingleInstance();
+
+            builder.RegisterType<AlfrescoService>().As<IAlfrescoService>().ExternallyOwned();
+            builder.RegisterType<SKListHelper>().As<ISKListHelper>().ExternallyOwned();
+            builder.RegisterType<SKListFileHelper>().As<ISKListFileHelper>().ExternallyOwned();
+            builder.RegisterType<SKListItemHelper>().As<ISKListItemHelper>().ExternallyOwned();
+            builder.RegisterType<SKFileSystemToSPHelper>().As<ISKFileSystemToSPHelper>().ExternallyOwned();
+            builder.RegisterType<SKListFileMigrator>().As<ISKListFileMigrator>().ExternallyOwned();
+            builder.RegisterType<SKListFolderMigrator>().As<ISKListFolderMigrator>().ExternallyOwned();
+            builder.RegisterType<SKListItemMigrator>().As<ISKListItemMigrator>().ExternallyOwned();
+            builder.RegisterType<SKPermissionMigrator>().As<ISKPermissionMigrator>().ExternallyOwned();
+            builder.RegisterType<SKCommonMigrator>().As<ISKCommonMigrator>().ExternallyOwned();
+            builder.RegisterType<SKExcelToSPImporter>().As<ISKExcelToSPImporter>().ExternallyOwned();
+
+            // The connectors (ISCContentMigrator, ISCListMigrator, IAlfrescoContentMigrator ...):
+            // each class is registered for the interfaces it declares itself, not those it only
+            // inherits, so ISCContentMigrator resolves to SCContentMigrator and not to
+            // AlfrescoContentMigrator, which derives from it.
+            builder.RegisterAssemblyTypes(ThisAssembly)
+                .Where(t => t.IsClass && !t.IsAbstract && t.Namespace != null
+                            && (t.Namespace.StartsWith("Cyrenex.SPMigrator.Connectors.Migration") || t.Namespace.StartsWith("Cyrenex.SPMigrator.Connectors.Inventory")))
+                .As(t => t.GetInterfaces().Where(i => i.Namespace != null && i.Namespace.StartsWith("Cyrenex.SPMigrator.Connectors.Contracts")
+                                                      && (t.BaseType == null || !i.IsAssignableFrom(t.BaseType))))
+                .ExternallyOwned();
+        }
+    }
+}

@@ -1,0 +1,227 @@
+// Stand-in for a SharePoint list or document library: its settings, fields and items (folders,
+// files and plain items), held in memory by the SharePoint stand-in server. Versions follow
+// SharePoint's numbering: major * 512 + minor (1.0 = 512, 1.1 = 513, 0.1 = 1).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SharePointHost
+{
+    public class SPList
+    {
+        private int _nextItemId = 1;
+
+        public SPWeb Web { get; }
+        public Guid Id { get; } = Guid.NewGuid();
+        public string Title { get; set; }
+        /// <summary>Server-relative URL of the root folder.</summary>
+        public string RootFolderUrl { get; }
+        public bool IsLibrary { get; }
+        public Guid TemplateFeatureId { get; }
+        public bool EnableVersioning { get; set; } = true;
+        public bool EnableMinorVersions { get; set; }
+        public bool EnableModeration { get; set; }
+        public bool ForceCheckout { get; set; }
+        public List<SPField> Fields { get; } = new List<SPField>();
+        public List<SPListItem> Items { get; } = new List<SPListItem>();
+        public string DefaultViewUrl => RootFolderUrl + (IsLibrary ? "/Forms/AllItems.aspx" : "/AllItems.aspx");
+
+        internal SPList(SPWeb web, string title, string rootFolderUrl, bool isLibrary, Guid templateFeatureId)
+        {
+            Web = web;
+            Title = title;
+            RootFolderUrl = rootFolderUrl;
+            IsLibrary = isLibrary;
+            TemplateFeatureId = templateFeatureId;
+            foreach (var name in new[] { "ID", "Title", "Created", "Modified", "Author", "Editor", "FileLeafRef", "FileRef" })
+                Fields.Add(new SPField { InternalName = name, Title = name == "FileLeafRef" ? "Name" : name, TypeAsString = FieldTypeOf(name), FromBaseType = true });
+        }
+
+        private static string FieldTypeOf(string name)
+        {
+            switch (name)
+            {
+                case "ID": return "Counter";
+                case "Created":
+                case "Modified": return "DateTime";
+                case "Author":
+                case "Editor": return "User";
+                case "FileLeafRef": return "File";
+                case "FileRef": return "Lookup";
+                default: return "Text";
+            }
+        }
+
+        private object Sync => Web.Server.SyncRoot;
+
+        public SPField AddField(string internalName, string title, string typeAsString, bool required = false, string schemaXml = null)
+        {
+            lock (Sync)
+            {
+                var field = new SPField { InternalName = internalName, Title = title, TypeAsString = typeAsString, Required = required, SchemaXml = schemaXml };
+                Fields.Add(field);
+                return field;
+            }
+        }
+
+        public SPField GetField(string nameOrTitle)
+        {
+            lock (Sync)
+                return Fields.FirstOrDefault(f => f.InternalName.Equals(nameOrTitle, StringComparison.OrdinalIgnoreCase))
+                       ?? Fields.FirstOrDefault(f => string.Equals(f.Title, nameOrTitle, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public SPListItem GetItemById(int id)
+        {
+            lock (Sync)
+                return Items.FirstOrDefault(i => i.Id == id);
+        }
+
+        /// <summary>The folder or file at url (absolute, server-relative or web-relative), or null.</summary>
+        public SPListItem GetItemByUrl(string url)
+        {
+            string path = ResolveUrl(url);
+            lock (Sync)
+                return Items.FirstOrDefault(i => i.ServerRelativeUrl != null && i.ServerRelativeUrl.Equals(path, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Server-relative path for url. A path that does not start with the list's root folder is
+        /// taken as relative to the root folder.
+        /// </summary>
+        public string ResolveUrl(string url)
+        {
+            string path = Web.ResolvePath(url);
+            if (path.Equals(RootFolderUrl, StringComparison.OrdinalIgnoreCase) || path.StartsWith(RootFolderUrl + "/", StringComparison.OrdinalIgnoreCase))
+                return path;
+            // "Docs/a.txt" given relative to the web resolves as above; a bare "a.txt" or
+            // "A/a.txt" is under the root folder.
+            string relative = SharePointServer.PathOf(url).TrimStart('/');
+            return SPWeb.Combine(RootFolderUrl, relative);
+        }
+
+        /// <summary>True when url is the root folder or an existing folder of this list.</summary>
+        public bool FolderExists(string url)
+        {
+            string path = ResolveUrl(url);
+            if (path.Equals(RootFolderUrl, StringComparison.OrdinalIgnoreCase))
+                return true;
+            var item = GetItemByUrl(path);
+            return item != null && item.IsFolder;
+        }
+
+        private static string ParentOf(string path) => path.Substring(0, Math.Max(0, path.LastIndexOf('/')));
+
+        private SPListItem NewItem(bool isFolder, string path)
+        {
+            var item = new SPListItem(this, _nextItemId++, isFolder, path);
+            string now = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            item.Values["Created"] = now;
+            item.Values["Modified"] = now;
+            if (path != null)
+            {
+                item.Values["FileLeafRef"] = path.Substring(path.LastIndexOf('/') + 1);
+                item.Values["FileRef"] = path;
+            }
+            Items.Add(item);
+            return item;
+        }
+
+        /// <summary>Creates folder name under parentUrl; the parent must exist. Throws when it is missing or the name is taken.</summary>
+        public SPListItem AddFolder(string parentUrl, string name)
+        {
+            lock (Sync)
+            {
+                string parent = ResolveUrl(parentUrl);
+                if (!FolderExists(parent))
+                    throw new InvalidOperationException($"File Not Found. The folder '{parent}' does not exist.");
+                string path = SPWeb.Combine(parent, name.Trim('/'));
+                if (GetItemByUrl(path) != null)
+                    throw new InvalidOperationException($"A file or folder with the name {path} already exists.");
+                var folder = NewItem(true, path);
+                folder.Values["Title"] = name;
+                return folder;
+            }
+        }
+
+        /// <summary>Adds a plain list item (no file) with the given values.</summary>
+        public SPListItem AddItem(IDictionary<string, string> values)
+        {
+            lock (Sync)
+            {
+                var item = NewItem(false, null);
+                foreach (var v in values)
+                    item.Values[v.Key] = v.Value;
+                item.SnapshotVersion(EnableVersioning && EnableMinorVersions ? 1 : 512, null);
+                return item;
+            }
+        }
+
+        public bool DeleteItem(int id)
+        {
+            lock (Sync)
+            {
+                var item = GetItemById(id);
+                if (item == null)
+                    return false;
+                if (item.IsFolder)
+                    Items.RemoveAll(i => i.ServerRelativeUrl != null && i.ServerRelativeUrl.StartsWith(item.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase));
+                Items.Remove(item);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Saves content at url, whose folder must exist. A new file gets its first version (0.1
+        /// with minor versions on, else 1.0). A file checked out gets its draft replaced. Any other
+        /// existing file gets a new version, or is overwritten in place when versioning is off.
+        /// </summary>
+        public SPListItem SaveFile(string url, byte[] content, string comment)
+        {
+            lock (Sync)
+            {
+                if (!IsLibrary)
+                    throw new InvalidOperationException("Files can only be added to a document library.");
+                string path = ResolveUrl(url);
+                if (!FolderExists(ParentOf(path)))
+                    throw new InvalidOperationException($"File Not Found. The folder '{ParentOf(path)}' does not exist.");
+                var item = GetItemByUrl(path);
+                if (item == null)
+                {
+                    item = NewItem(false, path);
+                    item.Values["Title"] = string.Empty;
+                    item.File = new SPFile { Content = content };
+                    item.SnapshotVersion(EnableVersioning && EnableMinorVersions ? 1 : 512, comment);
+                    if (ForceCheckout)
+                        item.File.CheckedOut = true;
+                    return item;
+                }
+                if (item.IsFolder)
+                    throw new InvalidOperationException($"A folder with the name {path} already exists.");
+                item.File.Content = content;
+                item.Values["Modified"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                if (item.File.CheckedOut)
+                    return item;
+                if (!EnableVersioning)
+                    item.OverwriteCurrentVersion(comment);
+                else
+                    item.SnapshotVersion(EnableMinorVersions ? item.UIVersion + 1 : NextMajor(item.UIVersion), comment);
+                return item;
+            }
+        }
+
+        public static int NextMajor(int uiVersion) => (uiVersion / 512 + 1) * 512;
+    }
+
+    public class SPField
+    {
+        public Guid Id { get; set; } = Guid.NewGuid();
+        public string InternalName { get; set; }
+        public string Title { get; set; }
+        public string TypeAsString { get; set; }
+        public bool Required { get; set; }
+        public string SchemaXml { get; set; }
+        /// <summary>True for the fields every list has (ID, Title, Created ...).</summary>
+        public bool FromBaseType { get; set; }
+    }
+}
