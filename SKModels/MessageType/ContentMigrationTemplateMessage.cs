@@ -15,5 +15,9 @@ namespace Cyrenex.SPMigrator.SKModels.MessageType
         public SilentModeActionBehaviour SilentModeActionBehaviour { get; set; }
         public bool IsUniquePermissions { get; set; }
         public bool CanMigrateShortcuts { get; set; }
+        /// <summary>Date range (inclusive, as text) that items of a cloud source must fall in, and which date is tested.</summary>
+        public string FilterRangeStartDate { get; set; }
+        public string FilterRangeEndDate { get; set; }
+        public TimeStamps FilterByRangeType { get; set; }
     }
 }

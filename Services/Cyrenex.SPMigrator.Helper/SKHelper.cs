@@ -43,6 +43,21 @@ namespace Cyrenex.SPMigrator.Helper
         }
 
         /// <summary>
+        /// The URL of the folder holding url: its last segment dropped ("/a/b/c.txt" gives "/a/b",
+        /// "/a" gives "/"). A URL with no '/' has no parent and gives "".
+        /// </summary>
+        public static string GetParentFolderUrl(this string url)
+        {
+            if (string.IsNullOrEmpty(url))
+                return string.Empty;
+            var trimmed = url.Length > 1 ? url.TrimEnd('/') : url;
+            var index = trimmed.LastIndexOf('/');
+            if (index < 0)
+                return string.Empty;
+            return index == 0 ? "/" : trimmed.Substring(0, index);
+        }
+
+        /// <summary>
         /// The server-relative, unescaped path of an absolute URL ("http://h/sites/a%20b/Docs" gives
         /// "/sites/a b/Docs"); the root gives "/". Text that is no absolute URL is returned unescaped.
         /// </summary>
