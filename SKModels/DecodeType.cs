@@ -6,6 +6,8 @@ namespace Cyrenex.SPMigrator.SKModels
     public enum DecodeType
     {
         SpRelativeUrl,
+        /// <summary>The server-relative path, as SpRelativeUrl.</summary>
+        Relative = SpRelativeUrl,
         DecodeDestination,
         FileName
     }

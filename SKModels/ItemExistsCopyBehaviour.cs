@@ -8,6 +8,14 @@ namespace Cyrenex.SPMigrator.SKModels
     {
         SkipItem,
         ReplaceItem,
-        SKIP_MERGE
+        SKIP_MERGE,
+        Skip = SkipItem,
+        Replace = ReplaceItem,
+        /// <summary>Keeps the existing item and writes the new one under the next free numbered name.</summary>
+        KeepBoth,
+        /// <summary>Copies the item under a new name beside the existing one.</summary>
+        RenameNew,
+        /// <summary>Asks the user what to do, item by item.</summary>
+        UserAction
     }
 }

@@ -20,8 +20,14 @@ namespace Cyrenex.SPMigrator.SKModels
         Error = Failed,
         ERROR = Failed,
         Failure = Failed,
+        NotMigrated = Failed,
         Skipped,
         Cancelled,
+        Migrating,
+        BestEfforts,
+        // An item the user chose to leave out of the migration (the legend shows the description).
+        [System.ComponentModel.Description("Discarded")]
+        Discarded,
         ABORTED = Cancelled
     }
 }

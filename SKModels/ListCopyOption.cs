@@ -8,5 +8,15 @@ namespace Cyrenex.SPMigrator.SKModels
         public bool IsSingleList { get; set; }
         public string Title { get; set; }
         public string ListUrl { get; set; }
+        public AdvancedFilterType AdvancedFilterType { get; set; }
+        /// <summary>Only items whose FilterByRangeType time stamp lies in the range are read.</summary>
+        public bool IsFilterByRangeEnabled { get; set; }
+        public TimeStamps FilterByRangeType { get; set; }
+        public System.DateTime FilterRangeStartDate { get; set; }
+        public System.DateTime FilterRangeEndDate { get; set; }
+        public string CAMLQuery { get; set; }
+        public bool CanIncludeMissingFolders { get; set; }
+        public bool IsLimitEnabled { get; set; }
+        public bool CanMigrateListAndLibraries { get; set; }
     }
 }

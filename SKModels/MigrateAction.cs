@@ -21,6 +21,7 @@ namespace Cyrenex.SPMigrator.SKModels
         SkipItem = Skip,
         Skipped = Skip,
         Read,
-        Overwritten
+        Overwritten,
+        MigrateContent
     }
 }

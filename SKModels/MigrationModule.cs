@@ -16,6 +16,30 @@ namespace Cyrenex.SPMigrator.SKModels
         User,
         SecurityManager,
         Governance,
-        Turbo
+        Turbo,
+        // Migration kinds the job lists and reports name (see ModelHelper.PrepareMigrationType).
+        MigrateSiteObjects,
+        MigrateContent,
+        Export,
+        Import,
+        ExcelImport,
+        DropboxToMO365,
+        OneDriveToMO365,
+        BoxToMO365,
+        GoogleDriveToMO365,
+        SPToTeams,
+        TeamToTeams,
+        TeamToTeamsContent,
+        SlackToTeams,
+        SlackToTeamsDM,
+        SlackToTeamsContent,
+        AlfrescoToSPO,
+        SlackToTeamsUsersDM,
+        SlackToTeamsPrivateChannel,
+        BulkMetaDataUpdate,
+        ImportWithExternalMetadata,
+        // Security Manager report kinds.
+        ManageSites,
+        PermissionReport
     }
 }

@@ -6,6 +6,13 @@ namespace Cyrenex.SPMigrator.SKModels
     public enum PrincipalType
     {
         User,
-        Group
+        Group,
+        // Kinds a governance permission report tells apart; None marks no principal.
+        None,
+        SPGroup,
+        SharingLink,
+        SharingLinkGuest,
+        // A SharePoint group the security manager creates (a site's default groups).
+        SecurityGroup
     }
 }

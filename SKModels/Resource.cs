@@ -7,5 +7,9 @@ namespace Cyrenex.SPMigrator.SKModels
     {
         public string ID { get; set; }
         public string SiteUrl { get; set; }
+        public string Name { get; set; }
+        /// <summary>The object's URL (a web's absolute URL, a list's URL relative to its web).</summary>
+        public string Url { get; set; }
+        public SharePointSiteObject NodeType { get; set; }
     }
 }

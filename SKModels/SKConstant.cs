@@ -37,6 +37,24 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>Largest file size in gigabytes SharePoint on premises accepts.</summary>
         public const double OnPremFileSize = 2;
 
+        /// <summary>Item count above which a library is exported in batches (when chunked export is on).</summary>
+        public const int ExportLargeItemLimit = 5000;
+
+        /// <summary>Longest path the Windows file APIs accept without the extended-length prefix.</summary>
+        public const int FileSystemPathLimit = 256;
+
+        /// <summary>Size recorded in the report for one exported list item row.</summary>
+        public const double ListItemSize = 1024;
+
+        /// <summary>Column of an export workbook: the item's absolute URL.</summary>
+        public const string ItemAbsolutePath = "ItemAbsolutePath";
+
+        /// <summary>Column of an export workbook: the file's name in the destination.</summary>
+        public const string DestinationPath = "DestinationPath";
+
+        /// <summary>Column of an export workbook: the local path of the exported file or attachments.</summary>
+        public const string SourceFilePath = "SourceFilePath";
+
         /// <summary>Label of each kind of site object, written into the report rows.</summary>
         public static readonly Dictionary<SharePointSiteObject, string> SiteObjectTypes = new Dictionary<SharePointSiteObject, string>
         {
@@ -47,7 +65,12 @@ namespace Cyrenex.SPMigrator.SKModels
             { SharePointSiteObject.List, "List" },
             { SharePointSiteObject.ListAndLibrary, "List/Library" },
             { SharePointSiteObject.ListColumnMapping, "Column Mapping" },
-            { SharePointSiteObject.ListSiteColumn, "List Column" }
+            { SharePointSiteObject.ListSiteColumn, "List Column" },
+            { SharePointSiteObject.Site, "Site" },
+            { SharePointSiteObject.Web, "Web" },
+            { SharePointSiteObject.SharePointFolder, "Folder" },
+            { SharePointSiteObject.ListAttachment, "List Attachment" },
+            { SharePointSiteObject.SharePointView, "View" }
         };
 
         /// <summary>

@@ -12,6 +12,36 @@ namespace Cyrenex.SPMigrator.SKModels
     /// </summary>
     public static class SKExtensions
     {
+        /// <summary>
+        /// Replaces oldValue in value, matching case only when caseSensitive, every occurrence or
+        /// only the first one.
+        /// </summary>
+        public static string Replace(this string value, string oldValue, string newValue, bool caseSensitive, bool firstOnly)
+        {
+            if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(oldValue))
+                return value;
+            var regex = new Regex(Regex.Escape(oldValue), caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
+            return regex.Replace(value, (newValue ?? string.Empty).Replace("$", "$$"), firstOnly ? 1 : -1);
+        }
+
+        /// <summary>Whether value holds part under the given comparison (false for a null value).</summary>
+        public static bool Contains(this string value, string part, StringComparison comparisonType)
+        {
+            return value != null && part != null && value.IndexOf(part, comparisonType) >= 0;
+        }
+
+        /// <summary>Replaces the characters an Excel sheet name can't hold ([ ] * ? / \ :) with replaceWith.</summary>
+        public static string ReplaceExcelSheetSpecialCharacters(this string value, string replaceWith)
+        {
+            return value == null ? null : Regex.Replace(value, @"[\[\]\*\?/\\:]", (replaceWith ?? string.Empty).Replace("$", "$$"));
+        }
+
+        /// <summary>The [Description] text of an enum value, or its name when it has none.</summary>
+        public static string GetEnumDescription(this Enum value)
+        {
+            return Helper.EnumHelper.GetEnumDescription(value);
+        }
+
         // Characters SharePoint refuses in file and folder names. The path separator '/' is kept, because
         // the methods below work on whole URLs.
         private static readonly char[] OnlineInvalidChars = { '"', '*', ':', '<', '>', '?', '\\', '|' };

@@ -18,5 +18,9 @@ namespace Cyrenex.SPMigrator.SKModels
         public bool EnableMinorVersions { get; set; }
         public bool EnableModeration { get; set; }
         public bool ForceCheckout { get; set; }
+        public SharePointSiteObject SPSiteObject { get; set; }
+        public int ItemCount { get; set; }
+        /// <summary>The locale id of the list's web (0 when unknown).</summary>
+        public int Locale { get; set; }
     }
 }

@@ -14,6 +14,10 @@ namespace Cyrenex.SPMigrator.SKModels
         New = INSERT,
         Initialize = INSERT,
         UPDATE,
+        Create = INSERT,
+        Update = UPDATE,
+        /// <summary>An update of a row that was already announced, with no fresh notice of its own.</summary>
+        Silent,
         Edit = UPDATE,
         Info = UPDATE,
         Save,

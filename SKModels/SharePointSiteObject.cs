@@ -14,6 +14,11 @@ namespace Cyrenex.SPMigrator.SKModels
         List,
         ListAndLibrary,
         ListColumnMapping,
-        ListSiteColumn
+        ListSiteColumn,
+        Site,
+        Web,
+        SharePointFolder,
+        ListAttachment,
+        SharePointView
     }
 }

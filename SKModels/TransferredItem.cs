@@ -5,6 +5,8 @@ namespace Cyrenex.SPMigrator.SKModels
     /// </summary>
     public class TransferredItem
     {
+        /// <summary>The row's own id in the report store; later writes of the row find it by this id.</summary>
+        public System.Guid ItemId { get; set; } = System.Guid.NewGuid();
         public string Title { get; set; }
         public string SourceObjectId { get; set; }
         public string SourcePath { get; set; }
@@ -15,5 +17,16 @@ namespace Cyrenex.SPMigrator.SKModels
         public MigrateAction Action { get; set; }
         public ItemMigrationStatus Status { get; set; }
         public string Details { get; set; }
+        /// <summary>The id of the report the row belongs to.</summary>
+        public System.Guid? SessionId { get; set; }
+        public System.DateTime Date { get; set; }
+        /// <summary>The label of the object's kind (see SKConstant.SiteObjectTypes).</summary>
+        public string Type { get; set; }
+        public SharePointSiteObject SPObject { get; set; }
+        public string SourceListId { get; set; }
+        public string SourceSiteUrl { get; set; }
+        public string SourceWebId { get; set; }
+        public string DestinationSiteName { get; set; }
+        public string DestinationSiteUrl { get; set; }
     }
 }

@@ -5,6 +5,10 @@ namespace Cyrenex.SPMigrator.SKModels
     /// </summary>
     public enum WarningOrErrorTag
     {
-        PermissionError
+        PermissionError,
+        // Default marks no issue and is never offered as a filter; SharedWithSpecificUsers is
+        // offered only in the dialog's filter.
+        Default,
+        SharedWithSpecificUsers
     }
 }

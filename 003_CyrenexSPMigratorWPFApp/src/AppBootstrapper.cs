@@ -1,6 +1,7 @@
 using Autofac;
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Services.NotificationManager;
 using Cyrenex.SPMigrator.Services.Registration;
 using Cyrenex.SPMigrator.WPF.App.Messages;
@@ -35,9 +36,13 @@ namespace Cyrenex.SPMigrator.WPF.App
             builder.RegisterType<MigrationBaseFactory>().As<IMigrationBaseFactory>();
             builder.RegisterType<NotificationHistoryManager>().As<INotificationHistoryManager>().SingleInstance();
             builder.RegisterType<LicensingService>().As<ILicensingService>().SingleInstance();
+            // One store for the program: its lock keeps the tabs' report writes apart.
+            builder.RegisterType<MigrationHistoryManager>().As<IMigrationHistoryManager>().SingleInstance();
 
             builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
             builder.RegisterType<AppWindowManager>().As<IWindowManager>().SingleInstance();
+            // Shows every metro dialog and modal popup over the main window.
+            builder.RegisterType<MetroDialogManager.MetroDialogManager>().As<MetroDialogManager.IMetroDialogManager>().SingleInstance();
 
             // Every view model, a new one each time it is asked for; the shell and its conductor
             // are one for the program.

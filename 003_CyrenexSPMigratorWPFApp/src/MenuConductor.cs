@@ -21,6 +21,7 @@ namespace Cyrenex.SPMigrator.WPF.App
     ///   Governance           -> Governance.ItemsViewModel                    Governance/GovernanceMenuRoute.cs
     ///   SecurityManager      -> SecurityManager.SiteMangementViewModel       SecurityManager/SecurityManagerMenuRoute.cs
     ///   Dashboard            -> Dashboard.DashboardViewModel                 Dashboard/DashboardMenuRoute.cs
+    ///   CAMLQueryBuilder     -> CAMLQueryBuilder.ItemsViewModel              CAMLQueryBuilder/CAMLQueryBuilderMenuRoute.cs
     ///   Reports, Settings, Notifications: the first commit holds no home screen for them yet.
     /// </summary>
     public class MenuConductor : IHandle<MigratorMenu>

@@ -11,5 +11,25 @@ namespace Cyrenex.SPMigrator.SKModels.Notifications
         public Guid Id { get; set; }
 
         public bool IsRead { get; set; }
+
+        public string Title { get; set; }
+
+        public string Message { get; set; }
+
+        public NotificationType NotificationType { get; set; }
+
+        public NotificationModuleType ModuleType { get; set; }
+
+        /// <summary>When the notification was raised (local time).</summary>
+        public DateTime Time { get; set; }
+
+        /// <summary>The security manager report the toast's button opens, when there is one.</summary>
+        public DummySMReportMessage DummySMReportMessage { get; set; }
+
+        /// <summary>
+        /// The message the toast's Open button publishes when the notification names no session
+        /// report (the app's OpenSMReportsMessage); null for a toast without that button.
+        /// </summary>
+        public object OpenSMReportsMessage { get; set; }
     }
 }

@@ -5,5 +5,7 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
     /// </summary>
     public enum DateTimeFormat
     {
+        DateOnly,
+        DateTime
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Cyrenex.SPMigrator.SKModels.SharePoint
 {
     /// <summary>
@@ -5,9 +7,10 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
     /// </summary>
     public class SKField
     {
-        public string Id { get; set; }
+        public Guid Id { get; set; }
         public string InternalName { get; set; }
         public string DisplayName { get; set; }
         public string FieldTypeAsString { get; set; }
+        public bool Hidden { get; set; }
     }
 }

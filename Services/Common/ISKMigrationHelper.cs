@@ -7,7 +7,7 @@ namespace Cyrenex.SPMigrator.Services.Common
     /// <summary>
     /// Builds and updates report rows and does the URL and naming work the migrators share.
     /// </summary>
-    public interface ISKMigrationHelper
+    public partial interface ISKMigrationHelper
     {
         /// <summary>
         /// A new report row for one object: its title and kind, the source and destination sites,

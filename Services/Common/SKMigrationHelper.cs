@@ -10,7 +10,7 @@ using Cyrenex.SPMigrator.SKModels;
 namespace Cyrenex.SPMigrator.Services.Common
 {
     /// <summary>Report-row and URL helper shared by the migrators.</summary>
-    public class SKMigrationHelper : ISKMigrationHelper
+    public partial class SKMigrationHelper : ISKMigrationHelper
     {
         private const string Chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
         private static readonly Random Random = new Random();

@@ -8,7 +8,7 @@ using Cyrenex.SPMigrator.SKModels.Cloud;
 namespace Cyrenex.SPMigrator.Helper
 {
     /// <summary>URL, text, stream and error helpers used across the migration.</summary>
-    public static class SKHelper
+    public static partial class SKHelper
     {
         /// <summary>
         /// The message to report for an exception: the innermost message of an aggregate or
@@ -40,6 +40,37 @@ namespace Cyrenex.SPMigrator.Helper
             if (string.IsNullOrEmpty(relativeUrl))
                 return url;
             return url.TrimEnd('/') + "/" + relativeUrl.TrimStart('/');
+        }
+
+        /// <summary>The [Description] text of an enum value, or its name when it has none.</summary>
+        public static string GetEnumDescription(Enum value)
+        {
+            return Cyrenex.SPMigrator.SKModels.Helper.EnumHelper.GetEnumDescription(value);
+        }
+
+        /// <summary>
+        /// The value of T whose description (or, failing that, name, ignoring case) is the text.
+        /// Throws ArgumentException when none matches, so callers can tell a bad text apart.
+        /// </summary>
+        public static T GetEnumFromDescription<T>(this string description) where T : struct
+        {
+            foreach (T value in Enum.GetValues(typeof(T)))
+            {
+                if (string.Equals(GetEnumDescription((Enum)(object)value), description, StringComparison.Ordinal))
+                    return value;
+            }
+            if (Enum.TryParse(description, true, out T parsed) && Enum.IsDefined(typeof(T), parsed))
+                return parsed;
+            throw new ArgumentException($"'{description}' names no {typeof(T).Name}.");
+        }
+
+        /// <summary>
+        /// The value of T the text names (by name, ignoring case, or by number); the default value
+        /// of T when it names none.
+        /// </summary>
+        public static T GetDefaultValueOfType<T>(string value) where T : struct
+        {
+            return Enum.TryParse(value, true, out T parsed) ? parsed : default(T);
         }
 
         /// <summary>

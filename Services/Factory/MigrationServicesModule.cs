@@ -36,6 +36,11 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKPermissionMigrator>().As<ISKPermissionMigrator>().ExternallyOwned();
             builder.RegisterType<SKCommonMigrator>().As<ISKCommonMigrator>().ExternallyOwned();
             builder.RegisterType<SKExcelToSPImporter>().As<ISKExcelToSPImporter>().ExternallyOwned();
+            builder.RegisterType<SKWebHelper>().As<ISKWebHelper>().ExternallyOwned();
+            builder.RegisterType<SKListToExcelHelper>().As<ISKListToExcelHelper>().ExternallyOwned();
+            builder.RegisterType<SKExportFileToFS>().As<ISKExportFileToFS>().ExternallyOwned();
+            builder.RegisterType<Implementation.SKVersionMigrator>().As<ISKVersionMigrator>().ExternallyOwned();
+            builder.RegisterType<Cyrenex.SPMigrator.Helper.ExcelUtility.ExcelManager>().As<Cyrenex.SPMigrator.Helper.ExcelUtility.IExcelManager>().ExternallyOwned();
 
             // The connectors (ISCContentMigrator, ISCListMigrator, IAlfrescoContentMigrator ...):
             // each class is registered for the interfaces it declares itself, not those it only

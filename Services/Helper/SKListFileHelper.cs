@@ -18,7 +18,7 @@ using SharePointHost;
 namespace Cyrenex.SPMigrator.Services.Helper
 {
     /// <summary>File operations on a destination library.</summary>
-    public class SKListFileHelper : SharePointServiceBase, ISKListFileHelper
+    public partial class SKListFileHelper : SharePointServiceBase, ISKListFileHelper
     {
         public SKListFileHelper(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
         {

@@ -9,8 +9,8 @@ using Cyrenex.SPMigrator.SKModels;
 
 namespace Cyrenex.SPMigrator.Services.Helper
 {
-    /// <summary>Finds lists on a destination site.</summary>
-    public class SKListHelper : SharePointServiceBase, ISKListHelper
+    /// <summary>Finds and creates lists on a destination site.</summary>
+    public partial class SKListHelper : SharePointServiceBase, ISKListHelper
     {
         public SKListHelper(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
         {
@@ -26,6 +26,19 @@ namespace Cyrenex.SPMigrator.Services.Helper
         {
             var list = Web(connection, siteUrl).GetListById(listId);
             return Task.FromResult(list == null ? null : SharePointRequest.ToModel(list));
+        }
+
+        public Task<SKListOrLibrary> CreateList(Connection connection, string siteUrl, SKListOrLibrary list, Guid templateFeatureId = default(Guid))
+        {
+            var web = Web(connection, siteUrl);
+            // As on SharePoint, a list without a URL takes its title as its URL.
+            string listUrl = string.IsNullOrEmpty(list.Url) ? list.Title : list.Url;
+            if (web.GetListByUrl(listUrl) != null || web.GetListByUrl(list.Title) != null)
+                throw new InvalidOperationException($"A list or library with the title '{list.Title}' or the URL '{listUrl}' already exists at {web.Url}.");
+            var created = web.AddList(list.Title, listUrl, list.BaseType == BaseType.DocumentLibrary, templateFeatureId);
+            created.EnableVersioning = list.EnableVersioning;
+            created.EnableMinorVersions = list.EnableVersioning && list.EnableMinorVersions;
+            return Task.FromResult(SharePointRequest.ToModel(created));
         }
     }
 }

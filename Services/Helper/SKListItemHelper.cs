@@ -13,7 +13,7 @@ using Cyrenex.SPMigrator.SKModels;
 namespace Cyrenex.SPMigrator.Services.Helper
 {
     /// <summary>List settings and item declarations on a destination list.</summary>
-    public class SKListItemHelper : SharePointServiceBase, ISKListItemHelper
+    public partial class SKListItemHelper : SharePointServiceBase, ISKListItemHelper
     {
         public SKListItemHelper(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
         {

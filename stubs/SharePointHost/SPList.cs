@@ -71,6 +71,9 @@ namespace SharePointHost
                        ?? Fields.FirstOrDefault(f => string.Equals(f.Title, nameOrTitle, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>The items a CAML query returns (see SPCamlQuery).</summary>
+        public List<SPListItem> GetItems(string camlQuery) => SPCamlQuery.Run(this, camlQuery);
+
         public SPListItem GetItemById(int id)
         {
             lock (Sync)

@@ -24,6 +24,8 @@ namespace SharePointHost
         public bool HasUniqueRoleAssignments { get; set; }
         public List<SPRoleAssignment> RoleAssignments { get; } = new List<SPRoleAssignment>();
         public bool IsRecord { get; set; }
+        /// <summary>Files attached to a list item, by name (libraries have none).</summary>
+        public Dictionary<string, byte[]> Attachments { get; } = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
 
         internal SPListItem(SPList list, int id, bool isFolder, string serverRelativeUrl)
         {
@@ -159,6 +161,8 @@ namespace SharePointHost
                 row.SetAttribute("ows_ID", Id.ToString());
                 row.SetAttribute("ows_FSObjType", IsFolder ? "1" : "0");
                 row.SetAttribute("ows__UIVersion", UIVersion.ToString());
+                if (!List.IsLibrary)
+                    row.SetAttribute("ows_Attachments", Attachments.Count > 0 ? "1" : "0");
                 foreach (var v in Values)
                     if (!v.Key.Equals("ID", StringComparison.OrdinalIgnoreCase))
                         row.SetAttribute("ows_" + v.Key, v.Value ?? string.Empty);

@@ -1,5 +1,6 @@
-// Stand-in for a SharePoint web (site): its lists, its features and its permission levels, held
-// in memory by the SharePoint stand-in server.
+// Stand-in for a SharePoint web (site): its lists, its features, its permission levels, its role
+// assignments (own or inherited from the parent web) and its default groups, held in memory by
+// the SharePoint stand-in server.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,11 +20,126 @@ namespace SharePointHost
         public List<SPFeature> Features { get; } = new List<SPFeature>();
         public List<string> RoleDefinitions { get; } = new List<string> { "Full Control", "Design", "Edit", "Contribute", "Read", "View Only", "Limited Access" };
 
+        /// <summary>Whether the web has its own permissions; the root web always has.</summary>
+        public bool HasUniqueRoleAssignments { get; set; }
+        /// <summary>The web's own role assignments; a web that inherits uses its parent's.</summary>
+        public List<SPRoleAssignment> RoleAssignments { get; } = new List<SPRoleAssignment>();
+        /// <summary>The site's default groups (owners, members, visitors), null until set up.</summary>
+        public SPPrincipal AssociatedOwnerGroup { get; set; }
+        public SPPrincipal AssociatedMemberGroup { get; set; }
+        public SPPrincipal AssociatedVisitorGroup { get; set; }
+        /// <summary>Whether members (not only owners) may share the site and invite others.</summary>
+        public bool MembersCanShare { get; set; } = true;
+
+        /// <summary>The nearest web above this one, null for the root web.</summary>
+        public SPWeb ParentWeb
+        {
+            get
+            {
+                if (ServerRelativeUrl == "/")
+                    return null;
+                lock (Server.SyncRoot)
+                    return Server.Webs.Where(w => w != this && (w.ServerRelativeUrl == "/" || ServerRelativeUrl.StartsWith(w.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase)))
+                                      .OrderByDescending(w => w.ServerRelativeUrl.Length).FirstOrDefault();
+            }
+        }
+
+        /// <summary>The web whose role assignments apply here: this one, or the first parent with its own.</summary>
+        public SPWeb FirstUniqueAncestor
+        {
+            get
+            {
+                var web = this;
+                while (!web.HasUniqueRoleAssignments && web.ParentWeb != null)
+                    web = web.ParentWeb;
+                return web;
+            }
+        }
+
+        /// <summary>The role assignments in force on this web.</summary>
+        public List<SPRoleAssignment> EffectiveRoleAssignments
+        {
+            get
+            {
+                lock (Server.SyncRoot)
+                    return FirstUniqueAncestor.RoleAssignments.ToList();
+            }
+        }
+
+        /// <summary>Stops inheriting; copyRoleAssignments keeps the inherited assignments as the web's own.</summary>
+        public void BreakRoleInheritance(bool copyRoleAssignments)
+        {
+            lock (Server.SyncRoot)
+            {
+                if (HasUniqueRoleAssignments)
+                    return;
+                var inherited = EffectiveRoleAssignments;
+                HasUniqueRoleAssignments = true;
+                RoleAssignments.Clear();
+                if (copyRoleAssignments)
+                    foreach (var a in inherited)
+                    {
+                        var copy = new SPRoleAssignment { Principal = a.Principal };
+                        copy.Roles.AddRange(a.Roles);
+                        RoleAssignments.Add(copy);
+                    }
+            }
+        }
+
+        /// <summary>Inherits again from the parent; the web's own assignments are dropped.</summary>
+        public void ResetRoleInheritance()
+        {
+            lock (Server.SyncRoot)
+            {
+                if (ParentWeb == null)
+                    return;
+                HasUniqueRoleAssignments = false;
+                RoleAssignments.Clear();
+            }
+        }
+
+        /// <summary>Gives the principal a permission level here; the web must have unique permissions.</summary>
+        public void AddRoleAssignment(SPPrincipal principal, string roleDefinition)
+        {
+            lock (Server.SyncRoot)
+            {
+                if (!HasUniqueRoleAssignments)
+                    throw new InvalidOperationException($"The web '{Title}' inherits its permissions; break inheritance first.");
+                string role = RoleDefinitions.FirstOrDefault(r => r.Equals(roleDefinition, StringComparison.OrdinalIgnoreCase))
+                              ?? throw new InvalidOperationException($"Permission level '{roleDefinition}' does not exist in the web.");
+                var assignment = RoleAssignments.FirstOrDefault(r => r.Principal == principal);
+                if (assignment == null)
+                    RoleAssignments.Add(assignment = new SPRoleAssignment { Principal = principal });
+                if (!assignment.Roles.Contains(role, StringComparer.OrdinalIgnoreCase))
+                    assignment.Roles.Add(role);
+            }
+        }
+
+        /// <summary>
+        /// Takes the given levels (all of them when roleDefinitions is null) from the principal
+        /// here; an assignment left with no level goes. False when the principal had none of them.
+        /// </summary>
+        public bool RemoveRoleAssignment(SPPrincipal principal, IEnumerable<string> roleDefinitions = null)
+        {
+            lock (Server.SyncRoot)
+            {
+                var assignment = RoleAssignments.FirstOrDefault(r => r.Principal == principal);
+                if (assignment == null)
+                    return false;
+                int removed = roleDefinitions == null ? assignment.Roles.Count
+                    : assignment.Roles.RemoveAll(r => roleDefinitions.Contains(r, StringComparer.OrdinalIgnoreCase));
+                if (roleDefinitions == null || assignment.Roles.Count == 0)
+                    RoleAssignments.Remove(assignment);
+                return removed > 0;
+            }
+        }
+
         internal SPWeb(SharePointServer server, string serverRelativeUrl, string title)
         {
             Server = server;
             ServerRelativeUrl = serverRelativeUrl;
             Title = title;
+            HasUniqueRoleAssignments = serverRelativeUrl == "/";
         }
 
         /// <summary>Adds a list; listUrl is relative to the web ("Shared Documents", "Lists/Tasks").</summary>

@@ -110,11 +110,19 @@ namespace SharePointHost
                 return Webs.FirstOrDefault(w => w.ServerRelativeUrl.Equals(path, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>Login name of the account the clients are signed in with.</summary>
+        public string CurrentUserLoginName { get; set; } = "i:0#.f|membership|admin@contoso.com";
+
+        /// <summary>The signed-in account (added on first use).</summary>
+        public SPPrincipal CurrentUser => EnsurePrincipal(CurrentUserLoginName, false);
+
+        private int _nextPrincipalId = 1;
+
         public SPPrincipal AddUser(string loginName, string displayName, string email)
         {
             lock (SyncRoot)
             {
-                var user = new SPPrincipal { LoginName = loginName, Title = displayName, Email = email, IsGroup = false };
+                var user = new SPPrincipal { Id = _nextPrincipalId++, LoginName = loginName, Title = displayName, Email = email, IsGroup = false };
                 Principals.Add(user);
                 return user;
             }
@@ -124,7 +132,7 @@ namespace SharePointHost
         {
             lock (SyncRoot)
             {
-                var group = new SPPrincipal { LoginName = name, Title = name, IsGroup = true };
+                var group = new SPPrincipal { Id = _nextPrincipalId++, LoginName = name, Title = name, IsGroup = true };
                 Principals.Add(group);
                 return group;
             }
@@ -162,9 +170,20 @@ namespace SharePointHost
 
     public class SPPrincipal
     {
+        public int Id { get; set; }
         public string LoginName { get; set; }
         public string Title { get; set; }
         public string Email { get; set; }
         public bool IsGroup { get; set; }
+        /// <summary>A group's users.</summary>
+        public List<SPPrincipal> Members { get; } = new List<SPPrincipal>();
+        /// <summary>A group's owner (a user or a group), who may manage it.</summary>
+        public SPPrincipal Owner { get; set; }
+        public string Description { get; set; }
+        public bool OnlyAllowMembersViewMembership { get; set; } = true;
+        public bool AllowMembersEditMembership { get; set; }
+        public bool AllowRequestToJoinLeave { get; set; }
+        public bool AutoAcceptRequestToJoinLeave { get; set; }
+        public string RequestToJoinLeaveEmailSetting { get; set; }
     }
 }

@@ -251,7 +251,11 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
         /// <returns></returns>
         private async Task<SKListOrLibrary> CreateList(Connection destinationConnection, string destSiteUrl, SCListOrLibrary scList, string customListName, string customUrl, TransferredItem reportItem)
         {
-            SKListOrLibrary destList = new SKListOrLibrary();
+            // A custom name or URL (single-list mode) overrides the source's; a document library stays a library.
+            SKListOrLibrary destList = new SKListOrLibrary { Title = string.IsNullOrEmpty(customListName) ? scList.Title : customListName, Url = string.IsNullOrEmpty(customUrl) ? scList.Url?.TrimStart('/') : customUrl, BaseType = scList.BaseType, EnableVersioning = scList.EnableVersioning, EnableMinorVersions = scList.EnableMinorVersions };
+            using (ISKListHelper listHelper = MigrationBaseFactory.GetInstance<ISKListHelper>())
+                destList = await listHelper.CreateList(destinationConnection, destSiteUrl, destList, scList.TemplateFeatureId);
+            reportItem.Action = MigrateAction.Create;
             return destList;
         }
 

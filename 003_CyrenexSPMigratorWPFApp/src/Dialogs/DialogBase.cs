@@ -4,14 +4,11 @@ using MahApps.Metro.SimpleChildWindow.Utils;
 using Microsoft.Win32.SafeHandles;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Migration;
-using Cyrenex.SPMigrator.Helper.Utility;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.Services.SharePoint;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.WPF.App.Models;
-using Cyrenex.SPMigrator.WPF.App.Utilities;
-using Cyrenex.SPMigrator.WPF.App.Views.Migration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -104,7 +101,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
         private string popupTitle;
         private List<ItemExistsCopyBehaviour> itemExistsCopyBehaviours;
 
-        protected Func<Helper.Common.Connection, string, IMigrationBaseFactory, Services.Contracts.ISPDataProvider> SPContentFactory =
+        protected Func<SPMigrator.Helper.Common.Connection, string, IMigrationBaseFactory, Services.Contracts.ISPDataProvider> SPContentFactory =
         (connection, siteurl, migrationBaseFactory) => new SPDataProvider(connection, siteurl, migrationBaseFactory);
 
         public DialogBase()
@@ -259,7 +256,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
         {
             if (MigrationConfig == null)
             {
-                MigrationConfig = new MigrationConfigPackage { Logger = new Helper.Logger.SKLogger(Guid.NewGuid()) };
+                MigrationConfig = new MigrationConfigPackage { Logger = new SPMigrator.Helper.Logger.SKLogger(Guid.NewGuid()) };
             }
         }
         protected bool isAlreadyPopupOpened = false;

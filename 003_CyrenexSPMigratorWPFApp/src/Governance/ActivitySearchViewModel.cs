@@ -34,7 +34,6 @@ using Cyrenex.SPMigrator.WPF.App.Governance.Models;
 using Cyrenex.SPMigrator.WPF.App.Helper;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Models;
-using Cyrenex.SPMigrator.WPF.App.WorkwithSPViewModels;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance
 {

@@ -17,7 +17,6 @@ using Cyrenex.SPMigrator.Teams;
 using Cyrenex.SPMigrator.WPF.App.Helpers;
 using Cyrenex.SPMigrator.WPF.App.Helpers.Connection;
 using Cyrenex.SPMigrator.WPF.App.Helpers.LogHelper;
-using Cyrenex.SPMigrator.WPF.App.SPMigration;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -22,8 +22,6 @@ using Newtonsoft.Json;
 using Cyrenex.SPMigrator.SKModels.SKToken;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Cyrenex.SPMigrator.Services.Factory;
-using Cyrenex.SPMigrator.WPF.App.Migrations.DirectoryMigration.Controls.ADPropertyMapper;
-using Cyrenex.SPMigrator.WPF.App.Migrations.ManageUsers.Controls.SourceUsers;
 using DocumentFormat.OpenXml.Presentation;
 using Cyrenex.SPMigrator.WPF.App.Controls;
 using DocumentFormat.OpenXml.Office2010.Excel;

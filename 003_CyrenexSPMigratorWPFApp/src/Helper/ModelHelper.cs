@@ -1,3 +1,4 @@
+using NormeZo.BarChartControl;
 using NormeZo.Models.Charts;
 using NormeZo.PieControls;
 using Cyrenex.SPMigrator.SKModels;

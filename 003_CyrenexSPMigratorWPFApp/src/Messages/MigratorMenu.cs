@@ -18,6 +18,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Messages
         Governance,
         Dashboard,
         AccessAnalyzer,
-        DestinationTeam
+        DestinationTeam,
+        CAMLQueryBuilder
     }
 }

@@ -42,7 +42,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MetroDialogManager
     public class DialogResult
     {
         public MetroDialogResult MetroDialogResult { get; set; }
-        public Helper.Common.Connection Connection { get; set; }
+        public SPMigrator.Helper.Common.Connection Connection { get; set; }
     }
 
     /// <summary>
@@ -162,7 +162,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MetroDialogManager
 
         public MetroDialogResult DialogResult { get; set; }
 
-        public Helper.Common.Connection DialogConnection { get; set; }
+        public SPMigrator.Helper.Common.Connection DialogConnection { get; set; }
 
         /// <summary>
         /// Completes once per instance, so an instance serves one showing. Showing it again returns
@@ -212,7 +212,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MetroDialogManager
         {
             DialogResult = MetroDialogResult.Cancel;
             // Cancel leaves an empty Connection rather than null.
-            DialogConnection = new Helper.Common.Connection();
+            DialogConnection = new SPMigrator.Helper.Common.Connection();
             this.Close();
         }
 

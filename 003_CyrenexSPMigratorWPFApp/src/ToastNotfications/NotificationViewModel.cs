@@ -14,11 +14,11 @@ namespace Cyrenex.SPMigrator.WPF.App.ToastNotfications
         private readonly IEventAggregator _eventAggregator;
         private bool isButtonVisible;
         private bool _isAllReadyOpened;
-        private Notification notification;
+        private SKModels.Notifications.Notification notification;
         private readonly INotificationHistoryManager _notificationHistoryManager;
 
         private string btnName;
-        public NotificationViewModel(INotificationHistoryManager notificationHistoryManager, Notification notification, MessageOptions messageOptions = null)
+        public NotificationViewModel(INotificationHistoryManager notificationHistoryManager, SKModels.Notifications.Notification notification, MessageOptions messageOptions = null)
             : base(notification.Message, messageOptions)
         {
             _notificationHistoryManager = notificationHistoryManager;
@@ -50,7 +50,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ToastNotfications
             }
         }
 
-        public Notification Notification
+        public SKModels.Notifications.Notification Notification
         {
             get
             {
@@ -63,7 +63,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ToastNotfications
             }
         }
 
-        public Notification SeenNotification { get; set; }
+        public SKModels.Notifications.Notification SeenNotification { get; set; }
         public string BtnName
         {
             get

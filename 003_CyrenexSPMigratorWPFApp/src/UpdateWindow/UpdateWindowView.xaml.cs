@@ -12,6 +12,9 @@ namespace Cyrenex.SPMigrator.WPF.App.UpdateWindow
     /// </summary>
     public partial class UpdateWindowView : CustomDialog
     {
-       
+        public UpdateWindowView()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -65,7 +65,7 @@ namespace Cyrenex.SPMigrator.WPF.App.UpdateWindow
                 byte[] data = null;
                 using (var client = new WebClient())
                 {
-                    await Task.Run(() => data = client.DownloadData(new Uri(VersionInfo.DownloadUrl)));
+                    await System.Threading.Tasks.Task.Run(() => data = client.DownloadData(new Uri(VersionInfo.DownloadUrl)));
                     if (data != null)
                     {
                         File.WriteAllBytes(fileName, data);

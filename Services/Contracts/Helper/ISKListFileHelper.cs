@@ -10,7 +10,7 @@ using Cyrenex.SPMigrator.SKModels.SharePoint;
 namespace Cyrenex.SPMigrator.Services.Contracts.Helper
 {
     /// <summary>File operations on a destination library: existence, check-out and check-in, metadata.</summary>
-    public interface ISKListFileHelper : IDisposable
+    public partial interface ISKListFileHelper : IDisposable
     {
         /// <summary>Whether a file or folder exists at url in the site, with its item id and modified date.</summary>
         Task<ItemInfo> CheckIsImportedItemExists(string url, Connection connection, string siteUrl);

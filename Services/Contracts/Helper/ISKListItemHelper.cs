@@ -6,7 +6,7 @@ using Cyrenex.SPMigrator.SKModels;
 namespace Cyrenex.SPMigrator.Services.Contracts.Helper
 {
     /// <summary>List-level and item-level settings of a destination list.</summary>
-    public interface ISKListItemHelper : IDisposable
+    public partial interface ISKListItemHelper : IDisposable
     {
         /// <summary>Turns versioning of the list on or off, on the server and on destList.</summary>
         Task ToggleLibVersioning(SKListOrLibrary destList, Connection connection, string siteUrl, bool enableVersioning);

@@ -17,6 +17,9 @@ namespace Cyrenex.SPMigrator.Helper.ConfigPackage
 
         public CancellationToken CancellationToken { get; set; }
 
+        /// <summary>The source of CancellationToken; cancelling it stops the run.</summary>
+        public CancellationTokenSource cts { get; set; }
+
         /// <summary>The lifetime scope, begun for this run, that its factory resolves services from.</summary>
         public ILifetimeScope Scope { get; set; }
     }

@@ -12,6 +12,6 @@ namespace Cyrenex.SPMigrator.Helper.Logger
         void LogError(string message);
 
         /// <summary>Logs the exception after the message that says where it happened.</summary>
-        void LogException(Exception ex, string message);
+        void LogException(Exception ex, string message = "");
     }
 }

@@ -36,7 +36,7 @@ namespace Cyrenex.SPMigrator.Helper.Logger
 
         public void LogError(string message) => Write(LogFilePath, "ERROR", message);
 
-        public void LogException(Exception ex, string message) => Write(LogFilePath, "EXCEPTION", $"{message} {ex}");
+        public void LogException(Exception ex, string message = "") => Write(LogFilePath, "EXCEPTION", $"{message} {ex}");
 
         /// <summary>Writes to the application log (not tied to a migration).</summary>
         public static void Log(Exception ex = null, string message = null)

@@ -7,6 +7,7 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Alfresco;
 using Cyrenex.SPMigrator.SKModels.Migration;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
 
 namespace Cyrenex.SPMigrator.Helper.Migration
 {
@@ -15,11 +16,12 @@ namespace Cyrenex.SPMigrator.Helper.Migration
     /// report it writes. Every report row the run notifies is kept in ReportItems and raised
     /// through ItemTransferred, so the screen (or a test) can follow and read the outcome.
     /// </summary>
-    public class MigrationConfigPackage : CyrenexBaseConfig
+    public partial class MigrationConfigPackage : CyrenexBaseConfig
     {
         private readonly object _reportLock = new object();
         private readonly List<TransferredItem> _reportItems = new List<TransferredItem>();
         private double _migratedSize;
+        private readonly List<SMTransferredItem> _smReportItems = new List<SMTransferredItem>();
 
         public MigrationModule MigrationModule { get; set; }
 
@@ -95,6 +97,25 @@ namespace Cyrenex.SPMigrator.Helper.Migration
         {
             foreach (var item in items ?? new List<TransferredItem>())
                 NotifyItemTransferred(item, saveMode);
+        }
+
+        /// <summary>Raised for every security manager report row notified.</summary>
+        public event Action<SMTransferredItem> SMItemTransferred;
+
+        /// <summary>Security manager report rows of this run, in the order they were notified.</summary>
+        public List<SMTransferredItem> SMReportItems
+        {
+            get { lock (_reportLock) return _smReportItems.ToList(); }
+        }
+
+        /// <summary>Saves a security manager report row and raises SMItemTransferred.</summary>
+        public void NotifySMItemTransferred(SMTransferredItem item)
+        {
+            if (item == null)
+                return;
+            lock (_reportLock)
+                _smReportItems.Add(item);
+            SMItemTransferred?.Invoke(item);
         }
 
         public void NotifyProgress(string message)

@@ -42,7 +42,7 @@ namespace Cyrenex.SharePoint.Client
                 if (spList.Fields.Any(f => f.InternalName.Equals(internalName, StringComparison.OrdinalIgnoreCase)))
                     throw new InvalidOperationException($"A duplicate field name \"{internalName}\" was found.");
                 var created = spList.AddField(internalName, field.DisplayName ?? internalName, field.FieldTypeAsString ?? "Text");
-                return new SKField { Id = created.Id.ToString("B"), InternalName = created.InternalName, DisplayName = created.Title, FieldTypeAsString = created.TypeAsString };
+                return new SKField { Id = created.Id, InternalName = created.InternalName, DisplayName = created.Title, FieldTypeAsString = created.TypeAsString };
             }
         }
 

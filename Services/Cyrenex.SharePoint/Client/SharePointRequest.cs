@@ -53,7 +53,9 @@ namespace Cyrenex.SharePoint.Client
                 EnableVersioning = list.EnableVersioning,
                 EnableMinorVersions = list.EnableMinorVersions,
                 EnableModeration = list.EnableModeration,
-                ForceCheckout = list.ForceCheckout
+                ForceCheckout = list.ForceCheckout,
+                SPSiteObject = list.IsLibrary ? SharePointSiteObject.Library : SharePointSiteObject.List,
+                ItemCount = list.Items.Count
             };
         }
 

@@ -32,7 +32,7 @@ namespace Caliburn.Micro
 
         private static void Invoke(FrameworkElement element)
         {
-            var target = element.DataContext;
+            var target = Xaml.Action.GetTargetWithoutContext(element) ?? element.DataContext;
             var text = GetAttach(element)?.Trim();
             if (target == null || string.IsNullOrEmpty(text))
                 return;
@@ -52,7 +52,7 @@ namespace Caliburn.Micro
                 return;
 
             var parameters = method.GetParameters();
-            var values = args.Select((a, i) => Coerce(parameters[i].ParameterType, a)).ToArray();
+            var values = args.Select((a, i) => a == "$dataContext" ? element.DataContext : Coerce(parameters[i].ParameterType, a)).ToArray();
             method.Invoke(target, values);
         }
 

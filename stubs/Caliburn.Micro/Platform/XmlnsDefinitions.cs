@@ -2,4 +2,5 @@
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://www.caliburnproject.org", "Caliburn.Micro")]
+[assembly: XmlnsDefinition("http://www.caliburnproject.org", "Caliburn.Micro.Xaml")]
 [assembly: XmlnsPrefix("http://www.caliburnproject.org", "cal")]

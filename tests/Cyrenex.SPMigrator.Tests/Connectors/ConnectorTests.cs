@@ -196,20 +196,21 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.Equal("jane", permissions[1].LoginName);
         }
 
-        // C4: a list that exists is reused (Skip), and its columns are added.
+        // C4: a list missing at the destination is created and gets its columns; run again, it is reused (Skip).
         [Fact]
-        public async Task ListMigrationReusesListAndAddsColumns()
+        public async Task ListMigrationCreatesListWithColumnsThenReusesIt()
         {
-            var list = _sp.Webs[0].AddList("Contacts", "Lists/Contacts", false);
-            var listMigrator = Get<ISCListMigrator>();
-            var destList = await listMigrator.MigrateList(new SCListOrLibrary { Title = "Contacts", Url = "Lists/Contacts", SiteUrl = _alfresco.BaseUrl }, _sp.BaseUrl);
+            var scList = new SCListOrLibrary { Title = "Contacts", Url = "/Lists/Contacts", SiteUrl = _alfresco.BaseUrl };
+            var destList = await Get<ISCListMigrator>().MigrateList(scList, _sp.BaseUrl);
+            var info = new SCListMigrationInfo { Srcsiteurl = _alfresco.BaseUrl, Destsiteurl = _sp.BaseUrl, SrcList = new SKListOrLibrary(), DestList = destList };
+            await Get<ISCColumnMigrator>().CreateListColumns(info, new List<SKField> { new SKField { InternalName = "Phone", DisplayName = "Phone", FieldTypeAsString = "Text" } });
+            var reused = await Get<ISCListMigrator>().MigrateList(scList, _sp.BaseUrl);
 
-            var info = new SCListMigrationInfo { Srcsiteurl = _alfresco.BaseUrl, Destsiteurl = _sp.BaseUrl, SrcList = new SKListOrLibrary(), DestList = await DestList(list) };
-            var created = await Get<ISCColumnMigrator>().CreateListColumns(info, new List<SKField> { new SKField { InternalName = "Phone", DisplayName = "Phone", FieldTypeAsString = "Text" } });
-
-            Assert.Equal(list.Id, destList.Id);
-            Assert.Single(created);
+            var list = _sp.Webs[0].GetListByUrl("Lists/Contacts");
+            Assert.Equal(new[] { list.Id, list.Id }, new[] { destList.Id, reused.Id });
+            Assert.False(list.IsLibrary);
             Assert.NotNull(list.GetField("Phone"));
+            Assert.Equal(new[] { MigrateAction.ADD, MigrateAction.Skip }, _config.ReportItems.Where(r => r.Title == "Contacts").Select(r => r.Action).ToArray());
         }
 
         // C5: Alfresco nodes chosen in the explorer are walked and migrated into the library.

@@ -15,7 +15,7 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder.Dialogs
         /// </summary>
         public InFilterTemplateDialogView()
         {            
-         
+            InitializeComponent();
         }        
     }
 }

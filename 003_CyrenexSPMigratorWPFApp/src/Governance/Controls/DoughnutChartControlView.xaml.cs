@@ -1,4 +1,3 @@
-using Cyrenex.SPMigrator.WPF.App.Layouts;
 using NormeZo.ChartControls;
 using System.Windows.Controls;
 

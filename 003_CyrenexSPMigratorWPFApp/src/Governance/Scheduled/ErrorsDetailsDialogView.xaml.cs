@@ -1,7 +1,6 @@
 using MahApps.Metro.SimpleChildWindow;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SPMigrator.Controls;
-using Cyrenex.SPMigrator.WPF.App.Projects;
 using System.Windows.Controls;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled

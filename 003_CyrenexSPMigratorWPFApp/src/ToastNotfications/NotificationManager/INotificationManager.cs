@@ -1,6 +1,5 @@
 using Cyrenex.SPMigrator.SKModels.Notifications;
 using System.Threading.Tasks;
-using ToastNotifications.Messages;
 
 namespace Cyrenex.SPMigrator.WPF.App.ToastNotfications.NotificationManager
 {
@@ -13,12 +12,12 @@ namespace Cyrenex.SPMigrator.WPF.App.ToastNotfications.NotificationManager
         /// Shows the notification based on Notification message details
         /// </summary>
         /// <param name="notification">Notification object</param>
-        Task NotifyToast(Notification notification);
+        Task NotifyToast(SKModels.Notifications.Notification notification);
 
         /// <summary>
         /// Separate entry for scheduled-item notices; takes the same Notification type as
         /// NotifyToast and completes asynchronously.
         /// </summary>
-        Task NotifyScheduledItemToast(Notification notification);
+        Task NotifyScheduledItemToast(SKModels.Notifications.Notification notification);
     }
 }

@@ -1,7 +1,6 @@
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.ViewModel;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls.WidgetControls;
-using Cyrenex.SPMigrator.WPF.App.WPFControls.Helper;
 using System.CodeDom.Compiler;
 using System.Windows.Controls;
 using System.Windows.Markup;

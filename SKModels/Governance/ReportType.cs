@@ -1,0 +1,17 @@
+namespace Cyrenex.SPMigrator.SKModels.Governance
+{
+    /// <summary>
+    /// How a governance report or chart is built: from rows, predefined queries, SQL or NoSQL stores, relations or activity.
+    /// </summary>
+    public enum ReportType
+    {
+        Relation,
+        Activity,
+        Row,
+        BarChart,
+        NoSQL,
+        SQL,
+        Predefined,
+        Predefined2
+    }
+}

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+
+namespace Cyrenex.SPMigrator.SKModels.SecurityManager
+{
+    /// <summary>A SharePoint group of a site collection.</summary>
+    public class SMGroup : SMPrincipal
+    {
+        public string Title { get; set; }
+        public string Description { get; set; }
+        /// <summary>The site collection the group belongs to.</summary>
+        public string SiteCollectionUrl { get; set; }
+        public string OwnerTitle { get; set; }
+        public List<SMUser> Users { get; set; } = new List<SMUser>();
+        public bool OnlyAllowMembersViewMembership { get; set; }
+        public bool AllowMembersEditMembership { get; set; }
+        public bool AllowRequestToJoinLeave { get; set; }
+        public bool AutoAcceptRequestToJoinLeave { get; set; }
+        public string RequestToJoinLeaveEmailSetting { get; set; }
+        /// <summary>What the signed-in user may do with the group.</summary>
+        public bool CanCurrentUserEditMembership { get; set; }
+        public bool CanCurrentUserManageGroup { get; set; }
+        public bool CanCurrentUserViewMembership { get; set; }
+    }
+}

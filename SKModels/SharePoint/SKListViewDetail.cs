@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Cyrenex.SPMigrator.SKModels.SharePoint
+{
+    /// <summary>A view of a list: its name and the internal names of the fields it shows.</summary>
+    public class SKListViewDetail
+    {
+        public string ViewName { get; set; }
+        public List<string> ViewFields { get; set; } = new List<string>();
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
+
+namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
+{
+    /// <summary>
+    /// The Security Manager's work on a SharePoint site: its tree (webs, lists), its permissions
+    /// (read, grant, remove, check), its permission levels, its groups and their members, its
+    /// default groups and its sharing setting. siteUrl is a web's URL; the server is the one at it.
+    /// </summary>
+    public interface ISecurityManager : IDisposable
+    {
+        Task<bool> WebHasUniqueRoleAssignments(Connection connection, string siteUrl);
+
+        /// <summary>The web at siteUrl, filled into resource (its title, URL and whether it has its own permissions).</summary>
+        Task<Resource> FillCurrentWeb(Connection connection, string siteUrl, Resource resource);
+
+        /// <summary>The webs directly below the web at siteUrl.</summary>
+        Task<List<SKWeb>> GetWebs(Connection connection, string siteUrl);
+
+        Task<List<SKListBase>> GetLists(Connection connection, string siteUrl);
+
+        /// <summary>The permissions in force on the web (listId null) or on one of its lists.</summary>
+        Task<List<SKMRoleAssignment>> GetRoleAssignments(Connection connection, string siteUrl, Guid? listId);
+
+        Task<List<SMPermissionLevel>> GetPermissionLevels(Connection connection, string siteUrl);
+
+        /// <summary>The permission levels of each resource's site, keyed by the site's title.</summary>
+        Task<Dictionary<string, List<SMPermissionLevel>>> GetPermissionsLevelsAsDictionary(Connection connection, List<SMResource> resources);
+
+        /// <summary>
+        /// Gives the principals the levels on the web at siteUrl, or on listOrItem when it is a
+        /// list item of that web. The site's default level is given when levels is empty.
+        /// </summary>
+        Task<bool> GrantPermission(Connection connection, string siteUrl, List<SMPrincipal> principals, List<SMPermissionLevel> levels,
+            bool isPropagationAcknowledged, SMOptions options, Resource listOrItem);
+
+        /// <summary>Grants on each resource's web (and, with options.CanIncludeSubSites, the webs below it).</summary>
+        Task<bool> GrantPermissions(Connection connection, List<Resource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
+            List<SMPermissionLevel> levels, SMOptions options);
+
+        Task<bool> GrantPermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
+            List<SMPermissionLevel> levels, SMOptions options);
+
+        /// <summary>Takes the assignments away from the web at siteUrl, breaking its inheritance first when it has none of its own.</summary>
+        Task<bool> RemoveRoleAssignments(Connection connection, string siteUrl, List<SKMRoleAssignment> roleAssignments, bool copyRoleAssignments);
+
+        /// <summary>Takes the levels (or every level, removeAll) of the principals away on each resource's web.</summary>
+        Task<bool> RemovePermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, List<SMPermissionLevel> levels,
+            bool removeAll, SMOptions options);
+
+        /// <summary>What each principal may do on the resource: directly, or through the groups the user is in.</summary>
+        Task<List<SKMRoleAssignment>> StartCheckPermissions(Connection connection, List<SMPrincipal> principals, Resource resource);
+
+        Task<List<SMGroup>> GetGroups(Connection connection, string siteUrl);
+
+        Task<List<SMUser>> GetGroupUsers(Connection connection, SMGroup group, string siteCollectionUrl);
+
+        Task<bool> AddUsersToGroups(Connection connection, List<SMUser> users, List<SMGroup> groups);
+
+        Task<bool> DeleteUsersFromGroups(Connection connection, List<SMUser> users, List<SMGroup> groups);
+
+        Task<bool> DeleteGroupUsers(Connection connection, string siteUrl, List<SMUser> users, SMGroup group);
+
+        Task<SMGroup> GetCurrentUserPermissionsOnGroup(Connection connection, string siteUrl, SMGroup group);
+
+        /// <summary>As GetCurrentUserPermissionsOnGroup, with the group's users filled in.</summary>
+        Task<SMGroup> GetCurrentUserPermissionsOnGroupAndUsers(Connection connection, string siteUrl, SMGroup group);
+
+        Task<SKAssociatedGroups> GetDefaultGroups(Connection connection, string siteUrl);
+
+        Task<SMUser> GetCurrentUser(Connection connection, string siteUrl);
+
+        /// <summary>Makes the groups the site's owners, members and visitors (creating those marked as new) and sets their users.</summary>
+        Task<bool> SetupDefaultGroups(Connection connection, Resource site, SKAssociatedGroups groups);
+
+        /// <summary>Whether members may share the site; null when the site is not found.</summary>
+        Task<bool?> HasMembersCanShare(Connection connection, string siteUrl);
+    }
+}

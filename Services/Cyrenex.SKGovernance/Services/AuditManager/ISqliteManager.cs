@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SPMigrator.Helper.ConfigPackage;
+
+namespace Cyrenex.SKGovernance.Services.AuditManager
+{
+    /// <summary>
+    /// The local governance store on this machine: the data-collection jobs and what their runs
+    /// collected from each site collection.
+    /// </summary>
+    public interface ISqliteManager : IDisposable
+    {
+        /// <summary>The run the store works for (its logger).</summary>
+        CyrenexBaseConfig CyrenexBaseConfig { get; set; }
+
+        Task<List<DataCollectionJob>> GetDataCollectionJobsAsync();
+
+        /// <summary>The jobs in the given state, as the scheduler handles them.</summary>
+        Task<List<ScheduleJobView>> GetScheduleJobsAsync(ScheduledJobStatus status);
+
+        /// <summary>Adds the job, or replaces the stored job with its id when isUpdate is set and one exists.</summary>
+        Task SaveOrUpdateDataCollectionJobAsync(DataCollectionJob job, bool isUpdate);
+
+        /// <summary>Jobs left in progress (the program stopped during a run) go back to Scheduled.</summary>
+        Task MoveInprogressSchedulesToCompleteAsync();
+
+        /// <summary>The data collected for the site collection, when a job that is not deleted covers it; else null.</summary>
+        Task<SiteCollectionData> GetActiveSCBySiteColIdAsync(string siteColId);
+
+        /// <summary>The data last collected for the site collection, or null.</summary>
+        Task<SiteCollectionData> GetSiteCollectionDataAsync(Guid siteId);
+
+        /// <summary>Replaces the data collected for data.Site.</summary>
+        Task SaveSiteCollectionDataAsync(SiteCollectionData data);
+    }
+}

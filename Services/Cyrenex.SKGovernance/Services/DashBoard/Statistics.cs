@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyrenex.SKGovernance.Services.AuditManager;
+using Cyrenex.SKGovernance.Services.Contracts;
+using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SPMigrator.SKModels.Governance;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+
+namespace Cyrenex.SKGovernance.Services.DashBoard
+{
+    /// <summary>Computes the dashboard's totals from the local governance store.</summary>
+    public class Statistics : IStatistics
+    {
+        private readonly ISqliteManager _store;
+
+        public Statistics(ISqliteManager store)
+        {
+            _store = store;
+        }
+
+        public async Task<int> GetSitesCount(List<SMResource> resources)
+        {
+            return (await CollectedSites(resources)).Count;
+        }
+
+        public async Task<int> GetWebsCount(List<SMResource> resources)
+        {
+            return (await CollectedSites(resources)).Sum(s => s.Webs.Count);
+        }
+
+        public async Task<int> GetExternalPrincipalsCount(List<SMResource> resources, bool distinct)
+        {
+            var guests = (await CollectedSites(resources)).SelectMany(s => s.Users).Where(u => u.IsExternal);
+            return distinct ? guests.Select(u => u.LoginName).Distinct(StringComparer.OrdinalIgnoreCase).Count() : guests.Count();
+        }
+
+        public async Task<long> GetSitesTotalStorage(List<SMResource> resources)
+        {
+            return (await CollectedSites(resources)).Sum(s => s.Site.StorageUsed);
+        }
+
+        public async Task<SPO365Web> GetListAndLibrariesCount(List<SMResource> resources)
+        {
+            var lists = (await CollectedSites(resources)).SelectMany(s => s.Lists).ToList();
+            return new SPO365Web
+            {
+                ListsCount = lists.Count(l => !l.IsLibrary),
+                LibraryCount = lists.Count(l => l.IsLibrary),
+                ItemsCount = lists.Sum(l => l.ItemCount)
+            };
+        }
+
+        /// <summary>The stored data of each distinct site collection the resources belong to.</summary>
+        private async Task<List<SiteCollectionData>> CollectedSites(List<SMResource> resources)
+        {
+            var sites = new List<SiteCollectionData>();
+            foreach (var siteId in (resources ?? new List<SMResource>()).Select(r => r.SiteId).Distinct())
+            {
+                var data = await _store.GetSiteCollectionDataAsync(siteId);
+                if (data != null)
+                    sites.Add(data);
+            }
+            return sites;
+        }
+    }
+}

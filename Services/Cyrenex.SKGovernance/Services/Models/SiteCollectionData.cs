@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using Cyrenex.SPMigrator.SKModels.Governance;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+
+namespace Cyrenex.SKGovernance.Services.Models
+{
+    /// <summary>
+    /// What one run of a data-collection job read from a site collection: the site, its webs,
+    /// lists and libraries (with their item totals), users, groups and unique permissions. The
+    /// reports are computed from it.
+    /// </summary>
+    public class SiteCollectionData
+    {
+        public Guid JobId { get; set; }
+        public SPO365TenantSite Site { get; set; }
+        public List<SPO365Web> Webs { get; set; } = new List<SPO365Web>();
+        public List<SPO365List> Lists { get; set; } = new List<SPO365List>();
+        public List<SMUser> Users { get; set; } = new List<SMUser>();
+        public List<SMGroup> Groups { get; set; } = new List<SMGroup>();
+        public List<SKMRoleAssignment> RoleAssignments { get; set; } = new List<SKMRoleAssignment>();
+    }
+}

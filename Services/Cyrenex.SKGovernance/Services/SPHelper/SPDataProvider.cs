@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.ConfigPackage;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Governance;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using SharePointHost;
+
+namespace Cyrenex.SKGovernance.Services.SPHelper
+{
+    /// <summary>
+    /// Reads governance data from the SharePoint server at the connection's URLs. A site collection
+    /// is the root web ("/") or a web at /sites/{name} or /teams/{name}; its id is its root web's id.
+    /// </summary>
+    public class SPDataProvider : ISPDataProvider
+    {
+        private const int MaxRetries = 2;
+        private static readonly Regex SiteCollectionPath = new Regex("^/(sites|teams)/[^/]+$", RegexOptions.IgnoreCase);
+
+        private readonly GovernanceConfigPackage _governanceConfig;
+
+        public SPDataProvider(GovernanceConfigPackage governanceConfig)
+        {
+            _governanceConfig = governanceConfig;
+        }
+
+        public async Task<Resource> GetSite(Connection connection, int retryCount)
+        {
+            try
+            {
+                return await Task.Run(() =>
+                {
+                    string url = string.IsNullOrEmpty(connection.SiteUrl) ? connection.RootSiteUrl : connection.SiteUrl;
+                    var server = SharePointServer.At(url);
+                    var root = SiteCollectionRoot(server, SharePointServer.PathOf(url));
+                    return ToResource(root);
+                });
+            }
+            catch (WebException ex) when (retryCount < MaxRetries)
+            {
+                // The server may not answer at once; a connect failure is tried again.
+                _governanceConfig?.Logger?.LogInfoMessage($"[GetSite] retry {retryCount + 1}: {ex.Message}");
+                return await GetSite(connection, retryCount + 1);
+            }
+        }
+
+        public Task<List<Resource>> GetSiteCollectionsAsync(Connection connection)
+        {
+            return Task.Run(() =>
+            {
+                var server = SharePointServer.At(string.IsNullOrEmpty(connection.RootSiteUrl) ? connection.SiteUrl : connection.RootSiteUrl);
+                lock (server.SyncRoot)
+                    return server.Webs.Where(IsSiteCollectionRoot).Select(ToResource).ToList();
+            });
+        }
+
+        public Task<SiteCollectionData> ReadSiteCollectionAsync(Connection connection, string siteColUrl)
+        {
+            return Task.Run(() =>
+            {
+                string url = string.IsNullOrEmpty(siteColUrl) ? connection.SiteUrl : siteColUrl;
+                var server = SharePointServer.At(url);
+                lock (server.SyncRoot)
+                {
+                    var root = SiteCollectionRoot(server, SharePointServer.PathOf(url));
+                    var webs = server.Webs.Where(w => SiteCollectionRoot(server, w.ServerRelativeUrl) == root).ToList();
+                    var data = new SiteCollectionData
+                    {
+                        Site = new SPO365TenantSite
+                        {
+                            SiteId = root.Id,
+                            Title = root.Title,
+                            Url = root.Url,
+                            SPSiteObject = SharePointSiteObject.Site,
+                            WebsCount = webs.Count,
+                            LastSyncDate = DateTime.UtcNow
+                        }
+                    };
+                    foreach (var web in webs)
+                    {
+                        _governanceConfig?.CancellationToken.ThrowIfCancellationRequested();
+                        var lists = web.Lists.Select(ReadList).ToList();
+                        data.Lists.AddRange(lists);
+                        data.Webs.Add(new SPO365Web
+                        {
+                            Id = web.Id,
+                            SiteId = root.Id,
+                            Title = web.Title,
+                            Url = web.Url,
+                            ListsCount = lists.Count(l => !l.IsLibrary),
+                            LibraryCount = lists.Count(l => l.IsLibrary),
+                            ItemsCount = lists.Sum(l => l.ItemCount)
+                        });
+                        foreach (var item in web.Lists.SelectMany(l => l.Items).Where(i => i.HasUniqueRoleAssignments))
+                            data.RoleAssignments.AddRange(item.RoleAssignments.Select(r => new SKMRoleAssignment
+                            {
+                                ObjectUrl = item.ServerRelativeUrl ?? $"{item.List.RootFolderUrl}/{item.Id}_.000",
+                                PrincipalName = r.Principal.LoginName,
+                                IsGroup = r.Principal.IsGroup,
+                                RoleDefinitions = r.Roles.ToList()
+                            }));
+                    }
+                    data.Site.StorageUsed = data.Lists.Sum(l => l.Size);
+                    data.Users = server.Principals.Where(p => !p.IsGroup).Select(p => new SMUser
+                    {
+                        LoginName = p.LoginName,
+                        Title = p.Title,
+                        Email = p.Email,
+                        IsExternal = p.LoginName != null && p.LoginName.IndexOf("#ext#", StringComparison.OrdinalIgnoreCase) >= 0
+                    }).ToList();
+                    data.Groups = server.Principals.Where(p => p.IsGroup).Select(p => new SMGroup { LoginName = p.LoginName, Title = p.Title }).ToList();
+                    return data;
+                }
+            });
+        }
+
+        private static SPO365List ReadList(SPList list)
+        {
+            var files = list.Items.Where(i => !i.IsFolder).ToList();
+            var modified = files.Select(i => i.Values.TryGetValue("Modified", out var m) && DateTime.TryParse(m, out var d) ? d.ToUniversalTime() : DateTime.MinValue);
+            return new SPO365List
+            {
+                Id = list.Id,
+                WebId = list.Web.Id,
+                Title = list.Title,
+                Url = list.RootFolderUrl,
+                IsLibrary = list.IsLibrary,
+                ItemCount = files.Count,
+                FolderCount = list.Items.Count - files.Count,
+                Size = files.Sum(i => (long)(i.File?.Content?.Length ?? 0)),
+                UniquePermissionItemsCount = list.Items.Count(i => i.HasUniqueRoleAssignments),
+                LastItemModifiedDate = modified.DefaultIfEmpty(DateTime.MinValue).Max()
+            };
+        }
+
+        private static bool IsSiteCollectionRoot(SPWeb web) => web.ServerRelativeUrl == "/" || SiteCollectionPath.IsMatch(web.ServerRelativeUrl);
+
+        /// <summary>The root web of the site collection holding path: the longest site collection root that is a prefix of it.</summary>
+        private static SPWeb SiteCollectionRoot(SharePointServer server, string path)
+        {
+            return server.Webs.Where(w => IsSiteCollectionRoot(w) && (w.ServerRelativeUrl == "/" || path.Equals(w.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)
+                                                                     || path.StartsWith(w.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase)))
+                              .OrderByDescending(w => w.ServerRelativeUrl.Length).First();
+        }
+
+        private static Resource ToResource(SPWeb root)
+        {
+            return new Resource { ID = root.Id.ToString(), Name = root.Title, Url = root.Url, SiteUrl = root.Url, NodeType = SharePointSiteObject.Site };
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

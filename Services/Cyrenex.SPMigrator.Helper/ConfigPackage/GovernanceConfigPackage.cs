@@ -1,0 +1,15 @@
+namespace Cyrenex.SPMigrator.Helper.ConfigPackage
+{
+    /// <summary>
+    /// The context of one governance run (a data-collection job or a report): its id, logger,
+    /// cancellation and container scope.
+    /// </summary>
+    public class GovernanceConfigPackage : CyrenexBaseConfig
+    {
+        /// <summary>A new instance of the service T, resolved in the run's scope.</summary>
+        public T GetInstance<T>()
+        {
+            return Autofac.ResolutionExtensions.Resolve<T>(Scope);
+        }
+    }
+}

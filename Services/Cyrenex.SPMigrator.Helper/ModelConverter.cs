@@ -1,0 +1,39 @@
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
+
+namespace Cyrenex.SPMigrator.Helper
+{
+    /// <summary>Turns SharePoint models into the tree resources the explorers and the export walk.</summary>
+    public static class ModelConverter
+    {
+        /// <summary>A web becomes a Site node when it is the root web, a Web node otherwise.</summary>
+        public static Resource ToResource(SKWeb web)
+        {
+            if (web == null)
+                return null;
+            return new Resource
+            {
+                ID = web.Id,
+                Name = web.Title,
+                Url = web.Url,
+                SiteUrl = web.Url,
+                NodeType = web.IsRootWeb ? SharePointSiteObject.Site : SharePointSiteObject.Web
+            };
+        }
+
+        /// <summary>A list or library node; its SiteUrl is the web it lives in.</summary>
+        public static Resource ToResource(SKListBase list)
+        {
+            if (list == null)
+                return null;
+            return new Resource
+            {
+                ID = list.Id.ToString("d"),
+                Name = list.Title,
+                Url = list.Url,
+                SiteUrl = list.SiteUrl,
+                NodeType = list.SPSiteObject
+            };
+        }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for Caliburn.Micro 3.x BindableCollection<T>: an observable collection that can also
+// be filled from a sequence and added to in one go.
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace Caliburn.Micro
+{
+    public class BindableCollection<T> : ObservableCollection<T>
+    {
+        public BindableCollection()
+        {
+        }
+
+        public BindableCollection(IEnumerable<T> collection) : base(collection)
+        {
+        }
+
+        /// <summary>Adds the items in order.</summary>
+        public virtual void AddRange(IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                Add(item);
+        }
+    }
+}

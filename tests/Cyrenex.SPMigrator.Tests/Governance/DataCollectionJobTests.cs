@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Cyrenex.SKGovernance.Services.AuditManager;
+using Cyrenex.SKGovernance.Services.BackgroundManager;
+using Cyrenex.SKGovernance.Services.Contracts;
+using Cyrenex.SKGovernance.Services.DashBoard;
+using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SKGovernance.Services.SPHelper;
+using Cyrenex.SPMigrator.Helper.ConfigPackage;
+using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using SharePointHost;
+using Xunit;
+
+namespace Cyrenex.SPMigrator.Tests.Governance
+{
+    /// <summary>
+    /// A governance data-collection job as the scheduler starts it (a batch scope holding its
+    /// GovernanceConfigPackage), reading the SharePoint stand-in into a local store in a temporary
+    /// folder, and the dashboard totals computed from what it stored.
+    /// </summary>
+    public class DataCollectionJobTests : IDisposable
+    {
+        private static int _port = 6900;
+        private readonly SharePointServer _sp;
+        private readonly string _storeFolder = Path.Combine(Path.GetTempPath(), "gov-store-" + Guid.NewGuid().ToString("N"));
+        private readonly IContainer _container;
+
+        public DataCollectionJobTests()
+        {
+            _sp = SharePointServer.Start($"http://127.0.0.1:{Interlocked.Increment(ref _port)}");
+            var hr = _sp.AddWeb("/sites/hr", "HR");
+            _sp.AddWeb("/sites/hr/team", "HR Team").AddList("Tasks", "Lists/Tasks", false).AddItem(new Dictionary<string, string> { ["Title"] = "Plan" });
+            var docs = hr.AddList("Documents", "Shared Documents", true);
+            docs.SaveFile("Shared Documents/a.txt", Encoding.UTF8.GetBytes("12345"), null);
+            docs.SaveFile("Shared Documents/b.txt", Encoding.UTF8.GetBytes("123"), null)
+                .AddRoleAssignment(_sp.AddUser("i:0#.f|membership|guest_x.com#ext#@t.onmicrosoft.com", "Guest", "guest@x.com"), "Read");
+            _sp.AddGroup("HR Members");
+
+            var builder = new ContainerBuilder();
+            builder.Register(c => new SqliteManager(_storeFolder)).As<ISqliteManager>();
+            builder.RegisterType<SPDataProvider>().As<ISPDataProvider>();
+            builder.RegisterType<DataUpdater>().As<IDataUpdater>();
+            builder.RegisterType<Statistics>().As<IStatistics>();
+            _container = builder.Build();
+        }
+
+        private GovernanceConfigPackage NewBatch()
+        {
+            var package = new GovernanceConfigPackage { Logger = new SKLogger(Guid.NewGuid()) };
+            package.Scope = _container.BeginLifetimeScope(b => b.RegisterInstance(package));
+            return package;
+        }
+
+        private async Task<ScheduleJobView> ScheduleJob(string siteUrl)
+        {
+            var job = new ScheduleJobView { SiteColUrl = siteUrl, Status = ScheduledJobStatus.Inprogress, ScheduleInterval = GovernanceScheduleInterval.daily_run };
+            await new SqliteManager(_storeFolder).SaveOrUpdateDataCollectionJobAsync(job, false);
+            return job;
+        }
+
+        [Fact]
+        public async Task JobCollectsTheSiteCollectionIntoTheStoreAndTheDashboardCountsIt()
+        {
+            var job = await ScheduleJob(_sp.BaseUrl + "/sites/hr");
+            var batch = NewBatch();
+
+            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
+
+            var store = batch.GetInstance<ISqliteManager>();
+            Assert.Equal(ScheduledJobStatus.Scheduled, (await store.GetDataCollectionJobsAsync()).Single().Status);
+            var siteId = _sp.FindWeb("/sites/hr").Id;
+            Assert.NotNull(await store.GetActiveSCBySiteColIdAsync(siteId.ToString()));
+
+            var stats = batch.GetInstance<IStatistics>();
+            var resources = new List<SMResource> { new SMResource { SiteId = siteId } };
+            Assert.Equal(2, await stats.GetWebsCount(resources));
+            Assert.Equal(8, await stats.GetSitesTotalStorage(resources));
+            Assert.Equal(1, await stats.GetExternalPrincipalsCount(resources, true));
+            var counts = await stats.GetListAndLibrariesCount(resources);
+            Assert.Equal(new[] { 1, 1, 3 }, new[] { counts.ListsCount, counts.LibraryCount, counts.ItemsCount });
+        }
+
+        [Fact]
+        public async Task JobWhoseServerDoesNotAnswerEndsInError()
+        {
+            var job = await ScheduleJob("http://127.0.0.1:1/sites/none");
+            var batch = NewBatch();
+
+            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
+
+            Assert.Equal(ScheduledJobStatus.InternalExecutionError, (await batch.GetInstance<ISqliteManager>().GetDataCollectionJobsAsync()).Single().Status);
+        }
+
+        [Fact]
+        public async Task SiteOfASoftDeletedJobIsNotActive()
+        {
+            var job = await ScheduleJob(_sp.BaseUrl + "/sites/hr");
+            var batch = NewBatch();
+            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
+
+            var store = batch.GetInstance<ISqliteManager>();
+            job.IsSoftDelete = true;
+            await store.SaveOrUpdateDataCollectionJobAsync(job, true);
+
+            Assert.Null(await store.GetActiveSCBySiteColIdAsync(_sp.FindWeb("/sites/hr").Id.ToString()));
+        }
+
+        public void Dispose()
+        {
+            _container.Dispose();
+            _sp.Stop();
+            if (Directory.Exists(_storeFolder))
+                Directory.Delete(_storeFolder, true);
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Services.MigrationHistory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Migration;
+using Xunit;
+
+namespace Cyrenex.SPMigrator.Tests.Migration
+{
+    /// <summary>The store the migration screens write each run's report and report rows into.</summary>
+    public class MigrationHistoryManagerTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "history-" + Guid.NewGuid());
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_folder))
+                Directory.Delete(_folder, true);
+        }
+
+        // A2: a run saves its report and rows, then updates a row; a new manager reads them back.
+        [Fact]
+        public async Task RowsUpdatedByIdAreReadBackByReportAndStatus()
+        {
+            var report = new MigrationReport();
+            var history = new MigrationHistoryManager(_folder);
+            await history.SaveMigrationReportAsync(report);
+            var row = new TransferredItem { Title = "plan.txt", SessionId = report.Id, Status = ItemMigrationStatus.Migrating };
+            await history.SaveTransferredItemDetailsAsync(row);
+            await history.SaveTransferredItemDetailsAsync(new TransferredItem { Title = "other", SessionId = Guid.NewGuid(), Status = ItemMigrationStatus.Migrating });
+
+            row.Status = ItemMigrationStatus.Migrated;
+            await history.UpdateTransferredItemDetailsAsync(row, row.ItemId);
+
+            var reread = new MigrationHistoryManager(_folder);
+            Assert.NotNull(await reread.GetMigrationReportAsync(report.Id));
+            Assert.Empty(await reread.GetAllTransferredItemDetailsAsync(report.Id, ItemMigrationStatus.Migrating));
+            Assert.Equal("plan.txt", Assert.Single(await reread.GetAllTransferredItemDetailsAsync(report.Id, ItemMigrationStatus.Migrated)).Title);
+        }
+    }
+}
