@@ -43,6 +43,8 @@ namespace Cyrenex.SPMigrator.WPF.App
             builder.RegisterType<AppWindowManager>().As<IWindowManager>().SingleInstance();
             // Shows every metro dialog and modal popup over the main window.
             builder.RegisterType<MetroDialogManager.MetroDialogManager>().As<MetroDialogManager.IMetroDialogManager>().SingleInstance();
+            // Toasts over the main window; built on first use, once that window is open.
+            builder.RegisterType<ToastNotfications.NotificationManager.NotificationManager>().As<ToastNotfications.NotificationManager.INotificationManager>().SingleInstance();
 
             // Every view model, a new one each time it is asked for; the shell and its conductor
             // are one for the program.

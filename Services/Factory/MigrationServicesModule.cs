@@ -9,6 +9,8 @@ using Cyrenex.SPMigrator.Services.Contracts.Helper;
 using Cyrenex.SPMigrator.Services.Contracts.ListContentMigration;
 using Cyrenex.SPMigrator.Services.Helper;
 using Cyrenex.SPMigrator.Services.Migration;
+using Cyrenex.SPMigrator.Services.SecurityManager;
+using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 
 namespace Cyrenex.SPMigrator.Services.Factory
 {
@@ -36,6 +38,7 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKPermissionMigrator>().As<ISKPermissionMigrator>().ExternallyOwned();
             builder.RegisterType<SKCommonMigrator>().As<ISKCommonMigrator>().ExternallyOwned();
             builder.RegisterType<SKExcelToSPImporter>().As<ISKExcelToSPImporter>().ExternallyOwned();
+            builder.RegisterType<SKSecurityManager>().As<ISecurityManager>().ExternallyOwned();
             builder.RegisterType<SKWebHelper>().As<ISKWebHelper>().ExternallyOwned();
             builder.RegisterType<SKListToExcelHelper>().As<ISKListToExcelHelper>().ExternallyOwned();
             builder.RegisterType<SKExportFileToFS>().As<ISKExportFileToFS>().ExternallyOwned();

@@ -23,6 +23,9 @@ namespace Cyrenex.SPMigrator.Services.MigrationHistory
         /// <summary>The report with this id, or null.</summary>
         Task<MigrationReport> GetMigrationReportAsync(Guid reportId);
 
+        /// <summary>The last count reports saved, newest first.</summary>
+        Task<List<MigrationSessionReport>> GetRecentMigrationSessionsAsync(int count);
+
         Task SaveTransferredItemDetailsAsync(TransferredItem item);
 
         Task SaveTransferredItemDetailsAsync(List<TransferredItem> items);

@@ -59,6 +59,13 @@ namespace Cyrenex.SPMigrator.Services.MigrationHistory
             return (await Read<MigrationReport>(ReportsFileName)).FirstOrDefault(r => r.Id == reportId);
         }
 
+        /// <summary>Reports are kept in the order they were first saved, so the newest are at the end.</summary>
+        public async Task<List<MigrationSessionReport>> GetRecentMigrationSessionsAsync(int count)
+        {
+            var sessions = await Read<MigrationSessionReport>(ReportsFileName);
+            return Enumerable.Reverse(sessions).Take(Math.Max(0, count)).ToList();
+        }
+
         public Task SaveTransferredItemDetailsAsync(TransferredItem item)
         {
             return SaveTransferredItemDetailsAsync(new List<TransferredItem> { item });

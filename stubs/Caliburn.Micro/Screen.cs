@@ -2,7 +2,7 @@
 // then activated and deactivated by its conductor.
 namespace Caliburn.Micro
 {
-    public class Screen : PropertyChangedBase, IActivate, IDeactivate
+    public class Screen : PropertyChangedBase, IScreen
     {
         private string displayName;
         private bool isActive;

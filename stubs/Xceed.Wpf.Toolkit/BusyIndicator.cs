@@ -13,6 +13,16 @@ namespace Xceed.Wpf.Toolkit
         public static readonly DependencyProperty BusyContentProperty = DependencyProperty.Register(
             nameof(BusyContent), typeof(object), typeof(BusyIndicator), new PropertyMetadata("Please wait..."));
 
+        /// <summary>Style of the rectangle laid over the content while busy.</summary>
+        public static readonly DependencyProperty OverlayStyleProperty = DependencyProperty.Register(
+            nameof(OverlayStyle), typeof(Style), typeof(BusyIndicator), new PropertyMetadata(null));
+
+        public Style OverlayStyle
+        {
+            get { return (Style)GetValue(OverlayStyleProperty); }
+            set { SetValue(OverlayStyleProperty, value); }
+        }
+
         public bool IsBusy
         {
             get { return (bool)GetValue(IsBusyProperty); }

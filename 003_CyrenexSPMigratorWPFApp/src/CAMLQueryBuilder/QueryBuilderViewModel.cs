@@ -15,7 +15,7 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
         /// <summary>
         /// The input data package
         /// </summary>
-        private Helper.ViewModel.ContentMigrationInputPackage InputDataPackage { get; set; }
+        private ContentMigrationInputPackage InputDataPackage { get; set; }
 
         private CAMLQueryViewModel camlQueryView;
         /// <summary>

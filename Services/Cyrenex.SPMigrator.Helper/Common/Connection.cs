@@ -8,6 +8,9 @@ namespace Cyrenex.SPMigrator.Helper.Common
     /// </summary>
     public class Connection
     {
+        /// <summary>The name the connection is listed under.</summary>
+        public string SiteName { get; set; }
+
         /// <summary>The site the connection was made to.</summary>
         public string SiteUrl { get; set; }
 

@@ -38,5 +38,19 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Empty(await reread.GetAllTransferredItemDetailsAsync(report.Id, ItemMigrationStatus.Migrating));
             Assert.Equal("plan.txt", Assert.Single(await reread.GetAllTransferredItemDetailsAsync(report.Id, ItemMigrationStatus.Migrated)).Title);
         }
+
+        // The home tabs' recent sessions: the last reports saved, newest first, at most the count asked.
+        [Fact]
+        public async Task RecentSessionsAreTheNewestReportsFirst()
+        {
+            var history = new MigrationHistoryManager(_folder);
+            var reports = new[] { new MigrationReport(), new MigrationReport(), new MigrationReport() };
+            foreach (var report in reports)
+                await history.SaveMigrationReportAsync(report);
+
+            var recent = await history.GetRecentMigrationSessionsAsync(2);
+
+            Assert.Equal(new[] { reports[2].Id, reports[1].Id }, recent.ConvertAll(r => r.Id));
+        }
     }
 }

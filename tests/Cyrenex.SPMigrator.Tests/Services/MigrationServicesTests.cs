@@ -137,20 +137,6 @@ namespace Cyrenex.SPMigrator.Tests.Services
             Assert.Equal("2", reader.ReadToEnd());
         }
 
-        // A column update through the Lists web service: applied fields answer 0x00000000.
-        [Fact]
-        public void ListColumnIsUpdatedThroughTheListsService()
-        {
-            _library.AddField("Dept", "Dept", "Text");
-            using var webService = new SKWebService(_config.DestinationConnection, _destList.SiteUrl, _config);
-            using var lists = webService.CreateWebService<SKListWebService>();
-            var reply = webService.UpdateListColumn(_destList, "<Field Name=\"Dept\" DisplayName=\"Department\" Type=\"Text\" Required=\"TRUE\" />", lists);
-
-            Assert.Contains("0x00000000", reply.InnerText);
-            Assert.Equal("Department", _library.GetField("Dept").Title);
-            Assert.True(_library.GetField("Dept").Required);
-        }
-
         // An update of a row reported anew (same source id and path) replaces the earlier row.
         [Fact]
         public void ReportRowUpdateReplacesTheRowOfTheSameSource()

@@ -1,0 +1,567 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyrenex.SharePoint.Client;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Services.Common;
+using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
+using SharePointHost;
+
+namespace Cyrenex.SPMigrator.Services.SecurityManager
+{
+    /// <summary>
+    /// The Security Manager's requests to the SharePoint server at the site URL they are given.
+    /// Each action that changes something answers whether every part of it succeeded; failures are
+    /// logged, not thrown, so one bad principal or site does not stop the others.
+    /// </summary>
+    public class SKSecurityManager : SharePointServiceBase, ISecurityManager
+    {
+        /// <summary>The level a grant gives when none is chosen: the least one that lets people see the site.</summary>
+        public const string DefaultPermissionLevel = "Read";
+
+        /// <summary>Levels SharePoint gives by itself; they are not offered for granting.</summary>
+        private static readonly string[] HiddenLevels = { "Limited Access" };
+
+        public SKSecurityManager(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
+        {
+        }
+
+        public Task<bool> WebHasUniqueRoleAssignments(Connection connection, string siteUrl)
+        {
+            return Task.FromResult(Web(connection, siteUrl).HasUniqueRoleAssignments);
+        }
+
+        public Task<Resource> FillCurrentWeb(Connection connection, string siteUrl, Resource resource)
+        {
+            var web = Web(connection, siteUrl);
+            resource = resource ?? new Resource();
+            resource.ID = web.Id.ToString("d");
+            resource.Name = web.Title;
+            resource.Url = web.Url;
+            resource.SiteUrl = web.Url;
+            return Task.FromResult(resource);
+        }
+
+        public Task<List<SKWeb>> GetWebs(Connection connection, string siteUrl)
+        {
+            var web = Web(connection, siteUrl);
+            lock (web.Server.SyncRoot)
+            {
+                return Task.FromResult(web.Server.Webs.Where(w => w.ParentWeb == web).OrderBy(w => w.Title)
+                    .Select(w => new SKWeb { Id = w.Id.ToString("d"), Title = w.Title, Url = w.Url, ServerRelativeUrl = w.ServerRelativeUrl, SiteUrl = w.Url, IsRootWeb = false })
+                    .ToList());
+            }
+        }
+
+        public Task<List<SKListBase>> GetLists(Connection connection, string siteUrl)
+        {
+            var web = Web(connection, siteUrl);
+            lock (web.Server.SyncRoot)
+            {
+                return Task.FromResult(web.Lists.OrderBy(l => l.Title).Select(l => new SKListBase
+                {
+                    Id = l.Id,
+                    Title = l.Title,
+                    Url = SharePointRequest.ToModel(l).Url,
+                    SiteUrl = web.Url,
+                    SPSiteObject = l.IsLibrary ? SharePointSiteObject.Library : SharePointSiteObject.List,
+                    ItemCount = l.Items.Count
+                }).ToList());
+            }
+        }
+
+        /// <summary>Lists hold no permissions of their own here, so a list shows those of its web.</summary>
+        public Task<List<SKMRoleAssignment>> GetRoleAssignments(Connection connection, string siteUrl, Guid? listId)
+        {
+            var web = Web(connection, siteUrl);
+            var list = listId.HasValue ? web.GetListById(listId.Value) : null;
+            var result = web.EffectiveRoleAssignments.Select(a => ToModel(web, a, list)).ToList();
+            return Task.FromResult(result);
+        }
+
+        public Task<List<SMPermissionLevel>> GetPermissionLevels(Connection connection, string siteUrl)
+        {
+            return Task.FromResult(Levels(Web(connection, siteUrl)));
+        }
+
+        public Task<Dictionary<string, List<SMPermissionLevel>>> GetPermissionsLevelsAsDictionary(Connection connection, List<SMResource> resources)
+        {
+            var result = new Dictionary<string, List<SMPermissionLevel>>();
+            foreach (var resource in resources ?? new List<SMResource>())
+            {
+                var web = Web(connection, resource.Url);
+                string key = string.IsNullOrEmpty(resource.Title) ? web.Title : resource.Title;
+                if (!result.ContainsKey(key))
+                    result[key] = Levels(web);
+            }
+            return Task.FromResult(result);
+        }
+
+        public Task<bool> GrantPermission(Connection connection, string siteUrl, List<SMPrincipal> principals, List<SMPermissionLevel> levels,
+            bool isPropagationAcknowledged, SMOptions options, Resource listOrItem)
+        {
+            var web = Web(connection, siteUrl);
+            var item = listOrItem == null || string.IsNullOrEmpty(listOrItem.Url) ? null : SharePointRequest.ItemAt(web, SPWeb.Combine(web.ServerRelativeUrl, listOrItem.Url));
+            if (item != null)
+                return Task.FromResult(GrantOnItem(item, principals, levels));
+            return Task.FromResult(GrantOnWeb(web, principals, levels, false));
+        }
+
+        public Task<bool> GrantPermissions(Connection connection, List<Resource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
+            List<SMPermissionLevel> levels, SMOptions options)
+        {
+            return Task.FromResult(GrantOnSites(connection, (resources ?? new List<Resource>()).Select(r => r.SiteUrl), principals, levels, options));
+        }
+
+        public Task<bool> GrantPermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
+            List<SMPermissionLevel> levels, SMOptions options)
+        {
+            return Task.FromResult(GrantOnSites(connection, (resources ?? new List<SMResource>()).Select(r => r.Url), principals, levels, options));
+        }
+
+        public Task<bool> RemoveRoleAssignments(Connection connection, string siteUrl, List<SKMRoleAssignment> roleAssignments, bool copyRoleAssignments)
+        {
+            var web = Web(connection, siteUrl);
+            web.BreakRoleInheritance(copyRoleAssignments);
+            bool success = true;
+            foreach (var assignment in roleAssignments)
+            {
+                var principal = Find(web, assignment.Member);
+                if (principal == null || !web.RemoveRoleAssignment(principal))
+                {
+                    Logger?.LogInfoMessage($"RemoveRoleAssignments: '{assignment.Member?.Name}' has no permissions on {web.Url}.");
+                    success = false;
+                }
+            }
+            return Task.FromResult(success);
+        }
+
+        /// <summary>
+        /// A principal with none of the levels on a site is not an error: only a site that can't
+        /// be reached makes the removal fail.
+        /// </summary>
+        public Task<bool> RemovePermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, List<SMPermissionLevel> levels,
+            bool removeAll, SMOptions options)
+        {
+            bool success = true;
+            foreach (var site in Expand(connection, (resources ?? new List<SMResource>()).Select(r => r.Url), options?.CanIncludeSubSites == true))
+            {
+                try
+                {
+                    var web = site;
+                    foreach (var principal in principals ?? new List<SMPrincipal>())
+                    {
+                        var found = Find(web, principal);
+                        if (found == null || !web.EffectiveRoleAssignments.Any(a => a.Principal == found))
+                            continue;
+                        web.BreakRoleInheritance(true);
+                        web.RemoveRoleAssignment(found, removeAll ? null : (levels ?? new List<SMPermissionLevel>()).Select(l => l.Name).ToList());
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger?.LogException(ex, $"RemovePermissions: {site.Url}: ");
+                    success = false;
+                }
+            }
+            return Task.FromResult(success);
+        }
+
+        public Task<List<SKMRoleAssignment>> StartCheckPermissions(Connection connection, List<SMPrincipal> principals, Resource resource)
+        {
+            var web = Web(connection, resource?.SiteUrl);
+            var result = new List<SKMRoleAssignment>();
+            var assignments = web.EffectiveRoleAssignments;
+            foreach (var principal in principals ?? new List<SMPrincipal>())
+            {
+                var found = Find(web, principal);
+                if (found == null)
+                    continue;
+                foreach (var assignment in assignments)
+                {
+                    if (assignment.Principal == found)
+                        result.Add(ToModel(web, assignment, null));
+                    else if (assignment.Principal.IsGroup && !found.IsGroup && assignment.Principal.Members.Contains(found))
+                    {
+                        var viaGroup = ToModel(web, assignment, null);
+                        viaGroup.GroupUser = viaGroup.Member;
+                        viaGroup.Member = ToModel(found);
+                        viaGroup.PrincipalName = found.Title;
+                        viaGroup.IsGroup = false;
+                        result.Add(viaGroup);
+                    }
+                }
+            }
+            return Task.FromResult(result);
+        }
+
+        public Task<List<SMGroup>> GetGroups(Connection connection, string siteUrl)
+        {
+            var web = Web(connection, siteUrl);
+            lock (web.Server.SyncRoot)
+                return Task.FromResult(web.Server.Principals.Where(p => p.IsGroup).Select(p => ToGroup(web, p, false)).ToList());
+        }
+
+        public Task<List<SMUser>> GetGroupUsers(Connection connection, SMGroup group, string siteCollectionUrl)
+        {
+            var web = Web(connection, siteCollectionUrl);
+            var found = FindGroup(web, group);
+            lock (web.Server.SyncRoot)
+                return Task.FromResult(found.Members.Select(m => (SMUser)ToModel(m)).ToList());
+        }
+
+        public Task<bool> AddUsersToGroups(Connection connection, List<SMUser> users, List<SMGroup> groups)
+        {
+            bool success = true;
+            foreach (var group in groups ?? new List<SMGroup>())
+            {
+                try
+                {
+                    var web = Web(connection, group.SiteCollectionUrl);
+                    var found = FindGroup(web, group);
+                    foreach (var user in users ?? new List<SMUser>())
+                    {
+                        var principal = web.Server.EnsurePrincipal(NameOf(user), false);
+                        lock (web.Server.SyncRoot)
+                            if (!found.Members.Contains(principal))
+                                found.Members.Add(principal);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger?.LogException(ex, $"AddUsersToGroups: '{group.Name}': ");
+                    success = false;
+                }
+            }
+            return Task.FromResult(success);
+        }
+
+        public Task<bool> DeleteUsersFromGroups(Connection connection, List<SMUser> users, List<SMGroup> groups)
+        {
+            bool success = true;
+            foreach (var group in groups ?? new List<SMGroup>())
+                success &= RemoveMembers(Web(connection, group.SiteCollectionUrl), users, group);
+            return Task.FromResult(success);
+        }
+
+        public Task<bool> DeleteGroupUsers(Connection connection, string siteUrl, List<SMUser> users, SMGroup group)
+        {
+            return Task.FromResult(RemoveMembers(Web(connection, siteUrl), users, group));
+        }
+
+        public Task<SMGroup> GetCurrentUserPermissionsOnGroup(Connection connection, string siteUrl, SMGroup group)
+        {
+            var web = Web(connection, siteUrl);
+            return Task.FromResult(ToGroup(web, FindGroup(web, group), false));
+        }
+
+        public Task<SMGroup> GetCurrentUserPermissionsOnGroupAndUsers(Connection connection, string siteUrl, SMGroup group)
+        {
+            var web = Web(connection, siteUrl);
+            return Task.FromResult(ToGroup(web, FindGroup(web, group), true));
+        }
+
+        public Task<SKAssociatedGroups> GetDefaultGroups(Connection connection, string siteUrl)
+        {
+            var web = Web(connection, siteUrl);
+            return Task.FromResult(new SKAssociatedGroups
+            {
+                AssociatedOwnerGroup = web.AssociatedOwnerGroup == null ? null : ToGroup(web, web.AssociatedOwnerGroup, false),
+                AssociatedMemberGroup = web.AssociatedMemberGroup == null ? null : ToGroup(web, web.AssociatedMemberGroup, false),
+                AssociatedVisitorGroup = web.AssociatedVisitorGroup == null ? null : ToGroup(web, web.AssociatedVisitorGroup, false),
+                IsOwnerGroupExists = web.AssociatedOwnerGroup != null,
+                IsMemberGroupExists = web.AssociatedMemberGroup != null,
+                IsVisitorGroupExists = web.AssociatedVisitorGroup != null
+            });
+        }
+
+        public Task<SMUser> GetCurrentUser(Connection connection, string siteUrl)
+        {
+            return Task.FromResult((SMUser)ToModel(Web(connection, siteUrl).Server.CurrentUser));
+        }
+
+        /// <summary>
+        /// Owners get Full Control, members Contribute and visitors Read on the site, which stops
+        /// inheriting (keeping what it inherited) when it has no permissions of its own. A group
+        /// marked as new must not exist yet; the current user owns the groups it creates.
+        /// </summary>
+        public Task<bool> SetupDefaultGroups(Connection connection, Resource site, SKAssociatedGroups groups)
+        {
+            var web = Web(connection, site.SiteUrl);
+            bool success = true;
+            var roles = new[]
+            {
+                Tuple.Create(groups.AssociatedOwnerGroup, groups.IsOwnerGroupExists, "Full Control"),
+                Tuple.Create(groups.AssociatedMemberGroup, groups.IsMemberGroupExists, "Contribute"),
+                Tuple.Create(groups.AssociatedVisitorGroup, groups.IsVisitorGroupExists, "Read")
+            };
+            var made = new SPPrincipal[3];
+            for (int i = 0; i < roles.Length; i++)
+            {
+                var group = roles[i].Item1;
+                if (group == null)
+                    continue;
+                try
+                {
+                    SPPrincipal principal;
+                    if (roles[i].Item2)
+                        principal = FindGroup(web, group);
+                    else
+                    {
+                        if (web.Server.ResolvePrincipal(group.Name, true) != null)
+                            throw new InvalidOperationException($"The group '{group.Name}' already exists.");
+                        principal = web.Server.AddGroup(group.Name);
+                        lock (web.Server.SyncRoot)
+                        {
+                            principal.Description = group.Description;
+                            principal.Owner = web.Server.CurrentUser;
+                        }
+                    }
+                    foreach (var user in group.Users ?? new List<SMUser>())
+                    {
+                        var member = web.Server.EnsurePrincipal(NameOf(user), false);
+                        lock (web.Server.SyncRoot)
+                            if (!principal.Members.Contains(member))
+                                principal.Members.Add(member);
+                    }
+                    web.BreakRoleInheritance(true);
+                    web.AddRoleAssignment(principal, roles[i].Item3);
+                    made[i] = principal;
+                }
+                catch (Exception ex)
+                {
+                    Logger?.LogException(ex, $"SetupDefaultGroups: '{group.Name}': ");
+                    success = false;
+                }
+            }
+            lock (web.Server.SyncRoot)
+            {
+                web.AssociatedOwnerGroup = made[0] ?? web.AssociatedOwnerGroup;
+                web.AssociatedMemberGroup = made[1] ?? web.AssociatedMemberGroup;
+                web.AssociatedVisitorGroup = made[2] ?? web.AssociatedVisitorGroup;
+            }
+            return Task.FromResult(success);
+        }
+
+        public Task<bool?> HasMembersCanShare(Connection connection, string siteUrl)
+        {
+            var web = Web(connection, siteUrl);
+            return Task.FromResult<bool?>(web?.MembersCanShare);
+        }
+
+        private bool GrantOnSites(Connection connection, IEnumerable<string> siteUrls, List<SMPrincipal> principals, List<SMPermissionLevel> levels, SMOptions options)
+        {
+            bool success = true;
+            foreach (var web in Expand(connection, siteUrls, options?.CanIncludeSubSites == true))
+                success &= GrantOnWeb(web, principals, levels, true);
+            return success;
+        }
+
+        /// <summary>A web that inherits stops inheriting, keeping what it inherited, before it is given its own permissions.</summary>
+        private bool GrantOnWeb(SPWeb web, List<SMPrincipal> principals, List<SMPermissionLevel> levels, bool skipMissingLevels)
+        {
+            bool success = true;
+            var names = LevelNames(levels);
+            web.BreakRoleInheritance(true);
+            foreach (var principal in principals ?? new List<SMPrincipal>())
+            {
+                var found = web.Server.EnsurePrincipal(NameOf(principal), IsGroup(principal));
+                foreach (var level in names)
+                {
+                    if (skipMissingLevels && !web.RoleDefinitions.Contains(level, StringComparer.OrdinalIgnoreCase))
+                        continue;
+                    try
+                    {
+                        web.AddRoleAssignment(found, level);
+                    }
+                    catch (InvalidOperationException ex)
+                    {
+                        Logger?.LogException(ex, $"GrantPermission: '{principal.Name}' on {web.Url}: ");
+                        success = false;
+                    }
+                }
+            }
+            return success;
+        }
+
+        private bool GrantOnItem(SPListItem item, List<SMPrincipal> principals, List<SMPermissionLevel> levels)
+        {
+            bool success = true;
+            if (!item.HasUniqueRoleAssignments)
+                item.BreakRoleInheritance();
+            foreach (var principal in principals ?? new List<SMPrincipal>())
+            {
+                var found = item.List.Web.Server.EnsurePrincipal(NameOf(principal), IsGroup(principal));
+                foreach (var level in LevelNames(levels))
+                {
+                    try
+                    {
+                        item.AddRoleAssignment(found, level);
+                    }
+                    catch (InvalidOperationException ex)
+                    {
+                        Logger?.LogException(ex, $"GrantPermission: '{principal.Name}' on '{item.Name}': ");
+                        success = false;
+                    }
+                }
+            }
+            return success;
+        }
+
+        private bool RemoveMembers(SPWeb web, List<SMUser> users, SMGroup group)
+        {
+            try
+            {
+                var found = FindGroup(web, group);
+                lock (web.Server.SyncRoot)
+                {
+                    foreach (var user in users ?? new List<SMUser>())
+                        found.Members.RemoveAll(m => m == Find(web, user));
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger?.LogException(ex, $"DeleteGroupUsers: '{group?.Name}': ");
+                return false;
+            }
+        }
+
+        /// <summary>The webs at the URLs, each once, with every web below them when includeSubSites.</summary>
+        private List<SPWeb> Expand(Connection connection, IEnumerable<string> siteUrls, bool includeSubSites)
+        {
+            var webs = new List<SPWeb>();
+            foreach (var url in siteUrls.Where(u => !string.IsNullOrEmpty(u)))
+            {
+                var web = Web(connection, url);
+                if (!webs.Contains(web))
+                    webs.Add(web);
+                if (includeSubSites)
+                    lock (web.Server.SyncRoot)
+                        webs.AddRange(web.Server.Webs.Where(w => w != web && (web.ServerRelativeUrl == "/" || w.ServerRelativeUrl.StartsWith(web.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase)) && !webs.Contains(w)));
+            }
+            return webs;
+        }
+
+        private static List<string> LevelNames(List<SMPermissionLevel> levels)
+        {
+            var names = (levels ?? new List<SMPermissionLevel>()).Select(l => l.Name).Where(n => !string.IsNullOrEmpty(n)).ToList();
+            return names.Count > 0 ? names : new List<string> { DefaultPermissionLevel };
+        }
+
+        private static List<SMPermissionLevel> Levels(SPWeb web)
+        {
+            lock (web.Server.SyncRoot)
+            {
+                return web.RoleDefinitions.Where(r => !HiddenLevels.Contains(r, StringComparer.OrdinalIgnoreCase)).Select(r => new SMPermissionLevel
+                {
+                    ID = r,
+                    Name = r,
+                    IsDefaultPermission = r.Equals(DefaultPermissionLevel, StringComparison.OrdinalIgnoreCase),
+                    SPSiteObject = SharePointSiteObject.Site,
+                    SiteUrl = web.Url
+                }).ToList();
+            }
+        }
+
+        private static bool IsGroup(SMPrincipal principal)
+        {
+            return principal is SMGroup || principal.PrincipalType == PrincipalType.Group || principal.PrincipalType == PrincipalType.SPGroup
+                   || principal.PrincipalType == PrincipalType.SecurityGroup;
+        }
+
+        private static string NameOf(SMPrincipal principal)
+        {
+            return new[] { principal.LoginName, principal.Email, principal.Name }.FirstOrDefault(n => !string.IsNullOrEmpty(n))
+                   ?? throw new InvalidOperationException("The user or group has no name.");
+        }
+
+        private static SPPrincipal Find(SPWeb web, SMPrincipal principal)
+        {
+            if (principal == null)
+                return null;
+            bool isGroup = IsGroup(principal);
+            return new[] { principal.LoginName, principal.Email, principal.Name }.Where(n => !string.IsNullOrEmpty(n))
+                       .Select(n => web.Server.ResolvePrincipal(n, isGroup)).FirstOrDefault(p => p != null);
+        }
+
+        private static SPPrincipal FindGroup(SPWeb web, SMGroup group)
+        {
+            SPPrincipal found;
+            lock (web.Server.SyncRoot)
+                found = group.Id > 0 ? web.Server.Principals.FirstOrDefault(p => p.IsGroup && p.Id == group.Id) : null;
+            return found ?? Find(web, group) ?? throw new InvalidOperationException($"The group '{group.Name}' does not exist.");
+        }
+
+        private static SMPrincipal ToModel(SPPrincipal principal)
+        {
+            if (principal.IsGroup)
+                return new SMGroup { Id = principal.Id, Name = principal.Title, Title = principal.Title, LoginName = principal.LoginName, PrincipalType = PrincipalType.Group, Description = principal.Description };
+            return new SMUser
+            {
+                Id = principal.Id,
+                Name = principal.Title,
+                Title = principal.Title,
+                LoginName = principal.LoginName,
+                Email = principal.Email,
+                PrincipalType = PrincipalType.User,
+                IsExternal = principal.LoginName != null && principal.LoginName.IndexOf("#ext#", StringComparison.OrdinalIgnoreCase) >= 0
+            };
+        }
+
+        /// <summary>
+        /// The group with what the current user may do with it: its owner and the site's full
+        /// controllers manage it; members may edit it when it allows them, and see it unless only
+        /// members may.
+        /// </summary>
+        private static SMGroup ToGroup(SPWeb web, SPPrincipal group, bool withUsers)
+        {
+            var model = (SMGroup)ToModel(group);
+            var me = web.Server.CurrentUser;
+            lock (web.Server.SyncRoot)
+            {
+                bool isOwner = group.Owner == me || (group.Owner != null && group.Owner.IsGroup && group.Owner.Members.Contains(me));
+                bool isFullControl = web.EffectiveRoleAssignments.Any(a => (a.Principal == me || (a.Principal.IsGroup && a.Principal.Members.Contains(me)))
+                                                                           && a.Roles.Contains("Full Control", StringComparer.OrdinalIgnoreCase));
+                bool isMember = group.Members.Contains(me);
+                model.SiteCollectionUrl = web.Url;
+                model.OwnerTitle = group.Owner?.Title;
+                model.OnlyAllowMembersViewMembership = group.OnlyAllowMembersViewMembership;
+                model.AllowMembersEditMembership = group.AllowMembersEditMembership;
+                model.AllowRequestToJoinLeave = group.AllowRequestToJoinLeave;
+                model.AutoAcceptRequestToJoinLeave = group.AutoAcceptRequestToJoinLeave;
+                model.RequestToJoinLeaveEmailSetting = group.RequestToJoinLeaveEmailSetting;
+                model.CanCurrentUserManageGroup = isOwner || isFullControl;
+                model.CanCurrentUserEditMembership = model.CanCurrentUserManageGroup || (isMember && group.AllowMembersEditMembership);
+                model.CanCurrentUserViewMembership = model.CanCurrentUserManageGroup || isMember || !group.OnlyAllowMembersViewMembership;
+                model.Users = withUsers ? group.Members.Select(m => (SMUser)ToModel(m)).ToList() : new List<SMUser>();
+            }
+            return model;
+        }
+
+        private static SKMRoleAssignment ToModel(SPWeb web, SPRoleAssignment assignment, SPList list)
+        {
+            return new SKMRoleAssignment
+            {
+                ObjectUrl = list?.RootFolderUrl ?? web.ServerRelativeUrl,
+                PrincipalName = assignment.Principal.Title,
+                IsGroup = assignment.Principal.IsGroup,
+                RoleDefinitions = assignment.Roles.ToList(),
+                Member = ToModel(assignment.Principal),
+                RoleDefs = string.Join(", ", assignment.Roles),
+                SiteUrl = web.Url,
+                WebTitle = web.Title,
+                ListTitle = list?.Title,
+                ListUrl = list?.RootFolderUrl,
+                Scope = web.HasUniqueRoleAssignments ? web.Url : web.FirstUniqueAncestor.Url,
+                SPSiteObject = list == null ? SharePointSiteObject.Web : list.IsLibrary ? SharePointSiteObject.Library : SharePointSiteObject.List,
+                HasUniqueRoleAssignments = web.HasUniqueRoleAssignments
+            };
+        }
+    }
+}

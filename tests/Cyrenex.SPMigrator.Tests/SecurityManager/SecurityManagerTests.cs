@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using SharePointHost;
+using Xunit;
+
+namespace Cyrenex.SPMigrator.Tests.SecurityManager
+{
+    /// <summary>
+    /// The Security Manager's jobs through the service its screens get from the run's factory,
+    /// against the SharePoint stand-in: a root site with the sub-site /sites/hr, which inherits.
+    /// </summary>
+    public class SecurityManagerTests : IDisposable
+    {
+        private static int _port = 7100;
+        private readonly SharePointServer _sp;
+        private readonly IContainer _container;
+        private readonly Connection _connection;
+        private readonly ISecurityManager _manager;
+        private readonly SPWeb _root, _hr;
+        private readonly string _hrUrl;
+
+        public SecurityManagerTests()
+        {
+            _sp = SharePointServer.Start($"http://127.0.0.1:{Interlocked.Increment(ref _port)}");
+            _root = _sp.FindWeb("/");
+            _hr = _sp.AddWeb("/sites/hr", "HR");
+            _hrUrl = _hr.Url;
+            _root.AddRoleAssignment(_sp.CurrentUser, "Full Control");
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MigrationServicesModule>();
+            _container = builder.Build();
+            _connection = new Connection { SiteUrl = _sp.BaseUrl, RootSiteUrl = _sp.BaseUrl, SPVersion = SharePointVersion.O365 };
+            var config = new MigrationConfigPackage { Logger = new SKLogger(Guid.NewGuid()), DestinationConnection = _connection };
+            _manager = _container.BeginLifetimeScope(b => b.RegisterInstance(config)).Resolve<IMigrationBaseFactory>().GetInstance<ISecurityManager>();
+        }
+
+        public void Dispose()
+        {
+            _manager.Dispose();
+            _container.Dispose();
+            _sp.Stop();
+        }
+
+        private static SMUser User(string login) => new SMUser { LoginName = login, Name = login };
+
+        // Grant on an inheriting site breaks inheritance keeping what it inherited; check finds
+        // the grant; removal takes it away again.
+        [Fact]
+        public async Task GrantCheckAndRemovePermissions()
+        {
+            Assert.False(await _manager.WebHasUniqueRoleAssignments(_connection, _hrUrl));
+            var jane = User("jane@example.org");
+            Assert.True(await _manager.GrantPermission(_connection, _hrUrl, new List<SMPrincipal> { jane },
+                new List<SMPermissionLevel> { new SMPermissionLevel { Name = "Edit" } }, true, new SMOptions(), null));
+
+            Assert.True(await _manager.WebHasUniqueRoleAssignments(_connection, _hrUrl));
+            var assignments = await _manager.GetRoleAssignments(_connection, _hrUrl, null);
+            Assert.Equal(new[] { "Full Control", "Edit" }, assignments.Select(a => a.RoleDefs));
+            var check = await _manager.StartCheckPermissions(_connection, new List<SMPrincipal> { jane }, new Resource { SiteUrl = _hrUrl });
+            Assert.Equal("Edit", Assert.Single(check).RoleDefs);
+
+            Assert.True(await _manager.RemovePermissions(_connection, new List<SMResource> { new SMResource { Url = _hrUrl } },
+                new List<SMPrincipal> { jane }, null, true, new SMOptions()));
+            Assert.Empty(await _manager.StartCheckPermissions(_connection, new List<SMPrincipal> { jane }, new Resource { SiteUrl = _hrUrl }));
+            Assert.DoesNotContain(_root.RoleAssignments, a => a.Principal.LoginName == jane.LoginName);
+        }
+
+        // No level chosen gives the site's default level; a level the site lacks fails the grant.
+        [Fact]
+        public async Task GrantGivesDefaultLevelAndRefusesUnknownLevel()
+        {
+            var levels = await _manager.GetPermissionLevels(_connection, _hrUrl);
+            Assert.DoesNotContain(levels, l => l.Name == "Limited Access");
+            Assert.Equal("Read", levels.Single(l => l.IsDefaultPermission).Name);
+
+            Assert.True(await _manager.GrantPermissions(_connection, new List<Resource> { new Resource { SiteUrl = _hrUrl } },
+                new List<SMPrincipal> { User("bob") }, true, new List<SMPermissionLevel>(), new SMOptions()));
+            Assert.Equal(new[] { "Read" }, _hr.RoleAssignments.Single(a => a.Principal.LoginName == "bob").Roles);
+            Assert.False(await _manager.GrantPermission(_connection, _hrUrl, new List<SMPrincipal> { User("bob") },
+                new List<SMPermissionLevel> { new SMPermissionLevel { Name = "No Such Level" } }, true, new SMOptions(), null));
+        }
+
+        // Default groups: new groups are created with their users and levels and become the
+        // site's groups; members are then added and removed.
+        [Fact]
+        public async Task SetUpDefaultGroupsAndManageMembers()
+        {
+            var groups = new SKAssociatedGroups
+            {
+                AssociatedOwnerGroup = new SMGroup { Name = "HR Owners", Users = new List<SMUser> { User("ann") } },
+                AssociatedMemberGroup = new SMGroup { Name = "HR Members" },
+                AssociatedVisitorGroup = new SMGroup { Name = "HR Visitors" }
+            };
+            Assert.True(await _manager.SetupDefaultGroups(_connection, new Resource { SiteUrl = _hrUrl }, groups));
+            var defaults = await _manager.GetDefaultGroups(_connection, _hrUrl);
+            Assert.Equal("HR Members", defaults.AssociatedMemberGroup.Name);
+            Assert.Contains(await _manager.GetRoleAssignments(_connection, _hrUrl, null), a => a.Member.Name == "HR Owners" && a.RoleDefs == "Full Control");
+
+            var members = (await _manager.GetGroups(_connection, _hrUrl)).Single(g => g.Name == "HR Members");
+            Assert.True(await _manager.AddUsersToGroups(_connection, new List<SMUser> { User("carl"), User("dora") }, new List<SMGroup> { members }));
+            Assert.True(await _manager.DeleteUsersFromGroups(_connection, new List<SMUser> { User("carl") }, new List<SMGroup> { members }));
+            Assert.Equal(new[] { "dora" }, (await _manager.GetGroupUsers(_connection, members, _hrUrl)).Select(u => u.LoginName));
+
+            // A user of a group gets the group's levels in a check, named through the group.
+            var check = await _manager.StartCheckPermissions(_connection, new List<SMPrincipal> { User("dora") }, new Resource { SiteUrl = _hrUrl });
+            Assert.Equal("HR Members", Assert.Single(check).GroupUser.Name);
+            // The current user created the groups, so may manage them; a group marked new that exists is refused.
+            Assert.True((await _manager.GetCurrentUserPermissionsOnGroup(_connection, _hrUrl, members)).CanCurrentUserManageGroup);
+            Assert.False(await _manager.SetupDefaultGroups(_connection, new Resource { SiteUrl = _hrUrl }, new SKAssociatedGroups { AssociatedMemberGroup = new SMGroup { Name = "HR Members" } }));
+        }
+
+        // Whether a user may see and edit a group's members follows the group's settings.
+        [Fact]
+        public async Task GroupSettingsDecideWhatAMemberMayDo()
+        {
+            var group = _sp.AddGroup("Project");
+            group.Members.Add(_sp.CurrentUser);
+            _root.RoleAssignments.Clear();
+            var model = await _manager.GetCurrentUserPermissionsOnGroupAndUsers(_connection, _hrUrl, new SMGroup { Name = "Project" });
+            Assert.True(model.CanCurrentUserViewMembership);
+            Assert.False(model.CanCurrentUserEditMembership);
+            Assert.Single(model.Users);
+            group.AllowMembersEditMembership = true;
+            Assert.True((await _manager.GetCurrentUserPermissionsOnGroup(_connection, _hrUrl, new SMGroup { Name = "Project" })).CanCurrentUserEditMembership);
+        }
+    }
+}
