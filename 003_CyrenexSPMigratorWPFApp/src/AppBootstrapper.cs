@@ -38,6 +38,8 @@ namespace Cyrenex.SPMigrator.WPF.App
             builder.RegisterType<LicensingService>().As<ILicensingService>().SingleInstance();
             // One store for the program: its lock keeps the tabs' report writes apart.
             builder.RegisterType<MigrationHistoryManager>().As<IMigrationHistoryManager>().SingleInstance();
+            // The connectors and migration services as a run uses them (later registrations win).
+            builder.RegisterModule<MigrationServicesModule>();
 
             builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
             builder.RegisterType<AppWindowManager>().As<IWindowManager>().SingleInstance();
