@@ -10,5 +10,11 @@ namespace Cyrenex.SPMigrator.SKModels
     public class LicenseModel
     {
         public List<string> Packages { get; set; }
+
+        /// <summary>The activation key the licence was granted for.</summary>
+        public string LicenseKey { get; set; }
+
+        /// <summary>A trial licence, as against a purchased one.</summary>
+        public bool IsTrial { get; set; }
     }
 }

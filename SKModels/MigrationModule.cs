@@ -40,6 +40,16 @@ namespace Cyrenex.SPMigrator.SKModels
         ImportWithExternalMetadata,
         // Security Manager report kinds.
         ManageSites,
-        PermissionReport
+        PermissionReport,
+        // Modules whose resource explorers list the tenant's OneDrive sites beside its site collections.
+        SharePointOnline,
+        SharePoint,
+        Exchange,
+        OneDriveForBusiness,
+        M365Transform,
+        YammerGroups,
+        DLGroups,
+        GroupSite,
+        Teams
     }
 }

@@ -12,6 +12,16 @@ namespace Cyrenex.SPMigrator.SKModels
         Failed,
         Cancelled,
         Import2AzureSucceed,
-        Import2AzureFailed
+        Import2AzureFailed,
+        /// <summary>No status chosen: a filter on it keeps every row.</summary>
+        NotSet,
+        // The names the migration screens give a run's state.
+        Running = InProgress,
+        Migrating = InProgress,
+        Successful = Completed,
+        MigrationCompleted = Completed,
+        Failure = Failed,
+        MigrationFailed = Failed,
+        MigrationCancelled = Cancelled
     }
 }

@@ -73,6 +73,21 @@ namespace Cyrenex.SPMigrator.SKModels
             { SharePointSiteObject.SharePointView, "View" }
         };
 
+        /// <summary>Title of a confirmation dialog.</summary>
+        public const string Confirm = "Confirm";
+
+        /// <summary>Question a confirmation dialog asks before something is deleted.</summary>
+        public const string DeleteConfirmMessage = "Are you sure you want to delete?";
+
+        /// <summary>The version of the running program: its assemblies share one version.</summary>
+        public static readonly System.Version CurrentVersion = typeof(SKConstant).Assembly.GetName().Version;
+
+        /// <summary>Sender of the program's mails (feedback, reports, alerts) and the teams that receive feedback and reports.
+        /// The mail server is not rebuilt: these are mailboxes of the stand-in on this machine.</summary>
+        public const string cyrenexMigratorAlias = "migrator@localhost";
+        public const string cyrenexSupportAlias = "support@localhost";
+        public const string cyrenexSalesAlias = "sales@localhost";
+
         /// <summary>
         /// The packages a licence may list, each with the module it unlocks. The licence server is
         /// not rebuilt, so each id is the name of its module.

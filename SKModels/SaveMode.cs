@@ -22,6 +22,12 @@ namespace Cyrenex.SPMigrator.SKModels
         Info = UPDATE,
         Save,
         Append,
-        Csv
+        Csv,
+        Insert = INSERT,
+        // A report's first save (kept as a new record) and its last (an update of it).
+        ReportInitial = INSERT,
+        ReportFinal = UPDATE,
+        // A row saved for the first time that also counts towards the report's totals.
+        InsertAndUpdate
     }
 }

@@ -19,6 +19,16 @@ namespace Cyrenex.SPMigrator.SKModels
         Web,
         SharePointFolder,
         ListAttachment,
-        SharePointView
+        SharePointView,
+        // Tree nodes the resource explorers show: a farm's web applications, Microsoft 365 group
+        // sites and Teams channel sites, and None for a node that only carries a message.
+        None,
+        SPWebApplication,
+        O365Group,
+        O365SiteChannel,
+        // Teams migration rows: a team, one of its channels, a chat between users.
+        Team,
+        CHANNEL,
+        TeamsChatsContents
     }
 }

@@ -10,6 +10,7 @@ namespace Cyrenex.SPMigrator.SKModels
     {
         SPO,
         ONLINE = SPO,
+        SPOnline = SPO,
         Online = SPO,
         O365 = SPO,
         NoCoOnline,

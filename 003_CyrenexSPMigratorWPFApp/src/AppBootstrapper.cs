@@ -34,12 +34,19 @@ namespace Cyrenex.SPMigrator.WPF.App
             builder.RegisterAssemblyTypes(typeof(ILicensingService).Assembly).AsImplementedInterfaces();
             // Resolved in the lifetime scope of each run, where the run's MigrationConfigPackage is registered.
             builder.RegisterType<MigrationBaseFactory>().As<IMigrationBaseFactory>();
+            // Screens that are no run (the Settings screen) get a configuration of their own.
+            builder.RegisterType<Cyrenex.SPMigrator.Helper.Migration.MigrationConfigPackage>().AsSelf();
             builder.RegisterType<NotificationHistoryManager>().As<INotificationHistoryManager>().SingleInstance();
             builder.RegisterType<LicensingService>().As<ILicensingService>().SingleInstance();
             // One store for the program: its lock keeps the tabs' report writes apart.
             builder.RegisterType<MigrationHistoryManager>().As<IMigrationHistoryManager>().SingleInstance();
             // The connectors and migration services as a run uses them (later registrations win).
             builder.RegisterModule<MigrationServicesModule>();
+            // Connections made without saving last for the program's run: one store for every picker.
+            builder.RegisterType<Services.Connections.TemporaryConnectionManager>().As<Services.Connections.ITemporaryConnectionManager>().SingleInstance();
+            builder.RegisterType<Services.Connections.TemporaryAlfrescoConnectionManager>().As<Services.Connections.ITemporaryAlfrescoConnectionManager>().SingleInstance();
+            // Loads the children of a node of the SharePoint resource trees; the screen sets its run's factory and configuration.
+            builder.RegisterType<ResourceExplorerBase.ResourceExplorerBase>().As<ResourceExplorerBase.IResourceExplorerBase>();
 
             builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
             builder.RegisterType<AppWindowManager>().As<IWindowManager>().SingleInstance();
@@ -81,6 +88,7 @@ namespace Cyrenex.SPMigrator.WPF.App
             // The conductor subscribes before any menu is published.
             var conductor = _container.Resolve<MenuConductor>();
             DisplayRootViewFor<LeftNavShellViewModel>();
+            JoinMainWindow();
 
             ApplyLicense();
             conductor.Handle(MigratorMenu.Migration);

@@ -5,6 +5,16 @@ namespace Cyrenex.SPMigrator.WPF.App
     /// </summary>
     public class Constant
     {
+        // Connection strings of the database sign-in (Controls/DBServerLogin): {0} is the server
+        // the user chose, then (for the tables of one database) {1} the database; the user name and
+        // password follow. Local signs in with the Windows account; the others with a SQL login.
+        public const string LocalDatabaseConnString = "Data Source={0};Initial Catalog=master;Integrated Security=True";
+        public const string LocalTablesConnString = "Data Source={0};Initial Catalog={1};Integrated Security=True";
+        public const string ServerDatabaseConnString = "Data Source={0};Initial Catalog=master;User ID={1};Password={2}";
+        public const string ServerTablesConnString = "Data Source={0};Initial Catalog={1};User ID={2};Password={3}";
+        public const string AzureDatabaseConnectionString = "Server=tcp:{0},1433;Initial Catalog=master;User ID={1};Password={2};Encrypt=True";
+        public const string AzureTableConnectionString = "Server=tcp:{0},1433;Initial Catalog={1};User ID={2};Password={3};Encrypt=True";
+
         /// <summary>
         /// The Access Analyzer program the menu starts: its exe ships beside this one.
         /// </summary>
@@ -24,5 +34,20 @@ namespace Cyrenex.SPMigrator.WPF.App
         /// Default text of a confirmation dialog's link.
         /// </summary>
         public const string DownloadNow = "Download Now";
+
+        /// <summary>
+        /// The program's mails.
+        /// </summary>
+        public static class Email
+        {
+            /// <summary>
+            /// Subjects of the mails sent to the product's team.
+            /// </summary>
+            public static class Subject
+            {
+                public const string Feedback = "SPMigrator Feedback";
+                public const string SendReport = "SPMigrator Issue Report";
+            }
+        }
     }
 }

@@ -22,7 +22,8 @@ namespace Cyrenex.SPMigrator.WPF.App
     ///   SecurityManager      -> SecurityManager.SiteMangementViewModel       SecurityManager/SecurityManagerMenuRoute.cs
     ///   Dashboard            -> Dashboard.DashboardViewModel                 Dashboard/DashboardMenuRoute.cs
     ///   CAMLQueryBuilder     -> CAMLQueryBuilder.ItemsViewModel              CAMLQueryBuilder/CAMLQueryBuilderMenuRoute.cs
-    ///   Reports, Settings, Notifications: the first commit holds no home screen for them yet.
+    ///   Settings             -> Settings.MigrationAlertsViewModel            Settings/SettingsMenuRoute.cs
+    ///   Reports, Notifications: the first commit holds no home screen for them yet.
     /// </summary>
     public class MenuConductor : IHandle<MigratorMenu>
     {

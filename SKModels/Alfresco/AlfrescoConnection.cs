@@ -7,5 +7,17 @@ namespace Cyrenex.SPMigrator.SKModels.Alfresco
     {
         /// <summary>Address of the Alfresco site.</summary>
         public string SiteUrl { get; set; }
+
+        /// <summary>Identifies the connection in the lists and messages that name it.</summary>
+        public string Id { get; set; }
+
+        private bool? _isNew;
+
+        /// <summary>The blank entry of a connection list, which asks for a new connection when chosen: no site URL, unless set otherwise.</summary>
+        public bool IsNew
+        {
+            get => _isNew ?? string.IsNullOrEmpty(SiteUrl);
+            set => _isNew = value;
+        }
     }
 }

@@ -40,6 +40,9 @@ namespace Cyrenex.SPMigrator.Services.Connections
             if (string.IsNullOrEmpty(connection?.SiteUrl))
                 throw new ArgumentException("A connection is saved with its site URL.", nameof(connection));
 
+            if (string.IsNullOrEmpty(connection.Id))
+                connection.Id = Guid.NewGuid().ToString();
+
             lock (_storeLock)
             {
                 var connections = Read();

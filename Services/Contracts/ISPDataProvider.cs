@@ -1,12 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
+
 namespace Cyrenex.SPMigrator.Services.Contracts
 {
     /// <summary>
     /// Reads a SharePoint site's content (webs, lists, items, fields) for the explorers and dialogs,
     /// through the connection it was made with.
     /// </summary>
-    public interface ISPDataProvider
+    public interface ISPDataProvider : IDisposable
     {
         /// <summary>The site the provider reads.</summary>
         string SiteUrl { get; }
+
+        /// <summary>The connection requests are sent with; an explorer replaces it once its cookies are fetched.</summary>
+        Connection Connection { get; set; }
+
+        /// <summary>The sub-webs of the site, by title.</summary>
+        List<SKWeb> GetWebs();
+
+        /// <summary>The lists and libraries of the site, by title.</summary>
+        List<SKListBase> GetLists();
+
+        /// <summary>The farm's web applications.</summary>
+        List<SKWebApplication> GetWebAppList();
+
+        /// <summary>One entry (Id, Url, Title) for each site collection of the web application.</summary>
+        List<NameValueCollection> GetSiteCollectionList(Resource webApplication);
+
+        /// <summary>The root web of the site collection an entry of GetSiteCollectionList names; null when it is gone.</summary>
+        SKWeb GetSiteCollection(string webApplicationId, NameValueCollection siteCollectionEntry);
+
+        /// <summary>The tenant's site collections (personal OneDrive sites left out).</summary>
+        List<Resource> GetOnlineSiteCollection();
+
+        /// <summary>The tenant's personal OneDrive sites.</summary>
+        Task<List<Resource>> GetOneDriveResources(Connection connection);
     }
 }

@@ -35,5 +35,19 @@ namespace Cyrenex.SPMigrator.Helper
                 NodeType = list.SPSiteObject
             };
         }
+
+        /// <summary>A web application node of a farm; its URL is the application's root.</summary>
+        public static Resource ToResource(SKWebApplication webApplication)
+        {
+            if (webApplication == null)
+                return null;
+            return new Resource(SharePointSiteObject.SPWebApplication)
+            {
+                ID = webApplication.Id,
+                Name = webApplication.Name,
+                Url = webApplication.Url,
+                SiteUrl = webApplication.Url
+            };
+        }
     }
 }

@@ -43,6 +43,12 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKListToExcelHelper>().As<ISKListToExcelHelper>().ExternallyOwned();
             builder.RegisterType<SKExportFileToFS>().As<ISKExportFileToFS>().ExternallyOwned();
             builder.RegisterType<Implementation.SKVersionMigrator>().As<ISKVersionMigrator>().ExternallyOwned();
+            // Teams and Slack migration (Graph and Slack clients at their configured addresses).
+            builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsDataProvider>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsDataProvider>().ExternallyOwned();
+            builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsToTeamsImporter>().ExternallyOwned();
+            builder.RegisterType<Cyrenex.SPMigrator.Teams.SlackToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISlackToTeamsImporter>().ExternallyOwned();
+            builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSlackDMMigrator>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSlackDMMigrator>().ExternallyOwned();
+            builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSharepointToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSharepointToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Helper.ExcelUtility.ExcelManager>().As<Cyrenex.SPMigrator.Helper.ExcelUtility.IExcelManager>().ExternallyOwned();
 
             // The connectors (ISCContentMigrator, ISCListMigrator, IAlfrescoContentMigrator ...):

@@ -11,7 +11,7 @@ namespace Cyrenex.SPMigrator.Services.MigrationHistory
     /// The program's store of migration sessions: each run's report, its transferred-item rows and
     /// its inventory rows, kept so that the report and the recent sessions can be shown again.
     /// </summary>
-    public interface IMigrationHistoryManager
+    public partial interface IMigrationHistoryManager
     {
         /// <summary>The store's own configuration; its logger records the store's failures.</summary>
         CyrenexBaseConfig CyrenexBaseConfig { get; set; }

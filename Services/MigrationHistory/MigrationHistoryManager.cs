@@ -19,7 +19,7 @@ namespace Cyrenex.SPMigrator.Services.MigrationHistory
     /// TransferredItems.json the report rows (each row names its report by SessionId) and
     /// InventoryItems.json the inventory rows. A missing file is an empty list.
     /// </summary>
-    public class MigrationHistoryManager : IMigrationHistoryManager
+    public partial class MigrationHistoryManager : IMigrationHistoryManager
     {
         private const string ReportsFileName = "MigrationReports.json";
         private const string TransferredItemsFileName = "TransferredItems.json";

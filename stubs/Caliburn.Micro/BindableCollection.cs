@@ -15,6 +15,14 @@ namespace Caliburn.Micro
         {
         }
 
+        /// <summary>Tells bound views to read every item again (a Reset change), the items staying as they are.</summary>
+        public void Refresh()
+        {
+            OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
+        }
+
         /// <summary>Adds the items in order.</summary>
         public virtual void AddRange(IEnumerable<T> items)
         {

@@ -8,5 +8,17 @@ namespace Caliburn.Micro
         {
             eventAggregator.Publish(message, Execute.OnUIThread);
         }
+
+        /// <summary>Delivers the message on a thread-pool thread.</summary>
+        public static void PublishOnBackgroundThread(this IEventAggregator eventAggregator, object message)
+        {
+            eventAggregator.Publish(message, action => System.Threading.Tasks.Task.Run(action));
+        }
+
+        /// <summary>Delivers the message on the publishing thread, before returning.</summary>
+        public static void PublishOnCurrentThread(this IEventAggregator eventAggregator, object message)
+        {
+            eventAggregator.Publish(message, action => action());
+        }
     }
 }

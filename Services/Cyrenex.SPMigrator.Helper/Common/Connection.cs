@@ -1,4 +1,5 @@
 using Cyrenex.SPMigrator.SKModels;
+using Newtonsoft.Json;
 
 namespace Cyrenex.SPMigrator.Helper.Common
 {
@@ -8,6 +9,24 @@ namespace Cyrenex.SPMigrator.Helper.Common
     /// </summary>
     public class Connection
     {
+        private bool? _isNew;
+
+        /// <summary>Identifies the connection in the lists and messages that name it.</summary>
+        public string Id { get; set; }
+
+        public AuthenticationType AuthenticationType { get; set; }
+
+        /// <summary>
+        /// The blank entry of a connection list, which asks for a new connection when chosen: a
+        /// connection with no site URL, unless set otherwise.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsNew
+        {
+            get => _isNew ?? string.IsNullOrEmpty(SiteUrl);
+            set => _isNew = value;
+        }
+
         /// <summary>The name the connection is listed under.</summary>
         public string SiteName { get; set; }
 
@@ -18,5 +37,11 @@ namespace Cyrenex.SPMigrator.Helper.Common
         public string RootSiteUrl { get; set; }
 
         public SharePointVersion SPVersion { get; set; }
+
+        /// <summary>The Microsoft 365 sign-ins of a Teams or Microsoft connection; the first one is used.</summary>
+        public System.Collections.Generic.List<MicrosoftConnection> MicrosoftConnections { get; set; }
+
+        /// <summary>The connection is to a farm's central administration: its tree starts at the web applications.</summary>
+        public bool IsCentralAdmin { get; set; }
     }
 }

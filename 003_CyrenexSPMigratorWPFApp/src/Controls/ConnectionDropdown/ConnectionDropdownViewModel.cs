@@ -13,7 +13,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using System.Windows;
-using GongSolutions.Wpf.DragDrop;
 
 namespace Cyrenex.SPMigrator.WPF.App.Controls.ConnectionDropdown
 {

@@ -15,6 +15,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.ConnectionDropdown
         /// </summary>
         public MicrosoftUserDropdownView()
         {
+            InitializeComponent();
         }
     }
 }

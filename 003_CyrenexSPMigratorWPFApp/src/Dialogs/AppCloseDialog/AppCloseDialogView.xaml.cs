@@ -7,5 +7,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.AppCloseDialog
     /// </summary>
     public partial class AppCloseDialogView : CustomDialog
     {
+        public AppCloseDialogView()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -83,7 +83,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.FeedbackDialog
                 {
                     IsBusy = true;
 
-                    using (SKHelper helper = new SKHelper())
+                    using (EmailHelper helper = new EmailHelper())
                     {
                         string feedbackTemplate = helper.GetEmailTemplate(EmailTemplateFor.Feedback);
 

@@ -2,29 +2,62 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Newtonsoft.Json;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Governance;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Microsoft.Data.Sqlite;
 
 namespace Cyrenex.SKGovernance.Services.AuditManager
 {
     /// <summary>
-    /// Keeps the local governance store as JSON files in the program's local store
-    /// (AppData\Cyrenex\Governance): DataCollectionJobs.json holds the jobs, Sites\{site id}.json
-    /// what the last run collected from each site collection. A missing file is an empty table.
+    /// Keeps the local governance store as a SQLite database in the program's local store
+    /// (AppData\Cyrenex\Governance\Governance.db): the DataCollectionJobs table holds the jobs, the
+    /// Sites, Webs, Lists, Users, Groups and RoleAssignments tables what the last run collected from
+    /// each site collection (keyed by SiteId). The tables are made on first use.
     /// </summary>
     public class SqliteManager : ISqliteManager
     {
-        private const string JobsFileName = "DataCollectionJobs.json";
-        private const string SitesFolderName = "Sites";
+        public const string DatabaseFileName = "Governance.db";
 
-        // One read-modify-write at a time for every store of the process: the scheduler, the
-        // running jobs and the screens each hold their own manager.
-        private static readonly SemaphoreSlim StoreLock = new SemaphoreSlim(1, 1);
+        private const string Schema = @"
+CREATE TABLE IF NOT EXISTS DataCollectionJobs (
+    Id TEXT PRIMARY KEY, SiteColId TEXT, SiteColUrl TEXT, IsEntireTenantSync INTEGER NOT NULL, IsCentralAdmin INTEGER NOT NULL,
+    IsSoftDelete INTEGER NOT NULL, Status INTEGER NOT NULL, ScheduleInterval INTEGER NOT NULL, IntervalConfiguration TEXT,
+    ScheduledDate INTEGER NOT NULL, StartsFrom INTEGER NOT NULL, EndsOn INTEGER NOT NULL, LastRan INTEGER NOT NULL,
+    MachineId TEXT, UserId TEXT, UserName TEXT);
+CREATE TABLE IF NOT EXISTS Sites (
+    SiteId TEXT PRIMARY KEY, JobId TEXT NOT NULL, Title TEXT, Url TEXT, SPSiteObject INTEGER NOT NULL,
+    StorageUsed INTEGER NOT NULL, WebsCount INTEGER NOT NULL, LastSyncDate INTEGER NOT NULL);
+CREATE TABLE IF NOT EXISTS Webs (
+    SiteId TEXT NOT NULL, Id TEXT NOT NULL, Title TEXT, Url TEXT, ListsCount INTEGER NOT NULL, LibraryCount INTEGER NOT NULL,
+    ItemsCount INTEGER NOT NULL);
+CREATE TABLE IF NOT EXISTS Lists (
+    SiteId TEXT NOT NULL, Id TEXT NOT NULL, WebId TEXT NOT NULL, Title TEXT, Url TEXT, IsLibrary INTEGER NOT NULL,
+    ItemCount INTEGER NOT NULL, FolderCount INTEGER NOT NULL, Size INTEGER NOT NULL, UniquePermissionItemsCount INTEGER NOT NULL,
+    LastItemModifiedDate INTEGER NOT NULL);
+CREATE TABLE IF NOT EXISTS Users (
+    SiteId TEXT NOT NULL, LoginName TEXT, Title TEXT, Email TEXT, IsExternal INTEGER NOT NULL);
+CREATE TABLE IF NOT EXISTS Groups (
+    SiteId TEXT NOT NULL, LoginName TEXT, Title TEXT);
+CREATE TABLE IF NOT EXISTS RoleAssignments (
+    SiteId TEXT NOT NULL, ObjectUrl TEXT, PrincipalName TEXT, IsGroup INTEGER NOT NULL, RoleDefinitions TEXT);
+CREATE INDEX IF NOT EXISTS IX_Webs_SiteId ON Webs (SiteId);
+CREATE INDEX IF NOT EXISTS IX_Lists_SiteId ON Lists (SiteId);
+CREATE INDEX IF NOT EXISTS IX_Users_SiteId ON Users (SiteId);
+CREATE INDEX IF NOT EXISTS IX_Groups_SiteId ON Groups (SiteId);
+CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId);";
+
+        private const string JobColumns = "Id, SiteColId, SiteColUrl, IsEntireTenantSync, IsCentralAdmin, IsSoftDelete, Status, ScheduleInterval, "
+                                          + "IntervalConfiguration, ScheduledDate, StartsFrom, EndsOn, LastRan, MachineId, UserId, UserName";
+
+        // The tables of collected data that hold rows of one site collection.
+        private static readonly string[] SiteTables = { "Sites", "Webs", "Lists", "Users", "Groups", "RoleAssignments" };
 
         private readonly string _storeFolderPath;
+        private bool _schemaReady;
 
         public SqliteManager()
             : this(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Cyrenex", "Governance"))
@@ -38,57 +71,57 @@ namespace Cyrenex.SKGovernance.Services.AuditManager
 
         public CyrenexBaseConfig CyrenexBaseConfig { get; set; }
 
-        private string JobsFilePath => Path.Combine(_storeFolderPath, JobsFileName);
+        private string DatabasePath => Path.Combine(_storeFolderPath, DatabaseFileName);
 
-        private string SiteFilePath(Guid siteId) => Path.Combine(_storeFolderPath, SitesFolderName, siteId.ToString("N") + ".json");
-
-        public async Task<List<DataCollectionJob>> GetDataCollectionJobsAsync()
+        public Task<List<DataCollectionJob>> GetDataCollectionJobsAsync()
         {
-            return await Locked(() => Read<List<DataCollectionJob>>(JobsFilePath) ?? new List<DataCollectionJob>());
+            return Task.Run(() => ReadJobs<DataCollectionJob>(null));
         }
 
-        public async Task<List<ScheduleJobView>> GetScheduleJobsAsync(ScheduledJobStatus status)
+        public Task<List<ScheduleJobView>> GetScheduleJobsAsync(ScheduledJobStatus status)
         {
-            return await Locked(() => (Read<List<ScheduleJobView>>(JobsFilePath) ?? new List<ScheduleJobView>())
-                .Where(j => j.Status == status && !j.IsSoftDelete).ToList());
+            return Task.Run(() => ReadJobs<ScheduleJobView>(status));
         }
 
-        public async Task SaveOrUpdateDataCollectionJobAsync(DataCollectionJob job, bool isUpdate)
+        public Task SaveOrUpdateDataCollectionJobAsync(DataCollectionJob job, bool isUpdate)
         {
             if (job.Id == Guid.Empty)
                 job.Id = Guid.NewGuid();
-            var stored = job is ScheduleJobView view ? view.GetDataCollectionJob() : job;
-            await Locked(() =>
+            return Task.Run(() =>
             {
-                var jobs = Read<List<DataCollectionJob>>(JobsFilePath) ?? new List<DataCollectionJob>();
-                int index = jobs.FindIndex(j => j.Id == stored.Id);
-                if (index >= 0 && isUpdate)
-                    jobs[index] = stored;
-                else if (index < 0)
-                    jobs.Add(stored);
-                else
-                    throw new InvalidOperationException($"The data collection job {stored.Id} already exists.");
-                Write(JobsFilePath, jobs);
-                return true;
+                using (var connection = Open())
+                using (var transaction = connection.BeginTransaction())
+                {
+                    bool exists = Convert.ToInt64(Command(connection, transaction, "SELECT COUNT(*) FROM DataCollectionJobs WHERE Id = $id",
+                                                          ("$id", job.Id.ToString())).ExecuteScalar()) > 0;
+                    if (exists && !isUpdate)
+                        throw new InvalidOperationException($"The data collection job {job.Id} already exists.");
+                    Command(connection, transaction, $"INSERT OR REPLACE INTO DataCollectionJobs ({JobColumns}) VALUES "
+                                                     + "($id, $siteColId, $siteColUrl, $tenant, $centralAdmin, $softDelete, $status, $interval, "
+                                                     + "$intervalConfiguration, $scheduledDate, $startsFrom, $endsOn, $lastRan, $machineId, $userId, $userName)",
+                        ("$id", job.Id.ToString()), ("$siteColId", job.SiteColId), ("$siteColUrl", job.SiteColUrl),
+                        ("$tenant", job.IsEntireTenantSync), ("$centralAdmin", job.IsCentralAdmin), ("$softDelete", job.IsSoftDelete),
+                        ("$status", (int)job.Status), ("$interval", (int)job.ScheduleInterval), ("$intervalConfiguration", job.IntervalConfiguration),
+                        ("$scheduledDate", Ticks(job.ScheduledDate)), ("$startsFrom", Ticks(job.StartsFrom)), ("$endsOn", Ticks(job.EndsOn)),
+                        ("$lastRan", Ticks(job.LastRan)), ("$machineId", job.MachineId), ("$userId", job.UserId), ("$userName", job.UserName))
+                        .ExecuteNonQuery();
+                    transaction.Commit();
+                }
             });
         }
 
-        public async Task MoveInprogressSchedulesToCompleteAsync()
+        public Task MoveInprogressSchedulesToCompleteAsync()
         {
-            await Locked(() =>
+            return Task.Run(() =>
             {
-                var jobs = Read<List<DataCollectionJob>>(JobsFilePath);
-                if (jobs == null)
-                    return false;
-                var interrupted = jobs.Where(j => j.Status == ScheduledJobStatus.Inprogress || j.Status == ScheduledJobStatus.Running).ToList();
-                foreach (var job in interrupted)
-                    job.Status = ScheduledJobStatus.Scheduled;
-                if (interrupted.Count > 0)
+                using (var connection = Open())
                 {
-                    CyrenexBaseConfig?.Logger?.LogInfoMessage($"[MoveInprogressSchedulesToCompleteAsync] {interrupted.Count} interrupted job(s) rescheduled");
-                    Write(JobsFilePath, jobs);
+                    int count = Command(connection, null, "UPDATE DataCollectionJobs SET Status = $scheduled WHERE Status IN ($inprogress, $running)",
+                        ("$scheduled", (int)ScheduledJobStatus.Scheduled), ("$inprogress", (int)ScheduledJobStatus.Inprogress),
+                        ("$running", (int)ScheduledJobStatus.Running)).ExecuteNonQuery();
+                    if (count > 0)
+                        CyrenexBaseConfig?.Logger?.LogInfoMessage($"[MoveInprogressSchedulesToCompleteAsync] {count} interrupted job(s) rescheduled");
                 }
-                return true;
             });
         }
 
@@ -96,58 +129,212 @@ namespace Cyrenex.SKGovernance.Services.AuditManager
         {
             if (!Guid.TryParse(siteColId, out var siteId))
                 return null;
-            return await Locked(() =>
+            bool active = await Task.Run(() =>
             {
-                var jobs = Read<List<DataCollectionJob>>(JobsFilePath) ?? new List<DataCollectionJob>();
-                var data = Read<SiteCollectionData>(SiteFilePath(siteId));
-                return data != null && jobs.Any(j => j.Id == data.JobId && !j.IsSoftDelete) ? data : null;
+                using (var connection = Open())
+                    return Convert.ToInt64(Command(connection, null, "SELECT COUNT(*) FROM Sites s JOIN DataCollectionJobs j ON j.Id = s.JobId "
+                                                                     + "WHERE s.SiteId = $siteId AND j.IsSoftDelete = 0",
+                                                   ("$siteId", siteId.ToString())).ExecuteScalar()) > 0;
+            });
+            return active ? await GetSiteCollectionDataAsync(siteId) : null;
+        }
+
+        public Task<SiteCollectionData> GetSiteCollectionDataAsync(Guid siteId)
+        {
+            return Task.Run(() =>
+            {
+                using (var connection = Open())
+                    return ReadSiteCollectionData(connection, siteId.ToString());
             });
         }
 
-        public async Task<SiteCollectionData> GetSiteCollectionDataAsync(Guid siteId)
-        {
-            return await Locked(() => Read<SiteCollectionData>(SiteFilePath(siteId)));
-        }
-
-        public async Task SaveSiteCollectionDataAsync(SiteCollectionData data)
+        public Task SaveSiteCollectionDataAsync(SiteCollectionData data)
         {
             if (data?.Site == null)
                 throw new ArgumentException("The collected data names no site collection.", nameof(data));
-            await Locked(() =>
+            return Task.Run(() =>
             {
-                Write(SiteFilePath(data.Site.SiteId), data);
-                return true;
+                string siteId = data.Site.SiteId.ToString();
+                using (var connection = Open())
+                using (var transaction = connection.BeginTransaction())
+                {
+                    // The run replaces what the previous run collected for the site collection.
+                    foreach (var table in SiteTables)
+                        Command(connection, transaction, $"DELETE FROM {table} WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteNonQuery();
+
+                    var site = data.Site;
+                    Command(connection, transaction, "INSERT INTO Sites (SiteId, JobId, Title, Url, SPSiteObject, StorageUsed, WebsCount, LastSyncDate) "
+                                                     + "VALUES ($siteId, $jobId, $title, $url, $object, $storage, $webs, $lastSync)",
+                        ("$siteId", siteId), ("$jobId", data.JobId.ToString()), ("$title", site.Title), ("$url", site.Url),
+                        ("$object", (int)site.SPSiteObject), ("$storage", site.StorageUsed), ("$webs", site.WebsCount),
+                        ("$lastSync", Ticks(site.LastSyncDate))).ExecuteNonQuery();
+                    foreach (var web in data.Webs)
+                        Command(connection, transaction, "INSERT INTO Webs (SiteId, Id, Title, Url, ListsCount, LibraryCount, ItemsCount) "
+                                                         + "VALUES ($siteId, $id, $title, $url, $lists, $libraries, $items)",
+                            ("$siteId", siteId), ("$id", web.Id.ToString()), ("$title", web.Title), ("$url", web.Url),
+                            ("$lists", web.ListsCount), ("$libraries", web.LibraryCount), ("$items", web.ItemsCount)).ExecuteNonQuery();
+                    foreach (var list in data.Lists)
+                        Command(connection, transaction, "INSERT INTO Lists (SiteId, Id, WebId, Title, Url, IsLibrary, ItemCount, FolderCount, Size, "
+                                                         + "UniquePermissionItemsCount, LastItemModifiedDate) VALUES ($siteId, $id, $webId, $title, $url, "
+                                                         + "$isLibrary, $items, $folders, $size, $unique, $lastModified)",
+                            ("$siteId", siteId), ("$id", list.Id.ToString()), ("$webId", list.WebId.ToString()), ("$title", list.Title),
+                            ("$url", list.Url), ("$isLibrary", list.IsLibrary), ("$items", list.ItemCount), ("$folders", list.FolderCount),
+                            ("$size", list.Size), ("$unique", list.UniquePermissionItemsCount),
+                            ("$lastModified", Ticks(list.LastItemModifiedDate))).ExecuteNonQuery();
+                    foreach (var user in data.Users)
+                        Command(connection, transaction, "INSERT INTO Users (SiteId, LoginName, Title, Email, IsExternal) "
+                                                         + "VALUES ($siteId, $login, $title, $email, $external)",
+                            ("$siteId", siteId), ("$login", user.LoginName), ("$title", user.Title), ("$email", user.Email),
+                            ("$external", user.IsExternal)).ExecuteNonQuery();
+                    foreach (var group in data.Groups)
+                        Command(connection, transaction, "INSERT INTO Groups (SiteId, LoginName, Title) VALUES ($siteId, $login, $title)",
+                            ("$siteId", siteId), ("$login", group.LoginName), ("$title", group.Title)).ExecuteNonQuery();
+                    foreach (var assignment in data.RoleAssignments)
+                        Command(connection, transaction, "INSERT INTO RoleAssignments (SiteId, ObjectUrl, PrincipalName, IsGroup, RoleDefinitions) "
+                                                         + "VALUES ($siteId, $url, $principal, $isGroup, $roles)",
+                            ("$siteId", siteId), ("$url", assignment.ObjectUrl), ("$principal", assignment.PrincipalName),
+                            ("$isGroup", assignment.IsGroup), ("$roles", string.Join(";", assignment.RoleDefinitions))).ExecuteNonQuery();
+                    transaction.Commit();
+                }
             });
         }
 
-        private static async Task<T> Locked<T>(Func<T> action)
+        /// <summary>The stored data of every site collection a job that is not deleted covers (what the reports read).</summary>
+        public Task<List<SiteCollectionData>> GetActiveSiteCollectionsAsync()
         {
-            await StoreLock.WaitAsync();
-            try
+            return Task.Run(() =>
             {
-                return action();
-            }
-            finally
-            {
-                StoreLock.Release();
-            }
+                using (var connection = Open())
+                {
+                    var siteIds = new List<string>();
+                    using (var reader = Command(connection, null, "SELECT s.SiteId FROM Sites s JOIN DataCollectionJobs j ON j.Id = s.JobId "
+                                                                  + "WHERE j.IsSoftDelete = 0 ORDER BY s.Title").ExecuteReader())
+                        while (reader.Read())
+                            siteIds.Add(reader.GetString(0));
+                    return siteIds.Select(id => ReadSiteCollectionData(connection, id)).ToList();
+                }
+            });
         }
 
-        private static T Read<T>(string path) where T : class
+        private SqliteConnection Open()
         {
-            return File.Exists(path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(path)) : null;
+            Directory.CreateDirectory(_storeFolderPath);
+            var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = DatabasePath, Pooling = false }.ToString());
+            connection.Open();
+            if (!_schemaReady)
+            {
+                Command(connection, null, Schema).ExecuteNonQuery();
+                _schemaReady = true;
+            }
+            return connection;
         }
 
-        // Written to a temporary file first, so a stop halfway leaves the previous table whole.
-        private static void Write(string path, object value)
+        private static SqliteCommand Command(SqliteConnection connection, SqliteTransaction transaction, string sql, params (string Name, object Value)[] parameters)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            string temp = path + ".tmp";
-            File.WriteAllText(temp, JsonConvert.SerializeObject(value, Formatting.Indented));
-            if (File.Exists(path))
-                File.Delete(path);
-            File.Move(temp, path);
+            var command = connection.CreateCommand();
+            command.Transaction = transaction;
+            command.CommandText = sql;
+            foreach (var (name, value) in parameters)
+                command.Parameters.AddWithValue(name, value ?? DBNull.Value);
+            return command;
         }
+
+        private List<T> ReadJobs<T>(ScheduledJobStatus? status) where T : DataCollectionJob, new()
+        {
+            var jobs = new List<T>();
+            using (var connection = Open())
+            {
+                var command = status == null
+                    ? Command(connection, null, $"SELECT {JobColumns} FROM DataCollectionJobs")
+                    : Command(connection, null, $"SELECT {JobColumns} FROM DataCollectionJobs WHERE Status = $status AND IsSoftDelete = 0", ("$status", (int)status.Value));
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        jobs.Add(new T
+                        {
+                            Id = Guid.Parse(reader.GetString(0)),
+                            SiteColId = Text(reader, 1),
+                            SiteColUrl = Text(reader, 2),
+                            IsEntireTenantSync = reader.GetBoolean(3),
+                            IsCentralAdmin = reader.GetBoolean(4),
+                            IsSoftDelete = reader.GetBoolean(5),
+                            Status = (ScheduledJobStatus)reader.GetInt32(6),
+                            ScheduleInterval = (GovernanceScheduleInterval)reader.GetInt32(7),
+                            IntervalConfiguration = Text(reader, 8),
+                            ScheduledDate = Date(reader, 9, DateTimeKind.Unspecified),
+                            StartsFrom = Date(reader, 10),
+                            EndsOn = Date(reader, 11),
+                            LastRan = Date(reader, 12),
+                            MachineId = Text(reader, 13),
+                            UserId = Text(reader, 14),
+                            UserName = Text(reader, 15)
+                        });
+            }
+            return jobs;
+        }
+
+        private static SiteCollectionData ReadSiteCollectionData(SqliteConnection connection, string siteId)
+        {
+            SiteCollectionData data = null;
+            using (var reader = Command(connection, null, "SELECT JobId, Title, Url, SPSiteObject, StorageUsed, WebsCount, LastSyncDate FROM Sites WHERE SiteId = $siteId",
+                                        ("$siteId", siteId)).ExecuteReader())
+            {
+                if (!reader.Read())
+                    return null;
+                data = new SiteCollectionData
+                {
+                    JobId = Guid.Parse(reader.GetString(0)),
+                    Site = new SPO365TenantSite
+                    {
+                        SiteId = Guid.Parse(siteId),
+                        Title = Text(reader, 1),
+                        Url = Text(reader, 2),
+                        SPSiteObject = (SharePointSiteObject)reader.GetInt32(3),
+                        StorageUsed = reader.GetInt64(4),
+                        WebsCount = reader.GetInt32(5),
+                        LastSyncDate = Date(reader, 6)
+                    }
+                };
+            }
+            using (var reader = Command(connection, null, "SELECT Id, Title, Url, ListsCount, LibraryCount, ItemsCount FROM Webs WHERE SiteId = $siteId",
+                                        ("$siteId", siteId)).ExecuteReader())
+                while (reader.Read())
+                    data.Webs.Add(new SPO365Web
+                    {
+                        Id = Guid.Parse(reader.GetString(0)), SiteId = data.Site.SiteId, Title = Text(reader, 1), Url = Text(reader, 2),
+                        ListsCount = reader.GetInt32(3), LibraryCount = reader.GetInt32(4), ItemsCount = reader.GetInt32(5)
+                    });
+            using (var reader = Command(connection, null, "SELECT Id, WebId, Title, Url, IsLibrary, ItemCount, FolderCount, Size, UniquePermissionItemsCount, "
+                                                          + "LastItemModifiedDate FROM Lists WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
+                while (reader.Read())
+                    data.Lists.Add(new SPO365List
+                    {
+                        Id = Guid.Parse(reader.GetString(0)), WebId = Guid.Parse(reader.GetString(1)), Title = Text(reader, 2), Url = Text(reader, 3),
+                        IsLibrary = reader.GetBoolean(4), ItemCount = reader.GetInt32(5), FolderCount = reader.GetInt32(6), Size = reader.GetInt64(7),
+                        UniquePermissionItemsCount = reader.GetInt32(8), LastItemModifiedDate = Date(reader, 9)
+                    });
+            using (var reader = Command(connection, null, "SELECT LoginName, Title, Email, IsExternal FROM Users WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
+                while (reader.Read())
+                    data.Users.Add(new SMUser { LoginName = Text(reader, 0), Title = Text(reader, 1), Email = Text(reader, 2), IsExternal = reader.GetBoolean(3) });
+            using (var reader = Command(connection, null, "SELECT LoginName, Title FROM Groups WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
+                while (reader.Read())
+                    data.Groups.Add(new SMGroup { LoginName = Text(reader, 0), Title = Text(reader, 1) });
+            using (var reader = Command(connection, null, "SELECT ObjectUrl, PrincipalName, IsGroup, RoleDefinitions FROM RoleAssignments WHERE SiteId = $siteId",
+                                        ("$siteId", siteId)).ExecuteReader())
+                while (reader.Read())
+                    data.RoleAssignments.Add(new SKMRoleAssignment
+                    {
+                        ObjectUrl = Text(reader, 0), PrincipalName = Text(reader, 1), IsGroup = reader.GetBoolean(2),
+                        RoleDefinitions = (Text(reader, 3) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList()
+                    });
+            return data;
+        }
+
+        private static string Text(SqliteDataReader reader, int ordinal) => reader.IsDBNull(ordinal) ? null : reader.GetString(ordinal);
+
+        // Dates are kept as ticks; the run and sync dates are UTC (DateTime.MinValue for none), the scheduled date as the user set it.
+        private static long Ticks(DateTime value) => value.Ticks;
+
+        private static DateTime Date(SqliteDataReader reader, int ordinal, DateTimeKind kind = DateTimeKind.Utc) => new DateTime(reader.GetInt64(ordinal), kind);
 
         public void Dispose()
         {

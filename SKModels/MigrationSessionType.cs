@@ -1,0 +1,39 @@
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>The kind of session a migration report records.</summary>
+    public enum MigrationSessionType
+    {
+        Default,
+        General,
+        Migration,
+        SharePointMigration,
+        Content,
+        Copy,
+        SiteCopy,
+        PostCopy,
+        Import,
+        Inventory,
+        Local,
+        Synchronize,
+        ManagedMetadata,
+        MigrateSPHub,
+        PermissionMapping,
+        SitePermission,
+        UserOrGroupTool,
+        PreMigration,
+        PreMigrationTool,
+        PostMigration,
+        PostMigrationTool,
+        PostCheck,
+        CheckPostMigrationdForWorkflow,
+        Workflow,
+        CopyWorkFlows,
+        RestoreWorkFlows,
+        ExportFromArchived,
+        ExportFromSharePoint,
+        SearchAndReplaceInFiles,
+        OneDriveToSP,
+        OneDrivePostMigration,
+        Slack
+    }
+}

@@ -1,0 +1,18 @@
+namespace Cyrenex.SPMigrator.SKModels
+{
+    /// <summary>A user or group of the source, and the target user or group it maps to.</summary>
+    public class SKPeopleOrGroupInfo
+    {
+        public string Name { get; set; }
+
+        public string LoginName { get; set; }
+
+        public string Email { get; set; }
+
+        public string MappedSourceUserOrGroup { get; set; }
+
+        public string MappedDestUserOrGroup { get; set; }
+
+        public bool IsResolved { get; set; }
+    }
+}

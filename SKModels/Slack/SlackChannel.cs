@@ -1,0 +1,17 @@
+namespace Cyrenex.SPMigrator.SKModels.Slack
+{
+    /// <summary>A Slack conversation: a channel, a private channel or a direct chat.</summary>
+    public class SlackChannel
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string Purpose { get; set; }
+        public bool IsPrivate { get; set; }
+        public bool IsIm { get; set; }
+        public bool IsMpim { get; set; }
+        public bool IsArchived { get; set; }
+        public bool IsExternallyShared { get; set; }
+        /// <summary>For a direct chat, the other user.</summary>
+        public string User { get; set; }
+    }
+}

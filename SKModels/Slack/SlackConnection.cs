@@ -1,0 +1,17 @@
+using System;
+
+namespace Cyrenex.SPMigrator.SKModels.Slack
+{
+    /// <summary>A signed-in Slack workspace.</summary>
+    public class SlackConnection
+    {
+        public string AppId { get; set; }
+        public string OrganizationID { get; set; }
+        public SlackWorkSpace WorkSpace { get; set; }
+        public SlackUser AdminUser { get; set; }
+        public SlackUser CurrentUser { get; set; }
+        public string SlackToken { get; set; }
+        public DateTime ConnectedDate { get; set; }
+        public bool IsThrottledOrServiceUnavailable { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Cyrenex.SPMigrator.SKModels.Slack
+{
+    /// <summary>A member of a Slack workspace.</summary>
+    public class SlackUser
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string RealName { get; set; }
+        public string Email { get; set; }
+        public bool IsAdmin { get; set; }
+        public bool IsOwner { get; set; }
+        public bool IsPrimaryOwner { get; set; }
+        public bool IsBot { get; set; }
+        public bool IsDeleted { get; set; }
+        /// <summary>The token this user signed in with (the admin user of a connection).</summary>
+        public string AccessToken { get; set; }
+    }
+}

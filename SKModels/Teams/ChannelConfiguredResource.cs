@@ -1,0 +1,19 @@
+namespace Cyrenex.SPMigrator.SKModels.Teams
+{
+    /// <summary>A source channel (Teams or Slack) as configured for migration into a team.</summary>
+    public class ChannelConfiguredResource
+    {
+        /// <summary>The source channel's id.</summary>
+        public string id { get; set; }
+        public string ChannelName { get; set; }
+        public string DestinationName { get; set; }
+        public string Description { get; set; }
+        public KindOfChannel KindOfChannel { get; set; }
+        public bool CanMigrate { get; set; }
+        public bool CanMigrateFiles { get; set; }
+        public bool CanMigrateConversations { get; set; }
+        public ConversationsMigrateAs ConversationsMigrateAs { get; set; }
+        public bool CanMergeNestedFolder { get; set; }
+        public bool IsKindOfChannelChanged { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Cyrenex.SPMigrator.SKModels.Teams
+{
+    /// <summary>The channel a migration created or found, in the team it belongs to.</summary>
+    public class SKChannelMigrationInfo
+    {
+        public string TeamId { get; set; }
+        public SKChannel Channel { get; set; }
+        public bool IsNewChannel { get; set; }
+    }
+}

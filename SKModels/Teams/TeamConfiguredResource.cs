@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Cyrenex.SPMigrator.SKModels.Teams
+{
+    /// <summary>A source team (or Slack workspace/channel) as configured to become a team.</summary>
+    public class TeamConfiguredResource
+    {
+        /// <summary>The source team's id.</summary>
+        public string Id { get; set; }
+        public string TeamName { get; set; }
+        /// <summary>The destination team's name; an existing team of that name is reused.</summary>
+        public string DestinationName { get; set; }
+        public string Description { get; set; }
+        public KindOfTeam KindOfTeam { get; set; }
+        public string TeamGroupAliasName { get; set; }
+        public string TeamTemplate { get; set; }
+        public bool CanMigrate { get; set; }
+        public List<ChannelConfiguredResource> Channels { get; set; }
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Events;
+using Cyrenex.SPMigrator.SKModels.Migration;
+
+namespace Cyrenex.SPMigrator.Helper.Migration
+{
+    /// <summary>
+    /// The run's report and the queue its rows wait in: InitializeReport starts a new report and
+    /// queue; every row notified from then on (NotifyItemTransferred) is queued with the report's id
+    /// until FinishAddItems closes the queue. The screen drains TransferredItems into the history
+    /// store while the migration runs.
+    /// </summary>
+    public partial class MigrationConfigPackage
+    {
+        private bool _queueHooked;
+
+        /// <summary>Whether the run migrates through the Azure (turbo) import.</summary>
+        public bool IsTurbo { get; set; }
+
+        public SKSiteTemplateMappings SiteTemplateMappings { get; set; }
+
+        public List<SKPeopleOrGroupInfo> PeopleOrGroupMappings { get; set; }
+
+        public List<SKPermission> PermisssionLevelMappings { get; set; }
+
+        /// <summary>Rows of the current report waiting to be saved; closed by FinishAddItems.</summary>
+        public BlockingCollection<TransferredItemSaveEventArgs> TransferredItems { get; private set; } = NewClosedQueue();
+
+        /// <summary>
+        /// Starts the report of a new session (its tallies at zero) and opens a new row queue.
+        /// The module is the one given, or this run's MigrationModule.
+        /// </summary>
+        public void InitializeReport(MigrationSessionType sessionType = MigrationSessionType.Migration, MigrationModule? module = null)
+        {
+            Report = new MigrationReport
+            {
+                Module = module ?? MigrationModule,
+                SessionType = sessionType,
+                Status = MigrationConclusion.InProgress,
+                IsTurboMode = IsTurbo,
+                StartTime = DateTime.Now,
+                SourceName = SourceConnection?.SiteName,
+                SourceUrl = SourceConnection?.SiteUrl,
+                DestinationName = DestinationConnection?.SiteName,
+                DestinationUrl = DestinationConnection?.SiteUrl
+            };
+            TransferredItems = new BlockingCollection<TransferredItemSaveEventArgs>();
+            if (!_queueHooked)
+            {
+                _queueHooked = true;
+                ItemTransferred += QueueTransferredItem;
+            }
+        }
+
+        /// <summary>Closes the row queue: the screen's listener ends once the rows queued so far are saved.</summary>
+        public void FinishAddItems()
+        {
+            if (!TransferredItems.IsAddingCompleted)
+                TransferredItems.CompleteAdding();
+        }
+
+        private void QueueTransferredItem(TransferredItem item, SaveMode saveMode)
+        {
+            var queue = TransferredItems;
+            var report = Report;
+            if (report == null || queue.IsAddingCompleted)
+                return;
+            if (item.SessionId == null)
+                item.SessionId = report.Id;
+            try
+            {
+                queue.Add(new TransferredItemSaveEventArgs { Item = item, ReportId = report.Id, SaveMode = saveMode });
+            }
+            catch (InvalidOperationException)
+            {
+                // Closed meanwhile by FinishAddItems: the row stays in ReportItems only.
+            }
+        }
+
+        private static BlockingCollection<TransferredItemSaveEventArgs> NewClosedQueue()
+        {
+            var queue = new BlockingCollection<TransferredItemSaveEventArgs>();
+            queue.CompleteAdding();
+            return queue;
+        }
+    }
+}

@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using Cyrenex.SPMigrator.SKModels.Slack;
+using Newtonsoft.Json.Linq;
+
+namespace Cyrenex.SPMigrator.Slack
+{
+    /// <summary>
+    /// Calls the Slack Web API (at SlackSettings.BaseUrl) with a connection's token. A reply with
+    /// "ok": false throws SlackApiException carrying Slack's error.
+    /// </summary>
+    public class SlackClient : IDisposable
+    {
+        private readonly HttpClient _http = new HttpClient();
+        private readonly string _baseUrl = SlackSettings.BaseUrl.TrimEnd('/');
+
+        public SlackClient()
+        {
+        }
+
+        public SlackClient(SlackConnection connection)
+        {
+            Connection = connection;
+            string token = connection?.SlackToken ?? connection?.AdminUser?.AccessToken;
+            if (!string.IsNullOrEmpty(token))
+                _http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        }
+
+        public SlackConnection Connection { get; }
+
+        /// <summary>The workspace the token belongs to.</summary>
+        public SlackWorkSpace GetWorkspace()
+        {
+            var team = (JObject)Call("team.info")["team"];
+            return new SlackWorkSpace { Id = (string)team["id"], Name = (string)team["name"], Domain = (string)team["domain"] };
+        }
+
+        /// <summary>Every member of the workspace, bots and deactivated accounts left out.</summary>
+        public List<SlackUser> GetWorkSpaceUsers()
+        {
+            return GetUsers(false);
+        }
+
+        /// <summary>The workspace's members; includeAll keeps bots and deactivated accounts.</summary>
+        public List<SlackUser> GetUsers(bool includeAll)
+        {
+            return Call("users.list")["members"].OfType<JObject>().Select(ToUser)
+                .Where(u => includeAll || (!u.IsBot && !u.IsDeleted)).ToList();
+        }
+
+        /// <summary>Conversations of the given types ("public_channel,private_channel", "im" ...).</summary>
+        public List<T> GetConversations<T>(string types) where T : SlackChannel, new()
+        {
+            return Call("conversations.list", ("types", types))["channels"].OfType<JObject>().Select(c => new T
+            {
+                Id = (string)c["id"],
+                Name = (string)c["name"],
+                Purpose = (string)c["purpose"]?["value"],
+                IsPrivate = (bool?)c["is_private"] ?? false,
+                IsIm = (bool?)c["is_im"] ?? false,
+                IsMpim = (bool?)c["is_mpim"] ?? false,
+                IsArchived = (bool?)c["is_archived"] ?? false,
+                IsExternallyShared = (bool?)c["is_ext_shared"] ?? false,
+                User = (string)c["user"]
+            }).ToList();
+        }
+
+        /// <summary>The ids of a conversation's members.</summary>
+        public List<string> GetMembers(string channelId)
+        {
+            return Call("conversations.members", ("channel", channelId))["members"].Select(m => (string)m).ToList();
+        }
+
+        /// <summary>
+        /// A conversation's top-level messages, oldest first, posted after oldest (all when null),
+        /// each thread followed by its replies.
+        /// </summary>
+        public List<SlackMessage> GetMessages(string channelId, DateTime? oldest = null)
+        {
+            var args = new List<(string, string)> { ("channel", channelId) };
+            if (oldest.HasValue)
+                args.Add(("oldest", ToTs(oldest.Value)));
+            var messages = new List<SlackMessage>();
+            foreach (var top in Call("conversations.history", args.ToArray())["messages"].OfType<JObject>().Select(ToMessage).Reverse())
+            {
+                messages.Add(top);
+                if (top.ReplyCount > 0)
+                    messages.AddRange(Call("conversations.replies", ("channel", channelId), ("ts", top.Ts))["messages"]
+                        .OfType<JObject>().Select(ToMessage).Where(r => r.Ts != top.Ts));
+            }
+            return messages;
+        }
+
+        /// <summary>The files shared in a conversation.</summary>
+        public List<SlackFileInfo> GetFiles(string channelId)
+        {
+            return Call("files.list", ("channel", channelId))["files"].OfType<JObject>().Select(f => new SlackFileInfo
+            {
+                Id = (string)f["id"],
+                Name = (string)f["name"],
+                Title = (string)f["title"],
+                User = (string)f["user"],
+                Size = (long?)f["size"] ?? 0,
+                UrlPrivate = (string)f["url_private"]
+            }).ToList();
+        }
+
+        /// <summary>A file's content (its private URL, with the token).</summary>
+        public byte[] DownloadFile(SlackFileInfo file)
+        {
+            return _http.GetByteArrayAsync(file.UrlPrivate).GetAwaiter().GetResult();
+        }
+
+        private JObject Call(string method, params (string Name, string Value)[] args)
+        {
+            string query = string.Join("&", args.Where(a => a.Value != null).Select(a => a.Name + "=" + Uri.EscapeDataString(a.Value)));
+            string text = _http.GetStringAsync(_baseUrl + "/" + method + (query.Length > 0 ? "?" + query : "")).GetAwaiter().GetResult();
+            var reply = JObject.Parse(text);
+            if (!((bool?)reply["ok"] ?? false))
+                throw new SlackApiException(method, (string)reply["error"]);
+            return reply;
+        }
+
+        private static SlackUser ToUser(JObject u) => new SlackUser
+        {
+            Id = (string)u["id"],
+            Name = (string)u["name"],
+            RealName = (string)u["real_name"] ?? (string)u["profile"]?["real_name"],
+            Email = (string)u["profile"]?["email"],
+            IsAdmin = (bool?)u["is_admin"] ?? false,
+            IsOwner = (bool?)u["is_owner"] ?? false,
+            IsPrimaryOwner = (bool?)u["is_primary_owner"] ?? false,
+            IsBot = (bool?)u["is_bot"] ?? false,
+            IsDeleted = (bool?)u["deleted"] ?? false
+        };
+
+        private static SlackMessage ToMessage(JObject m)
+        {
+            string ts = (string)m["ts"];
+            return new SlackMessage
+            {
+                Ts = ts,
+                ThreadTs = (string)m["thread_ts"],
+                User = (string)m["user"],
+                Text = (string)m["text"],
+                ReplyCount = (int?)m["reply_count"] ?? 0,
+                CreatedOn = FromTs(ts)
+            };
+        }
+
+        /// <summary>Slack's "seconds.micro" stamp as a UTC time.</summary>
+        public static DateTime FromTs(string ts) =>
+            new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(double.Parse(ts, CultureInfo.InvariantCulture));
+
+        public static string ToTs(DateTime time) =>
+            (time.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds.ToString("0.000000", CultureInfo.InvariantCulture);
+
+        public void Dispose()
+        {
+            _http.Dispose();
+        }
+    }
+}

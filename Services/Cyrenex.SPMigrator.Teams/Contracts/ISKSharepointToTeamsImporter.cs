@@ -1,0 +1,15 @@
+using System;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.SKModels.MessageType;
+using Cyrenex.SPMigrator.SKModels.Teams;
+
+namespace Cyrenex.SPMigrator.Teams.Contracts
+{
+    /// <summary>The Teams side of a SharePoint to Teams job: the channels libraries become.</summary>
+    public interface ISKSharepointToTeamsImporter : IDisposable
+    {
+        Task<SKChannel> CreateChannel(MicrosoftConnection connection, string name, string description, string teamId);
+        Task<SKChannelMigrationInfo> StartChannelMigration(MicrosoftConnection connection, string teamId, SPToTeamsCopyOptionsMessage copyOptions);
+    }
+}

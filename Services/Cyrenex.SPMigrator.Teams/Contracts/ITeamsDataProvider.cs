@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.SKModels.Teams;
+
+namespace Cyrenex.SPMigrator.Teams.Contracts
+{
+    /// <summary>Reads a tenant's groups, teams, channels and users through Graph.</summary>
+    public interface ITeamsDataProvider : IDisposable
+    {
+        Task<List<SKTenantGroup>> GetGroups(MicrosoftConnection connection, bool onlyTeams = true);
+        Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId);
+        Task<SKChannel> GetChannelById(MicrosoftConnection connection, string teamId, string channelId, bool isDefaultWeb = false);
+        Task<List<SKTeamsUser>> SearchUsers(MicrosoftConnection connection, string searchText);
+        Task AddOwnerIfNotExists(MicrosoftConnection connection, string teamId, string userId);
+        Task<string> GetSiteUrl(MicrosoftConnection connection, string teamId);
+        Task<SKTeamsUser> GetCurrentUser(MicrosoftConnection connection);
+    }
+}

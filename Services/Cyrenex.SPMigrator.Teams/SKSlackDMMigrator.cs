@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.GraphClient;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Slack;
+using Cyrenex.SPMigrator.Slack;
+using Cyrenex.SPMigrator.Teams.Contracts;
+using Cyrenex.SPMigrator.Teams.Helper;
+using Newtonsoft.Json.Linq;
+
+namespace Cyrenex.SPMigrator.Teams
+{
+    /// <summary>
+    /// Brings Slack direct chats into Teams chats: the chat's members are matched to tenant users by
+    /// email, a chat of them is created (one-on-one for two, group otherwise) and its messages imported.
+    /// A chat with fewer than two matched members is reported and skipped.
+    /// </summary>
+    public class SKSlackDMMigrator : SlackToTeamsImporter, ISKSlackDMMigrator
+    {
+        public SKSlackDMMigrator(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
+        {
+        }
+
+        public async Task StartChatsMigrations(SlackMigrationInfo slackMigrationInfo, List<SKChatMigrationInfo> chats)
+        {
+            using (var client = NewClient(slackMigrationInfo.MicrosoftConnection))
+            using (var slack = new SlackClient(slackMigrationInfo.SlackConnection))
+            {
+                var slackUsers = slack.GetUsers(true).ToDictionary(u => u.Id);
+                var tenantUsers = (await client.GetCollectionAsync("users")).Select(GraphBaseClient.ToUser).ToList();
+                foreach (var chat in chats)
+                {
+                    try
+                    {
+                        var members = slack.GetMembers(chat.Id).Select(id => Match(slackUsers.TryGetValue(id, out var u) ? u : null, tenantUsers))
+                            .Where(u => u != null).GroupBy(u => u.Id).Select(g => g.First()).ToList();
+                        if (members.Count < 2)
+                        {
+                            Report(chat.Name ?? chat.Id, null, SharePointSiteObject.TeamsChatsContents, MigrateAction.Skip, ItemMigrationStatus.Warning, "Fewer than two of its members have a tenant account");
+                            continue;
+                        }
+                        var created = await client.PostAsync("chats", new JObject
+                        {
+                            ["chatType"] = members.Count == 2 ? "oneOnOne" : "group",
+                            ["members"] = new JArray(members.Select(m => new JObject
+                            {
+                                ["@odata.type"] = "#microsoft.graph.aadUserConversationMember",
+                                ["roles"] = new JArray("owner"),
+                                ["user@odata.bind"] = $"{GraphSettings.BaseUrl.TrimEnd('/')}/users('{m.Id}')"
+                            }))
+                        });
+                        await ImportConversation(client, $"chats/{created["id"]}/messages", null, slack.GetMessages(chat.Id, Oldest(slackMigrationInfo)), slackUsers, tenantUsers, slackMigrationInfo);
+                    }
+                    catch (OperationCanceledException) { throw; }
+                    catch (Exception ex)
+                    {
+                        ReportError(chat.Name ?? chat.Id, SharePointSiteObject.TeamsChatsContents, ex);
+                    }
+                }
+            }
+        }
+    }
+}

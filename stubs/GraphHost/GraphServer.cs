@@ -1,0 +1,303 @@
+// Stand-in for Microsoft Graph. It is not Graph: it listens on a base address on this machine
+// (e.g. http://127.0.0.1:7801/v1.0), keeps its objects as JSON in memory, and answers the v1.0
+// REST calls the Teams services make: /me, /users, /groups, /groups/{id}/team, /groups/{id}/sites/root,
+// /teams/{id}/channels (and filesFolder, messages, replies, members), /chats and their messages.
+// Every request needs a bearer token; an unknown path answers 404 in Graph's error shape.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+
+namespace GraphHost
+{
+    public class GraphServer
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly Dictionary<string, List<JObject>> _collections = new Dictionary<string, List<JObject>>(StringComparer.OrdinalIgnoreCase);
+        private int _nextId = 1;
+
+        public object SyncRoot { get; } = new object();
+        /// <summary>The address clients use, ending in the API version (".../v1.0").</summary>
+        public string BaseUrl { get; }
+        /// <summary>The SharePoint address team sites are given (a team's site is SharePointRootUrl/sites/alias).</summary>
+        public string SharePointRootUrl { get; set; }
+        /// <summary>The id of the user /me answers for.</summary>
+        public string SignedInUserId { get; set; }
+        /// <summary>Every request seen, as "METHOD path".</summary>
+        public List<string> Requests { get; } = new List<string>();
+
+        private GraphServer(string baseUrl)
+        {
+            BaseUrl = baseUrl.TrimEnd('/');
+            var uri = new Uri(BaseUrl);
+            SharePointRootUrl = "http://127.0.0.1:" + uri.Port;
+            _listener.Prefixes.Add(uri.GetLeftPart(UriPartial.Authority) + "/");
+            Add("organization", new JObject { ["id"] = Guid.NewGuid().ToString(), ["displayName"] = "Contoso" });
+        }
+
+        public static GraphServer Start(string baseUrl)
+        {
+            var server = new GraphServer(baseUrl);
+            server._listener.Start();
+            Task.Run(server.Loop);
+            return server;
+        }
+
+        public void Stop()
+        {
+            try { _listener.Stop(); _listener.Close(); } catch (ObjectDisposedException) { }
+        }
+
+        /// <summary>Adds a user (id, displayName, userPrincipalName, mail) and returns it.</summary>
+        public JObject AddUser(string displayName, string userPrincipalName)
+        {
+            var user = new JObject { ["displayName"] = displayName, ["userPrincipalName"] = userPrincipalName, ["mail"] = userPrincipalName };
+            Add("users", user);
+            if (SignedInUserId == null) SignedInUserId = (string)user["id"];
+            return user;
+        }
+
+        /// <summary>Adds a team (its group, its site and a General channel) and returns the team.</summary>
+        public JObject AddTeam(string displayName, string description = null, string visibility = "Public")
+        {
+            var group = CreateGroup(new JObject { ["displayName"] = displayName, ["description"] = description, ["visibility"] = visibility, ["mailNickname"] = displayName.Replace(" ", "") });
+            return CreateTeam((string)group["id"], new JObject());
+        }
+
+        /// <summary>Adds a channel to a team and returns it.</summary>
+        public JObject AddChannel(string teamId, string displayName, string membershipType = "standard")
+        {
+            lock (SyncRoot)
+                return CreateChannel(teamId, new JObject { ["displayName"] = displayName, ["membershipType"] = membershipType });
+        }
+
+        /// <summary>Adds a message (and returns it) to a collection path such as "teams/{t}/channels/{c}/messages".</summary>
+        public JObject AddMessage(string messagesPath, string fromUserId, string text, DateTime? created = null)
+        {
+            var user = Items("users").FirstOrDefault(u => (string)u["id"] == fromUserId);
+            var message = new JObject
+            {
+                ["body"] = new JObject { ["contentType"] = "text", ["content"] = text },
+                ["from"] = new JObject { ["user"] = new JObject { ["id"] = fromUserId, ["displayName"] = user?["displayName"] } },
+                ["createdDateTime"] = (created ?? DateTime.UtcNow).ToString("o")
+            };
+            return Add(messagesPath, message);
+        }
+
+        /// <summary>The objects held at a collection path ("teams", "teams/{id}/channels" ...).</summary>
+        public List<JObject> Items(string path)
+        {
+            lock (SyncRoot)
+                return _collections.TryGetValue(path.Trim('/'), out var list) ? list.ToList() : new List<JObject>();
+        }
+
+        private JObject Add(string path, JObject item)
+        {
+            lock (SyncRoot)
+            {
+                path = path.Trim('/');
+                if (item["id"] == null || item["id"].Type == JTokenType.Null) item["id"] = NewId();
+                if (item["createdDateTime"] == null) item["createdDateTime"] = DateTime.UtcNow.ToString("o");
+                if (!_collections.TryGetValue(path, out var list)) _collections[path] = list = new List<JObject>();
+                list.Add(item);
+                return item;
+            }
+        }
+
+        private string NewId() => Guid.NewGuid().ToString() + "-" + (_nextId++);
+
+        private JObject CreateGroup(JObject body)
+        {
+            lock (SyncRoot)
+            {
+                var group = Add("groups", body);
+                string alias = (string)group["mailNickname"] ?? ((string)group["displayName"] ?? "group").Replace(" ", "");
+                Add("groups/" + group["id"] + "/sites", new JObject { ["id"] = NewId(), ["name"] = alias, ["webUrl"] = SharePointRootUrl + "/sites/" + alias });
+                return group;
+            }
+        }
+
+        private JObject CreateTeam(string groupId, JObject body)
+        {
+            lock (SyncRoot)
+            {
+                var group = Items("groups").FirstOrDefault(g => (string)g["id"] == groupId);
+                if (group == null) return null;
+                var team = new JObject
+                {
+                    ["id"] = groupId,
+                    ["displayName"] = group["displayName"],
+                    ["description"] = group["description"],
+                    ["visibility"] = group["visibility"],
+                    ["webUrl"] = SiteOf(groupId)
+                };
+                foreach (var p in body.Properties()) team[p.Name] = p.Value;
+                Add("teams", team);
+                CreateChannel(groupId, new JObject { ["displayName"] = "General", ["membershipType"] = "standard" });
+                return team;
+            }
+        }
+
+        private JObject CreateChannel(string teamId, JObject body)
+        {
+            if (body["membershipType"] == null) body["membershipType"] = "standard";
+            var channel = Add("teams/" + teamId + "/channels", body);
+            channel["webUrl"] = SiteOf(teamId) + "/Shared Documents/" + channel["displayName"];
+            return channel;
+        }
+
+        private string SiteOf(string groupId) => (string)Items("groups/" + groupId + "/sites").FirstOrDefault()?["webUrl"];
+
+        private async Task Loop()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = await _listener.GetContextAsync(); }
+                catch (Exception) { return; }
+                try { Answer(ctx); }
+                catch (Exception ex) { Reply(ctx, 500, Error("InternalServerError", ex.Message)); }
+            }
+        }
+
+        private void Answer(HttpListenerContext ctx)
+        {
+            var request = ctx.Request;
+            string basePath = new Uri(BaseUrl).AbsolutePath.TrimEnd('/');
+            string path = request.Url.AbsolutePath;
+            if (path.StartsWith(basePath, StringComparison.OrdinalIgnoreCase)) path = path.Substring(basePath.Length);
+            path = Uri.UnescapeDataString(path).Trim('/');
+            lock (SyncRoot) Requests.Add(request.HttpMethod + " " + path);
+
+            string auth = request.Headers["Authorization"];
+            if (string.IsNullOrEmpty(auth) || !auth.StartsWith("Bearer ") || auth.Length <= 7)
+            {
+                Reply(ctx, 401, Error("InvalidAuthenticationToken", "Access token is empty."));
+                return;
+            }
+            JObject body = null;
+            if (request.HasEntityBody)
+                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                {
+                    string text = reader.ReadToEnd();
+                    body = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+                }
+            string[] seg = path.Split('/');
+
+            lock (SyncRoot)
+            {
+                switch (request.HttpMethod)
+                {
+                    case "GET":
+                        if (path == "sites/root") { Reply(ctx, 200, new JObject { ["id"] = "root", ["webUrl"] = SharePointRootUrl }); return; }
+                        if (path == "me") { ReplyItem(ctx, Items("users").FirstOrDefault(u => (string)u["id"] == SignedInUserId)); return; }
+                        if (seg.Length == 4 && seg[0] == "groups" && seg[2] == "sites" && seg[3] == "root") { ReplyItem(ctx, Items("groups/" + seg[1] + "/sites").FirstOrDefault()); return; }
+                        if (seg.Length == 5 && seg[0] == "teams" && seg[4] == "filesFolder")
+                        {
+                            var channel = Items("teams/" + seg[1] + "/channels").FirstOrDefault(c => (string)c["id"] == seg[3]);
+                            ReplyItem(ctx, channel == null ? null : new JObject { ["id"] = seg[3], ["name"] = channel["displayName"], ["webUrl"] = channel["webUrl"] });
+                            return;
+                        }
+                        if (_collections.ContainsKey(path) || seg.Length % 2 == 1 || path == "users" || path == "groups" || path == "teams" || path == "chats")
+                        {
+                            var items = Items(path).AsEnumerable();
+                            string filter = request.QueryString["$filter"];
+                            if (!string.IsNullOrEmpty(filter)) items = items.Where(i => Matches(i, filter));
+                            Reply(ctx, 200, new JObject { ["value"] = new JArray(items) });
+                            return;
+                        }
+                        ReplyItem(ctx, Find(path));
+                        return;
+                    case "POST":
+                        if (path == "groups") { Reply(ctx, 201, CreateGroup(body)); return; }
+                        if (seg.Length == 3 && seg[0] == "teams" && seg[2] == "channels")
+                        {
+                            if (!Items("teams").Any(t => (string)t["id"] == seg[1])) { Reply(ctx, 404, Error("NotFound", "No team with id " + seg[1])); return; }
+                            if (Items(path).Any(c => string.Equals((string)c["displayName"], (string)body["displayName"], StringComparison.OrdinalIgnoreCase)))
+                            { Reply(ctx, 400, Error("NameAlreadyExists", "Channel name already existed, please use other name.")); return; }
+                            Reply(ctx, 201, CreateChannel(seg[1], body));
+                            return;
+                        }
+                        if (seg.Length == 3 && seg[0] == "teams" && seg[2] == "members")
+                        {
+                            string bind = (string)body["user@odata.bind"];
+                            string userId = bind?.Split('\'').Skip(1).FirstOrDefault();
+                            var user = Items("users").FirstOrDefault(u => (string)u["id"] == userId || string.Equals((string)u["userPrincipalName"], userId, StringComparison.OrdinalIgnoreCase));
+                            if (user == null) { Reply(ctx, 404, Error("NotFound", "No user " + userId)); return; }
+                            if (Items(path).Any(m => (string)m["userId"] == (string)user["id"])) { Reply(ctx, 409, Error("Conflict", "Already a member")); return; }
+                            Reply(ctx, 201, Add(path, new JObject { ["userId"] = user["id"], ["displayName"] = user["displayName"], ["email"] = user["mail"], ["roles"] = body["roles"] ?? new JArray() }));
+                            return;
+                        }
+                        Reply(ctx, 201, Add(path, body));
+                        return;
+                    case "PUT":
+                        if (seg.Length == 3 && seg[0] == "groups" && seg[2] == "team")
+                        {
+                            var team = CreateTeam(seg[1], body);
+                            if (team == null) Reply(ctx, 404, Error("NotFound", "No group with id " + seg[1])); else Reply(ctx, 201, team);
+                            return;
+                        }
+                        break;
+                    case "PATCH":
+                        var existing = Find(path);
+                        if (existing == null) { ReplyItem(ctx, null); return; }
+                        foreach (var p in body.Properties()) existing[p.Name] = p.Value;
+                        Reply(ctx, 204, null);
+                        return;
+                    case "DELETE":
+                        var parent = string.Join("/", seg.Take(seg.Length - 1));
+                        if (_collections.TryGetValue(parent, out var list) && list.RemoveAll(i => (string)i["id"] == seg.Last()) > 0) { Reply(ctx, 204, null); return; }
+                        ReplyItem(ctx, null);
+                        return;
+                }
+            }
+            Reply(ctx, 400, Error("BadRequest", "Unsupported request " + request.HttpMethod + " " + path));
+        }
+
+        private JObject Find(string path)
+        {
+            int cut = path.LastIndexOf('/');
+            if (cut < 0) return null;
+            return Items(path.Substring(0, cut)).FirstOrDefault(i => (string)i["id"] == path.Substring(cut + 1));
+        }
+
+        /// <summary>Only "prop eq 'value'" clauses joined by "and" (prop may be a/b).</summary>
+        private static bool Matches(JObject item, string filter)
+        {
+            foreach (var clause in filter.Split(new[] { " and " }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var parts = clause.Split(new[] { " eq " }, 2, StringSplitOptions.None);
+                if (parts.Length != 2) continue;
+                var token = item.SelectToken(parts[0].Trim().Replace('/', '.'));
+                string expected = parts[1].Trim().Trim('\'');
+                if (!string.Equals(token?.ToString(), expected, StringComparison.OrdinalIgnoreCase)) return false;
+            }
+            return true;
+        }
+
+        private void ReplyItem(HttpListenerContext ctx, JObject item)
+        {
+            if (item == null) Reply(ctx, 404, Error("NotFound", "Resource not found")); else Reply(ctx, 200, item);
+        }
+
+        private static JObject Error(string code, string message) =>
+            new JObject { ["error"] = new JObject { ["code"] = code, ["message"] = message } };
+
+        private static void Reply(HttpListenerContext ctx, int status, JObject body)
+        {
+            ctx.Response.StatusCode = status;
+            if (body != null)
+            {
+                var bytes = Encoding.UTF8.GetBytes(body.ToString());
+                ctx.Response.ContentType = "application/json";
+                ctx.Response.ContentLength64 = bytes.Length;
+                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            }
+            ctx.Response.Close();
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.SKModels;
+using Xunit;
+
+namespace Cyrenex.SPMigrator.Tests.Migration
+{
+    /// <summary>
+    /// The queue between a run's migrators and its screen: rows the migrators notify after the
+    /// report starts wait, tagged with the report, until the screen's listener saves them; closing
+    /// the queue ends the listener and later rows stay out of it.
+    /// </summary>
+    public class MigrationRunQueueTests
+    {
+        [Fact]
+        public async Task RowsNotifiedDuringTheRunReachTheListenerWithTheReportId()
+        {
+            var config = new MigrationConfigPackage { MigrationModule = MigrationModule.MigrateSiteObjects };
+            config.InitializeReport(MigrationSessionType.Migration);
+            var listener = Task.Run(() => config.TransferredItems.GetConsumingEnumerable().ToList());
+
+            config.NotifyItemTransferred(new TransferredItem { Title = "Tasks" });
+            config.NotifyItemTransferred(new TransferredItem { Title = "Tasks", Status = ItemMigrationStatus.Success }, SaveMode.UPDATE);
+            config.FinishAddItems();
+            config.NotifyItemTransferred(new TransferredItem { Title = "late" });
+
+            var saved = await listener;
+            Assert.Equal(new[] { SaveMode.INSERT, SaveMode.UPDATE }, saved.Select(e => e.SaveMode).ToArray());
+            Assert.All(saved, e => Assert.Equal(config.Report.Id, e.Item.SessionId));
+            Assert.Equal(MigrationModule.MigrateSiteObjects, config.Report.Module);
+        }
+    }
+}
