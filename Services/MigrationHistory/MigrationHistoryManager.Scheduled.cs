@@ -108,7 +108,8 @@ namespace Cyrenex.SPMigrator.Services.MigrationHistory
         {
             return Change<ScheduledItem>(ScheduledItemsFileName, items =>
             {
-                foreach (var item in items.Where(i => i.MigrationStatus == ScheduledMigrationStatus.Scheduled && ScheduleRules.IsExpired(i, DateTime.Now)))
+                foreach (var item in items.Where(i => i.MigrationStatus == ScheduledMigrationStatus.Scheduled
+                    && i.ScheduleInterval != ScheduleInterval.None && i.EndsOn != DateTime.MinValue && i.EndsOn < DateTime.Now))
                 {
                     item.MigrationStatus = ScheduledMigrationStatus.Completed;
                     item.CompletedOn = DateTime.Now;
