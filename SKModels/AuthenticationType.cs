@@ -8,6 +8,20 @@ namespace Cyrenex.SPMigrator.SKModels
     {
         Office365,
         OAuth,
-        OAuth2
+        OAuth2,
+        // The sign-ins the Teams and SharePoint connection screens name: cookies of a cloud sign-in,
+        // Windows or user name/password credentials, claims (on premises or online), app or realm
+        // permission, a device code or a browser sign-in.
+        CloudServiceAuthentication,
+        WindowsAuthentication,
+        Credentials,
+        UserNamePassword,
+        BasicAuth,
+        OnPremisesClaim,
+        OnlineClaim,
+        AppPermission,
+        RealmPermission,
+        Device,
+        BrowserAuth
     }
 }

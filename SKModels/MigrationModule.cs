@@ -50,6 +50,37 @@ namespace Cyrenex.SPMigrator.SKModels
         YammerGroups,
         DLGroups,
         GroupSite,
-        Teams
+        Teams,
+        // Scheduled job kinds the scheduling screens name: the SharePoint, Alfresco and Slack jobs,
+        // and the Teams plan kinds (conversations, files, tabs, posts, planner, chats) whose jobs
+        // may follow a master job.
+        SPToSP,
+        SpToSpOnline,
+        SPOnlineToSP,
+        GetWebBrowserItems,
+        AlfrescoToSP,
+        SPtoSlack,
+        SlackToSlack,
+        FSToSlack,
+        SlackToTeamsDelta,
+        TeamsToTeamsCustom,
+        TeamsConversations,
+        TeamsFiles,
+        TeamsTab,
+        TeamsPost,
+        TeamsPlanner,
+        TeamsChat,
+        TeamsConvertTeamstoO365,
+        TeamsConvertO365toTeams,
+        Teams2FormCopy,
+        Teams2TabsCopy,
+        M365TeamsV2Copy,
+        SpToTeams = SPToTeams,
+        TeamsToTeams = TeamToTeams,
+        // Online backup and online migration runs, whose site pickers also offer OneDrive sites.
+        BackupOnline,
+        MigrationOnline,
+        // The CAML query builder: its designer reads a list through the run it configures.
+        CAMLQueryBuilder
     }
 }

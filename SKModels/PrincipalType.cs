@@ -13,6 +13,9 @@ namespace Cyrenex.SPMigrator.SKModels
         SharingLink,
         SharingLinkGuest,
         // A SharePoint group the security manager creates (a site's default groups).
-        SecurityGroup
+        SecurityGroup,
+        // The Security Manager's names: a SharePoint group is the Group kind; All asks a picker for every kind.
+        SharePointGroup = Group,
+        All
     }
 }

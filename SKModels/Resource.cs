@@ -22,5 +22,11 @@ namespace Cyrenex.SPMigrator.SKModels
         public SharePointSiteObject NodeType { get; set; }
         /// <summary>The web template a site collection was made from (GROUP#0: a Microsoft 365 group site).</summary>
         public string webTemplateId { get; set; }
+        /// <summary>Whether the object has permissions of its own; null where it can have none to inherit (a root site).</summary>
+        public bool? HasUniquePermission { get; set; }
+        /// <summary>The URL of the site collection the object is in.</summary>
+        public string SiteCollectionUrl { get; set; }
+        /// <summary>Children already loaded with the object (a tree read in one go).</summary>
+        public System.Collections.Generic.List<Resource> Children { get; set; } = new System.Collections.Generic.List<Resource>();
     }
 }

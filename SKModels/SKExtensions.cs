@@ -76,6 +76,12 @@ namespace Cyrenex.SPMigrator.SKModels
                 yield return bucket;
         }
 
+        /// <summary>The GUID the text holds (with or without braces), Guid.Empty when it holds none.</summary>
+        public static Guid ParseGuid(this string value)
+        {
+            return Guid.TryParse(value?.Trim(), out var id) ? id : Guid.Empty;
+        }
+
         /// <summary>
         /// Keeps the first item of each key, in the order of the source.
         /// </summary>

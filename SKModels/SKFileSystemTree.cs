@@ -19,5 +19,11 @@ namespace Cyrenex.SPMigrator.SKModels
         public string Modified { get; set; }
         /// <summary>Content type (or kind) of the source item; matched by name against mapped content types.</summary>
         public object Type { get; set; }
+        /// <summary>ID of the folder holding the item (empty for a top-level item).</summary>
+        public string ParentId { get; set; }
+        public bool IsHidden { get; set; }
+        /// <summary>A folder's file count and total bytes, filled for inventories and pre-checks.</summary>
+        public int ItemsCount { get; set; }
+        public double FolderSize { get; set; }
     }
 }

@@ -11,6 +11,7 @@ namespace Cyrenex.SPMigrator.SKModels
         DocFile = File,
         Folder,
         Library,
+        DocumentLibrary = Library, // the name the explorers and the CAML designer give a library node
         List,
         ListAndLibrary,
         ListColumnMapping,
@@ -29,6 +30,33 @@ namespace Cyrenex.SPMigrator.SKModels
         // Teams migration rows: a team, one of its channels, a chat between users.
         Team,
         CHANNEL,
-        TeamsChatsContents
+        TeamsChatsContents,
+        // Migration screens: a site collection, a plain list item, and the files and folders of a
+        // local file system an import reads.
+        SiteCollection,
+        ListItem,
+        FileSystemFile,
+        FileSystemFolder,
+        // A SharePoint library scheduled into a team (its TeamLibraryItem is the job's source item).
+        TeamLibraryItem,
+        // The Security Manager's site tree and lists: a farm's web application (the same node as
+        // SPWebApplication), a tenant's root, a Microsoft 365 group site, the root of a tree, site
+        // collections shown as several webs or as a table, a node carrying a load error (a None node); list-like
+        // objects whose address is their site's, and objects below a list.
+        WebApplication = SPWebApplication,
+        Group = O365Group,
+        TenantRoot,
+        Root,
+        MultipleWeb,
+        TabularSite,
+        Error = None,
+        Item,
+        ListFolder,
+        FolderObject,
+        ListObject,
+        GenericList,
+        GenericListItem,
+        PublishingPages,
+        DefaultPageObject
     }
 }

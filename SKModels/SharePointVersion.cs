@@ -18,6 +18,14 @@ namespace Cyrenex.SPMigrator.SKModels
         Dev,
         v15,
         v16,
-        Sharepoint2016
+        Sharepoint2016,
+        /// <summary>A team's site, reached through the team's Microsoft 365 sign-in.</summary>
+        Teams,
+        /// <summary>A farm read through its files rather than a live server: its web applications count as selectable nodes.</summary>
+        ASPOSE,
+        /// <summary>SharePoint 2007, which the CAML query builder and governance do not take as a connection.</summary>
+        SP2007,
+        LegacySP2007 = SP2007,
+        Sharepoint2007 = SP2007
     }
 }

@@ -45,6 +45,7 @@ namespace Cyrenex.SPMigrator.WPF.App
             // Connections made without saving last for the program's run: one store for every picker.
             builder.RegisterType<Services.Connections.TemporaryConnectionManager>().As<Services.Connections.ITemporaryConnectionManager>().SingleInstance();
             builder.RegisterType<Services.Connections.TemporaryAlfrescoConnectionManager>().As<Services.Connections.ITemporaryAlfrescoConnectionManager>().SingleInstance();
+            builder.RegisterType<Services.Connections.TemporaryMicrosoftConnectionManager>().As<Services.Connections.ITemporaryMicrosoftConnectionManager>().SingleInstance();
             // Loads the children of a node of the SharePoint resource trees; the screen sets its run's factory and configuration.
             builder.RegisterType<ResourceExplorerBase.ResourceExplorerBase>().As<ResourceExplorerBase.IResourceExplorerBase>();
 

@@ -11,6 +11,11 @@ namespace Cyrenex.SPMigrator.SKModels.Alfresco
         /// <summary>Identifies the connection in the lists and messages that name it.</summary>
         public string Id { get; set; }
 
+        /// <summary>The account the repository is logged in to with.</summary>
+        public string UserName { get; set; }
+
+        public string Password { get; set; }
+
         private bool? _isNew;
 
         /// <summary>The blank entry of a connection list, which asks for a new connection when chosen: no site URL, unless set otherwise.</summary>

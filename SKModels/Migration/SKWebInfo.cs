@@ -5,6 +5,17 @@ namespace Cyrenex.SPMigrator.SKModels.Migration
     /// </summary>
     public class SKWebInfo
     {
+        public SKWebInfo()
+        {
+        }
+
+        public SKWebInfo(string siteUrl, string siteName, string webId)
+        {
+            SiteUrl = siteUrl;
+            SiteName = siteName;
+            WebId = webId;
+        }
+
         public string WebId { get; set; }
         public string SiteName { get; set; }
         public string SiteUrl { get; set; }

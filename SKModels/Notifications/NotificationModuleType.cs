@@ -10,6 +10,7 @@ namespace Cyrenex.SPMigrator.SKModels.Notifications
         Scheduled,
         Azure,
         SharePointGovernance,
-        Authenticator
+        Authenticator,
+        SecurityManager
     }
 }

@@ -12,5 +12,6 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
         public string SiteUrl { get; set; }
         public SharePointSiteObject SPSiteObject { get; set; }
         public int ItemCount { get; set; }
+        public bool HasUniqueRoleAssignments { get; set; }
     }
 }

@@ -10,5 +10,6 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
         /// <summary>The URL of the site collection the web is in.</summary>
         public string SiteUrl { get; set; }
         public bool IsRootWeb { get; set; }
+        public bool HasUniqueRoleAssignments { get; set; }
     }
 }

@@ -5,6 +5,8 @@ namespace Cyrenex.SPMigrator.SKModels.Slack
     /// <summary>A signed-in Slack workspace.</summary>
     public class SlackConnection
     {
+        /// <summary>Identifies the saved connection (the store keys connections by it).</summary>
+        public string Id { get; set; }
         public string AppId { get; set; }
         public string OrganizationID { get; set; }
         public SlackWorkSpace WorkSpace { get; set; }

@@ -5,6 +5,8 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
     {
         Library,
         Channel,
-        GroupedFiles
+        GroupedFiles,
+        /// <summary>A folder inside an existing channel (ParentChannelName).</summary>
+        Folder
     }
 }

@@ -10,5 +10,7 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public bool IsMerge { get; set; }
         /// <summary>The existing channel it goes to, when one was picked.</summary>
         public SKChannel SelectedChannel { get; set; }
+        /// <summary>The channel a library migrated as a folder goes into.</summary>
+        public string ParentChannelName { get; set; }
     }
 }

@@ -17,7 +17,8 @@ namespace Cyrenex.SPMigrator.Helper
                 Name = web.Title,
                 Url = web.Url,
                 SiteUrl = web.Url,
-                NodeType = web.IsRootWeb ? SharePointSiteObject.Site : SharePointSiteObject.Web
+                NodeType = web.IsRootWeb ? SharePointSiteObject.Site : SharePointSiteObject.Web,
+                HasUniquePermission = web.HasUniqueRoleAssignments
             };
         }
 
@@ -32,7 +33,8 @@ namespace Cyrenex.SPMigrator.Helper
                 Name = list.Title,
                 Url = list.Url,
                 SiteUrl = list.SiteUrl,
-                NodeType = list.SPSiteObject
+                NodeType = list.SPSiteObject,
+                HasUniquePermission = list.HasUniqueRoleAssignments
             };
         }
 

@@ -43,12 +43,22 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKListToExcelHelper>().As<ISKListToExcelHelper>().ExternallyOwned();
             builder.RegisterType<SKExportFileToFS>().As<ISKExportFileToFS>().ExternallyOwned();
             builder.RegisterType<Implementation.SKVersionMigrator>().As<ISKVersionMigrator>().ExternallyOwned();
+            // SharePoint migration and imports (the migration screens): lists, webs, site collections, content, file system.
+            builder.RegisterType<SKListMigrator>().As<ISKListMigrator>().ExternallyOwned();
+            builder.RegisterType<SKWebMigrator>().As<ISKWebMigrator>().ExternallyOwned();
+            builder.RegisterType<SKSiteCollectionMigrator>().As<ISKSiteCollectionMigrator>().ExternallyOwned();
+            builder.RegisterType<SKContentMigrator>().As<ISKContentMigrator>().ExternallyOwned();
+            builder.RegisterType<SKFileSystemToSPImporter>().As<ISKFileSystemToSPImporter>().ExternallyOwned();
+            builder.RegisterType<PostMigration.SKListPostMigrator>().As<Contracts.PostMigration.ISKListPostMigrator>().ExternallyOwned();
+            builder.RegisterType<PostMigration.SKContentPostMigrator>().As<Contracts.PostMigration.ISKContentPostMigrator>().ExternallyOwned();
+            builder.RegisterType<PreMigration.SKListItemPreMigrator>().As<Contracts.PreMigration.ISKListItemPreMigrator>().ExternallyOwned();
             // Teams and Slack migration (Graph and Slack clients at their configured addresses).
             builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsDataProvider>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsDataProvider>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SlackToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISlackToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSlackDMMigrator>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSlackDMMigrator>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSharepointToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSharepointToTeamsImporter>().ExternallyOwned();
+            builder.RegisterType<Cyrenex.SPMigrator.Teams.SKFileSystemToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKFileSystemToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Helper.ExcelUtility.ExcelManager>().As<Cyrenex.SPMigrator.Helper.ExcelUtility.IExcelManager>().ExternallyOwned();
 
             // The connectors (ISCContentMigrator, ISCListMigrator, IAlfrescoContentMigrator ...):

@@ -78,5 +78,8 @@ namespace Cyrenex.SPMigrator.Services.MigrationHistory
         Task<List<ScheduleMasterItem>> FetchOneTimeScheduledMasterJobs(MigrationModule module);
 
         Task<List<ScheduleMasterItem>> FetchOtherOneTimeScheduledMasterJobs(MigrationModule module, int jobId);
+
+        /// <summary>One page of the master jobs, newest first, whose name holds searchText (empty: all).</summary>
+        Task<List<ScheduleMasterItem>> GetScheduledMasterItemsAsync(GridSettings gridSettings, string searchText);
     }
 }

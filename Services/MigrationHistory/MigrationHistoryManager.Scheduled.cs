@@ -243,6 +243,15 @@ namespace Cyrenex.SPMigrator.Services.MigrationHistory
             }).ToList();
         }
 
+        public async Task<List<ScheduleMasterItem>> GetScheduledMasterItemsAsync(GridSettings gridSettings, string searchText)
+        {
+            var masters = (await Read<ScheduleMasterItem>(ScheduledMasterItemsFileName))
+                .Where(m => string.IsNullOrWhiteSpace(searchText)
+                    || (m.Name ?? string.Empty).IndexOf(searchText.Trim(), StringComparison.OrdinalIgnoreCase) >= 0)
+                .OrderByDescending(m => m.Id);
+            return Page(masters, gridSettings);
+        }
+
         /// <summary>Fills the grid's totals and returns its page (PageIndex from 1; no page size: every row).</summary>
         private static List<T> Page<T>(IEnumerable<T> rows, GridSettings gridSettings)
         {

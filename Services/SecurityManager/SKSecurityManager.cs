@@ -53,9 +53,72 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
             lock (web.Server.SyncRoot)
             {
                 return Task.FromResult(web.Server.Webs.Where(w => w.ParentWeb == web).OrderBy(w => w.Title)
-                    .Select(w => new SKWeb { Id = w.Id.ToString("d"), Title = w.Title, Url = w.Url, ServerRelativeUrl = w.ServerRelativeUrl, SiteUrl = w.Url, IsRootWeb = false })
+                    .Select(w => new SKWeb { Id = w.Id.ToString("d"), Title = w.Title, Url = w.Url, ServerRelativeUrl = w.ServerRelativeUrl, SiteUrl = w.Url, IsRootWeb = false, HasUniqueRoleAssignments = w.HasUniqueRoleAssignments })
                     .ToList());
             }
+        }
+
+        /// <summary>A server is one web application here: its root web's address.</summary>
+        public Task<List<SKWebApplication>> GetWebAppList(Connection connection, string siteUrl)
+        {
+            var server = Web(connection, siteUrl).Server;
+            SPWeb root;
+            lock (server.SyncRoot)
+                root = server.Webs.FirstOrDefault(w => w.ServerRelativeUrl == "/");
+            return Task.FromResult(new List<SKWebApplication>
+            {
+                new SKWebApplication { Id = (root?.Id ?? Guid.Empty).ToString("d"), Name = root?.Title ?? server.BaseUrl, Url = server.BaseUrl }
+            });
+        }
+
+        public Task<List<string>> GetSiteCollectionList(Connection connection, Resource webApplication)
+        {
+            return Task.FromResult(SiteCollections(Web(connection, webApplication?.SiteUrl ?? webApplication?.Url).Server).Select(w => w.Url).ToList());
+        }
+
+        public Task<SKWeb> GetSiteCollection(Connection connection, string webApplicationId, string siteCollectionUrl)
+        {
+            var server = SharePointServer.At(siteCollectionUrl);
+            var web = server == null ? null : SiteCollections(server).FirstOrDefault(w => string.Equals(w.Url, siteCollectionUrl?.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
+            return Task.FromResult(web == null ? null : new SKWeb
+            {
+                Id = web.Id.ToString("d"), Title = web.Title, Url = web.Url, ServerRelativeUrl = web.ServerRelativeUrl, SiteUrl = web.Url,
+                IsRootWeb = true, HasUniqueRoleAssignments = web.HasUniqueRoleAssignments
+            });
+        }
+
+        public Task<List<Resource>> GetOnlineSiteCollection(Connection connection, string siteUrl)
+        {
+            return Task.FromResult(SiteCollections(Web(connection, siteUrl).Server).Where(w => !IsPersonalSite(w))
+                .Select(w => SiteCollectionResource(w, w.ServerRelativeUrl == "/" ? SharePointSiteObject.TenantRoot : SharePointSiteObject.SiteCollection)).ToList());
+        }
+
+        public Task<List<Resource>> GetOneDriveResources(Connection connection, string siteUrl)
+        {
+            return Task.FromResult(SiteCollections(Web(connection, siteUrl).Server).Where(IsPersonalSite)
+                .Select(w => SiteCollectionResource(w, SharePointSiteObject.SiteCollection)).ToList());
+        }
+
+        /// <summary>The root web and the top webs of the managed paths (sites/, teams/, personal/).</summary>
+        private static List<SPWeb> SiteCollections(SharePointServer server)
+        {
+            lock (server.SyncRoot)
+                return server.Webs.Where(w => w.ServerRelativeUrl == "/" || ManagedPaths.Any(p => w.ServerRelativeUrl.StartsWith(p, StringComparison.OrdinalIgnoreCase)
+                                                 && w.ServerRelativeUrl.Substring(p.Length).Trim('/').IndexOf('/') < 0))
+                             .OrderBy(w => w.ServerRelativeUrl.Length).ThenBy(w => w.Title).ToList();
+        }
+
+        private static readonly string[] ManagedPaths = { "/sites/", "/teams/", "/personal/" };
+
+        private static bool IsPersonalSite(SPWeb web) => web.ServerRelativeUrl.StartsWith("/personal/", StringComparison.OrdinalIgnoreCase);
+
+        private static Resource SiteCollectionResource(SPWeb web, SharePointSiteObject nodeType)
+        {
+            return new Resource(nodeType)
+            {
+                ID = web.Id.ToString("d"), Name = web.Title, Url = web.Url, SiteUrl = web.Url, SiteCollectionUrl = web.Url,
+                HasUniquePermission = web.HasUniqueRoleAssignments
+            };
         }
 
         public Task<List<SKListBase>> GetLists(Connection connection, string siteUrl)

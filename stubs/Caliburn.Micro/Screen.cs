@@ -26,19 +26,23 @@ namespace Caliburn.Micro
 
         public bool IsInitialized { get; private set; }
 
+        public event System.EventHandler<ActivationEventArgs> Activated;
+
         void IActivate.Activate()
         {
             if (IsActive)
                 return;
 
+            var wasInitialized = false;
             if (!IsInitialized)
             {
-                IsInitialized = true;
+                IsInitialized = wasInitialized = true;
                 OnInitialize();
             }
 
             IsActive = true;
             OnActivate();
+            Activated?.Invoke(this, new ActivationEventArgs { WasInitialized = wasInitialized });
         }
 
         void IDeactivate.Deactivate(bool close)

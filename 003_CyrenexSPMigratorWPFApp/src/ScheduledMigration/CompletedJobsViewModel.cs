@@ -1,12 +1,7 @@
 using Caliburn.Micro;
-using Cyrenex.SPMigrator.Services.Alert;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
-using Cyrenex.SPMigrator.Services.Navigation;
-using Cyrenex.SPMigrator.WPF.App.Audit.Writer;
 using Cyrenex.SPMigrator.WPF.App.Core;
-using Cyrenex.SPMigrator.WPF.App.Helpers;
 using Cyrenex.SPMigrator.WPF.App.Messages;
-using Cyrenex.SPMigrator.WPF.App.Migration.MigrationDetail;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using System;

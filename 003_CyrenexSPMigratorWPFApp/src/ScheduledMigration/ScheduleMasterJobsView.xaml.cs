@@ -1,4 +1,3 @@
-using NormeZo.Controls;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,8 +1,5 @@
 using Caliburn.Micro;
-using Cyrenex.SPMigrator.Connectors.Connections;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
-using Cyrenex.SPMigrator.Services.SKMigration.Mapper;
-using SKModels.ScheduledMigration;
 using System.Collections.Generic;
 
 namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration

@@ -1,12 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Timers;
-using Cyrenex.SPMigrator.WPF.App.BaseControls;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
-using Cyrenex.SPMigrator.Services.Contracts.Facade;
 using Caliburn.Micro;
 using Xceed.Wpf.Toolkit;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;

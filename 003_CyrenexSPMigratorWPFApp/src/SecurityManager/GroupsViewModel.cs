@@ -7,8 +7,6 @@ using Caliburn.Micro;
 using AutoMapper;
 using Cyrenex.SKGovernance.Services;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.Common.Logger;
-using Cyrenex.SPMigrator.Helper.SlackNotification;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
@@ -20,12 +18,12 @@ using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.Helper;
 using System.Data;
 using Cyrenex.SPMigrator.WPF.App.Messages;
+using Cyrenex.SPMigrator.WPF.App.ToastNotfications;
 using Cyrenex.SPMigrator.WPF.App.SecurityManager.SMNotifications;
 using Microsoft.WindowsAzure.Storage.Table.Protocol;
 using Cyrenex.SPMigrator.SKModels.Notifications;
 using System.Windows.Media.TextFormatting;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.WPF.App.SecurityManager.SMNotifications.CopyToFile;
 
 namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
 {

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
-using Cyrenex.SPMigrator.WPF.App.ViewModels;
-using SKModels;
 using Cyrenex.SPMigrator.Helper;
 
 namespace Cyrenex.SPMigrator.WPF.App.SecurityManager

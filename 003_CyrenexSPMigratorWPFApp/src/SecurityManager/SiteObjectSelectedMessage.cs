@@ -1,3 +1,4 @@
+using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.SKModels;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using Autofac;
 using Caliburn.Micro;
-using GongSolutions.Wpf.DragDrop.Utilities;
-using Cyrenex.SPMigrator.AzureUtility;
 using Cyrenex.SPMigrator.Connectors;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
@@ -11,10 +9,8 @@ using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.ArchiveManager;
 using Cyrenex.SPMigrator.WPF.App.Controls;
 using Cyrenex.SPMigrator.WPF.App.Messages.SecurityManager;
-using Cyrenex.SPMigrator.WPF.App.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -79,6 +79,21 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
         /// <summary>Makes the groups the site's owners, members and visitors (creating those marked as new) and sets their users.</summary>
         Task<bool> SetupDefaultGroups(Connection connection, Resource site, SKAssociatedGroups groups);
 
+        /// <summary>The web applications of the farm at siteUrl (a Central Administration connection's tree roots).</summary>
+        Task<List<SKWebApplication>> GetWebAppList(Connection connection, string siteUrl);
+
+        /// <summary>The URLs of the site collections of a web application.</summary>
+        Task<List<string>> GetSiteCollectionList(Connection connection, Resource webApplication);
+
+        /// <summary>The root web of the site collection at siteCollectionUrl, in the web application webApplicationId; null when there is none.</summary>
+        Task<SKWeb> GetSiteCollection(Connection connection, string webApplicationId, string siteCollectionUrl);
+
+        /// <summary>The site collections of an online tenant (its root site first), as tree nodes.</summary>
+        Task<List<Resource>> GetOnlineSiteCollection(Connection connection, string siteUrl);
+
+        /// <summary>The OneDrive sites (personal site collections) of the tenant, as tree nodes.</summary>
+        Task<List<Resource>> GetOneDriveResources(Connection connection, string siteUrl);
+
         /// <summary>Whether members may share the site; null when the site is not found.</summary>
         Task<bool?> HasMembersCanShare(Connection connection, string siteUrl);
     }

@@ -45,7 +45,7 @@ namespace Cyrenex.SPMigrator.Alfresco.Services
             {
                 try
                 {
-                    string ticket = AlfrescoServer.At(alfrescoConnection.SiteUrl).Login(null, null);
+                    string ticket = AlfrescoServer.At(alfrescoConnection.SiteUrl).Login(alfrescoConnection.UserName, alfrescoConnection.Password);
                     return await Task.FromResult(new AlfrescoToken { Ticket = ticket, ExpiresOn = DateTime.UtcNow.Add(TokenLifetime) });
                 }
                 catch (System.Net.WebException) when (attempt < retryCount)

@@ -43,5 +43,31 @@ namespace Cyrenex.SPMigrator.Helper.Common
 
         /// <summary>The connection is to a farm's central administration: its tree starts at the web applications.</summary>
         public bool IsCentralAdmin { get; set; }
+
+        /// <summary>The user name and password the connection signs in with; null for a cookie or token sign-in.</summary>
+        public Cyrenex.SPMigrator.SKModels.Credentials.Basic Credentials { get; set; }
+
+        /// <summary>The cookies of a browser (cloud service) sign-in, sent with each request.</summary>
+        [JsonIgnore]
+        public System.Collections.Generic.List<System.Net.Cookie> Cookies { get; set; }
+
+        /// <summary>The site's address without its path (scheme and host).</summary>
+        public string Domain { get; set; }
+
+        public SharePointEnvironment Environment { get; set; }
+
+        /// <summary>SPVersion as text (the version name the connection lists show).</summary>
+        public string SharePointVersion { get; set; }
+
+        /// <summary>The version the SharePoint server reports for its server extensions.</summary>
+        public string ServerExtentionVersion { get; set; }
+
+        /// <summary>The connection signs in with the access token of its Microsoft sign-in.</summary>
+        public bool IsAccessTokenAuth { get; set; }
+
+        public bool IsFormsAuthentication { get; set; }
+
+        /// <summary>The connection signs in with the Windows (network) credentials of the program's user.</summary>
+        public bool IsNetworkCredentials { get; set; }
     }
 }

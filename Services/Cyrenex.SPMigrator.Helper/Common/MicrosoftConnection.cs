@@ -27,6 +27,54 @@ namespace Cyrenex.SPMigrator.Helper.Common
 
         public AuthenticationType AuthenticationType { get; set; }
 
+        /// <summary>When the account was signed in; the account lists show the latest first.</summary>
+        public System.DateTime ConnectedDate { get; set; }
+
+        /// <summary>The cookies of the browser sign-in to the tenant's SharePoint.</summary>
+        [JsonIgnore]
+        public List<System.Net.Cookie> Cookies { get; set; }
+
+        /// <summary>
+        /// Takes the sign-in of other (a new sign-in of the same account, with new scopes): its
+        /// tokens, scopes, resource and cookies; the account and its saved password stay.
+        /// </summary>
+        public void UpdateConnection(MicrosoftConnection other)
+        {
+            if (other == null)
+                return;
+            PrivateAccessToken = other.PrivateAccessToken;
+            PrivateRefreshToken = other.PrivateRefreshToken;
+            Scopes = other.Scopes ?? new List<string>();
+            Resource = other.Resource;
+            Cookies = other.Cookies ?? Cookies;
+            TenantId = other.TenantId ?? TenantId;
+            UniqueId = other.UniqueId ?? UniqueId;
+            ConnectedDate = System.DateTime.Now;
+        }
+
+        /// <summary>
+        /// A copy of this sign-in to keep for the program's run only (the temporary store): the
+        /// account, tenant, tokens and cookies, without the encrypted password a saved one keeps.
+        /// </summary>
+        public MicrosoftConnection ToTemporaryMicrosoftConnection() => new MicrosoftConnection
+        {
+            Id = string.IsNullOrEmpty(Id) ? System.Guid.NewGuid().ToString() : Id,
+            DisplayableId = DisplayableId,
+            DisplayName = DisplayName,
+            UniqueId = UniqueId,
+            TenantName = TenantName,
+            TenantId = TenantId,
+            Password = Password,
+            Scopes = Scopes,
+            Resource = Resource,
+            PrivateAccessToken = PrivateAccessToken,
+            PrivateRefreshToken = PrivateRefreshToken,
+            AuthenticationType = AuthenticationType,
+            ConnectedDate = ConnectedDate == default(System.DateTime) ? System.DateTime.Now : ConnectedDate,
+            Cookies = Cookies,
+            IsNew = false
+        };
+
         private bool? _isNew;
 
         /// <summary>The blank entry of an account list, which asks for a new sign-in when chosen: an entry with no account, unless set otherwise.</summary>

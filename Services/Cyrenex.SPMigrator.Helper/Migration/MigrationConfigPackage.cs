@@ -108,6 +108,9 @@ namespace Cyrenex.SPMigrator.Helper.Migration
             get { lock (_reportLock) return _smReportItems.ToList(); }
         }
 
+        /// <summary>The Security Manager session now running (or last run): the toast's Open button shows it.</summary>
+        public SecurityManagerSessionReport SecurityMangerReport { get; set; }
+
         /// <summary>Saves a security manager report row and raises SMItemTransferred.</summary>
         public void NotifySMItemTransferred(SMTransferredItem item)
         {

@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using Cyrenex.SKGovernance.Services.Analytics;
 using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.BackgroundManager;
 using Cyrenex.SKGovernance.Services.Contracts;
@@ -14,6 +15,7 @@ using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SKGovernance.Services.SPHelper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using SharePointHost;
 using Xunit;
@@ -36,7 +38,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         {
             _sp = SharePointServer.Start($"http://127.0.0.1:{Interlocked.Increment(ref _port)}");
             var hr = _sp.AddWeb("/sites/hr", "HR");
-            _sp.AddWeb("/sites/hr/team", "HR Team").AddList("Tasks", "Lists/Tasks", false).AddItem(new Dictionary<string, string> { ["Title"] = "Plan" });
+            _sp.AddWeb("/sites/hr/team", "HR Team").AddList("Tasks", "Lists/Tasks", false).AddItem(new Dictionary<string, string> { ["Title"] = "Plan", ["Modified"] = DateTime.UtcNow.AddDays(-2).ToString("o") });
             var docs = hr.AddList("Documents", "Shared Documents", true);
             docs.SaveFile("Shared Documents/a.txt", Encoding.UTF8.GetBytes("12345"), null);
             docs.SaveFile("Shared Documents/b.txt", Encoding.UTF8.GetBytes("123"), null)
@@ -48,6 +50,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             builder.RegisterType<SPDataProvider>().As<ISPDataProvider>();
             builder.RegisterType<DataUpdater>().As<IDataUpdater>();
             builder.RegisterType<Statistics>().As<IStatistics>();
+            builder.RegisterType<ListAnalytics>().As<IListAnalytics>();
             _container = builder.Build();
         }
 
@@ -85,6 +88,23 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             Assert.Equal(1, await stats.GetExternalPrincipalsCount(resources, true));
             var counts = await stats.GetListAndLibrariesCount(resources);
             Assert.Equal(new[] { 1, 1, 3 }, new[] { counts.ListsCount, counts.LibraryCount, counts.ItemsCount });
+        }
+
+        [Fact]
+        public async Task ListAnalyticsSplitTheCollectedListsByActivityInThePeriod()
+        {
+            var batch = NewBatch();
+            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { await ScheduleJob(_sp.BaseUrl + "/sites/hr") });
+            var resources = new List<SMResource> { new SMResource { SiteId = _sp.FindWeb("/sites/hr").Id } };
+            // The library's files were saved now, the Tasks item two days ago.
+            var lastDay = new AuditFilter { DateFilter = DateFilter.CustomDateRange, FromDateTime = DateTime.UtcNow.AddDays(-1), ToDateTime = DateTime.UtcNow.AddMinutes(1) };
+
+            using (var analytics = batch.GetInstance<IListAnalytics>())
+            {
+                var modified = await analytics.GetModifiedLists(resources, lastDay);
+                Assert.Equal(new[] { "Documents/HR" }, modified.Select(l => $"{l.ListTitle}/{l.WebTitle}"));
+                Assert.Equal(new[] { "Tasks" }, (await analytics.GetListsWithNoActivities(resources, lastDay)).Select(l => l.ListTitle));
+            }
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Autofac;
@@ -16,6 +17,7 @@ using Cyrenex.SPMigrator.Slack;
 using Cyrenex.SPMigrator.Teams.Contracts;
 using Cyrenex.SPMigrator.Teams.Helper;
 using GraphHost;
+using SharePointHost;
 using SlackHost;
 using Xunit;
 
@@ -106,6 +108,39 @@ namespace Cyrenex.SPMigrator.Tests.Teams
             Assert.Equal(new DateTime(2020, 1, 1, 9, 0, 0, DateTimeKind.Utc), ((DateTime)copied["createdDateTime"]).ToUniversalTime());
             Assert.Equal((string)user["id"], (string)copied["from"]["user"]["id"]);
             Assert.Equal("answer", (string)_graph.Items($"teams/{dest["id"]}/channels/{destChannel["id"]}/messages/{copied["id"]}/replies").Single()["body"]["content"]);
+        }
+
+        [Fact]
+        public void FileSystemFolderBecomesAChannelWhoseFilesFolderGetsTheFiles()
+        {
+            var team = _graph.AddTeam("Legal");
+            var site = SharePointServer.Start(_graph.SharePointRootUrl);
+            site.AddWeb("/sites/Legal", "Legal").AddList("Documents", "Shared Documents", true);
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "Contracts");
+            Directory.CreateDirectory(Path.Combine(folder, "2020"));
+            File.WriteAllText(Path.Combine(folder, "2020", "nda.txt"), "signed");
+            try
+            {
+                using (var importer = _factory.GetInstance<ISKFileSystemToTeamsImporter>())
+                    importer.StartFileSystemToTeamsMigration(new List<TeamConfiguredResource>
+                    {
+                        new TeamConfiguredResource
+                        {
+                            TeamName = "Legal", CanMigrate = true,
+                            Channels = new List<ChannelConfiguredResource> { new ChannelConfiguredResource { id = folder, ChannelName = "Contracts", CanMigrate = true } }
+                        }
+                    }, _ms).Wait();
+
+                Assert.Contains(_graph.Items($"teams/{team["id"]}/channels"), c => (string)c["displayName"] == "Contracts");
+                var list = site.GetWeb(_graph.SharePointRootUrl + "/sites/Legal").GetListByUrl("Shared Documents");
+                Assert.Equal("signed", System.Text.Encoding.UTF8.GetString(list.GetItemByUrl("/sites/Legal/Shared Documents/Contracts/2020/nda.txt").File.Content));
+                Assert.Contains(_rows, r => r.Title == "nda.txt" && r.Status == ItemMigrationStatus.Success);
+            }
+            finally
+            {
+                site.Stop();
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
         }
 
         private SlackMigrationInfo SlackJob(SKTenantGroup team = null)

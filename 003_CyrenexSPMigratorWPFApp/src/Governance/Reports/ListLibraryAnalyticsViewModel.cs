@@ -106,7 +106,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Reports
                 // The analytics instance is disposed as soon as the inactivity query returns.
                 using (IListAnalytics listAnalytics = GovernanceBaseFactory.GetInstance<IListAnalytics>())
                 {
-                    List<SPList> sPLists= await listAnalytics.GetListsWithNoActivities(SMResources,auditFilter);
+                    List<SPListProperties> sPLists= await listAnalytics.GetListsWithNoActivities(SMResources,auditFilter);
                     // Counts the lists and libraries that had no activity within the auditFilter
                     // period.
                     InActivityListsLibrariesCount = sPLists.Count;

@@ -11,6 +11,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Messages.SecurityManager
         BreakWithPermissions,
         BreakWithOutPermissions,
         GrantPermissions,
-        RemovePermissions
+        RemovePermissions,
+        CheckPermissionsGrant
     }
 }

@@ -34,8 +34,5 @@ namespace Cyrenex.SKGovernance.Services.AuditManager
 
         /// <summary>Replaces the data collected for data.Site.</summary>
         Task SaveSiteCollectionDataAsync(SiteCollectionData data);
-
-        /// <summary>The data collected for every site collection that a job not deleted covers (what the reports read).</summary>
-        Task<List<SiteCollectionData>> GetActiveSiteCollectionsAsync();
     }
 }

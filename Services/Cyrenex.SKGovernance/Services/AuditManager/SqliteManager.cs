@@ -199,23 +199,6 @@ CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId)
             });
         }
 
-        /// <summary>The stored data of every site collection a job that is not deleted covers (what the reports read).</summary>
-        public Task<List<SiteCollectionData>> GetActiveSiteCollectionsAsync()
-        {
-            return Task.Run(() =>
-            {
-                using (var connection = Open())
-                {
-                    var siteIds = new List<string>();
-                    using (var reader = Command(connection, null, "SELECT s.SiteId FROM Sites s JOIN DataCollectionJobs j ON j.Id = s.JobId "
-                                                                  + "WHERE j.IsSoftDelete = 0 ORDER BY s.Title").ExecuteReader())
-                        while (reader.Read())
-                            siteIds.Add(reader.GetString(0));
-                    return siteIds.Select(id => ReadSiteCollectionData(connection, id)).ToList();
-                }
-            });
-        }
-
         private SqliteConnection Open()
         {
             Directory.CreateDirectory(_storeFolderPath);

@@ -25,7 +25,6 @@ using Factory = Cyrenex.SPMigrator.Services.Factory;
 using System.Security.Cryptography;
 using NormeZo;
 using SKResources = Cyrenex.SPMigrator.WPF.App.Resources;
-using Microsoft.Graph;
 using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Teams.Contracts;

@@ -1,0 +1,178 @@
+using Caliburn.Micro;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Cyrenex.SPMigrator.WPF.App.Controls
+{
+    /// <summary>
+    /// A SharePoint site explorer on one side of a screen: it lists the children (webs first, then
+    /// lists and libraries) of the node it stands in (ActiveParent; the connection's root web while
+    /// null), read through the loader the screen gives (ResourceExplorerBase.LoadChildren for the
+    /// screen's connection). DrillDown enters a web, RollUp goes back to its parent, and the node
+    /// the user picks is SelectedResource, which the screen watches through PropertyChanged.
+    /// </summary>
+    public class ResourceExplorerViewModel : ExplorerViewBase
+    {
+        private readonly Func<Resource, Task<List<Resource>>> loadChildren;
+        private BindableCollection<ResourceNode> resources = new BindableCollection<ResourceNode>();
+        private ResourceNode selectedResource;
+        private ResourceNode activeParent;
+        private string siteUrl;
+        private bool isSearchVisible = true;
+
+        public ResourceExplorerViewModel(IMigrationBaseFactory migrationBaseFactory, Func<Resource, Task<List<Resource>>> loadChildren, string siteUrl,
+            IEventAggregator eventAggregator, Connection connection, ResourceExplorerType explorerType, ExplorerPosition position, Guid parentViewModelId)
+            : base(migrationBaseFactory, eventAggregator, position, parentViewModelId)
+        {
+            this.loadChildren = loadChildren;
+            Connection = connection;
+            ExplorerType = explorerType;
+            RootSiteUrl = SiteUrl = siteUrl;
+            // The root level (the connection's root web and its lists) is read at once.
+            var _ = LoadResourcesAsync();
+        }
+
+        public Connection Connection { get; }
+
+        public ResourceExplorerType ExplorerType { get; }
+
+        /// <summary>The address the explorer started from (the connection's site).</summary>
+        public string RootSiteUrl { get; }
+
+        /// <summary>The address of the node the explorer stands in.</summary>
+        public string SiteUrl
+        {
+            get => siteUrl;
+            set { siteUrl = value; NotifyOfPropertyChange(() => SiteUrl); }
+        }
+
+        /// <summary>The title of the node the explorer stands in; the connection's site name at the root.</summary>
+        public string SiteName => ActiveParent?.Resource?.Name ?? Connection?.SiteName;
+
+        /// <summary>The children of ActiveParent as last read, unfiltered.</summary>
+        public List<ResourceNode> RawResources { get; private set; } = new List<ResourceNode>();
+
+        /// <summary>The children of ActiveParent that match SearchText.</summary>
+        public BindableCollection<ResourceNode> Resources
+        {
+            get => resources;
+            set { resources = value; NotifyOfPropertyChange(() => Resources); }
+        }
+
+        /// <summary>The node the explorer stands in; null at the root.</summary>
+        public ResourceNode ActiveParent
+        {
+            get => activeParent;
+            private set
+            {
+                activeParent = value;
+                NotifyOfPropertyChange(() => ActiveParent);
+                NotifyOfPropertyChange(() => SiteName);
+                NotifyOfPropertyChange(() => CanRollUp);
+            }
+        }
+
+        /// <summary>The node the user picked in the list (a web, a list or a library).</summary>
+        public ResourceNode SelectedResource
+        {
+            get => selectedResource;
+            set { selectedResource = value; NotifyOfPropertyChange(() => SelectedResource); }
+        }
+
+        /// <summary>Whether the search box shows; a screen that needs no search turns it off.</summary>
+        public bool IsSearchVisible
+        {
+            get => isSearchVisible;
+            set { isSearchVisible = value; NotifyOfPropertyChange(() => IsSearchVisible); }
+        }
+
+        public bool CanRollUp => ActiveParent != null;
+
+        /// <summary>Enters a node that holds children (a web application, site, web or group site) and lists them.</summary>
+        public async Task DrillDown(ResourceNode node)
+        {
+            if (node?.Resource == null || !CanDrillDown(node.Resource))
+                return;
+            ActiveParent = node;
+            SiteUrl = string.IsNullOrEmpty(node.Resource.SiteUrl) ? SiteUrl : node.Resource.SiteUrl;
+            await LoadResourcesAsync();
+        }
+
+        /// <summary>Goes back to the parent of the node the explorer stands in.</summary>
+        public async Task RollUp()
+        {
+            if (ActiveParent == null)
+                return;
+            ActiveParent = ActiveParent.Parent;
+            SiteUrl = ActiveParent?.Resource?.SiteUrl ?? RootSiteUrl;
+            await LoadResourcesAsync();
+        }
+
+        /// <summary>Reads the children of the node the explorer stands in again.</summary>
+        public Task RefreshCollection()
+        {
+            return LoadResourcesAsync();
+        }
+
+        /// <summary>Shows the read children whose name holds SearchText (all of them when it is empty).</summary>
+        public override void Search()
+        {
+            var matching = string.IsNullOrWhiteSpace(SearchText)
+                ? RawResources
+                : RawResources.Where(r => r.Resource?.Name?.IndexOf(SearchText.Trim(), StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            Resources = new BindableCollection<ResourceNode>(matching);
+            HasItems = Resources.Count > 0;
+        }
+
+        private static bool CanDrillDown(Resource resource)
+        {
+            switch (resource.NodeType)
+            {
+                case SharePointSiteObject.SPWebApplication:
+                case SharePointSiteObject.Site:
+                case SharePointSiteObject.Web:
+                case SharePointSiteObject.O365Group:
+                case SharePointSiteObject.O365SiteChannel:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Reads the children of ActiveParent. The loader answers a failure with one node of type
+        /// None whose name is the message: the explorer then shows that message and HasErrors.
+        /// </summary>
+        private async Task LoadResourcesAsync()
+        {
+            IsBusy = true;
+            SelectedResource = null;
+            try
+            {
+                var children = await loadChildren(ActiveParent?.Resource) ?? new List<Resource>();
+                var error = children.FirstOrDefault(r => r.NodeType == SharePointSiteObject.None);
+                HasErrors = error != null;
+                NoItemsText = error != null ? error.Name : "No items found";
+                RawResources = children.Where(r => r.NodeType != SharePointSiteObject.None)
+                    .Select(r => new ResourceNode(r, ActiveParent)).ToList();
+            }
+            catch (Exception ex)
+            {
+                MigrationConfig?.Logger?.LogException(ex, "");
+                HasErrors = true;
+                NoItemsText = ex.Message;
+                RawResources = new List<ResourceNode>();
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+            Search();
+        }
+    }
+}

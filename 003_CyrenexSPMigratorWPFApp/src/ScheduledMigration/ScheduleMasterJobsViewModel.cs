@@ -1,0 +1,268 @@
+using Caliburn.Micro;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Services.MigrationHistory;
+using Cyrenex.SPMigrator.Services.ScheduledMigration;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.WPF.App.Core;
+using Cyrenex.SPMigrator.WPF.App.Dialogs;
+using Cyrenex.SPMigrator.WPF.App.Messages;
+using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
+{
+    /// <summary>
+    /// The master jobs tab of the scheduling home screen: one row a master job (a plan grouping
+    /// scheduled items), a page at a time. Expanding a row builds that plan's screen
+    /// (ScheduleMasterHomeViewModel) and loads its items; the plan screens ask this list, through
+    /// OpenScheduleItemOperationMessage, to edit or delete their items, and report their totals
+    /// through UpdateMasterJobMessage.
+    /// </summary>
+    public class ScheduleMasterJobsViewModel : PaginationBaseScreen, IHandle<UpdateMasterJobMessage>,
+        IHandle<OpenScheduleItemOperationMessage>, IHandle<UpdateTeamsJobsMessage>
+    {
+        private readonly IEventAggregator _eventAggregator;
+        private readonly IMigrationHistoryManager _migrationHistoryManager;
+        private readonly IMetroDialogManager _dialogManager;
+
+        private BindableCollection<ScheduledMasterModel> masterJobItems = new BindableCollection<ScheduledMasterModel>();
+        private ScheduledMasterModel selectedMasterJob;
+        private ScheduleConfigurationViewModel scheduleJobConfiguration;
+        private Visibility overlayVisibility = Visibility.Collapsed;
+        private ItemsPerPage currentItemsPerPage = ItemsPerPage.Fifty;
+
+        /// <summary>The plan whose item edit is open in the overlay.</summary>
+        private ScheduledMasterModel _editingMasterJob;
+
+        public override string DisplayName { get => "Master Jobs"; set { } }
+
+        public BindableCollection<ScheduledMasterModel> MasterJobItems
+        {
+            get { return masterJobItems; }
+            set { masterJobItems = value; NotifyOfPropertyChange(() => MasterJobItems); }
+        }
+
+        public ScheduledMasterModel SelectedMasterJob
+        {
+            get { return selectedMasterJob; }
+            set { selectedMasterJob = value; NotifyOfPropertyChange(() => SelectedMasterJob); }
+        }
+
+        public ScheduleConfigurationViewModel ScheduleJobConfiguration
+        {
+            get { return scheduleJobConfiguration; }
+            set { scheduleJobConfiguration = value; NotifyOfPropertyChange(() => ScheduleJobConfiguration); }
+        }
+
+        public Visibility OverlayVisibility
+        {
+            get { return overlayVisibility; }
+            set { overlayVisibility = value; NotifyOfPropertyChange(() => OverlayVisibility); }
+        }
+
+        public ItemsPerPage CurrentItemsPerPage
+        {
+            get { return currentItemsPerPage; }
+            set
+            {
+                currentItemsPerPage = value;
+                NotifyOfPropertyChange(() => CurrentItemsPerPage);
+                GridSettings.PageIndex = 1;
+            }
+        }
+
+        public ScheduleMasterJobsViewModel(IEventAggregator eventAggregator, IMigrationHistoryManager historyManager, IMetroDialogManager dialogManager)
+        {
+            _eventAggregator = eventAggregator;
+            _migrationHistoryManager = historyManager;
+            _dialogManager = dialogManager;
+            GridSettings = new GridSettings();
+            _eventAggregator.Subscribe(this);
+        }
+
+        /// <summary>
+        /// Loads the current page of master jobs (filtered by SearchText). Rows already expanded
+        /// keep their plan screen. With isInit, running items left over from a previous start are
+        /// first closed, for every module.
+        /// </summary>
+        public async Task GetAllMasterJobs(bool isInit = false)
+        {
+            try
+            {
+                IsBusy = true;
+                if (isInit)
+                    await _migrationHistoryManager.MoveInprogressSchedulesToCompleteAsync();
+
+                GridSettings.ItemsPerPage = (int)CurrentItemsPerPage;
+                var masters = await _migrationHistoryManager.GetScheduledMasterItemsAsync(GridSettings, SearchText);
+                var histories = await _migrationHistoryManager.GetScheduledHistoriesAsync();
+
+                var rows = new List<ScheduledMasterModel>();
+                foreach (var master in masters)
+                {
+                    var previous = MasterJobItems?.FirstOrDefault(m => m.ScheduleMasterItem.Id == master.Id);
+                    var ids = master.ScheduledItemsIds ?? new List<int>();
+                    var runs = histories.Where(h => ids.Contains(h.ScheduledItemId)).ToList();
+                    var row = previous ?? new ScheduledMasterModel();
+                    row.ScheduleMasterItem = master;
+                    row.Name = master.Name;
+                    row.Status = GetStatus(ids.Count, runs.Count(h => h.ScheduledMigrationStatus == ScheduledMigrationStatus.Running), 0);
+                    if (runs.Any())
+                        row.LastRunDate = runs.Max(h => h.StartedOn);
+                    rows.Add(row);
+                }
+
+                MasterJobItems = new BindableCollection<ScheduledMasterModel>(rows);
+                HasItems = MasterJobItems.Any();
+                TotalItems = GridSettings.TotalRecords;
+                TotalPages = GridSettings.TotalPages;
+                CurrentPageIndex = GridSettings.PageIndex;
+            }
+            catch (Exception ex)
+            {
+                MigratorClientContext.Current.CyrenexBaseConfig.Logger.LogException(ex);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        /// <summary>
+        /// Opens or closes a plan's row. Opening builds the plan screen the first time and loads
+        /// its items each time.
+        /// </summary>
+        public async Task ExpandRow(ScheduledMasterModel job)
+        {
+            if (job == null)
+                return;
+
+            job.IsExpanded = !job.IsExpanded;
+            if (job.IsExpanded)
+            {
+                if (job.ScheduleMasterHomeViewModel == null)
+                {
+                    job.ScheduleMasterHomeViewModel = new ScheduleMasterHomeViewModel(_eventAggregator, _migrationHistoryManager, _dialogManager)
+                    {
+                        ScheduleMasterItem = job.ScheduleMasterItem
+                    };
+                }
+                await job.ScheduleMasterHomeViewModel.GetScheduledItemsAsync();
+                job.RowDetailsVisibility = Visibility.Visible;
+            }
+            else
+            {
+                job.RowDetailsVisibility = Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>Selects the plan's row and shows its details (the row must be on this page).</summary>
+        public void OpenMasterJobinfo(ScheduleMasterItem scheduleMasterItem)
+        {
+            if (scheduleMasterItem == null)
+                return;
+
+            var job = MasterJobItems.FirstOrDefault(m => m.ScheduleMasterItem.Id == scheduleMasterItem.Id);
+            if (job != null)
+            {
+                SelectedMasterJob = job;
+                job.RowDetailsVisibility = Visibility.Visible;
+            }
+        }
+
+        public async void UpdateScheduledItem()
+        {
+            if (_editingMasterJob?.ScheduleMasterHomeViewModel == null || ScheduleJobConfiguration == null || !ScheduleJobConfiguration.IsValidDate())
+                return;
+
+            await _editingMasterJob.ScheduleMasterHomeViewModel.UpdateScheduledItem(ScheduleJobConfiguration, _editingMasterJob.ScheduleMasterItem);
+            CloseUpdating();
+        }
+
+        public void CloseUpdating()
+        {
+            OverlayVisibility = Visibility.Collapsed;
+            ScheduleJobConfiguration = null;
+            _editingMasterJob = null;
+        }
+
+        protected override Task RefreshData()
+        {
+            return GetAllMasterJobs();
+        }
+
+        private static string GetStatus(int scheduledCount, int runningCount, int overDueCount)
+        {
+            if (runningCount > 0)
+                return string.Format("{0} running, {1} scheduled", runningCount, scheduledCount);
+            if (overDueCount > 0)
+                return string.Format("{0} overdue, {1} scheduled", overDueCount, scheduledCount);
+            return string.Format("{0} scheduled", scheduledCount);
+        }
+
+        #region Handlers
+
+        public void Handle(UpdateMasterJobMessage message)
+        {
+            var job = MasterJobItems?.FirstOrDefault(m => m.ScheduleMasterItem.Id == message.MasterJobId);
+            if (job == null)
+                return;
+
+            job.Status = GetStatus(message.ScheduledJobsCount, message.RunningJobsCount, message.OverDueJobsCount);
+            if (message.LastRunDate.HasValue)
+                job.LastRunDate = message.LastRunDate.Value;
+        }
+
+        public async void Handle(OpenScheduleItemOperationMessage message)
+        {
+            try
+            {
+                var job = MasterJobItems?.FirstOrDefault(m => m.ScheduleMasterItem.Id == message.ScheduleMasterItem?.Id);
+                var planScreen = job?.ScheduleMasterHomeViewModel;
+                if (planScreen == null)
+                    return;
+
+                switch (message.ScheduledItemOperation)
+                {
+                    case ScheduledItemOperation.EditSchedule:
+                        _editingMasterJob = job;
+                        // One item edits a copy of that item; several items start from a blank
+                        // schedule that is applied to each of them.
+                        var configuration = planScreen.SelectedScheduledItem != null && !planScreen.IsEditingMultipleSchedules
+                            ? new ScheduleConfigurationViewModel(planScreen.SelectedScheduledItem) { CanShowErrorMsg = true }
+                            : new ScheduleConfigurationViewModel() { CanShowErrorMsg = true };
+                        await configuration.GetScheduledItemsAsync(job.ScheduleMasterItem.MigrationModule, message.SelectedScheduleItemIds ?? new List<int>());
+                        ScheduleJobConfiguration = configuration;
+                        OverlayVisibility = Visibility.Visible;
+                        break;
+                    case ScheduledItemOperation.DeleteJob:
+                        var result = await _dialogManager.ShowModalPopup(new ConfirmDialogViewModel(SKConstant.Confirm, SKConstant.DeleteConfirmMessage, 80), this);
+                        if (result == MetroDialogResult.Ok)
+                        {
+                            await planScreen.StartDeletingScheduleItems();
+                            await GetAllMasterJobs();
+                        }
+                        break;
+                    case ScheduledItemOperation.EditSettings:
+                        // The settings screens of each kind open inside the plan screen.
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                MigratorClientContext.Current.CyrenexBaseConfig.Logger.LogException(ex);
+            }
+        }
+
+        public async void Handle(UpdateTeamsJobsMessage message)
+        {
+            await GetAllMasterJobs();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,60 @@
+using Caliburn.Micro;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.WPF.App.Dialogs;
+using Cyrenex.SPMigrator.WPF.App.ToastNotfications;
+using System;
+using System.Threading.Tasks;
+
+namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
+{
+    /// <summary>
+    /// Base of the Security Manager's dialogs: a popup (DialogBase) whose action opens a session
+    /// report before it runs and closes it after, and ends with toasts that open that report.
+    /// </summary>
+    public class SecurityManagerDialogBase : DialogBase
+    {
+        private readonly SMSession session = new SMSession();
+
+        public SecurityManagerDialogBase(IEventAggregator eventAggregator, IMigrationBaseFactory migrationBaseFactory)
+            : base(eventAggregator, migrationBaseFactory)
+        {
+        }
+
+        public Task CreateReport(SecurityActionType actionType, SecuritySessionType sessionType = SecuritySessionType.Single)
+        {
+            session.CreateReport(MigrationConfig, actionType, sessionType);
+            return Task.CompletedTask;
+        }
+
+        public Task UpdateReport()
+        {
+            session.UpdateReport(MigrationConfig);
+            return Task.CompletedTask;
+        }
+
+        public void NotifySuccess(string message, string title, OpenSMReportsMessage reportsMessage = null)
+        {
+            session.Add(NotificationType.Information, message, title, reportsMessage);
+        }
+
+        public void NotifyError(Exception exception, string message, string title, OpenSMReportsMessage reportsMessage = null)
+        {
+            if (exception != null)
+                MigrationConfig?.Logger?.LogException(exception);
+            session.Add(NotificationType.Error, message, title, reportsMessage);
+        }
+
+        public void NotifyOperationCancelledMsg()
+        {
+            session.Add(NotificationType.Information, "The operation was cancelled.", PopupTitle ?? "Security Manager", null);
+        }
+
+        /// <summary>Shows the toasts gathered since the last call.</summary>
+        public void ShowNotification()
+        {
+            session.Show();
+        }
+    }
+}

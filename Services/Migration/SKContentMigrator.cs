@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyrenex.SharePoint.Client;
+using Cyrenex.SPMigrator.Helper;
+using Cyrenex.SPMigrator.Services.Contracts;
+using Cyrenex.SPMigrator.Services.Contracts.Helper;
+using Cyrenex.SPMigrator.Services.Contracts.ListContentMigration;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.MessageType;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
+using SharePointHost;
+
+namespace Cyrenex.SPMigrator.Services.Migration
+{
+    /// <summary>
+    /// Copies items of a SharePoint list or library into another: folders first (parents before
+    /// children), then files with their versions and plain items with their values. Every item
+    /// gets a report row.
+    /// </summary>
+    public class SKContentMigrator : SKMigratorBase, ISKContentMigrator
+    {
+        /// <summary>Values the server keeps itself; they are never copied as column values.</summary>
+        private static readonly string[] ServerFields = { "ID", "FileRef", "FileLeafRef", "Created", "Modified", "Author", "Editor" };
+
+        /// <summary>Time stamps and people written after the copy, so the copy keeps the source's.</summary>
+        private static readonly string[] StampFields = { "Created", "Modified", "Author", "Editor" };
+
+        public SKContentMigrator(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
+        {
+        }
+
+        public async Task StartContentMigration(List<string> itemIds, ContentMigrationTemplateMessage template, Resource srcList, Resource destList,
+            string srcSiteUrl, string destSiteUrl, SharePointSiteObject nodeType, string srcViewId)
+        {
+            var config = OMigrationConfigPackage;
+            var srcWeb = SharePointRequest.Web(config.SourceConnection, srcSiteUrl);
+            var destWeb = SharePointRequest.Web(config.DestinationConnection, destSiteUrl);
+            var source = FindList(srcWeb, srcList) ?? throw new InvalidOperationException($"The source list '{srcList?.Name}' does not exist at {srcSiteUrl}.");
+            var target = FindList(destWeb, destList) ?? throw new InvalidOperationException($"The destination list '{destList?.Name}' does not exist at {destSiteUrl}.");
+            var destModel = SharePointRequest.ToModel(target);
+
+            // A selected folder brings everything under it; folders go first, shallowest first,
+            // so each parent exists before its children.
+            List<SPListItem> items;
+            lock (srcWeb.Server.SyncRoot)
+            {
+                var selected = (itemIds ?? new List<string>()).Select(id => int.TryParse(id, out int n) ? source.GetItemById(n) : null).Where(i => i != null).ToList();
+                items = selected.Concat(selected.Where(i => i.IsFolder).SelectMany(f => source.Items.Where(i => i.ServerRelativeUrl != null
+                        && i.ServerRelativeUrl.StartsWith(f.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase))))
+                    .Distinct()
+                    .OrderBy(i => i.IsFolder ? 0 : 1).ThenBy(i => Depth(i.ServerRelativeUrl)).ThenBy(i => i.Id)
+                    .ToList();
+            }
+
+            foreach (var item in items)
+            {
+                config.CancellationToken.ThrowIfCancellationRequested();
+                await CopyItem(item, source, target, destModel, srcSiteUrl, destSiteUrl, template);
+            }
+        }
+
+        private async Task CopyItem(SPListItem item, SPList source, SPList target, SKListOrLibrary destModel, string srcSiteUrl, string destSiteUrl,
+            ContentMigrationTemplateMessage template)
+        {
+            var config = OMigrationConfigPackage;
+            var kind = item.IsFolder ? SharePointSiteObject.Folder : item.File != null ? SharePointSiteObject.File : SharePointSiteObject.ListItem;
+            string destPath = item.ServerRelativeUrl == null ? null : target.RootFolderUrl + item.ServerRelativeUrl.Substring(source.RootFolderUrl.Length);
+            var row = MigrationHelper.CreateItemDetails(item.Name, kind == SharePointSiteObject.ListItem ? "List Item" : kind.ToString(), kind, config, srcSiteUrl, destSiteUrl,
+                sourceObjectId: source.Id, destinationObjectId: target.Id, sourceObjectPath: item.ServerRelativeUrl ?? source.RootFolderUrl + "/" + item.Id,
+                destinationObjectPath: destPath, sourceItemId: item.Id.ToString());
+            config.NotifyItemTransferred(row);
+            try
+            {
+                var behaviour = template?.SilentModeActionBehaviour?.ItemExisitsCopyBehaviour ?? ItemExistsCopyBehaviour.ReplaceItem;
+                var existing = destPath != null ? target.GetItemByUrl(destPath) : FindExistingItem(item, target, template?.BehaviourColumn);
+                int destId;
+                if (item.IsFolder)
+                {
+                    // Folders merge: an existing folder is kept and its content copied into it.
+                    destId = existing?.Id ?? await CreateFolder(target, destModel, destPath, destSiteUrl);
+                    if (destId == 0)
+                        throw new InvalidOperationException($"The folder '{destPath}' could not be created.");
+                    if (existing != null)
+                    {
+                        MigrationHelper.ItemSkipInitializer(item.Name, kind, target.Title, row);
+                        return;
+                    }
+                }
+                else if (existing != null && behaviour == ItemExistsCopyBehaviour.SkipItem)
+                {
+                    MigrationHelper.ItemSkipInitializer(item.Name, kind, target.Title, row);
+                    return;
+                }
+                else if (item.File != null)
+                    destId = CopyFile(item, target, destPath);
+                else
+                {
+                    using (var itemMigrator = MigrationBaseFactory.GetInstance<ISKListItemMigrator>())
+                        destId = await itemMigrator.CreateOrUpdateItem(config.DestinationConnection, destSiteUrl, destModel, ColumnValues(item, source, target, template), existing?.Id ?? 0);
+                }
+
+                // Column values (for files and folders) and the source's people and time stamps.
+                var destItem = target.GetItemById(destId);
+                var values = (item.File != null || item.IsFolder ? ColumnValues(item, source, target, template) : new List<SKListItemFieldInfo>())
+                    .Concat(StampFields.Where(f => item.Values.ContainsKey(f)).Select(f => new SKListItemFieldInfo { Name = f, Value = item.Values[f] })).ToList();
+                destItem.SetValues(SharePointRequest.ServerValues(target, values));
+
+                if (template?.IsUniquePermissions == true && item.HasUniqueRoleAssignments)
+                    await CopyPermissions(item, destModel, destId, destPath);
+
+                if (item.File?.Content != null)
+                {
+                    row.Size = item.File.Content.Length;
+                    config.SetItemSize(row.Size);
+                }
+                row.Action = existing != null ? MigrateAction.UPDATE : MigrateAction.ADD;
+                MigrationHelper.ItemSuccessInitializer(row);
+            }
+            catch (OperationCanceledException)
+            {
+                MigrationHelper.ItemAbortStatusInitializer(row);
+                throw;
+            }
+            catch (Exception ex)
+            {
+                config.Logger?.LogException(ex, $"CopyItem: While copying '{item.Name}' to '{target.Title}', following exception occurred: ");
+                MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
+            }
+            finally
+            {
+                config.NotifyItemTransferred(row, SaveMode.Append);
+            }
+        }
+
+        /// <summary>Creates the folder, and any missing folder above it; returns its item id (0 on failure).</summary>
+        private async Task<int> CreateFolder(SPList target, SKListOrLibrary destModel, string destPath, string destSiteUrl)
+        {
+            string parent = destPath.Substring(0, destPath.LastIndexOf('/'));
+            if (!target.FolderExists(parent) && await CreateFolder(target, destModel, parent, destSiteUrl) == 0)
+                return 0;
+            using (var folderMigrator = MigrationBaseFactory.GetInstance<ISKListFolderMigrator>())
+                return await folderMigrator.CreateOrUpdateFolder(new List<SKListItemFieldInfo>(), destModel, destPath.Substring(destPath.LastIndexOf('/') + 1), parent, 0, destSiteUrl);
+        }
+
+        /// <summary>
+        /// Saves each source version's content in order (so the history is kept), creating missing
+        /// folders above; an existing file gets the versions added on top of its own.
+        /// </summary>
+        private int CopyFile(SPListItem item, SPList target, string destPath)
+        {
+            string parent = destPath.Substring(0, destPath.LastIndexOf('/'));
+            if (!target.FolderExists(parent))
+                CreateFolder(target, SharePointRequest.ToModel(target), parent, target.Web.Url).GetAwaiter().GetResult();
+            List<SPItemVersion> versions;
+            lock (item.List.Web.Server.SyncRoot)
+                versions = item.Versions.ToList();
+            SPListItem saved = null;
+            foreach (var version in versions.Where(v => v.Content != null))
+            {
+                OMigrationConfigPackage.CancellationToken.ThrowIfCancellationRequested();
+                saved = target.SaveFile(destPath, version.Content, version.Comment);
+            }
+            if (saved == null || !ReferenceEquals(saved.File.Content, item.File.Content))
+                saved = target.SaveFile(destPath, item.File.Content, null);
+            return saved.Id;
+        }
+
+        /// <summary>
+        /// The values of the columns the destination has: a mapped column takes the value of its
+        /// mapped source column, any other the source value of the column with its name.
+        /// </summary>
+        private static List<SKListItemFieldInfo> ColumnValues(SPListItem item, SPList source, SPList target, ContentMigrationTemplateMessage template)
+        {
+            var values = new List<SKListItemFieldInfo>();
+            foreach (var field in target.Fields.Where(f => !ServerFields.Contains(f.InternalName, StringComparer.OrdinalIgnoreCase)))
+            {
+                var mapping = template?.ColumnMappings?.FirstOrDefault(m => m.DestField != null
+                    && (field.InternalName.Equals(m.DestField.InternalName, StringComparison.OrdinalIgnoreCase) || string.Equals(field.Title, m.DestField.DisplayName, StringComparison.OrdinalIgnoreCase)));
+                var srcField = mapping?.MappedSourceFields?.Select(s => source.GetField(s.InternalName ?? s.DisplayName)).FirstOrDefault(f => f != null)
+                               ?? source.GetField(field.InternalName);
+                if (srcField != null && item.Values.TryGetValue(srcField.InternalName, out var value))
+                    values.Add(new SKListItemFieldInfo { Name = field.InternalName, Value = value });
+            }
+            return values;
+        }
+
+        /// <summary>A plain item already in the destination: the one with the same value in the behaviour column, when one is set.</summary>
+        private static SPListItem FindExistingItem(SPListItem item, SPList target, string behaviourColumn)
+        {
+            if (string.IsNullOrEmpty(behaviourColumn) || !item.Values.TryGetValue(behaviourColumn, out var value))
+                return null;
+            lock (target.Web.Server.SyncRoot)
+                return target.Items.FirstOrDefault(i => !i.IsFolder && i.File == null && i.Values.TryGetValue(behaviourColumn, out var v) && v == value);
+        }
+
+        private async Task CopyPermissions(SPListItem item, SKListOrLibrary destModel, int destId, string destPath)
+        {
+            List<PermissionInfo> permissions;
+            lock (item.List.Web.Server.SyncRoot)
+                permissions = item.RoleAssignments.Select(a => new PermissionInfo
+                {
+                    Name = a.Principal.Title,
+                    LoginName = a.Principal.LoginName,
+                    Email = a.Principal.Email,
+                    PermissionLevels = string.Join(",", a.Roles),
+                    PrincipalType = a.Principal.IsGroup ? PrincipalType.Group : PrincipalType.User
+                }).ToList();
+            using (var permissionMigrator = MigrationBaseFactory.GetInstance<ISKPermissionMigrator>())
+                await permissionMigrator.MigrateItemPermission(destModel, permissions, destId, item.Name, item.ServerRelativeUrl, destPath, false);
+        }
+
+        private static SPList FindList(SPWeb web, Resource list)
+        {
+            if (list == null)
+                return null;
+            return (Guid.TryParse(list.ID, out var id) ? web.Server.Webs.SelectMany(w => w.Lists).FirstOrDefault(l => l.Id == id) : null)
+                   ?? web.GetListByUrl(list.Url) ?? web.GetListByUrl(list.Name);
+        }
+
+        private static int Depth(string url) => url?.Count(c => c == '/') ?? 0;
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyrenex.SharePoint.Client;
+using Cyrenex.SPMigrator.Connectors.Contracts;
+using Cyrenex.SPMigrator.Connectors.Models;
+using Cyrenex.SPMigrator.Services.Contracts;
+using Cyrenex.SPMigrator.Services.Contracts.Helper;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.MessageType;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
+using SharePointHost;
+
+namespace Cyrenex.SPMigrator.Services.Migration
+{
+    /// <summary>
+    /// Copies lists of the run's source web into its destination web: the list itself (created,
+    /// or reused, by the list connector), the columns the destination lacks (column connector),
+    /// then every item (content migrator).
+    /// </summary>
+    public class SKListMigrator : SKMigratorBase, ISKListMigrator
+    {
+        public SKListMigrator(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
+        {
+        }
+
+        public Task StartListMigration(List<string> sourceListIds)
+        {
+            var web = SourceWeb();
+            var resources = new List<Resource>();
+            foreach (var id in sourceListIds ?? new List<string>())
+            {
+                var list = Guid.TryParse(id, out var guid) ? web.GetListById(guid) : web.GetListByUrl(id);
+                if (list == null)
+                    OMigrationConfigPackage.Logger?.LogError($"StartListMigration: the list '{id}' no longer exists at {web.Url}");
+                else
+                    resources.Add(new Resource(list.IsLibrary ? SharePointSiteObject.Library : SharePointSiteObject.List)
+                        { ID = list.Id.ToString(), Name = list.Title, SiteUrl = web.Url, Url = SharePointRequest.ToModel(list).Url });
+            }
+            return StartListMigration(resources);
+        }
+
+        public async Task StartListMigration(List<Resource> sourceLists)
+        {
+            var config = OMigrationConfigPackage;
+            string srcSiteUrl = config.CurrentSourceWeb.SiteUrl.TrimEnd('/');
+            string destSiteUrl = config.CurrentDestinationWeb.SiteUrl.TrimEnd('/');
+            var web = SourceWeb();
+            foreach (var resource in sourceLists ?? new List<Resource>())
+            {
+                config.CancellationToken.ThrowIfCancellationRequested();
+                var source = (Guid.TryParse(resource.ID, out var id) ? web.GetListById(id) : null) ?? web.GetListByUrl(resource.Url ?? resource.Name);
+                if (source == null)
+                {
+                    config.Logger?.LogError($"StartListMigration: the list '{resource.Name}' no longer exists at {web.Url}");
+                    continue;
+                }
+                await MigrateList(source, srcSiteUrl, destSiteUrl);
+            }
+        }
+
+        private async Task MigrateList(SPList source, string srcSiteUrl, string destSiteUrl)
+        {
+            var config = OMigrationConfigPackage;
+            var srcModel = SharePointRequest.ToModel(source);
+            var scList = new SCListOrLibrary
+            {
+                Id = source.Id.ToString(),
+                Title = source.Title,
+                Url = srcModel.Url,
+                AbsoluteUrl = srcModel.AbsoluteUrl,
+                SiteUrl = srcSiteUrl,
+                BaseType = srcModel.BaseType,
+                TemplateFeatureId = source.TemplateFeatureId,
+                EnableVersioning = source.EnableVersioning,
+                EnableMinorVersions = source.EnableMinorVersions
+            };
+
+            // The connector reports the list and returns null when it could not be created.
+            var destList = await MigrationBaseFactory.GetInstance<ISCListMigrator>().MigrateList(scList, destSiteUrl);
+            if (destList == null)
+                return;
+            using (var listHelper = MigrationBaseFactory.GetInstance<ISKListHelper>())
+                destList = await listHelper.GetListById(destList.Id, config.DestinationConnection, destSiteUrl) ?? destList;
+
+            // The columns of the source the destination lacks.
+            var target = SharePointRequest.List(SharePointRequest.Web(config.DestinationConnection, destSiteUrl), destList);
+            List<SKField> missing;
+            lock (source.Web.Server.SyncRoot)
+                missing = source.Fields.Where(f => !f.FromBaseType && target.GetField(f.InternalName) == null)
+                    .Select(f => new SKField { Id = f.Id, InternalName = f.InternalName, DisplayName = f.Title, FieldTypeAsString = f.TypeAsString }).ToList();
+            if (missing.Count > 0)
+            {
+                var info = new SCListMigrationInfo { Srcsiteurl = srcSiteUrl, Destsiteurl = destSiteUrl, SrcList = srcModel, DestList = destList };
+                await MigrationBaseFactory.GetInstance<ISCColumnMigrator>().CreateListColumns(info, missing);
+            }
+
+            // The content: every item, with the run's item-exists behaviour.
+            List<string> itemIds;
+            lock (source.Web.Server.SyncRoot)
+                itemIds = source.Items.Select(i => i.Id.ToString()).ToList();
+            if (itemIds.Count == 0)
+                return;
+            var template = new ContentMigrationTemplateMessage
+            {
+                ContentMigrationTemplate = new ContentMigrationTemplate(),
+                ColumnMappings = new List<SKFieldMappingInfo>(),
+                FileSystemColumnMappings = new List<SKFieldMappingInfo>(),
+                SilentModeActionBehaviour = config.Template?.SilentModeActionBehaviour ?? new SilentModeActionBehaviour(),
+                IsUniquePermissions = true
+            };
+            using (var contentMigrator = MigrationBaseFactory.GetInstance<ISKContentMigrator>())
+                await contentMigrator.StartContentMigration(itemIds, template, new Resource { ID = source.Id.ToString(), Name = source.Title },
+                    new Resource { ID = destList.Id.ToString(), Name = destList.Title }, srcSiteUrl, destSiteUrl,
+                    source.IsLibrary ? SharePointSiteObject.Library : SharePointSiteObject.List, null);
+        }
+
+        private SPWeb SourceWeb() => SharePointRequest.Web(OMigrationConfigPackage.SourceConnection, OMigrationConfigPackage.CurrentSourceWeb.SiteUrl);
+    }
+}

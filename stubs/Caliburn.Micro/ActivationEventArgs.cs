@@ -1,0 +1,11 @@
+// Stand-in for Caliburn.Micro 3.x ActivationEventArgs: what Screen.Activated reports.
+using System;
+
+namespace Caliburn.Micro
+{
+    public class ActivationEventArgs : EventArgs
+    {
+        /// <summary>True when this activation also initialized the screen (its first one).</summary>
+        public bool WasInitialized { get; set; }
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.Services.Contracts;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.MessageType;
+using Cyrenex.SPMigrator.SKModels.Migration;
+using SharePointHost;
+using Xunit;
+
+namespace Cyrenex.SPMigrator.Tests.Migration
+{
+    /// <summary>
+    /// SharePoint migration (A2) and file-system import (A3) as the migration screens run them:
+    /// the run's factory gives the migrators, which copy between two SharePoint stand-ins.
+    /// </summary>
+    public class SharePointMigrationTests : IDisposable
+    {
+        private static int _port = 9300;
+        private readonly SharePointServer _src;
+        private readonly SharePointServer _dest;
+        private readonly IContainer _container;
+        private readonly MigrationConfigPackage _config;
+        private readonly IMigrationBaseFactory _factory;
+
+        public SharePointMigrationTests()
+        {
+            int port = Interlocked.Add(ref _port, 2);
+            _src = SharePointServer.Start($"http://127.0.0.1:{port}");
+            _dest = SharePointServer.Start($"http://127.0.0.1:{port + 1}");
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MigrationServicesModule>();
+            _container = builder.Build();
+            _config = new MigrationConfigPackage
+            {
+                MigrationModule = MigrationModule.MigrateSiteObjects,
+                Logger = new SKLogger(Guid.NewGuid()),
+                SourceConnection = new Connection { SiteUrl = _src.BaseUrl, RootSiteUrl = _src.BaseUrl, SPVersion = SharePointVersion.O365 },
+                DestinationConnection = new Connection { SiteUrl = _dest.BaseUrl, RootSiteUrl = _dest.BaseUrl, SPVersion = SharePointVersion.O365 },
+                CurrentSourceWeb = new SKWebInfo(_src.BaseUrl + "/", "Root", _src.Webs[0].Id.ToString()),
+                CurrentDestinationWeb = new SKWebInfo(_dest.BaseUrl + "/", "Root", _dest.Webs[0].Id.ToString()),
+                Template = new SKMigrationTemplate { ListCopyOption = new ListCopyOption(), SilentModeActionBehaviour = new SilentModeActionBehaviour() }
+            };
+            _factory = _container.BeginLifetimeScope(b => b.RegisterInstance(_config)).Resolve<IMigrationBaseFactory>();
+        }
+
+        public void Dispose()
+        {
+            _container.Dispose();
+            _src.Stop();
+            _dest.Stop();
+        }
+
+        // A2 list copy: the list is created with its columns, and its items with their values.
+        [Fact]
+        public async Task ListWithItemsIsCopied()
+        {
+            var tasks = _src.Webs[0].AddList("Tasks", "Lists/Tasks", false);
+            tasks.AddField("Priority", "Priority", "Text");
+            tasks.AddItem(new Dictionary<string, string> { ["Title"] = "first", ["Priority"] = "High" });
+            tasks.AddItem(new Dictionary<string, string> { ["Title"] = "second", ["Priority"] = "Low" });
+
+            using (var migrator = _factory.GetInstance<ISKListMigrator>())
+                await migrator.StartListMigration(new List<Resource> { new Resource(SharePointSiteObject.List) { ID = tasks.Id.ToString(), Name = "Tasks" } });
+
+            var copy = _dest.Webs[0].GetListByUrl("Lists/Tasks");
+            Assert.NotNull(copy.GetField("Priority"));
+            Assert.Equal(new[] { "first:High", "second:Low" }, copy.Items.Select(i => i.Values["Title"] + ":" + i.Values["Priority"]));
+            Assert.All(_config.ReportItems, r => Assert.Equal(ItemMigrationStatus.Success, r.Status));
+        }
+
+        // A2 site copy: the web becomes a sub-site of the destination with its library, folders, files and sub-sites.
+        [Fact]
+        public async Task WebWithListsAndSubsitesIsCopied()
+        {
+            var web = _src.AddWeb("/projects", "Projects");
+            _src.AddWeb("/projects/alpha", "Alpha");
+            var docs = web.AddList("Documents", "Shared Documents", true);
+            docs.AddFolder("/projects/Shared Documents", "Plans");
+            docs.SaveFile("/projects/Shared Documents/Plans/plan.txt", Encoding.UTF8.GetBytes("v1"), null);
+            docs.SaveFile("/projects/Shared Documents/Plans/plan.txt", Encoding.UTF8.GetBytes("v2"), null);
+
+            using (var migrator = _factory.GetInstance<ISKWebMigrator>())
+                await migrator.StartWebMigration(new List<Resource> { new Resource(SharePointSiteObject.Web) { SiteUrl = web.Url } });
+
+            var file = _dest.FindWeb("/projects").GetListByUrl("Shared Documents").GetItemByUrl("/projects/Shared Documents/Plans/plan.txt");
+            Assert.Equal("v2", Encoding.UTF8.GetString(file.File.Content));
+            Assert.Equal(2, file.Versions.Count);
+            Assert.Equal("Alpha", _dest.FindWeb("/projects/alpha").Title);
+        }
+
+        // A3: a local folder tree is imported into a library, folders first, files with their content.
+        [Fact]
+        public async Task LocalFolderTreeIsImportedIntoLibrary()
+        {
+            var library = _dest.Webs[0].AddList("Documents", "Shared Documents", true);
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "Reports"));
+            File.WriteAllText(Path.Combine(root, "Reports", "q1.txt"), "quarter");
+            try
+            {
+                var tree = new List<SKFileSystemTree>
+                {
+                    new SKFileSystemTree { ID = "f", Name = "q1.txt", Url = "/Reports/q1.txt", FullUrl = Path.Combine(root, "Reports", "q1.txt"), Size = 7, Type = SharePointSiteObject.FileSystemFile, Modified = "2020-01-02 10:00:00" },
+                    new SKFileSystemTree { ID = "d", Name = "Reports", Url = "/Reports", FullUrl = Path.Combine(root, "Reports"), Type = SharePointSiteObject.FileSystemFolder }
+                };
+                using (var importer = _factory.GetInstance<ISKFileSystemToSPImporter>())
+                    await importer.StartImportFromFsToSP(tree, new Resource(SharePointSiteObject.Library) { ID = library.Id.ToString() }, _dest.BaseUrl,
+                        new ImportCopyOptionsMessage(), new ContentMigrationTemplateMessage { SilentModeActionBehaviour = new SilentModeActionBehaviour() });
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+
+            var file = library.GetItemByUrl("/Shared Documents/Reports/q1.txt");
+            Assert.True(library.GetItemByUrl("/Shared Documents/Reports").IsFolder);
+            Assert.Equal("quarter", Encoding.UTF8.GetString(file.File.Content));
+            Assert.StartsWith("2020-01-0", file.Values["Modified"]);
+        }
+    }
+}
