@@ -75,12 +75,13 @@ namespace Cyrenex.SPMigrator.SKModels
         Teams2FormCopy,
         Teams2TabsCopy,
         M365TeamsV2Copy,
-        SpToTeams = SPToTeams,
-        TeamsToTeams = TeamToTeams,
         // Online backup and online migration runs, whose site pickers also offer OneDrive sites.
         BackupOnline,
         MigrationOnline,
         // The CAML query builder: its designer reads a list through the run it configures.
-        CAMLQueryBuilder
+        CAMLQueryBuilder,
+        // Other names of members above (aliases stay last, so no member after them takes their value).
+        SpToTeams = SPToTeams,
+        TeamsToTeams = TeamToTeams
     }
 }

@@ -15,7 +15,7 @@ namespace Cyrenex.SPMigrator.SKModels
         // A SharePoint group the security manager creates (a site's default groups).
         SecurityGroup,
         // The Security Manager's names: a SharePoint group is the Group kind; All asks a picker for every kind.
-        SharePointGroup = Group,
-        All
+        All,
+        SharePointGroup = Group
     }
 }

@@ -1,8 +1,11 @@
 namespace Cyrenex.SPMigrator.SKModels
 {
     /// <summary>A user or group of the source, and the target user or group it maps to.</summary>
-    public class SKPeopleOrGroupInfo
+    public class SKPeopleOrGroupInfo : SKSiteObject
     {
+        /// <summary>The user's or group's id in its site.</summary>
+        public int ID { get; set; }
+
         public string Name { get; set; }
 
         public string LoginName { get; set; }

@@ -1,7 +1,7 @@
 namespace Cyrenex.SPMigrator.SKModels
 {
     /// <summary>A permission level (role definition) of a site, and the target level it maps to.</summary>
-    public class SKPermission
+    public class SKPermission : SKSiteObject
     {
         public string Name { get; set; }
 

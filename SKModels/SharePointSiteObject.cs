@@ -43,13 +43,10 @@ namespace Cyrenex.SPMigrator.SKModels
         // SPWebApplication), a tenant's root, a Microsoft 365 group site, the root of a tree, site
         // collections shown as several webs or as a table, a node carrying a load error (a None node); list-like
         // objects whose address is their site's, and objects below a list.
-        WebApplication = SPWebApplication,
-        Group = O365Group,
         TenantRoot,
         Root,
         MultipleWeb,
         TabularSite,
-        Error = None,
         Item,
         ListFolder,
         FolderObject,
@@ -57,6 +54,24 @@ namespace Cyrenex.SPMigrator.SKModels
         GenericList,
         GenericListItem,
         PublishingPages,
-        DefaultPageObject
+        DefaultPageObject,
+        // The site item and workflow explorers: site users and groups (a Microsoft 365 group among
+        // them), a farm's or tenant's accounts, permission levels and workflows, under the names
+        // the migration screen gives them as well.
+        SPUsers,
+        Users = SPUsers,
+        SPGroups,
+        PermissionGroups = SPGroups,
+        SPModernGroup,
+        SPFarmAccounts,
+        SPTenantAccounts,
+        SPPermissions,
+        Permissions = SPPermissions,
+        WorkFlow,
+        Workflows = WorkFlow,
+        // Names of the Security Manager's tree for nodes above (aliases stay last, so no member after them takes their value).
+        WebApplication = SPWebApplication,
+        Group = O365Group,
+        Error = None
     }
 }

@@ -26,6 +26,10 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>SharePoint 2007, which the CAML query builder and governance do not take as a connection.</summary>
         SP2007,
         LegacySP2007 = SP2007,
-        Sharepoint2007 = SP2007
+        Sharepoint2007 = SP2007,
+        /// <summary>SharePoint 2010 (v14), whose pages sit under the unversioned _layouts path; SP2013 is v15.</summary>
+        SP2010,
+        SharePoint2010 = SP2010,
+        SP2013 = v15
     }
 }

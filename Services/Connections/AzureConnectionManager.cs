@@ -27,5 +27,18 @@ namespace Cyrenex.SPMigrator.Services.Connections
 
         public AzureConnection GetSlackAccessConnection() =>
             _store.ReadAll().FirstOrDefault(c => !string.IsNullOrEmpty(c.SlackAccessKey));
+
+        /// <summary>The storage account replaces the one saved before; the Slack access entries stay.</summary>
+        public void SaveConnection(AzureConnection connection)
+        {
+            if (string.IsNullOrEmpty(connection?.AccountName) || string.IsNullOrEmpty(connection.AccountKey))
+                throw new System.ArgumentException("An Azure storage connection is saved with its account name and key.", nameof(connection));
+            _store.Update(items =>
+            {
+                items.RemoveAll(c => string.IsNullOrEmpty(c.SlackAccessKey));
+                items.Insert(0, connection);
+                return true;
+            });
+        }
     }
 }

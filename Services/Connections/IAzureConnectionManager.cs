@@ -10,5 +10,8 @@ namespace Cyrenex.SPMigrator.Services.Connections
 
         /// <summary>The Azure access the Slack chat migration reads its token through (one with a SlackAccessKey); null when none is saved.</summary>
         AzureConnection GetSlackAccessConnection();
+
+        /// <summary>Saves the storage account migrations are staged through, replacing the one saved before.</summary>
+        void SaveConnection(AzureConnection connection);
     }
 }

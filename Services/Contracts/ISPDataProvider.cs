@@ -40,5 +40,38 @@ namespace Cyrenex.SPMigrator.Services.Contracts
 
         /// <summary>The tenant's personal OneDrive sites.</summary>
         Task<List<Resource>> GetOneDriveResources(Connection connection);
+
+        /// <summary>The site's SharePoint groups, by name.</summary>
+        List<SKPeopleOrGroupInfo> GetGroups();
+
+        /// <summary>The site's users, by name.</summary>
+        List<SKPeopleOrGroupInfo> GetUsers();
+
+        /// <summary>The site's permission levels.</summary>
+        List<SKPermission> GetPermissions();
+
+        /// <summary>The members of a group of the site, read through the given connection.</summary>
+        List<SKPeopleOrGroupInfo> GetGroupUsers(Connection connection, SKPeopleOrGroupInfo group);
+
+        /// <summary>A group's settings; includeUsers reads its members too.</summary>
+        SKGroup GetGroupProperty(SKPeopleOrGroupInfo group, bool includeUsers);
+
+        /// <summary>Deletes the groups from the site.</summary>
+        void DeleteGroups(List<SKPeopleOrGroupInfo> groups);
+
+        /// <summary>Removes the users (by login name) from the site and its groups.</summary>
+        void DeleteUsers(List<string> loginNames);
+
+        /// <summary>Removes the users from the group with the given id.</summary>
+        void DeleteGroupUsers(List<SKPeopleOrGroupInfo> users, int groupId);
+
+        /// <summary>Deletes the permission levels from the site.</summary>
+        void DeletePermissionLevels(List<SKPermission> permissions);
+
+        /// <summary>The site's workflows (list and reusable), by name.</summary>
+        List<SKWorkFlow> GetWorkflows();
+
+        /// <summary>Deletes the workflow from the site.</summary>
+        void DeleteWorkflow(SKWorkFlow workflow);
     }
 }

@@ -18,6 +18,8 @@ namespace SharePointHost
         public List<SPList> Lists { get; } = new List<SPList>();
         /// <summary>Features that can be activated here, web and site scoped.</summary>
         public List<SPFeature> Features { get; } = new List<SPFeature>();
+        /// <summary>The web's workflows (list and reusable).</summary>
+        public List<SPWorkflow> Workflows { get; } = new List<SPWorkflow>();
         public List<string> RoleDefinitions { get; } = new List<string> { "Full Control", "Design", "Edit", "Contribute", "Read", "View Only", "Limited Access" };
 
         /// <summary>Whether the web has its own permissions; the root web always has.</summary>

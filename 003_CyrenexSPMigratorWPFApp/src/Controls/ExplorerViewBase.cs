@@ -1,8 +1,12 @@
 using System;
 using Caliburn.Micro;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 
 namespace Cyrenex.SPMigrator.WPF.App.Controls
 {
@@ -121,6 +125,64 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
                 searchText = value;
                 NotifyOfPropertyChange(() => SearchText);
             }
+        }
+
+        private bool isDragSource;
+        private string currentWebUrl;
+
+        /// <summary>Whether a drag started in this explorer: an explorer never takes a drop of its own drag.</summary>
+        public bool IsDragSource
+        {
+            get => isDragSource;
+            set
+            {
+                isDragSource = value;
+                NotifyOfPropertyChange(() => IsDragSource);
+            }
+        }
+
+        /// <summary>Shows the explorer's confirmations and error details.</summary>
+        protected IMetroDialogManager DialogManager { get; set; }
+
+        /// <summary>Gives the explorer's connection the cookies of its sign-in.</summary>
+        protected ConnectionCookieHelper CookieHelper { get; set; }
+
+        /// <summary>The address of the web the explorer shows, ending with '/', so site pages can be joined to it.</summary>
+        public string CurrentWebUrl
+        {
+            get => currentWebUrl;
+            set
+            {
+                currentWebUrl = value;
+                NotifyOfPropertyChange(() => CurrentWebUrl);
+            }
+        }
+
+        /// <summary>
+        /// The connection with the cookies of its sign-in. When they cannot be had, HasErrors is set
+        /// and the connection comes back as it was, so the explorer shows the error in place of its items.
+        /// </summary>
+        protected async Task<Connection> GetConnectionCookies(Connection connection)
+        {
+            try
+            {
+                CookieHelper = CookieHelper ?? new ConnectionCookieHelper(MigrationBaseFactory);
+                return await CookieHelper.GetConnectionCookies(connection);
+            }
+            catch (Exception e)
+            {
+                MigrationConfig?.Logger?.LogException(e, "");
+                HasErrors = true;
+                return connection;
+            }
+        }
+
+        /// <summary>Takes the web the connection points at as the explorer's current web (CurrentWebUrl).</summary>
+        protected Task GetCurrentWeb(Connection connection)
+        {
+            var url = connection?.SiteUrl;
+            CurrentWebUrl = string.IsNullOrEmpty(url) ? null : url.TrimEnd('/') + "/";
+            return Task.CompletedTask;
         }
 
         /// <summary>Filters the explorer's items by SearchText; an explorer without a search shows them all.</summary>

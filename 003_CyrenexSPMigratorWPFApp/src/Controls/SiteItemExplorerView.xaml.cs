@@ -10,5 +10,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
     /// </summary>
     public partial class SiteItemExplorerView : UserControl
     {
+        public SiteItemExplorerView()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
     /// and, for the site chosen in it, the manage-permissions pane; a list's permissions open in
     /// a pane of their own that CloseListPermissions shuts.
     /// </summary>
-    public class SiteMangementViewModel : Screen, IHandle<SiteChangedMessage>
+    public class SiteMangementViewModel : Screen, IHandle<SiteChangedMessage>, IHandle<ShowListPermsMessage>
     {
         private readonly IMigrationBaseFactory _migrationBaseFactory;
         private readonly IEventAggregator _eventAggregator;
@@ -84,13 +84,36 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
         /// A new selection in this screen's tree replaces the manage pane with one for the selected
         /// site; an empty selection clears it. Messages of other trees are ignored.
         /// </summary>
-        public void Handle(SiteChangedMessage message)
+        public async void Handle(SiteChangedMessage message)
         {
             if (message.ViewModelId != ViewModelId)
                 return;
             ListPermissionsView = null;
             ManageView = message.Resource == null ? null
                 : new ManagePermissionsViewModel(_migrationBaseFactory, _eventAggregator, _dialogManager, _connection, message.Resource, ViewModelId);
+            // The pane opens on its lists tab, so the site's lists and libraries load at once.
+            if (ManageView != null)
+                await ManageView.GetLists();
+        }
+
+        /// <summary>
+        /// A list chosen in the manage pane opens its permissions (a groups pane on the list) beside
+        /// it; messages of other screens are ignored.
+        /// </summary>
+        public async void Handle(ShowListPermsMessage message)
+        {
+            if (message.ViewModelId != ViewModelId || message.Resource == null)
+                return;
+            var groups = new GroupsViewModel(_migrationBaseFactory, _eventAggregator, _dialogManager, _connection, message.Resource, ViewModelId, message.ListId);
+            ListPermissionsView = groups;
+            try
+            {
+                await groups.UpdateButtonNames(message.ListId);
+            }
+            catch (Exception ex)
+            {
+                _migrationBaseFactory.MigrationConfig.Logger?.LogException(ex);
+            }
         }
 
         public void CloseListPermissions()

@@ -1,14 +1,124 @@
-// Stand-in for Caliburn.Micro 3.x ViewModelBinder: binds a view to its view model through its DataContext.
+// Stand-in for Caliburn.Micro 3.x ViewModelBinder: binds a view to its view model through its DataContext,
+// then applies the naming conventions to the view's named elements (x:Name, the names in the view's own
+// name scope, so not those of templates or of nested views):
+// - a name matching a public method of the view model: the element's default event (a button's or menu
+//   item's Click, else a left mouse button release) calls the method, unless the element attaches its own
+//   action (Message.Attach); a bool property Can<Name>, if any, drives IsEnabled through a binding, so it
+//   is re-read on each PropertyChanged of it, unless IsEnabled is set in XAML;
+// - a name matching a property: ConventionManager binds the element's default property to it.
+// A view is given its conventions once; its handlers and bindings then follow its DataContext.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 
 namespace Caliburn.Micro
 {
     public static class ViewModelBinder
     {
+        private static readonly DependencyProperty ConventionsAppliedProperty = DependencyProperty.RegisterAttached(
+            "ConventionsApplied", typeof(bool), typeof(ViewModelBinder), new PropertyMetadata(false));
+
         public static void Bind(object viewModel, DependencyObject view, object context)
         {
-            if (view is FrameworkElement element)
-                element.DataContext = viewModel;
+            if (!(view is FrameworkElement element))
+                return;
+
+            element.DataContext = viewModel;
+            if (viewModel == null || (bool)element.GetValue(ConventionsAppliedProperty))
+                return;
+            element.SetValue(ConventionsAppliedProperty, true);
+
+            // A view built from XAML holds its own name scope; NameScope lists its names.
+            if (!(NameScope.GetNameScope(element) is IEnumerable<KeyValuePair<string, object>> names))
+                return;
+
+            var modelType = viewModel.GetType();
+            foreach (var named in names.ToList())
+            {
+                if (!(named.Value is FrameworkElement target) || ReferenceEquals(target, element))
+                    continue;
+
+                if (FindMethods(modelType, named.Key).Any())
+                {
+                    BindAction(element, target, named.Key, modelType);
+                    continue;
+                }
+
+                var property = FindProperty(modelType, named.Key);
+                if (property != null)
+                    ConventionManager.BindProperty(target, property, modelType);
+            }
+        }
+
+        private static void BindAction(FrameworkElement view, FrameworkElement element, string name, Type modelType)
+        {
+            var guard = FindProperty(modelType, "Can" + name);
+            if (guard != null && guard.PropertyType == typeof(bool) && !ConventionManager.IsSet(element, UIElement.IsEnabledProperty))
+                element.SetBinding(UIElement.IsEnabledProperty, new Binding(guard.Name) { Mode = BindingMode.OneWay });
+
+            if (Message.GetAttach(element) != null)
+                return;
+
+            if (element is ButtonBase button)
+                button.Click += (s, e) => Invoke(view, name);
+            else if (element is MenuItem menuItem)
+                menuItem.Click += (s, e) => Invoke(view, name);
+            else
+                element.MouseLeftButtonUp += (s, e) => Invoke(view, name);
+        }
+
+        /// <summary>
+        /// Calls the method of the view's current view model: the overload with the fewest parameters, each given
+        /// its default (the optional value, else false, 0 or null), as no text names arguments here.
+        /// </summary>
+        private static void Invoke(FrameworkElement view, string name)
+        {
+            var target = view.DataContext;
+            var method = target == null ? null : FindMethods(target.GetType(), name).OrderBy(m => m.GetParameters().Length).FirstOrDefault();
+            if (method == null)
+                return;
+
+            var values = method.GetParameters()
+                .Select(p => p.HasDefaultValue ? p.DefaultValue
+                    : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null)
+                .ToArray();
+            try
+            {
+                method.Invoke(target, values);
+            }
+            catch (TargetInvocationException ex) when (ex.InnerException != null)
+            {
+                ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+            }
+        }
+
+        private static IEnumerable<MethodInfo> FindMethods(Type type, string name)
+        {
+            return type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .Where(m => m.Name == name && !m.IsSpecialName && !m.ContainsGenericParameters && m.DeclaringType != typeof(object));
+        }
+
+        /// <summary>The public readable property of that name, the most derived one where a class hides its base's.</summary>
+        internal static PropertyInfo FindProperty(Type type, string name)
+        {
+            return type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.Name == name && p.GetIndexParameters().Length == 0 && p.GetGetMethod() != null)
+                .OrderByDescending(p => Depth(p.DeclaringType))
+                .FirstOrDefault();
+        }
+
+        private static int Depth(Type type)
+        {
+            int depth = 0;
+            for (; type != null; type = type.BaseType)
+                depth++;
+            return depth;
         }
     }
 }

@@ -76,6 +76,22 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.DoesNotContain(_root.RoleAssignments, a => a.Principal.LoginName == jane.LoginName);
         }
 
+        // Browsing a tenant's tree: its site collections (root first, personal sites apart as
+        // OneDrive), and a site's lists marked as inheriting their web's permissions.
+        [Fact]
+        public async Task BrowseTenantSiteTree()
+        {
+            _sp.AddWeb("/sites/hr/team", "Team");
+            _sp.AddWeb("/personal/jane", "Jane");
+            var sites = await _manager.GetOnlineSiteCollection(_connection, _sp.BaseUrl);
+            Assert.Equal(2, sites.Count);
+            Assert.Equal(SharePointSiteObject.TenantRoot, sites[0].NodeType);
+            Assert.Equal(SharePointSiteObject.SiteCollection, sites[1].NodeType);
+            Assert.Equal(_hrUrl, sites[1].SiteUrl);
+            Assert.Equal("Jane", Assert.Single(await _manager.GetOneDriveResources(_connection, _sp.BaseUrl)).Name);
+            Assert.Equal("Team", Assert.Single(await _manager.GetWebs(_connection, _hrUrl)).Title);
+        }
+
         // No level chosen gives the site's default level; a level the site lacks fails the grant.
         [Fact]
         public async Task GrantGivesDefaultLevelAndRefusesUnknownLevel()

@@ -393,7 +393,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.WorkflowExplorer
                 }
                 catch (Exception ex)
                 {
-                    await DialogManager.ShowModalPopup(new ExceptionDetailsDialogViewModel(EventAggregator, ViewModelId, exceptionMessage: ex.GetExceptionMessage()), this);
+                    await DialogManager.ShowModalPopup(new ExceptionDetailsDialogViewModel(EventAggregator, ViewModelId, ex, ex.GetExceptionMessage()), this);
                     MigrationConfig.Logger.LogException(ex);
                 }
                 finally
