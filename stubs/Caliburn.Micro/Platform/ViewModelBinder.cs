@@ -34,12 +34,8 @@ namespace Caliburn.Micro
                 return;
             element.SetValue(ConventionsAppliedProperty, true);
 
-            // A view built from XAML holds its own name scope; NameScope lists its names.
-            if (!(NameScope.GetNameScope(element) is IEnumerable<KeyValuePair<string, object>> names))
-                return;
-
             var modelType = viewModel.GetType();
-            foreach (var named in names.ToList())
+            foreach (var named in NamedElements(element))
             {
                 if (!(named.Value is FrameworkElement target) || ReferenceEquals(target, element))
                     continue;
@@ -54,6 +50,29 @@ namespace Caliburn.Micro
                 if (property != null)
                     ConventionManager.BindProperty(target, property, modelType);
             }
+        }
+
+        /// <summary>
+        /// The names of a view built from XAML, which its own name scope lists; else the named elements of its
+        /// logical tree, without going into a nested element that holds a name scope of its own (a nested view).
+        /// </summary>
+        private static List<KeyValuePair<string, object>> NamedElements(FrameworkElement view)
+        {
+            if (NameScope.GetNameScope(view) is IEnumerable<KeyValuePair<string, object>> names)
+                return names.ToList();
+
+            var found = new List<KeyValuePair<string, object>>();
+            var pending = new Stack<object>(LogicalTreeHelper.GetChildren(view).Cast<object>());
+            while (pending.Count > 0)
+            {
+                if (!(pending.Pop() is FrameworkElement child) || NameScope.GetNameScope(child) != null)
+                    continue;
+                if (!string.IsNullOrEmpty(child.Name))
+                    found.Add(new KeyValuePair<string, object>(child.Name, child));
+                foreach (var next in LogicalTreeHelper.GetChildren(child))
+                    pending.Push(next);
+            }
+            return found;
         }
 
         private static void BindAction(FrameworkElement view, FrameworkElement element, string name, Type modelType)
