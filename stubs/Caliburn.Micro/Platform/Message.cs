@@ -1,12 +1,17 @@
-// Stand-in for Caliburn.Micro 3.x Message: the attached Message.Attach="Method('arg', ...)" calls
-// that method of the element's DataContext when the element is clicked (a button's Click, else a
-// left mouse button press). Text arguments are converted to the parameter types (enums by name).
+// Stand-in for Caliburn.Micro 3.x Message: the attached Message.Attach text holds one or more
+// messages separated by ';'. A message is either "Method(args)" (sent on a button's Click, else
+// a left mouse button release) or "[Event Name] = [Action Method(args)]" (sent when the element
+// raises that event). The method of the element's action target (Action.TargetWithoutContext, else
+// its DataContext) with that name and argument count is called. Arguments: 'text' or a literal
+// (converted to the parameter type, enums by name), $dataContext, $eventArgs, $source (the
+// element), $source.Property / $this.Property, and ElementName.Property for a named element.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using System.Windows.Input;
 
 namespace Caliburn.Micro
 {
@@ -15,52 +20,132 @@ namespace Caliburn.Micro
         public static readonly DependencyProperty AttachProperty = DependencyProperty.RegisterAttached(
             "Attach", typeof(string), typeof(Message), new PropertyMetadata(null, OnAttachChanged));
 
+        private static readonly MethodInfo HandlerMethod = typeof(Handler).GetMethod(nameof(Handler.Raise));
+
         public static string GetAttach(DependencyObject d) => (string)d.GetValue(AttachProperty);
 
         public static void SetAttach(DependencyObject d, string value) => d.SetValue(AttachProperty, value);
 
         private static void OnAttachChanged(DependencyObject target, DependencyPropertyChangedEventArgs args)
         {
-            if (args.OldValue != null || !(target is FrameworkElement element))
+            if (args.OldValue != null || !(target is FrameworkElement element) || !(args.NewValue is string text))
                 return;
 
-            if (element is ButtonBase button)
-                button.Click += (s, e) => Invoke(element);
-            else
-                element.MouseLeftButtonUp += (s, e) => Invoke(element);
+            foreach (var part in SplitTopLevel(text, ';'))
+            {
+                string eventName = null, action = part.Trim();
+                if (action.StartsWith("[Event", StringComparison.Ordinal))
+                {
+                    var close = action.IndexOf(']');
+                    eventName = action.Substring(6, close - 6).Trim();
+                    var start = action.IndexOf("[Action", close, StringComparison.Ordinal);
+                    action = action.Substring(start + 7, action.LastIndexOf(']') - start - 7).Trim();
+                }
+                if (action.Length == 0)
+                    continue;
+
+                var handler = new Handler(element, action);
+                if (eventName == null)
+                {
+                    if (element is ButtonBase button)
+                        button.Click += (s, e) => handler.Raise(s, e);
+                    else
+                        element.MouseLeftButtonUp += (s, e) => handler.Raise(s, e);
+                    continue;
+                }
+                var eventInfo = element.GetType().GetEvent(eventName);
+                eventInfo?.AddEventHandler(element, Delegate.CreateDelegate(eventInfo.EventHandlerType, handler, HandlerMethod));
+            }
         }
 
-        private static void Invoke(FrameworkElement element)
+        private static IEnumerable<string> SplitTopLevel(string text, char separator)
         {
-            var target = Xaml.Action.GetTargetWithoutContext(element) ?? element.DataContext;
-            var text = GetAttach(element)?.Trim();
-            if (target == null || string.IsNullOrEmpty(text))
-                return;
-
-            var open = text.IndexOf('(');
-            var name = open < 0 ? text : text.Substring(0, open).Trim();
-            var args = open < 0
-                ? new string[0]
-                : text.Substring(open + 1, text.LastIndexOf(')') - open - 1)
-                    .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-                    .Select(a => a.Trim().Trim('\''))
-                    .ToArray();
-
-            var method = target.GetType().GetMethods()
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
-            if (method == null)
-                return;
-
-            var parameters = method.GetParameters();
-            var values = args.Select((a, i) => a == "$dataContext" ? element.DataContext : Coerce(parameters[i].ParameterType, a)).ToArray();
-            method.Invoke(target, values);
+            int depth = 0, from = 0;
+            bool quoted = false;
+            for (int i = 0; i < text.Length; i++)
+            {
+                char c = text[i];
+                if (c == '\'') quoted = !quoted;
+                else if (!quoted && (c == '(' || c == '[')) depth++;
+                else if (!quoted && (c == ')' || c == ']')) depth--;
+                else if (!quoted && depth == 0 && c == separator)
+                {
+                    yield return text.Substring(from, i - from);
+                    from = i + 1;
+                }
+            }
+            yield return text.Substring(from);
         }
 
-        private static object Coerce(Type type, string value)
+        /// <summary>One message of an element: calls its action when raised.</summary>
+        private class Handler
         {
-            if (type.IsEnum)
-                return Enum.Parse(type, value);
-            return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(value);
+            private readonly FrameworkElement _element;
+            private readonly string _name;
+            private readonly string[] _args;
+
+            public Handler(FrameworkElement element, string action)
+            {
+                _element = element;
+                var open = action.IndexOf('(');
+                _name = open < 0 ? action : action.Substring(0, open).Trim();
+                _args = open < 0
+                    ? new string[0]
+                    : SplitTopLevel(action.Substring(open + 1, action.LastIndexOf(')') - open - 1), ',')
+                        .Select(a => a.Trim()).Where(a => a.Length > 0).ToArray();
+            }
+
+            public void Raise(object sender, EventArgs e)
+            {
+                var target = Xaml.Action.GetTargetWithoutContext(_element) ?? _element.DataContext;
+                var method = target?.GetType().GetMethods()
+                    .FirstOrDefault(m => m.Name == _name && m.GetParameters().Length == _args.Length);
+                if (method == null)
+                    return;
+
+                var parameters = method.GetParameters();
+                var values = _args.Select((a, i) => Coerce(parameters[i].ParameterType, Resolve(a, e))).ToArray();
+                try
+                {
+                    method.Invoke(target, values);
+                }
+                catch (TargetInvocationException ex) when (ex.InnerException != null)
+                {
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                }
+            }
+
+            private object Resolve(string arg, EventArgs e)
+            {
+                if (arg.StartsWith("'", StringComparison.Ordinal))
+                    return arg.Trim('\'');
+                switch (arg)
+                {
+                    case "$dataContext": return _element.DataContext;
+                    case "$eventArgs": return e;
+                    case "$source":
+                    case "$this": return _element;
+                }
+                var dot = arg.IndexOf('.');
+                if (dot < 0)
+                    return arg;
+                var owner = arg.Substring(0, dot);
+                object source = owner == "$source" || owner == "$this" ? _element : _element.FindName(owner);
+                if (source == null)
+                    return arg;
+                foreach (var name in arg.Substring(dot + 1).Split('.'))
+                    source = source?.GetType().GetProperty(name)?.GetValue(source);
+                return source;
+            }
+
+            private static object Coerce(Type type, object value)
+            {
+                if (!(value is string text) || type == typeof(string) || type == typeof(object))
+                    return value;
+                if (type.IsEnum)
+                    return Enum.Parse(type, text);
+                return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
+            }
         }
     }
 }
