@@ -22,6 +22,12 @@ namespace Cyrenex.SPMigrator.SKModels
         AppPermission,
         RealmPermission,
         Device,
-        BrowserAuth
+        BrowserAuth,
+        // The sign-ins of a Microsoft (Teams) connection and the scheduled jobs: the program's
+        // registered app with a browser sign-in to Microsoft 365 (ModernApp), the cookies of a browser
+        // sign-in (BrowserBased), or an access token from the OAuth sign-in (AccessToken).
+        ModernApp,
+        BrowserBased,
+        AccessToken
     }
 }

@@ -13,6 +13,21 @@ namespace Cyrenex.SPMigrator.SKModels
         MultifieldNumber,
         ChoiceText,
         ChoiceNumber,
-        DateTime
+        DateTime,
+        // Inputs of the Security Manager's grid filters and saved views.
+        TextBox,
+        PeoplePicker,
+        Toggle,
+        ComboBox,
+        DatePicker,
+        DatepickerWithDuration,
+        TimeSpan,
+        MultiSelect,
+        MultiSelectComboBox,
+        CheckBox,
+        Number,
+        TrueFalse,
+        File,
+        Hyperlink
     }
 }

@@ -9,13 +9,16 @@ namespace Cyrenex.SPMigrator.SKModels
         SkipItem,
         ReplaceItem,
         SKIP_MERGE,
-        Skip = SkipItem,
-        Replace = ReplaceItem,
         /// <summary>Keeps the existing item and writes the new one under the next free numbered name.</summary>
         KeepBoth,
         /// <summary>Copies the item under a new name beside the existing one.</summary>
         RenameNew,
         /// <summary>Asks the user what to do, item by item.</summary>
-        UserAction
+        UserAction,
+        /// <summary>Asks for each existing item when it is met (not offered by the pre-check options dialog).</summary>
+        AskEveryItem,
+        // Aliases last, so no plain member takes an alias's number (KeepBoth used to share SKIP_MERGE's).
+        Skip = SkipItem,
+        Replace = ReplaceItem
     }
 }

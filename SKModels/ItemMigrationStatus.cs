@@ -28,6 +28,10 @@ namespace Cyrenex.SPMigrator.SKModels
         // An item the user chose to leave out of the migration (the legend shows the description).
         [System.ComponentModel.Description("Discarded")]
         Discarded,
+        // A row whose object was copied with some of its parts left behind (a list without some of its items).
+        PartialSuccess,
+        // A row a post-migration check found matching its source.
+        Validated,
         ABORTED = Cancelled
     }
 }

@@ -18,5 +18,9 @@ namespace Cyrenex.SPMigrator.SKModels
         public bool CanIncludeMissingFolders { get; set; }
         public bool IsLimitEnabled { get; set; }
         public bool CanMigrateListAndLibraries { get; set; }
+        /// <summary>A site collection is copied as a sub-site of the destination web rather than as a site collection.</summary>
+        public bool IsCopyAsSubsite { get; set; }
+        /// <summary>A OneDrive site may be copied as a sub-site of the destination web.</summary>
+        public bool CanMigrateODBAsSubsite { get; set; }
     }
 }

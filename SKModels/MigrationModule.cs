@@ -80,8 +80,24 @@ namespace Cyrenex.SPMigrator.SKModels
         MigrationOnline,
         // The CAML query builder: its designer reads a list through the run it configures.
         CAMLQueryBuilder,
+        // The Teams screens' modules: the wizards' headers (SharePoint, Teams, Slack chat and user content,
+        // file system, each with its content variant) and the tabs the Teams home opens.
+        SharepointToTeams,
+        TeamsToTeamsContent,
+        SlackToTeamsChat,
+        SlackToTeamsUserContentChat,
+        FileSystemToTeams,
+        FileSystemToTeamsContent,
+        FSToTeams,
+        FSToTeamsContent,
+        SlackToTeamsConversations,
+        SlackUserMessages,
+        SlackPrivateChannels,
         // Other names of members above (aliases stay last, so no member after them takes their value).
         SpToTeams = SPToTeams,
-        TeamsToTeams = TeamToTeams
+        TeamsToTeams = TeamToTeams,
+        // The SharePoint migration screens' names for the site-object and content migrations.
+        Migration = MigrateSiteObjects,
+        ContentMigration = MigrateContent
     }
 }

@@ -16,6 +16,8 @@ namespace Cyrenex.SPMigrator.SKModels
         SecurityGroup,
         // The Security Manager's names: a SharePoint group is the Group kind; All asks a picker for every kind.
         All,
-        SharePointGroup = Group
+        SharePointGroup = Group,
+        // A user of a SharePoint site (the pickers' name for User).
+        SPUser = User
     }
 }

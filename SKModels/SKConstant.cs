@@ -10,6 +10,9 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>Separator of the segments of a source path.</summary>
         public const string PathSplitter = "/";
 
+        /// <summary>A lower-case letter or digit followed by a capital: "$1 $2" splits a CamelCase property name into words.</summary>
+        public const string CamelCaseRegExPattern = "([a-z0-9])([A-Z])";
+
         /// <summary>Name of the folder SharePoint keeps for list forms (lower case: it is matched in lowered URLs).</summary>
         public const string Forms = "forms";
 
@@ -79,6 +82,22 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>Question a confirmation dialog asks before something is deleted.</summary>
         public const string DeleteConfirmMessage = "Are you sure you want to delete?";
 
+        /// <summary>Folder of the Security Manager's saved data-grid views, one JSON file a grid.</summary>
+        public static readonly string SecurityManagerStore = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Cyrenex", "SecurityManager");
+        public static readonly string ShareLinksGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "ShareLinksGridViews.json");
+        public static readonly string AuditReportsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "AuditReportsGridViews.json");
+        public static readonly string CheckPermssionsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "CheckPermissionsGridViews.json");
+        public static readonly string ExternalUsersGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "ExternalUsersGridViews.json");
+        public static readonly string AdministratorsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "AdministratorsGridViews.json");
+        public static readonly string DeadAccountsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "DeadAccountsGridViews.json");
+        public static readonly string UserManagementGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "UserManagementGridViews.json");
+        public static readonly string ManageGroupsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "ManageGroupsGridViews.json");
+        public static readonly string AccessRequestsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "AccessRequestsGridViews.json");
+        public static readonly string PermissionsLevelsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "PermissionsLevelsGridViews.json");
+        public static readonly string UniquePermissionsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "UniquePermissionsGridViews.json");
+        public static readonly string ExternalUserPermissionsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "ExternalUserPermissionsGridViews.json");
+        public static readonly string UserMembershipsGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "UserMembershipsGridViews.json");
+
         /// <summary>The version of the running program: its assemblies share one version.</summary>
         public static readonly System.Version CurrentVersion = typeof(SKConstant).Assembly.GetName().Version;
 
@@ -87,6 +106,9 @@ namespace Cyrenex.SPMigrator.SKModels
         public const string cyrenexMigratorAlias = "migrator@localhost";
         public const string cyrenexSupportAlias = "support@localhost";
         public const string cyrenexSalesAlias = "sales@localhost";
+
+        /// <summary>Title of a master job's tab on the scheduling screen; {0} is the master job's id.</summary>
+        public const string ScheduledMasterJobTabName = "Master Job {0}";
 
         /// <summary>
         /// The packages a licence may list, each with the module it unlocks. The licence server is

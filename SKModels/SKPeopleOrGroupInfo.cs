@@ -12,10 +12,20 @@ namespace Cyrenex.SPMigrator.SKModels
 
         public string Email { get; set; }
 
+        public string Description { get; set; }
+
         public string MappedSourceUserOrGroup { get; set; }
 
         public string MappedDestUserOrGroup { get; set; }
 
         public bool IsResolved { get; set; }
+
+        /// <summary>"User", "Group", "SecurityGroup" or "SharePointGroup".</summary>
+        public string Type { get; set; }
+
+        /// <summary>In a mapping: the source user or group, and the target it maps to.</summary>
+        public SKPeopleOrGroupInfo SourceUserOrGroup { get; set; }
+
+        public SKPeopleOrGroupInfo DestUserOrGroup { get; set; }
     }
 }

@@ -69,9 +69,26 @@ namespace Cyrenex.SPMigrator.SKModels
         Permissions = SPPermissions,
         WorkFlow,
         Workflows = WorkFlow,
+        // The properties dialog's object kinds: sub webs, site columns, users, workflows and permission levels.
+        SubWeb,
+        SubSite,
+        SPField,
+        User,
+        Workflow,
+        PermissionLevel,
+        // The site column, content type and managed metadata explorers' objects: site columns, content
+        // types, the term store and its groups, term sets and terms (the migration screen names the
+        // explorers' nodes MetaData*, its reports ManagedMetaData*).
+        SiteColums, ContentType, ContentTypes, ManagedMetaData, ManagedMetaDataGroup, ManagedMetaDataTermSet, ManagedMetaDataTerm,
+        MetaDataTermGroup, MetaDataTermSet, MetaDataTerm, TermGroup, TermSet, Term,
+        // The Security Manager's object kinds (what a site's objects are counted and searched by).
+        Lists, ListItems, WebParts, SitePages, StorageEntitiesInList, StorageEntitiesInWeb, WebPartsInList, WebPartsInWeb,
         // Names of the Security Manager's tree for nodes above (aliases stay last, so no member after them takes their value).
         WebApplication = SPWebApplication,
         Group = O365Group,
-        Error = None
+        Error = None,
+        // The migration screen's names for its groups and permission levels explorers' objects.
+        Groups = SPGroups,
+        Permission = SPPermissions
     }
 }

@@ -30,6 +30,7 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>SharePoint 2010 (v14), whose pages sit under the unversioned _layouts path; SP2013 is v15.</summary>
         SP2010,
         SharePoint2010 = SP2010,
-        SP2013 = v15
+        SP2013 = v15,
+        SP2016 = Sharepoint2016
     }
 }

@@ -63,6 +63,7 @@ namespace Cyrenex.SPMigrator.WPF.App
                 .AsSelf();
             builder.RegisterType<LeftNavShellViewModel>().AsSelf().SingleInstance();
             builder.RegisterType<MenuConductor>().AsSelf().SingleInstance();
+            RegisterScheduling(builder);
 
             _container = builder.Build();
         }
@@ -92,6 +93,7 @@ namespace Cyrenex.SPMigrator.WPF.App
             JoinMainWindow();
 
             ApplyLicense();
+            StartScheduling();
             conductor.Handle(MigratorMenu.Migration);
         }
 
@@ -109,5 +111,13 @@ namespace Cyrenex.SPMigrator.WPF.App
         /// Runs AutoMapperBootstrapper.Initialize (AppBootstrapper.Mappings.cs) while that file is in the build.
         /// </summary>
         partial void InitializeMappings();
+
+        /// <summary>
+        /// The scheduling section's one tab host, made at the start so that due jobs run without the
+        /// section being opened (AppBootstrapper.Scheduling.cs, while that file is in the build).
+        /// </summary>
+        partial void RegisterScheduling(ContainerBuilder builder);
+
+        partial void StartScheduling();
     }
 }

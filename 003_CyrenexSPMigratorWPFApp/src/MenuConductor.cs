@@ -16,7 +16,7 @@ namespace Cyrenex.SPMigrator.WPF.App
     /// Routes (MenuRoute attributes, one file in each screen's folder; a folder still listed in
     /// NotYetBuilt.props leaves its entry unrouted, and the shell keeps the screen it shows):
     ///   Migration            -> MigrateContent.MigrationItemsViewModel       MigrateContent/MigrationMenuRoute.cs
-    ///   SchedulingMigration  -> ScheduledMigration.ScheduledHomeViewModel    ScheduledMigration/SchedulingMigrationMenuRoute.cs
+    ///   SchedulingMigration  -> ScheduledMigration.ScheduledMigrationItemsViewModel (home tab: ScheduledHomeViewModel) ScheduledMigration/SchedulingMigrationMenuRoute.cs
     ///   SubscriptionMigration-> Teams.TeamsItemsViewModel                    Teams/SubscriptionMigrationMenuRoute.cs
     ///   Governance           -> Governance.ItemsViewModel                    Governance/GovernanceMenuRoute.cs
     ///   SecurityManager      -> SecurityManager.SiteMangementViewModel       SecurityManager/SecurityManagerMenuRoute.cs

@@ -31,5 +31,13 @@ namespace Cyrenex.SPMigrator.SKModels.Notifications
         /// report (the app's OpenSMReportsMessage); null for a toast without that button.
         /// </summary>
         public object OpenSMReportsMessage { get; set; }
+
+        /// <summary>The side (source or destination) whose connection the notice is about.</summary>
+        public ExplorerPosition ExplorerPosition { get; set; }
+
+        /// <summary>The master job and the scheduled job a scheduling notice is about (0 when none).</summary>
+        public int MasterJobId { get; set; }
+
+        public int ScheduledItemId { get; set; }
     }
 }

@@ -7,8 +7,6 @@ namespace Cyrenex.SPMigrator.SKModels.SecurityManager
     {
         public string Title { get; set; }
         public string Description { get; set; }
-        /// <summary>The site collection the group belongs to.</summary>
-        public string SiteCollectionUrl { get; set; }
         public string OwnerTitle { get; set; }
         public List<SMUser> Users { get; set; } = new List<SMUser>();
         public bool OnlyAllowMembersViewMembership { get; set; }

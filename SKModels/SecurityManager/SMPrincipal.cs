@@ -11,5 +11,8 @@ namespace Cyrenex.SPMigrator.SKModels.SecurityManager
         public string LoginName { get; set; }
         public string Email { get; set; }
         public PrincipalType PrincipalType { get; set; }
+
+        /// <summary>The site collection the principal was found in (a site user belongs to one).</summary>
+        public string SiteCollectionUrl { get; set; }
     }
 }

@@ -11,6 +11,8 @@ namespace Cyrenex.SPMigrator.SKModels.SecurityManager
         public Guid SiteId { get; set; }
         public string Title { get; set; }
         public string Url { get; set; }
+        /// <summary>The URL of the site the resource is, or is in.</summary>
+        public string SiteUrl { get; set; }
         public SharePointSiteObject SPSiteObject { get; set; }
     }
 }

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace Cyrenex.SPMigrator.SKModels.SharePoint
 {
     /// <summary>
@@ -7,5 +10,15 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
     {
         public SKContentTypeId Id { get; set; }
         public string Name { get; set; }
+        public string Group { get; set; }
+        public string Description { get; set; }
+        /// <summary>The web (or list) the content type was read from.</summary>
+        public Uri Scope { get; set; }
+        /// <summary>True for the content types SharePoint ships (Item, Document, Folder ...).</summary>
+        public bool IsBuiltIn { get; set; }
+        /// <summary>The web the content type belongs to.</summary>
+        public SKWeb Web { get; set; }
+        /// <summary>The columns the content type's field links name, with each link's Required.</summary>
+        public List<SKField> Fields { get; set; }
     }
 }

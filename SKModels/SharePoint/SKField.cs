@@ -12,5 +12,18 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
         public string DisplayName { get; set; }
         public string FieldTypeAsString { get; set; }
         public bool Hidden { get; set; }
+        /// <summary>The column's title as the site shows it.</summary>
+        public string Title { get; set; }
+        /// <summary>The group a site column is listed under.</summary>
+        public string Group { get; set; }
+        public string Description { get; set; }
+        public bool Required { get; set; }
+        /// <summary>The web (or list) the column was read from.</summary>
+        public Uri Scope { get; set; }
+        /// <summary>True for the columns SharePoint ships.</summary>
+        public bool IsBuiltIn { get; set; }
+        public bool EnforceUniqueValues { get; set; }
+        /// <summary>The column's validation formula and message; null when it has none.</summary>
+        public SKFieldValidationInfo ValidationInfo { get; set; }
     }
 }

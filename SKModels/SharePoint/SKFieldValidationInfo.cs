@@ -5,5 +5,7 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
     /// </summary>
     public class SKFieldValidationInfo
     {
+        public string Formula { get; set; }
+        public string Message { get; set; }
     }
 }

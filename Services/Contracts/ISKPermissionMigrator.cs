@@ -14,5 +14,11 @@ namespace Cyrenex.SPMigrator.Services.Contracts
         /// </summary>
         Task MigrateItemPermission(SKListOrLibrary destList, List<PermissionInfo> permissions, int itemId, string itemName,
             string sourceItemUrl, string destItemUrl, bool keepInheritedAssignments);
+
+        /// <summary>
+        /// Copies the permission levels (role definitions) to the run's destination web, each under
+        /// its mapped name when it has one, one report row a level.
+        /// </summary>
+        Task StartMigratePermissions(List<SKPermission> permissions);
     }
 }

@@ -25,6 +25,8 @@ namespace Cyrenex.SPMigrator.Services.Contracts
 
         /// <summary>The lists and libraries of the site, by title.</summary>
         List<SKListBase> GetLists();
+        /// <summary>One list of the web, by its id, with the properties the list properties dialog shows.</summary>
+        SKListBase GetListProperty(string id);
 
         /// <summary>The farm's web applications.</summary>
         List<SKWebApplication> GetWebAppList();
@@ -73,5 +75,33 @@ namespace Cyrenex.SPMigrator.Services.Contracts
 
         /// <summary>Deletes the workflow from the site.</summary>
         void DeleteWorkflow(SKWorkFlow workflow);
+
+        /// <summary>The web at the provider's site URL.</summary>
+        SKWeb GetWeb();
+
+        /// <summary>The web's site columns, by group and title.</summary>
+        List<SKField> GetSiteColumns();
+
+        /// <summary>The web's site content types, by group and name, each with the columns its field links name.</summary>
+        List<SKContentTypeBase> GetContentTypes();
+
+        /// <summary>The content types of the web's list with the given id, each with the columns its field links name.</summary>
+        List<SKContentType> GetListContentTypes(Guid listId);
+
+        /// <summary>The default view of the list a resource names (by id, else by URL or title).</summary>
+        SKListViewDetail GetListView(Resource list);
+
+        /// <summary>
+        /// The folders, files and items directly in a folder of the list (its root folder when
+        /// folderUrl is empty), one row each: ID, FileLeafRef, Title, FileRef, FSObjType, then the
+        /// view's other fields.
+        /// </summary>
+        System.Data.DataTable GetListItems(Resource list, string folderUrl, SKListViewDetail view);
+
+        /// <summary>The term store the site uses: its groups, their term sets and their terms.</summary>
+        SKTermStore GetTermStore();
+
+        /// <summary>The taggable terms of the term store whose label starts with the text, keywords first.</summary>
+        Task<List<SKTaxKeyword>> GetEnterPriseKeywords(string searchText, SKTermStore termStore, string siteUrl);
     }
 }

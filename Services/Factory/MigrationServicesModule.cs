@@ -39,6 +39,7 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKCommonMigrator>().As<ISKCommonMigrator>().ExternallyOwned();
             builder.RegisterType<SKExcelToSPImporter>().As<ISKExcelToSPImporter>().ExternallyOwned();
             builder.RegisterType<SKSecurityManager>().As<ISecurityManager>().ExternallyOwned();
+            builder.RegisterType<PrincipalHelper>().As<IPrincipalHelper>().ExternallyOwned();
             builder.RegisterType<SKWebHelper>().As<ISKWebHelper>().ExternallyOwned();
             builder.RegisterType<SKListToExcelHelper>().As<ISKListToExcelHelper>().ExternallyOwned();
             builder.RegisterType<SKExportFileToFS>().As<ISKExportFileToFS>().ExternallyOwned();
@@ -52,6 +53,12 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<PostMigration.SKListPostMigrator>().As<Contracts.PostMigration.ISKListPostMigrator>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKContentPostMigrator>().As<Contracts.PostMigration.ISKContentPostMigrator>().ExternallyOwned();
             builder.RegisterType<PreMigration.SKListItemPreMigrator>().As<Contracts.PreMigration.ISKListItemPreMigrator>().ExternallyOwned();
+            // Site objects: users, groups and permission levels, with their pre-checks.
+            builder.RegisterType<SKUserMigrator>().As<ISKUserMigrator>().ExternallyOwned();
+            builder.RegisterType<SKSharePointGroupMigrator>().As<ISKSharePointGroupMigrator>().ExternallyOwned();
+            builder.RegisterType<PreMigration.SKUserOrGroupPreMigrator>().As<Contracts.PreMigration.ISKUserOrGroupPreMigrator>().ExternallyOwned();
+            builder.RegisterType<PreMigration.SKPermissionPreMigrator>().As<Contracts.PreMigration.ISKPermissionPreMigrator>().ExternallyOwned();
+            builder.RegisterType<Inventory.SKSharePointInventory>().As<Inventory.ISKSharePointInventory>().ExternallyOwned();
             // Teams and Slack migration (Graph and Slack clients at their configured addresses).
             builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsDataProvider>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsDataProvider>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsToTeamsImporter>().ExternallyOwned();

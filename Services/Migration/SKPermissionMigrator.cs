@@ -6,6 +6,7 @@ using Cyrenex.SharePoint.Client;
 using Cyrenex.SPMigrator.Services.Common;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.SKModels;
 
 namespace Cyrenex.SPMigrator.Services.Migration
@@ -53,6 +54,56 @@ namespace Cyrenex.SPMigrator.Services.Migration
                     {
                         Logger?.LogException(ex, $"MigrateItemPermission: '{itemName}' could not give '{name}' the level '{level}': ");
                     }
+                }
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Each permission level still in the source web is added to the run's destination web
+        /// under its mapped name; a level the destination already has is skipped.
+        /// </summary>
+        public Task StartMigratePermissions(List<SKPermission> permissions)
+        {
+            var config = MigrationConfig;
+            string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
+            var sourceWeb = Web(config.SourceConnection, srcUrl);
+            var destWeb = Web(null, destUrl);
+            var migrationHelper = MigrationBaseFactory.GetInstance<ISKMigrationHelper>();
+            foreach (var permission in permissions ?? new List<SKPermission>())
+            {
+                config.CancellationToken.ThrowIfCancellationRequested();
+                string destName = SKSiteObjectMappings.MapPermissionLevel(config.PermisssionLevelMappings, permission);
+                var row = migrationHelper.CreateItemDetails(permission.Name, "Permission Level", SharePointSiteObject.SPPermissions, config, srcUrl, destUrl,
+                    sourceObjectPath: permission.Name, destinationObjectPath: destName);
+                config.NotifyItemTransferred(row);
+                try
+                {
+                    if (SKSiteObjectMappings.FindLevel(sourceWeb, permission.Name) == null)
+                        throw new InvalidOperationException($"Permission level '{permission.Name}' does not exist in the source site.");
+                    if (SKSiteObjectMappings.FindLevel(destWeb, destName) != null)
+                    {
+                        migrationHelper.ItemSkipInitializer(destName, SharePointSiteObject.SPPermissions, config.CurrentDestinationWeb.SiteName, row);
+                        continue;
+                    }
+                    lock (destWeb.Server.SyncRoot)
+                        destWeb.RoleDefinitions.Add(destName);
+                    row.Action = MigrateAction.ADD;
+                    migrationHelper.ItemSuccessInitializer(row);
+                }
+                catch (OperationCanceledException)
+                {
+                    migrationHelper.ItemAbortStatusInitializer(row);
+                    throw;
+                }
+                catch (Exception ex)
+                {
+                    Logger?.LogException(ex, $"StartMigratePermissions: While copying the permission level '{permission.Name}', following exception occurred: ");
+                    migrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
+                }
+                finally
+                {
+                    config.NotifyItemTransferred(row, SaveMode.Append);
                 }
             }
             return Task.CompletedTask;

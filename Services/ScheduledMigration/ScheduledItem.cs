@@ -68,5 +68,11 @@ namespace Cyrenex.SPMigrator.Services.ScheduledMigration
         public bool IsRunByMasterJob { get; set; }
 
         public bool IsParentJobIsMasterJob { get; set; }
+
+        /// <summary>
+        /// When the last "sign in again" notice for this job was sent (a held-back Teams job raises
+        /// at most one a day); DateTime.MinValue until the first.
+        /// </summary>
+        public DateTime LastSendNotificationDate { get; set; }
     }
 }

@@ -19,7 +19,7 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
     /// Each action that changes something answers whether every part of it succeeded; failures are
     /// logged, not thrown, so one bad principal or site does not stop the others.
     /// </summary>
-    public class SKSecurityManager : SharePointServiceBase, ISecurityManager
+    public partial class SKSecurityManager : SharePointServiceBase, ISecurityManager
     {
         /// <summary>The level a grant gives when none is chosen: the least one that lets people see the site.</summary>
         public const string DefaultPermissionLevel = "Read";

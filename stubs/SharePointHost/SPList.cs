@@ -22,8 +22,14 @@ namespace SharePointHost
         public bool EnableMinorVersions { get; set; }
         public bool EnableModeration { get; set; }
         public bool ForceCheckout { get; set; }
+        /// <summary>Kept out of the site's views (SharePoint's own catalogs and lists made hidden).</summary>
+        public bool Hidden { get; set; }
         public List<SPField> Fields { get; } = new List<SPField>();
         public List<SPListItem> Items { get; } = new List<SPListItem>();
+        /// <summary>The list's content types, children of the site content types they were added from.</summary>
+        public List<SPContentType> ContentTypes { get; } = new List<SPContentType>();
+        /// <summary>The id of the list's default view ("All Items", "All Documents").</summary>
+        public Guid DefaultViewId { get; } = Guid.NewGuid();
         public string DefaultViewUrl => RootFolderUrl + (IsLibrary ? "/Forms/AllItems.aspx" : "/AllItems.aspx");
 
         internal SPList(SPWeb web, string title, string rootFolderUrl, bool isLibrary, Guid templateFeatureId)
@@ -61,6 +67,33 @@ namespace SharePointHost
                 var field = new SPField { InternalName = internalName, Title = title, TypeAsString = typeAsString, Required = required, SchemaXml = schemaXml };
                 Fields.Add(field);
                 return field;
+            }
+        }
+
+        /// <summary>
+        /// Adds a site content type to the list, as SharePoint does: the list gets a child of it
+        /// (the site content type's id, "00" and a guid) and the columns its field links name that
+        /// the list lacks, copied from the web's site columns. An added one comes back as it is.
+        /// </summary>
+        public SPContentType AddContentType(SPContentType siteContentType)
+        {
+            lock (Sync)
+            {
+                var existing = ContentTypes.FirstOrDefault(c => c.Name.Equals(siteContentType.Name, StringComparison.OrdinalIgnoreCase));
+                if (existing != null)
+                    return existing;
+                var listContentType = siteContentType.CopyAs(SPContentType.ChildId(siteContentType.Id));
+                foreach (var link in listContentType.FieldLinks)
+                {
+                    if (GetField(link.Name) != null)
+                        continue;
+                    var siteField = Web.SiteFields.FirstOrDefault(f => f.Id == link.FieldId);
+                    if (siteField != null)
+                        Fields.Add(new SPField { Id = siteField.Id, InternalName = siteField.InternalName, Title = siteField.Title, TypeAsString = siteField.TypeAsString,
+                            Required = siteField.Required, SchemaXml = siteField.SchemaXml, Group = siteField.Group, Description = siteField.Description });
+                }
+                ContentTypes.Add(listContentType);
+                return listContentType;
             }
         }
 
@@ -226,5 +259,9 @@ namespace SharePointHost
         public string SchemaXml { get; set; }
         /// <summary>True for the fields every list has (ID, Title, Created ...).</summary>
         public bool FromBaseType { get; set; }
+        /// <summary>The group a site column is listed under ("Custom Columns" ...).</summary>
+        public string Group { get; set; }
+        public string Description { get; set; }
+        public bool Hidden { get; set; }
     }
 }

@@ -20,6 +20,10 @@ namespace SharePointHost
         public List<SPFeature> Features { get; } = new List<SPFeature>();
         /// <summary>The web's workflows (list and reusable).</summary>
         public List<SPWorkflow> Workflows { get; } = new List<SPWorkflow>();
+        /// <summary>The web's site columns.</summary>
+        public List<SPField> SiteFields { get; } = new List<SPField>();
+        /// <summary>The web's site content types.</summary>
+        public List<SPContentType> ContentTypes { get; } = new List<SPContentType>();
         public List<string> RoleDefinitions { get; } = new List<string> { "Full Control", "Design", "Edit", "Contribute", "Read", "View Only", "Limited Access" };
 
         /// <summary>Whether the web has its own permissions; the root web always has.</summary>
@@ -32,6 +36,12 @@ namespace SharePointHost
         public SPPrincipal AssociatedVisitorGroup { get; set; }
         /// <summary>Whether members (not only owners) may share the site and invite others.</summary>
         public bool MembersCanShare { get; set; } = true;
+        /// <summary>The sharing settings of the site collection this web is the root of.</summary>
+        public SPSharingSettings Sharing { get; } = new SPSharingSettings();
+        /// <summary>The sharing links of the web's files and folders.</summary>
+        public List<SPSharingLink> SharingLinks { get; } = new List<SPSharingLink>();
+        /// <summary>The requests for access made on the web.</summary>
+        public List<SPAccessRequest> AccessRequests { get; } = new List<SPAccessRequest>();
 
         /// <summary>The nearest web above this one, null for the root web.</summary>
         public SPWeb ParentWeb
@@ -152,6 +162,41 @@ namespace SharePointHost
                 var list = new SPList(this, title, Combine(ServerRelativeUrl, listUrl.Trim('/')), isLibrary, templateFeatureId);
                 Lists.Add(list);
                 return list;
+            }
+        }
+
+        /// <summary>Adds a site column; throws when the web has one of that internal name.</summary>
+        public SPField AddSiteField(string internalName, string title, string typeAsString, string group = "Custom Columns", bool required = false, string schemaXml = null)
+        {
+            lock (Server.SyncRoot)
+            {
+                if (SiteFields.Any(f => f.InternalName.Equals(internalName, StringComparison.OrdinalIgnoreCase)))
+                    throw new InvalidOperationException($"A duplicate field name \"{internalName}\" was found.");
+                var field = new SPField { InternalName = internalName, Title = title, TypeAsString = typeAsString, Group = group, Required = required, SchemaXml = schemaXml };
+                SiteFields.Add(field);
+                return field;
+            }
+        }
+
+        /// <summary>
+        /// Adds a site content type (a child of parentId, "0x01" Item by default) linking the named
+        /// site columns of this web; throws when the name is taken or a column is missing.
+        /// </summary>
+        public SPContentType AddContentType(string name, string group = "Custom Content Types", string parentId = "0x01", params string[] fieldNames)
+        {
+            lock (Server.SyncRoot)
+            {
+                if (ContentTypes.Any(c => c.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
+                    throw new InvalidOperationException($"A content type with the name \"{name}\" already exists.");
+                var contentType = new SPContentType { Id = SPContentType.ChildId(parentId), Name = name, Group = group };
+                foreach (var fieldName in fieldNames ?? new string[0])
+                {
+                    var field = SiteFields.FirstOrDefault(f => f.InternalName.Equals(fieldName, StringComparison.OrdinalIgnoreCase))
+                                ?? throw new InvalidOperationException($"Column '{fieldName}' does not exist in the web.");
+                    contentType.FieldLinks.Add(new SPFieldLink { FieldId = field.Id, Name = field.InternalName, Required = field.Required });
+                }
+                ContentTypes.Add(contentType);
+                return contentType;
             }
         }
 

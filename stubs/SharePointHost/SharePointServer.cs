@@ -19,6 +19,10 @@ namespace SharePointHost
         public string BaseUrl { get; }
         public List<SPWeb> Webs { get; } = new List<SPWeb>();
         public List<SPPrincipal> Principals { get; } = new List<SPPrincipal>();
+        /// <summary>The tenant's sharing settings: the most a site collection may allow.</summary>
+        public SPSharingSettings TenantSharing { get; } = new SPSharingSettings { SharingCapability = "ExternalUserAndGuestSharing", DefaultSharingLinkType = "Internal", DefaultLinkPermission = "Edit" };
+        /// <summary>The farm's (tenant's) managed metadata term store.</summary>
+        public SPTermStore TermStore { get; } = new SPTermStore();
 
         private SharePointServer(string baseUrl)
         {
@@ -185,5 +189,7 @@ namespace SharePointHost
         public bool AllowRequestToJoinLeave { get; set; }
         public bool AutoAcceptRequestToJoinLeave { get; set; }
         public string RequestToJoinLeaveEmailSetting { get; set; }
+        /// <summary>The account is gone from the directory (deleted or blocked) while the site still lists it.</summary>
+        public bool IsAccountDisabled { get; set; }
     }
 }

@@ -10,5 +10,15 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
     /// </summary>
     public partial class ContentTypeExplorerView : UserControl
     {
+        public ContentTypeExplorerView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>The grid's selection is the explorer's: the screen copies the selected content types.</summary>
+        private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as ContentTypeExplorerViewModel)?.OnItemSelected(siteclmLst.SelectedItems);
+        }
     }
 }

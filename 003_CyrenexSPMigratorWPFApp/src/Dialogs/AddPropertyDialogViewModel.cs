@@ -1,6 +1,6 @@
 namespace Cyrenex.SPMigrator.WPF.App.Dialogs
 {
-    using Helper.Common;
+    using Cyrenex.SPMigrator.Helper.Common;
     using SKModels;
     using System;
 

@@ -191,7 +191,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                     else
                         CloseBrowserWindow();
                 }
-                else if (_isAccessTokenAuth && args.Uri != null && Uri.UnescapeDataString(args.Uri.AbsoluteUri.ToLower()).StartsWith("https://login.microsoftonline.com/common/oauth2/nativeclient"))
+                else if (_isAccessTokenAuth && args.Uri != null && Uri.UnescapeDataString(args.Uri.AbsoluteUri.ToLower()).StartsWith(IdentitySettings.NativeClientRedirectUri.ToLower()))
                 {
                     // The nativeclient redirect carries either error or code in its query.
                     // Throwing routes the description into _errorMsg through the catch below.
@@ -313,7 +313,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                         else
                             CloseBrowserWindow();
                     }
-                    else if (WebView2.Source != null && Uri.UnescapeDataString(WebView2.Source.AbsoluteUri.ToLower()).StartsWith("https://login.microsoftonline.com/common/oauth2/nativeclient"))
+                    else if (WebView2.Source != null && Uri.UnescapeDataString(WebView2.Source.AbsoluteUri.ToLower()).StartsWith(IdentitySettings.NativeClientRedirectUri.ToLower()))
                     {
                         string error = HttpUtility.ParseQueryString(WebView2.Source.Query).Get("error");
                         if (error != null)

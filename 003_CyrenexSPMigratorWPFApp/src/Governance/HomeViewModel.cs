@@ -57,7 +57,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
         public HomeViewModel(ILifetimeScope scope, IEventAggregator eventAggregator, IConnectionManager connectionsManager, ITemporaryConnectionManager temporaryConnectionManager,
             IMetroDialogManager dialogManager) : base(scope, eventAggregator, connectionsManager, temporaryConnectionManager, dialogManager)
         {
-            ConnectionExplorer = new ConnectionDropdownViewModel(connectionsManager, ConnectionLocator.Source, eventAggregator, ViewModelId, "Select connection");
+            ConnectionExplorer = new WPF.App.Controls.ConnectionDropdown.ConnectionDropdownViewModel(connectionsManager, ConnectionLocator.Source, eventAggregator, ViewModelId, "Select connection");
             ConnectionExplorer.ConnectionSelected += ConnectionSelected;
             // The licensing service gets the current client's migration config before any license
             // dialog is built with it.

@@ -11,7 +11,6 @@ using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.Credentials;
-using Cyrenex.SPMigrator.SKModels.Exceptions;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using System;
 using System.Collections.Generic;
@@ -58,7 +57,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
 				Credentials = string.IsNullOrEmpty(microsoftConnection.Password) ? null : new Basic { UserName = microsoftConnection.DisplayableId, DecryptedPassword = microsoftConnection.Password },
 				Domain = SKHelper.GetDomianUrl(siteUrl),
 				Environment = SharePointEnvironment.OnPremises,
-				Id = new Guid(),
+				Id = new Guid().ToString(),
 				IsAccessTokenAuth = true,
 				IsCentralAdmin = false,
 				IsFormsAuthentication = false,

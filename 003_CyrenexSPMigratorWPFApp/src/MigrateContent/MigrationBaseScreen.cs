@@ -10,6 +10,7 @@ using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Services.SharePoint;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Events;
+using Cyrenex.SPMigrator.SKModels.Inventory;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.Notifications;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
@@ -232,6 +233,40 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 {
                     MigrationConfig.Logger?.LogException(ex);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Saves the run's SharePoint inventory rows as they are queued, until the queue is closed
+        /// (MigrationConfig.SPInventoryItems.CompleteAdding) and emptied.
+        /// </summary>
+        protected async Task StartSPInventoryListening()
+        {
+            foreach (var e in MigrationConfig.SPInventoryItems.GetConsumingEnumerable())
+                await SaveQueuedInventoryItem(e);
+        }
+
+        /// <summary>
+        /// Stores one queued SharePoint inventory row (or batch) with the report's id; screens that
+        /// keep tallies of their own override it. A failed save is logged and the queue goes on.
+        /// </summary>
+        protected virtual async Task SaveQueuedInventoryItem(InventoryItemSaveEventArgs<SPInventoryItem> e)
+        {
+            try
+            {
+                if (e.Items != null)
+                    await MigrationHistoryManager.SaveInventoryItemDetailsAsync(e.Items);
+                else if (e.Item != null)
+                {
+                    e.Item.SessionId = e.Item.SessionId ?? e.ReportId;
+                    await MigrationHistoryManager.SaveInventoryItemDetailsAsync(e.Item);
+                }
+                if (MigrationConfig.Report != null)
+                    MigrationConfig.Report.ItemCount += e.Items?.Count ?? 1;
+            }
+            catch (Exception ex)
+            {
+                MigrationConfig.Logger?.LogException(ex);
             }
         }
 

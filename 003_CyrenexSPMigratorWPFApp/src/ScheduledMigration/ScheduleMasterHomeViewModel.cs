@@ -5,7 +5,6 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
-using Cyrenex.SPMigrator.Services.Models;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.WPF.App.Helper;

@@ -1,5 +1,6 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels;

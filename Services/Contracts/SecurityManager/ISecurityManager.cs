@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Requests;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 
@@ -96,5 +97,38 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
 
         /// <summary>Whether members may share the site; null when the site is not found.</summary>
         Task<bool?> HasMembersCanShare(Connection connection, string siteUrl);
+
+        /// <summary>The tenant's sharing settings (of the server at siteUrl).</summary>
+        Task<TenantSharingSettings> GetTenantSharingSettings(Connection connection, string siteUrl);
+
+        /// <summary>The sharing settings of the site collection the web at siteUrl belongs to.</summary>
+        Task<SiteCollSharingSettings> GetSiteSharingProperties(Connection connection, string siteUrl);
+
+        /// <summary>Saves the site collections' sharing settings (members' sharing too, with updateMembersCanShare); false when one is refused.</summary>
+        Task<bool> UpdateSiteCollsSharingSettings(Connection connection, List<SiteCollSharingSettings> settings, bool updateMembersCanShare);
+
+        /// <summary>The sharing links of the web's files and folders.</summary>
+        Task<List<SharingLinkInformation>> GetShareLinks(Connection connection, string siteUrl);
+
+        /// <summary>Changes a sharing link; the link as it now stands, null when it failed.</summary>
+        Task<SharingLinkInformation> ShareLink(Connection connection, ShareLinkRequest request);
+
+        Task<bool> DeleteShareLinks(Connection connection, List<SharingLinkInformation> links);
+
+        /// <summary>The guests who have access to the web.</summary>
+        Task<List<SMUser>> GetExternalUsers(Connection connection, string siteUrl);
+
+        /// <summary>The users with access to the web whose accounts are gone from the directory.</summary>
+        Task<List<SMUser>> GetDeadAccounts(Connection connection, string siteUrl);
+
+        /// <summary>Takes the users' access to the web and the webs below it away.</summary>
+        Task<bool> RemoveUsersFromSite(Connection connection, string siteUrl, List<SMUser> users);
+
+        Task<List<SMAccessRequest>> GetAccessRequests(Connection connection, string siteUrl);
+
+        /// <summary>Gives the requesters of the pending requests the levels they asked for.</summary>
+        Task<bool> ApproveAccessRequests(Connection connection, string siteUrl, List<SMAccessRequest> requests);
+
+        Task<bool> DeclineAccessRequests(Connection connection, string siteUrl, List<SMAccessRequest> requests);
     }
 }

@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Helper.Common.Authentication;
 using Cyrenex.SPMigrator.SKModels;
 using Newtonsoft.Json;
 
@@ -69,5 +72,57 @@ namespace Cyrenex.SPMigrator.Helper.Common
 
         /// <summary>The connection signs in with the Windows (network) credentials of the program's user.</summary>
         public bool IsNetworkCredentials { get; set; }
+    
+        /// <summary>
+        /// Redeems an authorization code of auth's app for a token of resource (Graph when none) and
+        /// keeps that sign-in, in place of one held for the same resource. With siteUrl, a token for
+        /// the site's SharePoint (its scheme and host) is got with the new refresh token and kept too.
+        /// The sign-ins keep the connection's account and password.
+        /// </summary>
+        public async Task AddOrUpdateMicrosoftConnections(OAuth2 auth, string code, string resource = null, string siteUrl = null)
+        {
+            var signIn = await auth.GetAuthContextAsync(new AuthorizeParameters { Code = code, Resource = resource ?? OAuth2.GraphResource });
+            AddOrReplaceMicrosoftConnection(signIn);
+            if (!string.IsNullOrEmpty(siteUrl))
+            {
+                var siteSignIn = await auth.GetAuthContextAsync(new AuthorizeParameters { RefreshToken = signIn.PrivateRefreshToken, Resource = SKHelper.GetDomianUrl(siteUrl), TenantId = signIn.TenantId });
+                AddOrReplaceMicrosoftConnection(siteSignIn);
+            }
+        }
+
+        private void AddOrReplaceMicrosoftConnection(MicrosoftConnection signIn)
+        {
+            if (Credentials != null)
+            {
+                signIn.DisplayableId = signIn.DisplayableId ?? Credentials.UserName;
+                signIn.Password = Credentials.Password;
+            }
+            if (MicrosoftConnections == null)
+                MicrosoftConnections = new System.Collections.Generic.List<MicrosoftConnection>();
+            int index = MicrosoftConnections.FindIndex(c => string.Equals(c.Resource ?? OAuth2.GraphResource, signIn.Resource, System.StringComparison.OrdinalIgnoreCase));
+            if (index >= 0)
+                MicrosoftConnections[index] = signIn;
+            else
+                MicrosoftConnections.Add(signIn);
+        }
+
+        /// <summary>
+        /// The sign-in for Microsoft Graph: the one held (refreshed when its token expired), else one
+        /// got with the refresh token of the first sign-in and kept. No sign-in at all throws.
+        /// </summary>
+        public async Task<MicrosoftConnection> GetGraphAuthContext()
+        {
+            var first = MicrosoftConnections?.FirstOrDefault() ?? throw new System.InvalidOperationException("The connection holds no Microsoft sign-in.");
+            var graph = MicrosoftConnections.FirstOrDefault(c => string.Equals(c.Resource ?? OAuth2.GraphResource, OAuth2.GraphResource, System.StringComparison.OrdinalIgnoreCase));
+            if (graph != null)
+            {
+                if (await graph.IsExpired(graph.MigrationModule))
+                    throw new System.InvalidOperationException($"The Microsoft sign-in of {graph.DisplayableId} expired; sign in again.");
+                return graph;
+            }
+            graph = await Task.Run(() => first.NewConnectionForResource(Credentials?.UserName, Credentials?.Password, OAuth2.GraphResource, first.AuthenticationModule, first.MigrationModule));
+            AddOrReplaceMicrosoftConnection(graph);
+            return graph;
+        }
     }
 }

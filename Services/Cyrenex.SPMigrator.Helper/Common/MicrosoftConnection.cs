@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Helper.Common.Authentication;
 using Cyrenex.SPMigrator.SKModels;
 using Newtonsoft.Json;
 
@@ -49,6 +51,7 @@ namespace Cyrenex.SPMigrator.Helper.Common
             Cookies = other.Cookies ?? Cookies;
             TenantId = other.TenantId ?? TenantId;
             UniqueId = other.UniqueId ?? UniqueId;
+            Expire = other.Expire;
             ConnectedDate = System.DateTime.Now;
         }
 
@@ -70,6 +73,9 @@ namespace Cyrenex.SPMigrator.Helper.Common
             PrivateAccessToken = PrivateAccessToken,
             PrivateRefreshToken = PrivateRefreshToken,
             AuthenticationType = AuthenticationType,
+            AuthenticationModule = AuthenticationModule,
+            MigrationModule = MigrationModule,
+            Expire = Expire,
             ConnectedDate = ConnectedDate == default(System.DateTime) ? System.DateTime.Now : ConnectedDate,
             Cookies = Cookies,
             IsNew = false
@@ -83,6 +89,85 @@ namespace Cyrenex.SPMigrator.Helper.Common
         {
             get => _isNew ?? string.IsNullOrEmpty(DisplayableId);
             set => _isNew = value;
+        }
+    
+        /// <summary>The app registration the tokens were issued to (the one that refreshes them).</summary>
+        public AuthenticationModule AuthenticationModule { get; set; }
+
+        /// <summary>The module the sign-in was made for.</summary>
+        public MigrationModule MigrationModule { get; set; }
+
+        /// <summary>When the access token expires (local time).</summary>
+        public System.DateTime Expire { get; set; }
+
+        /// <summary>The sign-in of an app registration, for the module.</summary>
+        public static OAuth2 OAuth(AuthenticationModule authenticationModule, MigrationModule migrationModule)
+        {
+            switch (authenticationModule)
+            {
+                case AuthenticationModule.SharePointMigrator:
+                    return new SharePointAuth(migrationModule);
+                case AuthenticationModule.TeamsMigrator:
+                    return new TeamsAuth(migrationModule);
+                case AuthenticationModule.EducationTeams:
+                    return new EducationAuth();
+                default:
+                    return new OAuth2V2(authenticationModule, migrationModule);
+            }
+        }
+
+        /// <summary>
+        /// Expired when the access token is past (or within five minutes of) its expiry and its
+        /// refresh token no longer gets a new one; a token refreshed here updates this sign-in.
+        /// </summary>
+        public async Task<bool> IsExpired(MigrationModule migrationModule)
+        {
+            if (!string.IsNullOrEmpty(PrivateAccessToken) && Expire > System.DateTime.Now.AddMinutes(5))
+                return false;
+            if (string.IsNullOrEmpty(PrivateRefreshToken))
+                return true;
+            try
+            {
+                await UpdateConnectionViaRefreshToken(PrivateRefreshToken, migrationModule);
+                return false;
+            }
+            catch (OAuth2Exception)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>Redeems an authorization code (of this sign-in's app) for new tokens of its resource and takes them.</summary>
+        public async Task UpdateConnection(string code, MigrationModule migrationModule)
+        {
+            var other = await OAuth(AuthenticationModule, migrationModule).GetAuthContextAsync(new AuthorizeParameters { Code = code, Resource = Resource ?? OAuth2.GraphResource, TenantId = TenantId }, migrationModule);
+            UpdateConnection(other);
+            MigrationModule = migrationModule;
+        }
+
+        /// <summary>Takes new tokens for this sign-in's resource got with refreshToken.</summary>
+        public async Task UpdateConnectionViaRefreshToken(string refreshToken, MigrationModule migrationModule)
+        {
+            var other = await OAuth(AuthenticationModule, migrationModule).GetAuthContextAsync(new AuthorizeParameters { RefreshToken = refreshToken, Resource = Resource ?? OAuth2.GraphResource, TenantId = TenantId }, migrationModule);
+            UpdateConnection(other);
+        }
+
+        /// <summary>
+        /// A new sign-in of this account for resource through the app authenticationModule names:
+        /// with this sign-in's refresh token, else (or when it is refused) with the user name and password.
+        /// </summary>
+        public MicrosoftConnection NewConnectionForResource(string userName, string password, string resource, AuthenticationModule authenticationModule, MigrationModule migrationModule)
+        {
+            var connection = OAuth(authenticationModule, migrationModule).GetAuthContext(new AuthorizeParameters
+            {
+                UserName = userName ?? DisplayableId,
+                Password = password ?? Password,
+                RefreshToken = PrivateRefreshToken,
+                Resource = resource ?? OAuth2.GraphResource,
+                TenantId = TenantId
+            }, migrationModule);
+            connection.DisplayableId = DisplayableId ?? connection.DisplayableId;
+            return connection;
         }
     }
 }

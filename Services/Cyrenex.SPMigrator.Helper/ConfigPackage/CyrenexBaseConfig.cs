@@ -22,5 +22,23 @@ namespace Cyrenex.SPMigrator.Helper.ConfigPackage
 
         /// <summary>The lifetime scope, begun for this run, that its factory resolves services from.</summary>
         public ILifetimeScope Scope { get; set; }
+
+        /// <summary>
+        /// This run as a migration run: itself when it is one; else a migration package for the
+        /// governance module sharing this run's id, logger and cancellation.
+        /// </summary>
+        public Cyrenex.SPMigrator.Helper.Migration.MigrationConfigPackage GetMigrationConfigPackage()
+        {
+            return this as Cyrenex.SPMigrator.Helper.Migration.MigrationConfigPackage
+                   ?? new Cyrenex.SPMigrator.Helper.Migration.MigrationConfigPackage
+                   {
+                       Id = Id,
+                       Logger = Logger,
+                       CancellationToken = CancellationToken,
+                       cts = cts,
+                       Scope = Scope,
+                       MigrationModule = SKModels.MigrationModule.Governance
+                   };
+        }
     }
 }

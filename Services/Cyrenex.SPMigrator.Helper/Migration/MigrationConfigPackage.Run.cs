@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Events;
+using Cyrenex.SPMigrator.SKModels.Inventory;
 using Cyrenex.SPMigrator.SKModels.Migration;
 
 namespace Cyrenex.SPMigrator.Helper.Migration
@@ -29,6 +30,29 @@ namespace Cyrenex.SPMigrator.Helper.Migration
         /// <summary>Rows of the current report waiting to be saved; closed by FinishAddItems.</summary>
         public BlockingCollection<TransferredItemSaveEventArgs> TransferredItems { get; private set; } = NewClosedQueue();
 
+        /// <summary>Rows of the current SharePoint inventory waiting to be saved; the screen closes it when the inventory ends.</summary>
+        public BlockingCollection<InventoryItemSaveEventArgs<SPInventoryItem>> SPInventoryItems { get; private set; } = new BlockingCollection<InventoryItemSaveEventArgs<SPInventoryItem>>();
+
+        /// <summary>Queues an inventory row of the current report (a new row, or a batch when items are given).</summary>
+        public void NotifySPInventoryItem(SPInventoryItem item, List<SPInventoryItem> items = null, SaveMode saveMode = SaveMode.New)
+        {
+            var report = Report;
+            var queue = SPInventoryItems;
+            if (report == null || queue.IsAddingCompleted)
+                return;
+            foreach (var row in items ?? new List<SPInventoryItem> { item })
+                if (row.SessionId == null)
+                    row.SessionId = report.Id;
+            try
+            {
+                queue.Add(new InventoryItemSaveEventArgs<SPInventoryItem> { Item = items == null ? item : null, Items = items, ReportId = report.Id, SaveMode = saveMode });
+            }
+            catch (InvalidOperationException)
+            {
+                // The screen closed the queue meanwhile: the run is over.
+            }
+        }
+
         /// <summary>
         /// Starts the report of a new session (its tallies at zero) and opens a new row queue.
         /// The module is the one given, or this run's MigrationModule.
@@ -48,6 +72,7 @@ namespace Cyrenex.SPMigrator.Helper.Migration
                 DestinationUrl = DestinationConnection?.SiteUrl
             };
             TransferredItems = new BlockingCollection<TransferredItemSaveEventArgs>();
+            SPInventoryItems = new BlockingCollection<InventoryItemSaveEventArgs<SPInventoryItem>>();
             if (!_queueHooked)
             {
                 _queueHooked = true;

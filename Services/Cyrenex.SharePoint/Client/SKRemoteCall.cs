@@ -1,7 +1,10 @@
 using System;
+using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.Common.Authentication;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Common;
 
 namespace Cyrenex.SharePoint.Client
 {
@@ -30,6 +33,20 @@ namespace Cyrenex.SharePoint.Client
             if (throwOnMissingSite && web.Server.FindWeb(siteUrl) == null)
                 throw new InvalidOperationException($"The site {siteUrl} does not exist.");
             return _connection?.SPVersion ?? SharePointVersion.SPO;
+        }
+
+        /// <summary>
+        /// Where the site at siteUrl sends a browser to sign in (the identity platform's sign-in page
+        /// for the site's SharePoint) and the domain its sign-in cookies are set for. The server must
+        /// answer at siteUrl.
+        /// </summary>
+        public SKKeyValuePair<Uri, string> GetAuthenticationPage(string siteUrl)
+        {
+            var web = SharePointRequest.Web(_connection, siteUrl);
+            if (web == null)
+                return null;
+            var page = new SharePointAuth().GetAuthorizeUrl("common/oauth2", SKHelper.GetDomianUrl(siteUrl).TrimEnd('/') + "/.default");
+            return new SKKeyValuePair<Uri, string> { Key = new Uri(page), Value = SKHelper.GetCookieDomainForOnline(siteUrl) };
         }
 
         public void Dispose()

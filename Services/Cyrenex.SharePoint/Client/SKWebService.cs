@@ -3,6 +3,7 @@ using System.Net;
 using System.Xml;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.SKModels;
 
@@ -16,9 +17,9 @@ namespace Cyrenex.SharePoint.Client
     {
         private readonly Connection _connection;
         private readonly string _siteUrl;
-        private readonly MigrationConfigPackage _migrationConfig;
+        private readonly CyrenexBaseConfig _migrationConfig;
 
-        public SKWebService(Connection connection, string siteUrl, MigrationConfigPackage migrationConfig)
+        public SKWebService(Connection connection, string siteUrl, CyrenexBaseConfig migrationConfig)
         {
             _connection = connection;
             _siteUrl = string.IsNullOrEmpty(siteUrl) ? connection?.SiteUrl : siteUrl;
@@ -53,6 +54,41 @@ namespace Cyrenex.SharePoint.Client
             document.AppendChild(fields);
             _migrationConfig?.Logger?.LogInfoMessage($"UpdateListColumn: updating a column of list '{list.Title}' at {_siteUrl}");
             return listService.UpdateList(list.Id.ToString("B"), null, null, fields, null, null);
+        }
+
+        /// <summary>
+        /// A fresh form digest of the site (what SharePoint's contextinfo call answers to a signed-in
+        /// caller): none ("") when the site cannot be reached or the connection holds no sign-in the
+        /// site accepts. With useAccessToken the sign-in is the access token of the connection's
+        /// Microsoft sign-in, which must not have expired; else its cookies, credentials or Windows
+        /// credentials.
+        /// </summary>
+        public string GetUpdatedFormDigest(bool useAccessToken)
+        {
+            try
+            {
+                var web = SharePointRequest.Web(_connection, _siteUrl);
+                if (web == null)
+                    return string.Empty;
+                bool signedIn;
+                if (useAccessToken)
+                {
+                    var signIn = _connection?.MicrosoftConnections?.Find(c => c.Resource != null && _siteUrl.StartsWith(c.Resource, StringComparison.OrdinalIgnoreCase))
+                                 ?? _connection?.MicrosoftConnections?.Find(c => true);
+                    signedIn = signIn != null && !string.IsNullOrEmpty(signIn.PrivateAccessToken) && signIn.Expire > DateTime.Now;
+                }
+                else
+                    signedIn = _connection != null && ((_connection.Cookies?.Count ?? 0) > 0 || _connection.Credentials != null || _connection.IsNetworkCredentials);
+                if (!signedIn)
+                    return string.Empty;
+                var now = DateTime.UtcNow;
+                return "0x" + ((uint)(web.Url + now.Ticks).GetHashCode()).ToString("X8") + "," + now.ToString("dd MMM yyyy HH:mm:ss") + " -0000";
+            }
+            catch (WebException ex)
+            {
+                _migrationConfig?.Logger?.LogException(ex, $"GetUpdatedFormDigest: the site {_siteUrl} could not be reached.");
+                return string.Empty;
+            }
         }
 
         public void Dispose()

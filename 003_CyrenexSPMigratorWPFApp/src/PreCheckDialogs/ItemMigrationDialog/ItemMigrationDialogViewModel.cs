@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.PreMigration;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.PreCheckDialogs.ListCopyOptionsDialog;

@@ -3,6 +3,7 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.PreMigration;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 using System;
 using System.Collections.Generic;
 using System.Windows;

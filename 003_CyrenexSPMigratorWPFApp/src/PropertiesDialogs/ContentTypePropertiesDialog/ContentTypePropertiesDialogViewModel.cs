@@ -57,7 +57,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.ContentTypePropertiesDial
         {
             // Runs on a thread-pool thread, so any exception while reading the content type
             // surfaces from the awaited task.
-            ItemDetails = await Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(Item)));
+            ItemDetails = await System.Threading.Tasks.Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(Item)));
         }
 
         #endregion Constructor

@@ -75,7 +75,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.FileDetailsDialog
         {
             // FileInformation must not be null, since GetPropertyAndValue calls GetType on it.
             // Reflection runs on a thread-pool thread.
-            FileProperties = await Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(FileInformation)));
+            FileProperties = await System.Threading.Tasks.Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(FileInformation)));
         }
 
         #endregion Constructor

@@ -77,7 +77,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.GroupPropertyDialog
         public async Task PreparingProperties()
         {
             // Reflection runs on a thread-pool thread; the result is assigned after the await.
-            ItemDetails = await Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(Item)));
+            ItemDetails = await System.Threading.Tasks.Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(Item)));
         }
 
         #endregion Constructor

@@ -5,7 +5,6 @@ using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
-using Cyrenex.SPMigrator.WPF.App.ViewModels;
 using Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.ContentTypePropertiesDialog;
 using System;
 using System.Collections.Generic;
@@ -104,7 +103,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
         {
             // Reflection runs on a thread-pool thread; ItemDetails is assigned after the await, on
             // the caller's context.
-            ItemDetails = await Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(Item)));
+            ItemDetails = await System.Threading.Tasks.Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(Item)));
         }
 
         /// <summary>
@@ -136,7 +135,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
         {
             // Both building the provider and fetching GetListProperty(id) happen inside Task.Run,
             // on a thread-pool thread.
-            ItemDetails = await Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(_spContentFactory(connection, siteUrl, MigrationBaseFactory).GetListProperty(id))));
+            ItemDetails = await System.Threading.Tasks.Task.Run(() => new BindableCollection<PropertyValue>(GetPropertyAndValue(_spContentFactory(connection, siteUrl, MigrationBaseFactory).GetListProperty(id))));
         }
 
         #endregion Constructor
@@ -243,7 +242,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
                 return null;
             SKUserProperties sKUserProperty = new SKUserProperties()
             {
-                ID = user.ID,
+                ID = Convert.ToString(user.ID),
                 Description = user.Description,
                 Email = user.Email,
                 LoginName = user.LoginName,

@@ -774,7 +774,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
                 // Other modules carry the query on ListCopyOption.
                 ListCopyOption.CAMLQuery = CAMLQuery;
             }
-            var navigatationMessage = new Messages.NavigationMessage { ScreenNumber = NextScreenNumber, ViewModelId = ParentViewModelId };
+            var navigatationMessage = new App.Messages.NavigationMessage { ScreenNumber = NextScreenNumber, ViewModelId = ParentViewModelId };
             // PublishOnCurrentThread delivers the message to handlers synchronously on the calling
             // thread.
             EventAggregator.PublishOnCurrentThread(navigatationMessage);

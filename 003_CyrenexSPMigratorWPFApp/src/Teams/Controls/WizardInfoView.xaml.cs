@@ -2,8 +2,6 @@ using Caliburn.Micro;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.Teams.Models;
-using Cyrenex.SPMigrator.WPF.App.ViewModels;
-using SKModels.Models.Fields;
 using System.Windows.Controls;
 
 namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls

@@ -1,4 +1,4 @@
-using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.Helper.Common;
 
 namespace Cyrenex.SPMigrator.WPF.App.Teams.Messages
 {

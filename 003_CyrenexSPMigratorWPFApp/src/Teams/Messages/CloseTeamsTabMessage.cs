@@ -1,3 +1,4 @@
+using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels;
 

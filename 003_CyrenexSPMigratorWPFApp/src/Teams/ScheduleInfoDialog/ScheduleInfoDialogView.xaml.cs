@@ -11,5 +11,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.ScheduleInfoDialog
     /// </summary>
     public partial class ScheduleInfoDialogView : ChildWindow
     {
+        public ScheduleInfoDialogView()
+        {
+            InitializeComponent();
+        }
     }
 }

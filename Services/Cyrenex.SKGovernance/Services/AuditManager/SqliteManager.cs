@@ -37,24 +37,28 @@ CREATE TABLE IF NOT EXISTS Webs (
 CREATE TABLE IF NOT EXISTS Lists (
     SiteId TEXT NOT NULL, Id TEXT NOT NULL, WebId TEXT NOT NULL, Title TEXT, Url TEXT, IsLibrary INTEGER NOT NULL,
     ItemCount INTEGER NOT NULL, FolderCount INTEGER NOT NULL, Size INTEGER NOT NULL, UniquePermissionItemsCount INTEGER NOT NULL,
-    LastItemModifiedDate INTEGER NOT NULL);
+    LastItemModifiedDate INTEGER NOT NULL, Hidden INTEGER NOT NULL DEFAULT 0, EnableVersioning INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS Users (
     SiteId TEXT NOT NULL, LoginName TEXT, Title TEXT, Email TEXT, IsExternal INTEGER NOT NULL);
 CREATE TABLE IF NOT EXISTS Groups (
     SiteId TEXT NOT NULL, LoginName TEXT, Title TEXT);
 CREATE TABLE IF NOT EXISTS RoleAssignments (
     SiteId TEXT NOT NULL, ObjectUrl TEXT, PrincipalName TEXT, IsGroup INTEGER NOT NULL, RoleDefinitions TEXT);
+CREATE TABLE IF NOT EXISTS ContentTypes (
+    SiteId TEXT NOT NULL, Id TEXT, Name TEXT, Description TEXT, GroupName TEXT, ParentContentTypeId TEXT, Hidden INTEGER NOT NULL,
+    WebTitle TEXT, ListTitle TEXT, Scope TEXT);
 CREATE INDEX IF NOT EXISTS IX_Webs_SiteId ON Webs (SiteId);
 CREATE INDEX IF NOT EXISTS IX_Lists_SiteId ON Lists (SiteId);
 CREATE INDEX IF NOT EXISTS IX_Users_SiteId ON Users (SiteId);
 CREATE INDEX IF NOT EXISTS IX_Groups_SiteId ON Groups (SiteId);
-CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId);";
+CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId);
+CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
 
         private const string JobColumns = "Id, SiteColId, SiteColUrl, IsEntireTenantSync, IsCentralAdmin, IsSoftDelete, Status, ScheduleInterval, "
                                           + "IntervalConfiguration, ScheduledDate, StartsFrom, EndsOn, LastRan, MachineId, UserId, UserName";
 
         // The tables of collected data that hold rows of one site collection.
-        private static readonly string[] SiteTables = { "Sites", "Webs", "Lists", "Users", "Groups", "RoleAssignments" };
+        private static readonly string[] SiteTables = { "Sites", "Webs", "Lists", "Users", "Groups", "RoleAssignments", "ContentTypes" };
 
         private readonly string _storeFolderPath;
         private bool _schemaReady;
@@ -175,12 +179,12 @@ CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId)
                             ("$lists", web.ListsCount), ("$libraries", web.LibraryCount), ("$items", web.ItemsCount)).ExecuteNonQuery();
                     foreach (var list in data.Lists)
                         Command(connection, transaction, "INSERT INTO Lists (SiteId, Id, WebId, Title, Url, IsLibrary, ItemCount, FolderCount, Size, "
-                                                         + "UniquePermissionItemsCount, LastItemModifiedDate) VALUES ($siteId, $id, $webId, $title, $url, "
-                                                         + "$isLibrary, $items, $folders, $size, $unique, $lastModified)",
+                                                         + "UniquePermissionItemsCount, LastItemModifiedDate, Hidden, EnableVersioning) VALUES ($siteId, $id, $webId, $title, $url, "
+                                                         + "$isLibrary, $items, $folders, $size, $unique, $lastModified, $hidden, $versioning)",
                             ("$siteId", siteId), ("$id", list.Id.ToString()), ("$webId", list.WebId.ToString()), ("$title", list.Title),
                             ("$url", list.Url), ("$isLibrary", list.IsLibrary), ("$items", list.ItemCount), ("$folders", list.FolderCount),
                             ("$size", list.Size), ("$unique", list.UniquePermissionItemsCount),
-                            ("$lastModified", Ticks(list.LastItemModifiedDate))).ExecuteNonQuery();
+                            ("$lastModified", Ticks(list.LastItemModifiedDate)), ("$hidden", list.Hidden), ("$versioning", list.EnableVersioning)).ExecuteNonQuery();
                     foreach (var user in data.Users)
                         Command(connection, transaction, "INSERT INTO Users (SiteId, LoginName, Title, Email, IsExternal) "
                                                          + "VALUES ($siteId, $login, $title, $email, $external)",
@@ -194,6 +198,12 @@ CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId)
                                                          + "VALUES ($siteId, $url, $principal, $isGroup, $roles)",
                             ("$siteId", siteId), ("$url", assignment.ObjectUrl), ("$principal", assignment.PrincipalName),
                             ("$isGroup", assignment.IsGroup), ("$roles", string.Join(";", assignment.RoleDefinitions))).ExecuteNonQuery();
+                    foreach (var contentType in data.ContentTypes)
+                        Command(connection, transaction, "INSERT INTO ContentTypes (SiteId, Id, Name, Description, GroupName, ParentContentTypeId, Hidden, WebTitle, "
+                                                         + "ListTitle, Scope) VALUES ($siteId, $id, $name, $description, $group, $parent, $hidden, $webTitle, $listTitle, $scope)",
+                            ("$siteId", siteId), ("$id", contentType.Id), ("$name", contentType.Name), ("$description", contentType.Description),
+                            ("$group", contentType.Group), ("$parent", contentType.ParentContentTypeId), ("$hidden", contentType.Hidden),
+                            ("$webTitle", contentType.WebTitle), ("$listTitle", contentType.ListTitle), ("$scope", contentType.Scope)).ExecuteNonQuery();
                     transaction.Commit();
                 }
             });
@@ -287,13 +297,14 @@ CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId)
                         ListsCount = reader.GetInt32(3), LibraryCount = reader.GetInt32(4), ItemsCount = reader.GetInt32(5)
                     });
             using (var reader = Command(connection, null, "SELECT Id, WebId, Title, Url, IsLibrary, ItemCount, FolderCount, Size, UniquePermissionItemsCount, "
-                                                          + "LastItemModifiedDate FROM Lists WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
+                                                          + "LastItemModifiedDate, Hidden, EnableVersioning FROM Lists WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
                 while (reader.Read())
                     data.Lists.Add(new SPO365List
                     {
                         Id = Guid.Parse(reader.GetString(0)), WebId = Guid.Parse(reader.GetString(1)), Title = Text(reader, 2), Url = Text(reader, 3),
                         IsLibrary = reader.GetBoolean(4), ItemCount = reader.GetInt32(5), FolderCount = reader.GetInt32(6), Size = reader.GetInt64(7),
-                        UniquePermissionItemsCount = reader.GetInt32(8), LastItemModifiedDate = Date(reader, 9)
+                        UniquePermissionItemsCount = reader.GetInt32(8), LastItemModifiedDate = Date(reader, 9), Hidden = reader.GetBoolean(10),
+                        EnableVersioning = reader.GetBoolean(11)
                     });
             using (var reader = Command(connection, null, "SELECT LoginName, Title, Email, IsExternal FROM Users WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
                 while (reader.Read())
@@ -308,6 +319,15 @@ CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId)
                     {
                         ObjectUrl = Text(reader, 0), PrincipalName = Text(reader, 1), IsGroup = reader.GetBoolean(2),
                         RoleDefinitions = (Text(reader, 3) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList()
+                    });
+            using (var reader = Command(connection, null, "SELECT Id, Name, Description, GroupName, ParentContentTypeId, Hidden, WebTitle, ListTitle, Scope "
+                                                          + "FROM ContentTypes WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
+                while (reader.Read())
+                    data.ContentTypes.Add(new SPContentType
+                    {
+                        Id = Text(reader, 0), Name = Text(reader, 1), Description = Text(reader, 2), Group = Text(reader, 3),
+                        ParentContentTypeId = Text(reader, 4), Hidden = reader.GetBoolean(5), SiteUrl = data.Site.Url, WebTitle = Text(reader, 6),
+                        ListTitle = Text(reader, 7), Scope = Text(reader, 8)
                     });
             return data;
         }

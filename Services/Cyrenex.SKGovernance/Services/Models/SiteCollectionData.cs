@@ -7,7 +7,7 @@ namespace Cyrenex.SKGovernance.Services.Models
 {
     /// <summary>
     /// What one run of a data-collection job read from a site collection: the site, its webs,
-    /// lists and libraries (with their item totals), users, groups and unique permissions. The
+    /// lists and libraries (with their item totals, hidden flag and versioning), content types, users, groups and unique permissions. The
     /// reports are computed from it.
     /// </summary>
     public class SiteCollectionData
@@ -19,5 +19,7 @@ namespace Cyrenex.SKGovernance.Services.Models
         public List<SMUser> Users { get; set; } = new List<SMUser>();
         public List<SMGroup> Groups { get; set; } = new List<SMGroup>();
         public List<SKMRoleAssignment> RoleAssignments { get; set; } = new List<SKMRoleAssignment>();
+        /// <summary>The content types of its webs and lists (Scope says where each is defined).</summary>
+        public List<SPContentType> ContentTypes { get; set; } = new List<SPContentType>();
     }
 }

@@ -86,6 +86,8 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                     {
                         _governanceConfig?.CancellationToken.ThrowIfCancellationRequested();
                         var lists = web.Lists.Select(ReadList).ToList();
+                        data.ContentTypes.AddRange(web.ContentTypes.Select(c => ReadContentType(c, root, web, null)));
+                        data.ContentTypes.AddRange(web.Lists.SelectMany(l => l.ContentTypes.Select(c => ReadContentType(c, root, web, l))));
                         data.Lists.AddRange(lists);
                         data.Webs.Add(new SPO365Web
                         {
@@ -135,7 +137,29 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                 FolderCount = list.Items.Count - files.Count,
                 Size = files.Sum(i => (long)(i.File?.Content?.Length ?? 0)),
                 UniquePermissionItemsCount = list.Items.Count(i => i.HasUniqueRoleAssignments),
-                LastItemModifiedDate = modified.DefaultIfEmpty(DateTime.MinValue).Max()
+                LastItemModifiedDate = modified.DefaultIfEmpty(DateTime.MinValue).Max(),
+                Hidden = list.Hidden,
+                EnableVersioning = list.EnableVersioning
+            };
+        }
+
+        /// <summary>A content type of the web (list null) or of one of its lists; its parent's id is its own id less the last step (two hex digits, or "00" and a guid).</summary>
+        private static Cyrenex.SPMigrator.SKModels.Governance.SPContentType ReadContentType(SharePointHost.SPContentType contentType, SPWeb root, SPWeb web, SPList list)
+        {
+            string id = contentType.Id ?? string.Empty;
+            int cut = id.Length > 34 && id.Substring(id.Length - 34, 2) == "00" ? id.Length - 34 : id.Length - 2;
+            return new Cyrenex.SPMigrator.SKModels.Governance.SPContentType
+            {
+                Id = contentType.Id,
+                Name = contentType.Name,
+                Description = contentType.Description,
+                Group = contentType.Group,
+                ParentContentTypeId = cut > 2 ? id.Substring(0, cut) : null,
+                Hidden = contentType.Hidden,
+                SiteUrl = root.Url,
+                WebTitle = web.Title,
+                ListTitle = list?.Title,
+                Scope = list == null ? web.Url : list.RootFolderUrl
             };
         }
 

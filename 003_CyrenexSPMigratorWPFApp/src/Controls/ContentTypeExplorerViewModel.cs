@@ -1,0 +1,38 @@
+using Caliburn.Micro;
+using Cyrenex.SPMigrator.Services.Contracts;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
+using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
+using System;
+using System.Collections.Generic;
+
+namespace Cyrenex.SPMigrator.WPF.App.Controls
+{
+    /// <summary>
+    /// Lists the site content types of a connection's web (each with the columns its field links
+    /// name); the selected ones are what the migration screen copies to the target web.
+    /// </summary>
+    public class ContentTypeExplorerViewModel : SiteSchemaExplorerBase<SKContentTypeBase>
+    {
+        public ContentTypeExplorerViewModel(IMigrationBaseFactory migrationBaseFactory, ISPDataProvider spContentManager, IMetroDialogManager dialogManager,
+            IEventAggregator eventAggregator, Guid parentViewModelId, ExplorerPosition position)
+            : base(migrationBaseFactory, spContentManager, dialogManager, eventAggregator, parentViewModelId, position)
+        {
+            // Not awaited: it catches its own errors, and the screen watches IsBusy.
+            _ = LoadItems();
+        }
+
+        public override SharePointSiteObject ObjectType => SharePointSiteObject.ContentTypes;
+
+        /// <summary>The content types, as the grid binds them.</summary>
+        public BindableCollection<SKContentTypeBase> ContentTypes => Items;
+
+        protected override List<SKContentTypeBase> ReadItems() => SPContentManager.GetContentTypes();
+
+        protected override string NameOf(SKContentTypeBase item) => item.Name;
+
+        protected override string SettingsPage => "mngctype.aspx";
+
+    }
+}

@@ -1,0 +1,115 @@
+using Caliburn.Micro;
+using Cyrenex.SPMigrator.Services;
+using Cyrenex.SPMigrator.Services.ScheduledMigration;
+using Cyrenex.SPMigrator.SKModels;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
+{
+    /// <summary>
+    /// The run tabs of the scheduling section: a due job (the ScheduledItem the home tab's tick
+    /// publishes) opens a ScheduledMigrationViewModel tab that runs it through the migrators of its
+    /// module; a stored run or a live one is shown in such a tab too. Joining this part starts the
+    /// minute timer.
+    /// </summary>
+    public partial class ScheduledMigrationItemsViewModel :
+        IHandle<ScheduledItem>,
+        IHandle<OpenScheduledSession>,
+        IHandle<OpenMigrationScheduleMessage>,
+        IHandle<OpenScheduledSessionReport>
+    {
+        partial void JoinJobRunner()
+        {
+            StartScheduler();
+        }
+
+        /// <summary>A due job: a new tab runs it (the tab is not brought forward over the user's).</summary>
+        public async void Handle(ScheduledItem message)
+        {
+            if (message == null)
+                return;
+            try
+            {
+                var run = this.GetInstance<ScheduledMigrationViewModel>();
+                run.ScheduledItem = message;
+                run.Title = message.Name;
+                Items.Add(run);
+                await RunAsync(run);
+            }
+            catch (Exception ex)
+            {
+                MigratorClientContext.Current.CyrenexBaseConfig.Logger.LogException(ex);
+            }
+        }
+
+        /// <summary>
+        /// Each module goes to the run of the screen that schedules it; the SharePoint copies (list,
+        /// library, web, site collection by the job's SharePointObect) are the default.
+        /// </summary>
+        private static Task RunAsync(ScheduledMigrationViewModel run)
+        {
+            switch (run.ScheduledItem.MigrationModule)
+            {
+                case MigrationModule.SPToTeams:
+                    return run.StartSharePointToTeamsMigration();
+                case MigrationModule.TeamToTeams:
+                    return run.StartTeamsToTeamsMigrationAsync();
+                case MigrationModule.TeamToTeamsContent:
+                    return run.StartTeamsToTeamsContentMigrationAsync();
+                case MigrationModule.SlackToTeams:
+                    return run.StartSlackToTeamsMigrationAsync();
+                case MigrationModule.SlackToTeamsContent:
+                    return run.StartSlackContentToTeamsAsync();
+                case MigrationModule.SlackToTeamsDM:
+                    return run.StartSlackToTeamsChatsMigrationAsync();
+                case MigrationModule.FileSystem:
+                case MigrationModule.Import:
+                    return run.StartImport();
+                case MigrationModule.ExcelImport:
+                    return run.StartImportFromExcel();
+                case MigrationModule.ImportWithExternalMetadata:
+                    return run.StartMetadaExcelImport();
+                case MigrationModule.Export:
+                    return run.StartExport();
+                default:
+                    return run.StartMigration();
+            }
+        }
+
+        /// <summary>A stored run of a job: its tab (or a new one showing its report) comes forward.</summary>
+        public void Handle(OpenScheduledSession message)
+        {
+            if (message?.ScheduledItem == null)
+                return;
+            var open = Items.OfType<ScheduledMigrationViewModel>()
+                .FirstOrDefault(t => t.ScheduledHistory != null && message.ScheduledHistory != null && t.ScheduledHistory.Id == message.ScheduledHistory.Id);
+            if (open == null)
+            {
+                open = this.GetInstance<ScheduledMigrationViewModel>();
+                open.ScheduledItem = message.ScheduledItem;
+                open.ScheduledHistory = message.ScheduledHistory;
+                open.Title = message.ScheduledItem.Name;
+            }
+            ActivateItem(open);
+        }
+
+        /// <summary>A master job's live run: the tab running that job comes forward.</summary>
+        public void Handle(OpenMigrationScheduleMessage message)
+        {
+            var open = Items.OfType<ScheduledMigrationViewModel>()
+                .FirstOrDefault(t => t.ScheduledItem?.Id == message?.ScheduledItem?.Id && t.IsMigrationInProgress);
+            if (open != null)
+                ActivateItem(open);
+        }
+
+        /// <summary>The report of a run: the open tab showing that session comes forward.</summary>
+        public void Handle(OpenScheduledSessionReport message)
+        {
+            var open = Items.OfType<ScheduledMigrationViewModel>().FirstOrDefault(t => message != null && (t.ScheduledHistory?.ReportId ?? t.ScheduledItem?.ReportId) == message.ReportId);
+            if (open != null)
+                ActivateItem(open);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+
+namespace Cyrenex.SPMigrator.SKModels.Governance
+{
+    /// <summary>A permission given on an object with unique permissions, as the role assignment report lists it.</summary>
+    public class SPRoleAssignment : SKMRoleAssignment
+    {
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyrenex.SKGovernance.Services.AuditManager;
+using Cyrenex.SKGovernance.Services.Contracts;
+using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Governance;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+
+namespace Cyrenex.SKGovernance.Services.Analytics
+{
+    /// <summary>Computes the user, group and permission reports from the local governance store.</summary>
+    public class UserAnalytics : IUserAnalytics
+    {
+        private readonly ISqliteManager _store;
+
+        public UserAnalytics(ISqliteManager store)
+        {
+            _store = store;
+        }
+
+        public Task<List<UserStatistics>> GetUserStatistics(Connection connection, List<SMResource> resources, AuditFilter filter)
+        {
+            return Users(resources, filter, u => true);
+        }
+
+        public Task<List<UserStatistics>> GetExternalUsers(Connection connection, List<SMResource> resources, AuditFilter filter)
+        {
+            return Users(resources, filter, u => u.IsExternal);
+        }
+
+        public async Task<List<GroupStatistics>> GetGroupStatistics(Connection connection, List<SMResource> resources, AuditFilter filter)
+        {
+            var rows = new List<GroupStatistics>();
+            foreach (var data in await CollectedData.Of(_store, resources))
+                rows.AddRange(data.Groups.Select(g =>
+                {
+                    g.SiteCollectionUrl = data.Site.Url;
+                    g.Name = g.Name ?? g.Title;
+                    g.PrincipalType = PrincipalType.SharePointGroup;
+                    return new GroupStatistics { Group = g, UniquePermissionsCount = UniqueObjects(data, g.LoginName, true) };
+                }));
+            return CollectedData.Limit(rows.OrderByDescending(r => r.UniquePermissionsCount).ThenBy(r => r.Group.Title), filter);
+        }
+
+        public async Task<List<SPRoleAssignment>> GetRoleAssignments(List<SMResource> resources, AuditFilter filter)
+        {
+            var rows = new List<SPRoleAssignment>();
+            foreach (var data in await CollectedData.Of(_store, resources))
+                rows.AddRange(data.RoleAssignments.Select(r => new SPRoleAssignment
+                {
+                    ObjectUrl = r.ObjectUrl,
+                    ItemUrl = r.ObjectUrl,
+                    PrincipalName = r.PrincipalName,
+                    IsGroup = r.IsGroup,
+                    Member = new SMPrincipal { LoginName = r.PrincipalName, Name = r.PrincipalName, PrincipalType = r.IsGroup ? PrincipalType.SharePointGroup : PrincipalType.User },
+                    RoleDefinitions = r.RoleDefinitions,
+                    RoleDefs = string.Join(", ", r.RoleDefinitions),
+                    SiteUrl = data.Site.Url,
+                    WebTitle = WebOf(data, r.ObjectUrl)?.Title,
+                    SPSiteObject = SharePointSiteObject.ListItem,
+                    HasUniqueRoleAssignments = true
+                }));
+            return CollectedData.Limit(rows.OrderBy(r => r.SiteUrl).ThenBy(r => r.ObjectUrl), filter);
+        }
+
+        private async Task<List<UserStatistics>> Users(List<SMResource> resources, AuditFilter filter, Func<SMUser, bool> include)
+        {
+            var rows = new List<UserStatistics>();
+            foreach (var data in await CollectedData.Of(_store, resources))
+                rows.AddRange(data.Users.Where(include).Select(u =>
+                {
+                    u.SiteCollectionUrl = data.Site.Url;
+                    u.Name = u.Name ?? u.Title;
+                    u.PrincipalType = PrincipalType.User;
+                    return new UserStatistics { User = u, UniquePermissionsCount = UniqueObjects(data, u.LoginName, false) };
+                }));
+            return CollectedData.Limit(rows.OrderByDescending(r => r.UniquePermissionsCount).ThenBy(r => r.User.Title), filter);
+        }
+
+        /// <summary>Objects with unique permissions where the principal is given a level.</summary>
+        private static int UniqueObjects(SiteCollectionData data, string loginName, bool isGroup)
+        {
+            return data.RoleAssignments.Where(r => r.IsGroup == isGroup && string.Equals(r.PrincipalName, loginName, StringComparison.OrdinalIgnoreCase))
+                       .Select(r => r.ObjectUrl).Distinct(StringComparer.OrdinalIgnoreCase).Count();
+        }
+
+        /// <summary>The web whose lists hold the object: the list whose root folder is the longest prefix of its URL.</summary>
+        internal static SPO365Web WebOf(SiteCollectionData data, string objectUrl)
+        {
+            var list = data.Lists.Where(l => !string.IsNullOrEmpty(l.Url) && objectUrl != null
+                                            && (objectUrl.Equals(l.Url, StringComparison.OrdinalIgnoreCase) || objectUrl.StartsWith(l.Url + "/", StringComparison.OrdinalIgnoreCase)))
+                                 .OrderByDescending(l => l.Url.Length).FirstOrDefault();
+            return list == null ? null : data.Webs.FirstOrDefault(w => w.Id == list.WebId);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Services.Common;
+using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using SharePointHost;
+
+namespace Cyrenex.SPMigrator.Services.SecurityManager
+{
+    /// <summary>The people pickers' search: the principals of the sites' servers that match the typed text.</summary>
+    public class PrincipalHelper : SharePointServiceBase, IPrincipalHelper
+    {
+        private static readonly Regex EmailPattern = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+
+        public PrincipalHelper(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
+        {
+        }
+
+        public Task<List<SMPrincipal>> SearchUserOrGroups(string searchText, Connection connection, List<string> siteUrls, PrincipalType principalType,
+            bool allowExternalEmails, bool includeSiteUsers)
+        {
+            var result = new List<SMPrincipal>();
+            var text = searchText?.Trim();
+            if (string.IsNullOrEmpty(text))
+                return Task.FromResult(result);
+            // User asks for users alone; a group kind for groups (and site users with includeSiteUsers);
+            // SecurityGroup (what "User | SecurityGroup" gives) and All for both.
+            bool groups = principalType != PrincipalType.User;
+            bool users = principalType == PrincipalType.User || principalType == PrincipalType.SecurityGroup || principalType == PrincipalType.All || includeSiteUsers;
+            var urls = siteUrls != null && siteUrls.Count > 0 ? siteUrls : new List<string> { connection?.SiteUrl };
+            foreach (var url in urls.Where(u => !string.IsNullOrEmpty(u)).Distinct(StringComparer.OrdinalIgnoreCase))
+            {
+                var web = Web(connection, url);
+                List<SPPrincipal> principals;
+                lock (web.Server.SyncRoot)
+                    principals = web.Server.Principals.Where(p => Matches(p, text)).OrderBy(p => p.Title).ToList();
+                foreach (var p in principals)
+                {
+                    if (p.IsGroup ? !groups : !users)
+                        continue;
+                    if (result.Any(r => string.Equals(r.LoginName, p.LoginName, StringComparison.OrdinalIgnoreCase)
+                                        && (p.IsGroup || string.Equals(r.SiteCollectionUrl, web.Url, StringComparison.OrdinalIgnoreCase))))
+                        continue;
+                    result.Add(p.IsGroup
+                        ? new SMGroup { Id = p.Id, Name = p.Title, Title = p.Title, LoginName = p.LoginName, PrincipalType = PrincipalType.Group, SiteCollectionUrl = web.Url, Description = p.Description }
+                        : (SMPrincipal)new SMUser { Id = p.Id, Name = p.Title, Title = p.Title, LoginName = p.LoginName, Email = p.Email, PrincipalType = PrincipalType.User, SiteCollectionUrl = web.Url,
+                                                    IsExternal = p.LoginName != null && p.LoginName.IndexOf("#ext#", StringComparison.OrdinalIgnoreCase) >= 0 });
+                }
+            }
+            if (allowExternalEmails && EmailPattern.IsMatch(text) && !result.Any(r => string.Equals(r.Email, text, StringComparison.OrdinalIgnoreCase)))
+                result.Add(new SMUser { Name = text, Title = text, LoginName = text, Email = text, PrincipalType = PrincipalType.User, IsExternal = true });
+            return Task.FromResult(result);
+        }
+
+        private static bool Matches(SPPrincipal principal, string text)
+        {
+            return new[] { principal.Title, principal.LoginName, principal.Email }
+                .Any(v => v != null && v.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+        }
+    }
+}
