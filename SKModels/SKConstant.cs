@@ -82,6 +82,11 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>Question a confirmation dialog asks before something is deleted.</summary>
         public const string DeleteConfirmMessage = "Are you sure you want to delete?";
 
+        /// <summary>Folder of the saved mappings (MappingsStore), one JSON file a kind of mapping.</summary>
+        public static readonly string MappingsFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Cyrenex", "Mappings");
+        public static readonly string PermissionLevelPath = System.IO.Path.Combine(MappingsFolder, "PermissionLevelMappings.json");
+        public static readonly string UsersOrGroupsPath = System.IO.Path.Combine(MappingsFolder, "UsersOrGroupsMappings.json");
+
         /// <summary>Folder of the Security Manager's saved data-grid views, one JSON file a grid.</summary>
         public static readonly string SecurityManagerStore = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Cyrenex", "SecurityManager");
         public static readonly string ShareLinksGridViewFilePath = System.IO.Path.Combine(SecurityManagerStore, "ShareLinksGridViews.json");

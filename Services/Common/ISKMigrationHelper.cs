@@ -7,7 +7,7 @@ namespace Cyrenex.SPMigrator.Services.Common
     /// <summary>
     /// Builds and updates report rows and does the URL and naming work the migrators share.
     /// </summary>
-    public partial interface ISKMigrationHelper
+    public partial interface ISKMigrationHelper : IDisposable
     {
         /// <summary>
         /// A new report row for one object: its title and kind, the source and destination sites,
@@ -46,5 +46,11 @@ namespace Cyrenex.SPMigrator.Services.Common
         /// in a reserved fragment ("_files", "-Dateien" ...) or in a period, and blocked extensions.
         /// </summary>
         string ReplaceFolderEndFragmentsAndBlockedTypes(string url, SharePointVersion spVersion);
+
+        /// <summary>
+        /// After a check (pre-check, post-check) of the named object: when the run's current report holds
+        /// no warning or failure, adds one row saying so, so the report of a clean check is not empty.
+        /// </summary>
+        void AddNoWarningLogForMigrationReport(string sourceSiteUrl, string destinationSiteUrl, string name, SharePointSiteObject siteObject, ActionType actionType);
     }
 }

@@ -25,6 +25,43 @@ namespace Cyrenex.SPMigrator.Services.Common
         /// <summary>Extensions an on-premises farm blocks by default.</summary>
         private static readonly string[] BlockedExtensions = { ".ashx", ".asmx", ".json", ".soap", ".svc", ".xamlx" };
 
+        /// <summary>The run this helper serves (its report); none when made outside a run's scope.</summary>
+        private readonly MigrationConfigPackage _migrationConfig;
+
+        public SKMigrationHelper()
+        {
+        }
+
+        public SKMigrationHelper(MigrationConfigPackage migrationConfig)
+        {
+            _migrationConfig = migrationConfig;
+        }
+
+        public void AddNoWarningLogForMigrationReport(string sourceSiteUrl, string destinationSiteUrl, string name, SharePointSiteObject siteObject, ActionType actionType)
+        {
+            var report = _migrationConfig?.Report;
+            if (report == null)
+                return;
+            bool flagged = _migrationConfig.ReportItems.Any(r => (r.SessionId == null || r.SessionId == report.Id)
+                && (r.Status == ItemMigrationStatus.Warning || r.Status == ItemMigrationStatus.Failed));
+            if (flagged)
+                return;
+            string check = actionType == ActionType.PostCheck ? "post-migration check" : "pre-migration check";
+            var item = CreateItemDetails(name, siteObject.ToString(), siteObject, _migrationConfig, sourceSiteUrl, destinationSiteUrl);
+            item.SPObject = siteObject;
+            item.Type = siteObject.ToString();
+            item.SourceSiteUrl = sourceSiteUrl;
+            item.DestinationSiteUrl = destinationSiteUrl;
+            item.Date = DateTime.Now;
+            item.Details = $"No warnings found in the {check} of '{name}'";
+            _migrationConfig.NotifyItemTransferred(item);
+        }
+
+        /// <summary>Nothing held: callers dispose helpers they get from the run's factory.</summary>
+        public void Dispose()
+        {
+        }
+
         public TransferredItem CreateItemDetails(string title, string objectType, SharePointSiteObject siteObject, MigrationConfigPackage migrationConfig,
             string sourceSiteUrl, string destinationSiteUrl, Guid? sourceObjectId = null, Guid? destinationObjectId = null,
             string sourceObjectPath = null, string destinationObjectPath = null, string sourceItemId = null, string destinationWebId = null)

@@ -25,7 +25,7 @@ namespace Cyrenex.SPMigrator.Services.Factory
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<MigrationBaseFactory>().As<IMigrationBaseFactory>().InstancePerLifetimeScope();
-            builder.RegisterType<SKMigrationHelper>().As<ISKMigrationHelper>().SingleInstance();
+            builder.RegisterType<SKMigrationHelper>().As<ISKMigrationHelper>().ExternallyOwned();
 
             builder.RegisterType<AlfrescoService>().As<IAlfrescoService>().ExternallyOwned();
             builder.RegisterType<SKListHelper>().As<ISKListHelper>().ExternallyOwned();

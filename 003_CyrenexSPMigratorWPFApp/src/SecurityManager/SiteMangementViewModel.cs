@@ -121,6 +121,31 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             ListPermissionsView = null;
         }
 
+        /// <summary>Opens the dead accounts dialog (its own site tree) on this screen's connection.</summary>
+        public async void OpenDeadAccounts()
+        {
+            await OpenDialog(new Dialogs.DeadAccountDialog.DeadAccountDialogViewModel(_migrationBaseFactory, _eventAggregator, _connection));
+        }
+
+        /// <summary>Opens the external users dialog (its own site tree) on this screen's connection.</summary>
+        public async void OpenExternalUsers()
+        {
+            await OpenDialog(new Dialogs.ExternalUsersDialog.ExternalUsersDialogViewModel(_migrationBaseFactory, _eventAggregator, _connection));
+        }
+
+        private async System.Threading.Tasks.Task OpenDialog(Dialogs.SecurityManagerDialogBase dialog)
+        {
+            try
+            {
+                dialog.DialogManager = _dialogManager;
+                await _dialogManager.ShowModalPopup(dialog, this);
+            }
+            catch (Exception ex)
+            {
+                _migrationBaseFactory.MigrationConfig.Logger?.LogException(ex);
+            }
+        }
+
         /// <summary>Folds the site tree away or back.</summary>
         public void LeftBtn()
         {

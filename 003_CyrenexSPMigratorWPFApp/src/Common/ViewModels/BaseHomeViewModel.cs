@@ -23,6 +23,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Common.ViewModels
     {
         private ConnectionDropdownViewModel connectionExplorer;
         private Visibility addConnectionDialogVisibility = Visibility.Collapsed;
+        private Dialogs.AddConnectionDialogViewModel addConnectionDialogViewModel;
 
         public BaseHomeViewModel(ILifetimeScope scope, IEventAggregator eventAggregator, IConnectionManager connectionsManager,
             ITemporaryConnectionManager temporaryConnectionManager, IMetroDialogManager dialogManager, bool isGovernance = false)
@@ -66,6 +67,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Common.ViewModels
             set { connectionExplorer = value; NotifyOfPropertyChange(() => ConnectionExplorer); }
         }
 
+        /// <summary>The add-connection area the home's view shows; made on the picker's first request.</summary>
+        public Dialogs.AddConnectionDialogViewModel AddConnectionDialogViewModel
+        {
+            get { return addConnectionDialogViewModel; }
+            set { addConnectionDialogViewModel = value; NotifyOfPropertyChange(() => AddConnectionDialogViewModel); }
+        }
+
         public Visibility AddConnectionDialogVisibility
         {
             get { return addConnectionDialogVisibility; }
@@ -95,8 +103,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Common.ViewModels
         /// </summary>
         public virtual void Handle(AddConnectionMessage message)
         {
-            if (message.ViewModelId == ViewModelId)
-                AddConnectionDialogVisibility = Visibility.Visible;
+            if (message.ViewModelId != ViewModelId)
+                return;
+            if (AddConnectionDialogViewModel == null || AddConnectionDialogViewModel.EventAggregator == null)
+                AddConnectionDialogViewModel = new Dialogs.AddConnectionDialogViewModel(EventAggregator, ConnectionManager, TemporaryConnectionManager, ViewModelId);
+            AddConnectionDialogViewModel.Handle(message);
+            AddConnectionDialogVisibility = Visibility.Visible;
         }
 
         /// <summary>
