@@ -15,7 +15,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             InitializeComponent();
         }
 
-        /// <summary>A double-clicked web is entered: the explorer lists its children.</summary>
+        /// <summary>The picked nodes (several where the explorer allows it) become the explorer's selection.</summary>
+        private void OnResourcesSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is ResourceExplorerViewModel explorer)
+                explorer.OnResourcesSelected(lstResources.SelectedItems);
+        }
+
+        /// <summary>A double-clicked web is entered, a double-clicked list or library opened: the screen shows its items.</summary>
         private async void OnResourceDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             if (DataContext is ResourceExplorerViewModel explorer && lstResources.SelectedItem is ResourceNode node)

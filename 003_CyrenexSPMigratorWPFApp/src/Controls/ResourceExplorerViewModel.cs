@@ -1,8 +1,11 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.Services.SharePoint;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -15,6 +18,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
     /// null), read through the loader the screen gives (ResourceExplorerBase.LoadChildren for the
     /// screen's connection). DrillDown enters a web, RollUp goes back to its parent, and the node
     /// the user picks is SelectedResource, which the screen watches through PropertyChanged.
+    /// Where several nodes may be picked (AllowMultiResourceSelection; the source side by default)
+    /// they are SelectedResources. Opening a list or library publishes a FetchListItemsMessage, on
+    /// which the screen shows the list's items on this side. WebId is the id of the web the
+    /// explorer stands in, which the migration names its source and target webs by.
     /// </summary>
     public class ResourceExplorerViewModel : ExplorerViewBase
     {
@@ -24,6 +31,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
         private ResourceNode activeParent;
         private string siteUrl;
         private bool isSearchVisible = true;
+        private BindableCollection<ResourceNode> selectedResources = new BindableCollection<ResourceNode>();
+        private bool allowMultiResourceSelection;
+        private string webId;
 
         public ResourceExplorerViewModel(IMigrationBaseFactory migrationBaseFactory, Func<Resource, Task<List<Resource>>> loadChildren, string siteUrl,
             IEventAggregator eventAggregator, Connection connection, ResourceExplorerType explorerType, ExplorerPosition position, Guid parentViewModelId)
@@ -33,6 +43,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             Connection = connection;
             ExplorerType = explorerType;
             RootSiteUrl = SiteUrl = siteUrl;
+            // Sources are picked several at a time (lists, webs to copy); a destination is one node.
+            AllowMultiResourceSelection = position == ExplorerPosition.Source;
             // The root level (the connection's root web and its lists) is read at once.
             var _ = LoadResourcesAsync();
         }
@@ -55,7 +67,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
         public string SiteName => ActiveParent?.Resource?.Name ?? Connection?.SiteName;
 
         /// <summary>The children of ActiveParent as last read, unfiltered.</summary>
-        public List<ResourceNode> RawResources { get; private set; } = new List<ResourceNode>();
+        public List<ResourceNode> RawResources { get; set; } = new List<ResourceNode>();
 
         /// <summary>The children of ActiveParent that match SearchText.</summary>
         public BindableCollection<ResourceNode> Resources
@@ -81,7 +93,41 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
         public ResourceNode SelectedResource
         {
             get => selectedResource;
-            set { selectedResource = value; NotifyOfPropertyChange(() => SelectedResource); }
+            set
+            {
+                selectedResource = value;
+                NotifyOfPropertyChange(() => SelectedResource);
+                // A node picked on its own (a single click, a single-selection list) is the whole selection.
+                if (value == null ? SelectedResources.Count > 0 : !SelectedResources.Contains(value))
+                    SetSelection(value == null ? new List<ResourceNode>() : new List<ResourceNode> { value });
+            }
+        }
+
+        /// <summary>Every node the user picked; one at most unless AllowMultiResourceSelection.</summary>
+        public BindableCollection<ResourceNode> SelectedResources
+        {
+            get => selectedResources;
+            private set { selectedResources = value; NotifyOfPropertyChange(() => SelectedResources); }
+        }
+
+        /// <summary>Whether several nodes may be picked at once.</summary>
+        public bool AllowMultiResourceSelection
+        {
+            get => allowMultiResourceSelection;
+            set
+            {
+                allowMultiResourceSelection = value;
+                NotifyOfPropertyChange(() => AllowMultiResourceSelection);
+                if (!value && SelectedResources.Count > 1)
+                    SetSelection(SelectedResources.Take(1).ToList());
+            }
+        }
+
+        /// <summary>The id of the web the explorer stands in; null at a farm's or web application's level.</summary>
+        public string WebId
+        {
+            get => webId;
+            set { webId = value; NotifyOfPropertyChange(() => WebId); }
         }
 
         /// <summary>Whether the search box shows; a screen that needs no search turns it off.</summary>
@@ -93,10 +139,27 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
 
         public bool CanRollUp => ActiveParent != null;
 
-        /// <summary>Enters a node that holds children (a web application, site, web or group site) and lists them.</summary>
+        /// <summary>The list's selection changed: the picked nodes (only the first when several may not be picked).</summary>
+        public void OnResourcesSelected(IList selected)
+        {
+            var nodes = selected?.OfType<ResourceNode>().ToList() ?? new List<ResourceNode>();
+            SetSelection(AllowMultiResourceSelection ? nodes : nodes.Take(1).ToList());
+        }
+
+        /// <summary>
+        /// Enters a node that holds children (a web application, site, web or group site) and lists
+        /// them; a list or library is opened instead: the screen shows its items.
+        /// </summary>
         public async Task DrillDown(ResourceNode node)
         {
-            if (node?.Resource == null || !CanDrillDown(node.Resource))
+            if (node?.Resource == null)
+                return;
+            if (node.Resource.NodeType == SharePointSiteObject.List || node.Resource.NodeType == SharePointSiteObject.Library)
+            {
+                OpenList(node);
+                return;
+            }
+            if (!CanDrillDown(node.Resource))
                 return;
             ActiveParent = node;
             SiteUrl = string.IsNullOrEmpty(node.Resource.SiteUrl) ? SiteUrl : node.Resource.SiteUrl;
@@ -122,11 +185,59 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
         /// <summary>Shows the read children whose name holds SearchText (all of them when it is empty).</summary>
         public override void Search()
         {
+            var raw = RawResources ?? new List<ResourceNode>();
             var matching = string.IsNullOrWhiteSpace(SearchText)
-                ? RawResources
-                : RawResources.Where(r => r.Resource?.Name?.IndexOf(SearchText.Trim(), StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+                ? raw
+                : raw.Where(r => r.Resource?.Name?.IndexOf(SearchText.Trim(), StringComparison.OrdinalIgnoreCase) >= 0).ToList();
             Resources = new BindableCollection<ResourceNode>(matching);
             HasItems = Resources.Count > 0;
+        }
+
+        /// <summary>Asks the screen that owns the explorer to show the list's items on this side.</summary>
+        private void OpenList(ResourceNode node)
+        {
+            EventAggregator?.PublishOnUIThread(new FetchListItemsMessage
+            {
+                ViewModelId = ParentViewModelId,
+                ExplorerPosition = Position,
+                List = node.Resource,
+                CurrentSiteUrl = string.IsNullOrEmpty(node.Resource.SiteUrl) ? SiteUrl : node.Resource.SiteUrl
+            });
+        }
+
+        private void SetSelection(List<ResourceNode> nodes)
+        {
+            SelectedResources = new BindableCollection<ResourceNode>(nodes);
+            // SelectedResource stays one of the picked nodes (the first when it no longer is).
+            if (selectedResource != null ? !nodes.Contains(selectedResource) : nodes.Count > 0)
+            {
+                selectedResource = nodes.FirstOrDefault();
+                NotifyOfPropertyChange(() => SelectedResource);
+            }
+        }
+
+        /// <summary>
+        /// The id of the web the explorer stands in: an entered site or web is its own node's id;
+        /// otherwise (the connection's root, a group site) the web at SiteUrl is read. A farm or
+        /// web application level has no web.
+        /// </summary>
+        private async Task<string> ReadWebIdAsync()
+        {
+            var parent = ActiveParent?.Resource;
+            if (parent != null && (parent.NodeType == SharePointSiteObject.Site || parent.NodeType == SharePointSiteObject.Web) && !string.IsNullOrEmpty(parent.ID))
+                return parent.ID;
+            if (parent?.NodeType == SharePointSiteObject.SPWebApplication || (parent == null && Connection?.IsCentralAdmin == true) || Connection == null)
+                return null;
+            try
+            {
+                using (var provider = new SPDataProvider(Connection, SiteUrl, MigrationBaseFactory))
+                    return (await Task.Run(() => provider.GetWeb()))?.Id;
+            }
+            catch (Exception ex)
+            {
+                MigrationConfig?.Logger?.LogException(ex, "");
+                return null;
+            }
         }
 
         private static bool CanDrillDown(Resource resource)
@@ -160,6 +271,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
                 NoItemsText = error != null ? error.Name : "No items found";
                 RawResources = children.Where(r => r.NodeType != SharePointSiteObject.None)
                     .Select(r => new ResourceNode(r, ActiveParent)).ToList();
+                WebId = HasErrors ? null : await ReadWebIdAsync();
             }
             catch (Exception ex)
             {

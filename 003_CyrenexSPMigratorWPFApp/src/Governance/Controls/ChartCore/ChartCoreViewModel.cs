@@ -1,0 +1,89 @@
+using Caliburn.Micro;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.ConfigPackage;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Governance;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.SKModels.ViewModel;
+using Cyrenex.SPMigrator.WPF.App.Governance.Models;
+using Cyrenex.SPMigrator.WPF.App.Helper;
+using NormeZo.ChartControls;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore
+{
+    /// <summary>
+    /// A saved custom chart (widget) on a dashboard or analytics screen: its settings as an editable
+    /// GraphContext, the resources and period it reads, and the series it draws. Edit, delete and
+    /// maximize go to the hosting screen through ReportItemTypeMessage and its kin.
+    /// </summary>
+    public class ChartCoreViewModel : Screen
+    {
+        private bool isBusy;
+        private bool hasItems = true;
+        private bool isReadOnlyView;
+        private GraphContext graphContext;
+        private SeriesCollection seriesCollection;
+
+        public ChartCoreViewModel(Guid parentId, GovernanceConfigPackage governanceConfig, IEventAggregator eventAggregator, List<SMResource> resources, Connection connection, bool isReadOnlyView)
+        {
+            ParentViewModelId = parentId;
+            ViewModelId = Guid.NewGuid();
+            GovernanceConfig = governanceConfig;
+            EventAggregator = eventAggregator;
+            // The hosting screens unsubscribe a chart when they drop it.
+            EventAggregator?.Subscribe(this);
+            Resources = resources;
+            Connection = connection;
+            IsReadOnlyView = isReadOnlyView;
+            AuditFilter = new AuditFilter();
+        }
+
+        public Guid ParentViewModelId { get; set; }
+        /// <summary>The saved chart's id once its settings are loaded (a new id before).</summary>
+        public Guid ViewModelId { get; set; }
+        public GovernanceConfigPackage GovernanceConfig { get; set; }
+        public IEventAggregator EventAggregator { get; set; }
+        public List<SMResource> Resources { get; set; }
+        public Connection Connection { get; set; }
+        /// <summary>The period and audit operations the chart reads, taken from its settings.</summary>
+        public AuditFilter AuditFilter { get; set; }
+
+        public GraphContext GraphContext { get => graphContext; set { graphContext = value; NotifyOfPropertyChange(() => GraphContext); } }
+        public bool IsBusy { get => isBusy; set { isBusy = value; NotifyOfPropertyChange(() => IsBusy); } }
+        public bool HasItems { get => hasItems; set { hasItems = value; NotifyOfPropertyChange(() => HasItems); } }
+        /// <summary>True where the chart is only shown (maximized, or previewed in a dialog): no edit or delete.</summary>
+        public bool IsReadOnlyView { get => isReadOnlyView; set { isReadOnlyView = value; NotifyOfPropertyChange(() => IsReadOnlyView); } }
+        public SeriesCollection SeriesCollection { get => seriesCollection; set { seriesCollection = value; NotifyOfPropertyChange(() => SeriesCollection); } }
+
+        /// <summary>
+        /// Takes the chart's settings, from the editable context when the caller holds one (the chart
+        /// dialog), else from the saved information, and sets the chart's id, period and audit
+        /// operations from them. The series stay empty (HasItems false) until a chart data source
+        /// fills them: none computes custom charts from the collected data yet.
+        /// </summary>
+        public Task PrepareGraphItemsAndGenerateGraph(GraphContext context, GraphInformation graphInformation)
+        {
+            try
+            {
+                IsBusy = true;
+                GraphContext = context ?? graphInformation?.ToGraphContext(Enumerable.Empty<DataGridHeader>(), Enumerable.Empty<FilterOperator>()) ?? new GraphContext();
+                if (GraphContext.Id != Guid.Empty)
+                    ViewModelId = GraphContext.Id;
+                AuditFilter.DateFilter = GraphContext.DateFilter;
+                AuditFilter.FromDateTime = GraphContext.FromDate;
+                AuditFilter.ToDateTime = GraphContext.ToDate;
+                AuditFilter.AuditOperations = GraphContext.AuditOperations;
+                HasItems = SeriesCollection?.Count > 0;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+            return Task.CompletedTask;
+        }
+    }
+}
