@@ -17,6 +17,8 @@ namespace Cyrenex.SPMigrator.SKModels
         UserAction,
         /// <summary>Asks for each existing item when it is met (not offered by the pre-check options dialog).</summary>
         AskEveryItem,
+        /// <summary>Writes a copy of the file beside the existing one (not offered by the Teams settings step).</summary>
+        CreateCopyOfFile,
         // Aliases last, so no plain member takes an alias's number (KeepBoth used to share SKIP_MERGE's).
         Skip = SkipItem,
         Replace = ReplaceItem

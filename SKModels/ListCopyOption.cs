@@ -22,5 +22,26 @@ namespace Cyrenex.SPMigrator.SKModels
         public bool IsCopyAsSubsite { get; set; }
         /// <summary>A OneDrive site may be copied as a sub-site of the destination web.</summary>
         public bool CanMigrateODBAsSubsite { get; set; }
+        /// <summary>What of a list or site is copied beside its items (the settings step of the Teams wizards).</summary>
+        public bool IsListContent { get; set; }
+        /// <summary>Number of earlier versions copied with each item (0: the current version only).</summary>
+        public int Versions { get; set; }
+        public bool CanPreserveVersionNumbers { get; set; }
+        public bool IsWorkflow { get; set; }
+        public bool IsCustomPermissions { get; set; }
+        public bool CanCopyViews { get; set; }
+        public bool CanCopyForms { get; set; }
+        public bool CanCopyColumnsAndContentTypes { get; set; }
+        public bool IsActivateFeature { get; set; }
+        public bool IsSiteNavigationAndQuickLaunch { get; set; }
+        public bool IsSubsites { get; set; }
+        public bool IsWebParts { get; set; }
+        /// <summary>Where a list's dependencies (lookup lists, its web) are created, and the URL of a custom location.</summary>
+        public DependencyCopyLocation DependencyCopyLocation { get; set; }
+        public DependencyWebCopyLocation WebDependencyLocation { get; set; }
+        public string CustomLocationUrl { get; set; }
+        public bool IsTurboEnabled { get; set; }
+        /// <summary>The team joined to a group site is migrated with it.</summary>
+        public bool CanMigrateAssociatedTeam { get; set; }
     }
 }

@@ -93,6 +93,10 @@ namespace Cyrenex.SPMigrator.SKModels
         SlackToTeamsConversations,
         SlackUserMessages,
         SlackPrivateChannels,
+        // The modules the Teams settings step tells apart: a team's migration, and a chat migration
+        // (counted, with ContentMigration, as content).
+        TeamsMigration,
+        ChatMigration,
         // Other names of members above (aliases stay last, so no member after them takes their value).
         SpToTeams = SPToTeams,
         TeamsToTeams = TeamToTeams,

@@ -108,6 +108,12 @@ namespace Cyrenex.SPMigrator.SKModels
             => string.Equals(value, other, StringComparison.InvariantCultureIgnoreCase);
 
         /// <summary>
+        /// Compares two strings with the given comparison.
+        /// </summary>
+        public static bool EqualInvariant(this string value, string other, StringComparison comparisonType)
+            => string.Equals(value, other, comparisonType);
+
+        /// <summary>
         /// Compares two strings, either of which may be null (two nulls are equal), ignoring case with the
         /// invariant culture unless another comparison is given.
         /// </summary>

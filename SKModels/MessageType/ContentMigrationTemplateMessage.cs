@@ -19,5 +19,14 @@ namespace Cyrenex.SPMigrator.SKModels.MessageType
         public string FilterRangeStartDate { get; set; }
         public string FilterRangeEndDate { get; set; }
         public TimeStamps FilterByRangeType { get; set; }
+        public bool IsFilterByRangeEnabled { get; set; }
+        public bool IsTurboEnabled { get; set; }
+        public bool IsLimitEnabled { get; set; }
+        public string CAMLQuery { get; set; }
+        public AdvancedFilterType AdvancedFilterType { get; set; }
+        public bool CanPreserveVersionNumbers { get; set; }
+        public int Versions { get; set; }
+        public bool CanIncludeMissingFolders { get; set; }
+        public bool CanMigrateAssociatedTeam { get; set; }
     }
 }

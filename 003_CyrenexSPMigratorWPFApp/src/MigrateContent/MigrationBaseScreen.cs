@@ -8,6 +8,7 @@ using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Services.SharePoint;
+using Cyrenex.SPMigrator.Services.Templates;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Events;
 using Cyrenex.SPMigrator.SKModels.Inventory;
@@ -450,6 +451,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 report.EndTime = DateTime.Now;
                 if (report.Status == MigrationConclusion.InProgress)
                     report.Status = ToConclusion(MigrationStatus);
+                // The alert rules watching this run's type and outcome get its summary by mail.
+                Task.Run(() => new MigrationAlertSender(IoC.Get<IAlertManager>()).SendAlerts(report))
+                    .ContinueWith(t => MigrationConfig.Logger?.LogException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             }
             try
             {

@@ -9,7 +9,6 @@ using Caliburn.Micro;
 using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.InputModel;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 
 namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
@@ -774,7 +773,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
                 // Other modules carry the query on ListCopyOption.
                 ListCopyOption.CAMLQuery = CAMLQuery;
             }
-            var navigatationMessage = new App.Messages.NavigationMessage { ScreenNumber = NextScreenNumber, ViewModelId = ParentViewModelId };
+            var navigatationMessage = new WPF.App.Messages.NavigationMessage { ScreenNumber = NextScreenNumber, ViewModelId = ParentViewModelId };
             // PublishOnCurrentThread delivers the message to handlers synchronously on the calling
             // thread.
             EventAggregator.PublishOnCurrentThread(navigatationMessage);

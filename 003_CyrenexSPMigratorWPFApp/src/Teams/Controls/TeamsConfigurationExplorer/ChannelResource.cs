@@ -1,5 +1,6 @@
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Slack;
+using Cyrenex.SPMigrator.SKModels.Teams;
 using System;
 using SKModels = Cyrenex.SPMigrator.SKModels;
 
@@ -28,7 +29,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamsConfigurationExplorer
         private KindOfChannel kindOfChannel;
         bool isKindOfChannelChanged;
         string tokenUser;
-        SKModels.ConversationsMigrateAs conversationsMigrateAs;
+        SKModels.Teams.ConversationsMigrateAs conversationsMigrateAs;
         string description;
         string actionDescription;
         bool canMergeNestedFolder;
