@@ -97,6 +97,8 @@ namespace Cyrenex.SPMigrator.SKModels
         // (counted, with ContentMigration, as content).
         TeamsMigration,
         ChatMigration,
+        // A team's channels migrated into Exchange public folders (their content, not the team).
+        TeamsToPublicFolder,
         // Other names of members above (aliases stay last, so no member after them takes their value).
         SpToTeams = SPToTeams,
         TeamsToTeams = TeamToTeams,

@@ -8,7 +8,9 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public string Description { get; set; }
         /// <summary>"Public" or "Private".</summary>
         public string Visibility { get; set; }
-        public string MailNickname { get; set; }
+        public string MailNickName { get; set; }
+        /// <summary>The group's mail address (its alias @ the tenant's domain).</summary>
+        public string Mail { get; set; }
         public string TeamTemplate { get; set; }
         public bool IsTeam { get; set; }
         public string SiteUrl { get; set; }

@@ -16,5 +16,7 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public string TeamTemplate { get; set; }
         public bool CanMigrate { get; set; }
         public List<ChannelConfiguredResource> Channels { get; set; }
+        /// <summary>The signed-in user's standing in the source team (owner, or owner added for the migration).</summary>
+        public CurrentUserAddingInfo UserInfo { get; set; }
     }
 }

@@ -90,5 +90,44 @@ namespace Cyrenex.SPMigrator.Teams
             using (var client = NewClient(connection))
                 return await client.GetCurrentUser();
         }
+
+        /// <summary>
+        /// Makes the signed-in user an owner of each team it doesn't own yet, so the team can be read, and
+        /// tells for each team id whether the user owned it already or was added for the migration
+        /// (temporary owner). A team the user could not be added to has neither flag.
+        /// </summary>
+        public async Task<Dictionary<string, CurrentUserAddingInfo>> AddCurrentUserToSelectedTeams(MicrosoftConnection connection, List<string> teamIds)
+        {
+            var result = new Dictionary<string, CurrentUserAddingInfo>();
+            using (var client = NewClient(connection))
+            {
+                var user = await client.GetCurrentUser();
+                foreach (var teamId in teamIds)
+                {
+                    var info = new CurrentUserAddingInfo();
+                    try
+                    {
+                        var members = await client.GetCollectionAsync($"teams/{teamId}/members");
+                        info.IsTeamOwner = members.Any(m => (string)m["userId"] == user.Id && m["roles"].Any(r => (string)r == "owner"));
+                        if (!info.IsTeamOwner)
+                        {
+                            await client.PostAsync($"teams/{teamId}/members", new JObject
+                            {
+                                ["@odata.type"] = "#microsoft.graph.aadUserConversationMember",
+                                ["roles"] = new JArray("owner"),
+                                ["user@odata.bind"] = $"{GraphSettings.BaseUrl.TrimEnd('/')}/users('{user.Id}')"
+                            });
+                            info.IsTemporaryOwner = true;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        OMigrationConfigPackage?.Logger?.LogException(ex, teamId);
+                    }
+                    result[teamId] = info;
+                }
+            }
+            return result;
+        }
     }
 }

@@ -43,7 +43,8 @@ namespace Cyrenex.SPMigrator.Teams
             DisplayName = (string)group["displayName"],
             Description = (string)group["description"],
             Visibility = (string)group["visibility"],
-            MailNickname = (string)group["mailNickname"],
+            MailNickName = (string)group["mailNickname"],
+            Mail = (string)group["mail"],
             SiteUrl = (string)group["webUrl"]
         };
 

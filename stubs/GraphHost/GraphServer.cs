@@ -116,6 +116,7 @@ namespace GraphHost
             {
                 var group = Add("groups", body);
                 string alias = (string)group["mailNickname"] ?? ((string)group["displayName"] ?? "group").Replace(" ", "");
+                if (group["mail"] == null) group["mail"] = alias + "@" + new Uri(SharePointRootUrl).Host;
                 Add("groups/" + group["id"] + "/sites", new JObject { ["id"] = NewId(), ["name"] = alias, ["webUrl"] = SharePointRootUrl + "/sites/" + alias });
                 return group;
             }

@@ -16,5 +16,6 @@ namespace Cyrenex.SPMigrator.Teams.Contracts
         Task AddOwnerIfNotExists(MicrosoftConnection connection, string teamId, string userId);
         Task<string> GetSiteUrl(MicrosoftConnection connection, string teamId);
         Task<SKTeamsUser> GetCurrentUser(MicrosoftConnection connection);
+        Task<Dictionary<string, CurrentUserAddingInfo>> AddCurrentUserToSelectedTeams(MicrosoftConnection connection, List<string> teamIds);
     }
 }

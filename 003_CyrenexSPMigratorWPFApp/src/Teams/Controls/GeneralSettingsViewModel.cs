@@ -12,7 +12,6 @@ using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
-using Cyrenex.SPMigrator.WPF.App.Widgets;
 using System;
 using System.Collections.Generic;
 using System.Data;

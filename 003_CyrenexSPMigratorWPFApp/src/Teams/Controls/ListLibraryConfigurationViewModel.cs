@@ -3,6 +3,7 @@ using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Teams.Contracts;
 using Cyrenex.SPMigrator.WPF.App.Messages;
