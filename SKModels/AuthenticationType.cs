@@ -28,6 +28,10 @@ namespace Cyrenex.SPMigrator.SKModels
         // sign-in (BrowserBased), or an access token from the OAuth sign-in (AccessToken).
         ModernApp,
         BrowserBased,
-        AccessToken
+        AccessToken,
+        /// <summary>The migration screen's name for a SharePoint app-only (app permission) connection.</summary>
+        SharePointAppOnly = AppPermission,
+        /// <summary>The option dialogs' name for a connection signed in through the browser (its cookies).</summary>
+        Browser = BrowserBased
     }
 }

@@ -11,6 +11,8 @@ namespace Cyrenex.SPMigrator.SKModels
         [Description("List")]
         GenericList,
         [Description("Document Library")]
-        DocumentLibrary
+        DocumentLibrary,
+        LIST = GenericList,
+        DOCUMENT_LIBRARY = DocumentLibrary
     }
 }

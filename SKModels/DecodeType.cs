@@ -9,6 +9,10 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>The server-relative path, as SpRelativeUrl.</summary>
         Relative = SpRelativeUrl,
         DecodeDestination,
-        FileName
+        FileName,
+        /// <summary>The server-relative path, unescaped (as SpRelativeUrl).</summary>
+        UTF16,
+        /// <summary>A URL decoded to its server-relative path (as SpRelativeUrl).</summary>
+        DecodeUrl = SpRelativeUrl
     }
 }

@@ -18,5 +18,8 @@ namespace Cyrenex.SPMigrator.SKModels
         ByLastRun = DateTime,
         Custom = DateTime,
         ModifiedDate = DateTime,
+        // The Slack settings step's names: from today (counting days back) or from a date picked.
+        Today = Day,
+        CustomDate = DateTime,
     }
 }

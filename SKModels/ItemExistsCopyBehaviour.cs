@@ -19,8 +19,38 @@ namespace Cyrenex.SPMigrator.SKModels
         AskEveryItem,
         /// <summary>Writes a copy of the file beside the existing one (not offered by the Teams settings step).</summary>
         CreateCopyOfFile,
+        /// <summary>Copies every item without looking whether it exists (not recommended).</summary>
+        FORCECOPY,
+        /// <summary>Updates the existing item's checked-in draft (a file system import; not offered by its settings step).</summary>
+        UpdateCheckinDraft,
+        /// <summary>Overwrites only the items that did not change at the destination (not offered for Teams).</summary>
+        OverwriteUnchanged,
+        /// <summary>Writes the source as a new version of the existing item (replacing its content); AppendVersion adds the source's versions after the existing ones.</summary>
+        UpdateVersion,
+        AppendVersion,
+        /// <summary>Writes the source as a minor version of the existing item.</summary>
+        CopyMinorVersion,
+        /// <summary>Merges the source file's versions into the existing file's history; AddNewVersions adds the source's versions as new versions on top.</summary>
+        MergeFileVersions,
+        AddNewVersions,
+        /// <summary>Leaves the existing item and reports nothing (the content options' choice outside a pre-migration check).</summary>
+        DoNothing,
         // Aliases last, so no plain member takes an alias's number (KeepBoth used to share SKIP_MERGE's).
         Skip = SkipItem,
-        Replace = ReplaceItem
+        Replace = ReplaceItem,
+        // The names the Teams settings and review steps use.
+        SKIP = SkipItem,
+        REPLACE = ReplaceItem,
+        IGNORE_UPDATE = SKIP_MERGE,
+        IfNewerVersion = SKIP_MERGE,
+        COPY = KeepBoth,
+        DuplicateItem = KeepBoth,
+        AlwaysCopyItem = FORCECOPY,
+        // The site copy options' name for replacing what already exists.
+        OverWriteExisting = ReplaceItem,
+        // The import options' names: copy beside the existing item, copy without looking, overwrite.
+        Copy = KeepBoth,
+        CopyForcefully = FORCECOPY,
+        OverWrite = ReplaceItem
     }
 }

@@ -32,6 +32,11 @@ namespace Cyrenex.SPMigrator.SKModels
         PartialSuccess,
         // A row a post-migration check found matching its source.
         Validated,
-        ABORTED = Cancelled
+        ABORTED = Cancelled,
+        // The migration screen's name for an item still being copied.
+        InProgress = Migrating,
+        // The scheduled run's names: an item started and not finished, an object copied with parts left behind.
+        Started = Migrating,
+        PartiallyCopied = PartialSuccess
     }
 }

@@ -22,6 +22,12 @@ namespace Cyrenex.SPMigrator.SKModels
         Skipped = Skip,
         Read,
         Overwritten,
-        MigrateContent
+        MigrateContent,
+        // The scheduled run's rows: a failure of the run as a whole (Migrate, Export), an item left out while the
+        // source was read (Filter) and the row telling that the run was cancelled (Cancel).
+        Migrate,
+        Export,
+        Filter,
+        Cancel
     }
 }

@@ -99,11 +99,104 @@ namespace Cyrenex.SPMigrator.SKModels
         ChatMigration,
         // A team's channels migrated into Exchange public folders (their content, not the team).
         TeamsToPublicFolder,
+        // A run started by the scheduler (its job's own kind is MigrationConfigPackage.ScheduledMigrationModule),
+        // a content migration run without the user (its items' warnings and errors never stop it), and a content
+        // migration from another SharePoint hoster (its stop rules read the migration template, as a SharePoint copy's do).
+        Scheduled,
+        ContentMigration_Silent,
+        ContenetMigrationFromOtherSharePointHosters,
+        // A SharePoint lists inventory (the migration screen's inventory report).
+        List,
+        // The governance dashboard: its job-created dialog links to the governance settings.
+        GovernanceDashboard,
+        // The modules the mapping and option dialogs tell apart (what the source columns and content types
+        // are read from, and the key a mapping is saved under): SharePoint groups, EngDrop, file system
+        // imports (to a library, a drive, a folder; from a spreadsheet, IQ, Avedas, VEDocMgr exports;
+        // several files; e-files), SharePoint to file system, SharePoint and Teams both ways, and the
+        // SharePoint smart mapping copy.
+        SharePointGroupsMigration,
+        EngDropToSharePoint,
+        FileSystemToSharePoint,
+        FileSystemToDrive,
+        FileSystemToSPFolder,
+        FileSystemToDocLibrary,
+        FileSystemLibraryToLibrary,
+        FileSystemIQ2Library,
+        FileSystemAvedas2Library,
+        FileSystemVEDocMgrTLVToLibrary,
+        VEDocMgrToLibrary,
+        MultipleFilesMigration,
+        EFile,
+        SPToFileSystem,
+        SPtoMSTeams,
+        MSTeamstoSP,
+        S2SmartMapping,
+        // The users and groups mapping step's modules: Slack to Teams (chats and connect, from an export file or
+        // the API, channels and direct messages), Teams chats and connect, Google Chat, file system to a team site
+        // or environment, Slack to SharePoint, and the SharePoint groups, permissions, library and Teams user steps.
+        SlackToTeamsF1,
+        SlackToTeamsFileConnect,
+        SlackToTeamsFileChat,
+        SlackToTeamsConnect,
+        SlackToTeamsChannels,
+        SlackToTeamsDMs,
+        TeamsChatToTeamsChat,
+        TeamsConnectToTeamsConnect,
+        GChatToTeams,
+        FileSystemToTeamsSite,
+        FileSystemToTeamsEnv,
+        SlackToSharePoint,
+        SlackToSharePointChannels,
+        SPGroups,
+        SPPermissions,
+        DocumentLibrary,
+        TeamsMessagingProvider,
+        TeamsUsersAndGroups,
+        // The Slack settings step's kinds of conversation (direct and group messages, public and private
+        // channels), and the Jira and ClickUp sources its review step words apart.
+        SlackDirectMessage,
+        SlackGroupDirectMessage,
+        SlackPublicChannel,
+        SlackPrivateChannel,
+        Jira,
+        ClickUp,
+        // The content options' modules: the SharePoint smart mapping of a whole site, a file system import to
+        // Microsoft 365, and a content migration whose source columns come from a spreadsheet the user fills in
+        // (manual process).
+        S2SmartMappingForSite,
+        FileSystemToO365,
+        ManualProcess,
         // Other names of members above (aliases stay last, so no member after them takes their value).
         SpToTeams = SPToTeams,
         TeamsToTeams = TeamToTeams,
         // The SharePoint migration screens' names for the site-object and content migrations.
         Migration = MigrateSiteObjects,
-        ContentMigration = MigrateContent
+        ContentMigration = MigrateContent,
+        // The Alfresco content options' name of a document migration.
+        Document = Documents,
+        // The content options' names of the cloud imports.
+        BoxToO365 = BoxToMO365,
+        DropBoxToO365 = DropboxToMO365,
+        GoogleDriveToO365 = GoogleDriveToMO365,
+        OneDriveToO365 = OneDriveToMO365,
+        // The import of a spreadsheet's rows into a list (its mapping reads the sheet's columns).
+        Excel = FileSystemToDocLibrary,
+        // The Alfresco to SharePoint migration, as the mapping dialogs name it.
+        AlfrescoToSharePoint = AlfrescoToSPO,
+        // The report module of the SharePoint site objects migration screen.
+        SPMigrator = MigrateSiteObjects,
+        // The scheduled run screen's names: the SharePoint copy (scheduled or not), the scheduled export,
+        // the import from a spreadsheet and the Teams/Slack kinds its report is stamped with.
+        SharePointMigration = MigrateSiteObjects,
+        Scheduled_SPMigration = MigrateSiteObjects,
+        Scheduled_SharePointMigration = MigrateSiteObjects,
+        Scheduled_ExportFromSharePoint = Export,
+        ImportFromExcel = ExcelImport,
+        MigrateToTeams_SPToTeams = SPToTeams,
+        MigrateToTeams_TeamsToTeams = TeamToTeams,
+        MigrateToTeams_ContentMigration = TeamToTeamsContent,
+        MigrateToTeams_SlackToTeams = SlackToTeams,
+        MigrateToTeams_SlackContentToTeams = SlackToTeamsContent,
+        MigrateToTeams_SlackChatsToTeams = SlackToTeamsDM
     }
 }

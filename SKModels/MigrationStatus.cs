@@ -22,6 +22,11 @@ namespace Cyrenex.SPMigrator.SKModels
         MigrationCompleted = Completed,
         Failure = Failed,
         MigrationFailed = Failed,
-        MigrationCancelled = Cancelled
+        MigrationCancelled = Cancelled,
+        // The migration screen's names for a run that threw (Faulted) or was stopped (Aborted).
+        Faulted = Failed,
+        Aborted = Cancelled,
+        // The scheduled run's name for a run the user (or a stop rule) cancelled.
+        UserCancelled = Cancelled
     }
 }

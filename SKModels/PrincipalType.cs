@@ -18,6 +18,10 @@ namespace Cyrenex.SPMigrator.SKModels
         All,
         SharePointGroup = Group,
         // A user of a SharePoint site (the pickers' name for User).
-        SPUser = User
+        SPUser = User,
+        // A mail distribution list (the user pickers may offer them); explicit, after All.
+        DistributionList = 8,
+        // The membership picker's name for every kind.
+        AllPrincipals = All
     }
 }

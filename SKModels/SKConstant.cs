@@ -7,6 +7,11 @@ namespace Cyrenex.SPMigrator.SKModels
     /// </summary>
     public static class SKConstant
     {
+        /// <summary>The licence dialog's messages: a licence or trial that expired, a data limit reached.</summary>
+        public const string LicenseExpiredMessage = "Your license has expired. Please renew your license to continue.";
+        public const string TrailLicenseExpiredMessage = "Your trial license has expired. Please activate a license to continue.";
+        public const string DataUsageExceededMessage = "You have reached the data limit of your license. Please upgrade your license to continue.";
+
         /// <summary>Separator of the segments of a source path.</summary>
         public const string PathSplitter = "/";
 
@@ -73,7 +78,8 @@ namespace Cyrenex.SPMigrator.SKModels
             { SharePointSiteObject.Web, "Web" },
             { SharePointSiteObject.SharePointFolder, "Folder" },
             { SharePointSiteObject.ListAttachment, "List Attachment" },
-            { SharePointSiteObject.SharePointView, "View" }
+            { SharePointSiteObject.SharePointView, "View" },
+            { SharePointSiteObject.Migration, "Migration" }
         };
 
         /// <summary>Title of a confirmation dialog.</summary>
@@ -81,11 +87,71 @@ namespace Cyrenex.SPMigrator.SKModels
 
         /// <summary>Question a confirmation dialog asks before something is deleted.</summary>
         public const string DeleteConfirmMessage = "Are you sure you want to delete?";
+        public const string PermanentDeleteConfirmMessage = "The selected items will be deleted permanently from the disk. Are you sure you want to delete?";
 
         /// <summary>Folder of the saved mappings (MappingsStore), one JSON file a kind of mapping.</summary>
         public static readonly string MappingsFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Cyrenex", "Mappings");
         public static readonly string PermissionLevelPath = System.IO.Path.Combine(MappingsFolder, "PermissionLevelMappings.json");
         public static readonly string UsersOrGroupsPath = System.IO.Path.Combine(MappingsFolder, "UsersOrGroupsMappings.json");
+        /// <summary>Files of the mapping dialogs' saved mappings: content types, list columns, file system properties, Alfresco properties.</summary>
+        public static readonly string ContentMappingPath = System.IO.Path.Combine(MappingsFolder, "ContentTypeMappings.json");
+        public static readonly string ColumnMappingPath = System.IO.Path.Combine(MappingsFolder, "ColumnMappings.json");
+        public static readonly string FileSystemPropPath = System.IO.Path.Combine(MappingsFolder, "FileSystemPropertyMappings.json");
+        public static readonly string AlfrescoColumnMappingPath = System.IO.Path.Combine(MappingsFolder, "AlfrescoColumnMappings.json");
+
+        /// <summary>The properties every file has: the source columns a file system mapping always offers (they cannot be removed).</summary>
+        public static readonly List<string> FileSystemDefaultColumns = new List<string> { "Name", "Title", "Created", "Modified", "Author", "Editor" };
+
+        /// <summary>The summary properties of Office documents, offered beside a file's custom properties.</summary>
+        public static readonly List<string> FileSummaryProperties = new List<string> { "Title", "Subject", "Author", "Keywords", "Comments", "Category", "Company", "Manager", "LastSavedBy" };
+
+        /// <summary>Hidden list fields that are still migrated, so a mapping dialog offers them (enterprise keywords, approval status and comments).</summary>
+        public static readonly List<string> FieldItemsMigrationRequired = new List<string> { "TaxKeywordTaxHTField", "_ModerationStatus", "_ModerationComments" };
+        public static readonly string SiteTemplatePath = System.IO.Path.Combine(MappingsFolder, "SiteTemplateMappings.json");
+
+        // Tab tooltips of the migration screens (first line: what the tab does; the second names its sites).
+        public const string SiteObjectstMigration = "Site Objects Migration";
+        public const string SiteContentMigration = "Site Content Migration";
+        public const string ExportFromSharePoint = "Export from SharePoint";
+        public const string ImportToSharePoint = "Import to SharePoint";
+        public const string ImportExcelToSharePoint = "Import Excel to SharePoint";
+        public const string ImportMetadataExcelToSharePoint = "Import with Metadata in Excel to SharePoint";
+        public const string BoxToSharePoint = "Box to SharePoint";
+        public const string DropboxToSharePoint = "Dropbox to SharePoint";
+        public const string OneDriveToSharePoint = "OneDrive to SharePoint";
+
+        /// <summary>What a screen tells when a migration was saved as a scheduled job, or could not be.</summary>
+        public const string MigrationScheduledMessage = "The migration has been scheduled.";
+        public const string MigrationScheduleFailedMessage = "The migration could not be scheduled.";
+
+        /// <summary>The file system explorer's root (the drives), as its ActiveParent names it.</summary>
+        public const string MyComputer = "My Computer";
+
+        // The users and groups mapping step: its default rows (every unresolved user or group, and a Slack
+        // user's chat with itself), the type name of a SharePoint group, and the suffix of the key Slack file
+        // imports save their mappings under.
+        public const string UnresolvedUser = "All Unresolved Users";
+        public const string UnresolvedGroup = "All Unresolved Groups";
+        public const string SelfChatUser = "Self Chat User";
+        public const string SharePointGroup = "SharePointGroup";
+        public const string CyrenexSlackToTeams = "CyrenexSlackToTeams";
+
+        /// <summary>The permission levels of a SharePoint site the Teams permission mapping step maps from.</summary>
+        public static readonly List<SKPermission> SourcePermissions = new List<SKPermission>
+        {
+            new SKPermission { Name = "Full Control", Description = "Has full control." },
+            new SKPermission { Name = "Design", Description = "Can view, add, update, delete, approve, and customize." },
+            new SKPermission { Name = "Edit", Description = "Can add, edit and delete lists; can view, add, update and delete list items and documents." },
+            new SKPermission { Name = "Contribute", Description = "Can view, add, update, and delete list items and documents." },
+            new SKPermission { Name = "Read", Description = "Can view pages and list items and download documents." }
+        };
+
+        /// <summary>The roles of a team the Teams permission mapping step maps to.</summary>
+        public static readonly List<SKPermission> DestinationPermissions = new List<SKPermission>
+        {
+            new SKPermission { Name = "Owner", Description = "Manages the team, its members and its settings." },
+            new SKPermission { Name = "Member", Description = "Takes part in the team's channels and files." }
+        };
 
         /// <summary>Folder of the Security Manager's saved data-grid views, one JSON file a grid.</summary>
         public static readonly string SecurityManagerStore = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Cyrenex", "SecurityManager");

@@ -17,6 +17,9 @@ namespace Cyrenex.SPMigrator.SKModels
         public string MappedSourceUserOrGroup { get; set; }
 
         public string MappedDestUserOrGroup { get; set; }
+        /// <summary>The images (by type: user, group ...) shown beside the mapped source and destination names.</summary>
+        public string MappedSourceTypeImage { get; set; }
+        public string MappedDestTypeImage { get; set; }
 
         public bool IsResolved { get; set; }
 

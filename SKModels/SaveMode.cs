@@ -28,6 +28,24 @@ namespace Cyrenex.SPMigrator.SKModels
         ReportInitial = INSERT,
         ReportFinal = UPDATE,
         // A row saved for the first time that also counts towards the report's totals.
-        InsertAndUpdate
+        InsertAndUpdate,
+        /// <summary>A copy that restores what a backup holds (a workflow restore), not a fresh add.</summary>
+        Restore,
+        // The migration screen's names: a report or row saved for the first time (Add, Start, NewSession,
+        // Serialization: the report kept before a copy starts), its later saves (End, EndSession, Return, Excel:
+        // the report updated when the run ends), and a row saved that also counts towards the totals.
+        Add = INSERT,
+        Start = INSERT,
+        NewSession = INSERT,
+        Serialization = INSERT,
+        End = UPDATE,
+        EndSession = UPDATE,
+        Return = UPDATE,
+        Excel = UPDATE,
+        AddOrUpdate = InsertAndUpdate,
+        // The scheduled run's names: a first save, a later one, and a first save that counts towards the totals.
+        CreateOnly = INSERT,
+        IncrementalUpdate = UPDATE,
+        CreateAndIncrement = InsertAndUpdate
     }
 }

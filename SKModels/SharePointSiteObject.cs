@@ -83,12 +83,29 @@ namespace Cyrenex.SPMigrator.SKModels
         MetaDataTermGroup, MetaDataTermSet, MetaDataTerm, TermGroup, TermSet, Term,
         // The Security Manager's object kinds (what a site's objects are counted and searched by).
         Lists, ListItems, WebParts, SitePages, StorageEntitiesInList, StorageEntitiesInWeb, WebPartsInList, WebPartsInWeb,
+        // The migration screen's resource explorer nodes: a farm's managed paths and content databases, app webs,
+        // personal (My) sites and their host, group sites, a site collection's root and parent webs, a site's
+        // information row, a content library and the term store's session group.
+        AppWeb, ContentDatabase, ContentLibrary, GroupSite, ModernGroupSite, ManagedPath, MySite, PersonalSite, ParentWeb, RootWeb, SiteInfo, TaxonomySessionGroup,
+        // The scheduled run's report rows: the run as a whole (a failure of the whole run), pages and wiki pages and
+        // folders addressed by their server-relative URL (counted as items), and the users-and-permissions row (not counted).
+        Migration, Page, WikiPage, ServerRelativeFolder, UsersAndPermissions,
+        // What a file system explorer's drop carries: items dragged from the local file system.
+        FileSystem,
+        // A SharePoint group, as a user or group mapping row's type.
+        SharePointGroup,
         // Names of the Security Manager's tree for nodes above (aliases stay last, so no member after them takes their value).
         WebApplication = SPWebApplication,
         Group = O365Group,
         Error = None,
         // The migration screen's names for its groups and permission levels explorers' objects.
         Groups = SPGroups,
-        Permission = SPPermissions
+        Permission = SPPermissions,
+        // The migration screen's names for what its content type, site column and group explorers drop.
+        SiteContentType = ContentTypes,
+        Column = SiteColums,
+        SiteGroup = SPGroups,
+        // The scheduled run's name for a Microsoft 365 group site collection (GROUP#0).
+        MicrosoftGroup = O365Group
     }
 }

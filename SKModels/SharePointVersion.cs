@@ -13,6 +13,8 @@ namespace Cyrenex.SPMigrator.SKModels
         SPOnline = SPO,
         Online = SPO,
         O365 = SPO,
+        // The scheduled run's name for SharePoint Online (Microsoft's cloud), whose site collections include OneDrive sites.
+        MicrosoftAzure = SPO,
         NoCoOnline,
         Azure,
         Dev,

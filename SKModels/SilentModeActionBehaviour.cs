@@ -7,5 +7,8 @@ namespace Cyrenex.SPMigrator.SKModels
     {
         public ItemExistsCopyBehaviour ItemExisitsCopyBehaviour { get; set; }
         public SiteObjectExistsBehaviour SiteObjectExistsBehaviour { get; set; }
+        /// <summary>Whether a warning (or an error) lets the migration go on or stops it.</summary>
+        public WarningBehaviour WarningBehaviour { get; set; }
+        public ErrorBehaviour ErrorBehaviour { get; set; }
     }
 }

@@ -5,6 +5,9 @@ namespace Cyrenex.SPMigrator.SKModels
     /// </summary>
     public enum SiteObjectExistsBehaviour
     {
-        Skip
+        Skip,
+        /// <summary>The source object is merged into the existing one.</summary>
+        MergeSourceWithDestination,
+        MERGE = MergeSourceWithDestination
     }
 }

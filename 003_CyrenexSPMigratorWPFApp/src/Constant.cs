@@ -35,6 +35,38 @@ namespace Cyrenex.SPMigrator.WPF.App
         /// </summary>
         public const string DownloadNow = "Download Now";
 
+        // Titles and buttons of the migration screens' dialogs.
+        public const string Warning = "Warning";
+        public const string Error = "Error";
+
+        /// <summary>Tooltip of the site copy option that keeps the items' own permissions.</summary>
+        public const string PreserveItemUniquePermissionsTooltipMsg = "Items and folders that have their own permissions keep them at the destination; the others inherit from their list.";
+        public const string Info = "Information";
+        public const string Ok = "OK";
+        public const string Continue = "CONTINUE";
+        public const string ProceedAnyway = "PROCEED ANYWAY";
+        public const string CopyAndReplaceWarningMsg = "The source and the destination are the same and the existing items will be replaced. Do you want to proceed?";
+        public const string ScheduleWarningMsg = "A connection signed in with SharePoint app-only cannot be used for scheduled migrations";
+        public const string FetchingRequiredData = "Fetching required data...";
+
+        // Names the migration screens give a side without a SharePoint connection (tab headers, report rows).
+        public const string Source = "Source";
+        public const string Target = "Target";
+        public const string FileSystem = "File System";
+        public const string MyComputer = "My Computer";
+        public const string Excel = "Excel";
+        public const string Box = "Box";
+        public const string DropBox = "Dropbox";
+        public const string OneDrive = "OneDrive";
+        public const string Import = "Import";
+        public const string Export = "Export";
+        /// <summary>Default file name of an exported term store.</summary>
+        public const string ManagedMetaData = "ManagedMetaData";
+        /// <summary>Name of the sheet an exported table is written to.</summary>
+        public const string ExcelSheetName = "Sheet1";
+        /// <summary>The file system explorer's type of a folder entry.</summary>
+        public const string FileFolder = "File Folder";
+
         /// <summary>
         /// The program's mails.
         /// </summary>

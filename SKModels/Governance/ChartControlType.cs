@@ -13,6 +13,25 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         Bar,
         Column,
         Spline,
-        Area
+        Area,
+        ChartButtonClick,
+        ChartGrid,
+        DefaultItemGridChartWidget,
+        DocumentAnalyticsGridControl,
+        GroupStatisticsWithHighestUsers,
+        ListPropertiesGrid,
+        OrphanedUsers,
+        ResourcePermissionUsageGridChart,
+        RoleAssignmentGridChartControl,
+        SP0365SitesWithMostLastActivity,
+        SP0365TeanantGrid,
+        SPColumnGridChartControl,
+        SPContentTypeChartControl,
+        SPLIST,
+        SiteGridChart,
+        SmResourceGridChart,
+        ViewData,
+        Web,
+        New
     }
 }

@@ -12,6 +12,7 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         NoSQL,
         SQL,
         Predefined,
-        Predefined2
+        Predefined2,
+        Overview
     }
 }

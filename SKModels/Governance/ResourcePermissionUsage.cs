@@ -13,5 +13,13 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         public string ListTitle { get; set; }
         public string ListUrl { get; set; }
         public int UniquePermissionsCount { get; set; }
+        /// <summary>The web (SPWebProperties) or list (SPListProperties) the row counts.</summary>
+        public SecurityManager.SMResource Resource { get; set; }
+        /// <summary>Role assignments given to users directly, and those given to groups.</summary>
+        public int DirectPermission { get; set; }
+        public int PermissionThroughGroups { get; set; }
+        /// <summary>The web's libraries and lists that break inheritance.</summary>
+        public int UniquePermissionLibraries { get; set; }
+        public int UniquePermissionLists { get; set; }
     }
 }

@@ -16,5 +16,14 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         public string ListTitle { get; set; }
         /// <summary>Where it is defined: the URL of its web, or of its list's root folder.</summary>
         public string Scope { get; set; }
+        public string DocumentTemplate { get; set; }
+        public string SchemaXml { get; set; }
+        /// <summary>The name of the content type it inherits from.</summary>
+        public string ParentType { get; set; }
+        /// <summary>One of SharePoint's own content types (its group is "_Hidden" or a built-in one, or it comes with the site).</summary>
+        public bool IsBuiltIn { get; set; }
+        public bool IsDocumentSet { get; set; }
+        public bool IsFolder { get; set; }
+        public bool IsForm { get; set; }
     }
 }

@@ -6,10 +6,9 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
     /// One list or library as the list/library analytics report it: where it sits (web and
     /// site), its template, settings and totals, and when its items last changed.
     /// </summary>
-    public class SPListProperties
+    public class SPListProperties : SecurityManager.SMResource
     {
         public Guid ListId { get; set; }
-        public Guid SiteId { get; set; }
         public string WebTitle { get; set; }
         public string WebUrl { get; set; }
         public string ListTitle { get; set; }

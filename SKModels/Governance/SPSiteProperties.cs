@@ -8,14 +8,8 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
     /// </summary>
     public class SPSiteProperties : SPO365TenantSite
     {
-        /// <summary>Bytes held by its files.</summary>
-        public long StorageUsage { get; set; }
         /// <summary>Webs of the site collection, its root web included.</summary>
         public int TotalWebsCount { get; set; }
-        public int ListsCount { get; set; }
-        public int LibraryCount { get; set; }
-        public int ItemsCount { get; set; }
-        public DateTime LastContentModifiedDate { get; set; }
         /// <summary>Its content changed within the report's period.</summary>
         public bool IsActive { get; set; }
     }

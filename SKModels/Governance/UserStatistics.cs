@@ -8,5 +8,8 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         public SMUser User { get; set; }
         /// <summary>Objects (items, lists, webs) where the user is given permissions of their own.</summary>
         public int UniquePermissionsCount { get; set; }
+        /// <summary>The groups of the site the user is a member of.</summary>
+        public int GroupsCount { get; set; }
+        public System.DateTime? LastActivity { get; set; }
     }
 }

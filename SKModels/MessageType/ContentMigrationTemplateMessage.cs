@@ -7,6 +7,8 @@ namespace Cyrenex.SPMigrator.SKModels.MessageType
     /// </summary>
     public class ContentMigrationTemplateMessage
     {
+        /// <summary>The screen an options dialog answers with these settings.</summary>
+        public System.Guid ViewModelId { get; set; }
         public ContentMigrationTemplate ContentMigrationTemplate { get; set; }
         public List<SKFieldMappingInfo> ColumnMappings { get; set; }
         public List<SKFieldMappingInfo> FileSystemColumnMappings { get; set; }
@@ -28,5 +30,16 @@ namespace Cyrenex.SPMigrator.SKModels.MessageType
         public int Versions { get; set; }
         public bool CanIncludeMissingFolders { get; set; }
         public bool CanMigrateAssociatedTeam { get; set; }
+        /// <summary>Each source content type with the destination content type its items take.</summary>
+        public Common.XmlDictionary<SharePoint.SKContentTypeBase, SharePoint.SKContentTypeBase> ContentTypeMapping { get; set; }
+        /// <summary>A pre-migration check also reports items with unsaved (checked out or draft) data.</summary>
+        public bool IsCheckUnsavedData { get; set; }
+        /// <summary>People and groups are mapped by the default (same name) mappings rather than saved ones.</summary>
+        public bool IsDefaultUserOrGroupMappings { get; set; }
+        /// <summary>A cloud source's sharing links (and those shared outside the organisation) become permissions; a Box link's password, and the group its people join.</summary>
+        public bool CanConsiderSharingLinks { get; set; }
+        public bool CanConsiderExternalSharingLinks { get; set; }
+        public string SharingLinkDefaultPassword { get; set; }
+        public SharePoint.SPGroupType SelectedBoxGroupType { get; set; }
     }
 }

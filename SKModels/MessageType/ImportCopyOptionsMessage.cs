@@ -5,6 +5,10 @@ namespace Cyrenex.SPMigrator.SKModels.MessageType
     /// </summary>
     public class ImportCopyOptionsMessage
     {
+        /// <summary>The screen the options dialog answers.</summary>
+        public System.Guid ViewModelId { get; set; }
+        /// <summary>Office and PDF files' document properties are read as source columns.</summary>
+        public bool CanExtractOfficeProperties { get; set; }
         /// <summary>Whether characters SharePoint refuses are replaced (with ReplaceWith).</summary>
         public bool CanAllowSpecialChars { get; set; }
         public string ReplaceWith { get; set; }

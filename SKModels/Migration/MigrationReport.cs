@@ -22,6 +22,22 @@ namespace Cyrenex.SPMigrator.SKModels.Migration
 
         public DateTime? EndTime { get; set; }
 
+        /// <summary>The end time as the scheduled run sets it (the same value as EndTime).</summary>
+        [System.Runtime.Serialization.IgnoreDataMember]
+        public DateTime Ended
+        {
+            get => EndTime ?? default(DateTime);
+            set => EndTime = value;
+        }
+
+        /// <summary>The run's state as its screen last set it (running, completed, cancelled, failed).</summary>
+        public MigrationStatus MigrationStatus { get; set; }
+
+        /// <summary>The kinds of system the run read from and wrote to.</summary>
+        public EnvironmentType SourceType { get; set; }
+
+        public EnvironmentType DestinationType { get; set; }
+
         public string SourceName { get; set; }
 
         public string SourceUrl { get; set; }

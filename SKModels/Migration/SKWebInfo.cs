@@ -9,6 +9,11 @@ namespace Cyrenex.SPMigrator.SKModels.Migration
         {
         }
 
+        /// <summary>A web known by its URL and name only (its id unknown).</summary>
+        public SKWebInfo(string siteUrl, string siteName) : this(siteUrl, siteName, null)
+        {
+        }
+
         public SKWebInfo(string siteUrl, string siteName, string webId)
         {
             SiteUrl = siteUrl;

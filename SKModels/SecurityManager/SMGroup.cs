@@ -8,6 +8,7 @@ namespace Cyrenex.SPMigrator.SKModels.SecurityManager
         public string Title { get; set; }
         public string Description { get; set; }
         public string OwnerTitle { get; set; }
+        public SMPrincipal Owner { get; set; }
         public List<SMUser> Users { get; set; } = new List<SMUser>();
         public bool OnlyAllowMembersViewMembership { get; set; }
         public bool AllowMembersEditMembership { get; set; }

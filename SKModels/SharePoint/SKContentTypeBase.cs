@@ -20,5 +20,13 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
         public SKWeb Web { get; set; }
         /// <summary>The columns the content type's field links name, with each link's Required.</summary>
         public List<SKField> Fields { get; set; }
+
+        private bool? isFolder;
+        /// <summary>Whether it is Folder or derives from it: read from the id unless set.</summary>
+        public bool IsFolder
+        {
+            get => isFolder ?? Id?.IsFolder ?? false;
+            set => isFolder = value;
+        }
     }
 }

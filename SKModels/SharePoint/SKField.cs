@@ -23,6 +23,10 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
         /// <summary>True for the columns SharePoint ships.</summary>
         public bool IsBuiltIn { get; set; }
         public bool EnforceUniqueValues { get; set; }
+        /// <summary>Whether the column holds several values (multi-choice, multi-lookup, multi-user ...); null when not known.</summary>
+        public bool? AllowMultipleValues { get; set; }
+        /// <summary>The column's kind (Invalid when its type name names no kind).</summary>
+        public FieldTypeKind FieldTypeKind { get; set; }
         /// <summary>The column's validation formula and message; null when it has none.</summary>
         public SKFieldValidationInfo ValidationInfo { get; set; }
     }

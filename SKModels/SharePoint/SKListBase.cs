@@ -12,6 +12,8 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
         public string SiteUrl { get; set; }
         public SharePointSiteObject SPSiteObject { get; set; }
         public int ItemCount { get; set; }
+        /// <summary>The size of its files in bytes (0 where not read).</summary>
+        public long Size { get; set; }
         public bool HasUniqueRoleAssignments { get; set; }
     }
 }

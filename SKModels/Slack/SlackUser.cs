@@ -1,12 +1,10 @@
 namespace Cyrenex.SPMigrator.SKModels.Slack
 {
     /// <summary>A member of a Slack workspace.</summary>
-    public class SlackUser
+    public class SlackUser : SKPeopleOrGroupInfo
     {
         public string Id { get; set; }
-        public string Name { get; set; }
         public string RealName { get; set; }
-        public string Email { get; set; }
         public bool IsAdmin { get; set; }
         public bool IsOwner { get; set; }
         public bool IsPrimaryOwner { get; set; }

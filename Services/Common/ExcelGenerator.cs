@@ -98,6 +98,71 @@ namespace Cyrenex.SPMigrator.Services.Common
             return row;
         }
 
+        /// <summary>
+        /// Writes the rows as one sheet, a column a public property of T, named by its DisplayName
+        /// (or Description) attribute, else by the property's name; properties marked
+        /// [Browsable(false)] are left out. A property whose type is one of nestedTypes is spread
+        /// into the columns of its own properties; a collection is written as its items joined by "; ".
+        /// </summary>
+        public SKResult CreateExcelDocumentWithAttributes<T>(System.Collections.Generic.IEnumerable<T> items, string filePath, params Type[] nestedTypes)
+        {
+            var columns = new System.Collections.Generic.List<(string Name, Func<object, object> Value)>();
+            foreach (var property in ReadableProperties(typeof(T)))
+            {
+                var outer = property;
+                if (nestedTypes != null && nestedTypes.Contains(property.PropertyType))
+                {
+                    foreach (var inner in ReadableProperties(property.PropertyType))
+                    {
+                        var innerProperty = inner;
+                        columns.Add((ColumnName(innerProperty), row => { var owner = outer.GetValue(row); return owner == null ? null : innerProperty.GetValue(owner); }));
+                    }
+                }
+                else
+                    columns.Add((ColumnName(outer), row => outer.GetValue(row)));
+            }
+
+            var table = new DataTable(typeof(T).Name);
+            var names = new System.Collections.Generic.HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
+            foreach (var column in columns)
+            {
+                string name = column.Name;
+                for (int i = 2; !names.Add(name); i++)
+                    name = column.Name + " " + i;
+                table.Columns.Add(name, typeof(string));
+            }
+            foreach (var item in items ?? Enumerable.Empty<T>())
+                table.Rows.Add(columns.Select(c => (object)CellText(item == null ? null : c.Value(item))).ToArray());
+            return CreateExcelDocument(table, filePath);
+        }
+
+        private static System.Collections.Generic.IEnumerable<System.Reflection.PropertyInfo> ReadableProperties(Type type)
+        {
+            return type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)
+                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0)
+                .Where(p => !(Attribute.GetCustomAttribute(p, typeof(System.ComponentModel.BrowsableAttribute)) is System.ComponentModel.BrowsableAttribute b) || b.Browsable);
+        }
+
+        private static string ColumnName(System.Reflection.PropertyInfo property)
+        {
+            if (Attribute.GetCustomAttribute(property, typeof(System.ComponentModel.DisplayNameAttribute)) is System.ComponentModel.DisplayNameAttribute display && !string.IsNullOrEmpty(display.DisplayName))
+                return display.DisplayName;
+            if (Attribute.GetCustomAttribute(property, typeof(System.ComponentModel.DescriptionAttribute)) is System.ComponentModel.DescriptionAttribute description && !string.IsNullOrEmpty(description.Description))
+                return description.Description;
+            return property.Name;
+        }
+
+        private static string CellText(object value)
+        {
+            if (value == null)
+                return string.Empty;
+            if (value is string text)
+                return text;
+            if (value is System.Collections.IEnumerable sequence)
+                return string.Join("; ", sequence.Cast<object>().Select(v => Convert.ToString(v)));
+            return Convert.ToString(value);
+        }
+
         public void Dispose()
         {
         }

@@ -16,5 +16,8 @@ namespace Cyrenex.SPMigrator.Services.Contracts
 
         /// <summary>Copies the lists with these ids (a scheduled job keeps ids only).</summary>
         Task StartListMigration(List<string> sourceListIds);
+
+        /// <summary>Copies the lists of a scheduled job (it keeps the lists' ids), as StartListMigration does.</summary>
+        Task ScheduleListMigration(List<string> sourceListIds);
     }
 }

@@ -16,5 +16,8 @@ namespace Cyrenex.SPMigrator.Services.Contracts
 
         /// <summary>Copies the webs at these URLs (a scheduled job keeps URLs only).</summary>
         Task StartWebMigration(List<string> sourceWebUrls);
+
+        /// <summary>The webs at these URLs through this connection (URLs of webs gone are left out).</summary>
+        Task<List<Cyrenex.SPMigrator.SKModels.SharePoint.SKWeb>> GetWebsByUrl(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<string> webUrls);
     }
 }

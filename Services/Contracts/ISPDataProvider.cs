@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Threading.Tasks;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 
 namespace Cyrenex.SPMigrator.Services.Contracts
@@ -88,6 +89,18 @@ namespace Cyrenex.SPMigrator.Services.Contracts
         /// <summary>The content types of the web's list with the given id, each with the columns its field links name.</summary>
         List<SKContentType> GetListContentTypes(Guid listId);
 
+        /// <summary>
+        /// The columns of the web's list (by id) a column mapping offers: every column but the item ids and
+        /// the file's place; computed columns only on the source side (isSource), where they are only read.
+        /// </summary>
+        List<SKField> GetColumnMappingFields(string listId, bool isSource = false);
+
+        /// <summary>The columns of the list's content type (by id, else by name), each Required as the content type says; none when it has no such content type.</summary>
+        List<SKField> GetContentTypeFields(Resource list, string contentTypeId);
+
+        /// <summary>The content types of the web's list with the given id (else the given title), as the mapping dialogs list them.</summary>
+        List<SKContentTypeBase> GetListContentTypes(Guid listId, string listTitle);
+
         /// <summary>The default view of the list a resource names (by id, else by URL or title).</summary>
         SKListViewDetail GetListView(Resource list);
 
@@ -97,6 +110,31 @@ namespace Cyrenex.SPMigrator.Services.Contracts
         /// view's other fields.
         /// </summary>
         System.Data.DataTable GetListItems(Resource list, string folderUrl, SKListViewDetail view);
+
+        /// <summary>The site's web and the webs above it (server-relative URLs, nearest first): where a list's dependencies may go.</summary>
+        List<string> GetAccessibleParentWebs();
+
+        /// <summary>
+        /// The list's items within the options' date range (all when no range is on): the items picked
+        /// (by id) when itemIds holds any, else those of folderUrl (the whole list when none), with their
+        /// ids, names, titles, URLs, kinds and dates (the content options export them to Excel).
+        /// </summary>
+        Task<System.Data.DataTable> GetItemsBetweenRange(SKModels.MessageType.ContentMigrationTemplateMessage options, List<string> itemIds, Resource list, string folderUrl, string viewId);
+
+        /// <summary>
+        /// The items of each list (one table a list, keyed by its title) that pass the filter: with
+        /// IsFilterByRangeEnabled, those whose Created or Modified date lies in the range.
+        /// </summary>
+        List<SKKeyValuePair<string, System.Data.DataTable>> GetListItemsBetweenRange(SKModels.Migration.IncreamentalCheck filter, List<Resource> lists);
+
+        /// <summary>The site's users and groups whose name, login or mail holds the text (groups typed SharePointGroup).</summary>
+        List<SKPeopleOrGroupInfo> GetUserOrGroups(string searchText);
+
+        /// <summary>Whether the site still has the SharePoint group with this id.</summary>
+        bool IsGroupAvailable(int groupId);
+
+        /// <summary>The site's users whose accounts are gone from the directory (they cannot be resolved at a destination); stops when cancelled.</summary>
+        List<SKPeopleOrGroupInfo> UnReslovedUsersInfo(System.Threading.CancellationToken token);
 
         /// <summary>The term store the site uses: its groups, their term sets and their terms.</summary>
         SKTermStore GetTermStore();

@@ -1,11 +1,24 @@
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
+using Newtonsoft.Json;
 
-namespace Cyrenex.SPMigrator.Helper
+namespace Cyrenex.SPMigrator.Helper.Common
 {
-    /// <summary>Turns SharePoint models into the tree resources the explorers and the export walk.</summary>
+    /// <summary>
+    /// Turns SharePoint models into the tree resources the explorers and the export walk, and copies
+    /// models (the migration screens work on a copy of a picked connection, so a run's changes to it
+    /// never reach the saved one).
+    /// </summary>
     public static class ModelConverter
     {
+        /// <summary>A deep copy of source (through its JSON form: public properties); null for null.</summary>
+        public static T Clone<T>(T source) where T : class
+        {
+            if (source == null)
+                return null;
+            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source));
+        }
+
         /// <summary>A web becomes a Site node when it is the root web, a Web node otherwise.</summary>
         public static Resource ToResource(SKWeb web)
         {

@@ -129,6 +129,8 @@ namespace Cyrenex.SPMigrator.Slack
         {
             Id = (string)u["id"],
             Name = (string)u["name"],
+            LoginName = (string)u["name"],
+            Type = "User",
             RealName = (string)u["real_name"] ?? (string)u["profile"]?["real_name"],
             Email = (string)u["profile"]?["email"],
             IsAdmin = (bool?)u["is_admin"] ?? false,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Cyrenex.SPMigrator.GraphClient;
+using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Slack;
@@ -22,6 +23,41 @@ namespace Cyrenex.SPMigrator.Teams
     {
         public SKSlackDMMigrator(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
         {
+        }
+
+        /// <summary>
+        /// The Slack users to map (the given ones, else the members of the given chats, each once)
+        /// paired with the tenant user of the same email; DestUserOrGroup stays null where none
+        /// matches. Bots and deleted users are left out.
+        /// </summary>
+        public async Task<List<SKPeopleOrGroupInfo>> GetPreMappedUsers(SlackConnection slackConnection, MicrosoftConnection microsoftConnection,
+            List<SlackConversation> conversations, List<SlackUser> slackUsers)
+        {
+            using (var client = NewClient(microsoftConnection))
+            using (var slack = new SlackClient(slackConnection))
+            {
+                var users = slackUsers;
+                if (users == null)
+                {
+                    var workspaceUsers = slack.GetUsers(true).ToDictionary(u => u.Id);
+                    users = (conversations ?? new List<SlackConversation>())
+                        .SelectMany(c => c.Members?.Select(m => m.Id) ?? slack.GetMembers(c.Id))
+                        .Distinct()
+                        .Select(id => workspaceUsers.TryGetValue(id, out var u) ? u : null)
+                        .Where(u => u != null)
+                        .ToList();
+                }
+                var tenantUsers = (await client.GetCollectionAsync("users")).Select(GraphBaseClient.ToUser).ToList();
+                return users.Where(u => !u.IsBot && !u.IsDeleted).Select(u =>
+                {
+                    var match = Match(u, tenantUsers);
+                    return new SKPeopleOrGroupInfo
+                    {
+                        SourceUserOrGroup = new SKPeopleOrGroupInfo { Name = string.IsNullOrEmpty(u.RealName) ? u.Name : u.RealName, LoginName = u.Email ?? u.Id, Email = u.Email, Type = "User" },
+                        DestUserOrGroup = match == null ? null : new SKPeopleOrGroupInfo { Name = match.DisplayName, LoginName = match.UserPrincipalName, Email = match.Mail, Type = "User" }
+                    };
+                }).ToList();
+            }
         }
 
         public async Task StartChatsMigrations(SlackMigrationInfo slackMigrationInfo, List<SKChatMigrationInfo> chats)

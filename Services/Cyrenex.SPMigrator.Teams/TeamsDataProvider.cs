@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Cyrenex.SPMigrator.GraphClient;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Teams.Contracts;
 using Newtonsoft.Json.Linq;
@@ -30,10 +31,16 @@ namespace Cyrenex.SPMigrator.Teams
             }
         }
 
-        public async Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId)
+        public async Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId, bool withFilesFolder = false)
         {
             using (var client = NewClient(connection))
-                return (await client.GetCollectionAsync($"teams/{teamId}/channels")).Select(c => ToChannel(c, teamId)).ToList();
+            {
+                var channels = (await client.GetCollectionAsync($"teams/{teamId}/channels")).Select(c => ToChannel(c, teamId)).ToList();
+                if (withFilesFolder)
+                    foreach (var channel in channels)
+                        channel.Url = (string)(await client.GetAsync($"teams/{teamId}/channels/{channel.Id}/filesFolder"))["webUrl"];
+                return channels;
+            }
         }
 
         /// <summary>One channel; with isDefaultWeb its Url is its files folder's address in the team site.</summary>
@@ -49,15 +56,15 @@ namespace Cyrenex.SPMigrator.Teams
         }
 
         /// <summary>Users whose name, sign-in name or mail contains searchText (any case); all of them for an empty text.</summary>
-        public async Task<List<SKTeamsUser>> SearchUsers(MicrosoftConnection connection, string searchText)
+        public async Task<List<SKPeopleOrGroupInfo>> SearchUsers(MicrosoftConnection connection, string searchText)
         {
             using (var client = NewClient(connection))
             {
                 var users = (await client.GetCollectionAsync("users")).Select(GraphBaseClient.ToUser);
-                if (string.IsNullOrWhiteSpace(searchText))
-                    return users.ToList();
-                return users.Where(u => new[] { u.DisplayName, u.UserPrincipalName, u.Mail }
-                    .Any(v => v != null && v.IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+                if (!string.IsNullOrWhiteSpace(searchText))
+                    users = users.Where(u => new[] { u.DisplayName, u.UserPrincipalName, u.Mail }
+                        .Any(v => v != null && v.IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0));
+                return users.Select(u => new SKPeopleOrGroupInfo { Name = u.DisplayName, LoginName = u.UserPrincipalName, Email = u.Mail, Type = "User", SPSiteObject = SharePointSiteObject.User }).ToList();
             }
         }
 

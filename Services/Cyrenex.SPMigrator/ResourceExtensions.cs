@@ -1,4 +1,4 @@
-using Cyrenex.SPMigrator.Helper;
+using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 

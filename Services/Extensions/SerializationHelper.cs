@@ -15,6 +15,12 @@ namespace Cyrenex.SPMigrator.Services.Extensions
             return JsonConvert.SerializeObject(value, Formatting.Indented);
         }
 
+        /// <summary>The object a JSON text holds (a scheduled job's copy options); default when the text is empty.</summary>
+        public static T DeserializeTo<T>(this string json)
+        {
+            return string.IsNullOrWhiteSpace(json) ? default(T) : JsonConvert.DeserializeObject<T>(json);
+        }
+
         /// <summary>The list saved in the file; null when the file is missing, empty or not such a list.</summary>
         public static List<T> Deserialize<T>(string fileName)
         {

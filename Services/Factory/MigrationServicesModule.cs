@@ -59,9 +59,22 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<PreMigration.SKUserOrGroupPreMigrator>().As<Contracts.PreMigration.ISKUserOrGroupPreMigrator>().ExternallyOwned();
             builder.RegisterType<PreMigration.SKPermissionPreMigrator>().As<Contracts.PreMigration.ISKPermissionPreMigrator>().ExternallyOwned();
             builder.RegisterType<Inventory.SKSharePointInventory>().As<Inventory.ISKSharePointInventory>().ExternallyOwned();
+            // Site columns and content types, with their pre-check.
+            builder.RegisterType<SKSiteColumnMigrator>().As<ISKSiteColumnMigrator>().ExternallyOwned();
+            builder.RegisterType<SKContentTypeMigrator>().As<ISKContentTypeMigrator>().ExternallyOwned();
+            builder.RegisterType<PreMigration.SKSiteColumnsContentTypePreMigrator>().As<Contracts.PreMigration.ISKSiteColumnsContentTypePreMigrator>().ExternallyOwned();
+            // Workflows, with their pre- and post-checks.
+            builder.RegisterType<SKWorkFlowMigrator>().As<ISKWorkFlowMigrator>().ExternallyOwned();
+            builder.RegisterType<PreMigration.SKWorkflowPreMigrator>().As<Contracts.PreMigration.ISKWorkflowPreMigrator>().ExternallyOwned();
+            builder.RegisterType<PostMigration.SKWorkflowPostMigrator>().As<Contracts.PostMigration.ISKWorkflowPostMigrator>().ExternallyOwned();
+            // Pre-checks of lists and webs, and the check after a web copy.
+            builder.RegisterType<PreMigration.SKListPreMigrator>().As<Contracts.PreMigration.ISKListPreMigrator>().ExternallyOwned();
+            builder.RegisterType<PreMigration.SKWebPreMigrator>().As<Contracts.PreMigration.ISKWebPreMigrator>().ExternallyOwned();
+            builder.RegisterType<PostMigration.SKWebPostMigrator>().As<Contracts.PostMigration.IWebPostMigration>().ExternallyOwned();
             // Teams and Slack migration (Graph and Slack clients at their configured addresses).
             builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsDataProvider>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsDataProvider>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsToTeamsImporter>().ExternallyOwned();
+            builder.RegisterType<Cyrenex.SPMigrator.Teams.SKTenantGroupMigrator>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKTenantGroupMigrator>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SlackToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISlackToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSlackDMMigrator>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSlackDMMigrator>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSharepointToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSharepointToTeamsImporter>().ExternallyOwned();

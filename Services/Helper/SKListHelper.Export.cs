@@ -31,6 +31,18 @@ namespace Cyrenex.SPMigrator.Services.Helper
                 .ToList());
         }
 
+        public async Task<List<SKListBase>> GetListsWithSize(Connection connection, string siteUrl)
+        {
+            var lists = await GetLists(connection, siteUrl, true);
+            var web = Web(connection ?? MigrationConfig?.SourceConnection, siteUrl);
+            lock (web.Server.SyncRoot)
+            {
+                foreach (var list in lists)
+                    list.Size = web.GetListById(list.Id)?.Items.Sum(i => (long)(i.File?.Content?.Length ?? 0)) ?? 0;
+            }
+            return lists;
+        }
+
         public Task<List<SKField>> GetListFields(SKListOrLibrary list, string siteUrl, Connection connection, bool withHidden)
         {
             var web = Web(connection ?? MigrationConfig?.SourceConnection, string.IsNullOrEmpty(siteUrl) ? list.SiteUrl : siteUrl);

@@ -42,6 +42,11 @@ namespace Cyrenex.SPMigrator.Services.Migration
             return StartListMigration(resources);
         }
 
+        public Task ScheduleListMigration(List<string> sourceListIds)
+        {
+            return StartListMigration(sourceListIds);
+        }
+
         public async Task StartListMigration(List<Resource> sourceLists)
         {
             var config = OMigrationConfigPackage;

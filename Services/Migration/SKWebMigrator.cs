@@ -27,6 +27,21 @@ namespace Cyrenex.SPMigrator.Services.Migration
             return StartWebMigration((sourceWebs ?? new List<Resource>()).Select(r => r.SiteUrl ?? r.Url).ToList());
         }
 
+        public async Task<List<SKModels.SharePoint.SKWeb>> GetWebsByUrl(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<string> webUrls)
+        {
+            var webs = new List<SKModels.SharePoint.SKWeb>();
+            using (var webHelper = MigrationBaseFactory.GetInstance<Contracts.Helper.ISKWebHelper>())
+            {
+                foreach (var url in webUrls ?? new List<string>())
+                {
+                    var web = await webHelper.GetWebByUrl(connection, url);
+                    if (web != null)
+                        webs.Add(web);
+                }
+            }
+            return webs;
+        }
+
         public async Task StartWebMigration(List<string> sourceWebUrls)
         {
             var config = OMigrationConfigPackage;

@@ -1,3 +1,4 @@
+using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels;
 
 namespace Cyrenex.SPMigrator.Services.Registration
@@ -9,5 +10,8 @@ namespace Cyrenex.SPMigrator.Services.Registration
     {
         /// <summary>The licence in force: the packages it grants decide which modules are on.</summary>
         LicenseModel LicenseObject();
+
+        /// <summary>The configuration (logger) of the screen that asks for the licence.</summary>
+        CyrenexBaseConfig MigrationConfig { get; set; }
     }
 }

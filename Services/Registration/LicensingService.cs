@@ -1,3 +1,4 @@
+using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels;
 using System.Collections.Generic;
 
@@ -9,6 +10,8 @@ namespace Cyrenex.SPMigrator.Services.Registration
     /// </summary>
     public class LicensingService : ILicensingService
     {
+        public CyrenexBaseConfig MigrationConfig { get; set; }
+
         public LicenseModel LicenseObject()
         {
             return new LicenseModel { Packages = new List<string>() };

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrenex.SharePoint.Client;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using SharePointHost;
 
@@ -47,6 +48,19 @@ namespace Cyrenex.SPMigrator.Services.SharePoint
             }
         }
 
+        public List<SKContentTypeBase> GetListContentTypes(Guid listId, string listTitle)
+        {
+            var web = Web;
+            lock (web.Server.SyncRoot)
+            {
+                // A list copied or recreated since its id was read is still found by its title.
+                var list = web.GetListById(listId) ?? (string.IsNullOrEmpty(listTitle) ? null : web.GetListByUrl(listTitle))
+                           ?? throw new InvalidOperationException($"List '{listTitle ?? listId.ToString()}' does not exist in the site.");
+                var scope = new Uri(web.Server.BaseUrl + list.RootFolderUrl);
+                return list.ContentTypes.Select(c => (SKContentTypeBase)ToModel<SKContentType>(c, web, list.Fields, scope)).ToList();
+            }
+        }
+
         public SKTermStore GetTermStore()
         {
             var server = Web.Server;
@@ -83,8 +97,59 @@ namespace Cyrenex.SPMigrator.Services.SharePoint
                 Hidden = field.Hidden,
                 Required = field.Required,
                 Scope = scope,
-                IsBuiltIn = field.FromBaseType || BuiltInGroups.Contains(field.Group, StringComparer.OrdinalIgnoreCase)
+                IsBuiltIn = field.FromBaseType || BuiltInGroups.Contains(field.Group, StringComparer.OrdinalIgnoreCase),
+                AllowMultipleValues = IsMultiValued(field),
+                EnforceUniqueValues = SchemaFlag(field, "EnforceUniqueValues"),
+                FieldTypeKind = Enum.TryParse(field.TypeAsString, true, out FieldTypeKind kind) ? kind : FieldTypeKind.Invalid
             };
+        }
+
+        /// <summary>Multi-value types (LookupMulti, UserMulti, TaxonomyFieldTypeMulti, MultiChoice) and columns whose schema says Mult="TRUE".</summary>
+        private static bool IsMultiValued(SPField field)
+        {
+            var type = field.TypeAsString ?? string.Empty;
+            return type.EndsWith("Multi", StringComparison.OrdinalIgnoreCase) || type.StartsWith("Multi", StringComparison.OrdinalIgnoreCase) || SchemaFlag(field, "Mult");
+        }
+
+        /// <summary>Whether the column's schema sets the attribute to TRUE.</summary>
+        private static bool SchemaFlag(SPField field, string attribute)
+        {
+            return !string.IsNullOrEmpty(field.SchemaXml)
+                   && field.SchemaXml.IndexOf(attribute + "=\"TRUE\"", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        /// <summary>The fields a mapping never offers: item ids and the file's place, which SharePoint sets itself.</summary>
+        private static readonly string[] SystemFields = { "ID", "GUID", "UniqueId", "FileRef", "FileDirRef", "FSObjType", "ContentTypeId", "_UIVersionString", "Attachments" };
+
+        public List<SKField> GetColumnMappingFields(string listId, bool isSource = false)
+        {
+            var web = Web;
+            lock (web.Server.SyncRoot)
+            {
+                var list = web.GetListById(new Guid(listId)) ?? throw new InvalidOperationException($"List '{listId}' does not exist in the site.");
+                var scope = new Uri(web.Server.BaseUrl + list.RootFolderUrl);
+                // A source column is only read, so its computed columns may be mapped from; a
+                // destination column is written, so computed columns are left out.
+                return list.Fields.Where(f => !SystemFields.Contains(f.InternalName, StringComparer.OrdinalIgnoreCase)
+                                              && (isSource || !string.Equals(f.TypeAsString, "Computed", StringComparison.OrdinalIgnoreCase)))
+                                  .Select(f => ToModel(f, scope)).ToList();
+            }
+        }
+
+        public List<SKField> GetContentTypeFields(Resource list, string contentTypeId)
+        {
+            var web = Web;
+            lock (web.Server.SyncRoot)
+            {
+                var spList = (list?.ID != null && Guid.TryParse(list.ID, out var id) ? web.GetListById(id) : null) ?? web.GetListByUrl(list?.Url ?? list?.Name)
+                             ?? throw new InvalidOperationException($"List '{list?.Name}' does not exist in the site.");
+                var contentType = spList.ContentTypes.FirstOrDefault(c => string.Equals(c.Id, contentTypeId, StringComparison.OrdinalIgnoreCase))
+                                  ?? spList.ContentTypes.FirstOrDefault(c => string.Equals(c.Name, contentTypeId, StringComparison.OrdinalIgnoreCase));
+                if (contentType == null)
+                    return new List<SKField>();
+                var scope = new Uri(web.Server.BaseUrl + spList.RootFolderUrl);
+                return ToModel<SKContentType>(contentType, web, spList.Fields, scope).Fields ?? new List<SKField>();
+            }
         }
 
         /// <summary>A content type with the columns its field links name (from fields), each Required as its link says.</summary>

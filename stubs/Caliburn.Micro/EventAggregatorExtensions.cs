@@ -9,6 +9,25 @@ namespace Caliburn.Micro
             eventAggregator.Publish(message, Execute.OnUIThread);
         }
 
+        /// <summary>Delivers the message on the UI thread; the task ends once it is delivered.</summary>
+        public static System.Threading.Tasks.Task PublishOnUIThreadAsync(this IEventAggregator eventAggregator, object message)
+        {
+            var delivered = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            Execute.OnUIThread(() =>
+            {
+                try
+                {
+                    eventAggregator.Publish(message, action => action());
+                    delivered.SetResult(true);
+                }
+                catch (System.Exception ex)
+                {
+                    delivered.SetException(ex);
+                }
+            });
+            return delivered.Task;
+        }
+
         /// <summary>Delivers the message on a thread-pool thread.</summary>
         public static void PublishOnBackgroundThread(this IEventAggregator eventAggregator, object message)
         {

@@ -28,6 +28,8 @@ namespace Caliburn.Micro
 
         public event System.EventHandler<ActivationEventArgs> Activated;
 
+        public event System.EventHandler<DeactivationEventArgs> Deactivated;
+
         void IActivate.Activate()
         {
             if (IsActive)
@@ -52,6 +54,7 @@ namespace Caliburn.Micro
 
             IsActive = false;
             OnDeactivate(close);
+            Deactivated?.Invoke(this, new DeactivationEventArgs { WasClosed = close });
         }
 
         protected virtual void OnInitialize()
@@ -64,6 +67,16 @@ namespace Caliburn.Micro
 
         protected virtual void OnDeactivate(bool close)
         {
+        }
+
+        /// <summary>Called once the view bound to this view model is loaded (ViewModelBinder.Bind).</summary>
+        protected virtual void OnViewLoaded(object view)
+        {
+        }
+
+        internal void RaiseViewLoaded(object view)
+        {
+            OnViewLoaded(view);
         }
     }
 }

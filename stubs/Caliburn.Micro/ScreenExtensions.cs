@@ -18,5 +18,22 @@ namespace Caliburn.Micro
                 parentScreen.Activated += (sender, e) => child.Activate();
             }
         }
+
+        /// <summary>
+        /// The child is activated with its parent and closed when the parent closes (a parent
+        /// deactivated without closing leaves the child as it is).
+        /// </summary>
+        public static void ConductWith<TChild, TParent>(this TChild child, TParent parent)
+            where TChild : IActivate, IDeactivate
+            where TParent : IActivate, IDeactivate
+        {
+            child.ActivateWith(parent);
+            if (parent is Screen parentScreen)
+                parentScreen.Deactivated += (sender, e) =>
+                {
+                    if (e.WasClosed)
+                        child.Deactivate(true);
+                };
+        }
     }
 }

@@ -185,6 +185,70 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             return Task.CompletedTask;
         }
 
+        private string activeParent;
+        private string errorMsg;
+        private CloudView selectedView;
+
+        /// <summary>The path of the folder a cloud or repository explorer shows ("/" at its top).</summary>
+        public string ActiveParent
+        {
+            get => activeParent;
+            set
+            {
+                activeParent = value;
+                NotifyOfPropertyChange(() => ActiveParent);
+            }
+        }
+
+        /// <summary>The error the explorer shows in place of its items (with HasErrors).</summary>
+        public string ErrorMsg
+        {
+            get => errorMsg;
+            set
+            {
+                errorMsg = value;
+                NotifyOfPropertyChange(() => ErrorMsg);
+            }
+        }
+
+        /// <summary>Which of a cloud account's items the explorer shows (all, owned, shared ...).</summary>
+        public CloudView SelectedView
+        {
+            get => selectedView;
+            set
+            {
+                selectedView = value;
+                NotifyOfPropertyChange(() => SelectedView);
+            }
+        }
+
+        private string busyMessage;
+
+        /// <summary>What the busy indicator says while the explorer works (deleting items ...).</summary>
+        public string BusyMessage
+        {
+            get => busyMessage;
+            set
+            {
+                busyMessage = value;
+                NotifyOfPropertyChange(() => BusyMessage);
+            }
+        }
+
+        /// <summary>Shows or hides the busy indicator; a hidden one says nothing.</summary>
+        protected void ShowHideBusy(bool isBusy)
+        {
+            IsBusy = isBusy;
+            if (!isBusy)
+                BusyMessage = string.Empty;
+        }
+
+        /// <summary>Whether a path is the top of the explorer: empty or "/".</summary>
+        protected bool IsRootPath(string path)
+        {
+            return string.IsNullOrEmpty(path) || path == "/";
+        }
+
         /// <summary>Filters the explorer's items by SearchText; an explorer without a search shows them all.</summary>
         public virtual void Search()
         {

@@ -7,7 +7,6 @@ using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Extensions;
 using Cyrenex.SPMigrator.Services.FileSystem;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.WPF.App.Caliburn.Extensions;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Helper.IconHelper;
 using Cyrenex.SPMigrator.WPF.App.Messages;

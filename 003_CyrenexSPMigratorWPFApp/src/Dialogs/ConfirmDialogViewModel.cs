@@ -137,6 +137,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                 HyperLinkText = uriText;
             }
         }
+        /// <summary>A confirmation with both buttons whose yes button reads yesText.</summary>
+        public ConfirmDialogViewModel(string title, string message, string yesText) : this(title, message)
+        {
+            YesText = yesText;
+        }
         public ConfirmDialogViewModel(string title, string message, int yesTextWidth = 80)
         {
             Title = title;

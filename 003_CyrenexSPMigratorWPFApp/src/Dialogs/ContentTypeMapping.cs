@@ -12,7 +12,6 @@ using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.WPF.App.Common;
 using Cyrenex.SPMigrator.WPF.App.Helper;
 using System.Windows;
-using Cyrenex.SPMigrator.Services.WorkItem;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.ViewModel;
 using GongSolutions.Wpf.DragDrop;

@@ -7,7 +7,6 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.ViewModel;
 using Cyrenex.SPMigrator.Services.Extensions;
 using Cyrenex.SPMigrator.Services.Factory;
-using Cyrenex.SPMigrator.Services.WorkItem;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.Mapping;
@@ -20,6 +19,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 
 namespace Cyrenex.SPMigrator.WPF.App.Dialogs
 {

@@ -24,6 +24,8 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using Cyrenex.SPMigrator.WPF.App.Messages;
+using Cyrenex.SPMigrator.Helper.Common;
 
 namespace Cyrenex.SPMigrator.WPF.App.Dialogs
 {
@@ -379,7 +381,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
             {
                 // Dictionary.Add throws on a duplicate key. A custom property named like a summary
                 // property throws at 326, and the caller then adds nothing.
-                summaryProperties.Add(metadata.Name, Convert.ToString(metadata.Value));
+                summaryProperties.Add(metadata.Name, Convert.ToString(metadata.get_Value()));
             }
             // Summary property names are added with empty values because only the keys become
             // source columns.
@@ -405,7 +407,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                 {
                     using (var stamper = new PdfStamper(reader, stream))
                     {
-                        properties = reader.Info;
+                        properties = new Dictionary<string, string>(reader.Info);
                         stamper.Close();
                     }
                 }

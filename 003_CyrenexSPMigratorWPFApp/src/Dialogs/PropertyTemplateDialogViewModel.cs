@@ -26,6 +26,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 
 namespace Cyrenex.SPMigrator.WPF.App.Dialogs
 {

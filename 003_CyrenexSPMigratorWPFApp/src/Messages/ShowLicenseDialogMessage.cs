@@ -2,10 +2,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Messages
 {
     /// <summary>
     /// Asks the sections to show the licence dialog (the licence is not in force).
-    /// The dialog to show (Dialog: ShowLicense, ShowLicenseExpired, ExpiredTitle, ExpiredMessage) is
-    /// added with the licence dialog's view model, which no file holds yet.
+    /// Dialog carries how to show it (ShowLicense, ShowLicenseExpired, ExpiredTitle, ExpiredMessage).
     /// </summary>
     public class ShowLicenseDialogMessage
     {
+        public Licensing.ActivateLicenseDialog.ActivateLicenseDialogViewModel Dialog { get; set; }
     }
 }

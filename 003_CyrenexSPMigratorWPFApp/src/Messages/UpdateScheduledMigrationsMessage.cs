@@ -7,6 +7,15 @@ namespace Cyrenex.SPMigrator.WPF.App.Messages
     /// </summary>
     public class UpdateScheduledMigrationsMessage
     {
+        public UpdateScheduledMigrationsMessage()
+        {
+        }
+
+        public UpdateScheduledMigrationsMessage(bool canUpdate)
+        {
+            CanUpdate = canUpdate;
+        }
+
         public bool CanUpdate { get; set; }
 
         public bool CanUpdateTeams { get; set; }

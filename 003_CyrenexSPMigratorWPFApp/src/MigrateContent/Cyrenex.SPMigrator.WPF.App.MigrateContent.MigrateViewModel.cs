@@ -1,34 +1,20 @@
 using Autofac;
 using Caliburn.Micro;
-using Microsoft.SharePoint.Client;
 using Newtonsoft.Json;
-using Cyrenex.SPMigrator.GraphClient.Models.Users;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.DB_Entities;
-using Cyrenex.SPMigrator.Helper.Excel;
-using Cyrenex.SPMigrator.Helper.Log;
-using Cyrenex.SPMigrator.Helper.RestAPI;
-using Cyrenex.SPMigrator.Helper.RestAPI.SP;
 using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
-using Cyrenex.SPMigrator.SharePoint;
-using Cyrenex.SPMigrator.SharePoint.Groups;
-using Cyrenex.SPMigrator.SharePoint.Lookups;
-using Cyrenex.SPMigrator.SharePoint.Lookups.ListLookup;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.PreMigration;
-using Cyrenex.SPMigrator.SKModels.Web;
 using Cyrenex.SPMigrator.Slack;
 using Cyrenex.SPMigrator.Teams;
 using Cyrenex.SPMigrator.Turbo.Models;
 using Cyrenex.SPMigrator.WPF.App.Controls;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.ResourceExplorerBase;
-using Cyrenex.SPMigrator.WPF.App.ResourceExplorerBase.ResourceManager;
 using System;
 using System.Net.Http;
-using static Cyrenex.SPMigrator.SharePoint.AlternateUrlList;
 namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 {
 	public partial class MigrateViewModel : MigrationBaseScreen, IHandle<SKMigrationTemplate>, IHandle, IHandle<CloseDialogMessage>, IHandle<Messages.ExportToExcelMessage>, IHandle<Messages.StartPostCheckMigrationMessage>

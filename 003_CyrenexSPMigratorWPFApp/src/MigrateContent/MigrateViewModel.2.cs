@@ -6,7 +6,6 @@ using Caliburn.Micro;
 using Newtonsoft.Json;
 using Cyrenex.SPMigrator.WPF.App.Controls;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.InventoryOptionsDialog;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.Models;

@@ -3,11 +3,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
     using Caliburn.Micro;
     using Cyrenex.SPMigrator.Helper.Common;
     using Cyrenex.SPMigrator.Helper.Migration;
-    using Cyrenex.SPMigrator.Models.Events;
     using Cyrenex.SPMigrator.Services.Common;
     using Cyrenex.SPMigrator.SKModels;
     using Cyrenex.SPMigrator.SKModels.Events;
-    using Cyrenex.SPMigrator.SKModels.Layout;
     using Cyrenex.SPMigrator.SKModels.Migration;
     using Cyrenex.SPMigrator.SKModels.SharePoint;
     using Cyrenex.SPMigrator.Services.Contracts;

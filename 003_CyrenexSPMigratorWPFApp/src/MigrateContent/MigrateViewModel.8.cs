@@ -1,46 +1,21 @@
 #region NameSpaces
 
 using Caliburn.Micro;
-using OpenXmlPowerTools;
-using Cyrenex.SharePoint.Client.Contracts;
-using Cyrenex.SPMigrator.Constants;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.Factory;
 using Cyrenex.SPMigrator.Helper.Migration;
-using Cyrenex.SPMigrator.Model.Constants;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Contracts.PostMigration;
 using Cyrenex.SPMigrator.Services.Extensions;
 using Cyrenex.SPMigrator.Services.Migration;
-using Cyrenex.SPMigrator.SKMigrationTemplate;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.Config;
 using Cyrenex.SPMigrator.SKModels.Events;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
-using Cyrenex.SPMigrator.WPF.App.AzureMigration;
 using Cyrenex.SPMigrator.WPF.App.Controls;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.About;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.ConnectionDetails;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.ConnectionTestResult;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.GetLicenseKey;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.MetaDataBase;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.MetadataImportDialog;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.SiteCopyOptionsDialog;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.SSOMRestrictOptionDialog;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.UrlMigrationOptionsDialog;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.WebPartsCopyOptionsDialog;
-using Cyrenex.SPMigrator.WPF.App.Events;
 using Cyrenex.SPMigrator.WPF.App.Messages;
-using Cyrenex.SPMigrator.WPF.App.Migrate;
-using Cyrenex.SPMigrator.WPF.App.Modellers;
-using Cyrenex.SPMigrator.WPF.App.MsgBoxes;
-using Cyrenex.SPMigrator.WPF.App.SearchDB;
-using Cyrenex.SPMigrator.WPF.App.SearchDB.SearchDbContent;
-using Cyrenex.SPMigrator.WPF.App.Utilities;
-using Cyrenex.SPMigrator.WPF.App.Utility;
 using NormeZo;
 using System;
 using System.Collections.Concurrent;
@@ -55,7 +30,6 @@ using System.Web;
 using System.Windows;
 using System.Windows.Threading;
 using ZetaLongPaths;
-using DialogResult = MahApps.Metro.SimpleChildWindow.DialogResult;
 
 #endregion
 

@@ -5,7 +5,6 @@ using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.WPF.App.Common;
 using Cyrenex.SPMigrator.WPF.App.Common.ViewModels;
-using Cyrenex.SPMigrator.WPF.App.Helpers;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 

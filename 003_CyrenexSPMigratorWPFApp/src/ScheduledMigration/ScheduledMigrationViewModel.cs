@@ -54,6 +54,7 @@ using Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams;
 using SlackMigrationInfo = Cyrenex.SPMigrator.Teams.Helper.SlackMigrationInfo;
 using SKModelConstant = Cyrenex.SPMigrator.SKModels.SKConstant;
 using SPMigrator = Cyrenex.SPMigrator.Teams;
+using MessageType = Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.WPF.App.MigrateContent;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
@@ -135,8 +136,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
 
         private MessageType.ImportExcelOptionsMessage               ImportExcelOptionsMessage { get; set; }
 
-        int sessionId;
-        public int SessionId
+        Guid sessionId;
+        public Guid SessionId
         {
             get => sessionId;
             set
@@ -883,7 +884,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                                     // source connection's own site name and URL are used instead.
                                     if (sourceWeb != null)
                                     {
-                                        sourceResource.Name = ((SKSiteObject)sourceWeb).Name;
+                                        sourceResource.Name = sourceWeb.Title;
                                         sourceResource.SiteUrl = sourceWeb.Url;
                                         sourceResource.Url = sourceWeb.Url;
                                     }
@@ -2092,7 +2093,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                         additionalOptions.SelectedSourceColumn, additionalOptions.SelectedTargetCoumn,
                         additionalOptions.SelectedColNameForFileNames, CMTemplateMessage,
                         additionalOptions.ImportCopyOptions,
-                        IoC.Get<Helper.ExcelUtility.IExcelManager>());
+                        IoC.Get<Cyrenex.SPMigrator.Helper.ExcelUtility.IExcelManager>());
                 }
                 MigrationConfig.FinishAddItems();
                 await BlockingCollectionHandle;
@@ -2196,7 +2197,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 await UpdateScheduledItem();
                 MigrationConfig.SourceConnection = await CookieHelper.GetConnectionCookies(MigrationConfig.SourceConnection);
 
-                var exportOptions = ScheduledItem.CopyOptions.DeserializeTo<SKModels.ViewModel.ExportOptions>();
+                var exportOptions = ScheduledItem.CopyOptions.DeserializeTo<SKModels.Migration.ExportOptions>();
                 var selectedItemsKey = JsonConvert.DeserializeObject<List<KeyValuePair<string, SharePointSiteObject>>>(ScheduledItem.SelectedSourceItems);
                 using (var exportService = new ExportService(MigrationBaseFactory, exportOptions))
                 {
@@ -2286,7 +2287,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
 
                 using (var skMigrator = MigrationBaseFactory.GetInstance<ISKExcelToSPImporter>())
                     await skMigrator.ImportFromExcelSheetToSp(ScheduledItem.SelectedSourceItems, ImportExcelOptionsMessage, selectedTargetList, destinationUrl,
-                      IoC.Get<Helper.ExcelUtility.IExcelManager>());
+                      IoC.Get<Cyrenex.SPMigrator.Helper.ExcelUtility.IExcelManager>());
 
                 MigrationConfig.FinishAddItems();
                 await BlockingCollectionHandle;

@@ -706,6 +706,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
                 Connection = connection,
                 SiteUrl = siteUrl,
                 ViewModelId = ParentId,
+                ListId = ListId,
                 SecurityGroups = groups
             };
             EventAggregator.PublishOnCurrentThread(message);
@@ -717,7 +718,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
         }
         public void SetInheritPermissions()
         {
-            EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(WebPermissionOperations.InheritPermissions, ParentId));
+            EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(WebPermissionOperations.InheritPermissions, ParentId) { ListId = ListId });
         }
         public void RemoveUserPermissions()
         {
@@ -725,6 +726,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             {
                 var message = new WebPermissionOperationsMessage(WebPermissionOperations.RemovePermissions, ParentId);
                 message.SecurityGroups = Groups.Where(grp => grp.IsSelected).ToList();
+                message.ListId = ListId;
                 EventAggregator.PublishOnUIThread(message);
             }
             catch (Exception ex)
@@ -738,7 +740,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
         }
         public void CheckPermissions(bool canGrantPermissions)
         {
-            EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(canGrantPermissions ? WebPermissionOperations.CheckPermissionsGrant : WebPermissionOperations.CheckPermissions, ParentId));
+            EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(canGrantPermissions ? WebPermissionOperations.CheckPermissionsGrant : WebPermissionOperations.CheckPermissions, ParentId) { ListId = ListId });
         }
         /// <summary>
         /// Unique permissions publish InheritanceCheck; inherited permissions publish
@@ -748,11 +750,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
         {
             if (HasUniquePermission)
             {
-                EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(WebPermissionOperations.InheritanceCheck, ParentId));
+                EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(WebPermissionOperations.InheritanceCheck, ParentId) { ListId = ListId });
             }
             else
             {
-                EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(WebPermissionOperations.BreakWithPermissions, ParentId));
+                EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(WebPermissionOperations.BreakWithPermissions, ParentId) { ListId = ListId });
             }
         }
         public void EditOtherPermissions(SecurityGroup selectedGroup)

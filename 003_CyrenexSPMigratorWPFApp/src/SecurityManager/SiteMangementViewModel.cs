@@ -12,7 +12,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
     /// and, for the site chosen in it, the manage-permissions pane; a list's permissions open in
     /// a pane of their own that CloseListPermissions shuts.
     /// </summary>
-    public class SiteMangementViewModel : Screen, IHandle<SiteChangedMessage>, IHandle<ShowListPermsMessage>
+    public partial class SiteMangementViewModel : Screen, IHandle<SiteChangedMessage>, IHandle<ShowListPermsMessage>
     {
         private readonly IMigrationBaseFactory _migrationBaseFactory;
         private readonly IEventAggregator _eventAggregator;
@@ -133,16 +133,19 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             await OpenDialog(new Dialogs.ExternalUsersDialog.ExternalUsersDialogViewModel(_migrationBaseFactory, _eventAggregator, _connection));
         }
 
-        private async System.Threading.Tasks.Task OpenDialog(Dialogs.SecurityManagerDialogBase dialog)
+        /// <summary>Shows a dialog over the screen; true when it ended with Ok (its action ran).</summary>
+        private async System.Threading.Tasks.Task<bool> OpenDialog(Dialogs.SecurityManagerDialogBase dialog)
         {
             try
             {
                 dialog.DialogManager = _dialogManager;
-                await _dialogManager.ShowModalPopup(dialog, this);
+                var result = await _dialogManager.ShowModalPopup(dialog, this);
+                return result?.Result == MetroDialogResult.Ok;
             }
             catch (Exception ex)
             {
                 _migrationBaseFactory.MigrationConfig.Logger?.LogException(ex);
+                return false;
             }
         }
 

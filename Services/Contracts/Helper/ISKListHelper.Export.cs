@@ -12,6 +12,9 @@ namespace Cyrenex.SPMigrator.Services.Contracts.Helper
         /// <summary>The lists and libraries of the web at siteUrl; with skipHidden, the system catalogs are left out.</summary>
         Task<List<SKListBase>> GetLists(Connection connection, string siteUrl, bool skipHidden);
 
+        /// <summary>The site's lists and libraries (system catalogs left out), each with the size of its files in bytes.</summary>
+        Task<List<SKListBase>> GetListsWithSize(Connection connection, string siteUrl);
+
         /// <summary>The fields of the list; with withHidden, fields no view shows come too, marked Hidden.</summary>
         Task<List<SKField>> GetListFields(SKListOrLibrary list, string siteUrl, Connection connection, bool withHidden);
 

@@ -26,6 +26,15 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
 
         Task<List<SKListBase>> GetLists(Connection connection, string siteUrl);
 
+        /// <summary>The web at siteUrl stops inheriting its parent's permissions; copyRoleAssignments keeps the inherited ones as its own.</summary>
+        Task<bool> BreakRoleInheritance(Connection connection, string siteUrl, bool copyRoleAssignments);
+
+        /// <summary>The web at siteUrl drops its own permissions and inherits its parent's again (a site collection's root has no parent: false).</summary>
+        Task<bool> ResetRoleInheritance(Connection connection, string siteUrl);
+
+        /// <summary>The permissions in force on the parent of the web at siteUrl (empty for a site collection's root).</summary>
+        Task<List<SKMRoleAssignment>> GetParentRoleAssignments(Connection connection, string siteUrl);
+
         /// <summary>The permissions in force on the web (listId null) or on one of its lists.</summary>
         Task<List<SKMRoleAssignment>> GetRoleAssignments(Connection connection, string siteUrl, Guid? listId);
 

@@ -27,6 +27,16 @@ namespace Cyrenex.SPMigrator.Helper.Migration
 
         public ActionType ActionType { get; set; }
 
+        /// <summary>The run's action (another name of ActionType).</summary>
+        public ActionType Action
+        {
+            get { return ActionType; }
+            set { ActionType = value; }
+        }
+
+        /// <summary>What the run adds to its report's file name ("_PostCheck" for a post-migration check).</summary>
+        public string AppendToFileName { get; set; }
+
         public Connection DestinationConnection { get; set; }
 
         public AlfrescoConnection AlfrescoConnection { get; set; }
@@ -126,7 +136,15 @@ namespace Cyrenex.SPMigrator.Helper.Migration
             ProgressMessage = message;
             Logger?.LogInfoMessage(message);
             ProgressChanged?.Invoke(message);
+            Notifier?.NotifyProgress(message);
         }
+
+        /// <summary>The screen following the run: it hears each progress message and each failure of an action as a whole.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public Cyrenex.SPMigrator.Helper.Notification.INotifier Notifier { get; set; }
+
+        /// <summary>The kind of the scheduled job a run started by the scheduler (MigrationModule.Scheduled) carries out.</summary>
+        public MigrationModule ScheduledMigrationModule { get; set; }
 
         /// <summary>Adds the size of a migrated file to the run's total.</summary>
         public void SetItemSize(double size)

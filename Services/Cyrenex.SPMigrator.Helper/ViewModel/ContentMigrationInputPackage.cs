@@ -13,5 +13,11 @@ namespace Cyrenex.SPMigrator.Helper.ViewModel
         public Connection TargetConnection { get; set; }
         public Resource SourceList { get; set; }
         public Resource TargetList { get; set; }
+
+        /// <summary>The site (web) of the source list.</summary>
+        public string SourceSiteUrl => SourceList?.SiteUrl;
+
+        /// <summary>The site (web) of the target list.</summary>
+        public string TargetSiteUrl => TargetList?.SiteUrl;
     }
 }

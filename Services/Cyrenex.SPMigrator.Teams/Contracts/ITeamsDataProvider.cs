@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Teams;
 
 namespace Cyrenex.SPMigrator.Teams.Contracts
@@ -10,9 +11,11 @@ namespace Cyrenex.SPMigrator.Teams.Contracts
     public interface ITeamsDataProvider : IDisposable
     {
         Task<List<SKTenantGroup>> GetGroups(MicrosoftConnection connection, bool onlyTeams = true);
-        Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId);
+        /// <summary>The team's channels; with withFilesFolder, each one's Url is its files folder's address in the team site.</summary>
+        Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId, bool withFilesFolder = false);
         Task<SKChannel> GetChannelById(MicrosoftConnection connection, string teamId, string channelId, bool isDefaultWeb = false);
-        Task<List<SKTeamsUser>> SearchUsers(MicrosoftConnection connection, string searchText);
+        /// <summary>The tenant's users whose name, sign-in name or mail holds searchText, as mapping rows (Name, LoginName = sign-in name, Email, Type "User").</summary>
+        Task<List<SKPeopleOrGroupInfo>> SearchUsers(MicrosoftConnection connection, string searchText);
         Task AddOwnerIfNotExists(MicrosoftConnection connection, string teamId, string userId);
         Task<string> GetSiteUrl(MicrosoftConnection connection, string teamId);
         Task<SKTeamsUser> GetCurrentUser(MicrosoftConnection connection);

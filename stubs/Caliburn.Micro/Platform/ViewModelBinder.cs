@@ -6,6 +6,7 @@
 //   action (Message.Attach); a bool property Can<Name>, if any, drives IsEnabled through a binding, so it
 //   is re-read on each PropertyChanged of it, unless IsEnabled is set in XAML;
 // - a name matching a property: ConventionManager binds the element's default property to it.
+// A Screen hears once that its view is loaded (OnViewLoaded).
 // A view is given its conventions once; its handlers and bindings then follow its DataContext.
 using System;
 using System.Collections.Generic;
@@ -30,6 +31,18 @@ namespace Caliburn.Micro
                 return;
 
             element.DataContext = viewModel;
+            if (viewModel is Screen screen)
+            {
+                // The view model hears once that its view is loaded (now, if it already is).
+                if (element.IsLoaded)
+                    screen.RaiseViewLoaded(element);
+                else
+                {
+                    RoutedEventHandler loaded = null;
+                    loaded = (s, e) => { element.Loaded -= loaded; screen.RaiseViewLoaded(element); };
+                    element.Loaded += loaded;
+                }
+            }
             if (viewModel == null || (bool)element.GetValue(ConventionsAppliedProperty))
                 return;
             element.SetValue(ConventionsAppliedProperty, true);

@@ -47,6 +47,6 @@ namespace Cyrenex.SPMigrator.Tests.Connections
             }
         }
 
-        private static Resource ModelConverter(SKModels.SharePoint.SKWebApplication webApp) => Helper.ModelConverter.ToResource(webApp);
+        private static Resource ModelConverter(SKModels.SharePoint.SKWebApplication webApp) => Helper.Common.ModelConverter.ToResource(webApp);
     }
 }

@@ -76,6 +76,23 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.DoesNotContain(_root.RoleAssignments, a => a.Principal.LoginName == jane.LoginName);
         }
 
+        // The inherit/break buttons and Compare Inheritance: breaking without copying leaves the
+        // sub-site empty while its parent still gives Full Control; restoring inheritance brings
+        // that back; a site collection's root has no parent to inherit from.
+        [Fact]
+        public async Task BreakCompareAndRestoreInheritance()
+        {
+            Assert.True(await _manager.BreakRoleInheritance(_connection, _hrUrl, false));
+            Assert.Empty(await _manager.GetRoleAssignments(_connection, _hrUrl, null));
+            Assert.Equal("Full Control", Assert.Single(await _manager.GetParentRoleAssignments(_connection, _hrUrl)).RoleDefs);
+
+            Assert.True(await _manager.ResetRoleInheritance(_connection, _hrUrl));
+            Assert.False(await _manager.WebHasUniqueRoleAssignments(_connection, _hrUrl));
+            Assert.Equal("Full Control", Assert.Single(await _manager.GetRoleAssignments(_connection, _hrUrl, null)).RoleDefs);
+            Assert.False(await _manager.ResetRoleInheritance(_connection, _root.Url));
+            Assert.Empty(await _manager.GetParentRoleAssignments(_connection, _root.Url));
+        }
+
         // Browsing a tenant's tree: its site collections (root first, personal sites apart as
         // OneDrive), and a site's lists marked as inheriting their web's permissions.
         [Fact]

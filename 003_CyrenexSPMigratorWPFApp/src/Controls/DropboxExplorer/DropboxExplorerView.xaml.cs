@@ -11,6 +11,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.DropboxExplorer
         /// </summary>
         public DropboxExplorerView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -11,6 +11,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.GoogleDriveExplorer
         /// </summary>
         public GoogleDriveExplorerView()
         {
+            InitializeComponent();
         }
     }
 }

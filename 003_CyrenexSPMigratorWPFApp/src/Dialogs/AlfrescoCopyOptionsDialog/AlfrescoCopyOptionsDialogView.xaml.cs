@@ -8,5 +8,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.AlfrescoCopyOptionsDialog
     /// </summary>
     public partial class AlfrescoCopyOptionsDialogView : ChildWindow
     {
+        public AlfrescoCopyOptionsDialogView()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -11,6 +11,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.AlfrescoCopyOptionsDialog
     using System;
     using System.Collections.Generic;
     using System.Windows;
+    using Cyrenex.SPMigrator.WPF.App.Messages;
 
     /// <summary>
     /// AlfrescoCopyOptionsDialogViewModel.

@@ -19,6 +19,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ColumnMappingDialog
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Input;
+    using Cyrenex.SPMigrator.WPF.App.Messages;
+    using Cyrenex.SPMigrator.Helper.Common;
 
     /// <summary>
     /// Dialog view model that pairs source repository properties with target list columns. It

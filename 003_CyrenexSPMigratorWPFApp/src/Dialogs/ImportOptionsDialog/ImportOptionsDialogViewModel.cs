@@ -15,6 +15,7 @@ using Cyrenex.SPMigrator.Helper.ViewModel;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.WPF.App.Models;
 using Cyrenex.SPMigrator.WPF.App.ScheduledMigration;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 
 namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ImportOptionsDialog
 {

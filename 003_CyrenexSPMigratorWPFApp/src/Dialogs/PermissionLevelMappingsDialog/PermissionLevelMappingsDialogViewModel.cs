@@ -39,6 +39,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PermissionLevelMappingsDialog
         /// <summary>The source is a file import into the destination: the mappings are keyed by the module.</summary>
         public bool IsFromImport { get; set; }
 
+        /// <summary>The Box account a Box import reads as: its mappings are keyed by it (as the Box import screen reads them).</summary>
+        public string BoxLoginUserName { get; set; }
+
         public List<SKPermission> PermissionLevelMappings { get; set; }
 
         private BindableCollection<PermissionLevelResource> sourcePermissionLevels = new BindableCollection<PermissionLevelResource>();
@@ -140,7 +143,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PermissionLevelMappingsDialog
                     ViewModelId = ParentViewModelId,
                     Key = IsFromImport
                         ? $"{MigrationConfig.MigrationModule}::{_destContentFactory.Connection.SiteUrl}"
-                        : $"{_srcContentFactory.Connection.SiteUrl}::{_destContentFactory.Connection.SiteUrl}"
+                        : !string.IsNullOrEmpty(BoxLoginUserName)
+                            ? $"{BoxLoginUserName}::{_destContentFactory.Connection.SiteUrl}"
+                            : $"{_srcContentFactory.Connection.SiteUrl}::{_destContentFactory.Connection.SiteUrl}"
                 };
                 MappingsStore.SaveMappings(MappingFor.PermissionLevel, message, SKConstant.PermissionLevelPath);
                 PermissionLevelMappings = message.PermissionMappings;

@@ -26,6 +26,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using ToastNotifications.Position;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 
 namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PropertyTemplateDialog
 {

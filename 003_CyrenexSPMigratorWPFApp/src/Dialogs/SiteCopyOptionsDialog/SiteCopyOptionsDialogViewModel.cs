@@ -7,6 +7,7 @@ using Cyrenex.SPMigrator.WPF.App.ScheduledMigration;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 
 namespace Cyrenex.SPMigrator.WPF.App.Dialogs.SiteCopyOptionsDialog
 {

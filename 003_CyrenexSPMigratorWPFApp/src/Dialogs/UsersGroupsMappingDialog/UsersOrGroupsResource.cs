@@ -27,6 +27,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.UsersGroupsMappingDialog
         {
             if (userOrGroup == null)
                 return;
+            ID = userOrGroup.ID;
             Name = userOrGroup.Name;
             LoginName = userOrGroup.LoginName;
             Email = userOrGroup.Email;
@@ -61,6 +62,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.UsersGroupsMappingDialog
             }
         }
 
+        /// <summary>The site's id of the user or group (a SharePoint group is checked by it).</summary>
+        public int ID { get; set; }
         public string Name { get; set; }
 
         public string LoginName { get; set; }

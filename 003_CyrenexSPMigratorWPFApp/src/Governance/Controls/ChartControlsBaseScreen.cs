@@ -40,6 +40,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
         private IUserAnalytics userAnalytics;
         private ISecurityAnalytics securityAnalytics;
         private IDocumentsAnalytics documentAnalytics;
+        private ISharingAnalytics sharingAnalytics;
 
         protected ChartControlsBaseScreen(Guid parentId, IGovernanceBaseFactory governanceBaseFactory, IEventAggregator eventAggregator, List<SMResource> sMResources, ReportModule reportModule, Connection connection = null)
         {
@@ -82,6 +83,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
         {
             get => securityAnalytics ?? (securityAnalytics = GovernanceBaseFactory.GetInstance<ISecurityAnalytics>());
             set => securityAnalytics = value;
+        }
+        public ISharingAnalytics SharingAnalytics
+        {
+            get => sharingAnalytics ?? (sharingAnalytics = GovernanceBaseFactory.GetInstance<ISharingAnalytics>());
+            set => sharingAnalytics = value;
         }
         public IDocumentsAnalytics DocumentAnalytics
         {

@@ -7,5 +7,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Dialogs
     /// </summary>
     public partial class InformationDialogView : ChildWindow
     {
+        public InformationDialogView()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
-using Cyrenex.SPMigrator.WPF.App.Extentions;
 using Cyrenex.SPMigrator.WPF.App.Governance.Messages;
 using Cyrenex.SPMigrator.WPF.App.Helper;
 using System;

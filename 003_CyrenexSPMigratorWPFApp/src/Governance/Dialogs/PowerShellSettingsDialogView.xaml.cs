@@ -1,5 +1,4 @@
 using MahApps.Metro.SimpleChildWindow;
-using Cyrenex.SPMigrator.WPF.App.Governance.Logs;
 using Cyrenex.SPMigrator.WPF.App.Properties;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance.Dialogs
@@ -9,5 +8,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Dialogs
     /// </summary>
     public partial class PowerShellSettingsDialogView : ChildWindow
     {
+        public PowerShellSettingsDialogView()
+        {
+            InitializeComponent();
+        }
     }
 }

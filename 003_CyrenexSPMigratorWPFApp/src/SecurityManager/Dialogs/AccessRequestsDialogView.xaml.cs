@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.SimpleChildWindow;
-using Cyrenex.SPMigrator.SKModels.UXHelper;
 using System.Windows.Controls;
 
 namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs

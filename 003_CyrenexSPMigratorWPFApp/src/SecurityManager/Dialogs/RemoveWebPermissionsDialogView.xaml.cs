@@ -16,6 +16,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
         /// </summary>
         public RemoveWebPermissionsDialogView()
         {
+            InitializeComponent();
         }
 
         #endregion

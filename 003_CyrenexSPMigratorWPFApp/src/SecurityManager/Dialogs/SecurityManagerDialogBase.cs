@@ -51,6 +51,38 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
             session.Add(NotificationType.Information, "The operation was cancelled.", PopupTitle ?? "Security Manager", null);
         }
 
+        /// <summary>An error with no text of its own: logged, and a toast with the exception's message.</summary>
+        public void NotifyError(Exception exception)
+        {
+            NotifyError(exception, exception?.Message ?? "An error occurred.", PopupTitle ?? "Security Manager");
+        }
+
+        /// <summary>The cancelled notice titled with the action's name.</summary>
+        public void NotifyOperationCancelledMsg(string title, OpenSMReportsMessage reportsMessage = null)
+        {
+            session.Add(NotificationType.Information, "The operation was cancelled.", title ?? PopupTitle ?? "Security Manager", reportsMessage);
+        }
+
+        /// <summary>A cancelled action leaves the dialog free again.</summary>
+        public void OperationCancelled()
+        {
+            IsBusy = false;
+            IsLoading = false;
+        }
+
+        /// <summary>The action ended (done, failed or cancelled): the dialog is free again.</summary>
+        public void OperationCompleted()
+        {
+            IsBusy = false;
+            IsLoading = false;
+        }
+
+        /// <summary>Ends the dialog with Ok and no data (the caller reads the dialog's own state).</summary>
+        public void Proceed()
+        {
+            Proceed(null);
+        }
+
         /// <summary>Shows the toasts gathered since the last call.</summary>
         public void ShowNotification()
         {

@@ -17,5 +17,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Messages.SecurityManager
         public Connection Connection { get; set; }
         public string SiteUrl { get; set; }
         public Guid ViewModelId { get; set; }
+        /// <summary>The list whose permissions the pane shows; null for the site's own.</summary>
+        public string ListId { get; set; }
     }
 }

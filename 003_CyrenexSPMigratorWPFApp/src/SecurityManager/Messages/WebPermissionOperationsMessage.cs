@@ -16,5 +16,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Messages.SecurityManager
         public WebPermissionOperations Operation { get; }
         public Guid ViewModelId { get; }
         public List<SecurityGroup> SecurityGroups { get; set; }
+        /// <summary>The list whose permissions the pane shows; null for the site's own.</summary>
+        public string ListId { get; set; }
     }
 }

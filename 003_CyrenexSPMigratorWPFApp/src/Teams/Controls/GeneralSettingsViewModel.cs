@@ -10,6 +10,7 @@ using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.MessageType;
+using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using System;

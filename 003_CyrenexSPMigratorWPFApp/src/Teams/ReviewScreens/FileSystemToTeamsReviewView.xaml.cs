@@ -1,12 +1,9 @@
 using MahApps.Metro.Controls;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.WPF.App.Controls;
-using Cyrenex.SPMigrator.WPF.App.Helpers;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
-using Cyrenex.SPMigrator.WPF.App.Teams.BatchTransfer;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.Mappings;
-using Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls;
 using Cyrenex.SPMigrator.WPF.App.Teams.GlobalSettings;
 using System;
 using System.Windows;

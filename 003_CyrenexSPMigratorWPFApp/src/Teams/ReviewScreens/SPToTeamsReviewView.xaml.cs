@@ -1,12 +1,8 @@
 using MahApps.Metro.Controls;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.WPF.App.Controls;
-using Cyrenex.SPMigrator.WPF.App.Helpers;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
-using Cyrenex.SPMigrator.WPF.App.Teams.BatchTransfer;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls;
-using Cyrenex.SPMigrator.WPF.App.Teams.Controls.Mappings;
-using Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls;
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;

@@ -343,7 +343,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreens
         /// </summary>
         public void StartTeamMigratinAsync()
         {
-            EventAggregator.PublishOnCurrentThread(new App.Messages.NavigationMessage() { ScreenNumber = NextScreenNumber, ViewModelId = ParentViewModelId });
+            EventAggregator.PublishOnCurrentThread(new WPF.App.Messages.NavigationMessage() { ScreenNumber = NextScreenNumber, ViewModelId = ParentViewModelId });
         }
 
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -25,6 +26,83 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             var all = await _lists.GetListProperties(resources, null);
             return CollectedData.Limit(all.Where(l => l.BaseType == BaseType.DocumentLibrary && l.TotalFileCount > 0)
                                           .OrderByDescending(l => l.TotalFileCount).ThenBy(l => l.ListTitle), filter);
+        }
+
+        /// <summary>
+        /// The chosen sites none of whose libraries changed within the period (the store keeps no
+        /// audit log: a change to a library's items stands for document activity), the longest
+        /// unchanged first.
+        /// </summary>
+        /// <summary>
+        /// Document activities by the department of the users who did them. Neither the users'
+        /// departments nor the audit log are collected, so the stored data yields no slices and the
+        /// chart reports no data.
+        /// </summary>
+        public Task<List<ActivityData>> GetDocumentActivitiesByDepartment(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, AuditFilter filter)
+        {
+            return Task.FromResult(new List<ActivityData> { new ActivityData { Name = "Departments" } });
+        }
+
+        /// <summary>
+        /// The users with the most document activities. Activities are recorded only in the tenant's audit log, which the data collection
+        /// does not gather: the stored data yields no rows and a total of 0.
+        /// </summary>
+        public Task<TotalActivityCount<SMUser>> GetTopUsersWithHighestActivities(List<SMResource> resources, AuditFilter filter)
+        {
+            return Task.FromResult(new TotalActivityCount<SMUser>());
+        }
+
+        /// <summary>
+        /// The external users with the most document activities. Activities are recorded only in the tenant's audit log, which the data collection
+        /// does not gather: the stored data yields no rows and a total of 0.
+        /// </summary>
+        public Task<TotalActivityCount<SMUser>> GetTopExternalUsersWithHighestActivities(List<SMResource> resources, AuditFilter filter)
+        {
+            return Task.FromResult(new TotalActivityCount<SMUser>());
+        }
+
+        public async Task<List<SMResource>> GetTopSitesWithoutDocumentActivities(List<SMResource> resources, AuditFilter filter)
+        {
+            var (from, to) = AuditPeriod.Of(filter, DateTime.UtcNow);
+            var libraries = (await _lists.GetListProperties(resources, null)).Where(l => l.BaseType == BaseType.DocumentLibrary).ToList();
+            var sites = new List<SPO365TenantSite>();
+            foreach (var resource in (resources ?? new List<SMResource>()).GroupBy(r => r.SiteId).Select(g => g.First()))
+            {
+                var own = libraries.Where(l => l.SiteId == resource.SiteId).ToList();
+                if (own.Any(l => l.LastItemModifiedDate >= from && l.LastItemModifiedDate <= to))
+                    continue;
+                sites.Add(new SPO365TenantSite
+                {
+                    SiteId = resource.SiteId,
+                    Title = resource.Title,
+                    Url = resource.Url,
+                    SiteUrl = string.IsNullOrEmpty(resource.SiteUrl) ? resource.Url : resource.SiteUrl,
+                    SPSiteObject = resource.SPSiteObject,
+                    LibraryCount = own.Count,
+                    FilesCount = own.Sum(l => l.TotalFileCount),
+                    LastContentModifiedDate = own.Select(l => l.LastItemModifiedDate).DefaultIfEmpty(DateTime.MinValue).Max()
+                });
+            }
+            return CollectedData.Limit(sites.OrderBy(s => s.LastContentModifiedDate).ThenBy(s => s.Title), filter).Cast<SMResource>().ToList();
+        }
+
+        /// <summary>
+        /// Libraries whose documents changed within the period, ranked by their documents (the store
+        /// keeps no audit log, so each document of a changed library counts once); TotalCount sums
+        /// every such library.
+        /// </summary>
+        public async Task<TotalActivityCount<SPListProperties>> GetTopLibrarieswithHihestDocumentActivities(List<SMResource> resources, AuditFilter filter)
+        {
+            var (from, to) = AuditPeriod.Of(filter, DateTime.UtcNow);
+            var changed = (await _lists.GetListProperties(resources, null))
+                .Where(l => l.BaseType == BaseType.DocumentLibrary && l.TotalFileCount > 0 && l.LastItemModifiedDate >= from && l.LastItemModifiedDate <= to)
+                .ToList();
+            return new TotalActivityCount<SPListProperties>
+            {
+                TotalCount = changed.Sum(l => l.TotalFileCount),
+                ActivityCounts = CollectedData.Limit(changed.OrderByDescending(l => l.TotalFileCount).ThenBy(l => l.ListTitle), filter)
+                    .Select(l => new PropertyCount<SPListProperties> { Property = l, Count = l.TotalFileCount }).ToList()
+            };
         }
 
         public void Dispose()

@@ -52,9 +52,16 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             return Limit((await CollectedLists(resources)).Where(l => l.LastItemModifiedDate < from).OrderBy(l => l.LastItemModifiedDate), filter);
         }
 
-        public async Task<List<SPListProperties>> GetListLibrariesByUniqueItems(Connection connection, List<SMResource> resources, AuditFilter filter)
+        public async Task<TotalActivityCount<SPListProperties>> GetListLibrariesByUniqueItems(Connection connection, List<SMResource> resources, AuditFilter filter)
         {
-            return Limit((await CollectedLists(resources)).Where(l => l.TotalUniqueItems > 0).OrderByDescending(l => l.TotalUniqueItems), filter);
+            // TotalCount counts the unique items of every such list, not only of the rows the limit keeps.
+            var lists = (await CollectedLists(resources)).Where(l => l.TotalUniqueItems > 0).ToList();
+            return new TotalActivityCount<SPListProperties>
+            {
+                TotalCount = lists.Sum(l => l.TotalUniqueItems),
+                ActivityCounts = Limit(lists.OrderByDescending(l => l.TotalUniqueItems), filter)
+                    .Select(l => new PropertyCount<SPListProperties> { Property = l, Count = l.TotalUniqueItems }).ToList()
+            };
         }
 
         private static List<SPListProperties> Limit(IEnumerable<SPListProperties> lists, AuditFilter filter)
@@ -77,6 +84,7 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                     webs.TryGetValue(l.WebId, out var web);
                     l.ListId = l.Id;
                     l.SiteId = siteId;
+                    l.SiteUrl = data.Site.Url;
                     l.ListTitle = l.Title;
                     l.ListUrl = l.Url;
                     l.WebTitle = web?.Title;

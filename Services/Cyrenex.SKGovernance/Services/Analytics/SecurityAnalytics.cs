@@ -47,7 +47,12 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                     SiteUrl = data.Site.Url,
                     WebTitle = w.Title,
                     WebUrl = w.Url,
-                    UniquePermissionsCount = data.Lists.Where(l => l.WebId == w.Id).Sum(l => l.UniquePermissionItemsCount)
+                    UniquePermissionsCount = data.Lists.Where(l => l.WebId == w.Id).Sum(l => l.UniquePermissionItemsCount),
+                    Resource = new SPWebProperties { SiteId = data.Site.SiteId, Title = w.Title, Url = w.Url, SiteUrl = data.Site.Url, WebTitle = w.Title, SPSiteObject = SPMigrator.SKModels.SharePointSiteObject.Web },
+                    DirectPermission = Assignments(data, w.Url).Count(a => !a.IsGroup),
+                    PermissionThroughGroups = Assignments(data, w.Url).Count(a => a.IsGroup),
+                    UniquePermissionLibraries = data.Lists.Count(l => l.WebId == w.Id && l.IsLibrary && l.UniquePermissionItemsCount > 0),
+                    UniquePermissionLists = data.Lists.Count(l => l.WebId == w.Id && !l.IsLibrary && l.UniquePermissionItemsCount > 0)
                 }).Where(r => r.UniquePermissionsCount > 0));
             return CollectedData.Limit(rows.OrderByDescending(r => r.UniquePermissionsCount).ThenBy(r => r.WebUrl), filter);
         }
@@ -69,11 +74,36 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                         WebUrl = web?.Url,
                         ListTitle = l.Title,
                         ListUrl = l.Url,
-                        UniquePermissionsCount = l.UniquePermissionItemsCount
+                        UniquePermissionsCount = l.UniquePermissionItemsCount,
+                        Resource = new SPListProperties
+                        {
+                            SiteId = data.Site.SiteId, Title = l.Title, Url = l.Url, SiteUrl = data.Site.Url, ListId = l.Id, ListTitle = l.Title, ListUrl = l.Url,
+                            WebTitle = web?.Title, WebUrl = web?.Url, Description = l.Description, LastModified = l.LastModified, TotalSize = l.Size,
+                            BaseType = l.IsLibrary ? SPMigrator.SKModels.BaseType.DocumentLibrary : SPMigrator.SKModels.BaseType.GenericList,
+                            BaseTemplate = l.IsLibrary ? ListTemplateType.DocumentLibrary : ListTemplateType.GenericList
+                        },
+                        DirectPermission = Assignments(data, l.Url).Count(a => !a.IsGroup),
+                        PermissionThroughGroups = Assignments(data, l.Url).Count(a => a.IsGroup)
                     };
                 }));
             }
             return rows.OrderByDescending(r => r.UniquePermissionsCount).ThenBy(r => r.ListUrl).ToList();
+        }
+
+        /// <summary>
+        /// The sites or lists with the most security activities (permission changes, group changes)
+        /// in the period. Those are recorded only in the tenant's audit log, which the data
+        /// collection does not gather: the stored data yields no rows and a total of 0.
+        /// </summary>
+        public Task<TotalActivityCount<SMResource>> GetTopSPObjectsWithHighestActivities(List<SMResource> resources, AuditFilter filter)
+        {
+            return Task.FromResult(new TotalActivityCount<SMResource>());
+        }
+
+        /// <summary>The role assignments collected on the object at this address.</summary>
+        private static IEnumerable<SKMRoleAssignment> Assignments(Models.SiteCollectionData data, string objectUrl)
+        {
+            return data.RoleAssignments.Where(r => string.Equals((r.ObjectUrl ?? string.Empty).TrimEnd('/'), (objectUrl ?? string.Empty).TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
         }
 
         public void Dispose()

@@ -97,6 +97,72 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             return list == null ? null : data.Webs.FirstOrDefault(w => w.Id == list.WebId);
         }
 
+        /// <summary>The collected users of the chosen sites, each with its site's address.</summary>
+        public async Task<List<SMUser>> GetUsers(List<SMResource> resources, AuditFilter filter)
+        {
+            var users = new List<SMUser>();
+            foreach (var data in await CollectedData.Of(_store, resources))
+                users.AddRange(data.Users.Select(u =>
+                {
+                    u.SiteCollectionUrl = data.Site.Url;
+                    return u;
+                }));
+            return CollectedData.Limit(users.OrderBy(u => u.SiteCollectionUrl).ThenBy(u => u.Name), filter);
+        }
+
+        /// <summary>The users whose accounts no longer exist in the directory (orphaned).</summary>
+        public async Task<List<SMUser>> GetDeadAccounts(List<SMResource> resources, AuditFilter filter)
+        {
+            return CollectedData.Limit((await GetUsers(resources, null)).Where(u => u.IsOrphan), filter);
+        }
+
+        /// <summary>
+        /// The users with no recorded activity in the period. Activities are recorded only in the
+        /// tenant's audit log, which the data collection does not gather, so no user has one and
+        /// every collected user is listed.
+        /// </summary>
+        public Task<List<SMUser>> GetUsersWithNoActivity(List<SMResource> resources, AuditFilter filter)
+        {
+            return GetUsers(resources, filter);
+        }
+
+        /// <summary>
+        /// The users with the most activities. Activities are recorded only in the tenant's audit log, which the data collection
+        /// does not gather: the stored data yields no rows and a total of 0.
+        /// </summary>
+        public Task<TotalActivityCount<SMUser>> GetPopularUserActivities(List<SMResource> resources, AuditFilter filter)
+        {
+            return Task.FromResult(new TotalActivityCount<SMUser>());
+        }
+
+        /// <summary>
+        /// The external users with the most activities. Activities are recorded only in the tenant's audit log, which the data collection
+        /// does not gather: the stored data yields no rows and a total of 0.
+        /// </summary>
+        public Task<TotalActivityCount<SMUser>> GetTopExternalUserActivities(List<SMResource> resources, AuditFilter filter)
+        {
+            return Task.FromResult(new TotalActivityCount<SMUser>());
+        }
+
+        /// <summary>
+        /// The users with the most page visits. Activities are recorded only in the tenant's audit log, which the data collection
+        /// does not gather: the stored data yields no rows and a total of 0.
+        /// </summary>
+        public Task<TotalActivityCount<SMUser>> GetTopVisitors(List<SMResource> resources, AuditFilter filter)
+        {
+            return Task.FromResult(new TotalActivityCount<SMUser>());
+        }
+
+        /// <summary>
+        /// Activities by the platform (browser, desktop app, mobile ...) they came from. The platform
+        /// is recorded only in the tenant's audit log, which the data collection does not gather, so
+        /// the stored data yields no slices and the chart reports no data.
+        /// </summary>
+        public Task<List<ActivityData>> GetActivitiesByPlatform(Connection connection, List<SMResource> resources, DateTime from, DateTime to)
+        {
+            return Task.FromResult(new List<ActivityData> { new ActivityData { Name = "Platforms" } });
+        }
+
         public void Dispose()
         {
         }

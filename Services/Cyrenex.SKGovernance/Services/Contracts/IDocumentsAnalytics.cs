@@ -11,5 +11,15 @@ namespace Cyrenex.SKGovernance.Services.Contracts
     {
         /// <summary>The libraries holding documents, most documents first (the filter's Limit caps the rows).</summary>
         Task<List<SPListProperties>> GetTopLibrariesWithHighestDocuments(List<SMResource> resources, AuditFilter filter);
+
+        Task<List<ActivityData>> GetDocumentActivitiesByDepartment(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, AuditFilter filter);
+
+        Task<TotalActivityCount<SMUser>> GetTopUsersWithHighestActivities(List<SMResource> resources, AuditFilter filter);
+
+        Task<TotalActivityCount<SMUser>> GetTopExternalUsersWithHighestActivities(List<SMResource> resources, AuditFilter filter);
+
+        Task<List<SMResource>> GetTopSitesWithoutDocumentActivities(List<SMResource> resources, AuditFilter filter);
+
+        Task<TotalActivityCount<SPListProperties>> GetTopLibrarieswithHihestDocumentActivities(List<SMResource> resources, AuditFilter filter);
     }
 }

@@ -31,6 +31,6 @@ namespace Cyrenex.SKGovernance.Services.Contracts
         Task<List<SPListProperties>> GetListsWithNoActivities(List<SMResource> resources, AuditFilter filter);
 
         /// <summary>Lists and libraries holding items with permissions of their own, most such items first.</summary>
-        Task<List<SPListProperties>> GetListLibrariesByUniqueItems(Connection connection, List<SMResource> resources, AuditFilter filter);
+        Task<TotalActivityCount<SPListProperties>> GetListLibrariesByUniqueItems(Connection connection, List<SMResource> resources, AuditFilter filter);
     }
 }

@@ -24,6 +24,8 @@ namespace Cyrenex.SKGovernance.Services.Contracts
         Task<List<ResourcePermissionUsage>> GetSitePermissionUsages(Connection connection, List<SMResource> resources, AuditFilter filter);
 
         /// <summary>The lists and libraries holding items with unique permissions, most such items first.</summary>
+        Task<TotalActivityCount<SMResource>> GetTopSPObjectsWithHighestActivities(List<SMResource> resources, AuditFilter filter);
+
         Task<List<ResourcePermissionUsage>> GetListPermissionUsages(Connection connection, List<SMResource> resources);
     }
 }

@@ -12,6 +12,16 @@ namespace Cyrenex.SKGovernance.Services.Contracts
     /// </summary>
     public interface ISiteAnalytics : IDisposable
     {
+        Task<List<SPWebProperties>> GetSubWebStatistics(List<SMResource> resources, AuditFilter filter, bool excludeRootWeb);
+
+        Task<List<PropertyCount<SMResource>>> GetTopSitesWithActivities(List<SMResource> resources, AuditFilter filter);
+
+        Task<List<SPO365TenantSite>> GetRecentActiveSites(List<SMResource> resources, AuditFilter filter);
+
+        Task<List<SPO365TenantSite>> GetTopSitesWithVisitsAndUniqueViewsDetails(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, AuditFilter filter);
+
+        Task<List<SPO365TenantSite>> GetTopSitesWithExternalAndOrphanUsersDetails(List<SMResource> resources, AuditFilter filter);
+
         /// <summary>Each site collection with its storage, webs, lists, libraries and items, largest first.</summary>
         Task<List<SPSiteProperties>> GetSiteStatistics(List<SMResource> resources, AuditFilter filter);
 

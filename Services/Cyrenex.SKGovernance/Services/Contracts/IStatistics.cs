@@ -24,5 +24,9 @@ namespace Cyrenex.SKGovernance.Services.Contracts
 
         /// <summary>Totals of lists (ListsCount), libraries (LibraryCount) and their items (ItemsCount).</summary>
         Task<SPO365Web> GetListAndLibrariesCount(List<SMResource> resources);
+
+        Task<List<SPWebProperties>> GetTopWebsbySize(List<SMResource> resources, AuditFilter filter);
+
+        Task<List<SPO365TenantSite>> GetTopSitesbySize(List<SMResource> resources, AuditFilter filter);
     }
 }

@@ -23,6 +23,20 @@ namespace Cyrenex.SKGovernance.Services.Contracts
         Task<List<GroupStatistics>> GetGroupStatistics(Connection connection, List<SMResource> resources, AuditFilter filter);
 
         /// <summary>The permissions given on objects with unique permissions.</summary>
+        Task<List<SMUser>> GetUsers(List<SMResource> resources, AuditFilter filter);
+
+        Task<List<SMUser>> GetDeadAccounts(List<SMResource> resources, AuditFilter filter);
+
+        Task<List<SMUser>> GetUsersWithNoActivity(List<SMResource> resources, AuditFilter filter);
+
+        Task<TotalActivityCount<SMUser>> GetPopularUserActivities(List<SMResource> resources, AuditFilter filter);
+
+        Task<TotalActivityCount<SMUser>> GetTopExternalUserActivities(List<SMResource> resources, AuditFilter filter);
+
+        Task<TotalActivityCount<SMUser>> GetTopVisitors(List<SMResource> resources, AuditFilter filter);
+
+        Task<List<ActivityData>> GetActivitiesByPlatform(Connection connection, List<SMResource> resources, DateTime from, DateTime to);
+
         Task<List<SPRoleAssignment>> GetRoleAssignments(List<SMResource> resources, AuditFilter filter);
     }
 }

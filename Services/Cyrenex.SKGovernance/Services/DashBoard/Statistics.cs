@@ -53,6 +53,22 @@ namespace Cyrenex.SKGovernance.Services.DashBoard
         }
 
         /// <summary>The stored data of each distinct site collection the resources belong to.</summary>
+        /// <summary>The webs holding the most bytes in their libraries first; the filter's Limit caps the rows.</summary>
+        public async Task<List<SPWebProperties>> GetTopWebsbySize(List<SMResource> resources, AuditFilter filter)
+        {
+            var webs = (await CollectedSites(resources)).SelectMany(Analytics.CollectedData.ToWebs)
+                .OrderByDescending(w => w.TotalSize).ThenBy(w => w.Url).Cast<SPWebProperties>();
+            return (filter?.Limit > 0 ? webs.Take(filter.Limit) : webs).ToList();
+        }
+
+        /// <summary>The sites using the most storage first; the filter's Limit caps the rows.</summary>
+        public async Task<List<SPO365TenantSite>> GetTopSitesbySize(List<SMResource> resources, AuditFilter filter)
+        {
+            var sites = (await CollectedSites(resources)).Select(Analytics.CollectedData.ToSite<SPO365TenantSite>);
+            var ordered = sites.OrderByDescending(s => s.StorageUsage).ThenBy(s => s.Title);
+            return (filter?.Limit > 0 ? ordered.Take(filter.Limit) : ordered).ToList();
+        }
+
         private async Task<List<SiteCollectionData>> CollectedSites(List<SMResource> resources)
         {
             var sites = new List<SiteCollectionData>();

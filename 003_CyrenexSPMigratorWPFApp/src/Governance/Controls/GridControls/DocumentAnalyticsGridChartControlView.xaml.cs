@@ -14,7 +14,6 @@ using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Office365API;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels.ViewModel;
-using Cyrenex.SPMigrator.SKGovernance.Services.Office365API;
 using Cyrenex.SPMigrator.Services.Common;
 using Cyrenex.SPMigrator.WPF.App.Governance.Models;
 using Cyrenex.SPMigrator.WPF.App.Helper;

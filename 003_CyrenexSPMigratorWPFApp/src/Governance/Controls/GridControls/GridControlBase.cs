@@ -18,7 +18,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
     /// Base of the governance grid reports: one report type over the chosen resources, shown as a
     /// compact widget or, in view-all mode, as the full grid with search, column choice and export.
     /// </summary>
-    public abstract class GridControlBase : Screen
+    public abstract partial class GridControlBase : Screen
     {
         private bool isBusy;
         private bool hasItems = true;

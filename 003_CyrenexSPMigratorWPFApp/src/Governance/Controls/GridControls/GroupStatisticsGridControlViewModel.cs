@@ -10,8 +10,6 @@ using Caliburn.Micro;
 using MahApps.Metro.Controls;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.Messages.Messages;
-using Cyrenex.SPMigrator.Helper.Validations;
 using Cyrenex.SPMigrator.Services.Common;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;

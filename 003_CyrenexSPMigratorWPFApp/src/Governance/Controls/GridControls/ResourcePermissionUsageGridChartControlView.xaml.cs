@@ -1,6 +1,5 @@
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.ViewModel;
-using Cyrenex.SPMigrator.WPF.App.Governance.Controls.WidgetControls;
 using System.CodeDom.Compiler;
 using System.Windows.Controls;
 using System.Windows.Markup;

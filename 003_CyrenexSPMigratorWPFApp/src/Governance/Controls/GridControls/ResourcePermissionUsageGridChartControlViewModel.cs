@@ -6,7 +6,6 @@ using Cyrenex.SPMigrator.Services.Common;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
-using Cyrenex.SPMigrator.WPF.App.Helpers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using Cyrenex.SPMigrator.Helper.Constants;
 using Cyrenex.SPMigrator.WPF.App.Governance.Models;
 using Cyrenex.SPMigrator.WPF.App.Helper;
 using System.Windows;

@@ -9,19 +9,13 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Caliburn.Micro;
-using Cyrenex.SPMigrator.Helper.AppPorals;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.LoggerPackage;
 using Cyrenex.SPMigrator.Services.Common;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.ColumnSettings;
 using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Office365API;
-using Cyrenex.SPMigrator.SKModels.PortalObjects;
-using Cyrenex.SPMigrator.Connectors.SharePoint;
-using Cyrenex.SPMigrator.WPF.App.Governance.Dashboard;
 using Cyrenex.SPMigrator.WPF.App.Governance.Models;
 using Cyrenex.SPMigrator.WPF.App.Helper;
 using Cyrenex.SPMigrator.SKModels.ViewModel;
@@ -29,19 +23,14 @@ using MessageBox = System.Windows.MessageBox;
 using Cyrenex.SKGovernance.Services.DashBoard;
 using Cyrenex.SKGovernance.Services.Contracts;
 using Cyrenex.SKGovernance.Services.Analytics;
-using Cyrenex.SKGovernance.Services.Analytics.O365;
 using Cyrenex.SPMigrator.Helper;
-using Cyrenex.SPMigrator.Helper.GovernanceClient;
-using Cyrenex.SPMigrator.SKModels.Governance.Report;
 using System.Windows.Controls;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using System.Reflection;
 using MahApps.Metro;
 using NormeZo;
-using Cyrenex.SPMigrator.SKModels.Common.Timers;
 using Point = System.Windows.Point;
 using Keyboard = System.Windows.Input.Keyboard;
-using Cyrenex.SPMigrator.SKModels.SPMLog.WebsChanges;
 using Cyrenex.SPMigrator.SKModels.Alfresco;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
@@ -84,7 +73,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         /// <param name="smResources">List of SMResource</param>
         /// <param name="connection">Connection</param>
         /// <param name="isViewAll">Is ViewAll option executed</param>
-        public SMWebGridChartControlViewModel(Guid parentId, GovernanceConfigPackage goverananceConfig, IEventAggregator eventAggregator, ReportItemType reportItemType, ReportModule reportsModule, List<SMResource> smResources, Common.Connection connection, bool isViewAll = false)
+        public SMWebGridChartControlViewModel(Guid parentId, GovernanceConfigPackage goverananceConfig, IEventAggregator eventAggregator, ReportItemType reportItemType, ReportModule reportsModule, List<SMResource> smResources, SPMigrator.Helper.Common.Connection connection, bool isViewAll = false)
             : base(parentId, goverananceConfig, eventAggregator, reportItemType, reportsModule, smResources, connection)
         {
             // False builds the chart widget (a few columns bound to Webs). True builds the full
@@ -105,7 +94,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         /// <param name="graphContext">GraphContext</param>
         /// <param name="filterText">View filter text</param>
         /// <param name="activityName">Activity name</param>
-        public SMWebGridChartControlViewModel(Guid parentId, GovernanceConfigPackage goverananceConfig, IEventAggregator eventAggregator, ReportItemType reportItemType, ReportModule reportsModule, List<SMResource> smResources, Common.Connection connection, GraphContext graphContext, string filterText, string activityName)
+        public SMWebGridChartControlViewModel(Guid parentId, GovernanceConfigPackage goverananceConfig, IEventAggregator eventAggregator, ReportItemType reportItemType, ReportModule reportsModule, List<SMResource> smResources, SPMigrator.Helper.Common.Connection connection, GraphContext graphContext, string filterText, string activityName)
             : base(parentId, goverananceConfig, eventAggregator, reportItemType, reportsModule, smResources, connection)
         {
             // GraphContext is only assigned in this constructor, and the custom widget report

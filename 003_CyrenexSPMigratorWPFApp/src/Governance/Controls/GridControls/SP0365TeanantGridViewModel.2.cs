@@ -13,8 +13,6 @@ using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.Enums;
-using Cyrenex.SPMigrator.SKModels.ExportHelper;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels.ViewModel;

@@ -11,7 +11,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
     using Cyrenex.SPMigrator.SKModels.SecurityManager;
     using Cyrenex.SPMigrator.SKModels.ViewModel;
     using Cyrenex.SPMigrator.WPF.App.Helper;
-    using ZetaLongPaths;
     using DocumentFormat.OpenXml.Drawing.Diagrams;
 
     /// <summary>

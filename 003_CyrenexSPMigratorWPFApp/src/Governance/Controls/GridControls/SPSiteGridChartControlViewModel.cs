@@ -8,8 +8,8 @@ using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Helper;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels.ViewModel;
-using Cyrenex.SPMigrator.WPF.App.Converter;
 using Cyrenex.SPMigrator.WPF.App.Helper;
+using Cyrenex.SPMigrator.WPF.App.Converter;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -371,7 +371,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                         // current culture, so a StorageUsage of 1024 matches "02". The result is a
                         // new list and _spSiteProperties is left intact, which lets CloseSearch
                         // restore the full set.
-                        List<SPSiteProperties> spSiteProperties = await Task.Run(() => new List<SPSiteProperties>(_spSiteProperties.Cast<SPO365TenantSite>().Where((item) =>
+                        List<SPSiteProperties> spSiteProperties = await Task.Run(() => new List<SPSiteProperties>(_spSiteProperties.Where((item) =>
                         (IsColumAvailable("Site Url") && !string.IsNullOrEmpty(item.SiteUrl) && item.SiteUrl.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                         || (IsColumAvailable("Site") && !string.IsNullOrEmpty(item.WebTitle) && item.WebTitle.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                      || (IsColumAvailable("Site Name") && !string.IsNullOrEmpty(item.Title) && item.Title.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))

@@ -5,7 +5,6 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.ViewModel;
-using Cyrenex.SPMigrator.WPF.App.Events.Governance;
 using Cyrenex.SPMigrator.WPF.App.Helper;
 using System;
 using System.Collections.Generic;
@@ -53,7 +52,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
             ReportItemType reportItemType,
             ReportModule reportsModule,
             List<SKModels.SecurityManager.SMResource> smResources,
-            Common.Connection connection,
+            SPMigrator.Helper.Common.Connection connection,
             bool isViewAll = false)
             : base(parentId, goverananceConfig, eventAggregator, reportItemType, reportsModule, smResources, connection)
         {

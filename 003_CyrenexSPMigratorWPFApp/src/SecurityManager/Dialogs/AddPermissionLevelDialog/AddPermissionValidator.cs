@@ -1,5 +1,4 @@
 using FluentValidation;
-using static Cyrenex.SKGovernance.Services.Constants.Enums;
 
 namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.AddPermissionLevelDialog
 {

@@ -5,7 +5,6 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CheckPermissionsDia
     using Cyrenex.SPMigrator.Helper.ConfigPackage;
 	using Cyrenex.SPMigrator.SKModels;
     using Cyrenex.SPMigrator.SKModels.SecurityManager;
-    using Cyrenex.SPMigrator.SKModels.UserAndGroup;
     using Cyrenex.SPMigrator.Services;
     using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
     using Cyrenex.SPMigrator.Services.Factory;

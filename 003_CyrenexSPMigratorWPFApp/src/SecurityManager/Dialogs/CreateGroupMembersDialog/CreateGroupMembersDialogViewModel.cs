@@ -1,11 +1,12 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.Exceptions;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Notifications;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.WPF.App.ToastNotfications;
+using Cyrenex.SPMigrator.WPF.App.SecurityManager.SMNotifications;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using System;
 using System.Collections.Generic;
@@ -70,7 +71,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CreateGroupMembersD
             Members = new BindableCollection<User>();
             // The picker searches across the site collections of all given groups, allows multiple
             // picks and returns SharePoint users only.
-            MembersPeoplePicker = new PeoplePicker(migrationBaseFactory, connection, sMGroups.Select(g => g.SiteCollectionUrl).ToList(), multipleSelect: true, principalType: PrincipalType.SPUser);
+            MembersPeoplePicker = new PeoplePicker(migrationBaseFactory, connection, sMGroups.Select(g => g.SiteCollectionUrl).ToList(), isMulti: true, principalType: PrincipalType.SPUser);
             PopupHeight = 700;
             FetchResolutionsAndSetPopupMeasuremnets();
         }

@@ -1,6 +1,5 @@
 using MahApps.Metro.SimpleChildWindow;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
-using Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.MangeSiteCollectionAdminsDialog;
 using System.Windows.Controls;
 
 namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.EditShareLinksDialog

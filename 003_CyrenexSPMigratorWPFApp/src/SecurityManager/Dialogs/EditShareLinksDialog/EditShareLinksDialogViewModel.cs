@@ -5,13 +5,11 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.Authentication;
-using Cyrenex.SPMigrator.SKModels.CSV;
-using Cyrenex.SPMigrator.SKModels.Exceptions;
 using Cyrenex.SPMigrator.SKModels.Notifications;
 using Cyrenex.SPMigrator.SKModels.Requests;
-using Cyrenex.SPMigrator.SKModels.Requests.ChatMessage;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.WPF.App.ToastNotfications;
+using Cyrenex.SPMigrator.WPF.App.SecurityManager.SMNotifications;
 using Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.ShareLinksDialog;
 using System;
 using System.Collections.Generic;
@@ -206,7 +204,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.EditShareLinksDialo
             SelectedViewType = ShareLink.ShareLinkInfo.IsEditLink ? "Can Edit" : "Can View";
             // The picker offers users and security groups. External emails are allowed only if the
             // link can take external principals.
-            MemberPicker = new PeoplePicker(migrationBaseFactory, Connection, siteCollectionUrls, fetchGroups: true, PrincipalType.User | PrincipalType.SecurityGroup, useSPList: true)
+            MemberPicker = new PeoplePicker(migrationBaseFactory, Connection, siteCollectionUrls, true, PrincipalType.User | PrincipalType.SecurityGroup, true)
             {
                 AllowExternalEmails = shareLink.ShareLinkInfo.CanAddExternalPrincipal
             };

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.Factory;
-using Cyrenex.SPMigrator.WPF.App.SecurityManager.Views;
 using System;
 
 namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.ExternalUserPermissionsDialog

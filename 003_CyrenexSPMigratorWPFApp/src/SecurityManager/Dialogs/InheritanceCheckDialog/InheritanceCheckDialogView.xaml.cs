@@ -14,6 +14,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.InheritanceCheckDia
         /// </summary>
         public InheritanceCheckDialogView()
         {
+            InitializeComponent();
         }
     }
 }

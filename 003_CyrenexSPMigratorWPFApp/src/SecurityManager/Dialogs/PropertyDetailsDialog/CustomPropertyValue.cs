@@ -1,6 +1,5 @@
 using Autofac.Core;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
-using Cyrenex.SPMigrator.WPF.App.Features.Utilities;
 
 namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.PropertyDetailsDialog
 {

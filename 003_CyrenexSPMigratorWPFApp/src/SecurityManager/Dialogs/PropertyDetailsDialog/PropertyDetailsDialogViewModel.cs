@@ -10,8 +10,6 @@ using Cyrenex.SPMigrator.Helper.Common;
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.TurboMigration;
-using Cyrenex.SPMigrator.SKModels.TurboMigration.Common;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 using Cyrenex.SPMigrator.Services.Factory;

@@ -6,8 +6,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.SiteSharing
     using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
     using Cyrenex.SPMigrator.Services.Factory;
     using Cyrenex.SPMigrator.SKModels;
+    using SharingCapabilities = Cyrenex.SPMigrator.SKModels.Governance.SharingCapabilities;
     using Cyrenex.SPMigrator.SKModels.Notifications;
     using Cyrenex.SPMigrator.SKModels.SecurityManager;
+    using Cyrenex.SPMigrator.WPF.App.ToastNotfications;
+    using Cyrenex.SPMigrator.WPF.App.SecurityManager.SMNotifications;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,13 +1,13 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.SecurityManager;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.JsonObjects;
 using Cyrenex.SPMigrator.SKModels.Notifications;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.WPF.App.ToastNotfications;
+using Cyrenex.SPMigrator.WPF.App.SecurityManager.SMNotifications;
 using Cyrenex.SPMigrator.WPF.App.Controls.MultiSelectComboBoxControl;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;

@@ -4,13 +4,11 @@ using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.RESTAPI.Security;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
-using Cyrenex.SPMigrator.WPF.App.Utilities;
 
 
 namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.UserActionsDialog
@@ -339,13 +337,13 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.UserActionsDialog
         /// <param name="popupTitle"></param>
         /// <param name="siteColUrls"></param>
         public UserActionsDialogViewModel(IMigrationBaseFactory migrationBaseFactory,
-            IEventAggregator eventAggregator, string popupTitle, List<string> siteColUrls, Helper.Common.Connection connection)
+            IEventAggregator eventAggregator, string popupTitle, List<string> siteColUrls, SPMigrator.Helper.Common.Connection connection)
             : base(eventAggregator, migrationBaseFactory)
         {
             this.PopupTitle = string.Format("Add Users(s) to {0}", popupTitle);
             // This picker searches users and security groups only, not site groups.
-            this.PeoplePicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls, isPrompt: true,
-                filters: PrincipalType.User | PrincipalType.SecurityGroup, rawSearch: false);
+            this.PeoplePicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls, true,
+                PrincipalType.User | PrincipalType.SecurityGroup, false);
             this.ButtonTxt = "ADD";
             this.PickerLabel = "User(s)";
             this.CanShowWarning = true;
@@ -363,7 +361,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.UserActionsDialog
            IEventAggregator eventAggregator,
            string popupTitle,
            List<SMPrincipal> sMPrincipals,
-           Helper.Common.Connection connection,
+           SPMigrator.Helper.Common.Connection connection,
            List<string> siteColUrls,
            bool canDeleteUsers = false,
            AddUsersOpenedFrom openedFrom = AddUsersOpenedFrom.CheckPermissions,
@@ -442,7 +440,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.UserActionsDialog
             // Rows are sorted by name and all start selected.
             this.UserActionItems = new BindableCollection<UserActionItem>(sMPrincipals.Select(s => CreateUserActionItem(s)).OrderBy(s => s.SMPrincipal.Name));
             this.CanShowGroupNames = true;
-            PeoplePicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls, isPrompt: true, filters: principalType, rawSearch: false);
+            PeoplePicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls, true, principalType, false);
             // Both counts are equal at start because every row is selected.
             this.SelectedItemsCount = this.UserActionItemsCount = this.UserActionItems.Count();
             // Must come after UserActionItems is set: the setter loops over the items and would

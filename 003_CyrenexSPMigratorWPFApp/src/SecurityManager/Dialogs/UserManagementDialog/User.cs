@@ -1,13 +1,10 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.SecurityManager;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.JsonObjects;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.SitePermissionsDialog;
 using Cyrenex.SPMigrator.WPF.App.SecurityManager;
 using Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs;
 

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 using GongSolutions.Wpf.DragDrop;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
@@ -8,6 +9,7 @@ using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.Mapping;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
+using Cyrenex.SPMigrator.Services.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

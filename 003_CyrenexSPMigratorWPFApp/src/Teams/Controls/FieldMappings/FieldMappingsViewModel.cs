@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Input;
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 using GongSolutions.Wpf.DragDrop;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;

@@ -12,11 +12,9 @@ using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.Teams;
 using Cyrenex.SPMigrator.Teams.Contracts;
-using Cyrenex.SPMigrator.Teams.Models;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.UsersGroupsMappingDialog;
 using Cyrenex.SPMigrator.WPF.App.Messages;
-using Cyrenex.SPMigrator.WPF.App.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -31,10 +29,7 @@ using System.Windows.Input;
 using Cyrenex.SPMigrator.SKModels.Slack;
 using Cyrenex.SPMigrator.Slack;
 using Cyrenex.SPMigrator.WPF.App.Extensions;
-using Cyrenex.SPMigrator.Helper.Teams.Messages;
-using Cyrenex.SPMigrator.Helper.Teams;
 using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
-using Cyrenex.SPMigrator.WPF.App.Teams.Wizard.TeamsWizards.Screens.SPTeams;
 
 namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
 {
@@ -439,7 +434,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
                             if (_rawSlackUserorGroups == null)
                             {
                                 using var client = new SlackClient(SlackConnection);
-                                _rawSlackUserorGroups = client.GetUsers(true);
+                                _rawSlackUserorGroups = client.GetUsers(true).Cast<SKPeopleOrGroupInfo>().ToList();
                             }
                             // The search text is matched as a substring of name, login or email,
                             // without regard to case.
@@ -968,7 +963,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
                                     if (_rawSlackUserorGroups == null)
                                     {
                                         using var client = new SlackClient(SlackConnection);
-                                        _rawSlackUserorGroups = client.GetUsers(true);
+                                        _rawSlackUserorGroups = client.GetUsers(true).Cast<SKPeopleOrGroupInfo>().ToList();
                                     }
                                     srcSearchResults = _rawSlackUserorGroups.Where(c =>
                                     (!string.IsNullOrEmpty(c.Name) && c.Name.Contains(mapping.Key, StringComparison.InvariantCultureIgnoreCase))

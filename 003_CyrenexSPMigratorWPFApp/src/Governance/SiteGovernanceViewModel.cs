@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Caliburn.Micro;
+using Cyrenex.SKGovernance.Services.AuditManager;
+using Cyrenex.SKGovernance.Services.BackgroundManager;
+using Cyrenex.SKGovernance.Services.Contracts;
+using Cyrenex.SKGovernance.Services.Factory;
+using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SKGovernance.Services.SPHelper;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.ConfigPackage;
+using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
+
+namespace Cyrenex.SPMigrator.WPF.App.Governance
+{
+    /// <summary>
+    /// The governance tab of one connection (ItemsViewModel opens it on StartGovernanceMessage):
+    /// the site collection the connection reaches, the data-collection job that reads it into the
+    /// local store, and the dashboard's totals computed from what that job collected. The tab is a
+    /// governance run of its own: its configuration and the factory of its services live in a
+    /// child scope that closes with the tab.
+    /// </summary>
+    public class SiteGovernanceViewModel : BaseScreen
+    {
+        private readonly ILifetimeScope _scope;
+        private Connection _connection;
+        private string _jobStatus = "No data collected yet";
+        private DateTime? _lastCollected;
+        private int _sitesCount, _subsitesCount, _externalUsersCount, _listsCount, _librariesCount, _totalItemsCount;
+        private long _size;
+
+        public SiteGovernanceViewModel(ILifetimeScope scope, IEventAggregator eventAggregator, IMetroDialogManager dialogManager) : base(eventAggregator)
+        {
+            _scope = scope;
+            DialogManager = dialogManager;
+            ViewModelId = Guid.NewGuid();
+        }
+
+        public Guid ViewModelId { get; }
+
+        public IMetroDialogManager DialogManager { get; }
+
+        public GovernanceConfigPackage GovernanceConfig { get; private set; }
+
+        public IGovernanceBaseFactory GovernanceBaseFactory { get; private set; }
+
+        /// <summary>The site collection the tab reports on, as the reports filter by it.</summary>
+        public List<SMResource> Resources { get; private set; } = new List<SMResource>();
+
+        public Connection Connection
+        {
+            get => _connection;
+            set
+            {
+                _connection = value;
+                DisplayName = string.IsNullOrEmpty(value?.SiteName) ? value?.SiteUrl : value.SiteName;
+                NotifyOfPropertyChange(() => Connection);
+            }
+        }
+
+        public string JobStatus { get => _jobStatus; set { _jobStatus = value; NotifyOfPropertyChange(() => JobStatus); } }
+        public DateTime? LastCollected { get => _lastCollected; set { _lastCollected = value; NotifyOfPropertyChange(() => LastCollected); } }
+        public int SitesCount { get => _sitesCount; set { _sitesCount = value; NotifyOfPropertyChange(() => SitesCount); } }
+        public int SubsitesCount { get => _subsitesCount; set { _subsitesCount = value; NotifyOfPropertyChange(() => SubsitesCount); } }
+        public int ExternalUsersCount { get => _externalUsersCount; set { _externalUsersCount = value; NotifyOfPropertyChange(() => ExternalUsersCount); } }
+        public long Size { get => _size; set { _size = value; NotifyOfPropertyChange(() => Size); } }
+        public int ListsCount { get => _listsCount; set { _listsCount = value; NotifyOfPropertyChange(() => ListsCount); } }
+        public int LibrariesCount { get => _librariesCount; set { _librariesCount = value; NotifyOfPropertyChange(() => LibrariesCount); } }
+        public int TotalItemsCount { get => _totalItemsCount; set { _totalItemsCount = value; NotifyOfPropertyChange(() => TotalItemsCount); } }
+
+        protected override async void OnInitialize()
+        {
+            base.OnInitialize();
+            GovernanceConfig = new GovernanceConfigPackage { Id = ViewModelId, Logger = new SKLogger(ViewModelId) };
+            GovernanceConfig.cts = new CancellationTokenSource();
+            GovernanceConfig.CancellationToken = GovernanceConfig.cts.Token;
+            GovernanceConfig.Scope = _scope.BeginLifetimeScope(builder =>
+            {
+                builder.RegisterInstance(GovernanceConfig);
+                builder.RegisterInstance(GovernanceConfig).As<CyrenexBaseConfig>();
+            });
+            GovernanceBaseFactory = GovernanceConfig.Scope.Resolve<IGovernanceBaseFactory>();
+            await LoadAsync();
+        }
+
+        /// <summary>Reads the site collection, its job and the totals of what was collected.</summary>
+        public async Task LoadAsync()
+        {
+            try
+            {
+                IsBusy = true;
+                using (var spDataProvider = GovernanceBaseFactory.GetInstance<ISPDataProvider>())
+                {
+                    var site = await spDataProvider.GetSite(Connection, 0);
+                    Resources = new List<SMResource>
+                    {
+                        new SMResource { SiteId = Guid.Parse(site.ID), Title = site.Name, Url = site.Url, SiteUrl = site.Url, SPSiteObject = SharePointSiteObject.SiteCollection }
+                    };
+                }
+                await LoadJobAndTotalsAsync();
+            }
+            catch (Exception ex)
+            {
+                JobStatus = "The site collection could not be read: " + ex.Message;
+                GovernanceConfig.Logger.LogException(ex, "");
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        /// <summary>
+        /// Runs the site collection's data-collection job now (it is made, scheduled daily, when the
+        /// site collection has none): the job reads the site collection into the local store, and
+        /// the totals are then computed again from what it stored.
+        /// </summary>
+        public async void CollectNow()
+        {
+            if (Resources.Count == 0 || IsBusy) return;
+            try
+            {
+                IsBusy = true;
+                JobStatus = "Collecting...";
+                var job = await FindJobAsync() ?? new ScheduleJobView
+                {
+                    Id = Guid.NewGuid(),
+                    SiteColId = Resources[0].SiteId.ToString(),
+                    SiteColUrl = Resources[0].Url,
+                    ScheduleInterval = GovernanceScheduleInterval.daily_run,
+                    ScheduledDate = DateTime.UtcNow,
+                    StartsFrom = DateTime.UtcNow,
+                    MachineId = Environment.MachineName,
+                    UserName = Connection.Credentials?.UserName
+                };
+                job.Status = ScheduledJobStatus.Inprogress;
+                job.LastRan = DateTime.UtcNow;
+                using (var store = GovernanceBaseFactory.GetInstance<ISqliteManager>())
+                {
+                    store.CyrenexBaseConfig = GovernanceConfig;
+                    await store.SaveOrUpdateDataCollectionJobAsync(job.GetDataCollectionJob(), true);
+                }
+                await GovernanceBaseFactory.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
+                await LoadJobAndTotalsAsync();
+            }
+            catch (Exception ex)
+            {
+                JobStatus = "The data collection failed: " + ex.Message;
+                GovernanceConfig.Logger.LogException(ex, "");
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        private async Task<ScheduleJobView> FindJobAsync()
+        {
+            using (var store = GovernanceBaseFactory.GetInstance<ISqliteManager>())
+            {
+                store.CyrenexBaseConfig = GovernanceConfig;
+                var job = (await store.GetDataCollectionJobsAsync())
+                    .FirstOrDefault(s => !s.IsSoftDelete && s.SiteColId == Resources[0].SiteId.ToString());
+                if (job == null) return null;
+                return new ScheduleJobView
+                {
+                    Id = job.Id, SiteColId = job.SiteColId, SiteColUrl = job.SiteColUrl, IsEntireTenantSync = job.IsEntireTenantSync,
+                    IsCentralAdmin = job.IsCentralAdmin, Status = job.Status, ScheduleInterval = job.ScheduleInterval,
+                    IntervalConfiguration = job.IntervalConfiguration, ScheduledDate = job.ScheduledDate, StartsFrom = job.StartsFrom,
+                    EndsOn = job.EndsOn, LastRan = job.LastRan, MachineId = job.MachineId, UserId = job.UserId, UserName = job.UserName
+                };
+            }
+        }
+
+        private async Task LoadJobAndTotalsAsync()
+        {
+            var job = await FindJobAsync();
+            LastCollected = job == null || job.LastRan == DateTime.MinValue ? (DateTime?)null : job.LastRan.ToLocalTime();
+            JobStatus = job == null ? "No data collection job for this site collection" : job.Status.ToString();
+
+            var statistics = GovernanceBaseFactory.GetInstance<IStatistics>();
+            SitesCount = await statistics.GetSitesCount(Resources);
+            SubsitesCount = await statistics.GetWebsCount(Resources);
+            ExternalUsersCount = await statistics.GetExternalPrincipalsCount(Resources, true);
+            Size = await statistics.GetSitesTotalStorage(Resources);
+            var web = await statistics.GetListAndLibrariesCount(Resources);
+            ListsCount = web.ListsCount;
+            LibrariesCount = web.LibraryCount;
+            TotalItemsCount = web.ItemsCount;
+        }
+
+        protected override void OnDeactivate(bool close)
+        {
+            base.OnDeactivate(close);
+            if (close && GovernanceConfig != null)
+            {
+                GovernanceConfig.cts?.Cancel();
+                GovernanceConfig.Scope?.Dispose();
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
+{
+    /// <summary>
+    /// A mapping section of the Teams mappings step; Caliburn.Micro pairs it with its view model by name.
+    /// </summary>
+    public partial class FileSystemColumnMappingsView : UserControl
+    {
+        public FileSystemColumnMappingsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

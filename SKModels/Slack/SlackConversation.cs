@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace Cyrenex.SPMigrator.SKModels.Slack
+{
+    /// <summary>A Slack direct or group chat (im / mpim) chosen for migration, with its members.</summary>
+    public class SlackConversation
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public bool IsIm { get; set; }
+        public bool IsMPIM { get; set; }
+        public List<SlackUser> Members { get; set; }
+        /// <summary>When the chat was started, as the explorer shows it.</summary>
+        public string Created { get; set; }
+    }
+}
