@@ -127,6 +127,10 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>The file system explorer's root (the drives), as its ActiveParent names it.</summary>
         public const string MyComputer = "My Computer";
 
+        /// <summary>The Slack explorers keep each workspace's channel list in a local JSON cache (refreshed on demand) instead of reading it on every load; off unless turned on.</summary>
+        public static bool IsSlackCachLoggingEnabled { get; set; }
+        public static readonly string SlackCacheFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Cyrenex", "SlackCache");
+
         // The users and groups mapping step: its default rows (every unresolved user or group, and a Slack
         // user's chat with itself), the type name of a SharePoint group, and the suffix of the key Slack file
         // imports save their mappings under.

@@ -48,6 +48,10 @@ namespace Cyrenex.SPMigrator.WPF.App
             builder.RegisterType<Services.Connections.TemporaryMicrosoftConnectionManager>().As<Services.Connections.ITemporaryMicrosoftConnectionManager>().SingleInstance();
             // Loads the children of a node of the SharePoint resource trees; the screen sets its run's factory and configuration.
             builder.RegisterType<ResourceExplorerBase.ResourceExplorerBase>().As<ResourceExplorerBase.IResourceExplorerBase>();
+            // The file system mapping dialogs' saved source columns: one store (one lock) for the program.
+            builder.RegisterType<Services.Extensions.FileSystemMappingManager>().As<Services.Extensions.IFileSystemMappingManager>().SingleInstance();
+            // The mapping dialogs read a picked workbook's header, .xls or .xlsx alike.
+            builder.RegisterType<Cyrenex.SPMigrator.Helper.ExcelUtility.NPOIExcelManager>().As<Cyrenex.SPMigrator.Helper.ExcelUtility.IExcelManager>();
 
             builder.RegisterType<EventAggregator>().As<IEventAggregator>().SingleInstance();
             builder.RegisterType<AppWindowManager>().As<IWindowManager>().SingleInstance();

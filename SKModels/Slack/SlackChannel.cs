@@ -13,5 +13,7 @@ namespace Cyrenex.SPMigrator.SKModels.Slack
         public bool IsExternallyShared { get; set; }
         /// <summary>For a direct chat, the other user.</summary>
         public string User { get; set; }
+        /// <summary>What the explorers show of the channel beside its name (its purpose as description).</summary>
+        public SlackChannelMetaData MetaData => new SlackChannelMetaData { Description = Purpose };
     }
 }

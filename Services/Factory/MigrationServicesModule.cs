@@ -26,6 +26,8 @@ namespace Cyrenex.SPMigrator.Services.Factory
         {
             builder.RegisterType<MigrationBaseFactory>().As<IMigrationBaseFactory>().InstancePerLifetimeScope();
             builder.RegisterType<SKMigrationHelper>().As<ISKMigrationHelper>().ExternallyOwned();
+            // The PowerShell scripts of the option dialogs (signs in with the run's connections).
+            builder.RegisterType<Common.SKScriptGenerator>().As<Contracts.ISKScriptGenerator>().ExternallyOwned();
 
             builder.RegisterType<AlfrescoService>().As<IAlfrescoService>().ExternallyOwned();
             builder.RegisterType<SKListHelper>().As<ISKListHelper>().ExternallyOwned();
@@ -71,6 +73,8 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<PreMigration.SKListPreMigrator>().As<Contracts.PreMigration.ISKListPreMigrator>().ExternallyOwned();
             builder.RegisterType<PreMigration.SKWebPreMigrator>().As<Contracts.PreMigration.ISKWebPreMigrator>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKWebPostMigrator>().As<Contracts.PostMigration.IWebPostMigration>().ExternallyOwned();
+            // What the site copy options read from the destination farm.
+            builder.RegisterType<SKPageRequestCalls>().As<ISKPageRequestCalls>().ExternallyOwned();
             // Teams and Slack migration (Graph and Slack clients at their configured addresses).
             builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsDataProvider>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsDataProvider>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.TeamsToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ITeamsToTeamsImporter>().ExternallyOwned();

@@ -23,6 +23,10 @@ namespace SharePointHost
         public SPSharingSettings TenantSharing { get; } = new SPSharingSettings { SharingCapability = "ExternalUserAndGuestSharing", DefaultSharingLinkType = "Internal", DefaultLinkPermission = "Edit" };
         /// <summary>The farm's (tenant's) managed metadata term store.</summary>
         public SPTermStore TermStore { get; } = new SPTermStore();
+        /// <summary>The web application's managed paths (wildcard inclusions) site collections are made under.</summary>
+        public List<string> ManagedPaths { get; } = new List<string> { "sites", "teams" };
+        /// <summary>The farm's quota templates a new site collection may take (none until a test adds some).</summary>
+        public List<string> QuotaTemplates { get; } = new List<string>();
 
         private SharePointServer(string baseUrl)
         {

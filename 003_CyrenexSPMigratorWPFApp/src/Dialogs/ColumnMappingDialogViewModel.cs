@@ -223,25 +223,28 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
             }
         }
 
-        /// <summary>OK: one mapping a destination column (unmapped ones with no source field), saved for the pair of lists, then answered.</summary>
+        /// <summary>
+        /// OK: one mapping a destination column (unmapped ones with no source field), answered to the
+        /// screen. The mapping is also saved for the pair of lists; a failed save is only logged.
+        /// </summary>
         public void PublishColumnMappings()
         {
             MigrationConfig.Logger.LogInfoMessage("PublishColumnMappings: saving column mappings started.");
+            ColumnMappings = DestinationColumns.Select(d => new SKFieldMappingInfo { DestField = d.SourceField, MappedSourceFields = d.MappedFields }).ToList();
             try
             {
-                ColumnMappings = DestinationColumns.Select(d => new SKFieldMappingInfo { DestField = d.SourceField, MappedSourceFields = d.MappedFields }).ToList();
                 MappingsStore.SaveMappings(MappingFor.Column, new SKColumnMapping
                 {
                     Key = _mappingKey,
                     SourceColumns = SourceColumns.MapCollectionTo<PropertiesColumnMapping, StoredColumnMapping>(),
                     DestinationColumns = DestinationColumns.MapCollectionTo<PropertiesColumnMapping, StoredColumnMapping>()
                 }, SKConstant.ColumnMappingPath);
-                Proceed(new ColumnMappingMessage { ColumnMappings = ColumnMappings, ViewModelId = ParentViewModelId });
             }
             catch (Exception ex)
             {
                 MigrationConfig.Logger.LogException(ex);
             }
+            Proceed(new ColumnMappingMessage { ColumnMappings = ColumnMappings, ViewModelId = ParentViewModelId });
         }
 
         public void DragOver(IDropInfo dropInfo)

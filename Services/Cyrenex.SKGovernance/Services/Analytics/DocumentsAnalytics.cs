@@ -14,10 +14,12 @@ namespace Cyrenex.SKGovernance.Services.Analytics
     public class DocumentsAnalytics : IDocumentsAnalytics
     {
         private readonly IListAnalytics _lists;
+        private readonly ISqliteManager _store;
 
-        public DocumentsAnalytics(IListAnalytics lists)
+        public DocumentsAnalytics(IListAnalytics lists, ISqliteManager store)
         {
             _lists = lists;
+            _store = store;
         }
 
         public async Task<List<SPListProperties>> GetTopLibrariesWithHighestDocuments(List<SMResource> resources, AuditFilter filter)
@@ -59,6 +61,65 @@ namespace Cyrenex.SKGovernance.Services.Analytics
         public Task<TotalActivityCount<SMUser>> GetTopExternalUsersWithHighestActivities(List<SMResource> resources, AuditFilter filter)
         {
             return Task.FromResult(new TotalActivityCount<SMUser>());
+        }
+
+        /// <summary>
+        /// Documents not changed within the period. The collection stores lists, not their
+        /// documents one by one, so the stored data yields no rows.
+        /// </summary>
+        public Task<List<SMItem>> GetInActiveDocuments(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, AuditFilter filter)
+        {
+            return Task.FromResult(new List<SMItem>());
+        }
+
+        /// <summary>
+        /// Each document's properties (its file and author). The collection stores lists, not their
+        /// documents one by one, so the stored data yields no rows.
+        /// </summary>
+        public Task<List<SMItem>> GetDocumentProperties(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit)
+        {
+            return Task.FromResult(new List<SMItem>());
+        }
+
+        /// <summary>The items that have permissions of their own (a role assignment collected on an item), once each; limit 0 keeps all.</summary>
+        public async Task<List<SMItem>> GetUniquePermissionDocuments(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit)
+        {
+            return await ItemsWithAssignments(resources, limit, (data, assignment) => true);
+        }
+
+        /// <summary>The items shared with an external user (a role assignment given to a collected external account); limit 0 keeps all.</summary>
+        public async Task<List<SMItem>> GetExternallySharedDocuments(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit)
+        {
+            return await ItemsWithAssignments(resources, limit, (data, assignment) =>
+                data.Users.Any(u => (u.IsExternal || u.IsShareByEmailGuestUser)
+                    && (string.Equals(u.LoginName, assignment.Member?.LoginName, StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(u.Name, assignment.PrincipalName, StringComparison.OrdinalIgnoreCase))));
+        }
+
+        private async Task<List<SMItem>> ItemsWithAssignments(List<SMResource> resources, int limit, Func<Models.SiteCollectionData, SKMRoleAssignment, bool> match)
+        {
+            var items = new List<SMItem>();
+            foreach (var data in await CollectedData.Of(_store, resources))
+                items.AddRange(data.RoleAssignments
+                    .Where(r => !string.IsNullOrEmpty(r.ItemUrl) && match(data, r))
+                    .GroupBy(r => r.ItemUrl, StringComparer.OrdinalIgnoreCase)
+                    .Select(g => g.First())
+                    .Select(r => new SMItem
+                    {
+                        SiteId = data.Site.SiteId,
+                        SiteUrl = data.Site.Url,
+                        Title = r.ItemTitle,
+                        Url = r.ItemUrl,
+                        SPSiteObject = SharePointSiteObject.ListItem,
+                        ItemTitle = r.ItemTitle,
+                        ItemUrl = r.ItemUrl,
+                        FolderUrl = r.ItemUrl.Contains("/") ? r.ItemUrl.Substring(0, r.ItemUrl.LastIndexOf('/')) : string.Empty,
+                        WebTitle = r.WebTitle,
+                        ListTitle = r.ListTitle,
+                        ListUrl = r.ListUrl
+                    }));
+            var ordered = items.OrderBy(i => i.SiteUrl).ThenBy(i => i.ItemUrl);
+            return (limit > 0 ? ordered.Take(limit) : ordered).ToList();
         }
 
         public async Task<List<SMResource>> GetTopSitesWithoutDocumentActivities(List<SMResource> resources, AuditFilter filter)

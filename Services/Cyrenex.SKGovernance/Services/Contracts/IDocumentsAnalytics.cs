@@ -18,6 +18,14 @@ namespace Cyrenex.SKGovernance.Services.Contracts
 
         Task<TotalActivityCount<SMUser>> GetTopExternalUsersWithHighestActivities(List<SMResource> resources, AuditFilter filter);
 
+        Task<List<SMItem>> GetInActiveDocuments(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, AuditFilter filter);
+
+        Task<List<SMItem>> GetUniquePermissionDocuments(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit);
+
+        Task<List<SMItem>> GetExternallySharedDocuments(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit);
+
+        Task<List<SMItem>> GetDocumentProperties(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit);
+
         Task<List<SMResource>> GetTopSitesWithoutDocumentActivities(List<SMResource> resources, AuditFilter filter);
 
         Task<TotalActivityCount<SPListProperties>> GetTopLibrarieswithHihestDocumentActivities(List<SMResource> resources, AuditFilter filter);

@@ -35,6 +35,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         private int currentPageIndex;
         private int currentItemsPerPage = 25;
         private int selectedExcelFormatIndex;
+        private bool isAdvanceFilterVisible;
         private ISiteAnalytics siteAnalytics;
         private IListAnalytics listAnalytics;
         private IUserAnalytics userAnalytics;
@@ -64,6 +65,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         public int TotalItems { get => totalItems; set { totalItems = value; NotifyOfPropertyChange(() => TotalItems); } }
         public int TotalPages { get => totalPages; set { totalPages = value; NotifyOfPropertyChange(() => TotalPages); } }
         public int CurrentPageIndex { get => currentPageIndex; set { currentPageIndex = value; NotifyOfPropertyChange(() => CurrentPageIndex); } }
+        /// <summary>Whether the advanced filter panel is open.</summary>
+        public bool IsAdvanceFilterVisible { get => isAdvanceFilterVisible; set { isAdvanceFilterVisible = value; NotifyOfPropertyChange(() => IsAdvanceFilterVisible); } }
         /// <summary>The export format chosen: 0 an Excel workbook, 1 comma-separated text.</summary>
         public int SelectedExcelFormatIndex { get => selectedExcelFormatIndex; set { selectedExcelFormatIndex = value; NotifyOfPropertyChange(() => SelectedExcelFormatIndex); } }
         public int CurrentItemsPerPage { get => currentItemsPerPage; set { currentItemsPerPage = value; NotifyOfPropertyChange(() => CurrentItemsPerPage); } }

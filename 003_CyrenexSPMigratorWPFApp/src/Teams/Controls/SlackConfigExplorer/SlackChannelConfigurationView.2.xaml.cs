@@ -13,8 +13,6 @@ using System.ComponentModel;
 using System.Timers;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Caliburn.Micro;
-using Cyrenex.SPMigrator.Services.Slack;
-using Cyrenex.SPMigrator.Services.Role;
 using Cyrenex.SPMigrator.Teams.Contracts;
 using Cyrenex.SPMigrator.Teams;
 using Cyrenex.SPMigrator.SKModels.Teams;

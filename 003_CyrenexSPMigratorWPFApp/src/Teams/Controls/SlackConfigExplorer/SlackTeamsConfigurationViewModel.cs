@@ -1,11 +1,10 @@
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.Helper;
-using Cyrenex.SPMigrator.Helper.Base;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
-using Cyrenex.SPMigrator.SKModels.SKAttributeAssets;
 using Cyrenex.SPMigrator.SKModels.Slack;
+using WorkSpace = Cyrenex.SPMigrator.SKModels.Slack.SlackWorkSpace;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Extensions;
