@@ -37,6 +37,8 @@ namespace Cyrenex.SPMigrator.SKModels
         InProgress = Migrating,
         // The scheduled run's names: an item started and not finished, an object copied with parts left behind.
         Started = Migrating,
-        PartiallyCopied = PartialSuccess
+        PartiallyCopied = PartialSuccess,
+        // The Teams screens' name for an item left out.
+        Skip = Skipped
     }
 }

@@ -166,6 +166,10 @@ namespace Cyrenex.SPMigrator.SKModels
         S2SmartMappingForSite,
         FileSystemToO365,
         ManualProcess,
+        // The Slack migrator (Slack to Slack and its connection steps) and the Slack to Teams wizard, as the
+        // Teams connection step tells them apart.
+        SlackMigrator,
+        SlackToTeamsMigrator,
         // Other names of members above (aliases stay last, so no member after them takes their value).
         SpToTeams = SPToTeams,
         TeamsToTeams = TeamToTeams,
@@ -197,6 +201,8 @@ namespace Cyrenex.SPMigrator.SKModels
         MigrateToTeams_ContentMigration = TeamToTeamsContent,
         MigrateToTeams_SlackToTeams = SlackToTeams,
         MigrateToTeams_SlackContentToTeams = SlackToTeamsContent,
-        MigrateToTeams_SlackChatsToTeams = SlackToTeamsDM
+        MigrateToTeams_SlackChatsToTeams = SlackToTeamsDM,
+        // The scheduled Teams to Teams settings screen's name.
+        Teams_To_Teams = TeamToTeams
     }
 }

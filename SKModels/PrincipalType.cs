@@ -22,6 +22,13 @@ namespace Cyrenex.SPMigrator.SKModels
         // A mail distribution list (the user pickers may offer them); explicit, after All.
         DistributionList = 8,
         // The membership picker's name for every kind.
-        AllPrincipals = All
+        AllPrincipals = All,
+        // A person outside the organisation, invited by e-mail (sharing sends the invitation).
+        External = 9,
+        // The grant permissions view's names.
+        USER = User,
+        GROUP = Group,
+        SKDISTRIBUTIONLIST = DistributionList,
+        EXTERNAL = External
     }
 }

@@ -120,6 +120,13 @@ namespace Cyrenex.SPMigrator.SKModels
         public const string DropboxToSharePoint = "Dropbox to SharePoint";
         public const string OneDriveToSharePoint = "OneDrive to SharePoint";
 
+        /// <summary>
+        /// The OneDrive REST address of the signed-in account's drive (its owner is read from it): the
+        /// app setting "OneDriveApiBaseUrl" (Graph's v1.0 address), else Graph's stand-in on this machine.
+        /// </summary>
+        public static string GetOneDriveOwnerInfoUrl =>
+            (System.Configuration.ConfigurationManager.AppSettings["OneDriveApiBaseUrl"] is string url && url.Trim().Length > 0 ? url.Trim() : "http://127.0.0.1:7800/v1.0").TrimEnd('/') + "/me/drive";
+
         /// <summary>What a screen tells when a migration was saved as a scheduled job, or could not be.</summary>
         public const string MigrationScheduledMessage = "The migration has been scheduled.";
         public const string MigrationScheduleFailedMessage = "The migration could not be scheduled.";

@@ -12,5 +12,8 @@ namespace Cyrenex.SPMigrator.SKModels
         public string Email { get; set; }
 
         public bool IsSiteAdmin { get; set; }
+
+        /// <summary>A group's description (when the member is a group).</summary>
+        public string Description { get; set; }
     }
 }

@@ -69,13 +69,11 @@ namespace Cyrenex.SPMigrator.SKModels
         Permissions = SPPermissions,
         WorkFlow,
         Workflows = WorkFlow,
-        // The properties dialog's object kinds: sub webs, site columns, users, workflows and permission levels.
+        // The properties dialog's object kinds: sub webs, site columns (its users, workflows and permission
+        // levels are the explorers' objects: aliases below).
         SubWeb,
         SubSite,
         SPField,
-        User,
-        Workflow,
-        PermissionLevel,
         // The site column, content type and managed metadata explorers' objects: site columns, content
         // types, the term store and its groups, term sets and terms (the migration screen names the
         // explorers' nodes MetaData*, its reports ManagedMetaData*).
@@ -94,6 +92,13 @@ namespace Cyrenex.SPMigrator.SKModels
         FileSystem,
         // A SharePoint group, as a user or group mapping row's type.
         SharePointGroup,
+        // A directory (AD) security group, as a member of a site.
+        ADGroup,
+        // Lists scheduled into a team's site contents (a SharePoint to Teams job whose template names the lists).
+        SiteContent,
+        // A report row for a folder (and what lies below it) left out because it is nested deeper than the
+        // destination allows; it does not advance the migration's progress.
+        Folder_Depth_Exceeded,
         // Names of the Security Manager's tree for nodes above (aliases stay last, so no member after them takes their value).
         WebApplication = SPWebApplication,
         Group = O365Group,
@@ -105,7 +110,22 @@ namespace Cyrenex.SPMigrator.SKModels
         SiteContentType = ContentTypes,
         Column = SiteColums,
         SiteGroup = SPGroups,
+        // The migration screen's drop handler and the properties dialog's names for the site item and workflow
+        // explorers' objects (the explorers send SPUsers, WorkFlow, SPPermissions).
+        User = SPUsers,
+        Workflow = WorkFlow,
+        PermissionLevel = SPPermissions,
         // The scheduled run's name for a Microsoft 365 group site collection (GROUP#0).
-        MicrosoftGroup = O365Group
+        MicrosoftGroup = O365Group,
+        // The grant permissions view's names: an item, a web, an app web, a sub site, a list, a SharePoint
+        // group, a directory group and a user.
+        ITEM = Item,
+        WEB = Web,
+        APP = AppWeb,
+        SUBSITE = SubSite,
+        LIST = List,
+        GROUP = SharePointGroup,
+        ADGROUP = ADGroup,
+        USER = User
     }
 }

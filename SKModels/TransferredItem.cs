@@ -28,5 +28,7 @@ namespace Cyrenex.SPMigrator.SKModels
         public string SourceWebId { get; set; }
         public string DestinationSiteName { get; set; }
         public string DestinationSiteUrl { get; set; }
+        /// <summary>Whether the row advances the migration's progress bar (rows for parts of an item already counted do not).</summary>
+        public bool CanIncrementProgressBar { get; set; } = true;
     }
 }

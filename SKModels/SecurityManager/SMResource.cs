@@ -13,6 +13,8 @@ namespace Cyrenex.SPMigrator.SKModels.SecurityManager
         public string Url { get; set; }
         /// <summary>The URL of the site the resource is, or is in.</summary>
         public string SiteUrl { get; set; }
+        /// <summary>The site collection the resource belongs to.</summary>
+        public string SiteCollectionUrl { get; set; }
         public SharePointSiteObject SPSiteObject { get; set; }
     }
 }

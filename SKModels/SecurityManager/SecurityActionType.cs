@@ -10,6 +10,11 @@ namespace Cyrenex.SPMigrator.SKModels.SecurityManager
         RemoveMembers,
         RemoveUsersFromGroup,
         EditShareLink,
-        SharingPropertiesUpdate
+        SharingPropertiesUpdate,
+        // Groups and permission levels made, changed or deleted.
+        CreateGroup,
+        GroupSettings,
+        DeleteGroup,
+        AddPermissionLevel
     }
 }

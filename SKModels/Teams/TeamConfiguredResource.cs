@@ -18,5 +18,11 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public List<ChannelConfiguredResource> Channels { get; set; }
         /// <summary>The signed-in user's standing in the source team (owner, or owner added for the migration).</summary>
         public CurrentUserAddingInfo UserInfo { get; set; }
+        // A scheduled team's message options, saved with it by the scheduled settings screen: the
+        // "migrated from" line, and incremental runs (messages after MigrationStartDate, or of the last NoOfDays days).
+        public bool CanShowMigratedFromMsg { get; set; }
+        public bool IsIncrementalLoadEnabled { get; set; }
+        public System.DateTime MigrationStartDate { get; set; }
+        public int NoOfDays { get; set; }
     }
 }

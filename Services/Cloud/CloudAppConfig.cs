@@ -6,7 +6,7 @@ namespace Cyrenex.SPMigrator.Services.Cloud
     /// <summary>
     /// The OAuth application and the addresses one cloud storage service is reached at. Each value is
     /// read from the app settings "{Prefix}ClientId", "{Prefix}ClientSecret", "{Prefix}RedirectUri",
-    /// "{Prefix}ApiBaseUrl" and "{Prefix}AuthBaseUrl"; without a setting the service's stand-in on
+    /// "{Prefix}ApiBaseUrl", "{Prefix}AuthBaseUrl" and "{Prefix}Scopes"; without a setting the service's stand-in on
     /// this machine is used.
     /// </summary>
     public class CloudAppConfig
@@ -14,17 +14,29 @@ namespace Cyrenex.SPMigrator.Services.Cloud
         private readonly string _prefix;
         private readonly string _defaultBaseUrl;
         private readonly string _defaultRedirectUri;
+        private readonly string _defaultAuthBaseUrl;
+        private readonly string _defaultScopes;
+        private string _scopes;
         private string _clientId;
         private string _clientSecret;
         private Uri _redirectUri;
         private string _apiBaseUrl;
         private string _authBaseUrl;
 
-        public CloudAppConfig(string prefix, string defaultBaseUrl, string defaultRedirectUri)
+        public CloudAppConfig(string prefix, string defaultBaseUrl, string defaultRedirectUri, string defaultAuthBaseUrl = null, string defaultScopes = null)
         {
             _prefix = prefix;
             _defaultBaseUrl = defaultBaseUrl;
             _defaultRedirectUri = defaultRedirectUri;
+            _defaultAuthBaseUrl = defaultAuthBaseUrl;
+            _defaultScopes = defaultScopes;
+        }
+
+        /// <summary>The permissions the sign-in asks for, as query text ("{Prefix}Scopes").</summary>
+        public string Scopes
+        {
+            get => _scopes ?? (_scopes = Setting("Scopes") ?? _defaultScopes ?? string.Empty);
+            set => _scopes = value;
         }
 
         public string ClientId
@@ -56,7 +68,7 @@ namespace Cyrenex.SPMigrator.Services.Cloud
         /// <summary>The sign-in (authorize and token) base address, without a trailing '/'.</summary>
         public string AuthBaseUrl
         {
-            get => _authBaseUrl ?? (_authBaseUrl = (Setting("AuthBaseUrl") ?? ApiBaseUrl).TrimEnd('/'));
+            get => _authBaseUrl ?? (_authBaseUrl = (Setting("AuthBaseUrl") ?? _defaultAuthBaseUrl ?? ApiBaseUrl).TrimEnd('/'));
             set => _authBaseUrl = value?.TrimEnd('/');
         }
 

@@ -80,6 +80,9 @@ namespace Cyrenex.SPMigrator.Services.Contracts
         /// <summary>The web at the provider's site URL.</summary>
         SKWeb GetWeb();
 
+        /// <summary>The server's web templates in the language lcid; a target's only those new sites can be made from.</summary>
+        List<TemplateInfo> GetTemplateMappings(uint lcid, bool isTarget);
+
         /// <summary>The web's site columns, by group and title.</summary>
         List<SKField> GetSiteColumns();
 

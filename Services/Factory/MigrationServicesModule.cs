@@ -69,6 +69,9 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKWorkFlowMigrator>().As<ISKWorkFlowMigrator>().ExternallyOwned();
             builder.RegisterType<PreMigration.SKWorkflowPreMigrator>().As<Contracts.PreMigration.ISKWorkflowPreMigrator>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKWorkflowPostMigrator>().As<Contracts.PostMigration.ISKWorkflowPostMigrator>().ExternallyOwned();
+            builder.RegisterType<SKTaxonomyMigrator>().As<ISKTaxonomyMigrator>().ExternallyOwned();
+            builder.RegisterType<PreMigration.SKTaxonomyPreMigrator>().As<Contracts.PreMigration.ISKTaxonomyPreMigrator>().ExternallyOwned();
+            builder.RegisterType<PostMigration.SKTaxonomyPostMigrator>().As<Contracts.PostMigration.ISKTaxonomyPostMigrator>().ExternallyOwned();
             // Pre-checks of lists and webs, and the check after a web copy.
             builder.RegisterType<PreMigration.SKListPreMigrator>().As<Contracts.PreMigration.ISKListPreMigrator>().ExternallyOwned();
             builder.RegisterType<PreMigration.SKWebPreMigrator>().As<Contracts.PreMigration.ISKWebPreMigrator>().ExternallyOwned();

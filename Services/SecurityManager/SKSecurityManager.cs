@@ -428,6 +428,10 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
         /// <summary>A web that inherits stops inheriting, keeping what it inherited, before it is given its own permissions.</summary>
         private bool GrantOnWeb(SPWeb web, List<SMPrincipal> principals, List<SMPermissionLevel> levels, bool skipMissingLevels)
         {
+            // Groups chosen instead of levels: the people join them (and get what the groups hold).
+            var groups = (levels ?? new List<SMPermissionLevel>()).Where(IsGroupChoice).ToList();
+            if (groups.Count > 0)
+                return AddToGroups(web, principals, groups) & (groups.Count == levels.Count || GrantOnWeb(web, principals, levels.Except(groups).ToList(), skipMissingLevels));
             bool success = true;
             var names = LevelNames(levels);
             web.BreakRoleInheritance(true);
@@ -509,6 +513,38 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                         webs.AddRange(web.Server.Webs.Where(w => w != web && (web.ServerRelativeUrl == "/" || w.ServerRelativeUrl.StartsWith(web.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase)) && !webs.Contains(w)));
             }
             return webs;
+        }
+
+        /// <summary>A grant choice that names a SharePoint group (see GetSharingSettings) rather than a level.</summary>
+        private static bool IsGroupChoice(SMPermissionLevel level)
+        {
+            return level.SPSiteObject == SharePointSiteObject.GROUP || (level.ID != null && level.ID.StartsWith(GroupPrefix, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private bool AddToGroups(SPWeb web, List<SMPrincipal> principals, List<SMPermissionLevel> groups)
+        {
+            bool success = true;
+            foreach (var choice in groups)
+            {
+                int.TryParse(choice.ID?.StartsWith(GroupPrefix, StringComparison.OrdinalIgnoreCase) == true ? choice.ID.Substring(GroupPrefix.Length) : choice.ID, out int id);
+                SPPrincipal group;
+                lock (web.Server.SyncRoot)
+                    group = web.Server.Principals.FirstOrDefault(p => p.IsGroup && (id > 0 ? p.Id == id : string.Equals(p.Title, choice.Name, StringComparison.OrdinalIgnoreCase)));
+                if (group == null)
+                {
+                    Logger?.LogInfoMessage($"GrantPermission: the group '{choice.Name}' is not on {web.Url}.");
+                    success = false;
+                    continue;
+                }
+                foreach (var principal in principals ?? new List<SMPrincipal>())
+                {
+                    var found = web.Server.EnsurePrincipal(NameOf(principal), IsGroup(principal));
+                    lock (web.Server.SyncRoot)
+                        if (!group.Members.Contains(found))
+                            group.Members.Add(found);
+                }
+            }
+            return success;
         }
 
         private static List<string> LevelNames(List<SMPermissionLevel> levels)

@@ -1,7 +1,8 @@
 // Stand-in for Microsoft Graph. It is not Graph: it listens on a base address on this machine
 // (e.g. http://127.0.0.1:7801/v1.0), keeps its objects as JSON in memory, and answers the v1.0
 // REST calls the Teams services make: /me, /users, /groups, /groups/{id}/team, /groups/{id}/sites/root,
-// /teams/{id}/channels (and filesFolder, messages, replies, members), /chats and their messages.
+// /teams/{id}/channels (and filesFolder, messages, replies, members), /chats and their messages,
+// and the drive paths of OneDrive (GraphServer.Drives.cs).
 // Every request needs a bearer token; an unknown path answers 404 in Graph's error shape.
 using System;
 using System.Collections.Generic;
@@ -14,7 +15,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GraphHost
 {
-    public class GraphServer
+    public partial class GraphServer
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, List<JObject>> _collections = new Dictionary<string, List<JObject>>(StringComparer.OrdinalIgnoreCase);
@@ -194,6 +195,7 @@ namespace GraphHost
                 switch (request.HttpMethod)
                 {
                     case "GET":
+                        if (AnswerDrive(ctx, path, request.QueryString["$skiptoken"])) return;
                         if (path == "sites/root") { Reply(ctx, 200, new JObject { ["id"] = "root", ["webUrl"] = SharePointRootUrl }); return; }
                         if (path == "me") { ReplyItem(ctx, Items("users").FirstOrDefault(u => (string)u["id"] == SignedInUserId)); return; }
                         if (seg.Length == 4 && seg[0] == "groups" && seg[2] == "sites" && seg[3] == "root") { ReplyItem(ctx, Items("groups/" + seg[1] + "/sites").FirstOrDefault()); return; }

@@ -27,6 +27,14 @@ namespace SharePointHost
         public List<string> ManagedPaths { get; } = new List<string> { "sites", "teams" };
         /// <summary>The farm's quota templates a new site collection may take (none until a test adds some).</summary>
         public List<string> QuotaTemplates { get; } = new List<string>();
+        /// <summary>The web templates the server offers (English ones, as a new farm or tenant has them).</summary>
+        public List<SPWebTemplate> WebTemplates { get; } = new List<SPWebTemplate>
+        {
+            new SPWebTemplate("STS#0", "Team Site"), new SPWebTemplate("STS#1", "Blank Site"), new SPWebTemplate("STS#3", "Team site (no Microsoft 365 group)"),
+            new SPWebTemplate("BLOG#0", "Blog"), new SPWebTemplate("PROJECTSITE#0", "Project Site"), new SPWebTemplate("COMMUNITY#0", "Community Site"),
+            new SPWebTemplate("BDR#0", "Document Center"), new SPWebTemplate("SITEPAGEPUBLISHING#0", "Communication site"),
+            new SPWebTemplate("APP#0", "App Template", isHidden: true), new SPWebTemplate("GROUP#0", "Team site", isHidden: true)
+        };
 
         private SharePointServer(string baseUrl)
         {

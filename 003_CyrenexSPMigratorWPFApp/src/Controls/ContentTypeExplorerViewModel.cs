@@ -23,6 +23,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             _ = LoadItems();
         }
 
+        /// <summary>The connection's data provider (its SiteUrl is the site the explorer reads).</summary>
+        public ISPDataProvider SpManager => SPContentManager;
+
         public override SharePointSiteObject ObjectType => SharePointSiteObject.ContentTypes;
 
         /// <summary>The content types, as the grid binds them.</summary>

@@ -177,8 +177,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             }
         }
 
-        /// <summary>Takes the web the connection points at as the explorer's current web (CurrentWebUrl).</summary>
-        protected Task GetCurrentWeb(Connection connection)
+        /// <summary>Takes the web the connection points at as the explorer's current web (CurrentWebUrl); an explorer that
+        /// names its web by id reads that too.</summary>
+        protected virtual Task GetCurrentWeb(Connection connection)
         {
             var url = connection?.SiteUrl;
             CurrentWebUrl = string.IsNullOrEmpty(url) ? null : url.TrimEnd('/') + "/";

@@ -10,5 +10,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
     /// </summary>
     public partial class OneDriveExplorerView : UserControl
     {
+        public OneDriveExplorerView()
+        {
+            InitializeComponent();
+        }
     }
 }

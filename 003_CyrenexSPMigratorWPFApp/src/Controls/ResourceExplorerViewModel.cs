@@ -130,6 +130,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             set { webId = value; NotifyOfPropertyChange(() => WebId); }
         }
 
+        /// <summary>Whether the explorer stands in a my site (a personal site, or the my site collection that holds them).</summary>
+        public bool IsMySite => ActiveParent?.Resource?.NodeType == SharePointSiteObject.MySite || ActiveParent?.Resource?.NodeType == SharePointSiteObject.PersonalSite;
+
+        /// <summary>Whether the explorer stands in the web application that hosts the my sites (its children are my sites).</summary>
+        public bool IsMySiteHost => ActiveParent?.Resource?.NodeType == SharePointSiteObject.SPWebApplication
+            && RawResources.Any(r => r.Resource?.NodeType == SharePointSiteObject.MySite || r.Resource?.NodeType == SharePointSiteObject.PersonalSite);
+
         /// <summary>Whether the search box shows; a screen that needs no search turns it off.</summary>
         public bool IsSearchVisible
         {

@@ -27,7 +27,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
     /// runs by job name, handles edit and delete requests, checks browser sign-in expiry, and
     /// reports plan totals through UpdateMasterJobMessage.
     /// </summary>
-    public class ScheduleMasterHomeViewModel : Screen, IHandle<CloseAddDialogMessage>, IHandle<UpdateInProgressScheduleItemMessage>
+    public partial class ScheduleMasterHomeViewModel : Screen, IHandle<CloseAddDialogMessage>, IHandle<UpdateInProgressScheduleItemMessage>
     {
         #region Fields
 

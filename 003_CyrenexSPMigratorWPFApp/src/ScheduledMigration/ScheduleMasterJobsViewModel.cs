@@ -250,6 +250,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                         break;
                     case ScheduledItemOperation.EditSettings:
                         // The settings screens of each kind open inside the plan screen.
+                        planScreen.OpenSettings(message.SelectedScheduleItemIds);
                         break;
                 }
             }

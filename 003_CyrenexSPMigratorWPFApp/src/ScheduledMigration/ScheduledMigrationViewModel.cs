@@ -1799,8 +1799,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 await Task.Run(() => GetFileSystemTree(CMTemplateMessage, additionalInfo));
                 using (var skMigrator = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
                 {
-                    await skMigrator.StartImportToSP(FileSystemTree, additionalInfo.LibraryId, additionalInfo.FolderUrl, additionalInfo.ImportCopyOptions,
-                    EnvironmentType.FileSystem, CMTemplateMessage);
+                    await skMigrator.StartImportFromFsToSP(FileSystemTree, new Resource { ID = additionalInfo.LibraryId }, additionalInfo.FolderUrl, additionalInfo.ImportCopyOptions,
+                    CMTemplateMessage);
                 }
                 MigrationConfig.FinishAddItems();
                 await BlockingCollectionHandle;

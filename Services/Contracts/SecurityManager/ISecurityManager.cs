@@ -139,5 +139,27 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
         Task<bool> ApproveAccessRequests(Connection connection, string siteUrl, List<SMAccessRequest> requests);
 
         Task<bool> DeclineAccessRequests(Connection connection, string siteUrl, List<SMAccessRequest> requests);
+
+        /// <summary>
+        /// Each site's groups (includeGroups) and permission levels (includePermissions) that a grant
+        /// may give, with whether the current user may share it and whether people outside may be invited.
+        /// </summary>
+        Task<List<SharingSetting>> GetSharingSettings(Connection connection, List<Resource> resources, bool includeGroups, bool includePermissions);
+
+        Task<List<SharingSetting>> GetSharingSettings(Connection connection, List<SMResource> resources, bool includeGroups, bool includePermissions);
+
+        /// <summary>Creates the group on the web at siteUrl and gives it the levels there.</summary>
+        Task<SMGroup> CreateGroup(Connection connection, string siteUrl, SMGroup group, List<SMPermissionLevel> levels);
+
+        /// <summary>Saves a group's name, description, owner and membership settings.</summary>
+        Task<bool> UpdateGroup(Connection connection, string siteUrl, SMGroup group);
+
+        Task<bool> DeleteGroups(Connection connection, string siteUrl, List<SMGroup> groups);
+
+        /// <summary>SharePoint's base permissions, which a permission level is made of.</summary>
+        Task<List<SKBasePermissionInfo>> GetBasePermissions();
+
+        /// <summary>Adds a permission level, made of the base permissions, to the web at siteUrl.</summary>
+        Task<SMPermissionLevel> AddPermissionLevel(Connection connection, string siteUrl, SMPermissionLevel level, List<SKBasePermissionInfo> permissions);
     }
 }

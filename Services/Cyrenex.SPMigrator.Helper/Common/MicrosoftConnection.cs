@@ -29,6 +29,10 @@ namespace Cyrenex.SPMigrator.Helper.Common
 
         public AuthenticationType AuthenticationType { get; set; }
 
+        /// <summary>Whether the entry's menu (edit, delete) is open in a connection list.</summary>
+        [JsonIgnore]
+        public bool IsMenuButtonChecked { get; set; }
+
         /// <summary>When the account was signed in; the account lists show the latest first.</summary>
         public System.DateTime ConnectedDate { get; set; }
 

@@ -25,6 +25,10 @@ namespace Cyrenex.SPMigrator.Helper.Migration
 
         public List<SKPeopleOrGroupInfo> PeopleOrGroupMappings { get; set; }
 
+        /// <summary>The people and group mappings as saved text (JSON), as a scheduled master job keeps them.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string PeopleOrGroupInfo => PeopleOrGroupMappings == null ? null : Newtonsoft.Json.JsonConvert.SerializeObject(PeopleOrGroupMappings);
+
         public List<SKPermission> PermisssionLevelMappings { get; set; }
 
         /// <summary>Rows of the current report waiting to be saved; closed by FinishAddItems.</summary>

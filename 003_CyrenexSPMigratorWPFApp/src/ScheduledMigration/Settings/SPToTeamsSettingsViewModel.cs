@@ -6,6 +6,7 @@ using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Common;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.Teams;
@@ -435,7 +436,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                         var selectedListIds = JsonConvert.DeserializeObject<List<Guid>>(item.SelectedSourceItems);
                         // Written as a JSON array of Guids, the same shape that is read from
                         // SelectedSourceItems.
-                        item.SelectedSourceItems = JsonConvert.SerializeObject(items.Where(s => s.SPListMigrateAs == SPListMigrateAs.SiteContent || s.SPObjectMigrateAs == SPObjectMigrateAs.ExistingList).Select(s => s.SKListBase.Id));
+                        item.SelectedSourceItems = JsonConvert.SerializeObject(items.Where(s => s.SPListMigrateAs == SPListMigrateAs.SiteContent || s.SPListMigrateAs == SPListMigrateAs.MergeToList).Select(s => s.SKListBase.Id));
                     }
 
                     MigrationConfig.Template = new SKMigrationTemplate(GobalSettingsViewModel.SilentModeActionBehaviour, ListLibraryConfigurationViewModel.GeneralSettingsViewModel.ListCopyOptions);
@@ -473,7 +474,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
         /// </summary>
         public void Close()
         {
-            EventAggregator.PublishOnUIThread(new CloseAddDialogMessage(ParentId, GetType(), foreceFullyClose: true));
+            EventAggregator.PublishOnUIThread(new CloseAddDialogMessage(ParentId, GetType(), isClose: true));
         }
     }
 }

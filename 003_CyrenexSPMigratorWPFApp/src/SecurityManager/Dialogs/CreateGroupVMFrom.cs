@@ -14,6 +14,8 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
         CreateGroupFromManageGroups,
         GroupSettingsFromManageGroups,
         UniquePermissionsVM,
-        UniquePermissionsVMThroughCreateBtn
+        UniquePermissionsVMThroughCreateBtn,
+        UniquePermissionsGroupSettingsVM,
+        Groups
     }
 }

@@ -39,11 +39,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
             session.Add(NotificationType.Information, message, title, reportsMessage);
         }
 
-        public void NotifyError(Exception exception, string message, string title, OpenSMReportsMessage reportsMessage = null)
+        public void NotifyError(Exception exception, string message, string title = null, OpenSMReportsMessage reportsMessage = null)
         {
             if (exception != null)
                 MigrationConfig?.Logger?.LogException(exception);
-            session.Add(NotificationType.Error, message, title, reportsMessage);
+            session.Add(NotificationType.Error, string.IsNullOrEmpty(message) ? exception?.Message ?? "An error occurred." : message, title ?? PopupTitle ?? "Security Manager", reportsMessage);
         }
 
         public void NotifyOperationCancelledMsg()
@@ -80,6 +80,31 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
         /// <summary>Ends the dialog with Ok and no data (the caller reads the dialog's own state).</summary>
         public void Proceed()
         {
+            Proceed(null);
+        }
+
+        public void NotifyInformation(string message, string title)
+        {
+            session.Add(NotificationType.Information, message, title, null);
+        }
+
+        /// <summary>
+        /// An action needs at least one site (or list, at list level) chosen in the dialog's tree;
+        /// on-premises web applications alone hold no site to act on. Tells the user when not.
+        /// </summary>
+        public bool IsAnyWebSelected(int selectedCount, bool isListLevel, bool isOnlyWebApplicationsSelected = false)
+        {
+            if (selectedCount > 0 && !isOnlyWebApplicationsSelected)
+                return true;
+            NotifyInformation(isListLevel ? "Please select at least one list" : "Please select at least one site", "Information");
+            ShowNotification();
+            return false;
+        }
+
+        /// <summary>The action is done: the dialog ends with Ok so its opener reloads what it shows.</summary>
+        public void CloseOnComplete()
+        {
+            OperationCompleted();
             Proceed(null);
         }
 

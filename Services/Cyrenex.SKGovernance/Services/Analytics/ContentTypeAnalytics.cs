@@ -24,6 +24,16 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             return CollectedData.Limit(contentTypes.OrderBy(c => c.WebTitle).ThenBy(c => c.ListTitle).ThenBy(c => c.Name), filter);
         }
 
+        /// <summary>
+        /// The site and list columns of the chosen sites. The data collection stores sites, webs,
+        /// lists, users, groups, permissions and content types, not the columns, so the stored data
+        /// yields no rows.
+        /// </summary>
+        public Task<List<SPColumn>> GetSiteColumns(List<SMResource> resources, AuditFilter filter)
+        {
+            return Task.FromResult(new List<SPColumn>());
+        }
+
         public void Dispose()
         {
         }

@@ -92,7 +92,7 @@ namespace Cyrenex.SKGovernance.Services.Analytics
         {
             return await ItemsWithAssignments(resources, limit, (data, assignment) =>
                 data.Users.Any(u => (u.IsExternal || u.IsShareByEmailGuestUser)
-                    && (string.Equals(u.LoginName, assignment.Member?.LoginName, StringComparison.OrdinalIgnoreCase)
+                    && (string.Equals(u.LoginName, assignment.Member?.LoginName ?? assignment.PrincipalName, StringComparison.OrdinalIgnoreCase)
                         || string.Equals(u.Name, assignment.PrincipalName, StringComparison.OrdinalIgnoreCase))));
         }
 
@@ -101,22 +101,22 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             var items = new List<SMItem>();
             foreach (var data in await CollectedData.Of(_store, resources))
                 items.AddRange(data.RoleAssignments
-                    .Where(r => !string.IsNullOrEmpty(r.ItemUrl) && match(data, r))
-                    .GroupBy(r => r.ItemUrl, StringComparer.OrdinalIgnoreCase)
-                    .Select(g => g.First())
-                    .Select(r => new SMItem
+                    .Where(r => !string.IsNullOrEmpty(r.ItemUrl ?? r.ObjectUrl) && match(data, r))
+                    .GroupBy(r => r.ItemUrl ?? r.ObjectUrl, StringComparer.OrdinalIgnoreCase)
+                    .Select(g => (Url: g.Key, r: g.First()))
+                    .Select(x => new SMItem
                     {
                         SiteId = data.Site.SiteId,
                         SiteUrl = data.Site.Url,
-                        Title = r.ItemTitle,
-                        Url = r.ItemUrl,
+                        Title = x.r.ItemTitle ?? System.IO.Path.GetFileName(x.Url),
+                        Url = x.Url,
                         SPSiteObject = SharePointSiteObject.ListItem,
-                        ItemTitle = r.ItemTitle,
-                        ItemUrl = r.ItemUrl,
-                        FolderUrl = r.ItemUrl.Contains("/") ? r.ItemUrl.Substring(0, r.ItemUrl.LastIndexOf('/')) : string.Empty,
-                        WebTitle = r.WebTitle,
-                        ListTitle = r.ListTitle,
-                        ListUrl = r.ListUrl
+                        ItemTitle = x.r.ItemTitle ?? System.IO.Path.GetFileName(x.Url),
+                        ItemUrl = x.Url,
+                        FolderUrl = x.Url.Contains("/") ? x.Url.Substring(0, x.Url.LastIndexOf('/')) : string.Empty,
+                        WebTitle = x.r.WebTitle,
+                        ListTitle = x.r.ListTitle,
+                        ListUrl = x.r.ListUrl
                     }));
             var ordered = items.OrderBy(i => i.SiteUrl).ThenBy(i => i.ItemUrl);
             return (limit > 0 ? ordered.Take(limit) : ordered).ToList();

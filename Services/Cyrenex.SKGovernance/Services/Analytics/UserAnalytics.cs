@@ -97,6 +97,40 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             return list == null ? null : data.Webs.FirstOrDefault(w => w.Id == list.WebId);
         }
 
+        /// <summary>SharePoint's permission levels from the highest; a level not named here ranks below them.</summary>
+        private static readonly string[] PermissionLevelRanks = { "Full Control", "Design", "Edit", "Contribute", "Read", "View Only", "Limited Access" };
+
+        /// <summary>
+        /// Each user given permissions directly on a site or its objects, with the highest level given to them there
+        /// (e.g. "Full Control" over "Read"); the highest levels first, then by site and name. A
+        /// limit above 0 keeps that many rows.
+        /// </summary>
+        public async Task<List<UserPrevileges>> GetUsersWithHighestPrevileges(Connection connection, List<SMResource> resources, int limit, AuditFilter filter)
+        {
+            var rows = new List<(int Rank, UserPrevileges Row)>();
+            foreach (var data in await CollectedData.Of(_store, resources))
+            {
+                foreach (var user in data.RoleAssignments.Where(r => !r.IsGroup && r.RoleDefinitions.Count > 0)
+                                                         .GroupBy(r => r.Member?.LoginName ?? r.PrincipalName, StringComparer.OrdinalIgnoreCase))
+                {
+                    var best = user.SelectMany(r => r.RoleDefinitions).OrderBy(Rank).First();
+                    var assignment = user.First();
+                    var smUser = data.Users.FirstOrDefault(u => string.Equals(u.LoginName, user.Key, StringComparison.OrdinalIgnoreCase))
+                                 ?? new SMUser { Name = assignment.PrincipalName, LoginName = assignment.Member?.LoginName, Email = assignment.Member?.Email, Title = assignment.PrincipalName };
+                    smUser.SiteCollectionUrl = data.Site.Url;
+                    rows.Add((Rank(best), new UserPrevileges { User = smUser, HighestPrevilege = best, SiteName = data.Site.Title }));
+                }
+            }
+            var ordered = rows.OrderBy(r => r.Rank).ThenBy(r => r.Row.SiteName).ThenBy(r => r.Row.User.Name).Select(r => r.Row);
+            return (limit > 0 ? ordered.Take(limit) : ordered).ToList();
+        }
+
+        private static int Rank(string permissionLevel)
+        {
+            int index = Array.FindIndex(PermissionLevelRanks, l => l.Equals(permissionLevel, StringComparison.OrdinalIgnoreCase));
+            return index < 0 ? PermissionLevelRanks.Length : index;
+        }
+
         /// <summary>The collected users of the chosen sites, each with its site's address.</summary>
         public async Task<List<SMUser>> GetUsers(List<SMResource> resources, AuditFilter filter)
         {

@@ -11,5 +11,7 @@ namespace Cyrenex.SKGovernance.Services.Contracts
     {
         /// <summary>The content types of the webs and lists, by web, list and name (the filter's Limit caps the rows).</summary>
         Task<List<SPContentType>> GetContentTypes(List<SMResource> resources, AuditFilter filter);
+
+        Task<List<SPColumn>> GetSiteColumns(List<SMResource> resources, AuditFilter filter);
     }
 }

@@ -23,6 +23,8 @@ namespace Cyrenex.SKGovernance.Services.Contracts
         Task<List<GroupStatistics>> GetGroupStatistics(Connection connection, List<SMResource> resources, AuditFilter filter);
 
         /// <summary>The permissions given on objects with unique permissions.</summary>
+        Task<List<UserPrevileges>> GetUsersWithHighestPrevileges(Connection connection, List<SMResource> resources, int limit, AuditFilter filter);
+
         Task<List<SMUser>> GetUsers(List<SMResource> resources, AuditFilter filter);
 
         Task<List<SMUser>> GetDeadAccounts(List<SMResource> resources, AuditFilter filter);

@@ -695,7 +695,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
                     // follow the first setting only.
                     ShowPermissions = sharingSettings?.Any(s => s.PermissionsVisible) ?? false;
                     UsersPicker.AllowExternalEmails = sharingSettings?.FirstOrDefault()?.AllowEmailAddresses ?? false;
-                    CanShare = !sharingSettings.Any(s => s.CanShare);
+                    CanShare = sharingSettings.Any(s => s.CanShare);
 
                     if (rawPermisions?.Count() > 0)
                     {

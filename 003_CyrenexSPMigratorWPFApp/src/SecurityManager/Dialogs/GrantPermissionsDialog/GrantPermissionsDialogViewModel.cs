@@ -43,7 +43,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.GrantPermissionsDia
 
             // The list-level flag goes straight to the inner view model; this dialog does not use
             // it.
-            GrantPermissionViewModel = new GrantPermissionViewModel(MigrationBaseFactory, eventAggregator, vmContext, isListLevel:isListLvl);
+            GrantPermissionViewModel = new GrantPermissionViewModel(MigrationBaseFactory, eventAggregator, vmContext, isListLvl:isListLvl);
            
         }
     }

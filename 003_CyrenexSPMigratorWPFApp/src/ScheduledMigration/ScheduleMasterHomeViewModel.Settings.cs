@@ -1,0 +1,52 @@
+using Cyrenex.SPMigrator.Services.ScheduledMigration;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
+{
+    public partial class ScheduleMasterHomeViewModel
+    {
+        /// <summary>
+        /// Opens the plan kind's settings screen inside this screen, in place of the job list, for
+        /// the items named (a job's own "Settings"), or, with none named, the checked items or else
+        /// every item of the plan. The screen answers with CloseAddDialogMessage under this
+        /// screen's id (Handle(CloseAddDialogMessage) shows the list again). Only the SharePoint
+        /// to Teams and Teams to Teams plans have a settings screen here.
+        /// </summary>
+        public void OpenSettings(List<int> scheduledItemIds)
+        {
+            var all = Scheduled == null
+                ? new List<ScheduledItemViewModel>()
+                : Scheduled.SelectMany(s => s.rawScheduledJobs.Count > 0 ? s.rawScheduledJobs : s.ScheduledJobs.ToList()).ToList();
+            List<ScheduledItem> items;
+            if (scheduledItemIds != null && scheduledItemIds.Count > 0)
+                items = all.Where(s => scheduledItemIds.Contains(s.ScheduledItem.Id)).Select(s => s.ScheduledItem).ToList();
+            else
+            {
+                items = all.Where(s => s.IsChecked).Select(s => s.ScheduledItem).ToList();
+                if (items.Count == 0)
+                    items = all.Select(s => s.ScheduledItem).ToList();
+            }
+            items = items.GroupBy(s => s.Id).Select(g => g.First()).ToList();
+            if (items.Count == 0 || ScheduleMasterItem == null)
+                return;
+
+            switch (ScheduleMasterItem.MigrationModule)
+            {
+                case MigrationModule.SPToTeams:
+                    SPToTeamsSettingsViewModel = new SPToTeamsSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
+                    SPToTeamsSettingsViewVisibility = Visibility.Visible;
+                    JobsVisibility = Visibility.Collapsed;
+                    break;
+                case MigrationModule.TeamsToTeams:
+                    TeamsToTeamsSettingsViewModel = new TeamsToTeamsSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
+                    TeamsToTeamsViewVisibility = Visibility.Visible;
+                    JobsVisibility = Visibility.Collapsed;
+                    break;
+            }
+        }
+    }
+}
