@@ -20,6 +20,11 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>The object's URL (a web's absolute URL, a list's URL relative to its web).</summary>
         public string Url { get; set; }
         public SharePointSiteObject NodeType { get; set; }
+        /// <summary>A list's internal (URL) name, its list template number, its item count and description.</summary>
+        public string InternalName { get; set; }
+        public int ListTemplateID { get; set; }
+        public int ItemsCount { get; set; }
+        public string Description { get; set; }
         /// <summary>The web template a site collection was made from (GROUP#0: a Microsoft 365 group site).</summary>
         public string webTemplateId { get; set; }
         /// <summary>Whether the object has permissions of its own; null where it can have none to inherit (a root site).</summary>

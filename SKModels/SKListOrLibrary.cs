@@ -20,6 +20,10 @@ namespace Cyrenex.SPMigrator.SKModels
         public bool ForceCheckout { get; set; }
         public SharePointSiteObject SPSiteObject { get; set; }
         public int ItemCount { get; set; }
+        /// <summary>The list's internal (URL) name, its list template number and description.</summary>
+        public string InternalName { get; set; }
+        public int TemplateID { get; set; }
+        public string Description { get; set; }
         /// <summary>The locale id of the list's web (0 when unknown).</summary>
         public int Locale { get; set; }
     }

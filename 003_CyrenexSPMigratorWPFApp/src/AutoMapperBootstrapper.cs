@@ -20,6 +20,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+// The online report wraps the log's raw operation text; SKModels.Governance.AuditOperation is the enum of known operations.
+using AuditOperation = Cyrenex.SKGovernance.Services.Models.AzureDataModels.AuditOperation;
+// The maps name the dialogs' row types through their namespaces.
+using UsersGroupsMappingDialog = Cyrenex.SPMigrator.WPF.App.Dialogs.UsersGroupsMappingDialog;
+using PermissionLevelMappingsDialog = Cyrenex.SPMigrator.WPF.App.Dialogs.PermissionLevelMappingsDialog;
 
 namespace Cyrenex.SPMigrator.WPF.App
 {

@@ -5,6 +5,8 @@ namespace Cyrenex.SPMigrator.SKModels.SharePoint
     {
         public string Id { get; set; }
         public string Title { get; set; }
+        /// <summary>The web's name as the explorers show it.</summary>
+        public string Name { get; set; }
         public string Url { get; set; }
         public string ServerRelativeUrl { get; set; }
         /// <summary>The URL of the site collection the web is in.</summary>

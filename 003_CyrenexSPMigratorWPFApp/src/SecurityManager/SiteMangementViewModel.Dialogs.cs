@@ -21,8 +21,8 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
 {
     /// <summary>
     /// The dialogs the groups panes ask for: a pane publishes a WebPermissionOperationsMessage
-    /// (check, remove, inherit, break, compare inheritance) or a PermissionsMessage (one group's
-    /// row menu); the screen opens the dialog on the pane's site and reloads the pane after it.
+    /// (check, grant, remove, inherit, break, compare inheritance) or a PermissionsMessage (one group's
+    /// row menu, or the pane's Edit Permissions); the screen opens the dialog on the pane's site and reloads the pane after it.
     /// </summary>
     public partial class SiteMangementViewModel : IHandle<WebPermissionOperationsMessage>, IHandle<PermissionsMessage>
     {
@@ -79,8 +79,14 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
                 case WebPermissionOperations.BreakWithOutPermissions:
                     await BreakInheritance(pane, resource, false);
                     break;
+                case WebPermissionOperations.GrantPermissions:
+                    var grant = new Dialogs.GrantPermissionsDialog.GrantPermissionsDialogViewModel(_migrationBaseFactory, _eventAggregator, resource, _connection, ViewModelId,
+                        SiteTreeViewModel, Dialogs.GrantPermissionVMFrom.SiteOrListPermissionsVM, !string.IsNullOrEmpty(message.ListId)) { PopupTitle = Constant.GrantPermissions, DialogManager = _dialogManager };
+                    await grant.GrantPermissionViewModel.GetPermissionLevels();
+                    if (await OpenDialog(grant))
+                        await ReloadPane(pane);
+                    break;
                 default:
-                    // GrantPermissions opens the grant dialog, still out of the build.
                     _migrationBaseFactory.MigrationConfig.Logger?.LogInfoMessage($"Security Manager: '{message.Operation}' has no dialog yet.");
                     break;
             }
@@ -88,8 +94,9 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
 
         /// <summary>
         /// A group row's menu: Add User picks users and adds them to the group; View Permissions
-        /// checks where the group has permissions. Group settings and editing a row's levels open
-        /// dialogs still out of the build.
+        /// checks where the group has permissions; Group Settings changes the group's settings and
+        /// levels; Edit Permissions (a row's, or the pane's button on the selected rows) changes the
+        /// levels the users and groups hold.
         /// </summary>
         public async void Handle(PermissionsMessage message)
         {
@@ -114,10 +121,42 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
                         await OpenDialog(check);
                     }
                     break;
+                case PermissionAction.GroupSettings:
+                    if (message.SecurityGroup?.PermissionInfo?.Member is SMGroup)
+                        await OpenGroupSettings(pane, message, new List<SKMRoleAssignment> { message.SecurityGroup.PermissionInfo }, false,
+                            string.Format(Constant.GroupSettingsHeader, message.SecurityGroup.GroupName));
+                    break;
+                case PermissionAction.EditPermission:
+                    // A row's menu edits that row; the pane's Edit Permissions button, the selected rows.
+                    var rows = message.SecurityGroup != null ? new List<SecurityGroup> { message.SecurityGroup } : message.SecurityGroups ?? new List<SecurityGroup>();
+                    var assignments = rows.Where(r => r.PermissionInfo?.Member != null).Select(r => r.PermissionInfo).ToList();
+                    if (assignments.Count > 0)
+                        await OpenGroupSettings(pane, message, assignments, true,
+                            string.Format(Constant.EditPermissionsTitle, string.Join(", ", assignments.Select(a => a.Member.Name))));
+                    else
+                    {
+                        _session.Add(NotificationType.Information, "Select the users or groups whose permissions to edit.", Constant.EditPermissions, null);
+                        _session.Show();
+                    }
+                    break;
                 default:
                     _migrationBaseFactory.MigrationConfig.Logger?.LogInfoMessage($"Security Manager: '{message.PermissionAction}' has no dialog yet.");
                     break;
             }
+        }
+
+        /// <summary>
+        /// The group settings dialog on role assignments: a group's settings and levels, or
+        /// (permissionsOnly) only the levels the users and groups hold. The pane reloads after it.
+        /// </summary>
+        private async Task OpenGroupSettings(GroupsViewModel pane, PermissionsMessage message, List<SKMRoleAssignment> assignments, bool permissionsOnly, string title)
+        {
+            var dialog = new Dialogs.GroupSettingsDialog.GroupSettingsDialogViewModel(_migrationBaseFactory, _eventAggregator, assignments, _connection, pane.ViewModelId,
+                Dialogs.CreateGroupVMFrom.GroupSettings, SiteTreeViewModel.SelectedResourceNodes, !string.IsNullOrEmpty(message.ListId)) { PopupTitle = title, DialogManager = _dialogManager };
+            dialog.CreateGroupViewModel.IsPermissionsOnly = permissionsOnly;
+            await dialog.GetPermissions();
+            await OpenDialog(dialog);
+            await ReloadPane(pane);
         }
 
         private async Task AddUsersToGroup(GroupsViewModel pane, SecurityGroup row, SMGroup group, Resource resource)

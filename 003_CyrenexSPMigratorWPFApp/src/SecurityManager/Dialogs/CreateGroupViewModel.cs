@@ -184,7 +184,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
             {
                 _dialogBase.IsBusy = true;
                 _dialogBase.InitializeCancellationToken();
-                await _dialogBase.CreateReport(IsEditMode ? SecurityActionType.GroupSettings : SecurityActionType.CreateGroup, SecuritySessionType.CustomizePermissions);
+                await _dialogBase.CreateReport(IsPermissionsOnly ? SecurityActionType.GRANT_PERMISSION : IsEditMode ? SecurityActionType.GroupSettings : SecurityActionType.CreateGroup, SecuritySessionType.CustomizePermissions);
                 var levels = ChosenLevels();
                 using (var securityManager = _migrationBaseFactory.GetInstance<ISecurityManager>())
                 {

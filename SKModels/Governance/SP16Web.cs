@@ -1,0 +1,7 @@
+namespace Cyrenex.SPMigrator.SKModels.Governance
+{
+    /// <summary>A web as a SharePoint 2016 farm's data collection reads it; mapped to SPO365Web for the reports.</summary>
+    public class SP16Web : SPWebProperties
+    {
+    }
+}
