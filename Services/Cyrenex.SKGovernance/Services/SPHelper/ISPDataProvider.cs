@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Governance;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
 
 namespace Cyrenex.SKGovernance.Services.SPHelper
 {
@@ -24,5 +26,12 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
         /// users, groups and unique permissions.
         /// </summary>
         Task<SiteCollectionData> ReadSiteCollectionAsync(Connection connection, string siteColUrl);
+
+        /// <summary>
+        /// The audit rows of the resources' site collections in the filter's period (newest first,
+        /// at most filter.Limit rows when it is above 0): the activities the server's own records
+        /// show (an item's creation and its last change, by its author and editor).
+        /// </summary>
+        Task<List<AuditReportView>> GetAuditReports(List<SMResource> resources, AuditFilter auditFilter);
     }
 }

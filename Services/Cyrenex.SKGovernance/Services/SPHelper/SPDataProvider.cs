@@ -122,6 +122,86 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
             });
         }
 
+        /// <summary>
+        /// SharePoint keeps no audit log the data collection stores, so the rows come from what the
+        /// server records on each item: its creation ("Created", by "Author") and, when it changed
+        /// since, its last change ("Modified", by "Editor"). Other activities (views, sharing,
+        /// permission changes) are not recorded there and give no rows.
+        /// </summary>
+        public Task<List<AuditReportView>> GetAuditReports(List<SMResource> resources, AuditFilter auditFilter)
+        {
+            return Task.Run(() =>
+            {
+                var (from, to) = Analytics.AuditPeriod.Of(auditFilter, DateTime.UtcNow);
+                var rows = new List<AuditReportView>();
+                var urls = (resources ?? new List<SMResource>()).Select(r => string.IsNullOrEmpty(r.SiteUrl) ? r.Url : r.SiteUrl)
+                    .Where(u => !string.IsNullOrEmpty(u)).Distinct(StringComparer.OrdinalIgnoreCase);
+                foreach (var url in urls)
+                {
+                    var server = SharePointServer.At(url);
+                    lock (server.SyncRoot)
+                    {
+                        var root = SiteCollectionRoot(server, SharePointServer.PathOf(url));
+                        foreach (var web in server.Webs.Where(w => SiteCollectionRoot(server, w.ServerRelativeUrl) == root))
+                            foreach (var list in web.Lists)
+                                foreach (var item in list.Items)
+                                {
+                                    _governanceConfig?.CancellationToken.ThrowIfCancellationRequested();
+                                    var created = AuditRow(item, root, web, list, "Created", "Author", true);
+                                    var modified = AuditRow(item, root, web, list, "Modified", "Editor", false);
+                                    if (created != null) rows.Add(created);
+                                    if (modified != null && (created == null || modified.CreationTime > created.CreationTime)) rows.Add(modified);
+                                }
+                    }
+                }
+                var operations = auditFilter?.AuditOperations;
+                var result = rows.Where(r => r.CreationTime >= from && r.CreationTime <= to)
+                                 .Where(r => operations == null || operations.Count == 0 || operations.Contains(r.Operation))
+                                 .Where(r => auditFilter == null || !auditFilter.OnlyExternalUser || r.IsExternalUser)
+                                 .OrderByDescending(r => r.CreationTime);
+                return (auditFilter != null && auditFilter.Limit > 0 ? result.Take(auditFilter.Limit) : result).ToList();
+            });
+        }
+
+        /// <summary>The row of an item's creation (isCreation) or last change, or null when the item has no such date.</summary>
+        private static AuditReportView AuditRow(SPListItem item, SPWeb root, SPWeb web, SPList list, string dateField, string userField, bool isCreation)
+        {
+            if (!item.Values.TryGetValue(dateField, out var value) || !DateTime.TryParse(value, null, System.Globalization.DateTimeStyles.AdjustToUniversal, out var when))
+                return null;
+            item.Values.TryGetValue(userField, out var user);
+            string name = item.Name;
+            string extension = !item.IsFolder && name != null && name.Contains(".") ? name.Substring(name.LastIndexOf('.') + 1) : null;
+            AuditOperation operation = item.IsFolder ? (isCreation ? AuditOperation.FolderCreated : AuditOperation.FolderModified)
+                : list.IsLibrary ? (isCreation ? AuditOperation.FileUploaded : AuditOperation.FileModified)
+                : (isCreation ? AuditOperation.ListItemCreated : AuditOperation.ListItemUpdated);
+            return new AuditReportView
+            {
+                Id = $"{list.Id}:{item.Id}:{dateField}",
+                CreationTime = when,
+                Operation = operation,
+                RecordType = list.IsLibrary ? AuditReportType.SharePointFileOperation : AuditReportType.SharePointListItemOperation,
+                UserName = user,
+                UserId = user,
+                IsExternalUser = user != null && user.IndexOf("#ext#", StringComparison.OrdinalIgnoreCase) >= 0,
+                SPItemType = item.IsFolder ? "Folder" : list.IsLibrary ? "File" : "ListItem",
+                ObjectId = item.ServerRelativeUrl ?? $"{list.RootFolderUrl}/{item.Id}_.000",
+                Site = root.Url,
+                SiteUrl = web.Url,
+                SiteCollectionUrl = root.Url,
+                SiteTitle = root.Title,
+                WebId = web.Id.ToString(),
+                WebTitle = web.Title,
+                ListTitle = list.Title,
+                ListUrl = list.RootFolderUrl,
+                ListItemTitle = item.Values.TryGetValue("Title", out var title) && !string.IsNullOrEmpty(title) ? title : name,
+                SourceFileName = item.IsFolder || !list.IsLibrary ? null : name,
+                SourceFileExtension = extension,
+                SourceRelativeUrl = item.ServerRelativeUrl,
+                Version = item.UIVersion,
+                GroupByValue = operation.ToString()
+            };
+        }
+
         private static SPO365List ReadList(SPList list)
         {
             var files = list.Items.Where(i => !i.IsFolder).ToList();
