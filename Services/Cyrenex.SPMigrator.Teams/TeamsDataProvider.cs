@@ -31,6 +31,12 @@ namespace Cyrenex.SPMigrator.Teams
             }
         }
 
+        public async Task<(string Id, bool IsNew)> CreateTeam(MicrosoftConnection connection, string name, string description, KindOfTeam kind)
+        {
+            using (var client = NewClient(connection))
+                return await EnsureTeam(client, name, description, kind, null);
+        }
+
         public async Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId, bool withFilesFolder = false)
         {
             using (var client = NewClient(connection))

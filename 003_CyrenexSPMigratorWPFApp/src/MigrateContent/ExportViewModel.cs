@@ -11,46 +11,23 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.Services.Extensions;
 using Cyrenex.SPMigrator.Services.FileSystem;
-using Cyrenex.SPMigrator.Services.Groups;
-using Cyrenex.SPMigrator.Services.Lists;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Services.PostMigration;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
-using Cyrenex.SPMigrator.Services.SPContent;
-using Cyrenex.SPMigrator.Services.UserProfile;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Events;
-using Cyrenex.SPMigrator.SKModels.FileSystem;
-using Cyrenex.SPMigrator.SKModels.Groups;
-using Cyrenex.SPMigrator.SKModels.Lists;
 using Cyrenex.SPMigrator.SKModels.Migration;
-using Cyrenex.SPMigrator.SKModels.ModernOnly;
-using Cyrenex.SPMigrator.SKModels.ModernOnly.List;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
-using Cyrenex.SPMigrator.SKModels.Tenants;
-using Cyrenex.SPMigrator.SKModels.UserProfile;
 using Cyrenex.SPMigrator.SKModels.ViewModel;
-using Cyrenex.SPMigrator.WPF.App.Constants;
 using Cyrenex.SPMigrator.WPF.App.Controls;
 using Cyrenex.SPMigrator.WPF.App.Controls.ConnectionDropdown;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.ActionFailureDialog;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.ExportOPtionsDialog;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.MigrationCriteriaDialog;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.MigrationMapping;
-using Cyrenex.SPMigrator.WPF.App.Dialogs.SettingsDialog;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Models;
-using Cyrenex.SPMigrator.WPF.App.Models.CloseMessages;
-using Cyrenex.SPMigrator.WPF.App.Models.ListItem;
-using Cyrenex.SPMigrator.WPF.App.Models.ModernOnly.Templates;
-using Cyrenex.SPMigrator.WPF.App.Models.ViewWrapper;
-using Cyrenex.SPMigrator.WPF.App.Models.WebPartExportModels;
-using Cyrenex.SPMigrator.WPF.App.Models.WebPartExportModels.WebPartModels.MOD;
-using Cyrenex.SPMigrator.WPF.App.Preview;
 using Cyrenex.SPMigrator.WPF.App.ResourceExplorerBase;
-using Cyrenex.SPMigrator.WPF.App.Views;
 
 using System;
 using System.Collections.Generic;
@@ -63,7 +40,6 @@ using System.Threading.Tasks;
 using System.Web.UI;
 using System.Windows;
 
-using Constant = Cyrenex.SPMigrator.WPF.App.Constants.Constant;
 
 namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 {

@@ -288,20 +288,4 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         }
     }
 
-    /// <summary>
-    /// Asks the home tab to reload recent sessions; it reloads only when IsUpdate is true.
-    /// </summary>
-    public class UpdateRecentSessions
-    {
-        public bool IsUpdate { get; set; }
-    }
-    
-    /// <summary>
-    /// Carries no data; receiving it clears every licence flag on the home tab.
-    /// </summary>
-    public class ResetPackageMessage
-    {
-        
-    }
-    
 }

@@ -16,24 +16,18 @@ using Newtonsoft.Json.Linq;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.EventArgs;
-using Cyrenex.SPMigrator.Helper.Exceptions;
 using Cyrenex.SPMigrator.Helper.Extensions;
 using Cyrenex.SPMigrator.Helper.Migration;
-using Cyrenex.SPMigrator.Helper.Model;
 using Cyrenex.SPMigrator.Helper.Notification;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.Events;
-using Cyrenex.SPMigrator.SKModels.FileSystem;
 using Cyrenex.SPMigrator.SKModels.Migration;
-using Cyrenex.SPMigrator.SKModels.MySettings;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.SKModels.Slack;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Common;
-using Cyrenex.SPMigrator.Services.Common.SPUcSubSite;
 using Cyrenex.SPMigrator.Services.Extensions;
 using Cyrenex.SPMigrator.Services.FileSystem;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
@@ -44,7 +38,6 @@ using Cyrenex.SPMigrator.Teams.Contracts;
 using Cyrenex.SPMigrator.WPF.App.Common;
 using Cyrenex.SPMigrator.WPF.App.Controls;
 using Cyrenex.SPMigrator.WPF.App.Export;
-using Cyrenex.SPMigrator.WPF.App.Helpers;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Models;
@@ -58,7 +51,6 @@ using MessageType = Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.WPF.App.MigrateContent;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
-using Cyrenex.SPMigrator.Services.Contracts.Teams;
 using Cyrenex.SPMigrator.WPF.App.Teams;
 
 #endregion
@@ -1129,8 +1121,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     using (var skMigrator = MigrationBaseFactory.GetInstance<ISKContentMigrator>())
                     {
                         await skMigrator.StartContentMigration(JsonConvert.DeserializeObject<List<string>>(ScheduledItem.SelectedSourceItems), contentMigrationTemplateMessage,
-                            teamsToTeamsAdditionalInfo.SourceList.ConvertListAdditionalInfoToReource(),
-                            teamsToTeamsAdditionalInfo.DestList.ConvertListAdditionalInfoToReource(),
+                            AutoMapperBootstrapper.ConvertListAdditionalInfoToReource(teamsToTeamsAdditionalInfo.SourceList),
+                            AutoMapperBootstrapper.ConvertListAdditionalInfoToReource(teamsToTeamsAdditionalInfo.DestList),
                             teamsToTeamsAdditionalInfo.SourceRelativeUrl, teamsToTeamsAdditionalInfo.DestRelativeUrl
                             , SharePointSiteObject.List,
                             teamsToTeamsAdditionalInfo.SrourceViewId);
@@ -1862,7 +1854,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             List<SKFileSystemTree> fileSystemNodes = JsonConvert.DeserializeObject<List<SKFileSystemTree>>(ScheduledItem.SelectedSourceItems);
             foreach (SKFileSystemTree node in fileSystemNodes)
             {
-                if (node.Type == SharePointSiteObject.Folder)
+                if (Enum.TryParse(Convert.ToString(node.Type), out SharePointSiteObject kind) && (kind == SharePointSiteObject.Folder || kind == SharePointSiteObject.FileSystemFolder))
                 {
                     FileSystemTree.Add(node);
                     IterateFileSystemFolders(node.FullUrl, node.Name, node.ID, contentMigrationTemplateMessage, importoptions, zetaFileSystemManager);

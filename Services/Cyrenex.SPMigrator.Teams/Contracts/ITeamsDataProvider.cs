@@ -18,6 +18,8 @@ namespace Cyrenex.SPMigrator.Teams.Contracts
         Task<List<SKPeopleOrGroupInfo>> SearchUsers(MicrosoftConnection connection, string searchText);
         Task AddOwnerIfNotExists(MicrosoftConnection connection, string teamId, string userId);
         Task<string> GetSiteUrl(MicrosoftConnection connection, string teamId);
+        /// <summary>The team named name (made, with its group, when the tenant has none): its id and whether it was made now.</summary>
+        Task<(string Id, bool IsNew)> CreateTeam(MicrosoftConnection connection, string name, string description, KindOfTeam kind);
         Task<SKTeamsUser> GetCurrentUser(MicrosoftConnection connection);
         Task<Dictionary<string, CurrentUserAddingInfo>> AddCurrentUserToSelectedTeams(MicrosoftConnection connection, List<string> teamIds);
     }

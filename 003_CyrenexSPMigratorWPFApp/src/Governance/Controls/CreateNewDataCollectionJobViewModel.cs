@@ -24,6 +24,7 @@ using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Models;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls;
+using ConnectionsControlViewModel = Cyrenex.SPMigrator.WPF.App.Governance.Controls.ConnectionControl.ConnectionsControlViewModel;
 using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
 using Cyrenex.SPMigrator.WPF.App.Teams.Models;
 using System;

@@ -1,5 +1,6 @@
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels.Governance;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using Caliburn.Micro;
-using MahApps.Metro.Behaviors;
 
 namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
 {

@@ -7,7 +7,6 @@ using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.TreeViewResourceExplorer;
 using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
-using Cyrenex.SPMigrator.WPF.App.ViewModels;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -20,9 +19,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
     /// </summary>
     public class MigrateToExistingTeamsViewModel : BaseWidgetScreen
     {
-        private Helper.Common.Connection destinationConnection;
+        private SPMigrator.Helper.Common.Connection destinationConnection;
 
-        public Helper.Common.Connection DestinationConnection
+        public SPMigrator.Helper.Common.Connection DestinationConnection
         {
             get { return destinationConnection; }
             set { destinationConnection = value; NotifyOfPropertyChange(() => DestinationConnection); }

@@ -18,6 +18,7 @@ using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Helper;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.Services.Common;
+using Cyrenex.SPMigrator.WPF.App.Governance.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Governance.Models;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 

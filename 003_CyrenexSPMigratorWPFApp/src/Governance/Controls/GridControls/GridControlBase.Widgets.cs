@@ -80,6 +80,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         protected IUserAnalytics UserAnalytics { get => userAnalytics ?? (userAnalytics = GoverananceConfig.GetInstance<IUserAnalytics>()); set => userAnalytics = value; }
         protected ISecurityAnalytics SecurityAnalytics { get => securityAnalytics ?? (securityAnalytics = GoverananceConfig.GetInstance<ISecurityAnalytics>()); set => securityAnalytics = value; }
         protected ISharingAnalytics SharingAnalytics { get => sharingAnalytics ?? (sharingAnalytics = GoverananceConfig.GetInstance<ISharingAnalytics>()); set => sharingAnalytics = value; }
+        /// <summary>Reads the audit rows of the grid's resources from SharePoint (made on first use).</summary>
+        protected Cyrenex.SKGovernance.Services.SPHelper.ISPDataProvider SPDataProvider { get => spDataProvider ?? (spDataProvider = GoverananceConfig.GetInstance<Cyrenex.SKGovernance.Services.SPHelper.ISPDataProvider>()); set => spDataProvider = value; }
+        private Cyrenex.SKGovernance.Services.SPHelper.ISPDataProvider spDataProvider;
         protected IDocumentsAnalytics DocumentsAnalytics { get => documentsAnalytics ?? (documentsAnalytics = GoverananceConfig.GetInstance<IDocumentsAnalytics>()); set => documentsAnalytics = value; }
 
         /// <summary>Puts the chosen date filter on AuditFilter; the services turn it into a period (AuditPeriod).</summary>
@@ -184,6 +187,36 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
             if ((type == SGFieldType.DateTime || type == SGFieldType.Date || type == SGFieldType.DateOnly) && DateTime.TryParse(value, out var date))
                 filter.DateTime = date;
             return filter;
+        }
+
+        /// <summary>A filter "activity date is this day" (the chart's date segment, e.g. "3/14/2024").</summary>
+        protected ViewFilter CreateActivityDateFilter(string value)
+        {
+            return CreateFilter(value, "Activity Date", SGFieldType.DateTime);
+        }
+
+        /// <summary>A filter "activity is one of these operations" (the chart's activity segment).</summary>
+        protected ViewFilter CreateActivityFilter(List<AuditOperation> operations)
+        {
+            return new ViewFilter
+            {
+                SelectedColumn = GetSelectedColumn("Activity") ?? new DataGridHeader("Activity", true),
+                FilterOperator = FilterOperator.Equals,
+                AuditOperations = operations == null ? new List<AuditOperation>() : new List<AuditOperation>(operations),
+                IsChecked = true
+            };
+        }
+
+        /// <summary>A filter "yes/no column is value" (e.g. "Is External User" = Yes).</summary>
+        protected ViewFilter CreateBooleanFilter(string columnName, bool value)
+        {
+            return CreateFilter(BooleanToYesNoText(value), columnName, SGFieldType.Boolean);
+        }
+
+        /// <summary>A filter "the activity was on this kind of item" (File, Folder, ListItem ...).</summary>
+        protected ViewFilter CreateActivityOnFilter(string value)
+        {
+            return CreateFilter(value, "Activity On");
         }
 
         /// <summary>The editable row the filter panel shows for a filter sent with the query.</summary>

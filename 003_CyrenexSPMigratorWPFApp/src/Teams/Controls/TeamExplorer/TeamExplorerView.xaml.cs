@@ -3,7 +3,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamExplorer
     using System.Windows;
     using System.Windows.Controls;
 
-    using Cyrenex.SKGovernance.Services.Model;
 
     public partial class TeamExplorerView : UserControl
     {

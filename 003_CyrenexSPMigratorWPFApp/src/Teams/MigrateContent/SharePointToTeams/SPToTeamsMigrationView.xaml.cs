@@ -1,4 +1,3 @@
-using Cyrenex.SPMigrator.WPF.App.Displayables;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -14,18 +14,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Connection = Cyrenex.SPMigrator.Helper.Common.Connection;
-using Cyrenex.SPMigrator.Helper.Connection;
 using Cyrenex.SPMigrator.SKModels.Migration;
-using Cyrenex.SPMigrator.SKModels.DriveInventory;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels.Credentials;
 using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.Inventory;
-using Cyrenex.SPMigrator.SKModels.AutoMapper;
-using Cyrenex.SPMigrator.WPF.App.SlackMigration.ReportExportImport;
-using Cyrenex.SPMigrator.SKModels.SlackModels;
 using Cyrenex.SPMigrator.SKModels.Teams;
-using Cyrenex.SPMigrator.SKModels.Permissions;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.Mappings;
 using Cyrenex.SPMigrator.WPF.App.Teams.Models;
@@ -44,7 +38,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
     /// </summary>
     public class SPToTeamsMigrationViewModel : Cyrenex.SPMigrator.WPF.App.MigrateContent.MigrationBaseScreen,
         IHandle<NavigationMessage>, IHandle<Messages.BusyMessage>,
-        IHandle<Messages.ResetTeamValuesMessage>, IHandle<Helper.MessageType.AutoConnectMicrosoftConnectionMessage>
+        IHandle<Messages.ResetTeamValuesMessage>, IHandle<SPMigrator.Helper.MessageType.AutoConnectMicrosoftConnectionMessage>
     {
         #region Fields
         private WizardInfoViewModel wizardInfoViewModel;
@@ -1474,7 +1468,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
         /// list is reloaded and the message's connection is reselected. With nothing selected, the
         /// list is only reloaded.
         /// </summary>
-        public void Handle(Helper.MessageType.AutoConnectMicrosoftConnectionMessage message)
+        public void Handle(SPMigrator.Helper.MessageType.AutoConnectMicrosoftConnectionMessage message)
         {
             if (message != null && message.MicrosoftConnection != null && message.MicrosoftConnection.AuthenticationType == AuthenticationType.OAuth)
             {
