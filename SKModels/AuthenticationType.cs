@@ -29,6 +29,10 @@ namespace Cyrenex.SPMigrator.SKModels
         ModernApp,
         BrowserBased,
         AccessToken,
+        // The import screens' sign-ins: an add-in (app only) token, the modern sign-in of a site, a web sign-in prompt
+        AddInOnly,
+        ModernSiteAuthentication,
+        WebLoginPrompt,
         /// <summary>The migration screen's name for a SharePoint app-only (app permission) connection.</summary>
         SharePointAppOnly = AppPermission,
         /// <summary>The option dialogs' name for a connection signed in through the browser (its cookies).</summary>

@@ -8,6 +8,11 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>Stops the migration.</summary>
         Stop,
         CONTINUE = Ignore,
-        Cancel = Stop
+        Cancel = Stop,
+        // The import and export screens' other names.
+        AbortMigration = Stop,
+        CancelOperation = Stop,
+        StopMigration = Stop,
+        Terminate = Stop
     }
 }

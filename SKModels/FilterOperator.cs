@@ -11,6 +11,7 @@ namespace Cyrenex.SPMigrator.SKModels
         Equal = Equals,
         EqualTo = Equals,
         EqualsTo = Equals,
+        IsEqualTo = Equals,
         NotEqualTo,
         NotEqual = NotEqualTo,
         NotEqualsTo = NotEqualTo,
@@ -26,8 +27,12 @@ namespace Cyrenex.SPMigrator.SKModels
         BeginsWith,
         EndsWith,
         IsNull,
+        Is_Null = IsNull,
         IsNotNull,
+        Is_Not_Null = IsNotNull,
         EqualToAny,
+        // A multi-select filter shows no operator: the row matches when its value is one of the picked ones.
+        DisplayNoEquals = EqualToAny,
         EqualToAll,
         NotEqualToAny
     }

@@ -51,6 +51,8 @@ namespace Cyrenex.SPMigrator.SKModels
         // The import options' names: copy beside the existing item, copy without looking, overwrite.
         Copy = KeepBoth,
         CopyForcefully = FORCECOPY,
-        OverWrite = ReplaceItem
+        OverWrite = ReplaceItem,
+        // The import and export screens' other names.
+        CopyAndReplace = ReplaceItem
     }
 }

@@ -32,6 +32,9 @@ namespace Cyrenex.SPMigrator.SKModels
         PartialSuccess,
         // A row a post-migration check found matching its source.
         Validated,
+        // The import screens' rows: an item read for the inventory, an item the copy created
+        InventoryCompleted,
+        NewlyCreated,
         ABORTED = Cancelled,
         // The migration screen's name for an item still being copied.
         InProgress = Migrating,
@@ -39,6 +42,9 @@ namespace Cyrenex.SPMigrator.SKModels
         Started = Migrating,
         PartiallyCopied = PartialSuccess,
         // The Teams screens' name for an item left out.
-        Skip = Skipped
+        Skip = Skipped,
+        // The import and export screens' other names.
+        PartialCopySuccess = PartialSuccess,
+        Errored = Failed
     }
 }

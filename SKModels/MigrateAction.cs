@@ -28,6 +28,10 @@ namespace Cyrenex.SPMigrator.SKModels
         Migrate,
         Export,
         Filter,
-        Cancel
+        Cancel,
+        // The import and export screens' rows: an export to a sheet, a failure no rule foresaw, a failed item
+        ExportToExcel,
+        UnexpectedError,
+        Fail,
     }
 }

@@ -170,6 +170,11 @@ namespace Cyrenex.SPMigrator.SKModels
         // Teams connection step tells them apart.
         SlackMigrator,
         SlackToTeamsMigrator,
+        // The content migration, import and export screens' modules: Alfresco to Teams or SharePoint, a list exported to a database, a library exported to the file system, InfoPath forms
+        AlfrescoTeamsSharepoint,
+        SourceToTargetDatabase,
+        ExportToFileSystem,
+        InfoPathForms,
         // Other names of members above (aliases stay last, so no member after them takes their value).
         SpToTeams = SPToTeams,
         TeamsToTeams = TeamToTeams,
@@ -203,6 +208,16 @@ namespace Cyrenex.SPMigrator.SKModels
         MigrateToTeams_SlackContentToTeams = SlackToTeamsContent,
         MigrateToTeams_SlackChatsToTeams = SlackToTeamsDM,
         // The scheduled Teams to Teams settings screen's name.
-        Teams_To_Teams = TeamToTeams
+        Teams_To_Teams = TeamToTeams,
+        // The import and export screens' other names.
+        BoxImport = BoxToMO365,
+        Dropbox = DropboxToMO365,
+        OneDrive = OneDriveToMO365,
+        ImportContent = Import,
+        ImportMetadataExcel = ImportWithExternalMetadata,
+        SiteContent = MigrateContent,
+        SiteContentMigration = MigrateContent,
+        // The SharePoint to Teams wizard's name for its module (its jobs run as SPToTeams ones).
+        GraphTeams = SPToTeams
     }
 }

@@ -15,6 +15,8 @@ namespace Cyrenex.SPMigrator.SKModels
         Import2AzureFailed,
         /// <summary>No status chosen: a filter on it keeps every row.</summary>
         NotSet,
+        // The import and export screens' states: a run held by the user (Paused)
+        Paused,
         // The names the migration screens give a run's state.
         Running = InProgress,
         Migrating = InProgress,
@@ -27,6 +29,10 @@ namespace Cyrenex.SPMigrator.SKModels
         Faulted = Failed,
         Aborted = Cancelled,
         // The scheduled run's name for a run the user (or a stop rule) cancelled.
-        UserCancelled = Cancelled
+        UserCancelled = Cancelled,
+        // The import and export screens' other names.
+        Processing = InProgress,
+        Error = Failed,
+        Stopped = Cancelled
     }
 }

@@ -12,6 +12,12 @@ namespace Cyrenex.SPMigrator.SKModels
         public const string TrailLicenseExpiredMessage = "Your trial license has expired. Please activate a license to continue.";
         public const string DataUsageExceededMessage = "You have reached the data limit of your license. Please upgrade your license to continue.";
 
+        /// <summary>
+        /// The extra entropy EncryptionService mixes into the stored sign-in tokens it protects for
+        /// the current Windows user (DPAPI); not a secret key on its own.
+        /// </summary>
+        public const string EncryptionKey = "Cyrenex.SPMigrator.StoredTokens";
+
         /// <summary>Separator of the segments of a source path.</summary>
         public const string PathSplitter = "/";
 
@@ -87,6 +93,7 @@ namespace Cyrenex.SPMigrator.SKModels
 
         /// <summary>Question a confirmation dialog asks before something is deleted.</summary>
         public const string DeleteConfirmMessage = "Are you sure you want to delete?";
+        public const string ClearAllConfirmMessage = "Are you sure you want to clear all the values?";
         public const string PermanentDeleteConfirmMessage = "The selected items will be deleted permanently from the disk. Are you sure you want to delete?";
 
         /// <summary>Folder of the saved mappings (MappingsStore), one JSON file a kind of mapping.</summary>

@@ -31,6 +31,11 @@ namespace Cyrenex.SPMigrator.SKModels
         InsertAndUpdate,
         /// <summary>A copy that restores what a backup holds (a workflow restore), not a fresh add.</summary>
         Restore,
+        // The import screens' saves: rows queued for a later write, a part of a report, a row saved as given, many rows at once
+        Queued,
+        Partial,
+        RawSave,
+        BulkInsert,
         // The migration screen's names: a report or row saved for the first time (Add, Start, NewSession,
         // Serialization: the report kept before a copy starts), its later saves (End, EndSession, Return, Excel:
         // the report updated when the run ends), and a row saved that also counts towards the totals.
@@ -46,6 +51,10 @@ namespace Cyrenex.SPMigrator.SKModels
         // The scheduled run's names: a first save, a later one, and a first save that counts towards the totals.
         CreateOnly = INSERT,
         IncrementalUpdate = UPDATE,
-        CreateAndIncrement = InsertAndUpdate
+        CreateAndIncrement = InsertAndUpdate,
+        // The import and export screens' other names.
+        Begin = INSERT,
+        Complete = UPDATE,
+        Error = UPDATE
     }
 }

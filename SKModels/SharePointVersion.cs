@@ -33,6 +33,8 @@ namespace Cyrenex.SPMigrator.SKModels
         SP2010,
         SharePoint2010 = SP2010,
         SP2013 = v15,
-        SP2016 = Sharepoint2016
+        SP2016 = Sharepoint2016,
+        // The import and export screens' other names.
+        Microsoft365 = SPO
     }
 }

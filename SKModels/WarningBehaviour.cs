@@ -7,7 +7,14 @@ namespace Cyrenex.SPMigrator.SKModels
         Ignore,
         /// <summary>Stops the migration.</summary>
         Stop,
+        // The import screens' choice to finish the items already started, then stop
+        CompleteSession,
         CONTINUE = Ignore,
-        Cancel = Stop
+        Cancel = Stop,
+        // The import and export screens' other names.
+        AbortMigration = Stop,
+        CancelOperation = Stop,
+        StopMigration = Stop,
+        Terminate = Stop
     }
 }

@@ -9,6 +9,9 @@ namespace Cyrenex.SPMigrator.SKModels
         // Default marks no issue and is never offered as a filter; SharedWithSpecificUsers is
         // offered only in the dialog's filter.
         Default,
-        SharedWithSpecificUsers
+        SharedWithSpecificUsers,
+        // The import screens' tags: a path the file system refused, an error no rule foresaw
+        FileSystemPathError,
+        UnexpectedError,
     }
 }

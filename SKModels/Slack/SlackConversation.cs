@@ -12,5 +12,10 @@ namespace Cyrenex.SPMigrator.SKModels.Slack
         public List<SlackUser> Members { get; set; }
         /// <summary>When the chat was started, as the explorer shows it.</summary>
         public string Created { get; set; }
+        public bool IsGroup { get; set; }
+        public bool IsChannel { get; set; }
+        public bool IsArchived { get; set; }
+        /// <summary>Shared with other workspaces of the organisation.</summary>
+        public bool IsOrgShared { get; set; }
     }
 }

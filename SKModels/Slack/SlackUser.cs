@@ -12,5 +12,7 @@ namespace Cyrenex.SPMigrator.SKModels.Slack
         public bool IsDeleted { get; set; }
         /// <summary>The token this user signed in with (the admin user of a connection).</summary>
         public string AccessToken { get; set; }
+        /// <summary>The names and email the member set in Slack.</summary>
+        public Profile Profile { get; set; }
     }
 }

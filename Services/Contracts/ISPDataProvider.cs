@@ -29,6 +29,9 @@ namespace Cyrenex.SPMigrator.Services.Contracts
         /// <summary>One list of the web, by its id, with the properties the list properties dialog shows.</summary>
         SKListBase GetListProperty(string id);
 
+        /// <summary>What on a list of the web (by id or url) may send mails while content is copied into it: alerts, event receivers, workflows.</summary>
+        SKPitfall FindPitFalls(string listId);
+
         /// <summary>The farm's web applications.</summary>
         List<SKWebApplication> GetWebAppList();
 

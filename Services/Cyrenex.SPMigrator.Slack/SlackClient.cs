@@ -115,6 +115,42 @@ namespace Cyrenex.SPMigrator.Slack
             return _http.GetByteArrayAsync(file.UrlPrivate).GetAwaiter().GetResult();
         }
 
+        /// <summary>
+        /// Finishes a sign-in: posts the token request (the code, redirect address and the app's id
+        /// and secret, form-encoded) to oauth.v2.access and builds the connection of the user who
+        /// signed in: the workspace, that user as admin and current user, and the user's token.
+        /// The connection's Id is the workspace's and the user's ids, so one user signing in again
+        /// to the same workspace gives the same connection.
+        /// </summary>
+        public SlackConnection IntializeConnection(string tokenRequestBody)
+        {
+            var content = new StringContent(tokenRequestBody ?? string.Empty, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+            string text = _http.PostAsync(_baseUrl + "/oauth.v2.access", content).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            var reply = JObject.Parse(text);
+            if (!((bool?)reply["ok"] ?? false))
+                throw new SlackApiException("oauth.v2.access", (string)reply["error"]);
+
+            string token = (string)reply["authed_user"]?["access_token"];
+            string userId = (string)reply["authed_user"]?["id"];
+            string teamId = (string)reply["team"]?["id"];
+            using (var client = new SlackClient(new SlackConnection { SlackToken = token }))
+            {
+                var workspace = client.GetWorkspace();
+                var admin = client.GetUsers(true).FirstOrDefault(u => u.Id == userId) ?? new SlackUser { Id = userId };
+                admin.AccessToken = token;
+                return new SlackConnection
+                {
+                    Id = (teamId ?? workspace.Id) + "_" + userId,
+                    AppId = (string)reply["app_id"],
+                    OrganizationID = (string)(reply["enterprise"] as JObject)?["id"] ?? workspace.Id,
+                    WorkSpace = workspace,
+                    AdminUser = admin,
+                    CurrentUser = admin,
+                    SlackToken = token
+                };
+            }
+        }
+
         private JObject Call(string method, params (string Name, string Value)[] args)
         {
             string query = string.Join("&", args.Where(a => a.Value != null).Select(a => a.Name + "=" + Uri.EscapeDataString(a.Value)));
@@ -137,7 +173,13 @@ namespace Cyrenex.SPMigrator.Slack
             IsOwner = (bool?)u["is_owner"] ?? false,
             IsPrimaryOwner = (bool?)u["is_primary_owner"] ?? false,
             IsBot = (bool?)u["is_bot"] ?? false,
-            IsDeleted = (bool?)u["deleted"] ?? false
+            IsDeleted = (bool?)u["deleted"] ?? false,
+            Profile = u["profile"] is JObject profile ? new Profile
+            {
+                DisplayName = (string)profile["display_name"],
+                RealName = (string)profile["real_name"],
+                Email = (string)profile["email"]
+            } : null
         };
 
         private static SlackMessage ToMessage(JObject m)

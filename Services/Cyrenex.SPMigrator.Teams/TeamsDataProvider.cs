@@ -37,12 +37,12 @@ namespace Cyrenex.SPMigrator.Teams
                 return await EnsureTeam(client, name, description, kind, null);
         }
 
-        public async Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId, bool withFilesFolder = false)
+        public async Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId, bool isDefaultWeb = false)
         {
             using (var client = NewClient(connection))
             {
                 var channels = (await client.GetCollectionAsync($"teams/{teamId}/channels")).Select(c => ToChannel(c, teamId)).ToList();
-                if (withFilesFolder)
+                if (isDefaultWeb)
                     foreach (var channel in channels)
                         channel.Url = (string)(await client.GetAsync($"teams/{teamId}/channels/{channel.Id}/filesFolder"))["webUrl"];
                 return channels;

@@ -51,7 +51,11 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKWebMigrator>().As<ISKWebMigrator>().ExternallyOwned();
             builder.RegisterType<SKSiteCollectionMigrator>().As<ISKSiteCollectionMigrator>().ExternallyOwned();
             builder.RegisterType<SKContentMigrator>().As<ISKContentMigrator>().ExternallyOwned();
+            builder.RegisterType<SKInfoPathFormDataMigrator>().As<ISKInfoPathFormDataMigrator>().ExternallyOwned();
+            builder.RegisterType<SKListToSQLImport>().As<ISKListToSQLImport>().ExternallyOwned();
             builder.RegisterType<SKFileSystemToSPImporter>().As<ISKFileSystemToSPImporter>().ExternallyOwned();
+            builder.RegisterType<SKImportFilesByPath>().As<ISKImportFilesByPath>().ExternallyOwned();
+            builder.RegisterType<FileSystem.FSPrincipalManager>().As<FileSystem.IFSPrincipalManager>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKListPostMigrator>().As<Contracts.PostMigration.ISKListPostMigrator>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKContentPostMigrator>().As<Contracts.PostMigration.ISKContentPostMigrator>().ExternallyOwned();
             builder.RegisterType<PreMigration.SKListItemPreMigrator>().As<Contracts.PreMigration.ISKListItemPreMigrator>().ExternallyOwned();
@@ -84,6 +88,7 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKTenantGroupMigrator>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKTenantGroupMigrator>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SlackToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISlackToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSlackDMMigrator>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSlackDMMigrator>().ExternallyOwned();
+            builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSlackFileMigrator>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSlackFileMigrator>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSharepointToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSharepointToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKFileSystemToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKFileSystemToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Helper.ExcelUtility.ExcelManager>().As<Cyrenex.SPMigrator.Helper.ExcelUtility.IExcelManager>().ExternallyOwned();

@@ -224,11 +224,16 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                             continue;
                         web.BreakRoleInheritance(true);
                         web.RemoveRoleAssignment(found, removeAll ? null : (levels ?? new List<SMPermissionLevel>()).Select(l => l.Name).ToList());
+                        // One session report row per principal whose permissions went.
+                        MigrationConfig?.NotifySMItemTransferred(SMHelper.CreateSMTransferredItem(principal.Name, SharePointSiteObject.Site,
+                            new SMResource { Title = web.Title, Url = web.Url, SiteUrl = web.Url }, removeAll ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions));
                     }
                 }
                 catch (Exception ex)
                 {
                     Logger?.LogException(ex, $"RemovePermissions: {site.Url}: ");
+                    MigrationConfig?.NotifySMItemTransferred(SMHelper.CreateSMTransferredItem("Remove Permissions", SharePointSiteObject.Site,
+                        new SMResource { Url = site.Url, SiteUrl = site.Url }, removeAll ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions, ItemMigrationStatus.Failed, ex.Message));
                     success = false;
                 }
             }

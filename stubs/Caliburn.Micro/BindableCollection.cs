@@ -29,5 +29,27 @@ namespace Caliburn.Micro
             foreach (var item in items)
                 Add(item);
         }
+
+        /// <summary>Removes every item the predicate matches; returns how many were removed.</summary>
+        public int RemoveAll(System.Predicate<T> match)
+        {
+            int removed = 0;
+            for (int i = Count - 1; i >= 0; i--)
+            {
+                if (match(this[i]))
+                {
+                    RemoveAt(i);
+                    removed++;
+                }
+            }
+            return removed;
+        }
+
+        /// <summary>Removes each of the items (its first occurrence); items not held are passed over.</summary>
+        public virtual void RemoveRange(IEnumerable<T> items)
+        {
+            foreach (var item in items)
+                Remove(item);
+        }
     }
 }

@@ -26,6 +26,10 @@ namespace SharePointHost
         public bool Hidden { get; set; }
         public List<SPField> Fields { get; } = new List<SPField>();
         public List<SPListItem> Items { get; } = new List<SPListItem>();
+        /// <summary>The e-mail alerts set on the list (the users they notify).</summary>
+        public List<string> Alerts { get; } = new List<string>();
+        /// <summary>The event receivers registered on the list (their class names).</summary>
+        public List<string> EventReceivers { get; } = new List<string>();
         /// <summary>The list's content types, children of the site content types they were added from.</summary>
         public List<SPContentType> ContentTypes { get; } = new List<SPContentType>();
         /// <summary>The id of the list's default view ("All Items", "All Documents").</summary>

@@ -3,7 +3,9 @@
 // Slack client calls (auth.test, team.info, users.list, usergroups.list, conversations.list,
 // conversations.history, conversations.replies, conversations.members, files.list) in Slack's
 // reply shape ({"ok": true, ...} or {"ok": false, "error": ...}). File contents are served at
-// {base}/files/{id}. Every call needs one of the tokens in Tokens.
+// {base}/files/{id}. Every call needs one of the tokens in Tokens, but the sign-in: the browser's
+// page {authority}/oauth/v2/authorize sends it straight back to redirect_uri with a code for the
+// user SignInUserId (no form), and oauth.v2.access swaps that code, once, for a new token.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -35,6 +37,13 @@ namespace SlackHost
         public Dictionary<string, byte[]> FileContents { get; } = new Dictionary<string, byte[]>();
         /// <summary>Accepted tokens and the user id each one signs in as.</summary>
         public Dictionary<string, string> Tokens { get; } = new Dictionary<string, string>();
+        /// <summary>The user a browser sign-in signs in as.</summary>
+        public string SignInUserId { get; set; }
+        /// <summary>The Slack app's id and secret a sign-in must name (not checked while null).</summary>
+        public string ClientId { get; set; }
+        public string ClientSecret { get; set; }
+        /// <summary>Codes handed out by the sign-in page and not yet swapped, with their user.</summary>
+        private readonly Dictionary<string, string> _codes = new Dictionary<string, string>();
 
         private SlackServer(string baseUrl)
         {
@@ -148,6 +157,11 @@ namespace SlackHost
             if (ctx.Request.HasEntityBody)
                 using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
                     args.Add(HttpUtility.ParseQueryString(reader.ReadToEnd()));
+            if (path == "oauth/v2/authorize" || path == "oauth.v2.access")
+            {
+                SignIn(ctx, path, args);
+                return;
+            }
             string auth = ctx.Request.Headers["Authorization"];
             string token = auth != null && auth.StartsWith("Bearer ") ? auth.Substring(7) : args["token"];
             string userId;
@@ -221,6 +235,46 @@ namespace SlackHost
                 }
             }
             Reply(ctx, new JObject { ["ok"] = false, ["error"] = "unknown_method" });
+        }
+
+        private void SignIn(HttpListenerContext ctx, string path, NameValueCollection args)
+        {
+            lock (SyncRoot)
+            {
+                if (ClientId != null && args["client_id"] != ClientId)
+                {
+                    Reply(ctx, new JObject { ["ok"] = false, ["error"] = "invalid_client_id" });
+                    return;
+                }
+                if (path == "oauth/v2/authorize")
+                {
+                    string code = "code-" + (_nextId++);
+                    _codes[code] = SignInUserId;
+                    ctx.Response.Redirect(args["redirect_uri"] + "?code=" + code + "&state=" + Uri.EscapeDataString(args["state"] ?? ""));
+                    ctx.Response.Close();
+                    return;
+                }
+                if (ClientSecret != null && args["client_secret"] != ClientSecret)
+                {
+                    Reply(ctx, new JObject { ["ok"] = false, ["error"] = "bad_client_secret" });
+                    return;
+                }
+                if (args["code"] == null || !_codes.TryGetValue(args["code"], out var userId) || userId == null)
+                {
+                    Reply(ctx, new JObject { ["ok"] = false, ["error"] = "invalid_code" });
+                    return;
+                }
+                _codes.Remove(args["code"]);
+                string token = "xoxp-" + (_nextId++);
+                Tokens[token] = userId;
+                Reply(ctx, Ok(new JObject
+                {
+                    ["app_id"] = "A0001",
+                    ["authed_user"] = new JObject { ["id"] = userId, ["scope"] = args["scope"] ?? "", ["access_token"] = token, ["token_type"] = "user" },
+                    ["team"] = new JObject { ["id"] = Team["id"], ["name"] = Team["name"] },
+                    ["enterprise"] = null
+                }));
+            }
         }
 
         private static JObject Ok(JObject body)

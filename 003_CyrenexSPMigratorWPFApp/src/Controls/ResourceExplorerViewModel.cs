@@ -107,8 +107,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
         public BindableCollection<ResourceNode> SelectedResources
         {
             get => selectedResources;
-            private set { selectedResources = value; NotifyOfPropertyChange(() => SelectedResources); }
+            private set { selectedResources = value; NotifyOfPropertyChange(() => SelectedResources); NotifyOfPropertyChange(() => SelectedItemsCount); }
         }
+
+        /// <summary>How many nodes are picked.</summary>
+        public int SelectedItemsCount => SelectedResources?.Count ?? 0;
 
         /// <summary>Whether several nodes may be picked at once.</summary>
         public bool AllowMultiResourceSelection

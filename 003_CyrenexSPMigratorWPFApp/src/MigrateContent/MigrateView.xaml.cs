@@ -11,6 +11,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
     {
         public MigrateView()
         {
+            InitializeComponent();
         }
     }
 }

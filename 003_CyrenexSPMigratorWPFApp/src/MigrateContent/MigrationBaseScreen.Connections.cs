@@ -23,5 +23,29 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             get { return targetConnectionExplorer; }
             set { targetConnectionExplorer = value; NotifyOfPropertyChange(() => TargetConnectionExplorer); }
         }
+
+        private bool isSrcConnectionEnabled = true;
+        private bool isDestConnectionEnabled = true;
+        private string connectionBtnTxt;
+
+        /// <summary>Whether the source and target pickers can be changed: a screen turns them off while it runs.</summary>
+        public bool IsSrcConnectionEnabled
+        {
+            get { return isSrcConnectionEnabled; }
+            set { isSrcConnectionEnabled = value; NotifyOfPropertyChange(() => IsSrcConnectionEnabled); }
+        }
+
+        public bool IsDestConnectionEnabled
+        {
+            get { return isDestConnectionEnabled; }
+            set { isDestConnectionEnabled = value; NotifyOfPropertyChange(() => IsDestConnectionEnabled); }
+        }
+
+        /// <summary>The text of a screen's connect button (the cloud sign-in, the database connection): what it connects to, or who is signed in.</summary>
+        public string ConnectionBtnTxt
+        {
+            get { return connectionBtnTxt; }
+            set { connectionBtnTxt = value; NotifyOfPropertyChange(() => ConnectionBtnTxt); }
+        }
     }
 }

@@ -1646,7 +1646,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                         // Shared Documents library.
                         SKListOrLibrary library = await GetSharedDocumentLibraryAsync();
                         MigrationConfig.CurrentDestinationWeb = new SKWebInfo(MigrationConfig.DestinationConnection.SiteUrl, MigrationConfig.DestinationConnection.SiteName,"");
-                        using (var contentMigrator = MigrationBaseFactory.GetInstance<ISKSharepointToTeamsImport>())
+                        using (var contentMigrator = MigrationBaseFactory.GetInstance<ISKSharepointToTeamsImporter>())
                         {
                             // Channel content is copied without custom permissions, whatever the
                             // template says.

@@ -44,6 +44,12 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             report.Items = config.SMReportItems.Skip(firstReportRow).ToList();
         }
 
+        /// <summary>Rows reported since CreateReport (the running action's rows).</summary>
+        public int ReportItemsCount(MigrationConfigPackage config)
+        {
+            return Math.Max(0, config.SMReportItems.Count - firstReportRow);
+        }
+
         public void Add(NotificationType type, string message, string title, OpenSMReportsMessage reportsMessage)
         {
             pending.Add(new Notification

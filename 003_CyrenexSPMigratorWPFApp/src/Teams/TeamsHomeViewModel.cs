@@ -3,7 +3,6 @@ using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.WPF.App.Common.ViewModels;
-using Cyrenex.SPMigrator.WPF.App.Helpers;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.MigrateContent;
 using Cyrenex.SPMigrator.WPF.App.Teams.Dialogs;

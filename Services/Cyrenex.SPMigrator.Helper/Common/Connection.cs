@@ -124,5 +124,11 @@ namespace Cyrenex.SPMigrator.Helper.Common
             AddOrReplaceMicrosoftConnection(graph);
             return graph;
         }
+
+        /// <summary>A copy of this connection (same site, sign-in and saved values), so a screen can swap its source and target.</summary>
+        public Connection Clone()
+        {
+            return (Connection)MemberwiseClone();
+        }
     }
 }

@@ -31,6 +31,12 @@ namespace Cyrenex.SPMigrator.Helper.Migration
 
         public List<SKPermission> PermisssionLevelMappings { get; set; }
 
+        /// <summary>The saved content type mappings (source to destination) of the lists a content run copies between.</summary>
+        public Dictionary<SKModels.SharePoint.SKContentTypeBase, SKModels.SharePoint.SKContentTypeBase> ContentTypeMappings { get; set; }
+
+        /// <summary>The saved column mappings of the lists a content run copies between.</summary>
+        public List<SKFieldMappingInfo> ColumnMappings { get; set; }
+
         /// <summary>Rows of the current report waiting to be saved; closed by FinishAddItems.</summary>
         public BlockingCollection<TransferredItemSaveEventArgs> TransferredItems { get; private set; } = NewClosedQueue();
 

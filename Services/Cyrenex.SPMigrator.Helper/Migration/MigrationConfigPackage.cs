@@ -146,6 +146,12 @@ namespace Cyrenex.SPMigrator.Helper.Migration
         /// <summary>The kind of the scheduled job a run started by the scheduler (MigrationModule.Scheduled) carries out.</summary>
         public MigrationModule ScheduledMigrationModule { get; set; }
 
+        /// <summary>The part of the module the run carries out (saved with a scheduled job and restored when it runs).</summary>
+        public MigrationSubModule SubModule { get; set; }
+
+        /// <summary>The file system's accounts a file-system import maps (read once a run, see IFSPrincipalManager).</summary>
+        public List<FSUserOrGroupInfo> FSUserOrGroups { get; set; }
+
         /// <summary>Adds the size of a migrated file to the run's total.</summary>
         public void SetItemSize(double size)
         {

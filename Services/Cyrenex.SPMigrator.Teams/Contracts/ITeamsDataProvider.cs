@@ -11,8 +11,8 @@ namespace Cyrenex.SPMigrator.Teams.Contracts
     public interface ITeamsDataProvider : IDisposable
     {
         Task<List<SKTenantGroup>> GetGroups(MicrosoftConnection connection, bool onlyTeams = true);
-        /// <summary>The team's channels; with withFilesFolder, each one's Url is its files folder's address in the team site.</summary>
-        Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId, bool withFilesFolder = false);
+        /// <summary>The team's channels; with isDefaultWeb, each one's Url is its files folder's address in the team site.</summary>
+        Task<List<SKChannel>> GetChannels(MicrosoftConnection connection, string teamId, bool isDefaultWeb = false);
         Task<SKChannel> GetChannelById(MicrosoftConnection connection, string teamId, string channelId, bool isDefaultWeb = false);
         /// <summary>The tenant's users whose name, sign-in name or mail holds searchText, as mapping rows (Name, LoginName = sign-in name, Email, Type "User").</summary>
         Task<List<SKPeopleOrGroupInfo>> SearchUsers(MicrosoftConnection connection, string searchText);

@@ -32,6 +32,14 @@ namespace Cyrenex.SharePoint.Client
 
         private SPWeb Web => SharePointRequest.Web(_connection, _siteUrl);
 
+        /// <summary>The site collection (its server's root) and the web at the site URL, as resources (id, name, address).</summary>
+        public Tuple<Resource, Resource> GetSiteAndWeb()
+        {
+            var web = Web;
+            var site = new Resource(SharePointSiteObject.SiteCollection) { Name = web.Server.BaseUrl, Url = web.Server.BaseUrl, SiteUrl = web.Server.BaseUrl };
+            return Tuple.Create(site, new Resource(SharePointSiteObject.Web) { ID = web.Id.ToString(), Name = web.Title, Url = web.Url, SiteUrl = web.Url });
+        }
+
         /// <summary>Adds the column to the list and returns it as created; a name already used in the list is refused.</summary>
         public SKField AddListColumn(SKListOrLibrary list, SKField field, List<SKFieldType> fieldTypes)
         {

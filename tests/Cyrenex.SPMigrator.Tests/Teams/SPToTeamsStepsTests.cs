@@ -105,5 +105,21 @@ namespace Cyrenex.SPMigrator.Tests.Teams
                 Assert.Contains("owner", member["roles"].Select(r => (string)r));
             }
         }
+
+        [Fact]
+        public async Task MigrateAsTeamsStepMakesTheNewTeamOnceAndReusesATeamOfThatName()
+        {
+            _graph.AddUser("Admin", "admin@contoso.test");
+            using (var provider = _factory.GetInstance<ITeamsDataProvider>())
+            {
+                var made = await provider.CreateTeam(_ms, "Project Site", null, KindOfTeam.Public);
+                var again = await provider.CreateTeam(_ms, "project site", null, KindOfTeam.Public);
+
+                Assert.True(made.IsNew);
+                Assert.False(again.IsNew);
+                Assert.Equal(made.Id, again.Id);
+                Assert.Contains(await provider.GetGroups(_ms), g => g.Id == made.Id && g.DisplayName == "Project Site");
+            }
+        }
     }
 }

@@ -28,6 +28,15 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
             return Task.CompletedTask;
         }
 
+        /// <summary>Whether the dialog acts on lists (and their items) rather than on sites.</summary>
+        public bool IsListLevel { get; set; }
+
+        /// <summary>How many report rows the running action has reported since CreateReport.</summary>
+        public Task<int> GetSMTransferredItemsCount()
+        {
+            return Task.FromResult(MigrationConfig == null ? 0 : session.ReportItemsCount(MigrationConfig));
+        }
+
         public Task UpdateReport()
         {
             session.UpdateReport(MigrationConfig);

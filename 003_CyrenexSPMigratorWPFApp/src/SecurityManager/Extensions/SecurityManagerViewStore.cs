@@ -10,7 +10,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Extensions
 {
     public class SecurityManagerViewStore
     {
-        public static void SaveDataGridView(DataGridView gridView, GridViewFor gridViewFor, Guid defaultViewId, bool canUpdateBuiltInView = false)
+        public static void SaveDataGridView(DataGridView gridView, GridViewFor gridViewFor, Guid defaultViewId = default(Guid), bool canUpdateBuiltInView = false)
         {
             // Any failure is swallowed, so the caller gets no sign that nothing was written.
             try

@@ -3,8 +3,8 @@ using System.ComponentModel;
 namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Models
 {
     /// <summary>
-    /// Past, future and custom ranges share one enum; Custom is 7, the last value, so presets
-    /// inserted before it renumber it.
+    /// Past, future and custom ranges share one enum; Custom is 7, so presets inserted before
+    /// it renumber it; None (no range picked) follows it.
     /// </summary>
     public enum GridViewTimeSpanFilter
     {
@@ -23,6 +23,8 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Models
         [Description("Next 30 days")]
         NextThirtyDays,
         [Description("Custom")]
-        Custom
+        Custom,
+        [Description("None")]
+        None
     }
 }

@@ -6,6 +6,7 @@ using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Helper;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.WPF.App.Controls.MultiSelectComboBoxControl;

@@ -250,7 +250,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.UniquePermissionsDi
 							// recorded to keep the report from being empty.
 							if (count == 0)
 							{
-								var trItem = SMHelper.CreateSMTransferredItem("Remove Permissions", SharePointSiteObject.Site, new SMResource(), IsAllPermissionSelected ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions, descriptionStatus: Models.ItemMigrationStatus.Warning, errorMessage: "No permissions found for the specified users to remove.");
+								var trItem = SMHelper.CreateSMTransferredItem("Remove Permissions", SharePointSiteObject.Site, new SMResource(), IsAllPermissionSelected ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions, descriptionStatus: SKModels.ItemMigrationStatus.Warning, errorMessage: "No permissions found for the specified users to remove.");
 								MigrationConfig.NotifySMItemTransferred(trItem);
 							}
 

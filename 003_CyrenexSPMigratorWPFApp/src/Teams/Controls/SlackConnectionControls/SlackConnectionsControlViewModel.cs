@@ -199,7 +199,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConnectionControls
                 http.Start();
 
                 // Creates the OAuth 2.0 authorization request.
-                string authorizationRequest = string.Format("https://slack.com/oauth/v2/authorize?user_scope={2}&client_id={0}&redirect_uri={1}&state={3}",
+                string authorizationRequest = string.Format(SlacksConfig.AuthorizeUrl + "?user_scope={2}&client_id={0}&redirect_uri={1}&state={3}",
                     SlacksConfig.ClientId,
                     SlacksConfig.RedirectURI, SlacksConfig.UserScope,
                     Uri.EscapeDataString(SlacksConfig.State));

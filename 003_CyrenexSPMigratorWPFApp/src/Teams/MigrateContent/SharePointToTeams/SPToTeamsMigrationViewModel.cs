@@ -436,8 +436,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                             if (TeamsConnectionsControlViewModel == null)
                             {
                                 TeamsConnectionsControlViewModel = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory,
-                                  MigrationConfig, position: ExplorerPosition.Right, viewModelId: ViewModelId,
-                                  screenPosition: 4, dialogManager: DialogManager);
+                                  MigrationConfig, ExplorerPosition.Right, ViewModelId,
+                                  4, DialogManager);
                                 TeamsConnectionsControlViewModel.LoadConnections();
                             }
                             TeamsConnectionsControlViewModel.ClearSearchText();
@@ -512,7 +512,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                                 await FillDestinationConnection();
                                 ListLibraryConfigurationViewModel = new ListLibraryConfigurationViewModel(EventAggregator,
                                     MigrationBaseFactory, ViewModelId, TeamExplorerViewModel.IsNewTeamCreated,
-                                    screenPosition: 6);
+                                    nextScreenNumber: 6);
                                 ListLibraryConfigurationViewModel.NewOrExistingChannelName = GetChannelName();
                                 // Channels are fetched here only when a new team was created.
                                 if (TeamExplorerViewModel.IsNewTeamCreated)
@@ -545,7 +545,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                                 MappingsViewModel = new MappingsViewModel(ViewModelId, EventAggregator,
                                       SPContentFactory(MigrationBaseFactory.MigrationConfig.SourceConnection, TeamsSPResourceExplorerViewModel.SiteUrl, MigrationBaseFactory),
                                       SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig.DestinationConnection?.SiteUrl, MigrationBaseFactory),
-                                      MigrationBaseFactory, 0, screenPosition: 8);
+                                      MigrationBaseFactory, 0, nextScreenNumber: 8);
                             }
                             // Unlike the view model, saved mappings and content reload on every
                             // visit, and both searches are reset to empty.
@@ -562,7 +562,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                             if (GobalSettingsViewModel == null)
                             {
                                 GobalSettingsViewModel = new GlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId,
-                                     screenPosition: 9, hasAzureConection: HasAzureConection);
+                                     nextScreenNumber: 9, hasAzureConnection: HasAzureConection);
                             }
                             GobalSettingsViewModelVisibility = Visibility.Visible;
                         }
@@ -760,7 +760,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                     {
                         MigrationConfig.DestinationConnection = new Connection
                         {
-                            MicrosoftConnections = new List<Helper.Common.MicrosoftConnection>
+                            MicrosoftConnections = new List<SPMigrator.Helper.Common.MicrosoftConnection>
                             {
                                 TeamsConnectionsControlViewModel.SelectedTeamConnection
                             }
@@ -1266,7 +1266,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                 } : null,
                 Domain = SKHelper.GetDomianUrl(siteUrl),
                 Environment = SharePointEnvironment.Server,
-                Id = new Guid(),
+                Id = new Guid().ToString(),
                 IsAccessTokenAuth = true,
                 IsCentralAdmin = false,
                 IsFormsAuthentication = false,
@@ -1278,7 +1278,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                 SPVersion = Cyrenex.SPMigrator.SKModels.SharePointVersion.SPO,
                 SiteName = siteUrl,
                 ServerExtentionVersion = "16.0.19520.12039",
-                MicrosoftConnections = new List<Helper.Common.MicrosoftConnection>(MigrationConfig.DestinationConnection.MicrosoftConnections),
+                MicrosoftConnections = new List<SPMigrator.Helper.Common.MicrosoftConnection>(MigrationConfig.DestinationConnection.MicrosoftConnections),
                 Cookies = newCookieColl.Count() > 0 ? newCookieColl : TeamsConnectionsControlViewModel.SelectedTeamConnection.Cookies,
             };
             using (var client = new Cyrenex.SharePoint.Client.SKClient(destinationConnection, siteUrl, MigrationConfig))

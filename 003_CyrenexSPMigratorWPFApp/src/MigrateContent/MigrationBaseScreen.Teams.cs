@@ -1,0 +1,115 @@
+using Caliburn.Micro;
+using Cyrenex.SharePoint.Client;
+using Cyrenex.SPMigrator.GraphClient;
+using Cyrenex.SPMigrator.Helper;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.Services.Connections;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.WPF.App.Messages;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+
+namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
+{
+    /// <summary>
+    /// What the wizard screens (SharePoint, file system, Slack and Teams to Teams) ask of their base
+    /// before each step: the connections' browser sign-in still valid, the Microsoft 365 account able
+    /// to reach Teams, the source web's details, and the failure shown to the user.
+    /// </summary>
+    public partial class MigrationBaseScreen
+    {
+        private IConnectionManager connectionsManager;
+
+        /// <summary>The saved connections (the screen's connection manager unless a screen sets its own).</summary>
+        protected IConnectionManager ConnectionsManager
+        {
+            get => connectionsManager ?? ConnectionManager;
+            set => connectionsManager = value;
+        }
+
+        /// <summary>The run's turbo setting, as the wizard screens name it.</summary>
+        public bool IsTurboMode
+        {
+            get => IsTurbo;
+            set => IsTurbo = value;
+        }
+
+        /// <summary>Shows the failure to the user (the screen's exception message), with the given text when there is one.</summary>
+        public void ShowExceptionDetails(Exception ex, string message = null)
+        {
+            if (ex != null)
+                MigrationConfig?.Logger?.LogException(ex);
+            EventAggregator?.PublishOnUIThread(new ExceptionPublishMessage
+            {
+                ViewModelId = MigrationConfig?.Id ?? ViewModelId,
+                Exception = ex ?? new InvalidOperationException(message),
+                ExceptionMsg = message ?? ex?.GetExceptionMessage()
+            });
+        }
+
+        /// <summary>
+        /// True when the SharePoint connection signed in through the browser and its sign-in cookies
+        /// have run out: the user is told to sign in again (the step does not go on).
+        /// </summary>
+        public Task<bool> IsBrowserAuthCookiesExpired(Connection connection, MigrationConfigPackage migrationConfig)
+        {
+            bool browserSignIn = connection != null && (connection.AuthenticationType == AuthenticationType.BrowserAuth
+                || connection.AuthenticationType == AuthenticationType.BrowserBased);
+            return Task.FromResult(browserSignIn && Expired(connection.Cookies, connection.SiteUrl, migrationConfig));
+        }
+
+        /// <summary>The same check for a Microsoft 365 (Teams) connection signed in through the browser.</summary>
+        public Task<bool> IsBrowserAuthCookiesExpired(MicrosoftConnection connection, MigrationConfigPackage migrationConfig)
+        {
+            bool browserSignIn = connection != null && (connection.AuthenticationType == AuthenticationType.BrowserAuth
+                || connection.AuthenticationType == AuthenticationType.BrowserBased);
+            return Task.FromResult(browserSignIn && Expired(connection.Cookies, connection.TenantName ?? connection.DisplayableId, migrationConfig));
+        }
+
+        /// <summary>No cookies, or any cookie expired (flagged or past its date), means the sign-in ran out.</summary>
+        private bool Expired(List<Cookie> cookies, string name, MigrationConfigPackage migrationConfig)
+        {
+            bool expired = cookies == null || cookies.Count == 0
+                || cookies.Any(c => c.Expired || (c.Expires != DateTime.MinValue && c.Expires <= DateTime.Now));
+            if (expired)
+            {
+                (migrationConfig ?? MigrationConfig)?.Logger?.LogInfoMessage($"The browser sign-in of {name} has expired.");
+                ShowExceptionDetails(null, $"The browser sign-in of '{name}' has expired. Please sign in again.");
+            }
+            return expired;
+        }
+
+        /// <summary>
+        /// True when the Microsoft 365 account reaches Microsoft Teams (Graph answers the tenant's
+        /// teams); a refusal (no Teams licence or no consent) is shown to the user and gives false.
+        /// </summary>
+        public async Task<bool> CheckTeamsHasLicense(MicrosoftConnection connection)
+        {
+            if (connection == null)
+                return false;
+            try
+            {
+                using (var client = new TeamsClient(connection, MigrationConfig))
+                    await client.GetCollectionAsync("teams");
+                return true;
+            }
+            catch (GraphRequestException ex) when (ex.StatusCode == HttpStatusCode.Forbidden || ex.StatusCode == HttpStatusCode.Unauthorized
+                || ex.StatusCode == HttpStatusCode.NotFound)
+            {
+                ShowExceptionDetails(ex, $"The account '{connection.DisplayableId}' has no Microsoft Teams licence or access in its tenant.");
+                return false;
+            }
+        }
+
+        /// <summary>The web at siteUrl (id, name, address) read with the connection.</summary>
+        public async Task<Resource> GetCurrentWeb(Connection connection, string siteUrl)
+        {
+            using (var client = new SKClient(connection, siteUrl, MigrationConfig))
+                return (await Task.Run(() => client.GetSiteAndWeb())).Item2;
+        }
+    }
+}
