@@ -54,6 +54,9 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>Item count above which a library is exported in batches (when chunked export is on).</summary>
         public const int ExportLargeItemLimit = 5000;
 
+        /// <summary>Rows a sheet of a chunked spreadsheet export holds; the rest go to further sheets.</summary>
+        public const int ExportLimitPerSheet = 100000;
+
         /// <summary>Longest path the Windows file APIs accept without the extended-length prefix.</summary>
         public const int FileSystemPathLimit = 256;
 

@@ -61,6 +61,50 @@ namespace Cyrenex.SPMigrator.Services.Common
         }
 
         /// <summary>
+        /// Writes one chunk of a large export: the first chunk (firstTime) makes a new workbook, each
+        /// later one is added to the existing file as a sheet of its own (its name numbered when the
+        /// workbook has it already).
+        /// </summary>
+        public SKResult ExportDataTableToExcel(DataTable table, string filePath, bool firstTime)
+        {
+            if (table == null)
+                return new SKResult { IsSuccess = false, Message = "There is no data to export." };
+            if (firstTime || !File.Exists(filePath))
+                return CreateExcelDocument(table, filePath);
+            try
+            {
+                using (var document = SpreadsheetDocument.Open(filePath, true))
+                {
+                    var workbookPart = document.WorkbookPart;
+                    var sheets = workbookPart.Workbook.GetFirstChild<Sheets>() ?? workbookPart.Workbook.AppendChild(new Sheets());
+                    var names = sheets.Elements<Sheet>().Select(sh => sh.Name?.Value).ToList();
+                    uint sheetId = sheets.Elements<Sheet>().Select(sh => sh.SheetId?.Value ?? 0u).DefaultIfEmpty(0u).Max() + 1;
+                    string baseName = string.IsNullOrEmpty(table.TableName) ? "Sheet" : table.TableName;
+                    string name = baseName;
+                    for (int n = 2; names.Contains(name); n++)
+                        name = $"{baseName} ({n})";
+                    var worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
+                    var sheetData = new SheetData();
+                    worksheetPart.Worksheet = new Worksheet(sheetData);
+                    sheetData.AppendChild(Row(table.Columns.Cast<DataColumn>().Select(c => c.ColumnName)));
+                    foreach (DataRow dataRow in table.Rows)
+                    {
+                        if (dataRow.RowState == DataRowState.Deleted)
+                            continue;
+                        sheetData.AppendChild(Row(dataRow.ItemArray.Select(v => v == null || v == DBNull.Value ? string.Empty : Convert.ToString(v))));
+                    }
+                    sheets.AppendChild(new Sheet { Id = workbookPart.GetIdOfPart(worksheetPart), SheetId = sheetId, Name = name });
+                    workbookPart.Workbook.Save();
+                }
+                return new SKResult { IsSuccess = true };
+            }
+            catch (Exception ex)
+            {
+                return new SKResult { IsSuccess = false, Message = ex.GetExceptionMessage() };
+            }
+        }
+
+        /// <summary>
         /// Writes the table as comma-separated text (UTF-8), the column names first. A value holding
         /// a comma, quote or line break is quoted, its quotes doubled.
         /// </summary>

@@ -10,7 +10,8 @@ namespace Cyrenex.SPMigrator.Services.Extensions
     /// </summary>
     public static class SerializationHelper
     {
-        public static string Serialize<T>(T value)
+        /// <summary>The object's JSON text (indented).</summary>
+        public static string Serialize<T>(this T value)
         {
             return JsonConvert.SerializeObject(value, Formatting.Indented);
         }

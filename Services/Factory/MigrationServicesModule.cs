@@ -55,6 +55,7 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKListToSQLImport>().As<ISKListToSQLImport>().ExternallyOwned();
             builder.RegisterType<SKFileSystemToSPImporter>().As<ISKFileSystemToSPImporter>().ExternallyOwned();
             builder.RegisterType<SKImportFilesByPath>().As<ISKImportFilesByPath>().ExternallyOwned();
+            builder.RegisterType<SKExportFilesInfoToExcel>().As<ISKExportFilesInfoToExcel>().ExternallyOwned();
             builder.RegisterType<FileSystem.FSPrincipalManager>().As<FileSystem.IFSPrincipalManager>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKListPostMigrator>().As<Contracts.PostMigration.ISKListPostMigrator>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKContentPostMigrator>().As<Contracts.PostMigration.ISKContentPostMigrator>().ExternallyOwned();
@@ -65,6 +66,7 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<PreMigration.SKUserOrGroupPreMigrator>().As<Contracts.PreMigration.ISKUserOrGroupPreMigrator>().ExternallyOwned();
             builder.RegisterType<PreMigration.SKPermissionPreMigrator>().As<Contracts.PreMigration.ISKPermissionPreMigrator>().ExternallyOwned();
             builder.RegisterType<Inventory.SKSharePointInventory>().As<Inventory.ISKSharePointInventory>().ExternallyOwned();
+            builder.RegisterType<Inventory.SPContentInventory>().As<Inventory.ISPContentInventory>().ExternallyOwned();
             // Site columns and content types, with their pre-check.
             builder.RegisterType<SKSiteColumnMigrator>().As<ISKSiteColumnMigrator>().ExternallyOwned();
             builder.RegisterType<SKContentTypeMigrator>().As<ISKContentTypeMigrator>().ExternallyOwned();

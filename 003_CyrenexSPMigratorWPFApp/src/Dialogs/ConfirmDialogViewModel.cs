@@ -57,6 +57,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
         /// constructor before the view binds.
         /// </summary>
         public Visibility ShowYes { get; set; }
+        /// <summary>Whether the message shows beside an icon; set by the constructor only.</summary>
+        public Visibility DialogIconVisibility { get; set; } = Visibility.Collapsed;
         public Visibility ShowNo { get; set; }
 
         public int YesTextButtonWidth
@@ -103,9 +105,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
         /// This first chains to the shorter constructor, which makes both buttons visible with
         /// "YES". A DialogButtons value not matched below therefore keeps both buttons.
         /// </summary>
-        public ConfirmDialogViewModel(string title, string message, string yesText, DialogButtons buttons, int yesTextWidth = 80, bool showCloseBtn = true, Uri uri = null, string uriText = null) : this(title, message, yesTextWidth)
+        public ConfirmDialogViewModel(string title, string message, string yesText, DialogButtons buttons, int yesTextWidth = 80, bool showCloseBtn = true, Uri uri = null, string uriText = null, bool dialogIcon = false) : this(title, message, yesTextWidth)
         {
             YesText = yesText;
+            DialogIconVisibility = dialogIcon ? Visibility.Visible : Visibility.Collapsed;
             switch (buttons)
             {
                 case DialogButtons.Confirmation:
