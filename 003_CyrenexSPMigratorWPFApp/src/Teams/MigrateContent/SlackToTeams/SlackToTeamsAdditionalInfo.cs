@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Cyrenex.SPMigrator.Teams.Helper;
-using Cyrenex.SPMigrator.HelperClasses;
 using Cyrenex.SPMigrator.SKModels.Teams;
 
 namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
