@@ -24,5 +24,8 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>The folder this entry was listed in.</summary>
         public FileInformation Parent { get; set; }
         public ImageSource ImageSource { get; set; }
+        /// <summary>Set when the entry (or a folder below it) could not be read; ErrorMessage says why.</summary>
+        public bool IsError { get; set; }
+        public string ErrorMessage { get; set; }
     }
 }

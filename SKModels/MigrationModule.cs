@@ -175,6 +175,8 @@ namespace Cyrenex.SPMigrator.SKModels
         SourceToTargetDatabase,
         ExportToFileSystem,
         InfoPathForms,
+        // The licence package of the Google (G Suite) imports the migration home switches on.
+        GSuite,
         // Other names of members above (aliases stay last, so no member after them takes their value).
         SpToTeams = SPToTeams,
         TeamsToTeams = TeamToTeams,
@@ -217,7 +219,16 @@ namespace Cyrenex.SPMigrator.SKModels
         ImportMetadataExcel = ImportWithExternalMetadata,
         SiteContent = MigrateContent,
         SiteContentMigration = MigrateContent,
+        // The migration home's licence package names: site objects, metadata bulk edit, import with metadata in a spreadsheet, Box.
+        SiteObjects = MigrateSiteObjects,
+        MetadataBulkEdit = BulkMetaDataUpdate,
+        ImportMetadataInExcel = ImportWithExternalMetadata,
+        Box = BoxToMO365,
         // The SharePoint to Teams wizard's name for its module (its jobs run as SPToTeams ones).
-        GraphTeams = SPToTeams
+        GraphTeams = SPToTeams,
+        // The bulk edit screen's sessions: an edit in place, a sheet import into the list and a sheet export of it.
+        BulkEdit = BulkMetaDataUpdate,
+        BulkImport,
+        BulkExport
     }
 }

@@ -33,6 +33,7 @@ namespace Cyrenex.SPMigrator.SKModels
         // The import and export screens' other names.
         Processing = InProgress,
         Error = Failed,
-        Stopped = Cancelled
+        Stopped = Cancelled,
+        Crashed = Failed
     }
 }

@@ -18,6 +18,10 @@ namespace Cyrenex.SPMigrator.SKModels
         public string Name { get; set; }
         public string NameWithOutExtension { get; set; }
         public string Extension { get; set; }
+        /// <summary>A file's size in bytes (0 for folders).</summary>
+        public long Size { get; set; }
+        /// <summary>A folder's number of direct children.</summary>
+        public int ItemsCount { get; set; }
         /// <summary>Name of the item in the source, before special characters were replaced.</summary>
         public string SourceItemTitle { get; set; }
         public string Author { get; set; }
@@ -26,6 +30,9 @@ namespace Cyrenex.SPMigrator.SKModels
         public string Created { get; set; }
         public string Modified { get; set; }
         public bool IsRootItem { get; set; }
+        /// <summary>The item sits in a drive shared with the user (OneDrive); SharedDriveId names that drive.</summary>
+        public bool IsSharedItem { get; set; }
+        public string SharedDriveId { get; set; }
         public string OwnedById { get; set; }
         public string SharingLink { get; set; }
         public string AdditionalInfo { get; set; }

@@ -25,5 +25,7 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>A folder's file count and total bytes, filled for inventories and pre-checks.</summary>
         public int ItemsCount { get; set; }
         public double FolderSize { get; set; }
+        /// <summary>Set when the folder (or one of its direct subfolders) could not be read during the walk.</summary>
+        public bool IsError { get; set; }
     }
 }

@@ -148,6 +148,9 @@ namespace Cyrenex.SPMigrator.SKModels
         SandBoxFiles,
         TaxonomyItems,
         UserInfoItems,
+        // A Google Drive import's files and folders.
+        GoogleDriveFile,
+        GoogleDriveFolder,
         // Names of the Security Manager's tree for nodes above (aliases stay last, so no member after them takes their value).
         WebApplication = SPWebApplication,
         Group = O365Group,
@@ -185,6 +188,8 @@ namespace Cyrenex.SPMigrator.SKModels
         LocalFile = FileSystemFile,
         Attachment = ListAttachment,
         // The SharePoint to Teams wizard's scheduled plan: a site migrated as a team.
-        GraphTeamsExchange = Team
+        GraphTeamsExchange = Team,
+        // A report of a list's items written to a spreadsheet (the bulk edit export).
+        Excel
     }
 }

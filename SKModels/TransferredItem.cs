@@ -23,6 +23,8 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>The label of the object's kind (see SKConstant.SiteObjectTypes).</summary>
         public string Type { get; set; }
         public SharePointSiteObject SPObject { get; set; }
+        /// <summary>How much a pre-migration check finding weighs (NotSupported: the item cannot be migrated).</summary>
+        public PreCheckItemPriority PreCheckPriority { get; set; }
         public string SourceListId { get; set; }
         public string SourceSiteUrl { get; set; }
         public string SourceWebId { get; set; }

@@ -25,6 +25,9 @@ namespace Cyrenex.SPMigrator.WPF.App
         /// </summary>
         public const string SelectAll = "Select All";
 
+        /// <summary>Where the Edge WebView2 runtime's installer is downloaded from (app setting "WebView2URI"; none: no link is offered).</summary>
+        public static System.Uri WebView2URI => System.Uri.TryCreate(System.Configuration.ConfigurationManager.AppSettings["WebView2URI"], System.UriKind.Absolute, out var uri) ? uri : null;
+
         /// <summary>
         /// Folder, under the user's temp folder, that a downloaded installer of a new version is saved in.
         /// </summary>

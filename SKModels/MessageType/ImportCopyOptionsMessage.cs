@@ -15,5 +15,10 @@ namespace Cyrenex.SPMigrator.SKModels.MessageType
         /// <summary>Whether destination URLs are kept within the URL length limit.</summary>
         public bool IsLimitto256 { get; set; }
         public SharePointVersion SPVersion { get; set; }
+        /// <summary>Only items whose date (FilterByRangeType: created or modified) lies in the range, as text, are taken.</summary>
+        public bool IsFilterByRangeEnabled { get; set; }
+        public TimeStamps FilterByRangeType { get; set; }
+        public string FilterRangeStartDate { get; set; }
+        public string FilterRangeEndDate { get; set; }
     }
 }

@@ -40,6 +40,9 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKPermissionMigrator>().As<ISKPermissionMigrator>().ExternallyOwned();
             builder.RegisterType<SKCommonMigrator>().As<ISKCommonMigrator>().ExternallyOwned();
             builder.RegisterType<SKExcelToSPImporter>().As<ISKExcelToSPImporter>().ExternallyOwned();
+            builder.RegisterType<BulkEdit.SKBulkUpdateMetadata>().As<ISKBulkUpdateMetadata>().ExternallyOwned();
+            builder.RegisterType<BulkEdit.SKBulkEditImport>().As<ISKBulkEditImport>().ExternallyOwned();
+            builder.RegisterType<BulkEdit.SKBulkEditExport>().As<ISKBulkEditExport>().ExternallyOwned();
             builder.RegisterType<SKSecurityManager>().As<ISecurityManager>().ExternallyOwned();
             builder.RegisterType<PrincipalHelper>().As<IPrincipalHelper>().ExternallyOwned();
             builder.RegisterType<SKWebHelper>().As<ISKWebHelper>().ExternallyOwned();
@@ -55,6 +58,8 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKListToSQLImport>().As<ISKListToSQLImport>().ExternallyOwned();
             builder.RegisterType<SKFileSystemToSPImporter>().As<ISKFileSystemToSPImporter>().ExternallyOwned();
             builder.RegisterType<SKImportFilesByPath>().As<ISKImportFilesByPath>().ExternallyOwned();
+            builder.RegisterType<SKCloudToSPImport>().As<ISKCloudToSPImport>().ExternallyOwned();
+            builder.RegisterType<PostMigration.SKCloudPostMigrator>().As<Contracts.PostMigration.ISKColudPostMigrator>().ExternallyOwned();
             builder.RegisterType<SKExportFilesInfoToExcel>().As<ISKExportFilesInfoToExcel>().ExternallyOwned();
             builder.RegisterType<FileSystem.FSPrincipalManager>().As<FileSystem.IFSPrincipalManager>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKListPostMigrator>().As<Contracts.PostMigration.ISKListPostMigrator>().ExternallyOwned();
@@ -94,6 +99,7 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKSharepointToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKSharepointToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Teams.SKFileSystemToTeamsImporter>().As<Cyrenex.SPMigrator.Teams.Contracts.ISKFileSystemToTeamsImporter>().ExternallyOwned();
             builder.RegisterType<Cyrenex.SPMigrator.Helper.ExcelUtility.ExcelManager>().As<Cyrenex.SPMigrator.Helper.ExcelUtility.IExcelManager>().ExternallyOwned();
+            builder.RegisterType<Cyrenex.SPMigrator.Services.FileSystem.FSPermissionManager>().As<Cyrenex.SPMigrator.Services.FileSystem.IFSPermissionManager>().ExternallyOwned();
 
             // The connectors (ISCContentMigrator, ISCListMigrator, IAlfrescoContentMigrator ...):
             // each class is registered for the interfaces it declares itself, not those it only

@@ -20,6 +20,7 @@ using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.WPF.App.Controls.ConnectionDropdown;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.ActionFailureDialog;
+using Cyrenex.SPMigrator.WPF.App.Dialogs.BulkEditTemplatesDialog;
 using Cyrenex.SPMigrator.WPF.App.Extensions;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;

@@ -450,7 +450,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             }
             if(TargetExplorer != null)
             {
-                TargetExplorer.RawResources = TargetExplorer.Resources = null;
+                TargetExplorer.RawResources = null; TargetExplorer.Resources = null;
                 TargetExplorer.PropertyChanged -= TargetExplorer_PropertyChanged;
             }
             if (TargetItemsExplorer != null)
@@ -958,7 +958,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             MigrationConfig.NotifyItemTransferred(new TransferredItemSaveEventArgs()
             {
                 Item = item,
-                ReportId = MigrationConfig.Report?.Id ?? 0,
+                ReportId = MigrationConfig.Report?.Id ?? Guid.Empty,
                 SaveMode = SaveMode.Error
             });
         }

@@ -10,6 +10,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
     {
         public ImportOneDriveView()
         {
+            InitializeComponent();
         }
     }
 }

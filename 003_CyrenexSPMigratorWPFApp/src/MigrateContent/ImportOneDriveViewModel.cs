@@ -482,7 +482,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             HasErrors = false;
             if (IsFetchingDataStarted == true)
             {
-                string url = $"https://login.microsoftonline.com/common/oauth2/v2.0/logout?post_logout_redirect_uri={CloudConfig.OneDriveConfig.RedirectUri}";
+                string url = $"{CloudConfig.OneDriveConfig.AuthBaseUrl}/oauth2/v2.0/logout?post_logout_redirect_uri={CloudConfig.OneDriveConfig.RedirectUri}";
                 IsFetchingDataStarted = false;
                 Uri Uri = new Uri(url);
                 SourceUrl = Uri;
@@ -491,7 +491,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 // Config values are inserted into the query as they are, so client id, scopes and
                 // redirect URI must already be valid query text.
-                string url = $"https://login.live.com/oauth20_authorize.srf?client_id={CloudConfig.OneDriveConfig.ClientId}&scope={CloudConfig.OneDriveConfig.Scopes}&response_type=code&redirect_uri={CloudConfig.OneDriveConfig.RedirectUri}";
+                string url = $"{CloudConfig.OneDriveConfig.AuthBaseUrl}/oauth2/v2.0/authorize?client_id={CloudConfig.OneDriveConfig.ClientId}&scope={CloudConfig.OneDriveConfig.Scopes}&response_type=code&redirect_uri={CloudConfig.OneDriveConfig.RedirectUri}";
                 Uri Uri = new Uri(url);
                 SourceUrl = Uri;
             }
@@ -1054,7 +1054,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         /// </summary>
         public void Handle(CloseDialogMessage message)
         {
-            if (((MessageBase)message != null) && ((MessageBase)message).ViewModelId == ViewModelId)
+            if (message != null && message.ViewModelId == ViewModelId)
                 if (message.DialogType == typeof(AddConnectionDialogViewModel))
                     AddConnectionDialogVisibility = Visibility.Collapsed;
                 else if (message.DialogType == typeof(MigrationCompleteDialogViewModel))
@@ -1091,7 +1091,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         /// </summary>
         public void Handle(SwitchToResourceExplorerMessage message)
         {
-            if (ViewModelId == ((MessageBase)message).ViewModelId && message.ExplorerPosition == ExplorerPosition.Right)
+            if (ViewModelId == message.ViewModelId && message.ExplorerPosition == ExplorerPosition.Right)
             {
                 TargetExplorerVisibility = Visibility.Visible;
                 IsDestConnectionEnabled = true;

@@ -40,6 +40,9 @@ namespace Cyrenex.SPMigrator.Helper.Migration
         /// <summary>Rows of the current report waiting to be saved; closed by FinishAddItems.</summary>
         public BlockingCollection<TransferredItemSaveEventArgs> TransferredItems { get; private set; } = NewClosedQueue();
 
+        /// <summary>The report's row queue as an inventory run fills it (the screen's StartInventoryListening saves them as inventory rows).</summary>
+        public BlockingCollection<TransferredItemSaveEventArgs> InventoryItems => TransferredItems;
+
         /// <summary>Rows of the current SharePoint inventory waiting to be saved; the screen closes it when the inventory ends.</summary>
         public BlockingCollection<InventoryItemSaveEventArgs<SPInventoryItem>> SPInventoryItems { get; private set; } = new BlockingCollection<InventoryItemSaveEventArgs<SPInventoryItem>>();
 
