@@ -33,9 +33,13 @@ namespace Cyrenex.SPMigrator.SKModels
         AddInOnly,
         ModernSiteAuthentication,
         WebLoginPrompt,
+        /// <summary>The browser sign-in's own calls to a site: the cookies it captured, sent as they are.</summary>
+        CookieAsIs,
         /// <summary>The migration screen's name for a SharePoint app-only (app permission) connection.</summary>
         SharePointAppOnly = AppPermission,
         /// <summary>The option dialogs' name for a connection signed in through the browser (its cookies).</summary>
-        Browser = BrowserBased
+        Browser = BrowserBased,
+        /// <summary>A governance job that runs on its own with the credentials stored for it (they are checked before each run).</summary>
+        Autonomous = 1000
     }
 }

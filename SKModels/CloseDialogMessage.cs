@@ -16,5 +16,8 @@ namespace Cyrenex.SPMigrator.SKModels
         public Guid ViewModelId { get; }
 
         public Type DialogType { get; }
+
+        /// <summary>What the closing dialog hands back to the view model that showed it, if anything.</summary>
+        public object Data { get; set; }
     }
 }

@@ -35,6 +35,9 @@ namespace Cyrenex.SPMigrator.SKModels
         // The import screens' rows: an item read for the inventory, an item the copy created
         InventoryCompleted,
         NewlyCreated,
+        // The file system to Teams screen's rows: done with nothing to copy (counted, no size), waiting in the queue.
+        SuccessNoData,
+        Queued,
         ABORTED = Cancelled,
         // The migration screen's name for an item still being copied.
         InProgress = Migrating,
@@ -45,6 +48,13 @@ namespace Cyrenex.SPMigrator.SKModels
         Skip = Skipped,
         // The import and export screens' other names.
         PartialCopySuccess = PartialSuccess,
-        Errored = Failed
+        Errored = Failed,
+        // The file system to Teams screen's name for a warning.
+        CompletedWithWarnings = Warning,
+        // A row whose details were updated after it was first saved (counted as a success); after
+        // the statuses above, none of which it shares a value with.
+        DetailsUpdated = Queued + 100,
+        // The private channels wizard's name for a row that completed with errors.
+        Completed_with_errors = Warning
     }
 }

@@ -33,5 +33,13 @@ namespace Cyrenex.SPMigrator.SKModels
         ExportToExcel,
         UnexpectedError,
         Fail,
+        // The Slack wizards' report rows: the report being prepared, and a failed step.
+        PreparingReport,
+        // The private channels wizard's row for a stored user's token.
+        ACCESS_TOKEN,
+        Error = Fail,
+        // The Slack content and private channel wizards' other names.
+        CREATE = ADD,
+        SkippedV2 = Skip
     }
 }

@@ -229,6 +229,22 @@ namespace Cyrenex.SPMigrator.SKModels
         // The bulk edit screen's sessions: an edit in place, a sheet import into the list and a sheet export of it.
         BulkEdit = BulkMetaDataUpdate,
         BulkImport,
-        BulkExport
+        BulkExport,
+        // The file system to Teams wizard's and its scheduled settings' names for its module, and the Teams
+        // source team picker's name for the Teams to Teams content wizard.
+        FileSystem_Teams = FileSystemToTeams,
+        TeamsFS = FileSystemToTeams,
+        TeamsMigrationContent = TeamsToTeamsContent,
+        // Governance data-collection jobs the scheduler runs on this machine without the user.
+        GovernanceStateless = 1000,
+        // The Slack home's licence checks name the user messages and private channel modules so.
+        SKSlackToTeams = SlackUserMessages,
+        SKSlackToTeamsPrivateChannel = SlackPrivateChannels,
+        // The Slack wizards' other names: private channels, channel contents and user chats.
+        SLACKPRIVATECHANNELS = SlackPrivateChannels,
+        MsTeams = SlackToTeamsContent,
+        SlackToTeamsChatMigration = SlackUserMessages,
+        // Slack files taken into OneDrive (the chat wizard skips the admin check for it).
+        SlackToOneDrive = GovernanceStateless + 1
     }
 }

@@ -34,6 +34,8 @@ namespace Cyrenex.SPMigrator.SKModels
         Processing = InProgress,
         Error = Failed,
         Stopped = Cancelled,
-        Crashed = Failed
+        Crashed = Failed,
+        // The private channels wizard's name for a run that stopped on an error.
+        Compliance = Failed
     }
 }

@@ -34,7 +34,7 @@ namespace Cyrenex.SPMigrator.SKModels
         public bool IsSharedItem { get; set; }
         public string SharedDriveId { get; set; }
         public string OwnedById { get; set; }
-        public string SharingLink { get; set; }
+        public SKSharingLink SharingLink { get; set; }
         public string AdditionalInfo { get; set; }
     }
 }

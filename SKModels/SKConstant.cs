@@ -63,6 +63,9 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>Size recorded in the report for one exported list item row.</summary>
         public const double ListItemSize = 1024;
 
+        /// <summary>The local path of the in-app browser's empty page (about:blank): the page shown between sign-ins.</summary>
+        public const string BlankPath = "blank";
+
         /// <summary>Column of an export workbook: the item's absolute URL.</summary>
         public const string ItemAbsolutePath = "ItemAbsolutePath";
 
@@ -198,6 +201,18 @@ namespace Cyrenex.SPMigrator.SKModels
         public const string cyrenexMigratorAlias = "migrator@localhost";
         public const string cyrenexSupportAlias = "support@localhost";
         public const string cyrenexSalesAlias = "sales@localhost";
+
+        /// <summary>
+        /// Governance: whether the data-collection jobs and user preferences are kept in the Azure table
+        /// storage (GovernanceTableStorageConnectionString) rather than the local SQLite store; the
+        /// folder of the local store (empty: the program's own folder under AppData); whether the
+        /// governance home asks for the storage settings when it opens.
+        /// </summary>
+        public static bool IsLogAnalytics { get; set; }
+        public static string GovernanceStoragePath { get; set; } = string.Empty;
+        public static bool ShowGovernanceSettingsPopup { get; set; }
+        /// <summary>The table storage governance uses when IsLogAnalytics is set: a setting that points at this machine.</summary>
+        public static string GovernanceTableStorageConnectionString { get; set; } = "UseDevelopmentStorage=true";
 
         /// <summary>Title of a master job's tab on the scheduling screen; {0} is the master job's id.</summary>
         public const string ScheduledMasterJobTabName = "Master Job {0}";

@@ -55,6 +55,14 @@ namespace Cyrenex.SPMigrator.SKModels
         // The import and export screens' other names.
         Begin = INSERT,
         Complete = UPDATE,
-        Error = UPDATE
+        Error = UPDATE,
+        // The file system to Teams screen's name for a row saved that also counts towards the totals.
+        InsertOrUpdate = InsertAndUpdate,
+        // The Slack wizards' report saves: rows saved in bulk, the run's first and last report save.
+        SaveInBulk = BulkInsert,
+        Intial = INSERT,
+        Final = UPDATE,
+        EDIT = UPDATE,
+        ADD = INSERT
     }
 }

@@ -190,6 +190,19 @@ namespace Cyrenex.SPMigrator.SKModels
         // The SharePoint to Teams wizard's scheduled plan: a site migrated as a team.
         GraphTeamsExchange = Team,
         // A report of a list's items written to a spreadsheet (the bulk edit export).
-        Excel
+        Excel,
+        // A migration report row (the run's own summary, which moves no progress).
+        Report,
+        // The Slack and Teams wizards' report rows: online objects that move no progress, a Slack
+        // workspace or channel migrated as a team, the run's settings, token and home page steps.
+        SharePointOnlineObjects,
+        Settings,
+        Token,
+        Homepage,
+        // The private channels wizard's row for the stored user sign-ins it reads.
+        USERS_DB,
+        Teams = Team,
+        SlackTeams = Team,
+        TEAMS = Team
     }
 }

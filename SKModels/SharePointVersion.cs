@@ -32,9 +32,13 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>SharePoint 2010 (v14), whose pages sit under the unversioned _layouts path; SP2013 is v15.</summary>
         SP2010,
         SharePoint2010 = SP2010,
+        /// <summary>SharePoint Server 2019 (the version a team site connection is given when built from a team).</summary>
+        SP2019,
         SP2013 = v15,
         SP2016 = Sharepoint2016,
         // The import and export screens' other names.
-        Microsoft365 = SPO
+        Microsoft365 = SPO,
+        // SharePoint Server 2016 and later (the Slack wizard's site connection), as v16.
+        Server16 = v16
     }
 }

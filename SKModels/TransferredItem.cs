@@ -30,6 +30,8 @@ namespace Cyrenex.SPMigrator.SKModels
         public string SourceWebId { get; set; }
         public string DestinationSiteName { get; set; }
         public string DestinationSiteUrl { get; set; }
+        /// <summary>The title of the destination site (web) the row's object went to.</summary>
+        public string DestinationTitle { get; set; }
         /// <summary>Whether the row advances the migration's progress bar (rows for parts of an item already counted do not).</summary>
         public bool CanIncrementProgressBar { get; set; } = true;
     }

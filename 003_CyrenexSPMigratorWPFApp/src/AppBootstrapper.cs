@@ -67,7 +67,10 @@ namespace Cyrenex.SPMigrator.WPF.App
                 .AsSelf();
             builder.RegisterType<LeftNavShellViewModel>().AsSelf().SingleInstance();
             builder.RegisterType<MenuConductor>().AsSelf().SingleInstance();
+            // The Migration menu's tab host is one: its home tab opens the task tabs in that same host.
+            builder.RegisterType<MigrateContent.MigrationItemsViewModel>().AsSelf().SingleInstance();
             RegisterScheduling(builder);
+            RegisterGovernanceScheduler(builder);
 
             _container = builder.Build();
         }
@@ -98,6 +101,7 @@ namespace Cyrenex.SPMigrator.WPF.App
 
             ApplyLicense();
             StartScheduling();
+            StartGovernanceScheduler();
             conductor.Handle(MigratorMenu.Migration);
         }
 
@@ -123,5 +127,10 @@ namespace Cyrenex.SPMigrator.WPF.App
         partial void RegisterScheduling(ContainerBuilder builder);
 
         partial void StartScheduling();
+
+        /// <summary>The governance data-collection scheduler, one for the program (AppBootstrapper.Governance.cs).</summary>
+        partial void RegisterGovernanceScheduler(ContainerBuilder builder);
+
+        partial void StartGovernanceScheduler();
     }
 }

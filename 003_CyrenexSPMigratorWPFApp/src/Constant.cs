@@ -5,6 +5,9 @@ namespace Cyrenex.SPMigrator.WPF.App
     /// </summary>
     public class Constant
     {
+        /// <summary>The browser sign-in dialog's title (Dialogs/BrowserLoginDialogViewModel).</summary>
+        public const string BrowserAuthTitle = "Sign in";
+
         // Connection strings of the database sign-in (Controls/DBServerLogin): {0} is the server
         // the user chose, then (for the tables of one database) {1} the database; the user name and
         // password follow. Local signs in with the Windows account; the others with a SQL login.
@@ -84,5 +87,18 @@ namespace Cyrenex.SPMigrator.WPF.App
                 public const string SendReport = "SPMigrator Issue Report";
             }
         }
+
+        // The Slack wizards' messages: a Slack account that is not a workspace admin, the shared
+        // token the licensed web API refused, and the chat members who have not authorized their
+        // accounts on the product's authorization site (its address is the app setting "ASTRSite").
+        public const string InvalidAdminConnection = "Invalid Connection";
+        public const string SlackSharedTokenTitle = "Slack Token";
+        public const string SlackSharedTokenError = "The Slack token for private channels could not be generated: the licensed service refused the request. Please check your licence.";
+        public const string ASTRWarningHeader = "Authorization Required";
+        public const string SlackDMNavigateToSiteError = "None of the selected users has authorized their account for chat migration. Ask them to authorize it on the authorization site.";
+        public const string SlackDMNonLicenseError = "Some selected users have not authorized their account for chat migration.";
+
+        /// <summary>The authorization site Slack and Microsoft 365 users sign in on (app setting "ASTRSite"; this machine by default).</summary>
+        public static string ASTRSite => System.Configuration.ConfigurationManager.AppSettings["ASTRSite"] ?? "http://127.0.0.1/";
     }
 }

@@ -8,6 +8,8 @@ namespace Cyrenex.SPMigrator.SKModels.Events
         public TransferredItem Item { get; set; }
         /// <summary>A batch of rows, saved together; Item is null then.</summary>
         public System.Collections.Generic.List<TransferredItem> Items { get; set; }
+        /// <summary>An inventory row (file system or cloud inventory) to save instead; Item is null then.</summary>
+        public InventoryItem InventoryItem { get; set; }
         public Guid ReportId { get; set; }
         public SaveMode SaveMode { get; set; }
     }

@@ -32,6 +32,8 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         SmResourceGridChart,
         ViewData,
         Web,
-        New
+        New,
+        // The built-in widget kinds of the dashboard and analytics screens (AnalyticsBaseScreen builds each).
+        Text, Flower, DetailText, Detail, Line, Grid1, Grid2, Grid3, Grid4, Wizard, StackedBar, PieChart
     }
 }

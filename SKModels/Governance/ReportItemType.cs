@@ -199,6 +199,30 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         UsersWithHighestPrevilege,
         UsersWithNoActivity,
         WebsStatistics,
-        WithUniquePermissionsFilesOrFoldersOrListItems_Line
+        WithUniquePermissionsFilesOrFoldersOrListItems_Line,
+        // The widgets and full grids of the dashboard and analytics screens.
+        ActiveDocuments, ActiveDocumentsList, ActiveSharingLinkByUsers, ActiveSharingLinkList, ActiveSharingLinkList2,
+        ActiveUserAccounts, ActiveUsers, ActivityTrendThisWeek, AdminCollectionCount, AllGroups, AllListsFromSite,
+        AllListsFromSites, AllListsFromTeam, AllSitesList, AllUsersReport, AllWebs, AuditTrail, AverageActionsAUser,
+        AverageActionsAUser2, AverageActionsTimeofaDay, AverageTimeofaSite, AzureTeam, BasicLevel, BroadPermissions, Channel,
+        Conversation, CreatedGroups, CreatedWebs, CurrentSharingLinksByType, DL, DisabledAccounts, DocumentActive,
+        DocumentActiveStatus, DocumentIssuesForAMonth, DocumentIssuesForAWeek, DocumentOwnershipBreakdown, DocumentSecurityIssues,
+        DocumentsSharingLinksOverview, ElementFlyOutReport, EmployeeViewList, Empty, ExternalUsers, File, FileExtensionAnalysis,
+        FileVersionChanges, GuestSite, HybridUsers, InActiveListsLibraries, InActiveSites, InActiveTeams, InactiveFor30Days,
+        InactiveFor7To30Days, InactiveUsersForAWeek, LargestFilesBySize, LargestSitesBySize, List, ListActivity, ListList, Logins,
+        LotusnotesGroups, Message, MostViewedDocuments, None, OldestSites, PeopleCountToTimeandResourceCountband,
+        PermissionLevels, RecentActivities, RecentSecurityActivities, RecentSharingActivities, RecentSiteActivities,
+        RecentSitesActivities, RecentWebActivities, ReportOnLastActivity, SMSites, SMWeb, SMWebSecurityDetails, SPFolder, SPItem,
+        SPListAnnouncements, SPListCalendar, SPListContacts, SPListDiscussionBoard, SPListDocument, SPListEmail,
+        SPListGenericList, SPListImage, SPListIssue, SPListList, SPListListDocument, SPListListEmail, SPListListImage,
+        SPListNormal, SPListPlannerList, SPListTasks, SPListWorkFlowHistory, SPSiteActiveStatus, SeatRegistrationBlockedUsers,
+        SettingChanges, SharedDocumentsVisitedInLast7Days, SharedFile, SharedFolder, SharedSiteUsers, SharedSites,
+        SharedWithAnyone, SharingTrend, ShrdWithAnyoneOrrganisation, SiteAccessList, SiteByDate, SiteDetailsForSingleSite,
+        SiteGrowthTrend, SiteGrowthTrendStorage, SiteNoActivities, SiteTypeAndStorage, StaleSites, StaleUserAccounts, Team,
+        TeamsNoActivities, TenantGroup, TenantSite, TenantUserList, TopEditedAttachment, TotalSite, UniqueDocumentTypeActivity,
+        UniquePermissionForUserAndGroups, UniquePermissions, UnlicensedLotusnotesGroups, UserActivityThisWeek,
+        UserGroupWiseUserPrevileges, UserHealth, UserInRole, UserPermission, UserPermissionExport, UserProfile,
+        UserStatisticsFromAllSites, UserStatisticsReport, UserWiseUserPrevileges, UserWithMostAuditTypes, UserWithUnusualActivity,
+        UsersByFrequency, UsersInactiveForMoreThan90Days, UsersWithHighestAudits, Workflow
     }
 }

@@ -15,6 +15,9 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         PermissionsSummary,
         Activities,
         Sites,
-        Lists
+        Lists,
+        // The modules of the dashboard, the analytics screens and the custom (user-made) reports.
+        Audit, Dashboard, Document, GovCustomRepo, List, ListAnalytics, PrgmReports, SPListAnalytics, Security, Sharing, Site,
+        Support, Users, Wizard
     }
 }

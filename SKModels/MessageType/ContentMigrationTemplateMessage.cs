@@ -17,6 +17,8 @@ namespace Cyrenex.SPMigrator.SKModels.MessageType
         public SilentModeActionBehaviour SilentModeActionBehaviour { get; set; }
         public bool IsUniquePermissions { get; set; }
         public bool CanMigrateShortcuts { get; set; }
+        /// <summary>Whether source columns the destination list lacks may be created there (the Alfresco copy dialog's choice).</summary>
+        public bool CanCreateColumnInDestination { get; set; }
         /// <summary>Date range (inclusive, as text) that items of a cloud source must fall in, and which date is tested.</summary>
         public string FilterRangeStartDate { get; set; }
         public string FilterRangeEndDate { get; set; }

@@ -20,5 +20,7 @@ namespace Cyrenex.SPMigrator.SKModels.MessageType
         public TimeStamps FilterByRangeType { get; set; }
         public string FilterRangeStartDate { get; set; }
         public string FilterRangeEndDate { get; set; }
+        /// <summary>Whether list items' attachments are imported with them (the Alfresco data list copy offers it).</summary>
+        public bool CanImportAttachments { get; set; }
     }
 }

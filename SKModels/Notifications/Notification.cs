@@ -39,5 +39,11 @@ namespace Cyrenex.SPMigrator.SKModels.Notifications
         public int MasterJobId { get; set; }
 
         public int ScheduledItemId { get; set; }
+
+        /// <summary>The record the notice is about (a governance job's user id).</summary>
+        public string RecordId { get; set; }
+
+        /// <summary>The job signs in to Microsoft 365 rather than to a SharePoint site.</summary>
+        public bool IsMicrosoftConnection { get; set; }
     }
 }

@@ -22,6 +22,8 @@ namespace Cyrenex.SPMigrator.SKModels.Office365API
         ContentTypes,
         SiteColumns,
         UserActivity,
-        GroupActivity
+        GroupActivity,
+        // Kinds a saved custom chart or its full grid reports on (the dashboard picks the grid by them).
+        TenantSites, SiteClassicSites, SiteWeb, SiteCommunication, Resource, ListItem, Column, USER, RoleAssignment
     }
 }

@@ -1,3 +1,5 @@
+using Cyrenex.SPMigrator.SKModels.Teams;
+
 namespace Cyrenex.SPMigrator.SKModels.Slack
 {
     /// <summary>A Slack direct chat chosen for migration into a Teams chat.</summary>
@@ -6,5 +8,12 @@ namespace Cyrenex.SPMigrator.SKModels.Slack
         public string Id { get; set; }
         public string Name { get; set; }
         public bool CanMigrate { get; set; }
+        /// <summary>The Slack chat itself (members, kind, creation date).</summary>
+        public SlackConversation Conversation { get; set; }
+        public ChatType ChatType { get; set; }
+        /// <summary>The Teams chat it goes into: an existing chat of that topic, or one to create.</summary>
+        public SKChat Chat { get; set; }
+        public bool CanMigrateFiles { get; set; }
+        public bool CanMigrateConversationsAsPosts { get; set; }
     }
 }

@@ -15,5 +15,7 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public ConversationsMigrateAs ConversationsMigrateAs { get; set; }
         public bool CanMergeNestedFolder { get; set; }
         public bool IsKindOfChannelChanged { get; set; }
+        /// <summary>The Slack member a private channel is read as (its stored sign-in).</summary>
+        public Slack.SlackAuthUser SlackChannelUserData { get; set; }
     }
 }

@@ -7,5 +7,7 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public KindOfChannel KindOfChannel { get; set; }
         /// <summary>The channel's folder name in the team site's document library.</summary>
         public string FolderName { get; set; }
+        /// <summary>The Slack member a private channel is migrated as (its stored sign-in), if any.</summary>
+        public Slack.SlackAuthUser SlackUser { get; set; }
     }
 }

@@ -6,5 +6,9 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public string TeamId { get; set; }
         public SKChannel Channel { get; set; }
         public bool IsNewChannel { get; set; }
+        /// <summary>The Slack channel it is migrated from, and what of it is taken over.</summary>
+        public Slack.SlackChannel Conversation { get; set; }
+        public bool CanMigrateConversationsAsPosts { get; set; }
+        public bool CanMigrateFiles { get; set; }
     }
 }

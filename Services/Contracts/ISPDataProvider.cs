@@ -117,6 +117,9 @@ namespace Cyrenex.SPMigrator.Services.Contracts
         /// </summary>
         System.Data.DataTable GetListItems(Resource list, string folderUrl, SKListViewDetail view);
 
+        /// <summary>Deletes the items (file reference -> item id) of the list; the ones that failed, one a line.</summary>
+        Task<string> DeleteListItems(Resource list, Dictionary<string, string> itemUrls);
+
         /// <summary>The site's web and the webs above it (server-relative URLs, nearest first): where a list's dependencies may go.</summary>
         List<string> GetAccessibleParentWebs();
 

@@ -51,6 +51,21 @@ namespace Cyrenex.SPMigrator.Helper.Common
             };
         }
 
+        /// <summary>A list or library node (as above) from the list's own model.</summary>
+        public static Resource ToResource(SKListOrLibrary list)
+        {
+            if (list == null)
+                return null;
+            return new Resource
+            {
+                ID = list.Id.ToString("d"),
+                Name = list.Title,
+                Url = list.Url,
+                SiteUrl = list.SiteUrl,
+                NodeType = list.SPSiteObject
+            };
+        }
+
         /// <summary>A web application node of a farm; its URL is the application's root.</summary>
         public static Resource ToResource(SKWebApplication webApplication)
         {

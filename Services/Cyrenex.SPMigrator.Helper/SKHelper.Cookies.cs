@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Net;
 
 namespace Cyrenex.SPMigrator.Helper
 {
@@ -21,6 +23,16 @@ namespace Cyrenex.SPMigrator.Helper
                 return false;
             return login.Host.IndexOf("-admin.", StringComparison.OrdinalIgnoreCase) >= 0
                    && string.Equals(navigated.Host, login.Host, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>The cookies of a collection as a list (a connection keeps its cookies in a list).</summary>
+        public static List<Cookie> ToList(this CookieCollection cookies)
+        {
+            var list = new List<Cookie>();
+            if (cookies != null)
+                foreach (Cookie cookie in cookies)
+                    list.Add(cookie);
+            return list;
         }
     }
 }

@@ -163,5 +163,18 @@ namespace Cyrenex.SPMigrator.Helper
             }
             migrationConfig?.NotifyItemTransferred(item, saveMode);
         }
+
+        /// <summary>As above, with the row's status and its message (the exception's, when none is given).</summary>
+        public static void ExceptionLog(TransferredItem item, MigrationConfigPackage migrationConfig, ItemMigrationStatus status, SaveMode saveMode, string message, Exception ex)
+        {
+            if (item != null)
+            {
+                item.Status = status;
+                item.Details = string.IsNullOrEmpty(message) ? ex?.GetExceptionMessage() : message;
+            }
+            if (ex != null)
+                migrationConfig?.Logger?.LogException(ex, $"{item?.Title}: {item?.Details}");
+            migrationConfig?.NotifyItemTransferred(item, saveMode);
+        }
     }
 }

@@ -196,6 +196,52 @@ namespace Cyrenex.SPMigrator.Slack
             };
         }
 
+        /// <summary>
+        /// The direct (one-to-one) chats the token sees, each named after the member on the other
+        /// side; Item2 lists, comma separated, the ids of chat partners not among the given users.
+        /// </summary>
+        public Tuple<List<SlackConversation>, string> GetAllUserChats(List<SlackUser> users)
+        {
+            var byId = (users ?? new List<SlackUser>()).GroupBy(u => u.Id).ToDictionary(g => g.Key, g => g.First());
+            var missing = new List<string>();
+            var chats = new List<SlackConversation>();
+            foreach (var im in GetConversations<SlackChannel>("im").Where(c => !c.IsArchived))
+            {
+                if (!string.IsNullOrEmpty(im.User) && !byId.ContainsKey(im.User))
+                {
+                    missing.Add(im.User);
+                    continue;
+                }
+                var partner = im.User != null ? byId[im.User] : null;
+                chats.Add(new SlackConversation { Id = im.Id, Name = partner?.RealName ?? partner?.Name ?? im.Name, IsIm = true });
+            }
+            return Tuple.Create(chats, string.Join(",", missing));
+        }
+
+        /// <summary>The group chats (several members, no channel) the token sees, with their members.</summary>
+        public List<SlackConversation> GetGroupChats(List<SlackUser> users)
+        {
+            var chats = GetConversations<SlackChannel>("mpim").Where(c => !c.IsArchived)
+                .Select(c => new SlackConversation { Id = c.Id, Name = c.Name, IsMPIM = true, IsGroup = true }).ToList();
+            LoadMembers(chats, users, true);
+            return chats;
+        }
+
+        /// <summary>
+        /// Fills each chat's Members with the given users who belong to it; for group chats
+        /// (isGroupChats) a member not among the given users is kept by its id alone.
+        /// </summary>
+        public void LoadMembers(List<SlackConversation> conversations, List<SlackUser> users, bool isGroupChats = false)
+        {
+            var byId = (users ?? new List<SlackUser>()).GroupBy(u => u.Id).ToDictionary(g => g.Key, g => g.First());
+            foreach (var conversation in conversations ?? new List<SlackConversation>())
+            {
+                conversation.Members = GetMembers(conversation.Id)
+                    .Where(id => isGroupChats || byId.ContainsKey(id))
+                    .Select(id => byId.TryGetValue(id, out var user) ? user : new SlackUser { Id = id }).ToList();
+            }
+        }
+
         /// <summary>Slack's "seconds.micro" stamp as a UTC time.</summary>
         public static DateTime FromTs(string ts) =>
             new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(double.Parse(ts, CultureInfo.InvariantCulture));

@@ -14,6 +14,8 @@ namespace Cyrenex.SPMigrator
 
         public static Resource ToResource(this SKListBase list) => ModelConverter.ToResource(list);
 
+        public static Resource ToResource(this SKListOrLibrary list) => ModelConverter.ToResource(list);
+
         public static Resource ToResource(this SKWebApplication webApplication) => ModelConverter.ToResource(webApplication);
     }
 }

@@ -30,6 +30,8 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<Common.SKScriptGenerator>().As<Contracts.ISKScriptGenerator>().ExternallyOwned();
 
             builder.RegisterType<AlfrescoService>().As<IAlfrescoService>().ExternallyOwned();
+            // The repository's REST client: one HTTP client for the program.
+            builder.RegisterType<Alfresco.Services.Http.HttpService>().As<Alfresco.Services.Http.IHttpService>().SingleInstance();
             builder.RegisterType<SKListHelper>().As<ISKListHelper>().ExternallyOwned();
             builder.RegisterType<SKListFileHelper>().As<ISKListFileHelper>().ExternallyOwned();
             builder.RegisterType<SKListItemHelper>().As<ISKListItemHelper>().ExternallyOwned();
@@ -60,6 +62,9 @@ namespace Cyrenex.SPMigrator.Services.Factory
             builder.RegisterType<SKImportFilesByPath>().As<ISKImportFilesByPath>().ExternallyOwned();
             builder.RegisterType<SKCloudToSPImport>().As<ISKCloudToSPImport>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKCloudPostMigrator>().As<Contracts.PostMigration.ISKColudPostMigrator>().ExternallyOwned();
+            builder.RegisterType<Inventory.SKFileSystemInventory>().As<Inventory.ISKFileSystemInventory>().ExternallyOwned();
+            builder.RegisterType<PreMigration.SKFileSystemToSpPreMigrator>().As<Contracts.PreMigration.ISKFileSystemToSpPreMigrator>().ExternallyOwned();
+            builder.RegisterType<PostMigration.SkFileSystemPostMigration>().As<Contracts.PostMigration.ISkFileSystemPostMigration>().ExternallyOwned();
             builder.RegisterType<SKExportFilesInfoToExcel>().As<ISKExportFilesInfoToExcel>().ExternallyOwned();
             builder.RegisterType<FileSystem.FSPrincipalManager>().As<FileSystem.IFSPrincipalManager>().ExternallyOwned();
             builder.RegisterType<PostMigration.SKListPostMigrator>().As<Contracts.PostMigration.ISKListPostMigrator>().ExternallyOwned();

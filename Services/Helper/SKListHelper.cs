@@ -22,6 +22,13 @@ namespace Cyrenex.SPMigrator.Services.Helper
             return Task.FromResult(Tuple.Create(list != null, list?.Id.ToString("d")));
         }
 
+        public Task<SKListOrLibrary> GetListbyUrl(Connection connection, string siteUrl, string listUrl)
+        {
+            var web = Web(connection, siteUrl);
+            var list = web.GetListByUrl(listUrl) ?? web.GetListForUrl(SharePointHost.SharePointServer.PathOf(listUrl ?? string.Empty).TrimEnd('/'));
+            return Task.FromResult(list == null ? null : SharePointRequest.ToModel(list));
+        }
+
         public Task<SKListOrLibrary> GetListById(Guid listId, Connection connection, string siteUrl)
         {
             var list = Web(connection, siteUrl).GetListById(listId);

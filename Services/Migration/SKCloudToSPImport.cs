@@ -81,7 +81,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 case CloudStorage.Dropbox:
                     return services.DropBoxService.DownloadFile(item.FullUrl);
                 case CloudStorage.Box:
-                    return Task.Run(() => services.BoxService.DownloadFile(new BoxItem { Id = item.ItemId, Name = item.Name, Type = BoxModelItemType.file }, item.OwnedById));
+                    return Task.Run(() => services.BoxService.DownloadFile(new BoxItem { Id = item.ItemId, Name = item.Name, Type = BoxModelItemType.file }, item.AdditionalInfo));
                 case CloudStorage.OneDrive:
                     return Task.Run(() => services.OneDriveService.DownloadFile(item.ItemId, item.IsSharedItem ? item.SharedDriveId : null));
                 case CloudStorage.GoogleDrive:

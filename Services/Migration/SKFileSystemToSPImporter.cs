@@ -29,14 +29,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
             ImportCopyOptionsMessage importOptions, ContentMigrationTemplateMessage template)
         {
             var config = OMigrationConfigPackage;
-            var web = SharePointRequest.Web(config.DestinationConnection, siteUrl);
-            var list = (Guid.TryParse(destination?.ID, out var id) ? web.GetListById(id) : null)
-                       ?? web.GetListForUrl(destination?.Url ?? string.Empty)
-                       ?? throw new InvalidOperationException($"The library '{destination?.Name}' does not exist at {siteUrl}.");
+            var list = TargetList(config.DestinationConnection, destination, siteUrl, out string baseFolder);
             var destList = SharePointRequest.ToModel(list);
-            // A folder chosen as the destination takes the tree; otherwise the library's root does.
-            string baseFolder = destination?.NodeType == SharePointSiteObject.Folder && !string.IsNullOrEmpty(destination.Url)
-                ? list.ResolveUrl(destination.Url) : list.RootFolderUrl;
 
             var items = (fileSystemTree ?? new List<SKFileSystemTree>())
                 .OrderBy(i => IsFolder(i) ? 0 : 1).ThenBy(i => (i.Url ?? string.Empty).Trim('/').Count(c => c == '/')).ToList();
@@ -62,18 +56,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
             config.NotifyItemTransferred(row);
             try
             {
-                // Each segment of the path must be a valid SharePoint name, or be made one.
-                var segments = (item.Url ?? item.Name ?? string.Empty).Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                for (int i = 0; i < segments.Count; i++)
-                {
-                    bool segmentIsFolder = isFolder || i < segments.Count - 1;
-                    if (helper.IsValidName(segments[i], segmentIsFolder))
-                        continue;
-                    if (importOptions?.CanAllowSpecialChars != true)
-                        throw new InvalidOperationException($"The name '{segments[i]}' contains characters SharePoint does not allow.");
-                    segments[i] = string.IsNullOrEmpty(importOptions.ReplaceWith) ? helper.EncodePath(segments[i]) : ReplaceInvalid(helper, segments[i], importOptions.ReplaceWith);
-                }
-                string destPath = baseFolder.TrimEnd('/') + "/" + string.Join("/", segments);
+                string destPath = DestinationPath(helper, item, baseFolder, importOptions);
+                var segments = destPath.Split('/').ToList();
                 row.DestinationPath = destPath;
                 string parent = destPath.Substring(0, destPath.LastIndexOf('/'));
 
@@ -134,6 +118,41 @@ namespace Cyrenex.SPMigrator.Services.Migration
             }
         }
 
+        /// <summary>
+        /// The library destination names at siteUrl, and the folder the tree goes into: a folder
+        /// chosen as the destination, otherwise the library's root.
+        /// </summary>
+        internal static SharePointHost.SPList TargetList(SPMigrator.Helper.Common.Connection connection, Resource destination, string siteUrl, out string baseFolder)
+        {
+            var web = SharePointRequest.Web(connection, siteUrl);
+            var list = (Guid.TryParse(destination?.ID, out var id) ? web.GetListById(id) : null)
+                       ?? web.GetListForUrl(destination?.Url ?? string.Empty)
+                       ?? throw new InvalidOperationException($"The library '{destination?.Name}' does not exist at {siteUrl}.");
+            baseFolder = destination?.NodeType == SharePointSiteObject.Folder && !string.IsNullOrEmpty(destination.Url)
+                ? list.ResolveUrl(destination.Url) : list.RootFolderUrl;
+            return list;
+        }
+
+        /// <summary>
+        /// Where item goes below baseFolder: each segment of its path must be a valid SharePoint
+        /// name, or be made one when the options allow it (else this throws).
+        /// </summary>
+        internal static string DestinationPath(ISKFileSystemToSPHelper helper, SKFileSystemTree item, string baseFolder, ImportCopyOptionsMessage importOptions)
+        {
+            bool isFolder = IsFolder(item);
+            var segments = (item.Url ?? item.Name ?? string.Empty).Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            for (int i = 0; i < segments.Count; i++)
+            {
+                bool segmentIsFolder = isFolder || i < segments.Count - 1;
+                if (helper.IsValidName(segments[i], segmentIsFolder))
+                    continue;
+                if (importOptions?.CanAllowSpecialChars != true)
+                    throw new InvalidOperationException($"The name '{segments[i]}' contains characters SharePoint does not allow.");
+                segments[i] = string.IsNullOrEmpty(importOptions.ReplaceWith) ? helper.EncodePath(segments[i]) : ReplaceInvalid(helper, segments[i], importOptions.ReplaceWith);
+            }
+            return baseFolder.TrimEnd('/') + "/" + string.Join("/", segments);
+        }
+
         private static List<SKListItemFieldInfo> Stamps(SKFileSystemTree item)
         {
             var stamps = new List<SKListItemFieldInfo>();
@@ -159,6 +178,6 @@ namespace Cyrenex.SPMigrator.Services.Migration
             return builder.ToString();
         }
 
-        private static bool IsFolder(SKFileSystemTree item) => item.Type is SharePointSiteObject type && type == SharePointSiteObject.FileSystemFolder;
+        internal static bool IsFolder(SKFileSystemTree item) => item.Type is SharePointSiteObject type && type == SharePointSiteObject.FileSystemFolder;
     }
 }

@@ -73,6 +73,26 @@ namespace Cyrenex.SPMigrator.Services.SharePoint
             }
         }
 
+        /// <summary>
+        /// Deletes the given items (file reference -> item id) of the list; a folder goes with what
+        /// it holds. Returns the items that could not be deleted, one a line (empty when all went).
+        /// </summary>
+        public System.Threading.Tasks.Task<string> DeleteListItems(Resource list, Dictionary<string, string> itemUrls)
+        {
+            var web = Web;
+            var failed = new List<string>();
+            lock (web.Server.SyncRoot)
+            {
+                var spList = FindList(web, list);
+                foreach (var item in itemUrls ?? new Dictionary<string, string>())
+                {
+                    if (!int.TryParse(item.Value, out var id) || !spList.DeleteItem(id))
+                        failed.Add($"{item.Key}: the item does not exist.");
+                }
+            }
+            return System.Threading.Tasks.Task.FromResult(string.Join(Environment.NewLine, failed));
+        }
+
         /// <summary>Plain items sit in the root folder; folders and files in the folder their URL names.</summary>
         private static bool InFolder(SPList list, SPListItem item, string folder)
         {

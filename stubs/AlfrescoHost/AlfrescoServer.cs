@@ -9,7 +9,7 @@ using System.Net;
 
 namespace AlfrescoHost
 {
-    public class AlfrescoServer
+    public partial class AlfrescoServer
     {
         private static readonly Dictionary<string, AlfrescoServer> Running = new Dictionary<string, AlfrescoServer>(StringComparer.OrdinalIgnoreCase);
         private readonly List<string> _tickets = new List<string>();
@@ -35,11 +35,13 @@ namespace AlfrescoHost
             var server = new AlfrescoServer(baseUrl);
             lock (Running)
                 Running[AuthorityOf(baseUrl)] = server;
+            server.StartListening();
             return server;
         }
 
         public void Stop()
         {
+            StopListening();
             lock (Running)
             {
                 string key = AuthorityOf(BaseUrl);
@@ -230,6 +232,8 @@ namespace AlfrescoHost
         public List<AlfrescoVersion> Versions { get; } = new List<AlfrescoVersion>();
         public bool IsInheritanceEnabled { get; set; } = true;
         public List<AlfrescoPermission> LocallySet { get; } = new List<AlfrescoPermission>();
+        /// <summary>Aspects applied to the node besides those its data implies (cm:auditable, cm:titled, cm:taggable, cm:versionable).</summary>
+        public List<string> AspectNames { get; } = new List<string>();
     }
 
     public class AlfrescoVersion

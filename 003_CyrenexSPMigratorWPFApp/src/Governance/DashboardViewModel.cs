@@ -643,7 +643,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
         /// A chart with the same ID is replaced in place so it keeps its position; otherwise it is
         /// appended at the end.
         /// </summary>
-        private async Task AddorUpdateChartControlToUI(SKGovernanceService.Models.GraphInformation graphInfo) {
+        private async Task AddorUpdateChartControlToUI(GraphInformation graphInfo) {
             ChartCoreViewModel chartCore = await GenerateGraphCore(graphInfo);
             var item = GraphItems.FirstOrDefault(s => s != null && s.ID == graphInfo.Id);
             if (item != null) {
@@ -657,7 +657,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
         /// On failure the error is logged and null is returned, so callers may receive a null
         /// screen.
         /// </summary>
-        public async Task<ChartCoreViewModel> GenerateGraphCore(SKGovernanceService.Models.GraphInformation graphInformation) {
+        public async Task<ChartCoreViewModel> GenerateGraphCore(GraphInformation graphInformation) {
             try {
                 IsBusy = true;
                 var resources = await Task.Run(() => GetSMResources());
@@ -712,7 +712,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
         /// Only GovCustomRepo charts create a report item, and only when no saved item has the same
         /// ID. A null list adds nothing. The message lets other screens show the new module.
         /// </summary>
-        private async Task AddIfNewCustomModule(GraphItemDialogViewModel graphItemDialog, SKGovernanceService.Models.GraphInformation graphInfo) {
+        private async Task AddIfNewCustomModule(GraphItemDialogViewModel graphItemDialog, GraphInformation graphInfo) {
             if (graphInfo.ReportModule == ReportModule.GovCustomRepo) {
                 using (IGraphManager chartManager = GovernanceBaseFactory.GetInstance<IGraphManager>()) {
                     var reports = await chartManager.GetReportItemsAsync();

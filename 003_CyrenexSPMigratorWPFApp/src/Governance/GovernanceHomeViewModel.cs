@@ -28,8 +28,6 @@ using Cyrenex.SPMigrator.SKModels.Governance.Teams;
 using Cyrenex.SPMigrator.SKModels.Graph;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
-using Cyrenex.SPMigrator.SKModels.Todo;
-using Cyrenex.SPMigrator.WPF.App.CommonDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.TeamsConsentDialog;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls;

@@ -9,7 +9,7 @@ using System.Windows.Input;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance
 {
-    public class ItemsViewModel : BaseItemsViewModel, IHandle<NavigateToMessage>, IHandle<StartGovernanceMessage>
+    public partial class ItemsViewModel : BaseItemsViewModel, IHandle<NavigateToMessage>, IHandle<StartGovernanceMessage>
     {
         bool isOpeningSessionDetails;
         public ItemsViewModel(IEventAggregator eventAggregator, IMetroDialogManager dialogManager) : base(eventAggregator, dialogManager)

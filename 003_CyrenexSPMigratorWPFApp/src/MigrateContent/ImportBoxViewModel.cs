@@ -1073,7 +1073,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 InventoryItem inventoryItem = new InventoryItem()
                 {
                     Name = item.Name,
-                    SessionId = MigrationConfig.Report?.Id ?? 0,
+                    SessionId = MigrationConfig.Report?.Id ?? Guid.Empty,
                     Type = (item.Type == BoxModelItemType.Folder) ? SKFileSystemObjectType.Folder : SKFileSystemObjectType.File,
                     NoOfFiles = 0,
                     Status = ItemMigrationStatus.Errored,
@@ -1108,7 +1108,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 MigrationConfig.NotifyItemTransferred(new TransferredItemSaveEventArgs()
                 {
                     Item = transferedItem,
-                    ReportId = MigrationConfig.Report?.Id ?? 0,
+                    ReportId = MigrationConfig.Report?.Id ?? Guid.Empty,
                     SaveMode = SaveMode.BulkInsert
                 });
             }

@@ -339,7 +339,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 switch (e.SaveMode)
                 {
+                    // The file system services queue a row's first save as INSERT and its outcome as Append.
                     case SaveMode.Save:
+                    case SaveMode.INSERT:
 
                         if (e.Items == null)
                         {
@@ -356,6 +358,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         }
                         break;
                     case SaveMode.Update:
+                    case SaveMode.Append:
                         if (e.Items == null)
                         {
                             e.Item.SessionId = e.ReportId;
@@ -371,7 +374,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     case SaveMode.RawSave:
                         if (e.Items == null)
                         {
-                            if (e.Item.SessionId == 0)
+                            if ((e.Item.SessionId ?? Guid.Empty) == Guid.Empty)
                                 e.Item.SessionId = e.ReportId;
 
                             await MigrationHistoryManager.SaveTransferredItemDetailsAsync(e.Item);
@@ -464,7 +467,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         /// </summary>
         public override void CancelIfRequested(ItemMigrationStatus status)
         {
-            if (ActionType == ActionType.Migration && !IsCancelledByBehaviour && CurrentMigrationSession.MigrationSessionReportType != MigrationSessionType.Inventory)
+            if (ActionType == ActionType.Migration && !IsCancelledByBehaviour && CurrentMigrationSession.SessionType != MigrationSessionType.Inventory)
             {
                 bool cancelByError = (status == ItemMigrationStatus.Error ?
                                                 _cmTemplateMessage.SilentModeActionBehaviour.ErrorBehaviour == ErrorBehaviour.CancelOperation :
@@ -1505,7 +1508,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     PreCheckPriority = PreCheckItemPriority.NotSupported,
                     SourcePath = folder != null ? folder.FullName : file.FullName
                 };
-                MigrationConfig.NotifyItemTransferred(new TransferredItemSaveEventArgs { Item = singleItem, ReportId = MigrationConfig.Report?.Id ?? 0, SaveMode = SaveMode.RawSave });
+                MigrationConfig.NotifyItemTransferred(new TransferredItemSaveEventArgs { Item = singleItem, ReportId = MigrationConfig.Report?.Id ?? Guid.Empty, SaveMode = SaveMode.RawSave });
             }
             else
             {
@@ -1519,7 +1522,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 InventoryItem inventoryItem = new InventoryItem
                 {
                     Name = itemName,
-                    SessionId = MigrationConfig.Report?.Id ?? 0,
+                    SessionId = MigrationConfig.Report?.Id ?? Guid.Empty,
                     Type = spObject == SharePointSiteObject.FileSystemFolder ? SKFileSystemObjectType.Folder
                                                     : SKFileSystemObjectType.File,
                     NoOfFiles = 0,

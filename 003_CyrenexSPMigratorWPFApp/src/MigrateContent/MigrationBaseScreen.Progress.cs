@@ -6,6 +6,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
     public partial class MigrationBaseScreen
     {
         private Visibility progressBarVisibility = Visibility.Collapsed;
+        private int siteObjectCount;
         private int success;
         private int warning;
         private int error;
@@ -18,6 +19,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         {
             get { return progressBarVisibility; }
             set { progressBarVisibility = value; NotifyOfPropertyChange(() => ProgressBarVisibility); }
+        }
+
+        /// <summary>The site objects (or, in an import, the items) the run has processed.</summary>
+        public int SiteObjectCount
+        {
+            get => siteObjectCount;
+            set { siteObjectCount = value; NotifyOfPropertyChange(() => SiteObjectCount); }
         }
 
         /// <summary>The running totals of the report rows the screen's run has saved.</summary>

@@ -6,6 +6,7 @@ using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Events;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using System;
 using System.Collections.Generic;
@@ -110,6 +111,66 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         {
             using (var client = new SKClient(connection, siteUrl, MigrationConfig))
                 return (await Task.Run(() => client.GetSiteAndWeb())).Item2;
+        }
+
+        private int partiallyCopied;
+
+        /// <summary>The run's partly copied items, as the Teams wizards' progress shows them.</summary>
+        public int PartiallyCopied
+        {
+            get => partiallyCopied;
+            set { partiallyCopied = value; NotifyOfPropertyChange(() => PartiallyCopied); }
+        }
+
+        /// <summary>
+        /// Saves the Teams wizard run's report: the first save (SaveMode.INSERT and its names) stores
+        /// it with this screen as correlation id and keeps it as the current session; later saves
+        /// update it (a run stopped for low disk space ends as cancelled). Failures are logged only,
+        /// so a report never stops the run.
+        /// </summary>
+        protected async Task GenerateReport(MigrationReportSaveEventArgs e)
+        {
+            try
+            {
+                if (e.SaveMode == SaveMode.INSERT)
+                {
+                    e.Report.CorrelationId = ViewModelId;
+                    e.Report.IsTurboMode = IsTurbo;
+                    await MigrationHistoryManager.SaveMigrationReportAsync(e.Report);
+                    CurrentMigrationSession = e.Report;
+                }
+                else
+                {
+                    if (IsDataLow)
+                        e.Report.Status = MigrationConclusion.Cancelled;
+                    await MigrationHistoryManager.UpdateMigrationReportAsync(e.Report, e.Report.Id);
+                }
+            }
+            catch (Exception ex)
+            {
+                MigrationConfig.Logger.LogException(ex, "");
+            }
+        }
+
+        /// <summary>A failed row of the run's report: what failed (message), the action and the object kind.</summary>
+        protected void LogError(string message, MigrateAction action, SharePointSiteObject spObject)
+        {
+            var item = new TransferredItem
+            {
+                Date = DateTime.Now,
+                Action = action,
+                Details = message,
+                Title = message,
+                Status = ItemMigrationStatus.Failed,
+                SPObject = spObject,
+                Type = SKConstant.SiteObjectTypes.TryGetValue(spObject, out var type) ? type : spObject.ToString()
+            };
+            MigrationConfig.NotifyItemTransferred(new TransferredItemSaveEventArgs
+            {
+                Item = item,
+                ReportId = MigrationConfig.Report?.Id ?? Guid.Empty,
+                SaveMode = SaveMode.Error
+            });
         }
     }
 }

@@ -209,7 +209,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         protected async Task StartListening()
         {
             foreach (var e in MigrationConfig.TransferredItems.GetConsumingEnumerable())
-                await SaveQueuedTransferredItem(e);
+            {
+                // A pre-check fills the queue with inventory rows too (both listeners drain it).
+                if (e.InventoryItem != null)
+                    await SaveQueuedInventoryRow(e);
+                else
+                    await SaveQueuedTransferredItem(e);
+            }
         }
 
         /// <summary>
@@ -221,6 +227,15 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             IsInventoryStatistics = true;
             foreach (var e in MigrationConfig.TransferredItems.GetConsumingEnumerable())
             {
+                // During a pre-check the checked items' rows share this queue with StartListening.
+                if (e.InventoryItem != null || (ActionType == ActionType.PreCheck && (e.Item != null || e.Items != null)))
+                {
+                    if (e.InventoryItem != null)
+                        await SaveQueuedInventoryRow(e);
+                    else
+                        await SaveQueuedTransferredItem(e);
+                    continue;
+                }
                 try
                 {
                     if (e.Items != null)
@@ -234,6 +249,22 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 {
                     MigrationConfig.Logger?.LogException(ex);
                 }
+            }
+        }
+
+        /// <summary>Stores one queued file system or cloud inventory row with the report's id.</summary>
+        private async Task SaveQueuedInventoryRow(TransferredItemSaveEventArgs e)
+        {
+            try
+            {
+                e.InventoryItem.SessionId = e.InventoryItem.SessionId ?? e.ReportId;
+                await MigrationHistoryManager.SaveInventoryItemDetailsAsync(e.InventoryItem);
+                if (MigrationConfig.Report != null)
+                    MigrationConfig.Report.ItemCount++;
+            }
+            catch (Exception ex)
+            {
+                MigrationConfig.Logger?.LogException(ex);
             }
         }
 

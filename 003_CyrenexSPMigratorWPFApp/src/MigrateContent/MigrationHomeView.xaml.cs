@@ -9,6 +9,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
     {
         public MigrationHomeView()
         {
+            InitializeComponent();
         }
     }
 }

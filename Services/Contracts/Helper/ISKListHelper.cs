@@ -11,6 +11,9 @@ namespace Cyrenex.SPMigrator.Services.Contracts.Helper
         /// <summary>Whether a list with this URL (or title) exists on the site, and its id.</summary>
         Task<Tuple<bool, string>> CheckIsListExists(Connection connection, string siteUrl, string listUrl);
 
+        /// <summary>The list or library holding listUrl (its root folder, or a folder under it, such as a channel's); null when none.</summary>
+        Task<SKListOrLibrary> GetListbyUrl(Connection connection, string siteUrl, string listUrl);
+
         /// <summary>The list with this id on the site, or null.</summary>
         Task<SKListOrLibrary> GetListById(Guid listId, Connection connection, string siteUrl);
 

@@ -6,6 +6,8 @@ namespace Cyrenex.SPMigrator.Alfresco.Models
     public class AlfrescoToken
     {
         public string Ticket { get; set; }
+        /// <summary>What requests carry: the ticket (sent base64-encoded as HTTP Basic authorization).</summary>
+        public string AccessToken => Ticket;
         public DateTime ExpiresOn { get; set; }
     }
 }

@@ -21,6 +21,31 @@ namespace Cyrenex.SPMigrator.Alfresco.Models
         public string CreatedAt { get; set; }
         public string ModifiedAt { get; set; }
         public Dictionary<string, object> Properties { get; set; } = new Dictionary<string, object>();
+        /// <summary>The node's aspects (cm:titled, cm:auditable ...), as the repository lists them.</summary>
+        public List<string> AspectNames { get; set; }
+        /// <summary>The properties the node's type and aspects define, when the repository sends them.</summary>
+        public Definition Definition { get; set; }
+        /// <summary>The type of the node it was listed under (set by the explorer).</summary>
+        public string ParentNodeType { get; set; }
+
+        /// <summary>
+        /// The text of a property, found by its qualified name ("st:componentId") or by its local
+        /// name ("componentId", case ignored); defaultValue when the node has no such property.
+        /// </summary>
+        public string GetFieldValue(string name, string defaultValue = null)
+        {
+            if (Properties == null || string.IsNullOrEmpty(name))
+                return defaultValue;
+            if (Properties.TryGetValue(name, out var value))
+                return value?.ToString() ?? defaultValue;
+            foreach (var property in Properties)
+            {
+                string local = property.Key.Substring(property.Key.IndexOf(':') + 1);
+                if (string.Equals(local, name, System.StringComparison.OrdinalIgnoreCase))
+                    return property.Value?.ToString() ?? defaultValue;
+            }
+            return defaultValue;
+        }
 
         // Set while building an inventory or a migration.
         public bool IsShortCut { get; set; }

@@ -7,12 +7,14 @@ using System.Threading.Tasks;
 using AlfrescoHost;
 using Cyrenex.SPMigrator.Alfresco.Models;
 using Cyrenex.SPMigrator.Alfresco.Services.Contracts;
+using Cyrenex.SPMigrator.Alfresco.Services.Http;
 using Cyrenex.SPMigrator.Connectors.Models;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Alfresco;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
+using Newtonsoft.Json.Linq;
 using MemoryStream = System.IO.MemoryStream;
 using Stream = System.IO.Stream;
 
@@ -21,22 +23,31 @@ namespace Cyrenex.SPMigrator.Alfresco.Services
     /// <summary>
     /// Alfresco client. It talks to the repository at the connection's SiteUrl (the stand-in
     /// repository started at that address) and turns its nodes into the models the migration uses.
-    /// A call made before any login logs in with the run's Alfresco connection first.
+    /// A call made before any login logs in with the run's Alfresco connection first. Listings
+    /// for the explorer and aspect definitions go through the repository's REST API (IHttpService).
     /// </summary>
     public class AlfrescoService : IAlfrescoService
     {
         private static readonly TimeSpan TokenLifetime = TimeSpan.FromHours(1);
+        private const string ApiPath = "/api/-default-/public/alfresco/versions/1/";
+        private const int PageSize = 100;
         private readonly IMigrationBaseFactory _migrationBaseFactory;
+        private readonly IHttpService _httpService;
         private AlfrescoConnection _connection;
 
-        public AlfrescoService(IMigrationBaseFactory migrationBaseFactory)
+        public AlfrescoService(IMigrationBaseFactory migrationBaseFactory, IHttpService httpService = null)
         {
             _migrationBaseFactory = migrationBaseFactory;
+            _httpService = httpService ?? new HttpService();
         }
 
         public AlfrescoToken Token { get; set; }
 
-        private AlfrescoConnection Connection => _connection ?? _migrationBaseFactory?.MigrationConfig?.AlfrescoConnection;
+        public AlfrescoConnection Connection
+        {
+            get => _connection ?? _migrationBaseFactory?.MigrationConfig?.AlfrescoConnection;
+            set => _connection = value;
+        }
 
         public async Task<AlfrescoToken> InitializeAccessToken(AlfrescoConnection alfrescoConnection, int retryCount = 0)
         {
@@ -75,6 +86,93 @@ namespace Cyrenex.SPMigrator.Alfresco.Services
             var server = Server();
             IEnumerable<Node> children = server.Children(node.Id).Select(n => ToNode(server, n, true)).ToList();
             return Task.FromResult(children);
+        }
+
+        public async Task<IEnumerable<Node>> GetNodeChildrens(Node node, int skip)
+        {
+            EnsureToken();
+            var children = new List<Node>();
+            string baseUrl = $"{Connection.SiteUrl.TrimEnd('/')}{ApiPath}nodes/{Uri.EscapeDataString(node?.Id ?? "-root-")}/children";
+            for (int skipCount = skip; ; skipCount += PageSize)
+            {
+                var reply = await _httpService.GetJsonAsync($"{baseUrl}?skipCount={skipCount}&maxItems={PageSize}&include=properties,aspectNames,path,definition", Token);
+                var list = reply["list"];
+                foreach (var entry in list?["entries"] ?? new JArray())
+                    children.Add(ToNode((JObject)entry["entry"]));
+                if (list?["pagination"]?.Value<bool>("hasMoreItems") != true)
+                    return children;
+            }
+        }
+
+        public async Task<Aspect> GetAspectColumnsAsync(string aspectName, int retryCount = 0)
+        {
+            EnsureToken();
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    var reply = await _httpService.GetJsonAsync($"{Connection.SiteUrl.TrimEnd('/')}{ApiPath}aspects/{Uri.EscapeDataString(aspectName)}", Token);
+                    var entry = (JObject)reply["entry"];
+                    return new Aspect
+                    {
+                        Id = entry.Value<string>("id"),
+                        Title = entry.Value<string>("title"),
+                        Properties = ToProperties(entry["properties"])
+                    };
+                }
+                catch (System.Net.WebException) when (attempt < retryCount)
+                {
+                    // A failed request is tried again up to retryCount more times.
+                }
+            }
+        }
+
+        /// <summary>Logs in with the connection when there is no token or it has expired.</summary>
+        private void EnsureToken()
+        {
+            if (Connection == null)
+                throw new InvalidOperationException("No Alfresco connection to log in with.");
+            if (Token == null || Token.ExpiresOn <= DateTime.UtcNow)
+                Token = InitializeAccessToken(Connection).GetAwaiter().GetResult();
+        }
+
+        private static List<Property> ToProperties(JToken properties)
+        {
+            return (properties ?? new JArray()).Select(p => new Property
+            {
+                Id = p.Value<string>("id"),
+                Title = p.Value<string>("title"),
+                DataType = p.Value<string>("dataType"),
+                DefaultValue = p.Value<string>("defaultValue"),
+                IsMultiValued = p.Value<bool?>("isMultiValued") ?? false
+            }).ToList();
+        }
+
+        /// <summary>The model of a node entry of a REST reply.</summary>
+        private static Node ToNode(JObject entry)
+        {
+            UserInfo user(JToken u) => u == null ? null : new UserInfo { Id = u.Value<string>("id"), DisplayName = u.Value<string>("displayName") };
+            var properties = new Dictionary<string, object>();
+            foreach (var property in (JObject)entry["properties"] ?? new JObject())
+                properties[property.Key] = property.Value is JArray array ? array.Select(v => v.ToString()).ToList() : property.Value.ToObject<object>();
+            return new Node
+            {
+                Id = entry.Value<string>("id"),
+                Name = entry.Value<string>("name"),
+                NodeType = entry.Value<string>("nodeType"),
+                IsFolder = entry.Value<bool?>("isFolder") ?? false,
+                Title = properties.TryGetValue("cm:title", out var title) ? title?.ToString() : null,
+                Description = properties.TryGetValue("cm:description", out var description) ? description?.ToString() : null,
+                Path = entry["path"] == null ? null : new Path { Name = entry["path"].Value<string>("name") },
+                ContentInfo = entry["content"] == null ? null : new ContentInfo { MimeType = entry["content"].Value<string>("mimeType"), SizeInBytes = entry["content"].Value<long?>("sizeInBytes") ?? 0 },
+                CreatedByUser = user(entry["createdByUser"]),
+                ModifiedByUser = user(entry["modifiedByUser"]),
+                CreatedAt = entry.Value<string>("createdAt"),
+                ModifiedAt = entry.Value<string>("modifiedAt"),
+                AspectNames = entry["aspectNames"]?.Select(a => a.ToString()).ToList(),
+                Definition = entry["definition"] == null ? null : new Definition { Properties = ToProperties(entry["definition"]["properties"]) },
+                Properties = properties
+            };
         }
 
         public Task<NodeEntry> GetListItemMetaData(string siteUrl, string itemId)

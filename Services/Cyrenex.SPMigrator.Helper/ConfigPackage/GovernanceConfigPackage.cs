@@ -6,6 +6,9 @@ namespace Cyrenex.SPMigrator.Helper.ConfigPackage
     /// </summary>
     public class GovernanceConfigPackage : CyrenexBaseConfig
     {
+        /// <summary>The request digests the run's SharePoint writes reuse, one per site.</summary>
+        public System.Collections.Concurrent.ConcurrentBag<CyrenexFormDigestInfo> FormDigestInfo { get; set; }
+
         /// <summary>A new instance of the service T, resolved in the run's scope.</summary>
         public T GetInstance<T>()
         {

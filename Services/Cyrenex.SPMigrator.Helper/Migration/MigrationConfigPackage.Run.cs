@@ -67,6 +67,28 @@ namespace Cyrenex.SPMigrator.Helper.Migration
         }
 
         /// <summary>
+        /// Queues an inventory row of the current report on the inventory queue (InventoryItems),
+        /// stamped with the report's id when it has none.
+        /// </summary>
+        public void NotifyItemTransferred(InventoryItem item, SaveMode saveMode = SaveMode.INSERT)
+        {
+            var report = Report;
+            var queue = InventoryItems;
+            if (item == null || report == null || queue.IsAddingCompleted)
+                return;
+            if (item.SessionId == null || item.SessionId == Guid.Empty)
+                item.SessionId = report.Id;
+            try
+            {
+                queue.Add(new TransferredItemSaveEventArgs { InventoryItem = item, ReportId = report.Id, SaveMode = saveMode });
+            }
+            catch (InvalidOperationException)
+            {
+                // The screen closed the queue meanwhile: the run is over.
+            }
+        }
+
+        /// <summary>
         /// Starts the report of a new session (its tallies at zero) and opens a new row queue.
         /// The module is the one given, or this run's MigrationModule.
         /// </summary>

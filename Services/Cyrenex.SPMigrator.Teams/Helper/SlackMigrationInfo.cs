@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Slack;
 using Cyrenex.SPMigrator.SKModels.Teams;
@@ -27,5 +28,9 @@ namespace Cyrenex.SPMigrator.Teams.Helper
         /// <summary>The destination team of a channels job.</summary>
         public SKTenantGroup Team { get; set; }
         public List<SKChannelMigrationInfo> ChannelMigrationInfos { get; set; } = new List<SKChannelMigrationInfo>();
+        /// <summary>The Slack members' stored sign-ins (from the licensed web API), to post as them.</summary>
+        public List<SlackDBUser> SlackAuthUsers { get; set; }
+        /// <summary>The Microsoft 365 users' stored sign-ins (from the licensed web API), to post as them.</summary>
+        public List<M365DBUser> TeamAuthUsers { get; set; }
     }
 }

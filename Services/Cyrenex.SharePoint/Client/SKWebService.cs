@@ -91,6 +91,24 @@ namespace Cyrenex.SharePoint.Client
             }
         }
 
+        /// <summary>
+        /// The URL of the web that holds url (an address of a page, list or folder in it), as the
+        /// server names it; url itself when no server answers there.
+        /// </summary>
+        public string GetCorrectSiteUrl(Connection connection, string url)
+        {
+            try
+            {
+                var web = SharePointRequest.Web(connection ?? _connection, url);
+                return web?.Url ?? url;
+            }
+            catch (WebException ex)
+            {
+                _migrationConfig?.Logger?.LogException(ex, $"GetCorrectSiteUrl: the site {url} could not be reached.");
+                return url;
+            }
+        }
+
         public void Dispose()
         {
         }

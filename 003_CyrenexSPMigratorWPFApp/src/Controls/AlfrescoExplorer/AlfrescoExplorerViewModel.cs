@@ -9,22 +9,15 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Alfresco;
-using Cyrenex.SPMigrator.Alfresco.ClientConfig;
-using Cyrenex.SPMigrator.Alfresco.DataContext;
-using Cyrenex.SPMigrator.Alfresco.ExceptionHandlers;
 using Cyrenex.SPMigrator.Alfresco.Models;
-using Cyrenex.SPMigrator.Alfresco.Models.Search;
 using Cyrenex.SPMigrator.Alfresco.Services.Contracts;
 using Cyrenex.SPMigrator.Alfresco.Services.Http;
 using Cyrenex.SPMigrator.Helper;
-using Cyrenex.SPMigrator.Helper.Factories;
-using Cyrenex.SPMigrator.Helper.Filtering;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Alfresco;
 using Cyrenex.SPMigrator.SKModels.Cloud;
-using Cyrenex.SPMigrator.WPF.Utilities.Extensions;
 
 
 namespace Cyrenex.SPMigrator.WPF.App.Controls.AlfrescoExplorer
@@ -141,7 +134,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.AlfrescoExplorer
         public string LoginUserName { get; private set; }
         public Cyrenex.SPMigrator.Alfresco.Services.Contracts.IAlfrescoService AlfrescoService { get; set; }
         public Cyrenex.SPMigrator.SKModels.Alfresco.AlfrescoConnection Connection { get; set; }
-        public Cyrenex.SPMigrator.SKModels.Cloud.CloudToken Token { get; set; }
+        public Cyrenex.SPMigrator.Alfresco.Models.AlfrescoToken Token { get; set; }
         public int DrillDownCount { get; set; }
         public bool IsDrillDownIntoSites { get; set; }
         public List<string> AspectNames { get; set; }

@@ -21,6 +21,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ColumnMappingDialog
     using System.Windows.Input;
     using Cyrenex.SPMigrator.WPF.App.Messages;
     using Cyrenex.SPMigrator.Helper.Common;
+    using PropertiesColumnMapping = Cyrenex.SPMigrator.WPF.App.Dialogs.PropertiesColumnMapping;
 
     /// <summary>
     /// Dialog view model that pairs source repository properties with target list columns. It

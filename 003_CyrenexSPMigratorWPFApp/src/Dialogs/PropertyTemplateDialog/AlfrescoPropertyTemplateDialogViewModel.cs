@@ -12,12 +12,9 @@ using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Mapping;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
-using Cyrenex.SPMigrator.Utils;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.ColumnMappingDialog;
 using Cyrenex.SPMigrator.WPF.App.Models;
 using NormeZo;
-using NormeZo.Custom_Controls;
-using NormeZo.MessageBox;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.Services.Factory;
 using System;
@@ -348,7 +345,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PropertyTemplateDialog
                 // target list URL. Content type mappings use the same key under a different path.
                 // Null means nothing was saved for this pair, so automatic mappings are built
                 // instead.
-                var savedColumnMappings = Extensions.MappingsStore.GetSavedMappings<SKColumnMapping>(SKConstant.AlfrescoColumnMappingPath, $"{InputDataPackage.SourceList.SiteUrl}{InputDataPackage.SourceList.ID}::{InputDataPackage.TargetList.SiteUrl}{InputDataPackage.TargetList.Url}");
+                var savedColumnMappings = MappingsStore.GetSavedMappings<SKColumnMapping>(SKConstant.AlfrescoColumnMappingPath, $"{InputDataPackage.SourceList.SiteUrl}{InputDataPackage.SourceList.ID}::{InputDataPackage.TargetList.SiteUrl}{InputDataPackage.TargetList.Url}");
 
                 if (savedColumnMappings == null)
                 {
@@ -379,7 +376,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PropertyTemplateDialog
             {
                 MigrationConfig.Logger.LogInfoMessage("GetSavedContentTypeMappings: get saved content type mappings started");
 
-                var savedContentTypeMappings = Extensions.MappingsStore.GetSavedMappings<SKContentTypeMapping>(SKConstant.ContentMappingPath, $"{InputDataPackage.SourceList.SiteUrl}{InputDataPackage.SourceList.ID}::{InputDataPackage.TargetList.SiteUrl}{InputDataPackage.TargetList.Url}");
+                var savedContentTypeMappings = MappingsStore.GetSavedMappings<SKContentTypeMapping>(SKConstant.ContentMappingPath, $"{InputDataPackage.SourceList.SiteUrl}{InputDataPackage.SourceList.ID}::{InputDataPackage.TargetList.SiteUrl}{InputDataPackage.TargetList.Url}");
 
                 if (savedContentTypeMappings == null)
                 {

@@ -1,4 +1,3 @@
-using Cyrenex.SPMigrator.WPF.App.Extentions;
 using System.Windows;
 using System.Windows.Controls;
 

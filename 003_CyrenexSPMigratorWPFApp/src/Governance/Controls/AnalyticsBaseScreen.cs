@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using GongSolutions.Wpf.DragDrop;
 using GongSolutions.Wpf.DragDrop.Utilities;
-using Cyrenex.SKGovernance.Helper;
 using Cyrenex.SKGovernance.Services.Contracts;
 using Cyrenex.SKGovernance.Services.DashBoard;
 using Cyrenex.SKGovernance.Services.Factory;
@@ -10,7 +9,6 @@ using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.Security;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.WPF.App.Controls.MultiSelectComboBoxControl;
@@ -83,7 +81,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             get { return editOptionVisibility; }
             set { editOptionVisibility = value; NotifyOfPropertyChange(() => EditOptionVisibility); }
         }
-        public ReportItem SelectedReportItem { get; set; }
+        public Models.ReportItem SelectedReportItem { get; set; }
 
         public AnalyticsBaseScreen(Guid parentId, IGovernanceBaseFactory governanceBaseFactory, IEventAggregator eventAggregator, List<SMResource> sMResources, ReportModule reportModule, Connection connection, AuditFilter auditFilter = null)
         {

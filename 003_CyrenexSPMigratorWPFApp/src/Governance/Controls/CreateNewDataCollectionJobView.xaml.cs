@@ -1,7 +1,6 @@
 namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
 {
     using Caliburn.Micro;
-    using Cyrenex.SPMigrator.SKModels.Global;
     using Cyrenex.SPMigrator.WPF.App.Controls;
     using System.Windows;
     using System.Windows.Controls;

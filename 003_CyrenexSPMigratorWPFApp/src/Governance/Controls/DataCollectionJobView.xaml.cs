@@ -1,4 +1,3 @@
-using Cyrenex.SPMigrator.WPF.App.Governance.Helpers;
 using System.Windows;
 using System.Windows.Controls;
 

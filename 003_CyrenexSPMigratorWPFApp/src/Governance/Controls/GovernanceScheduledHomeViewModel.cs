@@ -15,8 +15,6 @@ using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.Notifications;
-using Cyrenex.SPMigrator.WPF.App.Governance.Helper.GridDataAdapter;
-using Cyrenex.SPMigrator.WPF.App.Governance.Helper.OnDemandAdapter;
 using Cyrenex.SPMigrator.WPF.App.Governance.Messages;
 using Cyrenex.SPMigrator.WPF.App.Governance.Models;
 using Cyrenex.SPMigrator.WPF.App.Governance.Scheduled;

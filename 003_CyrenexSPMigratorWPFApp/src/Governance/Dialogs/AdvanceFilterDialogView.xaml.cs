@@ -1,6 +1,5 @@
 using MahApps.Metro.SimpleChildWindow;
 using Cyrenex.SPMigrator.WPF.App.Governance.Messages;
-using Cyrenex.SPMigrator.WPF.App.Governance.ReportContols;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls;
 using Cyrenex.SPMigrator.SKModels.Governance;
-using Cyrenex.SPMigrator.WPF.App.Governance.Controls.MetroChart;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance.Models
 {

@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore;
-using Cyrenex.SPMigrator.WPF.App.Governance.Controls.StackChart;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using System;
 

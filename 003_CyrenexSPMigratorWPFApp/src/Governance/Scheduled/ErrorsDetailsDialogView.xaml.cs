@@ -1,6 +1,5 @@
 using MahApps.Metro.SimpleChildWindow;
 using Cyrenex.SKGovernance.Services.Models;
-using Cyrenex.SPMigrator.Controls;
 using System.Windows.Controls;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled

@@ -99,7 +99,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                                 SPContentFactory(MigrationBaseFactory.MigrationConfig.SourceConnection, null,
                                     MigrationBaseFactory), SPContentFactory(
                                     MigrationConfig?.DestinationConnection, MigrationConfig?.DestinationConnection?.SiteUrl,
-                                    MigrationBaseFactory), MigrationBaseFactory)
+                                    MigrationBaseFactory), MigrationBaseFactory, 0, (int)FileSystemContentToTeamsScreen.GlobalSettings, true, null, true)
                             {HeaderDescription = "Perform User & Group mappings to handle unresolved users, if any."};
 
                             // Saved mappings are filled before content loads.

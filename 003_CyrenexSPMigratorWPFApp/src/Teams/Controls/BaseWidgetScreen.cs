@@ -88,7 +88,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
             ParentViewModelId = parentId;
         }
 
-        protected void SetBusy(bool isBusy, string msg = "")
+        protected void SetBusy(bool isBusy = true, string msg = "")
         {
             // Busy state goes to the parent view, tagged with ParentViewModelId, instead of this
             // screen's IsBusy. It is published on the UI thread.

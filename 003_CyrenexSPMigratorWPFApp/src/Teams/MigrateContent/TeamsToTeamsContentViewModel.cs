@@ -37,7 +37,6 @@ using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
 using Cyrenex.SPMigrator.WPF.App.Teams.Models;
 using Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreens;
 using Cyrenex.SPMigrator.WPF.App.Teams.ScheduleInfoDialog;
-using SKModels;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -761,7 +760,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
 
         }
 
-        private async Task<SKListOrLibrary> GetSharedDocumentLibraryAsync(Common.Connection connection, bool isPositionSource)
+        private async Task<SKListOrLibrary> GetSharedDocumentLibraryAsync(Connection connection, bool isPositionSource)
         {
             try
             {

@@ -10,7 +10,7 @@ namespace Cyrenex.SKGovernance.Services.AuditManager
     /// The local governance store on this machine: the data-collection jobs and what their runs
     /// collected from each site collection.
     /// </summary>
-    public interface ISqliteManager : IDisposable
+    public partial interface ISqliteManager : IDisposable
     {
         /// <summary>The run the store works for (its logger).</summary>
         CyrenexBaseConfig CyrenexBaseConfig { get; set; }

@@ -18,7 +18,7 @@ namespace Cyrenex.SKGovernance.Services.AuditManager
     /// Sites, Webs, Lists, Users, Groups and RoleAssignments tables what the last run collected from
     /// each site collection (keyed by SiteId). The tables are made on first use.
     /// </summary>
-    public class SqliteManager : ISqliteManager
+    public partial class SqliteManager : ISqliteManager
     {
         public const string DatabaseFileName = "Governance.db";
 
@@ -64,7 +64,9 @@ CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
         private bool _schemaReady;
 
         public SqliteManager()
-            : this(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Cyrenex", "Governance"))
+            : this(string.IsNullOrEmpty(SKConstant.GovernanceStoragePath)
+                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Cyrenex", "Governance")
+                : SKConstant.GovernanceStoragePath)
         {
         }
 

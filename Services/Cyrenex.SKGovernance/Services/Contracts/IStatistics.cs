@@ -13,6 +13,12 @@ namespace Cyrenex.SKGovernance.Services.Contracts
     {
         Task<int> GetSitesCount(List<SMResource> resources);
 
+        /// <summary>Users of the site collections, each counted once.</summary>
+        Task<int> GetActiveUsers(List<SMResource> resources);
+
+        /// <summary>Activities of the filter's period in the site collections.</summary>
+        Task<long> GetActivitiesCount(List<SMResource> resources, AuditFilter filter);
+
         /// <summary>Webs of the site collections, their root webs included.</summary>
         Task<int> GetWebsCount(List<SMResource> resources);
 

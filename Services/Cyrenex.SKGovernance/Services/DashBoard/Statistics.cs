@@ -14,10 +14,32 @@ namespace Cyrenex.SKGovernance.Services.DashBoard
     public class Statistics : IStatistics
     {
         private readonly ISqliteManager _store;
+        private readonly SPHelper.ISPDataProvider _spDataProvider;
 
         public Statistics(ISqliteManager store)
         {
             _store = store;
+        }
+
+        /// <summary>With the data provider, the activity count reads the sites' audit rows.</summary>
+        public Statistics(ISqliteManager store, SPHelper.ISPDataProvider spDataProvider) : this(store)
+        {
+            _spDataProvider = spDataProvider;
+        }
+
+        /// <summary>The distinct users (by login) the collection found in the site collections.</summary>
+        public async Task<int> GetActiveUsers(List<SMResource> resources)
+        {
+            return (await CollectedSites(resources)).SelectMany(s => s.Users).Select(u => u.LoginName)
+                .Where(l => !string.IsNullOrEmpty(l)).Distinct(StringComparer.OrdinalIgnoreCase).Count();
+        }
+
+        /// <summary>The audit rows (item creations and changes) of the filter's period; none without a data provider.</summary>
+        public async Task<long> GetActivitiesCount(List<SMResource> resources, AuditFilter filter)
+        {
+            if (_spDataProvider == null || resources == null || resources.Count == 0)
+                return 0;
+            return (await _spDataProvider.GetAuditReports(resources, filter)).Count;
         }
 
         public async Task<int> GetSitesCount(List<SMResource> resources)

@@ -6,6 +6,12 @@ namespace Cyrenex.SKGovernance.Services.Models
     /// <summary>A scheduled data-collection job as the scheduler and the job screens handle it.</summary>
     public class ScheduleJobView : DataCollectionJob
     {
+        /// <summary>How the job signs in; Autonomous jobs' credentials are checked before each run.</summary>
+        public AuthenticationType AuthenticationType { get; set; }
+
+        /// <summary>Whether the job reads a SharePoint site collection or a Microsoft 365 (Graph) tenant.</summary>
+        public ConnectionType ConenctionType { get; set; }
+
         /// <summary>The stored job (without the view's extras) to save back.</summary>
         public DataCollectionJob GetDataCollectionJob()
         {

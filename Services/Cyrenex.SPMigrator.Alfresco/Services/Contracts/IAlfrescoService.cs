@@ -20,7 +20,20 @@ namespace Cyrenex.SPMigrator.Alfresco.Services.Contracts
         /// <summary>Logs in to the repository of the connection and returns the token to use.</summary>
         Task<AlfrescoToken> InitializeAccessToken(AlfrescoConnection alfrescoConnection, int retryCount = 0);
 
+        /// <summary>The connection the service logs in with and lists; the run's Alfresco connection when none is set.</summary>
+        AlfrescoConnection Connection { get; set; }
+
         Task<IEnumerable<Node>> GetNodeChildrens(Node node);
+
+        /// <summary>
+        /// The children of node (the repository's top, Company Home, for null) from the skip-th on,
+        /// read page by page through the repository's REST API, with their properties, aspects,
+        /// definitions and paths.
+        /// </summary>
+        Task<IEnumerable<Node>> GetNodeChildrens(Node node, int skip);
+
+        /// <summary>The definition of an aspect (its title and properties) through the REST API; a failed request is tried again up to retryCount more times.</summary>
+        Task<Aspect> GetAspectColumnsAsync(string aspectName, int retryCount = 0);
 
         Task<NodeEntry> GetListItemMetaData(string siteUrl, string itemId);
 

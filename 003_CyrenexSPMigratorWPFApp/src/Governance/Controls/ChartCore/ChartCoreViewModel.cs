@@ -7,6 +7,7 @@ using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels.ViewModel;
 using Cyrenex.SPMigrator.WPF.App.Governance.Models;
 using Cyrenex.SPMigrator.WPF.App.Helper;
+using Cyrenex.SKGovernance.Services.Graphs;
 using NormeZo.ChartControls;
 using System;
 using System.Collections.Generic;
@@ -59,13 +60,18 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore
         public bool IsReadOnlyView { get => isReadOnlyView; set { isReadOnlyView = value; NotifyOfPropertyChange(() => IsReadOnlyView); } }
         public SeriesCollection SeriesCollection { get => seriesCollection; set { seriesCollection = value; NotifyOfPropertyChange(() => SeriesCollection); } }
 
+        /// <summary>The X axis labels of the drawn series (one per point).</summary>
+        public List<string> Labels { get => labels; set { labels = value; NotifyOfPropertyChange(() => Labels); } }
+        private List<string> labels = new List<string>();
+
         /// <summary>
         /// Takes the chart's settings, from the editable context when the caller holds one (the chart
         /// dialog), else from the saved information, and sets the chart's id, period and audit
-        /// operations from them. The series stay empty (HasItems false) until a chart data source
-        /// fills them: none computes custom charts from the collected data yet.
+        /// operations from them; then draws the series IGraphManager computes from the collected data
+        /// of the chart's resources, as the chart's type (pie, line or bar kinds). HasItems is false
+        /// when no point has a value.
         /// </summary>
-        public Task PrepareGraphItemsAndGenerateGraph(GraphContext context, GraphInformation graphInformation)
+        public async Task PrepareGraphItemsAndGenerateGraph(GraphContext context, GraphInformation graphInformation)
         {
             try
             {
@@ -77,13 +83,42 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore
                 AuditFilter.FromDateTime = GraphContext.FromDate;
                 AuditFilter.ToDateTime = GraphContext.ToDate;
                 AuditFilter.AuditOperations = GraphContext.AuditOperations;
+                List<ActivityData> data;
+                using (var graphManager = GovernanceConfig.GetInstance<IGraphManager>())
+                    data = await graphManager.GetGraphDataAsync(context != null || graphInformation == null ? GraphContext.ToGraphInformation() : graphInformation, Resources ?? new List<SMResource>());
+                Labels = data.FirstOrDefault()?.Activities.Select(a => a.Name).ToList() ?? new List<string>();
+                switch (GraphContext.WidgeType)
+                {
+                    case ChartControlType.Pie:
+                    case ChartControlType.PieC:
+                    case ChartControlType.PieChart:
+                        SeriesCollection = (await ChartHelper.GenerateDoughnutGraph(data.Take(1).ToList())).Series;
+                        break;
+                    case ChartControlType.LineC:
+                    case ChartControlType.Line:
+                    case ChartControlType.Spline:
+                    case ChartControlType.Area:
+                    case ChartControlType.MultipleAxisXYScatter:
+                        SeriesCollection = ChartHelper.GetMaxActivityDataCount(data) > 0 ? (await ChartHelper.GenerateLineSeriesGraph(data)).Series : null;
+                        break;
+                    case ChartControlType.StackedBar:
+                        SeriesCollection = (await ChartHelper.GeneratStackChart(data)).Series;
+                        break;
+                    default:
+                        SeriesCollection = (await ChartHelper.GeneratSeriesBarChart(data)).Series;
+                        break;
+                }
                 HasItems = SeriesCollection?.Count > 0;
+            }
+            catch (Exception ex)
+            {
+                HasItems = false;
+                GovernanceConfig?.Logger?.LogException(ex);
             }
             finally
             {
                 IsBusy = false;
             }
-            return Task.CompletedTask;
         }
     }
 }

@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.MessageType;
-using Cyrenex.SPMigrator.Resources;
 using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Common;

@@ -25,7 +25,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Models.Messages
             get;set;
         }
 
-        public Helper.ConfigPackage.GovernanceConfigPackage GovernanceConfig
+        public global::Cyrenex.SPMigrator.Helper.ConfigPackage.GovernanceConfigPackage GovernanceConfig
         {
             get; set;
         }

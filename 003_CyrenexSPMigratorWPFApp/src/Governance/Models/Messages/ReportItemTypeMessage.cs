@@ -23,7 +23,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Models.Messages
             get; set;
         }
 
-        public SKGovernance.Services.Models.GraphInformation GraphInformation
+        public GraphInformation GraphInformation
         {
             get;set;
         }

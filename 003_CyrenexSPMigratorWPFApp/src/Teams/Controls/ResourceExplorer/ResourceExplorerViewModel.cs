@@ -9,13 +9,9 @@ using Cyrenex.SPMigrator.WPF.App.Controls;
 using Cyrenex.SPMigrator.Services.Factory;
 using ToastNotifications.Core;
 using Cyrenex.SPMigrator.WPF.App.Messages;
-using SP = Microsoft.SharePoint.Client;
-using Microsoft.SharePoint.Client;
 using Cyrenex.SPMigrator.Services;
 using ToastNotifications.Messages;
 using Cyrenex.SPMigrator.SKModels;
-using SharepointResources = Cyrenex.SharePoint.Client.Resources;
-using SPClient = Microsoft.SharePoint.Client;
 using System.Data;
 using SKModels = Cyrenex.SPMigrator.SKModels;
 using Helper = Cyrenex.SPMigrator.Helper.Common;
@@ -24,7 +20,6 @@ using Cyrenex.SPMigrator.Helper.Common;
 using Factory = Cyrenex.SPMigrator.Services.Factory;
 using System.Security.Cryptography;
 using NormeZo;
-using SKResources = Cyrenex.SPMigrator.WPF.App.Resources;
 using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Teams.Contracts;
@@ -134,7 +129,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.ResourceExplorer
         #region Constructor
 
         public ResourceExplorerViewModel(IEventAggregator eventAggregator, IMigrationBaseFactory migrationBaseFactory,
-         Guid parentId, MicrosoftConnection microsoftUser, int nextScreenNumber, bool isContentMigration = false) : base(eventAggregator, migrationBaseFactory)
+         Guid parentId, MicrosoftConnection microsoftUser, int nextScreenNumber, bool isContentMigration = false) : base(eventAggregator, migrationBaseFactory, parentId)
         {
             _nextScreenNumber = nextScreenNumber;
             // 650 ms of no typing must pass before the list is filtered.

@@ -1,5 +1,3 @@
-using Cyrenex.SPMigrator.WPF.App.Teams.ViewModels.SlackViewModels;
-using Cyrenex.SPMigrator.WPF.App.UserControls;
 using System.Windows;
 using System.Windows.Controls;
 

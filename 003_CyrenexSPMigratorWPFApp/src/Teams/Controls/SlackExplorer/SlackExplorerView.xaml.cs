@@ -1,4 +1,3 @@
-using Cyrenex.SPMigrator.WPF.App.SharePoint.Controls.SiteExplorer;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -7,7 +7,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackUsersConfigurationExplo
     using System.Timers;
     using System.Windows;
     using Caliburn.Micro;
-    using Cyrenex.SPMigrator.Helper.EventLog.Exceptions;
     using Cyrenex.SPMigrator.Services.Extensions;
     using Cyrenex.SPMigrator.Services.Factory;
     using Cyrenex.SPMigrator.SKModels;

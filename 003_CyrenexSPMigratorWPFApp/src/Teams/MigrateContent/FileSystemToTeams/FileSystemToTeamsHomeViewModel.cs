@@ -4,9 +4,6 @@ using System;
 
 #region Proj imports
 using Caliburn.Micro;
-using Cyrenex.SKGovernance.Services.Infrastructure.ResourceLocator;
-using Cyrenex.SPMigrator.WPF.App.BaseViewModels;
-using Cyrenex.SPMigrator.WPF.App.Common.Messages;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
 #endregion Proj imports
@@ -48,12 +45,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
 
         public void OpenFileSystemToTeams(bool canOpenContent)
         {
-            // True opens the FileSystemToTeams module and false opens TeamsMigration; publishing
-            // on the UI thread lets handlers touch views directly.
+            // True opens the content wizard, false the teams one (the tab host opens FSToTeamsContent
+            // and FSToTeams); publishing on the UI thread lets handlers touch views directly.
             this._eventAggregator.PublishOnUIThread(new OpenMigrationTabMessage()
             {
                 ViewModelId = this.ViewModelId,
-                MigrationTabItem = canOpenContent ? SKModels.MigrationModule.FileSystemToTeams : SKModels.MigrationModule.TeamsMigration
+                MigrationTabItem = canOpenContent ? SKModels.MigrationModule.FSToTeamsContent : SKModels.MigrationModule.FSToTeams
             });
 
             NotifyOfPropertyChange(() => DisplayName);

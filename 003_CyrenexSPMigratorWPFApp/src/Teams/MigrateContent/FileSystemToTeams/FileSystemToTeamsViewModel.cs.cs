@@ -11,26 +11,17 @@ using Cyrenex.SharePoint.Client;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.EnumExtensions;
-using Cyrenex.SPMigrator.Helper.EnumHelpers;
-using Cyrenex.SPMigrator.Helper.ExceptionExtensions;
-using Cyrenex.SPMigrator.Helper.JsonHelper;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Common;
-using Cyrenex.SPMigrator.SKModels.Configuration.File_System;
 using Cyrenex.SPMigrator.SKModels.Credentials;
-using Cyrenex.SPMigrator.SKModels.File;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Teams.Contracts;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.ActionFailureDialog;
 using Cyrenex.SPMigrator.WPF.App.Extensions;
-using Cyrenex.SPMigrator.WPF.App.FileSystemTeams;
-using Cyrenex.SPMigrator.WPF.App.Interfaces;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Messages;
-using Cyrenex.SPMigrator.WPF.App.Teams.Base.MigrateContent.SlackToTeams;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemConfigExplorer;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.Mappings;
@@ -41,9 +32,6 @@ using Cyrenex.SPMigrator.WPF.App.Teams.GlobalSettings;
 using Cyrenex.SPMigrator.WPF.App.Teams.Models;
 using Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreens;
 using Cyrenex.SPMigrator.WPF.App.Teams.ScheduleInfoDialog;
-using Cyrenex.SPMigrator.WPF.App.ViewModelFactories;
-using Cyrenex.SPMigrator.WPF.App.ViewModelFactories.SourceExplorer;
-using Cyrenex.SPMigrator.WPF.App.ViewModels;
 
 namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
 {
@@ -237,7 +225,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
 
                         if (MappingsViewModel == null)
                         {
-                            MappingsViewModel = new MappingsViewModel(ViewModelId, EventAggregator, SPContentFactory(MigrationBaseFactory.MigrationConfig.SourceConnection, null, MigrationBaseFactory), SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig?.DestinationConnection?.SiteUrl, MigrationBaseFactory), MigrationBaseFactory, MappingTypes.None, 5, false, null, true)
+                            MappingsViewModel = new MappingsViewModel(ViewModelId, EventAggregator, SPContentFactory(MigrationBaseFactory.MigrationConfig.SourceConnection, null, MigrationBaseFactory), SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig?.DestinationConnection?.SiteUrl, MigrationBaseFactory), MigrationBaseFactory, 0, 5, false, null, true)
                             {
                                 HeaderDescription = "Perform User & Group mappings to handle unresolved users, if any."
                             };
@@ -321,7 +309,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                 Domain = SKHelper.GetDomianUrl(siteUrl),
                 Environment = SharePointEnvironment.SPO,
 
-                Id = new Guid(),
+                Id = new Guid().ToString(),
                 IsAccessTokenAuth = true,
                 IsCentralAdmin = false,
                 IsFormsAuthentication = false,
@@ -580,7 +568,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                 Name = GlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleName,
                 MigrationConfig = JsonConvert.SerializeObject(MigrationConfig),
                 SharePointObect = SharePointSiteObject.ListItem,
-                MigrationModule = SKConfiguration.MigrationModule,
+                MigrationModule = MigrationModule,
                 MigrationStatus = ScheduledMigrationStatus.Pending,
                 ParentId = GlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleParent?.Id ?? 0,
                 ParentName = (GlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleParent != null) ? GlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleParent.Title : string.Empty,

@@ -1,10 +1,8 @@
 using Autofac;
 using Caliburn.Micro;
-using Cyrenex.SPMigrator.Constants;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.MessageType;
-using Cyrenex.SPMigrator.Helper.errorStacktrace;
 using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.SKModels;

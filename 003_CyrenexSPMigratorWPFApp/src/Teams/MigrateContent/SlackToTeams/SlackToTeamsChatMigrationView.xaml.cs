@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using ToastNotifications.Messages;
-using Cyrenex.SPMigrator.HelperClasses;
 using Caliburn.Micro;
 
 namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams

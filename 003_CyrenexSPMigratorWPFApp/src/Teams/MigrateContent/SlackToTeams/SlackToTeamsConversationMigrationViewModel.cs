@@ -1,6 +1,5 @@
 using Autofac;
 using Caliburn.Micro;
-using MigrationAgents.SlackAPI.MessageBaseResult;
 using Newtonsoft.Json;
 using Cyrenex.SPMigrator.GraphClient;
 using Cyrenex.SPMigrator.Helper;
@@ -13,17 +12,12 @@ using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Credentials;
 using Cyrenex.SPMigrator.SKModels.Events;
-using Cyrenex.SPMigrator.SKModels.ExceptionHandling;
-using Cyrenex.SPMigrator.SKModels.Extensions;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Migration;
-using Cyrenex.SPMigrator.SKModels.MigrationBase;
-using Cyrenex.SPMigrator.SKModels.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels.Slack;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Teams.Contracts;
 using Cyrenex.SPMigrator.Teams.Helper;
-using Cyrenex.SPMigrator.WPF.App.CustomExceptions;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.ActionFailureDialog;
 using Cyrenex.SPMigrator.WPF.App.Messages;
@@ -39,7 +33,6 @@ using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
 using Cyrenex.SPMigrator.WPF.App.Teams.Models;
 using Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreens;
 using Cyrenex.SPMigrator.WPF.App.Teams.ScheduleInfoDialog;
-using SharePoint.Client.EventReceivers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -172,8 +165,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
             {
                 string source = SourceConnection?.SelectedSlackConnection?.WorkSpace.Name ?? Constant.Source;
                 string destination = TargetConnection?.SelectedTeamConnection?.TenantName ?? Constant.Target;
-                int? migrationSessionId = MigrationConfig?.Report?.Id;
-                string title = migrationSessionId is not null and not 0 ? $"{migrationSessionId.Value} - {source} - {destination}"
+                Guid? migrationSessionId = MigrationConfig?.Report?.Id;
+                string title = migrationSessionId is not null && migrationSessionId != Guid.Empty ? $"{migrationSessionId.Value} - {source} - {destination}"
                     : $"{source} - {destination}";
                 TabToolTip = title;
                 return title;
@@ -366,7 +359,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                             MappingsViewModel = new MappingsViewModel(ViewModelId, EventAggregator,
                                 SPContentFactory(MigrationBaseFactory.MigrationConfig.SourceConnection, null, MigrationBaseFactory),
                                 SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig?.DestinationConnection?.SiteUrl, MigrationBaseFactory),
-                                MigrationBaseFactory, 0, (int)SlackToTeamsChatMigrationScreen.GroupConfiguration,sourceConnectionSlack:SourceConnection.SelectedSlackConnection)
+                                MigrationBaseFactory, 0, (int)SlackToTeamsChatMigrationScreen.GroupConfiguration,slackConnection:SourceConnection.SelectedSlackConnection)
                             {
                                 PermissionMsVisibility = Visibility.Collapsed,
                                 HeaderDescription = "Perform User & Group mappings to handle unresolved users, if any."

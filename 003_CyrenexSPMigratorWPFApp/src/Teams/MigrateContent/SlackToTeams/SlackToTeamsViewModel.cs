@@ -25,19 +25,15 @@ using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Teams.Models;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls;
 using Cyrenex.SPMigrator.WPF.App.Teams.ScheduleInfoDialog;
-using Cyrenex.SPMigrator.WPF.App.Teams.Controls.MigrationOption;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.Mappings;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConfigExplorer;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConnectionControls;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls;
-using Cyrenex.SPMigrator.WPF.App.Teams.Content.MigrationReviewScreen;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamsConfigurationExplorer;
 using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
 using Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreens;
-using Cyrenex.SPMigrator.SKModels.Connection;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Helper;
-using Cyrenex.SPMigrator.Helper.Exceptions;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels.Teams;
 
@@ -271,7 +267,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                             MigrationBaseFactory,
                             0,
                             5,
-                             isBrowserAuthCookiesExpired: false,
+                             isFromSettings: false,
                             SourceConnection.SelectedSlackConnection)
                             {
                                 PermissionMsVisibility = System.Windows.Visibility.Collapsed,
@@ -289,7 +285,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                     case SlackToTeamsScreen.GlobalSettings:
                         if (SlackGlobalSettingsViewModel == null)
                         {
-                            SlackGlobalSettingsViewModel = new GlobalSettings.SlackGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, 6, hasAzureConection: HasAzureConection);
+                            SlackGlobalSettingsViewModel = new GlobalSettings.SlackGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, 6, hasAzureConnection: HasAzureConection);
                         }
                         GlobalSettingsViewModelVisibility = System.Windows.Visibility.Visible;
                         break;
@@ -736,7 +732,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
             } : null;
             connection.Domain = SKHelper.GetDomianUrl(siteUrl);
             connection.Environment = SharePointEnvironment.Server16;
-            connection.Id = new System.Guid();
+            connection.Id = new System.Guid().ToString();
             connection.IsAccessTokenAuth = true;
             connection.IsCentralAdmin = false;
             connection.IsFormsAuthentication = false;
@@ -891,14 +887,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
         {
             if(message!=null && message.ViewModelId== ViewModelId)
             {
-                if (message.DialogType == typeof(Dialogs.MigrationCompleteDialogViewModel))
+                if (message.DialogType == typeof(WPF.App.Dialogs.MigrationCompleteDialogViewModel))
                 {
                     IsCancellationInProgress = false;
                     MigrationConfig.Report = null;
                     MigrationCompleteDialogVisibility = System.Windows.Visibility.Collapsed;
                     EventAggregator.PublishOnUIThread(new CloseTeamsTabMessage { MigrationModule = MigrationModule, ViewModelId = ViewModelId });
                 }
-                else if (message.DialogType == typeof(Dialogs.ActionFailureDialog.ActionFailureDialogViewModel))
+                else if (message.DialogType == typeof(WPF.App.Dialogs.ActionFailureDialog.ActionFailureDialogViewModel))
                 {
                     ActionFailureDialogVisibility = System.Windows.Visibility.Collapsed;
                 }

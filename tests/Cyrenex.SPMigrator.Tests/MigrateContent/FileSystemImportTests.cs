@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.Services.Contracts;
+using Cyrenex.SPMigrator.Services.Contracts.PostMigration;
+using Cyrenex.SPMigrator.Services.Contracts.PreMigration;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.Services.Inventory;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.MessageType;
+using Cyrenex.SPMigrator.SKModels.Migration;
+using SharePointHost;
+using Xunit;
+
+namespace Cyrenex.SPMigrator.Tests.MigrateContent
+{
+    /// <summary>The file system import screen's job (A3): a local tree checked, imported into a library, checked again; its inventory.</summary>
+    public class FileSystemImportTests : IDisposable
+    {
+        private static int _port = 18460;
+        private readonly SharePointServer _sp;
+        private readonly IContainer _container;
+        private readonly string _root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+        public FileSystemImportTests()
+        {
+            _sp = SharePointServer.Start($"http://127.0.0.1:{Interlocked.Increment(ref _port)}");
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<MigrationServicesModule>();
+            _container = builder.Build();
+            Directory.CreateDirectory(Path.Combine(_root, "Reports"));
+            File.WriteAllText(Path.Combine(_root, "Reports", "q1.txt"), "quarter");
+        }
+
+        public void Dispose()
+        {
+            _container.Dispose();
+            _sp.Stop();
+            Directory.Delete(_root, true);
+        }
+
+        private IMigrationBaseFactory Factory(MigrationConfigPackage config) => _container.BeginLifetimeScope(b => b.RegisterInstance(config)).Resolve<IMigrationBaseFactory>();
+
+        private MigrationConfigPackage Run(ActionType action)
+        {
+            var config = new MigrationConfigPackage
+            {
+                MigrationModule = MigrationModule.ImportContent,
+                ActionType = action,
+                Logger = new SKLogger(Guid.NewGuid()),
+                DestinationConnection = new Connection { SiteUrl = _sp.BaseUrl, RootSiteUrl = _sp.BaseUrl, SPVersion = SharePointVersion.O365 }
+            };
+            config.InitializeReport();
+            return config;
+        }
+
+        private List<SKFileSystemTree> Tree(params string[] extraFiles) => new[]
+        {
+            new SKFileSystemTree { ID = "f", ParentId = "d", Name = "q1.txt", Url = "Reports/q1.txt", FullUrl = Path.Combine(_root, "Reports", "q1.txt"), Size = 7, Type = SharePointSiteObject.FileSystemFile },
+            new SKFileSystemTree { ID = "d", Name = "Reports", Url = "/Reports", FullUrl = Path.Combine(_root, "Reports"), Type = SharePointSiteObject.FileSystemFolder, ItemsCount = 1, FolderSize = 7 }
+        }.Concat(extraFiles.Select(n => new SKFileSystemTree { ID = n, Name = n, Url = n, FullUrl = Path.Combine(_root, n), Type = SharePointSiteObject.FileSystemFile })).ToList();
+
+        private static ContentMigrationTemplateMessage Template(ItemExistsCopyBehaviour behaviour) =>
+            new ContentMigrationTemplateMessage { SilentModeActionBehaviour = new SilentModeActionBehaviour { ItemExisitsCopyBehaviour = behaviour } };
+
+        // Pre-check (ready, with an inventory row each), import, post-check (every item found).
+        [Fact]
+        public async Task LocalTreeIsCheckedImportedAndFoundInLibrary()
+        {
+            var library = _sp.Webs[0].AddList("Documents", "Shared Documents", true);
+            var target = new Resource(SharePointSiteObject.Library) { ID = library.Id.ToString() };
+            var options = new ImportCopyOptionsMessage();
+
+            var pre = Run(ActionType.PreCheck);
+            using (var check = Factory(pre).GetInstance<ISKFileSystemToSpPreMigrator>())
+                await check.FSToSPPreMigrationCheck(Tree(), target, _sp.BaseUrl, options, Template(ItemExistsCopyBehaviour.ReplaceItem));
+            Assert.All(pre.ReportItems, r => Assert.Equal(ItemMigrationStatus.Success, r.Status));
+            Assert.Equal(new[] { "Reports", "q1.txt" }, pre.InventoryItems.Where(e => e.InventoryItem != null).Select(e => e.InventoryItem.Name).OrderBy(n => n, StringComparer.Ordinal));
+
+            var copy = Run(ActionType.Migration);
+            using (var importer = Factory(copy).GetInstance<ISKFileSystemToSPImporter>())
+                await importer.StartImportFromFsToSP(Tree(), target, _sp.BaseUrl, options, Template(ItemExistsCopyBehaviour.ReplaceItem));
+            Assert.Equal("quarter", Encoding.UTF8.GetString(library.GetItemByUrl("/Shared Documents/Reports/q1.txt").File.Content));
+
+            var post = Run(ActionType.PostMigrationCheck);
+            using (var check = Factory(post).GetInstance<ISkFileSystemPostMigration>())
+                await check.StartFileSystemPostMigration(Tree(), target, _sp.BaseUrl, options, Template(ItemExistsCopyBehaviour.ReplaceItem));
+            Assert.Equal(2, post.ReportItems.Count(r => r.Status == ItemMigrationStatus.Success));
+        }
+
+        // A name SharePoint refuses, not replaced, is an error (an inventory warning); a file already there under SkipItem is skipped.
+        [Fact]
+        public async Task PreCheckReportsRefusedNamesAndExistingFiles()
+        {
+            var library = _sp.Webs[0].AddList("Documents", "Shared Documents", true);
+            library.AddFolder("/Shared Documents", "Reports");
+            library.SaveFile("/Shared Documents/Reports/q1.txt", Encoding.UTF8.GetBytes("old"), null);
+
+            var pre = Run(ActionType.PreCheck);
+            using (var check = Factory(pre).GetInstance<ISKFileSystemToSpPreMigrator>())
+                await check.FSToSPPreMigrationCheck(Tree("a|b.txt"), new Resource(SharePointSiteObject.Library) { ID = library.Id.ToString() }, _sp.BaseUrl,
+                    new ImportCopyOptionsMessage(), Template(ItemExistsCopyBehaviour.SkipItem));
+
+            Assert.Equal(ItemMigrationStatus.Error, pre.ReportItems.Single(r => r.Title == "a|b.txt").Status);
+            var existing = pre.ReportItems.Single(r => r.Title == "q1.txt");
+            Assert.Equal(ItemMigrationStatus.Warning, existing.Status);
+            Assert.Contains("skipped", existing.Details);
+            var row = pre.InventoryItems.Select(e => e.InventoryItem).Single(i => i?.Name == "a|b.txt");
+            Assert.Equal(ItemMigrationStatus.Warning, row.Status);
+            Assert.Equal(pre.Report.Id, row.SessionId);
+        }
+    }
+}
