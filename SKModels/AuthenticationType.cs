@@ -40,6 +40,11 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>The option dialogs' name for a connection signed in through the browser (its cookies).</summary>
         Browser = BrowserBased,
         /// <summary>A governance job that runs on its own with the credentials stored for it (they are checked before each run).</summary>
-        Autonomous = 1000
+        Autonomous = 1000,
+        /// <summary>Governance's names: a user name and password kept by the program (the credentials form), an app-only connection.</summary>
+        CredentialsManager = Credentials,
+        AppOnly = AppPermission,
+        /// <summary>A Microsoft 365 account signed in for Exchange Online (no SharePoint cookies or consent).</summary>
+        ExchangeOnline = 1001
     }
 }

@@ -83,7 +83,6 @@ namespace Cyrenex.SPMigrator.SKModels
         // The Teams screens' modules: the wizards' headers (SharePoint, Teams, Slack chat and user content,
         // file system, each with its content variant) and the tabs the Teams home opens.
         SharepointToTeams,
-        TeamsToTeamsContent,
         SlackToTeamsChat,
         SlackToTeamsUserContentChat,
         FileSystemToTeams,
@@ -235,6 +234,12 @@ namespace Cyrenex.SPMigrator.SKModels
         FileSystem_Teams = FileSystemToTeams,
         TeamsFS = FileSystemToTeams,
         TeamsMigrationContent = TeamsToTeamsContent,
+        // The Teams to Teams content wizard, the tab that opens it and its scheduled settings screen name the
+        // module the scheduled runner runs it under (TeamToTeamsContent); the file system content wizard's name.
+        TeamsToTeamsContent = TeamToTeamsContent,
+        TeamsContentMigration = TeamToTeamsContent,
+        ToTeams = TeamToTeamsContent,
+        FileSystemTeams = FileSystemToTeamsContent,
         // Governance data-collection jobs the scheduler runs on this machine without the user.
         GovernanceStateless = 1000,
         // The Slack home's licence checks name the user messages and private channel modules so.

@@ -36,6 +36,8 @@ namespace Cyrenex.SPMigrator.SKModels
         Stopped = Cancelled,
         Crashed = Failed,
         // The private channels wizard's name for a run that stopped on an error.
-        Compliance = Failed
+        Compliance = Failed,
+        // The file system content wizard's name for a run the user cancelled.
+        Cancelling = Cancelled
     }
 }

@@ -9,6 +9,8 @@ namespace Cyrenex.SPMigrator.SKModels
         public string Name { get; set; }
 
         public string LoginName { get; set; }
+        /// <summary>The id a Slack user is known by (a Slack mapping's source), else its name.</summary>
+        public string NameOrId { get; set; }
 
         public string Email { get; set; }
 

@@ -63,6 +63,8 @@ namespace Cyrenex.SPMigrator.SKModels
         Intial = INSERT,
         Final = UPDATE,
         EDIT = UPDATE,
-        ADD = INSERT
+        ADD = INSERT,
+        // The file system content wizard's last save of the whole report when its run ends.
+        All = UPDATE
     }
 }

@@ -151,6 +151,12 @@ namespace Cyrenex.SPMigrator.SKModels
         // A Google Drive import's files and folders.
         GoogleDriveFile,
         GoogleDriveFolder,
+        // The Teams to Teams content wizard: a scheduled job moving whole channels or the picked files and
+        // folders of a channel; its report's first save (Pipeline, the run being set up) and last (TreeItem).
+        TeamsChannelsMigration,
+        TeamsContentMigration,
+        Pipeline,
+        TreeItem,
         // Names of the Security Manager's tree for nodes above (aliases stay last, so no member after them takes their value).
         WebApplication = SPWebApplication,
         Group = O365Group,

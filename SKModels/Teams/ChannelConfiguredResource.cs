@@ -17,5 +17,11 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public bool IsKindOfChannelChanged { get; set; }
         /// <summary>The Slack member a private channel is read as (its stored sign-in).</summary>
         public Slack.SlackAuthUser SlackChannelUserData { get; set; }
+        // The wizard's global settings, carried with each channel as with a team (TeamConfiguredResource).
+        public bool CanShowMigratedFromMsg { get; set; }
+        public bool IsIncrementalLoadEnabled { get; set; }
+        public System.DateTime MigrationStartDate { get; set; }
+        public int NoOfDays { get; set; }
+        public bool CanAddNonExistingMembers { get; set; }
     }
 }

@@ -9,5 +9,7 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public string FolderName { get; set; }
         /// <summary>The Slack member a private channel is migrated as (its stored sign-in), if any.</summary>
         public Slack.SlackAuthUser SlackUser { get; set; }
+        /// <summary>SharePoint when the channel's files live in a site of their own (a private or shared channel), else Public.</summary>
+        public KindOfTeam KindOfTeam { get; set; }
     }
 }

@@ -53,7 +53,7 @@ namespace Cyrenex.SPMigrator.Teams
                     var match = Match(u, tenantUsers);
                     return new SKPeopleOrGroupInfo
                     {
-                        SourceUserOrGroup = new SKPeopleOrGroupInfo { Name = string.IsNullOrEmpty(u.RealName) ? u.Name : u.RealName, LoginName = u.Email ?? u.Id, Email = u.Email, Type = "User" },
+                        SourceUserOrGroup = new SKPeopleOrGroupInfo { Name = string.IsNullOrEmpty(u.RealName) ? u.Name : u.RealName, LoginName = u.Email ?? u.Id, NameOrId = u.Id, Email = u.Email, Type = "User" },
                         DestUserOrGroup = match == null ? null : new SKPeopleOrGroupInfo { Name = match.DisplayName, LoginName = match.UserPrincipalName, Email = match.Mail, Type = "User" }
                     };
                 }).ToList();
@@ -69,6 +69,9 @@ namespace Cyrenex.SPMigrator.Teams
                 var tenantUsers = (await client.GetCollectionAsync("users")).Select(GraphBaseClient.ToUser).ToList();
                 foreach (var chat in chats)
                 {
+                    // The chat screens name the Slack chat through its Conversation.
+                    chat.Id = chat.Id ?? chat.Conversation?.Id;
+                    chat.Name = chat.Name ?? chat.Conversation?.Name;
                     try
                     {
                         var members = slack.GetMembers(chat.Id).Select(id => Match(slackUsers.TryGetValue(id, out var u) ? u : null, tenantUsers))
@@ -95,6 +98,38 @@ namespace Cyrenex.SPMigrator.Teams
                     {
                         ReportError(chat.Name ?? chat.Id, SharePointSiteObject.TeamsChatsContents, ex);
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Per user, the chats go as StartChatsMigrations takes them, with the user's Slack sign-in
+        /// and Microsoft 365 account in place of the job's (the job's when the user has none). A user
+        /// whose chats cannot be read or posted is reported and the next user goes on.
+        /// </summary>
+        public async Task StartUsersDMsMigrations(SlackMigrationInfo slackMigrationInfo, List<SKUserMigrationInfo> users)
+        {
+            foreach (var user in users ?? new List<SKUserMigrationInfo>())
+            {
+                if (user?.ChatMigrationInfo == null || user.ChatMigrationInfo.Count == 0)
+                    continue;
+                var userJob = new SlackMigrationInfo
+                {
+                    SlackConnection = user.SlackUserConnection ?? slackMigrationInfo.SlackConnection,
+                    MicrosoftConnection = user.MicrosoftConnection ?? slackMigrationInfo.MicrosoftConnection,
+                    CanShowMigratedFromMsg = slackMigrationInfo.CanShowMigratedFromMsg,
+                    IsIncrementalLoadEnabled = slackMigrationInfo.IsIncrementalLoadEnabled,
+                    MigrationStartDate = slackMigrationInfo.MigrationStartDate,
+                    NoOfDays = slackMigrationInfo.NoOfDays
+                };
+                try
+                {
+                    await StartChatsMigrations(userJob, user.ChatMigrationInfo);
+                }
+                catch (OperationCanceledException) { throw; }
+                catch (Exception ex)
+                {
+                    ReportError(user.SlackUserConnection?.AdminUser?.Name ?? user.MicrosoftConnection?.DisplayableId, SharePointSiteObject.TeamsChatsContents, ex);
                 }
             }
         }

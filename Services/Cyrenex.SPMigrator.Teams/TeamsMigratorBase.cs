@@ -34,7 +34,8 @@ namespace Cyrenex.SPMigrator.Teams
             TeamId = teamId,
             FolderName = (string)channel["displayName"],
             KindOfChannel = ((string)channel["membershipType"]) == "private" ? KindOfChannel.Private
-                : ((string)channel["membershipType"]) == "shared" ? KindOfChannel.Shared : KindOfChannel.Public
+                : ((string)channel["membershipType"]) == "shared" ? KindOfChannel.Shared : KindOfChannel.Public,
+            KindOfTeam = ((string)channel["membershipType"]) == "private" || ((string)channel["membershipType"]) == "shared" ? KindOfTeam.SharePoint : KindOfTeam.Public
         };
 
         public static SKTenantGroup ToGroup(JObject group) => new SKTenantGroup

@@ -43,5 +43,20 @@ namespace Cyrenex.SPMigrator.Services.SharePoint
             var web = string.IsNullOrEmpty(url) ? null : SharePointServer.At(url).FindWeb(url);
             return Task.FromResult(Tuple.Create(web != null, web == null ? null : ToModel(web, true)));
         }
+
+        /// <summary>
+        /// The address of the default document library of the site at siteUrl (a team's site, whose
+        /// channels keep their files there): its "Shared Documents" library, else its first library;
+        /// null when the site has no library. The site is read through this provider's connection;
+        /// microsoftConnection is the Microsoft 365 sign-in the site belongs to.
+        /// </summary>
+        public Task<string> GetSharePointSiteDocumentLibraryUrl(string siteUrl, MicrosoftConnection microsoftConnection)
+        {
+            var web = SharePointRequest.Web(Connection, string.IsNullOrEmpty(siteUrl) ? SiteUrl : siteUrl);
+            SPList library;
+            lock (web.Server.SyncRoot)
+                library = web.Lists.Where(l => l.IsLibrary).OrderByDescending(l => l.RootFolderUrl.EndsWith("/Shared Documents", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            return Task.FromResult(library == null ? null : web.Server.BaseUrl + library.RootFolderUrl);
+        }
     }
 }

@@ -234,7 +234,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     TargetConnection = TargetConnection,
                     TargetList = TargetExplorer.SelectedResource.Resource,
                     // The saved mappings are kept per source list (the repository and the library or data list node) and target list.
-                    SourceList = new Resource(SharePointSiteObject.SPList) { SiteUrl = connection.SiteUrl, ID = listNode?.Id ?? "-root-", Name = listNode?.Name }
+                    SourceList = new Resource(SharePointSiteObject.List) { SiteUrl = connection.SiteUrl, ID = listNode?.Id ?? "-root-", Name = listNode?.Name }
                 };
                 MigrationConfig.CurrentDestinationWeb = new SKWebInfo(TargetExplorer.SiteUrl.EndsWith("/") ? TargetExplorer.SiteUrl : TargetExplorer.SiteUrl + "/", TargetExplorer.SiteName, TargetExplorer.WebId);
                 var dialog = new AlfrescoPropertyTemplateDialogViewModel(MigrationBaseFactory, EventAggregator, inputPackage, ViewModelId, MigrationModule.Alfresco,

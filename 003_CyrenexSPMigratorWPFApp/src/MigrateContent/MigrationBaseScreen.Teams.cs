@@ -106,6 +106,34 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             }
         }
 
+        /// <summary>
+        /// Whether the Microsoft 365 account signed in with accessToken holds a tenant admin role
+        /// (Global or Teams Administrator, read from Graph me/memberOf): the private channel and
+        /// chat wizards post as other users only for an admin. Otherwise the user is told why.
+        /// </summary>
+        public async Task<bool> CheckTeamsHasAdminPrivileges(string accessToken)
+        {
+            try
+            {
+                using (var client = new GraphBaseClient(new MicrosoftConnection { PrivateAccessToken = accessToken }, MigrationConfig))
+                {
+                    var roles = await client.GetCollectionAsync("me/memberOf");
+                    if (roles.Any(r => ((string)r["@odata.type"] ?? string.Empty).EndsWith("directoryRole", StringComparison.OrdinalIgnoreCase)
+                                       && AdminRoles.Contains((string)r["displayName"] ?? string.Empty, StringComparer.OrdinalIgnoreCase)))
+                        return true;
+                }
+            }
+            catch (GraphRequestException ex)
+            {
+                MigrationConfig.Logger.LogException(ex, "");
+            }
+            ShowExceptionDetails(new UnauthorizedAccessException("Not a tenant administrator."),
+                "The Microsoft 365 account is not a Global or Teams administrator of its tenant, which this migration needs.");
+            return false;
+        }
+
+        private static readonly string[] AdminRoles = { "Global Administrator", "Company Administrator", "Teams Administrator", "Teams Service Administrator" };
+
         /// <summary>The web at siteUrl (id, name, address) read with the connection.</summary>
         public async Task<Resource> GetCurrentWeb(Connection connection, string siteUrl)
         {

@@ -9,12 +9,28 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
 {
     public partial class ScheduleMasterHomeViewModel
     {
+        FSToTeamsSettingsViewModel fsToTeamsSettingsViewModel;
+        FSContentToTeamsSettingsViewModel fsContentToTeamsSettingsViewModel;
+
+        /// <summary>The file system plans' settings screens; shown while set (the view's ContentControls).</summary>
+        public FSToTeamsSettingsViewModel FSToTeamsSettingsViewModel
+        {
+            get { return fsToTeamsSettingsViewModel; }
+            set { fsToTeamsSettingsViewModel = value; NotifyOfPropertyChange(() => FSToTeamsSettingsViewModel); }
+        }
+
+        public FSContentToTeamsSettingsViewModel FSContentToTeamsSettingsViewModel
+        {
+            get { return fsContentToTeamsSettingsViewModel; }
+            set { fsContentToTeamsSettingsViewModel = value; NotifyOfPropertyChange(() => FSContentToTeamsSettingsViewModel); }
+        }
+
         /// <summary>
         /// Opens the plan kind's settings screen inside this screen, in place of the job list, for
         /// the items named (a job's own "Settings"), or, with none named, the checked items or else
         /// every item of the plan. The screen answers with CloseAddDialogMessage under this
-        /// screen's id (Handle(CloseAddDialogMessage) shows the list again). Only the SharePoint
-        /// to Teams and Teams to Teams plans have a settings screen here.
+        /// screen's id (Handle(CloseAddDialogMessage) shows the list again). The SharePoint to Teams,
+        /// Teams to Teams and file system (and file system content) to Teams plans have a settings screen.
         /// </summary>
         public void OpenSettings(List<int> scheduledItemIds)
         {
@@ -44,6 +60,14 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 case MigrationModule.TeamsToTeams:
                     TeamsToTeamsSettingsViewModel = new TeamsToTeamsSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
                     TeamsToTeamsViewVisibility = Visibility.Visible;
+                    JobsVisibility = Visibility.Collapsed;
+                    break;
+                case MigrationModule.FileSystemToTeams:
+                    FSToTeamsSettingsViewModel = new FSToTeamsSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
+                    JobsVisibility = Visibility.Collapsed;
+                    break;
+                case MigrationModule.FileSystemToTeamsContent:
+                    FSContentToTeamsSettingsViewModel = new FSContentToTeamsSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
                     JobsVisibility = Visibility.Collapsed;
                     break;
             }

@@ -64,6 +64,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     return run.StartSlackContentToTeamsAsync();
                 case MigrationModule.SlackToTeamsDM:
                     return run.StartSlackToTeamsChatsMigrationAsync();
+                case MigrationModule.FileSystemToTeams:
+                    return run.StartFStoTeamsMigrationAsync();
                 case MigrationModule.FileSystem:
                 case MigrationModule.Import:
                     return run.StartImport();

@@ -1480,8 +1480,65 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
         }
 
 
+        /// <summary>
+        /// Scheduled file-system-to-Teams job (saved by the file system to Teams wizard).
+        /// SelectedSourceItems holds one TeamConfiguredResource: a local folder that becomes a team,
+        /// its sub-folders channels; the destination account is the job's destination connection.
+        /// </summary>
         public async Task StartFStoTeamsMigrationAsync()
         {
+            try
+            {
+                MigrationConfig.Logger.LogInfoMessage("Started: StartFStoTeamsMigrationAsync");
+                NotifyMigrationStarted();
+                PrepareMigrationConfig();
+                var destination = MigrationConfig.DestinationConnection.MicrosoftConnections.FirstOrDefault();
+                MigrationConfig.Report.SourceUrl = MigrationConfig.Report.SourceName = Constant.MyComputer;
+                MigrationConfig.Report.DestinationUrl = MigrationConfig.Report.DestinationName = destination.TenantName;
+                MigrationConfig.Report.SourceType = EnvironmentType.FileSystem;
+                MigrationConfig.Report.DestinationType = EnvironmentType.Teams;
+                BlockingCollectionHandle = Task.Run(StartListening);
+                await GenerateReport(new MigrationReportSaveEventArgs
+                {
+                    Report = MigrationConfig.Report,
+                    SaveMode = SaveMode.CreateOnly
+                });
+                MigrationConfig.Report.Module = MigrationModule.FileSystemToTeams;
+                await UpdateScheduledItem();
+                var team = JsonConvert.DeserializeObject<TeamConfiguredResource>(ScheduledItem.SelectedSourceItems);
+                using (var importer = MigrationBaseFactory.GetInstance<ISKFileSystemToTeamsImporter>())
+                {
+                    await importer.StartFileSystemToTeamsMigration(new List<TeamConfiguredResource> { team }, destination);
+                }
+                MigrationConfig.FinishAddItems();
+                await BlockingCollectionHandle;
+                MigrationConfig.Report.MigrationStatus = MigrationStatus = MigrationStatus.Completed;
+                SetMigrationStatusFromConfig();
+                MigrationConfig.Logger.LogInfoMessage("Completed: StartFStoTeamsMigrationAsync");
+            }
+            catch (OperationCanceledException)
+            {
+                MigrationConfig.FinishAddItems();
+                await BlockingCollectionHandle;
+                MigrationConfig.Report.MigrationStatus = MigrationStatus = MigrationStatus.UserCancelled;
+                if (IsCancelledByBehaviour)
+                {
+                    await CnvrtStartedToCancel();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogError(ex.Message, MigrateAction.Migrate, SharePointSiteObject.Migration);
+                MigrationConfig.FinishAddItems();
+                await BlockingCollectionHandle;
+                MigrationConfig.Logger.LogException(ex);
+                MigrationConfig.Report.MigrationStatus = MigrationStatus = MigrationStatus.Failed;
+            }
+            finally
+            {
+                await SetMigrationCompleted();
+                IsBusy = false;
+            }
         }
 
         public async Task StartFSContentToTeamsMigrataionAsync()

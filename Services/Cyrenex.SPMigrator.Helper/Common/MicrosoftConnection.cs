@@ -26,6 +26,8 @@ namespace Cyrenex.SPMigrator.Helper.Common
         public string Resource { get; set; }
         public string PrivateAccessToken { get; set; }
         public string PrivateRefreshToken { get; set; }
+        /// <summary>A chat member's own sign-in (stored for the chat migration), not the wizard's account.</summary>
+        public bool IsDMUser { get; set; }
 
         public AuthenticationType AuthenticationType { get; set; }
 

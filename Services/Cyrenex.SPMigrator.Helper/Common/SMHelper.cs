@@ -22,5 +22,22 @@ namespace Cyrenex.SPMigrator.Helper.Common
                 ErrorMessage = errorMessage
             };
         }
+
+        /// <summary>
+        /// The tenant admin site of a SharePoint Online root site: https://contoso.sharepoint.com gives
+        /// https://contoso-admin.sharepoint.com; an address that is already an admin site, or not of
+        /// the *.sharepoint.com form, is returned as it is (without a trailing slash).
+        /// </summary>
+        public static string GetAdminUrlFromRootUrl(string rootUrl)
+        {
+            if (string.IsNullOrEmpty(rootUrl) || !System.Uri.TryCreate(rootUrl, System.UriKind.Absolute, out var uri))
+                return rootUrl;
+            var host = uri.Host;
+            int dot = host.IndexOf('.');
+            if (dot <= 0 || !host.EndsWith(".sharepoint.com", System.StringComparison.OrdinalIgnoreCase)
+                || host.Substring(0, dot).EndsWith("-admin", System.StringComparison.OrdinalIgnoreCase))
+                return rootUrl.TrimEnd('/');
+            return $"{uri.Scheme}://{host.Substring(0, dot)}-admin{host.Substring(dot)}";
+        }
     }
 }

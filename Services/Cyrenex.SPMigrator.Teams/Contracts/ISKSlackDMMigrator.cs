@@ -10,5 +10,8 @@ namespace Cyrenex.SPMigrator.Teams.Contracts
     public interface ISKSlackDMMigrator : IDisposable
     {
         Task StartChatsMigrations(SlackMigrationInfo slackMigrationInfo, List<SKChatMigrationInfo> chats);
+
+        /// <summary>Each user's direct chats, read with the user's Slack sign-in and posted with the user's Microsoft 365 account.</summary>
+        Task StartUsersDMsMigrations(SlackMigrationInfo slackMigrationInfo, List<SKUserMigrationInfo> users);
     }
 }

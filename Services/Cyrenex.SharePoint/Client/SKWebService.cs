@@ -109,6 +109,27 @@ namespace Cyrenex.SharePoint.Client
             }
         }
 
+        /// <summary>
+        /// The URL of the site collection that holds url: the web holding it, climbed up to the top
+        /// web of its managed path (sites/x, teams/x) or the root web; url itself when no server
+        /// answers there.
+        /// </summary>
+        public string GetSiteUrl(string url)
+        {
+            try
+            {
+                var web = SharePointRequest.Web(_connection, url);
+                while (web?.ParentWeb != null && web.ParentWeb.ServerRelativeUrl != "/")
+                    web = web.ParentWeb;
+                return web?.Url ?? url;
+            }
+            catch (WebException ex)
+            {
+                _migrationConfig?.Logger?.LogException(ex, $"GetSiteUrl: the site {url} could not be reached.");
+                return url;
+            }
+        }
+
         public void Dispose()
         {
         }

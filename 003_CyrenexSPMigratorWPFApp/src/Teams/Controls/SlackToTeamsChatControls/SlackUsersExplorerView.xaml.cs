@@ -536,7 +536,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackToTeamsChatControls
                     // message below is set in either case.
                     if (SlackUsers.All(s => s.AuthenticationStatus == "102"))
                     {
-                        await DialogManager.ShowModalPopup(new WPF.App.Dialogs.ConfirmDialogViewModel(header: Constant.ASTRWarningHeader, content: Constant.SlackDMNavigateToSiteError, okText: "OK", type: SKModels.DialogButtons.Ok, height: 80, addRun: true, uRi: new Uri(Constant.ASTRSite), hyperlinkText: "Click here"), this);
+                        await DialogManager.ShowModalPopup(new WPF.App.Dialogs.ConfirmDialogViewModel(Constant.ASTRWarningHeader, Constant.SlackDMNavigateToSiteError, "OK", SKModels.DialogButtons.Ok, uri: new Uri(Constant.ASTRSite), uriText: "Click here"), this);
                     }
                     ErrorMessage = Constant.SlackDMNonLicenseError;
                     ShowErrorMsg = true;

@@ -146,7 +146,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                 var sourceName = SourceConnection?.SelectedSlackConnection?.WorkSpace.Name ?? Constant.Source;
                 var destName = TargetConnection?.SelectedTeamConnection?.TenantName ?? Constant.Target;
                 var reportId = MigrationConfig?.Report?.Id;
-                var str = (reportId.HasValue && reportId.Value != 0) ? $"{reportId.Value} - {sourceName} - {destName}" : sourceName + " - " + destName;
+                var str = (reportId.HasValue && reportId.Value != Guid.Empty) ? $"{reportId.Value} - {sourceName} - {destName}" : sourceName + " - " + destName;
                 TabToolTip = str;
                 return str;
             }

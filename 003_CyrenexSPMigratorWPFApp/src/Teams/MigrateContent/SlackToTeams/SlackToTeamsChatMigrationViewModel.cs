@@ -213,7 +213,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                         if (MappingsViewModel == null)
                         {
                             MappingsViewModel = new MappingsViewModel(ViewModelId, EventAggregator, SPContentFactory(MigrationBaseFactory.MigrationConfig.SourceConnection, null, MigrationBaseFactory),
-                                SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig?.DestinationConnection?.SiteUrl, MigrationBaseFactory), MigrationBaseFactory, (int)WizardFlow.Gov, 6,false, SourceConnection.SelectedSlackConnection, false)
+                                SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig?.DestinationConnection?.SiteUrl, MigrationBaseFactory), MigrationBaseFactory, 0, 6,false, SourceConnection.SelectedSlackConnection, false)
                             {
                                 PermissionMsVisibility = Visibility.Collapsed,
                                 HeaderDescription = "Perform User & Group mappings to handle unresolved users, if any."
@@ -298,7 +298,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                     case SlackToTeamsMigrationScreen.SourceConnection:
                         if (SourceConnection == null)
                         {
-                            SourceConnection = new SlackConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, DialogManager, ViewModelId, (int)WizardFlow.Team);
+                            SourceConnection = new SlackConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, DialogManager, ViewModelId, (int)SlackToTeamsMigrationScreen.DestinationConnection);
                             SourceConnection.LoadConnections();
                         }
                         SourceConnection?.ClearSearchText();
@@ -313,7 +313,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                             {
                                 if (TargetConnection == null)
                                 {
-                                    TargetConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Right, ViewModelId, (int)WizardFlow.Team, DialogManager, MigrationConfig.Connection);
+                                    TargetConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Right, ViewModelId, (int)SlackToTeamsMigrationScreen.Users, DialogManager, SourceConnection.SelectedSlackConnection);
                                     TargetConnection.LoadConnections();
                                 }
                                 TargetConnection?.ClearSearchText();
@@ -329,7 +329,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                         {
                             if (TargetConnection == null)
                             {
-                                TargetConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Right, ViewModelId, (int)WizardFlow.Team, DialogManager, MigrationConfig.Connection);
+                                TargetConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Right, ViewModelId, (int)SlackToTeamsMigrationScreen.Users, DialogManager, SourceConnection.SelectedSlackConnection);
                                 TargetConnection.LoadConnections();
                             }
                             TargetConnection?.ClearSearchText();
@@ -914,7 +914,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                     userTeamConnection.AuthenticationType = AuthenticationType.Office365;
                     userTeamConnection.Scopes = new List<string> { "https://graph.microsoft.com/.default" };
                     userTeamConnection.IsDMUser = true;
-                    userTeamConnection.Id = SKHelper.ParseGuid(userData.UserId);
+                    userTeamConnection.Id = SKHelper.ParseGuid(userData.UserId).ToString();
                 }
                 else
                 {
@@ -945,7 +945,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
             // GetScreenNameByStepNumber also do.
             NavigateToScreen((SlackToTeamsMigrationScreen)(teamScreen - 1));
             // With an empty msg, the published message starts with "-".
-            EventAggregator.PublishOnUIThread(new ExceptionPublishMessage() { ViewModelId = MigrationConfig.Id, Exception = ex, ExceptionMsg = msg + "-" + SKHelper.GetExceptionMessage(ex) });
+            EventAggregator.PublishOnUIThread(new WPF.App.Messages.ExceptionPublishMessage() { ViewModelId = MigrationConfig.Id, Exception = ex, ExceptionMsg = msg + "-" + SKHelper.GetExceptionMessage(ex) });
         }
 
         private void ClearWizardSteps(SlackToTeamsMigrationScreen currentScreenName)
@@ -1145,7 +1145,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                 var destination = TargetConnection?.SelectedTeamConnection?.TenantName ?? Constant.Target;
                 // The report id is prefixed only when it is set and non-zero. Id 12 gives "12 -
                 // workspace - tenant". Reading this property also updates TabToolTip.
-                string header = MigrationConfig?.Report?.Id is not null and not 0 ? $"{MigrationConfig.Report.Id} - {source} - {destination}" : $"{source} - {destination}";
+                string header = MigrationConfig?.Report?.Id is Guid reportId && reportId != Guid.Empty ? $"{MigrationConfig.Report.Id} - {source} - {destination}" : $"{source} - {destination}";
                 TabToolTip = header;
                 return header;
             }

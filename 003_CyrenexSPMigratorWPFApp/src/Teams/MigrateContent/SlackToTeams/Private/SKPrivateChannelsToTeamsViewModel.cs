@@ -141,7 +141,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams.Private
                 string sourceSpace = SourceConnection?.SelectedSlackConnection?.WorkSpace.Name ?? Constant.Source;
                 string destSpace = TargetConnection?.SelectedTeamConnection?.TenantName ?? Constant.Target;
                 var reportId = MigrationConfig?.Report?.Id;
-                string headerName = (reportId.HasValue && reportId.Value != 0) ? string.Format("{0} - {1} - {2}", reportId.Value, sourceSpace, destSpace) : sourceSpace + " - " + destSpace;
+                string headerName = (reportId.HasValue && reportId.Value != Guid.Empty) ? string.Format("{0} - {1} - {2}", reportId.Value, sourceSpace, destSpace) : sourceSpace + " - " + destSpace;
                 TabToolTip = headerName;
                 return headerName;
             }
@@ -460,7 +460,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams.Private
                             MappingsViewModel = new MappingsViewModel(ViewModelId, EventAggregator,
                                 SPContentFactory(MigrationBaseFactory.MigrationConfig.SourceConnection, null, MigrationBaseFactory),
                                 SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig?.DestinationConnection?.SiteUrl, MigrationBaseFactory),
-                                MigrationBaseFactory, MigrationLookStatus.NONE, (int)SKPrivateChannelsToTeamsScreen.GlobalSettings, false,
+                                MigrationBaseFactory, 0, (int)SKPrivateChannelsToTeamsScreen.GlobalSettings, false,
                                 SourceConnection.SelectedSlackConnection,false)
                             {
                                 PermissionMsVisibility = Visibility.Collapsed,

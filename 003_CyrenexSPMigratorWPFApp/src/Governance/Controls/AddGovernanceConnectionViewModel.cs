@@ -1,0 +1,176 @@
+using Caliburn.Micro;
+using Cyrenex.SKGovernance.Services.Factory;
+using Cyrenex.SKGovernance.Services.SPHelper;
+using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.MessageType;
+using Cyrenex.SPMigrator.Services.Connections;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Credentials;
+using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
+{
+    /// <summary>
+    /// The add-connection area of the governance screens: a SharePoint Online site collection (or
+    /// tenant) address and how to sign in. Save checks the site answers, keeps the connection and
+    /// tells the pickers (AutoConnectMessage to parentId); the area then closes (CloseDialogMessage).
+    /// </summary>
+    public class AddGovernanceConnectionViewModel : BaseScreen, IDataErrorInfo
+    {
+        private readonly AddConnectionValidator _validator = new AddConnectionValidator();
+        private readonly IMetroDialogManager _dialogManager;
+        private readonly IConnectionManager _connectionManager;
+        private readonly IGovernanceBaseFactory _governanceBaseFactory;
+        private readonly Guid _parentId;
+        private bool _isDirty;
+        private string _searchText;
+        private string _searchUserName;
+        private string _password;
+        private string _errorMessage;
+        private AuthenticationType _authenticationType = AuthenticationType.CredentialsManager;
+
+        public AddGovernanceConnectionViewModel(IEventAggregator eventAggregator, IMetroDialogManager dialogManager,
+            IConnectionManager connectionManager, IGovernanceBaseFactory governanceBaseFactory, Guid parentId)
+            : base(eventAggregator)
+        {
+            _dialogManager = dialogManager;
+            _connectionManager = connectionManager;
+            _governanceBaseFactory = governanceBaseFactory;
+            _parentId = parentId;
+        }
+
+        /// <summary>The site address typed in the address box.</summary>
+        public string SearchText
+        {
+            get => _searchText;
+            set { _searchText = value; NotifyOfPropertyChange(() => SearchText); NotifyOfPropertyChange(() => SiteUrl); }
+        }
+
+        public string SiteUrl => SearchText?.Trim();
+
+        /// <summary>The user name typed in the user box.</summary>
+        public string SearchUserName
+        {
+            get => _searchUserName;
+            set { _searchUserName = value; NotifyOfPropertyChange(() => SearchUserName); NotifyOfPropertyChange(() => UserName); }
+        }
+
+        public string UserName => SearchUserName?.Trim();
+
+        public string Password
+        {
+            get => _password;
+            set { _password = value; NotifyOfPropertyChange(() => Password); }
+        }
+
+        public bool IsSiteUrlDropDownOpen { get; set; }
+
+        public bool IsDropDownOpen { get; set; }
+
+        public bool IsAccessTokenAuth { get; set; }
+
+        /// <summary>The ways to sign in the form offers (the combo box named AuthenticationBox).</summary>
+        public List<AuthenticationType> AuthenticationBox { get; } = new List<AuthenticationType>
+        {
+            AuthenticationType.CredentialsManager, AuthenticationType.BrowserBased, AuthenticationType.AppOnly
+        };
+
+        public AuthenticationType SelectedAuthenticationBox
+        {
+            get => AuthenticationType;
+            set => AuthenticationType = value;
+        }
+
+        public AuthenticationType AuthenticationType
+        {
+            get => _authenticationType;
+            set
+            {
+                _authenticationType = value;
+                NotifyOfPropertyChange(() => AuthenticationType);
+                NotifyOfPropertyChange(() => SelectedAuthenticationBox);
+            }
+        }
+
+        public string ErrorMessage
+        {
+            get => _errorMessage;
+            set { _errorMessage = value; NotifyOfPropertyChange(() => ErrorMessage); }
+        }
+
+        public string Error => null;
+
+        public string this[string columnName]
+        {
+            get
+            {
+                if (!_isDirty) return null;
+                return _validator.Validate(this).Errors.FirstOrDefault(e => e.PropertyName == columnName)?.ErrorMessage;
+            }
+        }
+
+        /// <summary>The form starts over from the address typed in the picker.</summary>
+        public void Initialize(string siteUrl)
+        {
+            _isDirty = false;
+            SearchText = siteUrl;
+            SearchUserName = Password = ErrorMessage = null;
+            AuthenticationType = AuthenticationType.CredentialsManager;
+            IsAccessTokenAuth = false;
+        }
+
+        public async Task Save()
+        {
+            _isDirty = true;
+            NotifyOfPropertyChange(string.Empty);
+            if (!_validator.Validate(this).IsValid)
+                return;
+
+            var uri = new Uri(SiteUrl);
+            var url = uri.AbsoluteUri.TrimEnd('/');
+            var connection = new Connection
+            {
+                Id = Guid.NewGuid().ToString(),
+                SiteUrl = url,
+                SiteName = url,
+                Domain = uri.GetLeftPart(UriPartial.Authority),
+                RootSiteUrl = url,
+                SPVersion = SharePointVersion.SPO,
+                AuthenticationType = AuthenticationType,
+                IsAccessTokenAuth = IsAccessTokenAuth,
+                Credentials = AuthenticationType == AuthenticationType.CredentialsManager ? new Basic { UserName = UserName, Password = Password } : null
+            };
+            try
+            {
+                IsBusy = true;
+                ErrorMessage = null;
+                using (var provider = _governanceBaseFactory.GetInstance<ISPDataProvider>())
+                    await provider.GetSite(connection, 0);
+            }
+            catch (Exception ex)
+            {
+                _governanceBaseFactory.GovernanceConfigPackage?.Logger?.LogException(ex);
+                ErrorMessage = "Unable to connect to the site: " + ex.Message;
+                return;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+
+            _connectionManager.SaveConnection(connection);
+            EventAggregator.PublishOnUIThread(new AutoConnectMessage { ViewModelId = _parentId, Connection = connection, Mode = ConnectionSaveMode.Add });
+            Close();
+        }
+
+        public void Close()
+        {
+            EventAggregator.PublishOnUIThread(new CloseDialogMessage(_parentId, GetType()));
+        }
+    }
+}
