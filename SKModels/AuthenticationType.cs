@@ -45,6 +45,8 @@ namespace Cyrenex.SPMigrator.SKModels
         CredentialsManager = Credentials,
         AppOnly = AppPermission,
         /// <summary>A Microsoft 365 account signed in for Exchange Online (no SharePoint cookies or consent).</summary>
-        ExchangeOnline = 1001
+        ExchangeOnline = 1001,
+        /// <summary>A Microsoft 365 account signed in with a Graph token only (the connections list does not edit it).</summary>
+        GraphToken = 1002
     }
 }

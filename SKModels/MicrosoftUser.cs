@@ -8,5 +8,6 @@ namespace Cyrenex.SPMigrator.SKModels
         public string UserPrincipalName { get; set; }
         public string Mail { get; set; }
         public string TenantId { get; set; }
+        public string TenantName { get; set; }
     }
 }

@@ -39,6 +39,10 @@ namespace Cyrenex.SPMigrator.SKModels
         // The import and export screens' other names.
         Microsoft365 = SPO,
         // SharePoint Server 2016 and later (the Slack wizard's site connection), as v16.
-        Server16 = v16
+        Server16 = v16,
+        // Governance's names: a Microsoft 365 account's entry and a SharePoint Online site; Unknown, a version not read.
+        Office365 = SPO,
+        SharepointOnline = SPO,
+        Unknown = 1000
     }
 }

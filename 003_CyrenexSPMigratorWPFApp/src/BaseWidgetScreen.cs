@@ -33,6 +33,23 @@ namespace Cyrenex.SPMigrator.WPF.App
             set { hasErrors = value; NotifyOfPropertyChange(() => HasErrors); }
         }
 
+        private string searchText;
+        private bool hasItems;
+
+        /// <summary>The search box of a widget that lists things (the governance connections list).</summary>
+        public string SearchText
+        {
+            get => searchText;
+            set { searchText = value; NotifyOfPropertyChange(() => SearchText); }
+        }
+
+        /// <summary>Whether the widget's list shows anything.</summary>
+        public bool HasItems
+        {
+            get => hasItems;
+            set { hasItems = value; NotifyOfPropertyChange(() => HasItems); }
+        }
+
         public BaseWidgetScreen(IEventAggregator eventAggregator, IMigrationBaseFactory migrationBaseFactory, Guid parentId)
         {
             EventAggregator = eventAggregator;

@@ -1,4 +1,6 @@
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
+using System;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance
 {
@@ -21,6 +23,15 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
         }
 
         public IEventAggregator EventAggregator { get; set; }
+
+        /// <summary>Shows the screen's dialogs (the wizards' error and information popups).</summary>
+        public IMetroDialogManager DialogManager { get; set; }
+
+        /// <summary>This screen's id: the messages meant for it (navigation, closing its dialogs) carry it.</summary>
+        public Guid ViewModelId { get; } = Guid.NewGuid();
+
+        /// <summary>The screen that opened this one (the id its close messages carry).</summary>
+        public Guid ParentViewModelId { get; set; }
 
         public bool IsBusy
         {

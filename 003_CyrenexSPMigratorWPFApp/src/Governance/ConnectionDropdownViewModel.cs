@@ -8,6 +8,7 @@ using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Credentials;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.Services.Connections;
+using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.Teams;
 using System;
 using System.Collections.Generic;

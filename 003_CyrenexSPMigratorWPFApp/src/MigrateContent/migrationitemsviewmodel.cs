@@ -7,6 +7,7 @@ using Cyrenex.SPMigrator.WPF.App.Common;
 using Cyrenex.SPMigrator.WPF.App.Common.ViewModels;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Messages;
+using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
 
 namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 {
@@ -19,7 +20,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         IHandle<LicenseExpiredMessage>,
           IHandle<MigrationSessionReport>,
         IHandle<OpenCyrenexBroswerMessage>, 
-        IHandle<ShowLicenseDialogMessage>
+        IHandle<ShowLicenseDialogMessage>, IHandle<OpenAlfrescoMigrationTabMessage>
     {
         public MigrationItemsViewModel(
             IEventAggregator eventAggregator,
@@ -127,6 +128,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         {
             var viewModel = this.GetInstance<BulkEditMetadataViewModel>();
             ActivateItem(viewModel);
+        }
+
+        /// <summary>The Alfresco home's entry (MigrationModule.Alfresco) opens the Alfresco to SharePoint tab.</summary>
+        public void Handle(OpenAlfrescoMigrationTabMessage message)
+        {
+            if (message?.MigrationTabItem == MigrationModule.Alfresco)
+                ActivateItem(this.GetInstance<AlfrescoToSPViewModel>());
         }
     }
 }

@@ -30,6 +30,18 @@ namespace Cyrenex.SPMigrator.Helper.Common
             set => _isNew = value;
         }
 
+        /// <summary>A Microsoft 365 account's entry (it has accounts and no site URL of its own).</summary>
+        [JsonIgnore]
+        public bool IsMicrosoftConnection => string.IsNullOrEmpty(SiteUrl) && MicrosoftConnections != null && MicrosoftConnections.Count > 0;
+
+        /// <summary>The tenant of a Microsoft 365 account's entry, and when the account signed in.</summary>
+        public string TenantName { get; set; }
+        public System.DateTime ConnectedDate { get; set; }
+
+        /// <summary>The connection list's row menu is open.</summary>
+        [JsonIgnore]
+        public bool IsMenuButtonChecked { get; set; }
+
         /// <summary>The name the connection is listed under.</summary>
         public string SiteName { get; set; }
 

@@ -6,6 +6,9 @@ namespace Cyrenex.SPMigrator.Helper.ConfigPackage
     /// </summary>
     public class GovernanceConfigPackage : CyrenexBaseConfig
     {
+        /// <summary>The connection the run's screen works with (the connections list's edit form).</summary>
+        public Cyrenex.SPMigrator.Helper.Common.Connection Connection { get; set; }
+
         /// <summary>The request digests the run's SharePoint writes reuse, one per site.</summary>
         public System.Collections.Concurrent.ConcurrentBag<CyrenexFormDigestInfo> FormDigestInfo { get; set; }
 

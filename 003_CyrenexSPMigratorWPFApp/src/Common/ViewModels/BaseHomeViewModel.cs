@@ -57,6 +57,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Common.ViewModels
         /// <summary>The governance run of this home; null unless built as a governance home.</summary>
         public GovernanceConfigPackage GovernanceConfig { get; private set; }
 
+        /// <summary>The configuration the home's connection checks (expired sign-ins) log through: the governance run's.</summary>
+        public CyrenexBaseConfig MigrationConfig => GovernanceConfig;
+
         /// <summary>Gives the governance services for GovernanceConfig; null unless built as a governance home.</summary>
         public IGovernanceBaseFactory GovernanceBaseFactory { get; private set; }
 

@@ -11,8 +11,6 @@ using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Slack;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.WPF.App.Messages;
-using Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Dialogs;
-using Cyrenex.SPMigrator.WPF.App.Scheduler;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.Mappings;
 using Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConfigExplorer;

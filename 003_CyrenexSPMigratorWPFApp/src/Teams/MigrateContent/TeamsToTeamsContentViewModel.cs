@@ -20,6 +20,10 @@ using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Teams;
+using Cyrenex.SPMigrator.Teams.Contracts;
+using Cyrenex.SPMigrator.Services.Contracts;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
+using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder.Models;
 using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.ActionFailureDialog;
@@ -500,7 +504,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                         {
                             // One pair per selected row: the Name value and the ows_FSObjType
                             // value. Either can be null.
-                            var selectedItemsInfo = TeamSourceResourceExplorerViewModel.TeamItemsExplorerViewModel.SelectedResources.Select(i => new KeyValuePair<string, string>(i["Name"]?.ToString(), i["ows_FSObjType"]?.ToString())).ToList();
+                            var selectedItemsInfo = TeamSourceResourceExplorerViewModel.TeamItemsExplorerViewModel.SelectedResources.Select(i => new KeyValuePair<string, string>(i["FileLeafRef"]?.ToString(), i["FSObjType"]?.ToString())).ToList();
                             TeamsToTeamsReviewViewModel.PrepareFilesInfo(selectedItemsInfo, ((TeamsResource)TeamSourceResourceExplorerViewModel.TeamItemsExplorerViewModel.SelectedChannel).DisplayName, ((TeamsResource)TeamTargetResourceExplorerViewModel.TeamItemsExplorerViewModel.SelectedChannel).DisplayName);
                         }
                         TeamsToTeamsReviewViewModel.PrepareGeneralSettings();
@@ -610,7 +614,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                             // Keyed by ows_fileref, so two rows with the same value make Add
                             // throw. The catch below then reports it. Convert.ToString turns a
                             // null value into an empty string.
-                            itemUrls.Add(Convert.ToString(item["ows_fileref"]), Convert.ToString(item["ID"]));
+                            itemUrls.Add(Convert.ToString(item["FileRef"]), Convert.ToString(item["ID"]));
                         }
 
                         errorMsg = await spContentFactory.DeleteListItems(ModelConverter.ToResource(currentList), itemUrls);

@@ -99,10 +99,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreens
             GeneralSettingsMsgs = new List<string>();
         }
 
-        /// <summary>One line for each file: from which source channel to which destination channel it is copied.</summary>
-        public void PrepareFilesInfo(List<string> files, string srcChannelName, string destChannelName)
+        /// <summary>
+        /// One line for each picked row (its name, and its FSObjType: "1" for a folder): from which
+        /// source channel to which destination channel the file or folder is copied.
+        /// </summary>
+        public void PrepareFilesInfo(List<KeyValuePair<string, string>> files, string srcChannelName, string destChannelName)
         {
-            ContentItemsInfo = new BindableCollection<string>(files.Select(s => $"Migrate the \"{s}\" file from the source channel “{srcChannelName}” to the destination channel “{destChannelName}”."));
+            ContentItemsInfo = new BindableCollection<string>(files.Select(s => $"Migrate the \"{s.Key}\" {(s.Value == "1" ? "folder" : "file")} from the source channel “{srcChannelName}” to the destination channel “{destChannelName}”."));
         }
 
         /// <summary>

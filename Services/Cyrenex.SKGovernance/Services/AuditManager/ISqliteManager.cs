@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
+using Cyrenex.SPMigrator.SKModels;
 
 namespace Cyrenex.SKGovernance.Services.AuditManager
 {
@@ -28,6 +29,9 @@ namespace Cyrenex.SKGovernance.Services.AuditManager
 
         /// <summary>The data collected for the site collection, when a job that is not deleted covers it; else null.</summary>
         Task<SiteCollectionData> GetActiveSCBySiteColIdAsync(string siteColId);
+
+        /// <summary>The user's governance preference for the connection (whether the job popup shows), or null.</summary>
+        Task<UserPreference> GetUserPreference(ConnectionType connectionType, string siteUrl, string loginName);
 
         /// <summary>The data last collected for the site collection, or null.</summary>
         Task<SiteCollectionData> GetSiteCollectionDataAsync(Guid siteId);

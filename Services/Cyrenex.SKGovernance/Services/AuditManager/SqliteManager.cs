@@ -47,6 +47,8 @@ CREATE TABLE IF NOT EXISTS RoleAssignments (
 CREATE TABLE IF NOT EXISTS ContentTypes (
     SiteId TEXT NOT NULL, Id TEXT, Name TEXT, Description TEXT, GroupName TEXT, ParentContentTypeId TEXT, Hidden INTEGER NOT NULL,
     WebTitle TEXT, ListTitle TEXT, Scope TEXT);
+CREATE TABLE IF NOT EXISTS UserPreferences (
+    Id TEXT PRIMARY KEY, UserLoginName TEXT, ConenctionType INTEGER NOT NULL, SiteUrl TEXT, TenantId TEXT, CanShowJobPopup INTEGER NOT NULL);
 CREATE INDEX IF NOT EXISTS IX_Webs_SiteId ON Webs (SiteId);
 CREATE INDEX IF NOT EXISTS IX_Lists_SiteId ON Lists (SiteId);
 CREATE INDEX IF NOT EXISTS IX_Users_SiteId ON Users (SiteId);
@@ -143,6 +145,30 @@ CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
                                                    ("$siteId", siteId.ToString())).ExecuteScalar()) > 0;
             });
             return active ? await GetSiteCollectionDataAsync(siteId) : null;
+        }
+
+        public Task<UserPreference> GetUserPreference(ConnectionType connectionType, string siteUrl, string loginName)
+        {
+            return Task.Run(() =>
+            {
+                using (var connection = Open())
+                using (var reader = Command(connection, null, "SELECT Id, UserLoginName, ConenctionType, SiteUrl, TenantId, CanShowJobPopup FROM UserPreferences "
+                                                             + "WHERE UserLoginName = $login COLLATE NOCASE AND ConenctionType = $type AND IFNULL(SiteUrl, '') = $url COLLATE NOCASE",
+                                            ("$login", loginName ?? string.Empty), ("$type", (int)connectionType), ("$url", siteUrl ?? string.Empty)).ExecuteReader())
+                {
+                    if (!reader.Read())
+                        return null;
+                    return new UserPreference
+                    {
+                        Id = Guid.Parse(reader.GetString(0)),
+                        UserLoginName = reader.IsDBNull(1) ? null : reader.GetString(1),
+                        ConenctionType = (ConnectionType)reader.GetInt32(2),
+                        SiteUrl = reader.IsDBNull(3) ? null : reader.GetString(3),
+                        TenantId = reader.IsDBNull(4) ? null : reader.GetString(4),
+                        CanShowJobPopup = reader.GetInt64(5) != 0
+                    };
+                }
+            });
         }
 
         public Task<SiteCollectionData> GetSiteCollectionDataAsync(Guid siteId)

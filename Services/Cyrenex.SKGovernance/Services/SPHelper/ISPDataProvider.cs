@@ -18,6 +18,18 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
         /// <summary>The site collection the connection was made to (ID is the site collection's id).</summary>
         Task<Resource> GetSite(Connection connection, int retryCount);
 
+        /// <summary>The site collection the connection was made to, read again from the server.</summary>
+        Task<Resource> GetSite(Connection connection, UpdateOption updateOption);
+
+        /// <summary>The signed-in Microsoft 365 account with its tenant (id and name).</summary>
+        Task<MicrosoftUser> GetCurrentUser(MicrosoftConnection microsoftConnection);
+
+        /// <summary>
+        /// Whether the account the server signs the connection in as has Full Control of the site
+        /// collection at siteUrl (directly or through a group).
+        /// </summary>
+        Task<bool> IsCurrentUserSiteAdmin(Connection connection, string siteUrl);
+
         /// <summary>Every site collection of the tenant (server) the connection reaches.</summary>
         Task<List<Resource>> GetSiteCollectionsAsync(Connection connection);
 

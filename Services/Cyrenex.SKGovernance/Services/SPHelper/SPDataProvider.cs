@@ -50,6 +50,41 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
             }
         }
 
+        public Task<Resource> GetSite(Connection connection, UpdateOption updateOption)
+        {
+            return GetSite(connection, 0);
+        }
+
+        public async Task<MicrosoftUser> GetCurrentUser(MicrosoftConnection microsoftConnection)
+        {
+            using (var client = new Cyrenex.SPMigrator.GraphClient.TeamsClient(microsoftConnection, _governanceConfig))
+            {
+                var user = await client.GetCurrentUser();
+                var organization = (await client.GetCollectionAsync("organization")).FirstOrDefault();
+                if (string.IsNullOrEmpty(user.TenantId))
+                    user.TenantId = (string)organization?["id"] ?? microsoftConnection.TenantId;
+                user.TenantName = (string)organization?["displayName"];
+                return user;
+            }
+        }
+
+        public Task<bool> IsCurrentUserSiteAdmin(Connection connection, string siteUrl)
+        {
+            return Task.Run(() =>
+            {
+                string url = string.IsNullOrEmpty(siteUrl) ? connection.SiteUrl : siteUrl;
+                var server = SharePointServer.At(url);
+                lock (server.SyncRoot)
+                {
+                    var root = SiteCollectionRoot(server, SharePointServer.PathOf(url));
+                    var me = server.CurrentUser;
+                    return root.EffectiveRoleAssignments.Any(a =>
+                        a.Roles.Any(r => r.Equals("Full Control", StringComparison.OrdinalIgnoreCase))
+                        && (a.Principal == me || (a.Principal != null && a.Principal.IsGroup && a.Principal.Members.Contains(me))));
+                }
+            });
+        }
+
         public Task<List<Resource>> GetSiteCollectionsAsync(Connection connection)
         {
             return Task.Run(() =>

@@ -401,7 +401,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                 Credentials = !string.IsNullOrEmpty(TargetConnection.SelectedTeamConnection.Password) ? new Basic() { UserName = TargetConnection.SelectedTeamConnection.DisplayableId, DecryptedPassword = TargetConnection.SelectedTeamConnection.Password } : null,
                 Domain = SKHelper.GetDomianUrl(siteUrl),
                 Environment = SharePointEnvironment.OnPremises,
-                Id = new Guid(),
+                Id = new Guid().ToString(),
                 IsAccessTokenAuth = true,
                 IsCentralAdmin = false,
                 IsFormsAuthentication = false,
