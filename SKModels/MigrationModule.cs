@@ -249,6 +249,10 @@ namespace Cyrenex.SPMigrator.SKModels
         SLACKPRIVATECHANNELS = SlackPrivateChannels,
         MsTeams = SlackToTeamsContent,
         SlackToTeamsChatMigration = SlackUserMessages,
+        // The scheduled Slack settings screens' names for the channels, contents and conversations jobs.
+        SlackToMSTeams = SlackToTeams,
+        ContentMigrationSlackToTeams = SlackToTeamsContent,
+        Slack_To_Teams = SlackToTeamsConversations,
         // Slack files taken into OneDrive (the chat wizard skips the admin check for it).
         SlackToOneDrive = GovernanceStateless + 1
     }

@@ -223,6 +223,8 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         UniquePermissionForUserAndGroups, UniquePermissions, UnlicensedLotusnotesGroups, UserActivityThisWeek,
         UserGroupWiseUserPrevileges, UserHealth, UserInRole, UserPermission, UserPermissionExport, UserProfile,
         UserStatisticsFromAllSites, UserStatisticsReport, UserWiseUserPrevileges, UserWithMostAuditTypes, UserWithUnusualActivity,
-        UsersByFrequency, UsersInactiveForMoreThan90Days, UsersWithHighestAudits, Workflow
+        UsersByFrequency, UsersInactiveForMoreThan90Days, UsersWithHighestAudits, Workflow,
+        // Every report item (the activity search's filter applies to all activities).
+        All = 1000
     }
 }

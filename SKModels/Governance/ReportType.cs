@@ -13,6 +13,8 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         SQL,
         Predefined,
         Predefined2,
-        Overview
+        Overview,
+        // The activity search's report: every activity row, with the activity report's columns.
+        Complete = Activity
     }
 }

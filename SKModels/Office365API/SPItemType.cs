@@ -24,6 +24,8 @@ namespace Cyrenex.SPMigrator.SKModels.Office365API
         UserActivity,
         GroupActivity,
         // Kinds a saved custom chart or its full grid reports on (the dashboard picks the grid by them).
-        TenantSites, SiteClassicSites, SiteWeb, SiteCommunication, Resource, ListItem, Column, USER, RoleAssignment
+        TenantSites, SiteClassicSites, SiteWeb, SiteCommunication, Resource, ListItem, Column, USER, RoleAssignment,
+        // Any valid SharePoint object (the activity search spans every kind).
+        SPValid = 1000
     }
 }

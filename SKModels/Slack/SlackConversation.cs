@@ -17,5 +17,23 @@ namespace Cyrenex.SPMigrator.SKModels.Slack
         public bool IsArchived { get; set; }
         /// <summary>Shared with other workspaces of the organisation.</summary>
         public bool IsOrgShared { get; set; }
+
+        /// <summary>A channel listed by the Slack API, as a conversation (a channel wizard's job keeps it so).</summary>
+        public static implicit operator SlackConversation(SlackChannel channel)
+        {
+            if (channel == null)
+                return null;
+            return new SlackConversation
+            {
+                Id = channel.Id,
+                Name = channel.Name,
+                IsIm = channel.IsIm,
+                IsMPIM = channel.IsMpim,
+                IsGroup = channel.IsMpim,
+                IsChannel = !channel.IsIm && !channel.IsMpim,
+                IsArchived = channel.IsArchived,
+                IsOrgShared = channel.IsExternallyShared
+            };
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace Cyrenex.SPMigrator.SKModels.Teams
         public SKChannel Channel { get; set; }
         public bool IsNewChannel { get; set; }
         /// <summary>The Slack channel it is migrated from, and what of it is taken over.</summary>
-        public Slack.SlackChannel Conversation { get; set; }
+        public Slack.SlackConversation Conversation { get; set; }
         public bool CanMigrateConversationsAsPosts { get; set; }
         public bool CanMigrateFiles { get; set; }
     }

@@ -122,7 +122,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
         {
             // This sets the starting CurrentScreenNumber as a side effect. ActivateScreen compares
             // against that value on the first navigation.
-            CurrentScreenNumber = (int)TeamsToTeamsContentScreen.PrepareForMigration;
+            CurrentScreenNumber = (int)SlackToTeamsChatMigrationScreen.GroupConfiguration;
             // StepNumber must run 1, 2, 3, ... in list order, because ActivateScreen finds the
             // previous step at index StepNumber - 2. TeamScreenName must equal the enum member
             // name, because lookups match on ToString().
@@ -227,7 +227,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                                 SPContentFactory(MigrationConfig?.DestinationConnection,
                                     MigrationConfig.DestinationConnection?.SiteUrl, MigrationBaseFactory),
                                 MigrationBaseFactory, (int)SlackToTeamsChatMigrationScreen.Mappings,
-                                (int)TeamsToTeamsContentScreen.PrepareForMigration, true,
+                                (int)SlackToTeamsChatMigrationScreen.GroupConfiguration, true,
                                 _slackToTeamsAdditionalInfo.SlackMigrationInfo.SlackConnection, false)
                             {
                                 PermissionMsVisibility = Visibility.Collapsed,
@@ -292,7 +292,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                         // reads GroupsConfigurationViewModel, which exists once step 2 has been
                         // visited.
                         SlackToTeamsReviewViewModel = new SlackToTeamsReviewViewModel(EventAggregator, MigrationBaseFactory, ViewModelId,
-                             (int)SlackToTeamsChatMigrationScreen.ReviewScreen, SlackGlobalSettingsViewModel,isFromSettings:true);
+                             (int)SlackToTeamsChatMigrationScreen.ReviewScreen, SlackGlobalSettingsViewModel);
                         SlackToTeamsReviewViewModel.IsFromSettings = true;
                         SlackToTeamsReviewViewModel.PrepareGeneralSettings();
                         SlackToTeamsReviewViewModel.ChatConfigurationsSummary = GroupsConfigurationViewModel.GrpsConversations.Select(s => s.ActionDescription).ToList();

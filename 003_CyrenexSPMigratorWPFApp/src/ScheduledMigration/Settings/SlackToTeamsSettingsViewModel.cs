@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 using Newtonsoft.Json;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
@@ -197,7 +198,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                             // visit.
                             if (SlackTeamsConfigurationViewModel == null)
                             {
-                                SlackTeamsConfigurationViewModel = new SlackTeamsConfigurationViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, Teams.MigrateContent.MigrationTeamScreens.SlackConfig, true);
+                                SlackTeamsConfigurationViewModel = new SlackTeamsConfigurationViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, (int)SlackToTeamsScreen.Mappings, true);
                             }
                             SlackTeamsConfigurationViewModel.PreviousBtnVisibility = System.Windows.Visibility.Collapsed;
                             await SlackTeamsConfigurationViewModel.FetchDestinationTeamsAsync();
@@ -217,7 +218,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                                 MappingsViewModel = new MappingsViewModel(ViewModelId,
                                                              EventAggregator, SPContentFactory(MigrationBaseFactory.MigrationConfig.SourceConnection, null, MigrationBaseFactory),
                                                              SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig.DestinationConnection?.SiteUrl, MigrationBaseFactory),
-                                                             MigrationBaseFactory, 0, Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.MigrationTeamScreens.Mappings, false, _slackMigrationInfo.SlackConnection, false)
+                                                             MigrationBaseFactory, 0, (int)SlackToTeamsScreen.GlobalSettings, false, _slackMigrationInfo.SlackConnection, false)
                                 { PermissionMsVisibility = Visibility.Collapsed, HeaderDescription = "Perform User & Group mappings to handle unresolved users, if any." };
 
                                 // Saved mappings are loaded only when the view model is first
@@ -239,7 +240,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
 
                             if (SlackGlobalSettingsViewModel == null)
                             {
-                                SlackGlobalSettingsViewModel = new SlackGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, Teams.MigrateContent.MigrationTeamScreens.SlackGlobalSettings, HasAzureConection)
+                                SlackGlobalSettingsViewModel = new SlackGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, (int)SlackToTeamsScreen.ReviewScreen, HasAzureConection)
                                 {
                                     IsFromSettings = true,
                                     ImportCopyOptionsMessage = _slackMigrationInfo.ImportOptions,
@@ -265,7 +266,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                             // Rebuilt on each visit so that it reflects the current team choices
                             // and global settings. SlackTeamsConfigurationViewModel always exists
                             // here because the constructor opens that screen first.
-                            SlackToTeamsReviewViewModel = new SlackToTeamsReviewViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, Teams.MigrateContent.MigrationTeamScreens.Review, SlackGlobalSettingsViewModel, false)
+                            SlackToTeamsReviewViewModel = new SlackToTeamsReviewViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, (int)SlackToTeamsScreen.StartMigration, SlackGlobalSettingsViewModel, false)
                             {
                                 Teams = SlackTeamsConfigurationViewModel.SlackResources,
                             };

@@ -45,5 +45,15 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
         /// show (an item's creation and its last change, by its author and editor).
         /// </summary>
         Task<List<AuditReportView>> GetAuditReports(List<SMResource> resources, AuditFilter auditFilter);
+
+        /// <summary>
+        /// One page (1-based; 0 is the first) of the audit rows whose column (a grid column's name,
+        /// e.g. "User Name"; empty: any column) contains searchText, ignoring case; None gives every row.
+        /// </summary>
+        Task<List<AuditReportView>> GetAuditReports(List<SMResource> resources, AuditFilter auditFilter, string searchText,
+            GovernanceItemsPerPage itemsPerPage, int pageIndex, string column);
+
+        /// <summary>How many audit rows the search finds, over every page.</summary>
+        Task<int> GetAuditReportsSearchCount(List<SMResource> resources, AuditFilter auditFilter, string searchText, string column);
     }
 }

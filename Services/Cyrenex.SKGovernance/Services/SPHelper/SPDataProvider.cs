@@ -296,5 +296,36 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
         public void Dispose()
         {
         }
+    
+        public async Task<List<AuditReportView>> GetAuditReports(List<SMResource> resources, AuditFilter auditFilter, string searchText,
+            GovernanceItemsPerPage itemsPerPage, int pageIndex, string column)
+        {
+            var rows = await SearchAuditReports(resources, auditFilter, searchText, column);
+            int pageSize = (int)itemsPerPage;
+            if (pageSize <= 0)
+                return rows;
+            return rows.Skip((Math.Max(pageIndex, 1) - 1) * pageSize).Take(pageSize).ToList();
+        }
+
+        public async Task<int> GetAuditReportsSearchCount(List<SMResource> resources, AuditFilter auditFilter, string searchText, string column)
+        {
+            return (await SearchAuditReports(resources, auditFilter, searchText, column)).Count;
+        }
+
+        private async Task<List<AuditReportView>> SearchAuditReports(List<SMResource> resources, AuditFilter auditFilter, string searchText, string column)
+        {
+            var rows = await GetAuditReports(resources, auditFilter);
+            if (string.IsNullOrWhiteSpace(searchText))
+                return rows;
+            string text = searchText.Trim();
+            // A grid column's name is its property's name with spaces ("User Name": UserName).
+            var property = string.IsNullOrEmpty(column) ? null
+                : typeof(AuditReportView).GetProperty(column.Replace(" ", string.Empty),
+                    System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+            var searched = property != null
+                ? new[] { property }
+                : typeof(AuditReportView).GetProperties().Where(p => p.PropertyType == typeof(string) || p.PropertyType.IsEnum).ToArray();
+            return rows.Where(r => searched.Any(p => p.GetValue(r)?.ToString()?.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+        }
     }
 }
