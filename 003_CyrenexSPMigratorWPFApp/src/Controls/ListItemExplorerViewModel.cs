@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using GongSolutions.Wpf.DragDrop;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
@@ -19,7 +20,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
     /// the side back to the resource explorer. The selected rows are what the screens copy,
     /// export or edit (they read each row's ID column).
     /// </summary>
-    public class ListItemExplorerViewModel : ExplorerViewBase
+    public class ListItemExplorerViewModel : ExplorerViewBase, IDropTarget
     {
         private DataTable bindedItems;
         private List<DataRow> selectedResources = new List<DataRow>();
@@ -202,6 +203,19 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
                 return;
             }
             EventAggregator.PublishOnUIThread(new SwitchToResourceExplorerMessage { ViewModelId = ParentViewModelId, ExplorerPosition = Position });
+        }
+
+        /// <summary>A drop from the other side onto the rows: the screen starts its copy into this list (DraggedMessage with SPListItem).</summary>
+        public void DragOver(IDropInfo dropInfo)
+        {
+            if (dropInfo.Data != null)
+                dropInfo.Effects = IsDragSource == false ? System.Windows.DragDropEffects.All : System.Windows.DragDropEffects.None;
+        }
+
+        public void Drop(IDropInfo dropInfo)
+        {
+            if (IsDragSource == false)
+                EventAggregator.PublishOnUIThread(new DraggedMessage { ViewModelId = ParentViewModelId, SharePointSiteObject = SharePointSiteObject.SPListItem });
         }
     }
 }

@@ -11,6 +11,28 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
     {
         FSToTeamsSettingsViewModel fsToTeamsSettingsViewModel;
         FSContentToTeamsSettingsViewModel fsContentToTeamsSettingsViewModel;
+        SlackToTeamsSettingsViewModel slackToTeamsSettingsViewModel;
+        SlackContentToTeamsSettingsViewModel slackContentToTeamsSettingsViewModel;
+        SlackConversationSettingsViewModel slackConversationSettingsViewModel;
+
+        /// <summary>The Slack plans' settings screens (channels, channel contents, conversations); shown while set.</summary>
+        public SlackToTeamsSettingsViewModel SlackToTeamsSettingsViewModel
+        {
+            get { return slackToTeamsSettingsViewModel; }
+            set { slackToTeamsSettingsViewModel = value; NotifyOfPropertyChange(() => SlackToTeamsSettingsViewModel); }
+        }
+
+        public SlackContentToTeamsSettingsViewModel SlackContentToTeamsSettingsViewModel
+        {
+            get { return slackContentToTeamsSettingsViewModel; }
+            set { slackContentToTeamsSettingsViewModel = value; NotifyOfPropertyChange(() => SlackContentToTeamsSettingsViewModel); }
+        }
+
+        public SlackConversationSettingsViewModel SlackConversationSettingsViewModel
+        {
+            get { return slackConversationSettingsViewModel; }
+            set { slackConversationSettingsViewModel = value; NotifyOfPropertyChange(() => SlackConversationSettingsViewModel); }
+        }
 
         /// <summary>The file system plans' settings screens; shown while set (the view's ContentControls).</summary>
         public FSToTeamsSettingsViewModel FSToTeamsSettingsViewModel
@@ -68,6 +90,19 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     break;
                 case MigrationModule.FileSystemToTeamsContent:
                     FSContentToTeamsSettingsViewModel = new FSContentToTeamsSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
+                    JobsVisibility = Visibility.Collapsed;
+                    break;
+                case MigrationModule.SlackToTeams:
+                    // The channels and the conversations wizards both plan under SlackToTeams; a
+                    // conversations job's source items are chats (each with its ChatType).
+                    if (items[0].SelectedSourceItems?.Contains("\"ChatType\"") == true)
+                        SlackConversationSettingsViewModel = new SlackConversationSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
+                    else
+                        SlackToTeamsSettingsViewModel = new SlackToTeamsSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
+                    JobsVisibility = Visibility.Collapsed;
+                    break;
+                case MigrationModule.SlackToTeamsContent:
+                    SlackContentToTeamsSettingsViewModel = new SlackContentToTeamsSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
                     JobsVisibility = Visibility.Collapsed;
                     break;
             }

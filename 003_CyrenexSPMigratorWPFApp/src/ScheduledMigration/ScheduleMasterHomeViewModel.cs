@@ -1197,6 +1197,14 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     }
                     SPToTeamsSettingsViewVisibility = Visibility.Collapsed;
                 }
+                else if (message.DialogType == typeof(Settings.SlackToTeamsSettingsViewModel) || message.DialogType == typeof(Settings.SlackContentToTeamsSettingsViewModel)
+                         || message.DialogType == typeof(Settings.SlackConversationSettingsViewModel))
+                {
+                    // The Slack settings screens save their own items; closing one takes it off the plan screen.
+                    SlackToTeamsSettingsViewModel = null;
+                    SlackContentToTeamsSettingsViewModel = null;
+                    SlackConversationSettingsViewModel = null;
+                }
 
                 // The job list is shown again whichever dialog closed and however it closed.
                 JobsVisibility = Visibility.Visible;
