@@ -14,6 +14,14 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
         SlackToTeamsSettingsViewModel slackToTeamsSettingsViewModel;
         SlackContentToTeamsSettingsViewModel slackContentToTeamsSettingsViewModel;
         SlackConversationSettingsViewModel slackConversationSettingsViewModel;
+        TeamsToTeamsContentSettingsViewModel teamsToTeamsContentSettingsViewModel;
+
+        /// <summary>The Teams to Teams content plans' settings screen; shown while set.</summary>
+        public TeamsToTeamsContentSettingsViewModel TeamsToTeamsContentSettingsViewModel
+        {
+            get { return teamsToTeamsContentSettingsViewModel; }
+            set { teamsToTeamsContentSettingsViewModel = value; NotifyOfPropertyChange(() => TeamsToTeamsContentSettingsViewModel); }
+        }
 
         /// <summary>The Slack plans' settings screens (channels, channel contents, conversations); shown while set.</summary>
         public SlackToTeamsSettingsViewModel SlackToTeamsSettingsViewModel
@@ -52,7 +60,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
         /// the items named (a job's own "Settings"), or, with none named, the checked items or else
         /// every item of the plan. The screen answers with CloseAddDialogMessage under this
         /// screen's id (Handle(CloseAddDialogMessage) shows the list again). The SharePoint to Teams,
-        /// Teams to Teams and file system (and file system content) to Teams plans have a settings screen.
+        /// Teams to Teams (and its content) and file system (and file system content) to Teams plans have a settings screen.
         /// </summary>
         public void OpenSettings(List<int> scheduledItemIds)
         {
@@ -99,6 +107,10 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                         SlackConversationSettingsViewModel = new SlackConversationSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
                     else
                         SlackToTeamsSettingsViewModel = new SlackToTeamsSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
+                    JobsVisibility = Visibility.Collapsed;
+                    break;
+                case MigrationModule.TeamToTeamsContent:
+                    TeamsToTeamsContentSettingsViewModel = new TeamsToTeamsContentSettingsViewModel(ScheduleMasterItem, items, _viewModelId);
                     JobsVisibility = Visibility.Collapsed;
                     break;
                 case MigrationModule.SlackToTeamsContent:

@@ -1205,6 +1205,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     SlackContentToTeamsSettingsViewModel = null;
                     SlackConversationSettingsViewModel = null;
                 }
+                else if (message.DialogType == typeof(Settings.TeamsToTeamsContentSettingsViewModel))
+                    TeamsToTeamsContentSettingsViewModel = null;
 
                 // The job list is shown again whichever dialog closed and however it closed.
                 JobsVisibility = Visibility.Visible;
