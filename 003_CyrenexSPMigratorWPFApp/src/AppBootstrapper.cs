@@ -69,6 +69,8 @@ namespace Cyrenex.SPMigrator.WPF.App
             builder.RegisterType<MenuConductor>().AsSelf().SingleInstance();
             // The Migration menu's tab host is one: its home tab opens the task tabs in that same host.
             builder.RegisterType<MigrateContent.MigrationItemsViewModel>().AsSelf().SingleInstance();
+            // So is the Teams menu's: its home tab opens the Teams and Slack wizards in that same host.
+            builder.RegisterType<Teams.TeamsItemsViewModel>().AsSelf().SingleInstance();
             RegisterScheduling(builder);
             RegisterGovernanceScheduler(builder);
 

@@ -178,6 +178,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
             return builder.ToString();
         }
 
-        internal static bool IsFolder(SKFileSystemTree item) => item.Type is SharePointSiteObject type && type == SharePointSiteObject.FileSystemFolder;
+        // A scheduled job's walk types its folders Folder, and a stored tree's Type comes back from JSON as a number.
+        internal static bool IsFolder(SKFileSystemTree item) => Enum.TryParse(Convert.ToString(item.Type), out SharePointSiteObject type)
+            && (type == SharePointSiteObject.FileSystemFolder || type == SharePointSiteObject.Folder);
     }
 }

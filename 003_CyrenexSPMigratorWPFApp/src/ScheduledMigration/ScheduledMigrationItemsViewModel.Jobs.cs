@@ -66,6 +66,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     return run.StartSlackToTeamsChatsMigrationAsync();
                 case MigrationModule.FileSystemToTeams:
                     return run.StartFStoTeamsMigrationAsync();
+                case MigrationModule.FileSystemToTeamsContent:
+                    return run.StartFSContentToTeamsMigrataionAsync();
                 case MigrationModule.FileSystem:
                 case MigrationModule.Import:
                     return run.StartImport();

@@ -1541,8 +1541,67 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             }
         }
 
+        /// <summary>
+        /// Scheduled file system content to Teams job (saved by the content wizard). SelectedSourceItems
+        /// holds the picked files and folders (folders are walked now, as a scheduled import's are);
+        /// AditionalInfo the channel folder of the team site and the copy options.
+        /// </summary>
         public async Task StartFSContentToTeamsMigrataionAsync()
         {
+            try
+            {
+                MigrationConfig.Logger.LogInfoMessage("Started: StartFSContentToTeamsMigrataionAsync");
+                NotifyMigrationStarted();
+                PrepareMigrationConfig();
+                var (destination, importOptions) = JsonConvert.DeserializeObject<Tuple<Resource, MessageType.ImportCopyOptionsMessage>>(ScheduledItem.AditionalInfo);
+                MigrationConfig.Report.SourceUrl = MigrationConfig.Report.SourceName = Constant.MyComputer;
+                MigrationConfig.Report.DestinationUrl = MigrationConfig.Report.DestinationName = destination.SiteUrl;
+                MigrationConfig.Report.SourceType = EnvironmentType.FileSystem;
+                MigrationConfig.Report.DestinationType = EnvironmentType.Teams;
+                BlockingCollectionHandle = Task.Run(StartListening);
+                await GenerateReport(new MigrationReportSaveEventArgs
+                {
+                    Report = MigrationConfig.Report,
+                    SaveMode = SaveMode.CreateOnly
+                });
+                MigrationConfig.Report.Module = MigrationModule.FileSystemToTeamsContent;
+                await UpdateScheduledItem();
+                MigrationConfig.PeopleOrGroupMappings = await GetSavedPeopleOrGroupMappings();
+                CMTemplateMessage = ScheduledItem.CopyOptions.DeserializeTo<MessageType.ContentMigrationTemplateMessage>();
+                await Task.Run(() => GetFileSystemTree(CMTemplateMessage, new ImportAdditionalOptions { ImportCopyOptions = importOptions }));
+                using (var importer = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
+                {
+                    await importer.StartImportFromFsToSP(FileSystemTree, destination, destination.SiteUrl, importOptions, CMTemplateMessage);
+                }
+                MigrationConfig.FinishAddItems();
+                await BlockingCollectionHandle;
+                MigrationConfig.Report.MigrationStatus = MigrationStatus = MigrationStatus.Completed;
+                SetMigrationStatusFromConfig();
+                MigrationConfig.Logger.LogInfoMessage("Completed: StartFSContentToTeamsMigrataionAsync");
+            }
+            catch (OperationCanceledException)
+            {
+                MigrationConfig.FinishAddItems();
+                await BlockingCollectionHandle;
+                MigrationConfig.Report.MigrationStatus = MigrationStatus = MigrationStatus.UserCancelled;
+                if (IsCancelledByBehaviour)
+                {
+                    await CnvrtStartedToCancel();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogError(ex.Message, MigrateAction.Migrate, SharePointSiteObject.Migration);
+                MigrationConfig.FinishAddItems();
+                await BlockingCollectionHandle;
+                MigrationConfig.Logger.LogException(ex);
+                MigrationConfig.Report.MigrationStatus = MigrationStatus = MigrationStatus.Failed;
+            }
+            finally
+            {
+                await SetMigrationCompleted();
+                IsBusy = false;
+            }
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using Cyrenex.SPMigrator.SKModels.SecurityManager;
 namespace Cyrenex.SKGovernance.Services.Analytics
 {
     /// <summary>Computes the document reports from the local governance store.</summary>
-    public class DocumentsAnalytics : IDocumentsAnalytics
+    public partial class DocumentsAnalytics : IDocumentsAnalytics
     {
         private readonly IListAnalytics _lists;
         private readonly ISqliteManager _store;

@@ -29,5 +29,17 @@ namespace Cyrenex.SKGovernance.Services.Contracts
         Task<List<SMResource>> GetTopSitesWithoutDocumentActivities(List<SMResource> resources, AuditFilter filter);
 
         Task<TotalActivityCount<SPListProperties>> GetTopLibrarieswithHihestDocumentActivities(List<SMResource> resources, AuditFilter filter);
+
+        /// <summary>The files of the list, each with its size (the largest-files grid sorts them).</summary>
+        Task<List<SPItemProperties>> GetItemPropertiesOfFile(Cyrenex.SPMigrator.Helper.Common.Connection connection, SMList list);
+
+        /// <summary>The folders of the list with the files, folders and bytes below each; at most filter.Limit (above 0), most files first.</summary>
+        Task<List<SPFolderProperties>> GetFolderProperties(Cyrenex.SPMigrator.Helper.Common.Connection connection, SMList list, AuditFilter filter);
+
+        /// <summary>The site pages (.aspx files) most acted on (their saved versions) in the resources' site collections; at most limit (above 0).</summary>
+        Task<List<DocumentAnalytics>> GetPopularPages(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit, bool forceRefresh);
+
+        /// <summary>The documents (library files other than pages) most acted on; at most limit (above 0).</summary>
+        Task<List<DocumentAnalytics>> GetPopularDocuments(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit, bool forceRefresh);
     }
 }

@@ -1,7 +1,6 @@
 namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
 {
     using Caliburn.Micro;
-    using DocumentFormat.OpenXml.Drawing.Diagrams;
     using Cyrenex.SPMigrator.Helper.Common;
     using Cyrenex.SPMigrator.Helper.ConfigPackage;
     using Cyrenex.SPMigrator.Services.Common;

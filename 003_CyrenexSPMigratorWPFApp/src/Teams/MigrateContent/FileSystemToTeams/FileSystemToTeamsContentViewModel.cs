@@ -7,6 +7,8 @@ using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.ViewModel;
 using Cyrenex.SPMigrator.Services.Connections;
+using Cyrenex.SPMigrator.Services.Contracts;
+using Cyrenex.SPMigrator.Services.Extensions;
 using Cyrenex.SPMigrator.Services.Common;
 using Cyrenex.SPMigrator.Services.FileSystem;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
@@ -16,6 +18,7 @@ using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Common;
 using Cyrenex.SPMigrator.SKModels.Credentials;
 using Cyrenex.SPMigrator.SKModels.Events;
+using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Teams;
@@ -44,6 +47,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using Newtonsoft.Json;
 using Cyrenex.SPMigrator.WPF.App.Teams.ScheduleInfoDialog;
 using System.ComponentModel;
 using System.Windows;
@@ -128,11 +132,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
         #endregion
         private Visibility teamTargetExplorerVisibility = Visibility.Collapsed;
         private ContentMigrationInputPackage _contentMigrationInputPackage;
+        private readonly IFileSystemManager _fileSystemManager;
         #region Constructor
         public FileSystemToTeamsContentViewModel(ILifetimeScope scope, IConnectionManager connectionManager, IEventAggregator eventAggregator, IMetroDialogManager metroDialogManager, IMigrationHistoryManager migrationHistoryManager, IFileSystemManager fileSystemManager) :
           base(scope, connectionManager, eventAggregator, metroDialogManager, migrationHistoryManager)
         {
             EventAggregator.Subscribe(this);
+            _fileSystemManager = fileSystemManager;
             MigrationModule = MigrationModule.FileSystemTeams;
             MigrationConfig.MigrationModule = MigrationModule.FileSystemTeams;
             WizardInfoViewModel = new WizardInfoViewModel(EventAggregator, GetWizardSteps(), MigrationModule, ViewModelId, MigrationConfig, false);
@@ -518,6 +524,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                     // The listener starts before FinishAddItems, so it can drain the queued items
                     // and then end.
                     BlockingCollectionHandle = Task.Run(StartListening);
+                    // The picked files and folders (walked, then filtered by the settings' date range)
+                    // go into the channel folder through the file system import.
+                    var destination = await GetDestinationFolderAsync();
+                    var tree = await Task.Run(() => GetSelectedNodes().SelectMany(n => AddFolderContent(n)).ToList());
+                    tree = _fileSystemManager.FilterFileSystemByDate(tree, GlobalSettingsViewModel.ContentMigrationTemplateMessage);
+                    using (var importer = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
+                        await importer.StartImportFromFsToSP(tree, destination, destination.SiteUrl, GlobalSettingsViewModel.ImportCopyOptionsMessage, GlobalSettingsViewModel.ContentMigrationTemplateMessage);
                     MigrationConfig.FinishAddItems();
                     await BlockingCollectionHandle;
                     SetMigrationStatusFromConfig();
@@ -580,12 +593,40 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
 
                 GlobalSettingsViewModel.ContentMigrationTemplateMessage.ColumnMappings = MappingsViewModel.FieldMappingsViewModel.ColumnMappings;
                 GlobalSettingsViewModel.ContentMigrationTemplateMessage.ContentTypeMapping = MappingsViewModel.TeamsContentTypeMappingsViewModel.ContentTypeMappings;
+                SetScheduleTimeForMiration();
+                MigrationConfig.ActionType = ActionType.Content;
+                // The job holds the picked files and folders (walked when it runs), the template, and
+                // the channel folder with the copy options.
+                var schedule = GlobalSettingsViewModel.ScheduleJobConfiguration;
+                var scheduledItem = new ScheduledItem
+                {
+                    Name = schedule.ScheduleName,
+                    ScheduledDate = schedule.ScheduledDate.CompareTo(DateTime.Now) > 0 ? schedule.ScheduledDate : DateTime.Now.AddMinutes(1),
+                    CreatedOn = DateTime.Now,
+                    MigrationConfig = JsonConvert.SerializeObject(MigrationConfig),
+                    SharePointObect = SharePointSiteObject.MigrationScheduler,
+                    MigrationModule = MigrationModule,
+                    MigrationStatus = ScheduledMigrationStatus.Pending,
+                    SelectedSourceItems = JsonConvert.SerializeObject(GetSelectedNodes()),
+                    CopyOptions = SerializationHelper.Serialize(GlobalSettingsViewModel.ContentMigrationTemplateMessage),
+                    AditionalInfo = JsonConvert.SerializeObject(Tuple.Create(await GetDestinationFolderAsync(), GlobalSettingsViewModel.ImportCopyOptionsMessage)),
+                    ParentId = schedule.ScheduleParent?.Id ?? 0,
+                    ParentName = schedule.ScheduleParent?.Title ?? string.Empty,
+                    ScheduleInterval = schedule.SelectedInterval,
+                    ScheduleConfig = schedule.ScheduleConfig,
+                    StartsFrom = schedule.StartFrom,
+                    EndsOn = schedule.EndsOn
+                };
+                await MigrationHistoryManager.SaveScheduledItemAsync(scheduledItem);
                 masterJob = new ScheduleMasterItem
                 {
+                    Name = Constant.MyComputer + " :: " + TargetConnection.SelectedTeamConnection.TenantName,
                     CreatedOn = DateTime.Now,
                     MigrationModule = MigrationModule,
+                    SourceConnectionUrl = Constant.MyComputer,
                     DestConnectionUrl = TargetConnection.SelectedTeamConnection.TenantName,
                     PeopleInfo = MigrationConfig.PeopleOrGroupInfo,
+                    ScheduledItemsIds = new List<int> { scheduledItem.Id },
                     ScheduledJobsCount = 1
                 };
                 await MigrationHistoryManager.SaveScheduledMasterItemAsync(masterJob);
@@ -612,6 +653,60 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                         ScheduleMasterItem = masterJob
                     });
             }
+        }
+
+        /// <summary>
+        /// The channel folder the content goes into: the folder open in the team explorer, else the
+        /// selected channel's folder, else the root of the library PrepareContentMigrationInputPackage chose.
+        /// </summary>
+        private async Task<Resource> GetDestinationFolderAsync()
+        {
+            var destination = _contentMigrationInputPackage?.TargetList ?? (await GetSharedDocumentLibraryAsync(MigrationConfig.DestinationConnection)).ToResource();
+            var explorer = TeamTargetResourceExplorerViewModel.TeamItemsExplorerViewModel;
+            var folder = !string.IsNullOrEmpty(explorer?.CurrentUrl) ? explorer.CurrentUrl : explorer?.SelectedChannel?.Url;
+            if (!string.IsNullOrEmpty(folder))
+            {
+                destination.NodeType = SharePointSiteObject.Folder;
+                destination.Url = folder;
+            }
+            return destination;
+        }
+
+        /// <summary>The explorer's picked files and folders as the import's top-level nodes.</summary>
+        private List<SKFileSystemTree> GetSelectedNodes()
+        {
+            return SourceExplorer.SelectedResources.Select(s => ToNode(s.Type == Constant.FileFolder ? (FileSystemInfo)new DirectoryInfo(s.Path) : new FileInfo(s.Path), string.Empty, null)).ToList();
+        }
+
+        /// <summary>The node followed by, for a folder, everything below it (hidden and system items left out).</summary>
+        private IEnumerable<SKFileSystemTree> AddFolderContent(SKFileSystemTree node)
+        {
+            yield return node;
+            if (!Directory.Exists(node.FullUrl))
+                yield break;
+            foreach (var info in new DirectoryInfo(node.FullUrl).EnumerateFileSystemInfos().Where(i => (i.Attributes & (FileAttributes.Hidden | FileAttributes.System)) == 0))
+                foreach (var child in AddFolderContent(ToNode(info, node.Url, node.ID)))
+                    yield return child;
+        }
+
+        private static SKFileSystemTree ToNode(FileSystemInfo info, string parentUrl, string parentId)
+        {
+            bool isFolder = info is DirectoryInfo;
+            return new SKFileSystemTree
+            {
+                ID = Guid.NewGuid().ToString(),
+                ParentId = parentId,
+                Name = info.Name,
+                SourceItemTitle = info.Name,
+                NameWithOutExtension = System.IO.Path.GetFileNameWithoutExtension(info.Name),
+                Extension = isFolder ? null : info.Extension,
+                Url = parentUrl + "/" + info.Name,
+                FullUrl = info.FullName,
+                Type = isFolder ? SharePointSiteObject.FileSystemFolder : SharePointSiteObject.FileSystemFile,
+                Size = isFolder ? 0 : ((FileInfo)info).Length,
+                Created = Convert.ToString(info.CreationTime),
+                Modified = Convert.ToString(info.LastWriteTime)
+            };
         }
 
         /// <summary>

@@ -1,0 +1,8 @@
+namespace Cyrenex.SPMigrator.SKModels.SecurityManager
+{
+    /// <summary>A list or library as a governance resource: Url is the list's root folder address.</summary>
+    public class SMList : SMResource
+    {
+        public string ListTitle { get; set; }
+    }
+}
