@@ -12,6 +12,24 @@ namespace Cyrenex.SPMigrator.Helper.ConfigPackage
         /// <summary>The request digests the run's SharePoint writes reuse, one per site.</summary>
         public System.Collections.Concurrent.ConcurrentBag<CyrenexFormDigestInfo> FormDigestInfo { get; set; }
 
+        /// <summary>
+        /// A package for a screen opened from source's: the same id, logger, connection and request
+        /// digests, with a cancellation of its own and no scope yet (the screen begins its own).
+        /// </summary>
+        public GovernanceConfigPackage CloneCommonProperties(GovernanceConfigPackage source)
+        {
+            var cts = new System.Threading.CancellationTokenSource();
+            return new GovernanceConfigPackage
+            {
+                Id = source.Id,
+                Logger = source.Logger,
+                Connection = source.Connection,
+                FormDigestInfo = source.FormDigestInfo,
+                cts = cts,
+                CancellationToken = cts.Token
+            };
+        }
+
         /// <summary>A new instance of the service T, resolved in the run's scope.</summary>
         public T GetInstance<T>()
         {

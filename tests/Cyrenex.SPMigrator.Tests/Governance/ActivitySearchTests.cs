@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Governance
 {
-    /// <summary>The activity search's query: audit rows searched in one column or in all, a page at a time.</summary>
+    /// <summary>The activity search's query (audit rows searched in one column or in all, a page at a time) and the file and folder grids' reads.</summary>
     public class ActivitySearchTests : IDisposable
     {
         private static int _port = 18000;
@@ -46,6 +46,20 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             Assert.Equal(2, (await provider.GetAuditReports(resources, filter, "alice", GovernanceItemsPerPage.None, 0, "")).Select(r => r.SourceFileName).Distinct().Count());
             Assert.Equal(3, await provider.GetAuditReportsSearchCount(resources, filter, "", null));
             Assert.Empty(await provider.GetAuditReports(resources, filter, "", GovernanceItemsPerPage.Thousand, 2, null));
+        }
+
+        [Fact]
+        public async Task FolderAndFileGridsReadTheListFromTheServer()
+        {
+            var docs = _sp.FindWeb("/sites/hr").Lists.Single();
+            docs.AddFolder("Shared Documents", "Q1");
+            docs.SaveFile("Shared Documents/Q1/big.bin", new byte[50], null);
+            var list = new SMList { Url = _url + "/sites/hr/Shared Documents" };
+            var analytics = new Cyrenex.SKGovernance.Services.Analytics.DocumentsAnalytics(null, null);
+
+            var folder = Assert.Single(await analytics.GetFolderProperties(null, list, new AuditFilter()));
+            Assert.Equal(new object[] { "Q1", 1, 50L }, new object[] { folder.Name, folder.TotalFileCount, folder.TotalSize });
+            Assert.Equal("big.bin", (await analytics.GetItemPropertiesOfFile(null, list)).OrderByDescending(f => f.FileSize).First().ItemTitle);
         }
 
         public void Dispose() => _sp.Stop();

@@ -3,8 +3,6 @@ using Caliburn.Micro;
 using Newtonsoft.Json;
 using Cyrenex.SKGovernance.Services.DashBoard;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.Governance;
-using Cyrenex.SPMigrator.SKModels.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.WPF.App.Governance.Models.Messages;
 
