@@ -34,6 +34,8 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         Web,
         New,
         // The built-in widget kinds of the dashboard and analytics screens (AnalyticsBaseScreen builds each).
-        Text, Flower, DetailText, Detail, Line, Grid1, Grid2, Grid3, Grid4, Wizard, StackedBar, PieChart
+        Text, Flower, DetailText, Detail, Line, Grid1, Grid2, Grid3, Grid4, Wizard, StackedBar, PieChart,
+        // A report card's "view all" listing (every item the card counts).
+        AllItem
     }
 }

@@ -14,6 +14,8 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         Predefined,
         Predefined2,
         Overview,
+        // A custom chart over the audit log's rows (the audit grid lists them).
+        Audit,
         // The activity search's report: every activity row, with the activity report's columns.
         Complete = Activity
     }

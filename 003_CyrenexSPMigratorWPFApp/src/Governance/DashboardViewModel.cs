@@ -5,24 +5,15 @@ using AutoMapper;
 using Caliburn.Micro;
 using GongSolutions.Wpf.DragDrop;
 using Newtonsoft.Json;
-using Cyrenex.SPMigrator.Alfresco.Helper;
-using Cyrenex.SPMigrator.Connectors.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
-using Cyrenex.SPMigrator.Helper.HubConfigPackage;
-using Cyrenex.SPMigrator.Helper.Slack;
-using Cyrenex.SPMigrator.Helper.Task;
-using Cyrenex.SPMigrator.Helper.Turbo;
-using Cyrenex.SPMigrator.Models.Observable;
 using Cyrenex.SPMigrator.SKModels;
-using Cyrenex.SPMigrator.SKModels.Exceptions;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Helper;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.Office365API;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
-using Cyrenex.SPMigrator.WPF.App.Events;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls;
@@ -34,7 +25,6 @@ using Cyrenex.SPMigrator.WPF.App.Governance.Reports;
 using Cyrenex.SPMigrator.WPF.App.Helper;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using Cyrenex.SPMigrator.WPF.App.Models;
-using NormeZo.TreeViewControl;
 using Cyrenex.SKGovernance.Services;
 using Cyrenex.SKGovernance.Services.Contracts;
 using Cyrenex.SKGovernance.Services.DashBoard;
@@ -50,7 +40,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static Cyrenex.SPMigrator.WPF.App.Governance.Controls.SPContentTypeSditingGridControlViewModel;
 using SKGovernanceService = Cyrenex.SKGovernance.Services;
 #endregion
 
@@ -242,7 +231,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
 
         #region Constructor
 
-        public DashboardViewModel(Guid parentId, IGovernanceBaseFactory governanceBaseFactory, IEventAggregator eventAggregator, List<SMResource> listResources, List<SMResource> siteResurces, Common.Connection connection, string tenantId, IMetroDialogManager dialogManager) : base(governanceBaseFactory, eventAggregator, connection, listResources, siteResurces) {
+        public DashboardViewModel(Guid parentId, IGovernanceBaseFactory governanceBaseFactory, IEventAggregator eventAggregator, List<SMResource> listResources, List<SMResource> siteResurces, Connection connection, string tenantId, IMetroDialogManager dialogManager) : base(governanceBaseFactory, eventAggregator, connection, listResources, siteResurces) {
             _parentId = parentId;
             _tenantId = tenantId;
             Connection = connection;
@@ -556,7 +545,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                 case ReportItemType.SiteTypeAndStorage:
                 case ReportItemType.SMWebSecurityDetails:
                 case ReportItemType.SiteDetailsForSingleSite:
-                    GridControlBase = new AuditReportGridControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, ReportModule.Audit, message.SelectedResources, Connection,filterText:message.FilterText, activityName:message.ActivityName);
+                    GridControlBase = new AuditReportGridControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, ReportModule.Audit, message.SelectedResources, Connection,viewFilterText:message.FilterText, activityName:message.ActivityName);
                     break;
                 case ReportItemType.SMSites:
                 case ReportItemType.SPSiteActiveStatus:
@@ -597,7 +586,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                 case ReportItemType.BasicLevel:
                     ReportModule reportModele = message.GraphInformation.ReportModule;
                     if (message.GraphInformation.ReportType == ReportType.Audit)
-                        GridControlBase = new AuditReportGridControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
+                        GridControlBase = new AuditReportGridControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, viewFilterText: message.FilterText, activityName: message.ActivityName);
                     else
                         switch (message.GraphInformation.ReportOn) {
                             case SPItemType.TenantSites:
