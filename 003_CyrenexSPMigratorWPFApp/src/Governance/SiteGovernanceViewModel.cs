@@ -7,7 +7,6 @@ using Autofac;
 using Caliburn.Micro;
 using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.BackgroundManager;
-using Cyrenex.SKGovernance.Services.Contracts;
 using Cyrenex.SKGovernance.Services.Factory;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SKGovernance.Services.SPHelper;
@@ -23,7 +22,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
     /// <summary>
     /// The governance tab of one connection (ItemsViewModel opens it on StartGovernanceMessage):
     /// the site collection the connection reaches, the data-collection job that reads it into the
-    /// local store, and the dashboard's totals computed from what that job collected. The tab is a
+    /// local store, and the dashboard (DashboardViewModel) over what that job collected. The tab is a
     /// governance run of its own: its configuration and the factory of its services live in a
     /// child scope that closes with the tab.
     /// </summary>
@@ -33,8 +32,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
         private Connection _connection;
         private string _jobStatus = "No data collected yet";
         private DateTime? _lastCollected;
-        private int _sitesCount, _subsitesCount, _externalUsersCount, _listsCount, _librariesCount, _totalItemsCount;
-        private long _size;
+        private DashboardViewModel _dashboard;
 
         public SiteGovernanceViewModel(ILifetimeScope scope, IEventAggregator eventAggregator, IMetroDialogManager dialogManager) : base(eventAggregator)
         {
@@ -67,13 +65,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
 
         public string JobStatus { get => _jobStatus; set { _jobStatus = value; NotifyOfPropertyChange(() => JobStatus); } }
         public DateTime? LastCollected { get => _lastCollected; set { _lastCollected = value; NotifyOfPropertyChange(() => LastCollected); } }
-        public int SitesCount { get => _sitesCount; set { _sitesCount = value; NotifyOfPropertyChange(() => SitesCount); } }
-        public int SubsitesCount { get => _subsitesCount; set { _subsitesCount = value; NotifyOfPropertyChange(() => SubsitesCount); } }
-        public int ExternalUsersCount { get => _externalUsersCount; set { _externalUsersCount = value; NotifyOfPropertyChange(() => ExternalUsersCount); } }
-        public long Size { get => _size; set { _size = value; NotifyOfPropertyChange(() => Size); } }
-        public int ListsCount { get => _listsCount; set { _listsCount = value; NotifyOfPropertyChange(() => ListsCount); } }
-        public int LibrariesCount { get => _librariesCount; set { _librariesCount = value; NotifyOfPropertyChange(() => LibrariesCount); } }
-        public int TotalItemsCount { get => _totalItemsCount; set { _totalItemsCount = value; NotifyOfPropertyChange(() => TotalItemsCount); } }
+        /// <summary>The dashboard of the site collection: count cards, widgets and their detail grids.</summary>
+        public DashboardViewModel Dashboard { get => _dashboard; private set { _dashboard = value; NotifyOfPropertyChange(() => Dashboard); } }
 
         protected override async void OnInitialize()
         {
@@ -105,6 +98,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
                     };
                 }
                 await LoadJobAndTotalsAsync();
+                // The dashboard reports on the site collection (its widgets send their messages to
+                // this tab's id). Its own configuration is a child of this tab's, whose token it
+                // cancels when made, so this tab takes a fresh one for its collection runs.
+                Dashboard = new DashboardViewModel(ViewModelId, GovernanceBaseFactory, EventAggregator, new List<SMResource>(), Resources, Connection, null, DialogManager);
+                GovernanceConfig.cts = new CancellationTokenSource();
+                GovernanceConfig.CancellationToken = GovernanceConfig.cts.Token;
+                await Dashboard.InitializeAsync();
             }
             catch (Exception ex)
             {
@@ -149,6 +149,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
                 }
                 await GovernanceBaseFactory.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
                 await LoadJobAndTotalsAsync();
+                if (Dashboard != null) await Dashboard.InitializeAsync();
             }
             catch (Exception ex)
             {
@@ -184,16 +185,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
             var job = await FindJobAsync();
             LastCollected = job == null || job.LastRan == DateTime.MinValue ? (DateTime?)null : job.LastRan.ToLocalTime();
             JobStatus = job == null ? "No data collection job for this site collection" : job.Status.ToString();
-
-            var statistics = GovernanceBaseFactory.GetInstance<IStatistics>();
-            SitesCount = await statistics.GetSitesCount(Resources);
-            SubsitesCount = await statistics.GetWebsCount(Resources);
-            ExternalUsersCount = await statistics.GetExternalPrincipalsCount(Resources, true);
-            Size = await statistics.GetSitesTotalStorage(Resources);
-            var web = await statistics.GetListAndLibrariesCount(Resources);
-            ListsCount = web.ListsCount;
-            LibrariesCount = web.LibraryCount;
-            TotalItemsCount = web.ItemsCount;
         }
 
         protected override void OnDeactivate(bool close)
@@ -201,6 +192,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
             base.OnDeactivate(close);
             if (close && GovernanceConfig != null)
             {
+                if (Dashboard != null) EventAggregator.Unsubscribe(Dashboard);
                 GovernanceConfig.cts?.Cancel();
                 GovernanceConfig.Scope?.Dispose();
             }
