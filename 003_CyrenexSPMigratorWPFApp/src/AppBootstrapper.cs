@@ -1,5 +1,6 @@
 using Autofac;
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Services.NotificationManager;
@@ -108,12 +109,13 @@ namespace Cyrenex.SPMigrator.WPF.App
         }
 
         /// <summary>
-        /// Publishes the licence the licensing service grants; the shell and the screens switch
+        /// Stores (for screens made later) and publishes the licence the licensing service grants; the shell and the screens switch
         /// their licensed modules on or off from its packages.
         /// </summary>
         private void ApplyLicense()
         {
             var license = _container.Resolve<ILicensingService>().LicenseObject();
+            MigratorClientContext.Current.LicenseInfo = license;
             _container.Resolve<IEventAggregator>().PublishOnUIThread(license);
         }
 

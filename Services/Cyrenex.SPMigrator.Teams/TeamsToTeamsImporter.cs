@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Cyrenex.SPMigrator.GraphClient;
 using Cyrenex.SPMigrator.Helper.Common;
@@ -65,7 +66,7 @@ namespace Cyrenex.SPMigrator.Teams
                 {
                     var info = await EnsureChannel(destClient, destTeamId, destName, channel.Description, channel.KindOfChannel);
                     if (channel.CanMigrateConversations && channel.ConversationsMigrateAs != ConversationsMigrateAs.None && channel.ConversationsMigrateAs != ConversationsMigrateAs.Disable)
-                        await CopyMessages(sourceClient, destClient, $"teams/{sourceTeamId}/channels/{channel.id}/messages", $"teams/{destTeamId}/channels/{info.Channel.Id}/messages", info.Channel.Url);
+                        await CopyMessages(sourceClient, destClient, $"teams/{sourceTeamId}/channels/{channel.id}/messages", $"teams/{destTeamId}/channels/{info.Channel.Id}/messages", info.Channel.Url, channel);
                 }
                 catch (OperationCanceledException) { throw; }
                 catch (Exception ex)
@@ -75,27 +76,38 @@ namespace Cyrenex.SPMigrator.Teams
             }
         }
 
-        /// <summary>Posts oldest first, each followed by its replies; a message that fails is reported and skipped.</summary>
-        private async Task CopyMessages(GraphBaseClient sourceClient, GraphBaseClient destClient, string sourcePath, string destPath, string destUrl)
+        /// <summary>
+        /// Posts oldest first, each followed by its replies; a message that fails is reported and skipped.
+        /// With incremental load (as the Slack import), only posts after MigrationStartDate, or of the last NoOfDays days when that is above 0.
+        /// </summary>
+        private async Task CopyMessages(GraphBaseClient sourceClient, GraphBaseClient destClient, string sourcePath, string destPath, string destUrl, ChannelConfiguredResource channel)
         {
-            var posts = (await sourceClient.GetCollectionAsync(sourcePath)).OrderBy(m => (DateTime)m["createdDateTime"]).ToList();
+            DateTime oldest = !channel.IsIncrementalLoadEnabled ? DateTime.MinValue
+                : (channel.NoOfDays > 0 ? DateTime.Now.AddDays(-channel.NoOfDays) : channel.MigrationStartDate).ToUniversalTime();
+            var posts = (await sourceClient.GetCollectionAsync(sourcePath)).Where(m => ((DateTime)m["createdDateTime"]).ToUniversalTime() >= oldest)
+                .OrderBy(m => (DateTime)m["createdDateTime"]).ToList();
             foreach (var post in posts)
             {
-                string newId = await CopyOne(destClient, destPath, null, post, destUrl);
+                string newId = await CopyOne(destClient, destPath, null, post, destUrl, channel.CanShowMigratedFromMsg);
                 if (newId == null) continue;
                 var replies = (await sourceClient.GetCollectionAsync($"{sourcePath}/{post["id"]}/replies")).OrderBy(m => (DateTime)m["createdDateTime"]);
                 foreach (var reply in replies)
-                    await CopyOne(destClient, destPath, newId, reply, destUrl);
+                    await CopyOne(destClient, destPath, newId, reply, destUrl, channel.CanShowMigratedFromMsg);
             }
         }
 
-        private async Task<string> CopyOne(GraphBaseClient destClient, string destPath, string replyToId, JObject message, string destUrl)
+        /// <summary>With showMigratedFrom a line says who wrote the message in the source team and when (as the Slack import does).</summary>
+        private async Task<string> CopyOne(GraphBaseClient destClient, string destPath, string replyToId, JObject message, string destUrl, bool showMigratedFrom)
         {
             string title = "Message " + message["id"];
             try
             {
-                string id = await ImportMessage(destClient, destPath, replyToId, (string)message["body"]?["content"],
-                    (DateTime)message["createdDateTime"], (string)message["from"]?["user"]?["id"], (string)message["from"]?["user"]?["displayName"]);
+                string author = (string)message["from"]?["user"]?["displayName"];
+                DateTime created = (DateTime)message["createdDateTime"];
+                string html = (string)message["body"]?["content"];
+                if (showMigratedFrom)
+                    html += $"<br/><i>Migrated from Teams: posted by {WebUtility.HtmlEncode(author)} on {created.ToUniversalTime():yyyy-MM-dd HH:mm} UTC</i>";
+                string id = await ImportMessage(destClient, destPath, replyToId, html, created, (string)message["from"]?["user"]?["id"], author);
                 Report(title, destUrl, SharePointSiteObject.TeamsChatsContents, MigrateAction.Create, ItemMigrationStatus.Success, replyToId == null ? "Post migrated" : "Reply migrated");
                 return id;
             }

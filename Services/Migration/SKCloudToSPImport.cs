@@ -85,7 +85,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 case CloudStorage.OneDrive:
                     return Task.Run(() => services.OneDriveService.DownloadFile(item.ItemId, item.IsSharedItem ? item.SharedDriveId : null));
                 case CloudStorage.GoogleDrive:
-                    return Task.Run(() => services.GoogleDriveService.DownloadFile(new GDItem { Id = item.ItemId, Title = item.Name }));
+                    return Task.Run(() => services.GoogleDriveService.DownloadFile(new GDItem { Id = item.ItemId, Title = item.Name, MimeType = item.AdditionalInfo }));
                 default:
                     throw new NotSupportedException($"No download for {storage}.");
             }

@@ -42,9 +42,31 @@ namespace Cyrenex.SPMigrator.Services.Migration
             return StartListMigration(resources);
         }
 
-        public Task ScheduleListMigration(List<string> sourceListIds)
+        public async Task ScheduleListMigration(List<string> sourceListIds)
         {
-            return StartListMigration(sourceListIds);
+            // A scheduled job carries each list's new name in AdditionalListInfos; the list connector
+            // takes a rename as a single-list copy (IsSingleList, Title; an empty ListUrl keeps the source URL).
+            var option = OMigrationConfigPackage.Template?.ListCopyOption;
+            var renames = option?.AdditionalListInfos?.Where(a => !string.IsNullOrWhiteSpace(a.RenameAs)).ToList();
+            if (renames == null || renames.Count == 0)
+            {
+                await StartListMigration(sourceListIds);
+                return;
+            }
+            var (isSingle, title, url) = (option.IsSingleList, option.Title, option.ListUrl);
+            try
+            {
+                foreach (var id in sourceListIds ?? new List<string>())
+                {
+                    var rename = renames.FirstOrDefault(a => string.Equals(a.ListId.ToString(), id, StringComparison.OrdinalIgnoreCase));
+                    (option.IsSingleList, option.Title, option.ListUrl) = rename == null ? (isSingle, title, url) : (true, rename.RenameAs.Trim(), null);
+                    await StartListMigration(new List<string> { id });
+                }
+            }
+            finally
+            {
+                (option.IsSingleList, option.Title, option.ListUrl) = (isSingle, title, url);
+            }
         }
 
         public async Task StartListMigration(List<Resource> sourceLists)

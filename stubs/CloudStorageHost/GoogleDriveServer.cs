@@ -1,6 +1,7 @@
 // Stand-in for the Google Drive v2 REST API. It is not Google Drive: it holds one account's files in
 // memory and answers about, files (the queries "'<id>' in parents", "'root' in parents" and
-// "sharedWithMe", each with "and trashed=false"; maxResults/pageToken pages) and files/{id}?alt=media.
+// "sharedWithMe", each with "and trashed=false"; maxResults/pageToken pages), files/{id}?alt=media and,
+// for Google's own documents (no binary content), files/{id}/export?mimeType=... from the exports seeded per document.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,8 @@ namespace CloudStorageHost
         /// <summary>Files as files.list returns them; "parents" holds {id, isRoot}; "shared" marks items shared with the account.</summary>
         public List<JObject> Files { get; } = new List<JObject>();
         public Dictionary<string, byte[]> Contents { get; } = new Dictionary<string, byte[]>();
+        /// <summary>A native document's exported content by target MIME type, keyed by file id.</summary>
+        public Dictionary<string, Dictionary<string, byte[]>> Exports { get; } = new Dictionary<string, Dictionary<string, byte[]>>();
 
         private GoogleDriveServer(string baseUrl) : base(baseUrl) { }
 
@@ -29,15 +32,15 @@ namespace CloudStorageHost
             return server;
         }
 
-        /// <summary>Adds a folder (content null) or a file under parentId ("root" for My Drive) and returns its id.</summary>
-        public string Add(string parentId, string title, byte[] content, bool sharedWithMe = false)
+        /// <summary>Adds a folder (content null) or a file under parentId ("root" for My Drive) and returns its id; a mimeType (content null) makes a native document.</summary>
+        public string Add(string parentId, string title, byte[] content, bool sharedWithMe = false, string mimeType = null)
         {
             lock (SyncRoot)
             {
                 string id = "gd" + (_nextId++);
                 var file = new JObject
                 {
-                    ["id"] = id, ["title"] = title, ["mimeType"] = content == null ? FolderMimeType : "application/octet-stream",
+                    ["id"] = id, ["title"] = title, ["mimeType"] = mimeType ?? (content == null ? FolderMimeType : "application/octet-stream"),
                     ["createdDate"] = "2024-03-01T08:00:00.000Z", ["modifiedDate"] = "2024-03-02T08:00:00.000Z",
                     ["ownerNames"] = new JArray(sharedWithMe ? "Other User" : (string)About["name"]), ["lastModifyingUserName"] = (string)About["name"],
                     ["parents"] = new JArray(new JObject { ["id"] = parentId, ["isRoot"] = parentId == "root" }), ["labels"] = new JObject { ["trashed"] = false },
@@ -78,6 +81,12 @@ namespace CloudStorageHost
             if (path.StartsWith("/drive/v2/files/") && ctx.Request.QueryString["alt"] == "media" && Contents.TryGetValue(path.Substring(16), out var bytes))
             {
                 ReplyBytes(ctx, bytes);
+                return;
+            }
+            var export = Regex.Match(path, "^/drive/v2/files/([^/]+)/export$");
+            if (export.Success && Exports.TryGetValue(export.Groups[1].Value, out var formats) && formats.TryGetValue(ctx.Request.QueryString["mimeType"] ?? "", out var exported))
+            {
+                ReplyBytes(ctx, exported);
                 return;
             }
             ReplyJson(ctx, 404, new JObject { ["error"] = new JObject { ["code"] = 404, ["message"] = "File not found" } });

@@ -2,6 +2,7 @@
 // (e.g. http://127.0.0.1:7801/v1.0), keeps its objects as JSON in memory, and answers the v1.0
 // REST calls the Teams services make: /me, /users, /groups, /groups/{id}/team, /groups/{id}/sites/root,
 // /teams/{id}/channels (and filesFolder, messages, replies, members), /chats and their messages,
+// /me/memberOf and /users/{id}/memberOf (the directory roles and groups a user belongs to),
 // and the drive paths of OneDrive (GraphServer.Drives.cs).
 // Every request needs a bearer token; an unknown path answers 404 in Graph's error shape.
 using System;
@@ -67,6 +68,27 @@ namespace GraphHost
         {
             var group = CreateGroup(new JObject { ["displayName"] = displayName, ["description"] = description, ["visibility"] = visibility, ["mailNickname"] = displayName.Replace(" ", "") });
             return CreateTeam((string)group["id"], new JObject());
+        }
+
+        /// <summary>Adds a directory role ("Global Administrator" ...) held by these users and returns it.</summary>
+        public JObject AddDirectoryRole(string displayName, params string[] memberUserIds)
+        {
+            lock (SyncRoot)
+            {
+                var role = Add("directoryRoles", new JObject { ["@odata.type"] = "#microsoft.graph.directoryRole", ["displayName"] = displayName });
+                foreach (string userId in memberUserIds) Add("directoryRoles/" + role["id"] + "/members", new JObject { ["id"] = userId });
+                return role;
+            }
+        }
+
+        /// <summary>The directory roles and groups (teams' groups included) the user is a member of.</summary>
+        private JObject MemberOf(string userId)
+        {
+            var roles = Items("directoryRoles").Where(r => Items("directoryRoles/" + r["id"] + "/members").Any(m => (string)m["id"] == userId));
+            var groups = Items("groups").Where(g => Items("groups/" + g["id"] + "/members").Any(m => (string)m["id"] == userId)
+                                                    || Items("teams/" + g["id"] + "/members").Any(m => (string)m["userId"] == userId))
+                                        .Select(g => { var copy = (JObject)g.DeepClone(); copy["@odata.type"] = "#microsoft.graph.group"; return copy; });
+            return new JObject { ["value"] = new JArray(roles.Concat(groups)) };
         }
 
         /// <summary>Adds a channel to a team and returns it.</summary>
@@ -198,6 +220,13 @@ namespace GraphHost
                         if (AnswerDrive(ctx, path, request.QueryString["$skiptoken"])) return;
                         if (path == "sites/root") { Reply(ctx, 200, new JObject { ["id"] = "root", ["webUrl"] = SharePointRootUrl }); return; }
                         if (path == "me") { ReplyItem(ctx, Items("users").FirstOrDefault(u => (string)u["id"] == SignedInUserId)); return; }
+                        if (seg.Last().Equals("memberOf", StringComparison.OrdinalIgnoreCase) && (seg.Length == 2 && seg[0] == "me" || seg.Length == 3 && seg[0] == "users"))
+                        {
+                            string userId = seg[0] == "me" ? SignedInUserId : seg[1];
+                            if (!Items("users").Any(u => (string)u["id"] == userId)) { ReplyItem(ctx, null); return; }
+                            Reply(ctx, 200, MemberOf(userId));
+                            return;
+                        }
                         if (seg.Length == 4 && seg[0] == "groups" && seg[2] == "sites" && seg[3] == "root") { ReplyItem(ctx, Items("groups/" + seg[1] + "/sites").FirstOrDefault()); return; }
                         if (seg.Length == 5 && seg[0] == "teams" && seg[4] == "filesFolder")
                         {

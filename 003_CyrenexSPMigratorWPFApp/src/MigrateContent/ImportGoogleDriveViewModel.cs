@@ -756,7 +756,11 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     var isFolder = item.MimeType != null && item.MimeType.Contains("folder");
                     var fileNameWithOutExtension = item.Title;
                     var fileExtension = string.Empty;
-                    if (!isFolder)
+                    // Google's own Docs/Sheets/Slides have no extension: Drive exports them, and they take the export format's.
+                    var exportExtension = GoogleDriveService.ExportExtension(item.MimeType);
+                    if (exportExtension != null)
+                        fileExtension = exportExtension;
+                    else if (!isFolder)
                     {
                         // Only files are split, at the last dot; a dot at position 0 does not count.
                         var index = item.Title.LastIndexOf(".");
@@ -771,7 +775,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     var url = parentUrl + '/' + itemName;
                     var absoluteUrl = parentAbsoluteUrl + '/' + item.Title;
                     var itemId = Convert.ToString(Guid.NewGuid());
-                    var itemInfo = new SKCloudItemInfo() { Url = url, AbsoluteUrl = absoluteUrl, FullUrl = absoluteUrl, Name = itemName, NameWithOutExtension = fileNameWithOutExtension, SourceItemTitle = item.Title, ID = itemId, ParentId = parentId ?? "", ItemId = item.Id };
+                    var itemInfo = new SKCloudItemInfo() { Url = url, AbsoluteUrl = absoluteUrl, FullUrl = absoluteUrl, Name = itemName, NameWithOutExtension = fileNameWithOutExtension, SourceItemTitle = item.Title, ID = itemId, ParentId = parentId ?? "", ItemId = item.Id, AdditionalInfo = item.MimeType };
                     itemInfo.Author = item.OwnerNames?.FirstOrDefault();
                     itemInfo.Editor = item.LastModifyingUserName;
                     itemInfo.IsSharedItem = item.SharingUser != null;

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
@@ -120,6 +121,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             // Recent sessions load once here, and again on each UpdateRecentSessions message with
             // IsUpdate set.
             ShowRecentMigrationSessions(false);
+            // The licence is published at start, before this home exists: take the stored one.
+            Handle(MigratorClientContext.Current.LicenseInfo);
         }
 
         protected override void OnActivate()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -72,9 +73,22 @@ namespace Cyrenex.SPMigrator.Services.Cloud.GoogleDrive
             return list;
         }
 
+        /// <summary>Google's own Docs, Sheets and Slides hold no binary content: Drive serves them only exported, here to the Office format whose extension the imported file takes.</summary>
+        private static readonly Dictionary<string, (string MimeType, string Extension)> ExportFormats = new Dictionary<string, (string, string)>
+        {
+            ["application/vnd.google-apps.document"] = ("application/vnd.openxmlformats-officedocument.wordprocessingml.document", ".docx"),
+            ["application/vnd.google-apps.spreadsheet"] = ("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", ".xlsx"),
+            ["application/vnd.google-apps.presentation"] = ("application/vnd.openxmlformats-officedocument.presentationml.presentation", ".pptx")
+        };
+
+        /// <summary>The extension a file of this MIME type is imported with when Drive exports it; null for files with binary content.</summary>
+        public static string ExportExtension(string mimeType) => mimeType != null && ExportFormats.TryGetValue(mimeType, out var format) ? format.Extension : null;
+
         public Stream DownloadFile(GDItem file)
         {
-            return new MemoryStream(CloudRequest.GetBytes("GET", $"{Api}/files/{Uri.EscapeDataString(file.Id)}?alt=media", Token?.AccessToken));
+            string url = $"{Api}/files/{Uri.EscapeDataString(file.Id)}" + (file.MimeType != null && ExportFormats.TryGetValue(file.MimeType, out var format)
+                ? "/export?mimeType=" + Uri.EscapeDataString(format.MimeType) : "?alt=media");
+            return new MemoryStream(CloudRequest.GetBytes("GET", url, Token?.AccessToken));
         }
 
         private static GDItem ToItem(JToken json)
