@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
@@ -124,6 +125,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams
         public TeamsHomeViewModel(IMigrationHistoryManager migrationHistoryManager, IEventAggregator eventAggregator, IMetroDialogManager metroDialogManager) : base(migrationHistoryManager, eventAggregator)
         {
             _metroDialogManager = metroDialogManager;
+            // The licence is published at start, before this home exists: take the stored one.
+            Handle(MigratorClientContext.Current.LicenseInfo);
         }  
 
         /// <summary>

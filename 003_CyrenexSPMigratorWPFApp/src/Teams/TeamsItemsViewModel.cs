@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.SKModels.MessageType;
@@ -61,6 +62,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams
             ModuleType = ModuleType.Teams;
             // The home tab is added here, so it exists before any migration tab is opened.
             Items.Add(this.GetInstance<TeamsHomeViewModel>());
+            Handle(MigratorClientContext.Current.LicenseInfo);
         }
 
         public void AddItemSPToTeams()

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.WPF.App.Teams.Messages;
@@ -41,6 +42,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
             ViewModelId = Guid.NewGuid();
             _eventAggregator = eventAggregator;
             _eventAggregator.Subscribe(this);
+            Handle(MigratorClientContext.Current.LicenseInfo);
         }
 
         public void OpenSlackToTeams(MigrationModule migrationModule)
