@@ -163,6 +163,12 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
         /// <summary>Stops a run still going and releases what the screen holds.</summary>
         public void Dispose()
         {
+            CancelMigration();
+        }
+
+        /// <summary>The run tab's Cancel: stops a run still going; the run's own cancel path records it.</summary>
+        public void CancelMigration()
+        {
             try
             {
                 if (IsMigrationInProgress && CancelSource != null && !CancelSource.IsCancellationRequested)

@@ -652,6 +652,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         /// Exports the full fetched set, not the search-filtered Items. Failures are logged and not
         /// rethrown, so the caller cannot tell whether the file was written.
         /// </summary>
+        /// <summary>The view's "View all": the host opens the whole report in its detail grid, as the other grids' View all does.</summary>
+        public void ViewAll()
+        {
+            PublishViewAllMessage(ChartControlType.AllItem);
+        }
+
         public override async Task ExportReportToExcel(string fileName)
         {
             try
