@@ -16,7 +16,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
     /// that failed as a whole. Each is shown by setting its view model and making it visible; the
     /// screen hides it again on the dialog's CloseDialogMessage (the screens' Handle(CloseDialogMessage)).
     /// </summary>
-    public partial class MigrationBaseScreen : IHandle<AddConnectionMessage>
+    public partial class MigrationBaseScreen : IHandle<AddConnectionMessage>, IHandle<ExceptionPublishMessage>
     {
         private AddConnectionDialogViewModel addConnectionDialogViewModel;
         private Visibility addConnectionDialogVisibility = Visibility.Collapsed;
@@ -97,6 +97,16 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 MigrationConfig.Logger?.LogException(ex);
             }
+        }
+
+        /// <summary>
+        /// A failure in one of this screen's explorers or dialogs (the message carries the screen's
+        /// id, or its run's, which is the same): shown in the exception details dialog over the screen.
+        /// </summary>
+        public void Handle(ExceptionPublishMessage message)
+        {
+            if (message != null && message.ViewModelId == ViewModelId)
+                _ = DialogManager.ShowModalPopup(new ExceptionDetailsDialogViewModel(EventAggregator, ViewModelId, message.Exception, message.ExceptionMsg), this);
         }
 
         /// <summary>Tells the user an action failed as a whole, with the failure's title and message.</summary>

@@ -27,7 +27,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
     /// runs by job name, handles edit and delete requests, checks browser sign-in expiry, and
     /// reports plan totals through UpdateMasterJobMessage.
     /// </summary>
-    public partial class ScheduleMasterHomeViewModel : Screen, IHandle<CloseAddDialogMessage>, IHandle<UpdateInProgressScheduleItemMessage>
+    public partial class ScheduleMasterHomeViewModel : Screen, IHandle<CloseAddDialogMessage>, IHandle<UpdateInProgressScheduleItemMessage>,
+        IHandle<ScheduledMigrationCompletedMessage>
     {
         #region Fields
 
@@ -1250,6 +1251,18 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 RefreshFlags();
             }
         }
+        /// <summary>
+        /// A run of one of this plan's items has finished: the groups are read again (the run moves
+        /// from running to completed) and the plan's totals are sent to the master job list.
+        /// </summary>
+        public async void Handle(ScheduledMigrationCompletedMessage message)
+        {
+            if (message?.ScheduledItem == null || Scheduled == null || ScheduleMasterItem?.ScheduledItemsIds == null || !ScheduleMasterItem.ScheduledItemsIds.Contains(message.ScheduledItem.Id))
+                return;
+            await GetScheduledItemsAsync();
+            UpdateMasterJobStatus();
+        }
+
         /// <summary>
         /// Publishes plan totals. Overdue means an active one-time item whose date has passed, and
         /// scheduled counts the remaining active items. For example, a group with four active

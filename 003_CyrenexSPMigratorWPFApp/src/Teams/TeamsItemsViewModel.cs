@@ -25,7 +25,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams
     /// Tab host for the Teams section. The home tab is always the first item, and migration tabs
     /// are activated into Items.
     /// </summary>
-    public class TeamsItemsViewModel : BaseMigrationItemsViewModel, IHandle<NavigateToMessage>, IHandle<LicenseExpiredMessage>, IHandle<MigrationSessionReport>, IHandle<OpenCyrenexBroswerMessage>, IHandle<ShowLicenseDialogMessage>, IHandle<OpenMigrationTabMessage>, IHandle<LicenseModel>
+    public class TeamsItemsViewModel : BaseMigrationItemsViewModel, IHandle<NavigateToMessage>, IHandle<LicenseExpiredMessage>, IHandle<MigrationSessionReport>, IHandle<OpenCyrenexBroswerMessage>, IHandle<ShowLicenseDialogMessage>, IHandle<OpenMigrationTabMessage>, IHandle<LicenseModel>, IHandle<CloseTeamsTabMessage>
     {
         #region Properties
 
@@ -148,6 +148,21 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams
                     ActivateItem(slackPrivateChannelsViewModel);
                     break;
             }
+        }
+
+        /// <summary>
+        /// Closes the wizard tab that sent the message. A wizard that has just scheduled its jobs
+        /// sends its master job: the scheduling section is then opened on that job.
+        /// </summary>
+        public void Handle(CloseTeamsTabMessage message)
+        {
+            var tab = GetDeActivateItem(message);
+            if (tab != null)
+                DeactivateItem(tab, true);
+            if (message?.ScheduleMasterItem == null)
+                return;
+            EventAggregator.PublishOnUIThread(new MenuMessage { MenuItem = MigratorMenu.SchedulingMigration });
+            EventAggregator.PublishOnUIThread(new NavigateToTeamsScheduleView { ScheduleMasterItem = message.ScheduleMasterItem });
         }
 
         /// <summary>

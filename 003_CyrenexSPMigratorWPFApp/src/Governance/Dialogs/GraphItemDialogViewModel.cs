@@ -20,7 +20,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Dialogs
     /// (DefaultTemplatesControlViewModel) for a new chart, with its name and, for a custom module,
     /// the module's name and description. Save closes it with Ok; the caller stores the chart.
     /// </summary>
-    public class GraphItemDialogViewModel : DialogBase, IHandle<ProceedNextMsg>
+    public class GraphItemDialogViewModel : DialogBase, IHandle<ProceedNextMsg>, IHandle<EmprtyChartCoreMsg>
     {
         private string graphName;
         private string moduleName;
@@ -97,6 +97,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Dialogs
                 GraphName = template.Name;
             }
             CurrentScreen = CustomChartScreen.Details;
+        }
+
+        /// <summary>A new pick in the gallery: the chart drawn from the last pick is emptied until Next draws the new one.</summary>
+        public void Handle(EmprtyChartCoreMsg message)
+        {
+            if (message?.ViewModelId != ViewModelId) return;
+            ChartCoreViewModel.SeriesCollection = null;
+            ChartCoreViewModel.Labels = new List<string>();
         }
 
         public bool CanSave => !string.IsNullOrWhiteSpace(GraphName);
