@@ -227,7 +227,7 @@ namespace Cyrenex.SPMigrator.SKModels
         GraphTeams = SPToTeams,
         // The bulk edit screen's sessions: an edit in place, a sheet import into the list and a sheet export of it.
         BulkEdit = BulkMetaDataUpdate,
-        BulkImport,
+        BulkImport = 2000,
         BulkExport,
         // The file system to Teams wizard's and its scheduled settings' names for its module, and the Teams
         // source team picker's name for the Teams to Teams content wizard.

@@ -91,7 +91,10 @@ namespace Cyrenex.SPMigrator.SKModels
             { SharePointSiteObject.SharePointFolder, "Folder" },
             { SharePointSiteObject.ListAttachment, "List Attachment" },
             { SharePointSiteObject.SharePointView, "View" },
-            { SharePointSiteObject.Migration, "Migration" }
+            { SharePointSiteObject.Migration, "Migration" },
+            { SharePointSiteObject.BoxFolder, "Folder" },
+            { SharePointSiteObject.Token, "Token" },
+            { SharePointSiteObject.USERS_DB, "Users" }
         };
 
         /// <summary>Title of a confirmation dialog.</summary>

@@ -17,7 +17,7 @@ namespace Cyrenex.SPMigrator.SKModels
         Create = INSERT,
         Update = UPDATE,
         /// <summary>An update of a row that was already announced, with no fresh notice of its own.</summary>
-        Silent,
+        Silent = 100,
         Edit = UPDATE,
         Info = UPDATE,
         Save,
@@ -28,11 +28,11 @@ namespace Cyrenex.SPMigrator.SKModels
         ReportInitial = INSERT,
         ReportFinal = UPDATE,
         // A row saved for the first time that also counts towards the report's totals.
-        InsertAndUpdate,
+        InsertAndUpdate = 101,
         /// <summary>A copy that restores what a backup holds (a workflow restore), not a fresh add.</summary>
-        Restore,
+        Restore = 102,
         // The import screens' saves: rows queued for a later write, a part of a report, a row saved as given, many rows at once
-        Queued,
+        Queued = 103,
         Partial,
         RawSave,
         BulkInsert,

@@ -196,7 +196,7 @@ namespace Cyrenex.SPMigrator.SKModels
         // The SharePoint to Teams wizard's scheduled plan: a site migrated as a team.
         GraphTeamsExchange = Team,
         // A report of a list's items written to a spreadsheet (the bulk edit export).
-        Excel,
+        Excel = 1000,
         // A migration report row (the run's own summary, which moves no progress).
         Report,
         // The Slack and Teams wizards' report rows: online objects that move no progress, a Slack

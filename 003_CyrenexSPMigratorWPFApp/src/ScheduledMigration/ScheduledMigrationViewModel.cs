@@ -357,6 +357,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                         }
 
                         break;
+                    case SaveMode.Save:
                     case SaveMode.IncrementalUpdate:
                         if (e.Items == null)
                         {
@@ -371,6 +372,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                         }
 
                         break;
+                    case SaveMode.Silent:
                     case SaveMode.CreateAndIncrement:
                         if (e.Items == null)
                         {
