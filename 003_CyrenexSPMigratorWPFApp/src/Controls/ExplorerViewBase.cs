@@ -177,13 +177,40 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             }
         }
 
+        private string webId;
+
+        /// <summary>The id of the explorer's web, which the migration names its source and target webs by.</summary>
+        public string WebId
+        {
+            get => webId;
+            set
+            {
+                webId = value;
+                NotifyOfPropertyChange(() => WebId);
+            }
+        }
+
         /// <summary>Takes the web the connection points at as the explorer's current web (CurrentWebUrl); an explorer that
-        /// names its web by id reads that too.</summary>
+        /// names its web by id reads that too (ReadWebId).</summary>
         protected virtual Task GetCurrentWeb(Connection connection)
         {
             var url = connection?.SiteUrl;
             CurrentWebUrl = string.IsNullOrEmpty(url) ? null : url.TrimEnd('/') + "/";
             return Task.CompletedTask;
+        }
+
+        /// <summary>Reads the id of the data provider's web into WebId; null when the web can't be read (the error logged).</summary>
+        protected void ReadWebId(Services.Contracts.ISPDataProvider dataProvider)
+        {
+            try
+            {
+                WebId = dataProvider.GetWeb()?.Id;
+            }
+            catch (Exception e)
+            {
+                MigrationConfig?.Logger?.LogException(e, "");
+                WebId = null;
+            }
         }
 
         private string activeParent;

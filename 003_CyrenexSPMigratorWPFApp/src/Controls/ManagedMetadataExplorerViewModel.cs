@@ -31,7 +31,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
         private MetaDataTerm currentTerm;
         private int selectedLanguage;
         private string siteUrl;
-        private string webId;
 
         public ManagedMetadataExplorerViewModel(IMigrationBaseFactory migrationBaseFactory, ISPDataProvider spContentManager, IMetroDialogManager dialogManager,
             IEventAggregator eventAggregator, Guid parentViewModelId, ExplorerPosition position)
@@ -151,17 +150,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             {
                 siteUrl = value;
                 NotifyOfPropertyChange(() => SiteUrl);
-            }
-        }
-
-        /// <summary>The id of the web the store was read through (the migration names its source and target webs by it).</summary>
-        public string WebId
-        {
-            get => webId;
-            set
-            {
-                webId = value;
-                NotifyOfPropertyChange(() => WebId);
             }
         }
 

@@ -27,7 +27,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
         private T selectedItem;
         private int selectedItemsCount;
         private string siteUrl;
-        private string webId;
 
         protected SiteSchemaExplorerBase(IMigrationBaseFactory migrationBaseFactory, ISPDataProvider spContentManager, IMetroDialogManager dialogManager,
             IEventAggregator eventAggregator, Guid parentViewModelId, ExplorerPosition position)
@@ -103,17 +102,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             {
                 siteUrl = value;
                 NotifyOfPropertyChange(() => SiteUrl);
-            }
-        }
-
-        /// <summary>The id of the web the objects were read from (the migration names its source and target webs by it).</summary>
-        public string WebId
-        {
-            get => webId;
-            set
-            {
-                webId = value;
-                NotifyOfPropertyChange(() => WebId);
             }
         }
 

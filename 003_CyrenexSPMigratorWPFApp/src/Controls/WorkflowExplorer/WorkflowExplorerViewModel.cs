@@ -30,31 +30,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.WorkflowExplorer
         string siteUrl;
         public string SiteUrl { get => siteUrl; set => siteUrl = value; }
 
-        private string webId;
-
-        /// <summary>The id of the connection's web, which the migration names its source and target webs by (read with the current web).</summary>
-        public string WebId
-        {
-            get => webId;
-            set
-            {
-                webId = value;
-                NotifyOfPropertyChange(() => WebId);
-            }
-        }
-
         protected override async Task GetCurrentWeb(Cyrenex.SPMigrator.Helper.Common.Connection connection)
         {
             await base.GetCurrentWeb(connection);
-            try
-            {
-                WebId = SPContentManager.GetWeb()?.Id;
-            }
-            catch (System.Exception e)
-            {
-                MigrationConfig?.Logger?.LogException(e, "");
-                WebId = null;
-            }
+            ReadWebId(SPContentManager);
         }
 
         SKWorkFlow _selectedItem;
