@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using Cyrenex.SKGovernance.Services.Factory;
-using Cyrenex.SKGovernance.Services.SPHelper;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
@@ -17,98 +16,56 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
     /// period per day, one line per operation, user, file type or site as the report type says.
     /// The activities are the audit rows Services SPDataProvider gives for the resources.
     /// </summary>
-    public class LineSeriesControlViewModel : ChartControlsBaseScreen
+    public class LineSeriesControlViewModel : AuditChartControlBase
     {
-        private List<string> labels = new List<string>();
-        private double maxY;
-
         public LineSeriesControlViewModel(Guid parentId, IGovernanceBaseFactory governanceBaseFactory, IEventAggregator eventAggregator, List<SMResource> sMResources, ReportModule reportModule, ReportItemType reportItemType, Connection connection, AuditFilter auditFilter = null)
-            : base(parentId, governanceBaseFactory, eventAggregator, sMResources, reportModule, connection)
+            : base(ChartControlType.Line, reportItemType.GetEnumDescription(), parentId, governanceBaseFactory, eventAggregator, sMResources, reportModule, reportItemType, connection, auditFilter)
         {
-            SelectedReportItemType = reportItemType;
-            IsLoadedManually = true;
-            InitializeDateFilter(auditFilter);
-            IsLoadedManually = false;
-            NoItemsFoundMsg = "No data available with the specified criteria";
-            Title = reportItemType.GetEnumDescription();
-            Task.Run(LoadAsync);
         }
 
-        /// <summary>The days of the X axis.</summary>
-        public List<string> Labels { get => labels; set { labels = value; NotifyOfPropertyChange(() => Labels); } }
-
-        /// <summary>The power of ten the drawn values were divided by (ChartHelper trims large values).</summary>
-        public double MaxY { get => maxY; set { maxY = value; NotifyOfPropertyChange(() => MaxY); } }
-
-        private async Task LoadAsync()
+        /// <summary>The "this week" widgets always read the last seven days.</summary>
+        protected override void SetPeriod()
         {
-            try
+            if (SelectedReportItemType == ReportItemType.ActivityTrendThisWeek || SelectedReportItemType == ReportItemType.UserActivityThisWeek)
+                AuditFilter.DateFilter = DateFilter.Last7Days;
+        }
+
+        protected override async Task Draw(List<AuditReportView> rows)
+        {
+            List<ActivityData> data;
+            switch (SelectedReportItemType)
             {
-                HasItems = IsBusy = true;
-                FillAuditFilter();
-                // The "this week" widgets always read the last seven days.
-                if (SelectedReportItemType == ReportItemType.ActivityTrendThisWeek || SelectedReportItemType == ReportItemType.UserActivityThisWeek)
-                    AuditFilter.DateFilter = DateFilter.Last7Days;
-                var rows = await GovernanceBaseFactory.GetInstance<ISPDataProvider>().GetAuditReports(SMResources, AuditFilter);
-                List<ActivityData> data;
-                switch (SelectedReportItemType)
-                {
-                    case ReportItemType.ActivityTrendThisWeek:
-                    case ReportItemType.UserHealth:
-                        data = AuditActivitySeries.PerDay(rows, r => r.Operation.GetEnumDescription(), null);
-                        break;
-                    case ReportItemType.UserActivityThisWeek:
-                        data = AuditActivitySeries.PerDay(rows, AuditActivitySeries.User, null);
-                        break;
-                    case ReportItemType.FileExtensionAnalysis:
-                        data = AuditActivitySeries.PerDay(rows.Where(r => !string.IsNullOrEmpty(r.SourceFileExtension)), r => r.SourceFileExtension, null);
-                        break;
-                    case ReportItemType.SiteGrowthTrend:
-                    case ReportItemType.SiteGrowthTrendStorage:
-                        data = AuditActivitySeries.PerDay(rows, r => r.SiteTitle ?? r.SiteUrl, null);
-                        break;
-                    default:
-                        data = AuditActivitySeries.PerDay(rows, null, "Activities");
-                        break;
-                }
-                var start = AuditActivitySeries.Start(AuditFilter);
-                Labels = ChartHelper.GetDateRange(start, DateTime.Now).Select(d => d.ToShortDateString()).ToList();
-                if (ChartHelper.GetMaxActivityDataCount(data) > 0)
-                {
-                    var chart = await ChartHelper.GenerateLineSeriesGraph(data, true, start);
-                    SeriesCollection = chart.Series;
-                    MaxY = chart.MaxY;
-                }
-                else
-                {
-                    SeriesCollection = null;
-                    HasItems = false;
-                }
+                case ReportItemType.ActivityTrendThisWeek:
+                case ReportItemType.UserHealth:
+                    data = AuditActivitySeries.PerDay(rows, r => r.Operation.GetEnumDescription(), null);
+                    break;
+                case ReportItemType.UserActivityThisWeek:
+                    data = AuditActivitySeries.PerDay(rows, AuditActivitySeries.User, null);
+                    break;
+                case ReportItemType.FileExtensionAnalysis:
+                    data = AuditActivitySeries.PerDay(rows.Where(r => !string.IsNullOrEmpty(r.SourceFileExtension)), r => r.SourceFileExtension, null);
+                    break;
+                case ReportItemType.SiteGrowthTrend:
+                case ReportItemType.SiteGrowthTrendStorage:
+                    data = AuditActivitySeries.PerDay(rows, r => r.SiteTitle ?? r.SiteUrl, null);
+                    break;
+                default:
+                    data = AuditActivitySeries.PerDay(rows, null, "Activities");
+                    break;
             }
-            catch (Exception ex)
+            var start = AuditActivitySeries.Start(AuditFilter);
+            Labels = ChartHelper.GetDateRange(start, DateTime.Now).Select(d => d.ToShortDateString()).ToList();
+            if (ChartHelper.GetMaxActivityDataCount(data) > 0)
             {
-                GovernanceConfig.Logger.LogException(ex);
+                var chart = await ChartHelper.GenerateLineSeriesGraph(data, true, start);
+                SeriesCollection = chart.Series;
+                MaxY = chart.MaxY;
             }
-            finally
+            else
             {
-                IsBusy = false;
+                SeriesCollection = null;
+                HasItems = false;
             }
-        }
-
-        public void DateFilterChanged()
-        {
-            if (!IsLoadedManually) RefreshReport();
-        }
-
-        public override void RefreshReport()
-        {
-            if (SMResources?.Count > 0)
-                Task.Run(LoadAsync);
-        }
-
-        public void ViewAll()
-        {
-            PublishViewAllMessage(ChartControlType.Line);
         }
     }
 }

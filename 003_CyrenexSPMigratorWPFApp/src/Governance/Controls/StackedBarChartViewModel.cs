@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using Cyrenex.SKGovernance.Services.Factory;
-using Cyrenex.SKGovernance.Services.SPHelper;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
@@ -17,79 +16,34 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
     /// the widget's period per user (the ten most active; per site for the all-sites statistics,
     /// per hour of the day for the time-of-day report), each bar stacked by operation.
     /// </summary>
-    public class StackedBarChartViewModel : ChartControlsBaseScreen
+    public class StackedBarChartViewModel : AuditChartControlBase
     {
-        private List<string> labels = new List<string>();
-        private double maxY;
-
         public StackedBarChartViewModel(Guid parentId, IGovernanceBaseFactory governanceBaseFactory, IEventAggregator eventAggregator, List<SMResource> sMResources, ReportModule reportModule, ReportItemType reportItemType, Connection connection, AuditFilter auditFilter = null)
-            : base(parentId, governanceBaseFactory, eventAggregator, sMResources, reportModule, connection)
+            : base(ChartControlType.StackedBar, reportItemType.GetEnumDescription(), parentId, governanceBaseFactory, eventAggregator, sMResources, reportModule, reportItemType, connection, auditFilter)
         {
-            SelectedReportItemType = reportItemType;
-            IsLoadedManually = true;
-            InitializeDateFilter(auditFilter);
-            IsLoadedManually = false;
-            NoItemsFoundMsg = "No data available with the specified criteria";
-            Title = reportItemType.GetEnumDescription();
-            Task.Run(LoadAsync);
         }
 
-        /// <summary>The bars' labels (users, sites or hours).</summary>
-        public List<string> Labels { get => labels; set { labels = value; NotifyOfPropertyChange(() => Labels); } }
-
-        public double MaxY { get => maxY; set { maxY = value; NotifyOfPropertyChange(() => MaxY); } }
-
-        private async Task LoadAsync()
+        protected override async Task Draw(List<AuditReportView> rows)
         {
-            try
+            Func<AuditReportView, string> category;
+            switch (SelectedReportItemType)
             {
-                HasItems = IsBusy = true;
-                FillAuditFilter();
-                var rows = await GovernanceBaseFactory.GetInstance<ISPDataProvider>().GetAuditReports(SMResources, AuditFilter);
-                Func<AuditReportView, string> category;
-                switch (SelectedReportItemType)
-                {
-                    case ReportItemType.UserStatisticsFromAllSites:
-                        category = r => r.SiteTitle ?? r.SiteUrl;
-                        break;
-                    case ReportItemType.AverageActionsTimeofaDay:
-                        category = r => r.CreationTime.ToLocalTime().Hour.ToString("00") + ":00";
-                        break;
-                    default:
-                        category = AuditActivitySeries.User;
-                        break;
-                }
-                var data = AuditActivitySeries.PerCategory(rows.Where(r => !string.IsNullOrEmpty(category(r))), category, r => r.Operation.GetEnumDescription(), null);
-                Labels = data.FirstOrDefault()?.Activities.Select(a => a.Name).ToList() ?? new List<string>();
-                var chart = await ChartHelper.GeneratStackChart(data);
-                SeriesCollection = chart.Series;
-                MaxY = chart.MaxY;
-                HasItems = chart.Series != null;
+                case ReportItemType.UserStatisticsFromAllSites:
+                    category = r => r.SiteTitle ?? r.SiteUrl;
+                    break;
+                case ReportItemType.AverageActionsTimeofaDay:
+                    category = r => r.CreationTime.ToLocalTime().Hour.ToString("00") + ":00";
+                    break;
+                default:
+                    category = AuditActivitySeries.User;
+                    break;
             }
-            catch (Exception ex)
-            {
-                GovernanceConfig.Logger.LogException(ex);
-            }
-            finally
-            {
-                IsBusy = false;
-            }
-        }
-
-        public void DateFilterChanged()
-        {
-            if (!IsLoadedManually) RefreshReport();
-        }
-
-        public override void RefreshReport()
-        {
-            if (SMResources?.Count > 0)
-                Task.Run(LoadAsync);
-        }
-
-        public void ViewAll()
-        {
-            PublishViewAllMessage(ChartControlType.StackedBar);
+            var data = AuditActivitySeries.PerCategory(rows.Where(r => !string.IsNullOrEmpty(category(r))), category, r => r.Operation.GetEnumDescription(), null);
+            Labels = data.FirstOrDefault()?.Activities.Select(a => a.Name).ToList() ?? new List<string>();
+            var chart = await ChartHelper.GeneratStackChart(data);
+            SeriesCollection = chart.Series;
+            MaxY = chart.MaxY;
+            HasItems = chart.Series != null;
         }
     }
 }
