@@ -111,11 +111,16 @@ namespace Cyrenex.SPMigrator.Services.Helper
                     existing.Value = defaultValue.Value;
             }
 
-            string editor = fileVersion?.AuthorInfo?.FirstOrDefault(a => a.Name == "Editor")?.Value ?? file?.Author;
-            SetValue(fileMetadata.AuthorTimeStamps, "Author", "User", file?.Author);
-            SetValue(fileMetadata.AuthorTimeStamps, "Editor", "User", editor);
-            SetValue(fileMetadata.AuthorTimeStamps, "Created", "DateTime", UtcText(file?.Created));
-            SetValue(fileMetadata.AuthorTimeStamps, "Modified", "DateTime", UtcText(fileVersion?.ModifiedDateOfSrc ?? file?.Modified));
+            // A tree node read from a listing may lack its stamps: the source item's own are used then,
+            // and a stamp still unknown is left as the destination sets it.
+            properties.TryGetValue("cm:creator", out var creator);
+            properties.TryGetValue("cm:created", out var created);
+            string author = file?.Author ?? creator;
+            string editor = fileVersion?.AuthorInfo?.FirstOrDefault(a => a.Name == "Editor")?.Value ?? author;
+            var stamps = new[] { ("Author", "User", author), ("Editor", "User", editor), ("Created", "DateTime", UtcText(file?.Created ?? created)),
+                ("Modified", "DateTime", UtcText(fileVersion?.ModifiedDateOfSrc ?? file?.Modified)) };
+            foreach (var (name, type, value) in stamps.Where(s => !string.IsNullOrEmpty(s.Item3)))
+                SetValue(fileMetadata.AuthorTimeStamps, name, type, value);
             return fileMetadata;
         }
 

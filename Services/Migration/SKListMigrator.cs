@@ -124,7 +124,24 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 await MigrationBaseFactory.GetInstance<ISCColumnMigrator>().CreateListColumns(info, missing);
             }
 
-            // The content: every item, with the run's item-exists behaviour.
+            // The list's content types, when the options copy them: each is ensured as a site content type
+            // of the destination web, then added to the list.
+            if (config.Template?.ListCopyOption?.CanCopyColumnsAndContentTypes == true)
+            {
+                List<SKContentTypeBase> contentTypes;
+                lock (source.Web.Server.SyncRoot)
+                    contentTypes = source.ContentTypes.Where(c => target.ContentTypes.All(t => !t.Name.Equals(c.Name, StringComparison.OrdinalIgnoreCase)))
+                        .Select(c => new SKContentTypeBase { Name = c.Name }).ToList();
+                if (contentTypes.Count > 0)
+                {
+                    using (var contentTypeMigrator = MigrationBaseFactory.GetInstance<ISKContentTypeMigrator>())
+                        await contentTypeMigrator.StartMigrateContentTypes(contentTypes);
+                    foreach (var siteContentType in contentTypes.Select(c => SKSchemaCopy.FindContentType(target.Web, c)).Where(c => c != null))
+                        target.AddContentType(siteContentType);
+                }
+            }
+
+            // The content: every item, with the run's item-exists behaviour; a plain item is known by its title.
             List<string> itemIds;
             lock (source.Web.Server.SyncRoot)
                 itemIds = source.Items.Select(i => i.Id.ToString()).ToList();
@@ -136,6 +153,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 ColumnMappings = new List<SKFieldMappingInfo>(),
                 FileSystemColumnMappings = new List<SKFieldMappingInfo>(),
                 SilentModeActionBehaviour = config.Template?.SilentModeActionBehaviour ?? new SilentModeActionBehaviour(),
+                BehaviourColumn = "Title",
                 IsUniquePermissions = true
             };
             using (var contentMigrator = MigrationBaseFactory.GetInstance<ISKContentMigrator>())

@@ -83,11 +83,12 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                     OMigrationConfigPackage.CancellationToken.ThrowIfCancellationRequested();
                     bool migrateItem = existanceCheckColumn?.DestField == null
                         || await CheckitemExistances(destList, CMTemplateMessage, listItemMigrator, destListItems, existanceCheckColumn, sourceValues, itemTitle, item);
-                    // CheckitemExistances leaves SkipItem to its caller: an item with the same title and
-                    // creation time in the destination is skipped.
-                    if (migrateItem && CMTemplateMessage.SilentModeActionBehaviour?.ItemExisitsCopyBehaviour == ItemExistsCopyBehaviour.SkipItem)
+                    // CheckitemExistances leaves SkipItem to its caller: an item whose behaviour column
+                    // value is already in the destination is skipped.
+                    if (migrateItem && existanceCheckColumn?.DestField != null && CMTemplateMessage.SilentModeActionBehaviour?.ItemExisitsCopyBehaviour == ItemExistsCopyBehaviour.SkipItem)
                     {
-                        migrateItem = !CheckIsItemExitsUsingDestItems(itemTitle, fieldValues.FirstOrDefault(f => f.Name == "Created")?.Value, destList, destListItems).IsFileExistsInTarget;
+                        string srcValue = sourceValues.FirstOrDefault(v => v.Key == existanceCheckColumn.MappedSourceFields[0].InternalName)?.Value;
+                        migrateItem = !CheckIsItemExistsInDestination(destListItems, srcValue, existanceCheckColumn.DestField, "ows_" + existanceCheckColumn.DestField.InternalName).IsFileExistsInTarget;
                     }
                     if (!migrateItem)
                     {

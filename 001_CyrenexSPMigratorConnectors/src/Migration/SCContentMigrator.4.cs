@@ -350,7 +350,12 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                     }
 
                                     // Unique permissions are copied once, on the first version,
-                                    // and only after a destination item id is known.
+                                    // and only after a destination item id is known: with no
+                                    // column mapped, it is read from the uploaded file.
+                                    if (file.IsFirstVersion && cloudResource.MigrationTemplate.IsUniquePermissions && destItemId == 0)
+                                    {
+                                        int.TryParse((await listFileHelper.CheckIsImportedItemExists(file.DestItemUrlFromList, this.OMigrationConfigPackage.DestinationConnection, cloudResource.DestList.SiteUrl)).DestItemID, out destItemId);
+                                    }
                                     if (file.IsFirstVersion && cloudResource.MigrationTemplate.IsUniquePermissions && destItemId != 0) // migrating file/folder permission
                                     {
                                         var resultPermissions = await GetItemUniquePermissions(ActionType.File, fileInfo.ID);

@@ -2,6 +2,7 @@ using Cyrenex.SPMigrator.Connectors.Contracts;
 using Cyrenex.SPMigrator.Services.Migration;
 using Cyrenex.SPMigrator.SKModels;
 using System;
+using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -79,11 +80,10 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                     string displayName = null;
                                     string permissionName = permission.Name;
 
-                                    // For a group, both the literal "GROUP" and the permission
-                                    // name are removed from the authority id before trimming
-                                    // underscores, so any occurrence of the permission name inside
-                                    // the group name is removed as well.
-                                    string userOrGroupName = isGroup ? permission.AuthorityId.Replace("GROUP", string.Empty).Replace(permissionName, string.Empty).Trim("_", false) : permission.AuthorityId;
+                                    // For a group, the literal "GROUP" and a trailing "_" + permission
+                                    // name (a site group's role) are removed from the authority id
+                                    // before trimming underscores.
+                                    string userOrGroupName = isGroup ? Regex.Replace(permission.AuthorityId.Replace("GROUP", string.Empty), "_" + Regex.Escape(permissionName) + "$", string.Empty).Trim("_", false) : permission.AuthorityId;
 
                                     if (!isGroup)
                                     {

@@ -47,7 +47,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                CheckIsItemExistsInDestination(destListItems
                                                    , srcFieldValue
                                                    , selectedColumnForExistsBehaviour.DestField
-                                                   , selectedColumnForExistsBehaviour.DestField.InternalName));
+                                                   , "ows_" + selectedColumnForExistsBehaviour.DestField.InternalName));
             bool migrateItem = true;
             if (destItem is null || !destItem.IsFileExistsInTarget)
             {

@@ -13,6 +13,7 @@ using Cyrenex.SPMigrator.SKModels.PostMigration.FileSystem;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.Services.Migration;
 using Cyrenex.SPMigrator.Services.Contracts.Helper;
+using Cyrenex.SPMigrator.Services.Contracts.ListContentMigration;
 
 
 namespace Cyrenex.SPMigrator.Connectors.Migration
@@ -76,6 +77,13 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                 var destFileInfo = await fileSystemToSPHelper.CanMigrateFileToSP(skFileSystem, destFileCreationInfo.DestFileUrlFromLibrary, destFileCreationInfo.AbsoluteDestFileUrl, ((SKImportToSpResource)cloudResource).DestList, ((SKImportToSpResource)cloudResource).MigrationTemplate);
                 if (destFileInfo.CanMigrateItem)
                 {
+                    // ReplaceItem: the file in the target is deleted and copied again with the source's history.
+                    if (destFileInfo.IsFileExistsInTarget && ((SKImportToSpResource)cloudResource).MigrationTemplate.SilentModeActionBehaviour?.ItemExisitsCopyBehaviour == ItemExistsCopyBehaviour.ReplaceItem)
+                    {
+                        using var listItemMigrator = MigrationBaseFactory.GetInstance<ISKListItemMigrator>();
+                        destFileInfo.IsFileExistsInTarget = await listItemMigrator.DeleteItem(OMigrationConfigPackage.DestinationConnection, ((SKImportToSpResource)cloudResource).DestList.SiteUrl,
+                            ((SKImportToSpResource)cloudResource).DestList, destFileInfo.DestItemId);
+                    }
                     // The destination check can change the target path, for example when a file
                     // with the same name already exists. The parent folder test and the upload
                     // must therefore use this returned path, not the earlier one.

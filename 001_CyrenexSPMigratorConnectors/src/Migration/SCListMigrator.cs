@@ -140,8 +140,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                             }
                         }
                         // A list created earlier in this run is returned as skipped. A list that
-                        // already existed before the run but was not processed leaves destList
-                        // null and falls into the error below.
+                        // already existed before the run is merged: the source goes into it.
                         if (OMigrationConfigPackage.ProcessedObjects.Any(p => p.EqualInvariant(listUniqueKey)))
                         {
                             reportItem.Action = MigrateAction.Skip;
@@ -149,9 +148,10 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                             reportItem.Status = SKModels.ItemMigrationStatus.Skipped;
                             return existingList;
                         }
+                        destList = existingList;
                     }
-                    // Reached with null when creation returned null, or when an existing list was
-                    // not created in this run.
+                    // Reached with null when creation returned null, or when the existing list
+                    // could not be read.
                     if (destList == null)
                     {
                         OMigrationConfigPackage.Logger.LogError("Unable to Create or Update the list '" + scList.Title + "'");

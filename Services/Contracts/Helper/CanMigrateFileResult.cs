@@ -7,6 +7,8 @@ namespace Cyrenex.SPMigrator.Services.Contracts.Helper
         /// <summary>The path to migrate the file to.</summary>
         public string DestFilePath { get; set; }
         public bool IsFileExistsInTarget { get; set; }
+        /// <summary>The id of the item already at DestFilePath, when there is one.</summary>
+        public string DestItemId { get; set; }
         public string ModifiedDateInDest { get; set; }
         public bool IsException { get; set; }
         public string ExceptionMessage { get; set; }

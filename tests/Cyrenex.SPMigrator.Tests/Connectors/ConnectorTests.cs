@@ -132,6 +132,51 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.Equal(2, _library.GetItemByUrl("/Shared Documents/Reports/plan.txt").Versions.Count);
         }
 
+        // The file keeps its source author and creation time, which the listing's tree does not carry.
+        [Fact]
+        public async Task FileKeepsItsSourceAuthorAndCreated()
+        {
+            _file.CreatedAt = new DateTimeOffset(2020, 1, 2, 3, 4, 5, TimeSpan.Zero);
+            await MigrateContent(Template(), PlanFile());
+
+            var item = _library.GetItemByUrl("/Shared Documents/Reports/plan.txt");
+            Assert.Equal("admin", item.Values["Author"]);
+            Assert.Equal("2020-01-02T03:04:05Z", item.Values["Created"]);
+        }
+
+        // A rerun with ReplaceItem replaces the file and its history; KeepBoth writes the next free name.
+        [Fact]
+        public async Task RerunReplacesTheFileOrKeepsBoth()
+        {
+            await MigrateContent(Template(), PlanFile());
+            _alfresco.AddVersion(_file, Encoding.UTF8.GetBytes("v3"), true, "third");
+            await MigrateContent(Template(ItemExistsCopyBehaviour.ReplaceItem), PlanFile());
+            await MigrateContent(Template(ItemExistsCopyBehaviour.KeepBoth), PlanFile());
+
+            Assert.Equal(3, _library.GetItemByUrl("/Shared Documents/Reports/plan.txt").Versions.Count);
+            Assert.Equal("v3", Encoding.UTF8.GetString(_library.GetItemByUrl("/Shared Documents/Reports/plan(1).txt").File.Content));
+        }
+
+        // A file's own permissions are copied although no column is mapped.
+        [Fact]
+        public async Task UniquePermissionsAreCopiedWithoutMappedColumns()
+        {
+            _alfresco.AddPerson("jane", "Jane", "Doe", "jane@example.org");
+            _file.IsInheritanceEnabled = false;
+            _file.LocallySet.Add(new AlfrescoPermission { AuthorityId = "jane", Name = "Consumer" });
+            using (var alfrescoService = Get<IAlfrescoService>())
+            {
+                alfrescoService.Token = await alfrescoService.InitializeAccessToken(_config.AlfrescoConnection);
+                _config.AlfrescoUsers = await alfrescoService.GetUsers();
+            }
+            var template = Template();
+            template.IsUniquePermissions = true;
+            await MigrateContent(template, PlanFile());
+
+            var item = _library.GetItemByUrl("/Shared Documents/Reports/plan.txt");
+            Assert.Contains(item.RoleAssignments, a => a.Principal.LoginName == "jane" && a.Roles.Contains("Read"));
+        }
+
         // URL-length limit: on premises a URL past the limit is refused unless shortening is allowed.
         [Fact]
         public async Task FileUrlOverTheLimitIsReportedAndNotMigrated()
@@ -181,6 +226,7 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             _file.IsInheritanceEnabled = false;
             _file.LocallySet.Add(new AlfrescoPermission { AuthorityId = "GROUP_site_hr_SiteManager", Name = "SiteManager" });
             _file.LocallySet.Add(new AlfrescoPermission { AuthorityId = "jane", Name = "Consumer" });
+            _file.LocallySet.Add(new AlfrescoPermission { AuthorityId = "GROUP_Editors", Name = "Editor" });
             using (var alfrescoService = Get<IAlfrescoService>())
             {
                 alfrescoService.Token = await alfrescoService.InitializeAccessToken(_config.AlfrescoConnection);
@@ -194,6 +240,8 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.Equal("site_hr", permissions[0].Name);
             Assert.Equal(PrincipalType.User, permissions[1].PrincipalType);
             Assert.Equal("jane", permissions[1].LoginName);
+            // Only a site group's trailing role is taken off a group name.
+            Assert.Equal("Editors", permissions[2].Name);
         }
 
         // C4: a list missing at the destination is created and gets its columns; run again, it is reused (Skip).

@@ -73,6 +73,9 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         {
             var job = await ScheduleJob(_sp.BaseUrl + "/sites/hr");
             var batch = NewBatch();
+            // A guest of another site collection only is none of this one's users.
+            _sp.AddWeb("/sites/sales", "Sales").AddList("Leads", "Lists/Leads", false).AddItem(new Dictionary<string, string> { ["Title"] = "Lead" })
+                .AddRoleAssignment(_sp.AddUser("i:0#.f|membership|sam_y.com#ext#@t.onmicrosoft.com", "Sam", "sam@y.com"), "Read");
 
             await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
 

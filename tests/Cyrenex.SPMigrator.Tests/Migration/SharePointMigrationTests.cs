@@ -78,6 +78,45 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.All(_config.ReportItems, r => Assert.Equal(ItemMigrationStatus.Success, r.Status));
         }
 
+        // A list copy with columns and content types: the list's content type comes with its column.
+        [Fact]
+        public async Task ListCopyBringsItsContentTypes()
+        {
+            var web = _src.Webs[0];
+            web.AddSiteField("ContractEnd", "Contract End", "DateTime");
+            var vendors = web.AddList("Vendors", "Lists/Vendors", false);
+            vendors.AddContentType(web.AddContentType("Vendor Record", fieldNames: "ContractEnd"));
+            _config.Template.ListCopyOption.CanCopyColumnsAndContentTypes = true;
+
+            using (var migrator = _factory.GetInstance<ISKListMigrator>())
+                await migrator.StartListMigration(new List<Resource> { new Resource(SharePointSiteObject.List) { ID = vendors.Id.ToString(), Name = "Vendors" } });
+
+            var copy = _dest.Webs[0].GetListByUrl("Lists/Vendors");
+            Assert.Equal(new[] { "Vendor Record" }, copy.ContentTypes.Select(c => c.Name));
+            Assert.NotNull(copy.GetField("ContractEnd"));
+        }
+
+        // A later list copy onto the list an earlier run made: Merge adds the new item, Skip adds none again.
+        [Fact]
+        public async Task ListCopyOntoAnExistingListMergesOrSkips()
+        {
+            var tasks = _src.Webs[0].AddList("Tasks", "Lists/Tasks", false);
+            tasks.AddItem(new Dictionary<string, string> { ["Title"] = "first" });
+            var resources = new List<Resource> { new Resource(SharePointSiteObject.List) { ID = tasks.Id.ToString(), Name = "Tasks" } };
+            var behaviour = _config.Template.SilentModeActionBehaviour;
+            foreach (var whenListExists in new[] { SiteObjectExistsBehaviour.Skip, SiteObjectExistsBehaviour.MergeSourceWithDestination, SiteObjectExistsBehaviour.Skip })
+            {
+                _config.ProcessedObjects.Clear();
+                behaviour.SiteObjectExistsBehaviour = whenListExists;
+                using (var migrator = _factory.GetInstance<ISKListMigrator>())
+                    await migrator.StartListMigration(resources);
+                if (tasks.Items.Count == 1)
+                    tasks.AddItem(new Dictionary<string, string> { ["Title"] = "second" });
+            }
+
+            Assert.Equal(new[] { "first", "second" }, _dest.Webs[0].GetListByUrl("Lists/Tasks").Items.Select(i => i.Values["Title"]));
+        }
+
         // A2 site copy: the web becomes a sub-site of the destination with its library, folders, files and sub-sites.
         [Fact]
         public async Task WebWithListsAndSubsitesIsCopied()

@@ -122,5 +122,30 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
 
             Assert.Equal(new[] { "first:High", "second:Low" }, tasks.Items.Select(i => i.Values["Title"] + ":" + i.Values["Priority"]));
         }
+
+        // A rerun of a sheet import finds the rows imported before by the behaviour column: ReplaceItem
+        // replaces them and SkipItem leaves them, so no row is imported twice.
+        [Fact]
+        public async Task RerunFindsImportedRowsByTheBehaviourColumn()
+        {
+            var tickets = _dest.Webs[0].AddList("Tickets", "Lists/Tickets", false);
+            tickets.AddField("TicketNo", "TicketNo", "Text");
+            string workbook = Workbook("Rows", new[] { "Ticket", "Name" }, new[] { "T-501", "first" }, new[] { "T-502", "second" });
+            foreach (var behaviour in new[] { ItemExistsCopyBehaviour.ReplaceItem, ItemExistsCopyBehaviour.ReplaceItem, ItemExistsCopyBehaviour.SkipItem })
+            {
+                var options = new ImportExcelOptionsMessage
+                {
+                    Sheet = "Rows",
+                    BehaviourColumn = "Ticket",
+                    SilentModeActionBehaviour = new SilentModeActionBehaviour { ItemExisitsCopyBehaviour = behaviour },
+                    FileSystemColumnMappings = new List<SKFieldMappingInfo> { Map("Ticket", "TicketNo"), Map("Name", "Title") }
+                };
+                using (var importer = _factory.GetInstance<ISKExcelToSPImporter>())
+                using (var excel = _factory.GetInstance<IExcelManager>())
+                    await importer.ImportFromExcelSheetToSp(workbook, options, new Resource(SharePointSiteObject.List) { ID = tickets.Id.ToString(), SiteUrl = _dest.BaseUrl }, _dest.BaseUrl + "/Lists/Tickets", excel);
+            }
+
+            Assert.Equal(new[] { "T-501", "T-502" }, tickets.Items.Select(i => i.Values["TicketNo"]).OrderBy(t => t));
+        }
     }
 }

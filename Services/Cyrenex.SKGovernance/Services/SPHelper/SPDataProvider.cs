@@ -144,7 +144,10 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                             }));
                     }
                     data.Site.StorageUsed = data.Lists.Sum(l => l.Size);
-                    data.Users = server.Principals.Where(p => !p.IsGroup).Select(p => new SMUser
+                    // The site collection's users: those its webs and items give permissions to, and the members of the groups given them.
+                    var assigned = webs.SelectMany(w => w.RoleAssignments).Concat(webs.SelectMany(w => w.Lists).SelectMany(l => l.Items).SelectMany(i => i.RoleAssignments))
+                        .Select(a => a.Principal).ToList();
+                    data.Users = assigned.Concat(assigned.SelectMany(p => p.Members)).Where(p => !p.IsGroup).Distinct().Select(p => new SMUser
                     {
                         LoginName = p.LoginName,
                         Title = p.Title,
