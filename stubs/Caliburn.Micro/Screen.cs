@@ -1,9 +1,15 @@
 // Stand-in for Caliburn.Micro 3.x Screen: a view model with a display name that is initialized once,
-// then activated and deactivated by its conductor.
+// then activated and deactivated by its conductor. As Caliburn's ViewAware it keeps (weakly, per context)
+// the views bound to it.
+using System;
+using System.Collections.Generic;
+
 namespace Caliburn.Micro
 {
-    public class Screen : PropertyChangedBase, IScreen
+    public class Screen : PropertyChangedBase, IScreen, IViewAware
     {
+        private static readonly object DefaultContext = new object();
+        private readonly Dictionary<object, WeakReference> views = new Dictionary<object, WeakReference>();
         private string displayName;
         private bool isActive;
 
@@ -67,6 +73,16 @@ namespace Caliburn.Micro
 
         protected virtual void OnDeactivate(bool close)
         {
+        }
+
+        public virtual void AttachView(object view, object context = null)
+        {
+            views[context ?? DefaultContext] = new WeakReference(view);
+        }
+
+        public virtual object GetView(object context = null)
+        {
+            return views.TryGetValue(context ?? DefaultContext, out var view) ? view.Target : null;
         }
 
         /// <summary>Called once the view bound to this view model is loaded (ViewModelBinder.Bind).</summary>

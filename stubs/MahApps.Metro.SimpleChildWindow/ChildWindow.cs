@@ -1,5 +1,6 @@
 // Stand-in for MahApps.Metro.SimpleChildWindow's ChildWindow: a window-like control shown inside a
 // panel of its owner window (over the content, optionally modal), closed by its close button or Close().
+// Its look (title bar, close button PART_CloseButton) is in Themes/Generic.xaml.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -20,6 +21,18 @@ namespace MahApps.Metro.SimpleChildWindow
 
         public static readonly DependencyProperty IsOpenProperty =
             DependencyProperty.Register(nameof(IsOpen), typeof(bool), typeof(ChildWindow), new PropertyMetadata(false));
+
+        static ChildWindow()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ChildWindow), new FrameworkPropertyMetadata(typeof(ChildWindow)));
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (GetTemplateChild("PART_CloseButton") is System.Windows.Controls.Primitives.ButtonBase closeButton)
+                closeButton.Click += (s, e) => OnCloseButtonClicked();
+        }
 
         /// <summary>The title shown in the window's title bar.</summary>
         public object Title

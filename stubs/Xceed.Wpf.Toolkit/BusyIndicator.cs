@@ -1,5 +1,6 @@
 // Stand-in for Xceed.Wpf.Toolkit.BusyIndicator: a content control that lays a busy message over
-// its content and keeps the content from input while IsBusy is true.
+// its content and keeps the content from input while IsBusy is true. Its look (a Grid holding the content and
+// the overlay) is in Themes/Generic.xaml.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -7,6 +8,11 @@ namespace Xceed.Wpf.Toolkit
 {
     public class BusyIndicator : ContentControl
     {
+        static BusyIndicator()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(BusyIndicator), new FrameworkPropertyMetadata(typeof(BusyIndicator)));
+        }
+
         public static readonly DependencyProperty IsBusyProperty = DependencyProperty.Register(
             nameof(IsBusy), typeof(bool), typeof(BusyIndicator), new PropertyMetadata(false, OnIsBusyChanged));
 

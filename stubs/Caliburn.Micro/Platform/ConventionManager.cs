@@ -135,7 +135,7 @@ namespace Caliburn.Micro
 
             var view = ViewLocator.LocateForModel(value, host, null);
             ViewModelBinder.Bind(value, view, null);
-            host.Content = view;
+            View.SetContentProperty(host, view);
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Caliburn.Micro 3.x View: the attached View.Model shows a view model in a ContentControl
-// through the view ViewLocator finds for it.
+// through the view ViewLocator finds for it. A view model's view shown again elsewhere first leaves the
+// ContentControl that showed it (SetContentProperty).
 using System.Windows;
 using System.Windows.Controls;
 
@@ -27,6 +28,14 @@ namespace Caliburn.Micro
 
             var view = ViewLocator.LocateForModel(args.NewValue, host, null);
             ViewModelBinder.Bind(args.NewValue, view, null);
+            SetContentProperty(host, view);
+        }
+
+        /// <summary>Shows view in host, taking it out of the ContentControl it is shown in, if another.</summary>
+        internal static void SetContentProperty(ContentControl host, UIElement view)
+        {
+            if (view is FrameworkElement element && element.Parent is ContentControl previous && !ReferenceEquals(previous, host))
+                previous.Content = null;
             host.Content = view;
         }
     }

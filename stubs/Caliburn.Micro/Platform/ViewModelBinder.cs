@@ -6,7 +6,8 @@
 //   action (Message.Attach); a bool property Can<Name>, if any, drives IsEnabled through a binding, so it
 //   is re-read on each PropertyChanged of it, unless IsEnabled is set in XAML;
 // - a name matching a property: ConventionManager binds the element's default property to it.
-// A Screen hears once that its view is loaded (OnViewLoaded).
+// The view model, when view-aware (a Screen), keeps the view (IViewAware.AttachView), and hears once that
+// the view is loaded (OnViewLoaded).
 // A view is given its conventions once; its handlers and bindings then follow its DataContext.
 using System;
 using System.Collections.Generic;
@@ -25,15 +26,21 @@ namespace Caliburn.Micro
         private static readonly DependencyProperty ConventionsAppliedProperty = DependencyProperty.RegisterAttached(
             "ConventionsApplied", typeof(bool), typeof(ViewModelBinder), new PropertyMetadata(false));
 
+        private static readonly DependencyProperty ViewLoadedHookedProperty = DependencyProperty.RegisterAttached(
+            "ViewLoadedHooked", typeof(bool), typeof(ViewModelBinder), new PropertyMetadata(false));
+
         public static void Bind(object viewModel, DependencyObject view, object context)
         {
             if (!(view is FrameworkElement element))
                 return;
 
             element.DataContext = viewModel;
-            if (viewModel is Screen screen)
+            (viewModel as IViewAware)?.AttachView(view, context);
+            if (viewModel is Screen screen && !(bool)element.GetValue(ViewLoadedHookedProperty))
             {
-                // The view model hears once that its view is loaded (now, if it already is).
+                // The view model hears once that this view is loaded (now, if it already is); a view shown
+                // again (ViewLocator hands back the attached view) is not announced again.
+                element.SetValue(ViewLoadedHookedProperty, true);
                 if (element.IsLoaded)
                     screen.RaiseViewLoaded(element);
                 else
