@@ -1,6 +1,6 @@
 // Stand-in base for the cloud storage servers (Box, Dropbox, Google Drive). It is none of them: it
 // listens on a base address on this machine, keeps accepted tokens in memory, answers the OAuth code
-// flow (an authorize page that sends the browser straight back with a code for DefaultUserId, a token
+// flow (an authorize page that sends the browser straight back to redirect_uri with a code for DefaultUserId, a token
 // endpoint that trades codes and refresh tokens for tokens, a revoke endpoint) and hands every other
 // request, with the signed-in user's id, to the server that derives from it.
 using System;
@@ -85,8 +85,14 @@ namespace CloudStorageHost
 
             if (path.EndsWith("/authorize") || path.EndsWith("/oauth2/auth"))
             {
-                // The user signs in at once: back to the app with a code.
+                // The user signs in at once: back to the app with a code. Without an address to go back to
+                // the request is refused, as an OAuth server does (no redirect to an unknown place).
                 var query = ctx.Request.QueryString;
+                if (string.IsNullOrEmpty(query["redirect_uri"]))
+                {
+                    ReplyJson(ctx, 400, new JObject { ["error"] = "invalid_request", ["error_description"] = "The redirect_uri parameter is missing." });
+                    return;
+                }
                 string code = Guid.NewGuid().ToString("N");
                 lock (SyncRoot)
                     _codes[code] = DefaultUserId;

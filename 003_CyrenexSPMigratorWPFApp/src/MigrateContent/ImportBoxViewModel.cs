@@ -489,7 +489,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     authState = CreateAuthState();
                     // The state value is stored in authState before navigating, so the redirect
                     // handlers can compare against it.
-                    string url = $"https://account.box.com/api/oauth2/authorize?response_type=code&client_id={CloudConfig.BoxConfig.ClientId}&state={authState}";
+                    string url = $"{CloudConfig.BoxConfig.AuthBaseUrl}/oauth2/authorize?response_type=code&client_id={CloudConfig.BoxConfig.ClientId}&redirect_uri={System.Uri.EscapeDataString(CloudConfig.BoxConfig.RedirectUri.ToString())}&state={authState}";
                     var Uri = new Uri(url);
                     SourceUrl = Uri;
                     if (SourceExplorer != null) SourceExplorer.Resources = new BindableCollection<BoxItem>();
