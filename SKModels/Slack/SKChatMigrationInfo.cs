@@ -7,7 +7,8 @@ namespace Cyrenex.SPMigrator.SKModels.Slack
     {
         public string Id { get; set; }
         public string Name { get; set; }
-        public bool CanMigrate { get; set; }
+        /// <summary>The screens list only the chats chosen; the scheduled settings screen clears it for a chat switched off.</summary>
+        public bool CanMigrate { get; set; } = true;
         /// <summary>The Slack chat itself (members, kind, creation date).</summary>
         public SlackConversation Conversation { get; set; }
         public ChatType ChatType { get; set; }

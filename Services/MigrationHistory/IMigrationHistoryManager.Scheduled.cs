@@ -26,7 +26,10 @@ namespace Cyrenex.SPMigrator.Services.MigrationHistory
 
         Task<List<ScheduledItem>> GetAllScheduledItemsAsync(ScheduledMigrationStatus status);
 
-        /// <summary>The items in this status that no master job groups (those show under their master job).</summary>
+        /// <summary>
+        /// Every single job in this status, a master job's items among them (the tick runs those through
+        /// their master job); the master jobs themselves are not items.
+        /// </summary>
         Task<List<ScheduledItem>> GetAllIndividualScheduledItemsAsync(ScheduledMigrationStatus status);
 
         /// <summary>The module's items in this status, among ids when ids has any.</summary>

@@ -65,10 +65,9 @@ namespace Cyrenex.SPMigrator.Services.MigrationHistory
             return (await Read<ScheduledItem>(ScheduledItemsFileName)).Where(i => i.MigrationStatus == status).ToList();
         }
 
-        public async Task<List<ScheduledItem>> GetAllIndividualScheduledItemsAsync(ScheduledMigrationStatus status)
+        public Task<List<ScheduledItem>> GetAllIndividualScheduledItemsAsync(ScheduledMigrationStatus status)
         {
-            var grouped = new HashSet<int>((await Read<ScheduleMasterItem>(ScheduledMasterItemsFileName)).SelectMany(m => m.ScheduledItemsIds ?? new List<int>()));
-            return (await GetAllScheduledItemsAsync(status)).Where(i => !grouped.Contains(i.Id)).ToList();
+            return GetAllScheduledItemsAsync(status);
         }
 
         public async Task<List<ScheduledItem>> GetSchedduledItemsAsync(MigrationModule module, ScheduledMigrationStatus status, List<int> ids)

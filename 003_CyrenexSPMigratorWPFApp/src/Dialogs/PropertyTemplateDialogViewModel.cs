@@ -1560,6 +1560,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
         {
             try
             {
+                // A scheduled time already passed shows the schedule box's overdue message instead.
+                if (IsScheduledMigration && !ScheduleJobConfiguration.IsValidDate())
+                    return;
                 MigrationConfig.Logger.LogInfoMessage("StartContentMigration: started migration ");
                 IsBusy = true;
                 await GetMappings();

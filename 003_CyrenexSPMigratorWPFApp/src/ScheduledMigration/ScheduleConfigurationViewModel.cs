@@ -257,8 +257,9 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             Hourly = new Hourly();
             OneTime = new OneTime();
 
-            // Custom is never offered as a choice.
-            Intervals = Enum.GetValues(typeof(ScheduleInterval)).Cast<ScheduleInterval>().Where(s => s != ScheduleInterval.Custom).ToList();
+            // Custom is never offered as a choice; each interval is offered once (the enum's other
+            // names of a value, e.g. Once and Date for None, come back from GetValues as well).
+            Intervals = Enum.GetValues(typeof(ScheduleInterval)).Cast<ScheduleInterval>().Where(s => s != ScheduleInterval.Custom).Distinct().ToList();
             // This resets StartFrom to the current time, two minutes before EndsOn, so EndsOn
             // keeps its value.
             SelectedInterval = ScheduleInterval.None;

@@ -1208,6 +1208,11 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 }
                 else if (message.DialogType == typeof(Settings.TeamsToTeamsContentSettingsViewModel))
                     TeamsToTeamsContentSettingsViewModel = null;
+                // The file system plans' settings screens save their own items too.
+                else if (message.DialogType == typeof(Settings.FSToTeamsSettingsViewModel))
+                    FSToTeamsSettingsViewModel = null;
+                else if (message.DialogType == typeof(Settings.FSContentToTeamsSettingsViewModel))
+                    FSContentToTeamsSettingsViewModel = null;
 
                 // The job list is shown again whichever dialog closed and however it closed.
                 JobsVisibility = Visibility.Visible;

@@ -808,19 +808,20 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
 
         public async void UpdateScheduledItem()
         {
-            if (ScheduleJobConfiguration.IsValidDate())
+            ScheduleConfigurationViewModel job;
+            if (SelectedTabIndex == 0)
+            {
+                job = ScheduleJobConfiguration;
+            }
+            else
+            {
+                job = TeamsScheduleJobConfiguration;
+            }
+            // With no job chosen for editing there is nothing to save.
+            if (job != null && SelectedScheduledItem != null && job.IsValidDate())
             {
                 try
                 {
-                    ScheduleConfigurationViewModel job;
-                    if (SelectedTabIndex == 0)
-                    {
-                        job = ScheduleJobConfiguration;
-                    }
-                    else
-                    {
-                        job = TeamsScheduleJobConfiguration;
-                    }
                     // A parent link is kept only for one-time Date schedules. Recurring schedules
                     // are always saved without a parent.
                     if (job.SelectedInterval == ScheduleInterval.Date && job.ScheduleParent != null)

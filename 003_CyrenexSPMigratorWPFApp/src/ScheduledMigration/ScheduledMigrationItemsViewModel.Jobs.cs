@@ -1,7 +1,9 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Services;
+using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -46,12 +48,24 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
 
         /// <summary>
         /// Each module goes to the run of the screen that schedules it; the SharePoint copies (list,
-        /// library, web, site collection by the job's SharePointObect) are the default.
+        /// library, web, site collection by the job's SharePointObect) are the default. Two screens
+        /// share a module: the Slack conversations wizard saves SlackToTeams jobs whose source items
+        /// are chats (each with its ChatType), and the sheet-rows import saves Import jobs whose
+        /// SharePointObect is Import (the file system import's are MigrationScheduler).
         /// </summary>
         private static Task RunAsync(ScheduledMigrationViewModel run)
         {
             switch (run.ScheduledItem.MigrationModule)
             {
+                case MigrationModule.SlackToTeams when IsChatsJob(run.ScheduledItem):
+                case MigrationModule.SlackUserMessages:
+                    return run.StartSlackToTeamsChatsMigrationAsync();
+                case MigrationModule.SlackPrivateChannels:
+                    return run.StartSlackContentToTeamsAsync();
+                case MigrationModule.Import when run.ScheduledItem.SharePointObect == SharePointSiteObject.Import:
+                    return run.StartImportFromExcel();
+                case MigrationModule.ExportToFileSystem:
+                    return run.StartExport();
                 case MigrationModule.SPToTeams:
                     return run.StartSharePointToTeamsMigration();
                 case MigrationModule.TeamToTeams:
@@ -82,6 +96,12 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             }
         }
 
+        /// <summary>A job whose source items are a list of chats (the Slack conversations wizard's).</summary>
+        private static bool IsChatsJob(ScheduledItem item)
+        {
+            return JToken.Parse(item.SelectedSourceItems ?? "null") is JArray chats && chats.Children<JObject>().Any(c => c["ChatType"] != null);
+        }
+
         /// <summary>A stored run of a job: its tab (or a new one showing its report) comes forward.</summary>
         public void Handle(OpenScheduledSession message)
         {
@@ -108,12 +128,29 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 ActivateItem(open);
         }
 
-        /// <summary>The report of a run: the open tab showing that session comes forward.</summary>
-        public void Handle(OpenScheduledSessionReport message)
+        /// <summary>
+        /// The report of a run: the open tab showing that session comes forward, else the run with
+        /// that report is looked up and opened in a new tab (as OpenScheduledSession does).
+        /// </summary>
+        public async void Handle(OpenScheduledSessionReport message)
         {
             var open = Items.OfType<ScheduledMigrationViewModel>().FirstOrDefault(t => message != null && (t.ScheduledHistory?.ReportId ?? t.ScheduledItem?.ReportId) == message.ReportId);
             if (open != null)
+            {
                 ActivateItem(open);
+                return;
+            }
+            try
+            {
+                var history = IoC.Get<IMigrationHistoryManager>();
+                var run = message == null ? null : (await history.GetScheduledHistoriesAsync()).FirstOrDefault(r => r.ReportId == message.ReportId);
+                if (run != null)
+                    Handle(new OpenScheduledSession(await history.GetScheduledItemAsync(run.ScheduledItemId), run.ToHistory()));
+            }
+            catch (Exception ex)
+            {
+                MigratorClientContext.Current.CyrenexBaseConfig.Logger.LogException(ex);
+            }
         }
     }
 }

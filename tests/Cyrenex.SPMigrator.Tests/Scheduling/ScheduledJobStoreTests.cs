@@ -11,7 +11,8 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
 {
     /// <summary>
     /// The scheduled-job store the scheduling screens read on each tick: expired repeating jobs
-    /// move to completed, and a master job counts as completed once all its jobs are.
+    /// move to completed, a master job counts as completed once all its jobs are, and the tick's
+    /// list holds a master job's items.
     /// </summary>
     public class ScheduledJobStoreTests : IDisposable
     {
@@ -40,6 +41,19 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
             current.MigrationStatus = ScheduledMigrationStatus.Completed;
             await store.UpdateScheduledItemAsync(current);
             Assert.True(await store.IsMasterJobIsCompleted(masterId));
+        }
+
+        [Fact]
+        public async Task TickSeesTheItemsAMasterJobLists()
+        {
+            var store = new MigrationHistoryManager(_storeFolder);
+            var teamJob = new ScheduledItem { Name = "team : Documents", MigrationModule = MigrationModule.SPToTeams, MigrationStatus = ScheduledMigrationStatus.Scheduled, IsRunByMasterJob = true };
+            await store.SaveScheduledItemAsync(teamJob);
+            await store.SaveScheduledMasterItemAsync(new ScheduleMasterItem { Name = "plan", MigrationModule = MigrationModule.SPToTeams, ScheduledItemsIds = { teamJob.Id } });
+
+            var due = await store.GetAllIndividualScheduledItemsAsync(ScheduledMigrationStatus.Scheduled);
+
+            Assert.Equal(new[] { teamJob.Id }, due.Select(i => i.Id));
         }
     }
 }

@@ -10,13 +10,15 @@ using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
-using Cyrenex.SPMigrator.SKModels.Teams;
 using SharePointHost;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Scheduling
 {
-    /// <summary>A scheduled list job copies its lists under the names its AdditionalListInfos carry.</summary>
+    /// <summary>
+    /// A scheduled list job (the list copy screen's, run by the scheduled run's StartMigration through
+    /// ISKListMigrator.StartListMigration) copies its single list under the title the copy options name.
+    /// </summary>
     public class ScheduledListRenameTests : IDisposable
     {
         private static int _port = 24700;
@@ -46,7 +48,7 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
         {
             var tasks = _src.Webs[0].AddList("Tasks", "Lists/Tasks", false);
             tasks.AddItem(new Dictionary<string, string> { ["Title"] = "first" });
-            var option = new ListCopyOption { AdditionalListInfos = new List<AdditionalListInfo> { new AdditionalListInfo { ListId = tasks.Id, RenameAs = "Work Items" } } };
+            var option = new ListCopyOption { IsSingleList = true, Title = "Work Items" };
             var config = new MigrationConfigPackage
             {
                 MigrationModule = MigrationModule.MigrateSiteObjects,
@@ -60,12 +62,11 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
             var factory = _container.BeginLifetimeScope(b => b.RegisterInstance(config)).Resolve<IMigrationBaseFactory>();
 
             using (var migrator = factory.GetInstance<ISKListMigrator>())
-                await migrator.ScheduleListMigration(new List<string> { tasks.Id.ToString() });
+                await migrator.StartListMigration(new List<string> { tasks.Id.ToString() });
 
             var copy = _dest.Webs[0].GetListByUrl("Lists/Tasks");
             Assert.Equal("Work Items", copy.Title);
             Assert.Single(copy.Items);
-            Assert.False(option.IsSingleList);
         }
     }
 }

@@ -175,7 +175,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ExportOPtionsDialog
 
         /// <summary>
         /// Ok: the options are checked (a version limit is a whole number of at least 0, a CAML filter
-        /// has a query, a schedule has a name) and the dialog answers; the first problem found is
+        /// has a query, a schedule has a name and a time not yet passed) and the dialog answers; the first problem found is
         /// shown instead.
         /// </summary>
         public void Export()
@@ -199,6 +199,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ExportOPtionsDialog
                 return "The start of the date range is after its end.";
             if (IsScheduledMigration && string.IsNullOrWhiteSpace(ScheduleJobConfiguration?.ScheduleName))
                 return "Enter a name for the scheduled job.";
+            if (IsScheduledMigration && ScheduleJobConfiguration?.IsValidDate() == false)
+                return "The scheduled time has passed. Choose a later date.";
             return null;
         }
 

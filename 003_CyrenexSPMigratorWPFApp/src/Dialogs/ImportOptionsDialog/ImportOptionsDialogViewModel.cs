@@ -478,6 +478,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ImportOptionsDialog
         {
             try
             {
+                // A scheduled time already passed shows the schedule box's overdue message instead.
+                if (IsScheduledMigration && !ScheduleJobConfiguration.IsValidDate())
+                    return;
                 var hasAllRequiredColsAreMapped = true;
                 IsBusy = true;
                 FileSystemColumnMappings = new List<SKFieldMappingInfo>();

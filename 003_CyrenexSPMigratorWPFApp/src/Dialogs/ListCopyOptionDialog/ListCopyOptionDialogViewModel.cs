@@ -201,6 +201,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                     TitleErrorVisibility = Visibility.Visible;
                     return;
                 }
+                // A time already passed shows the schedule box's overdue message instead.
+                if (IsScheduledMigration && !ScheduleJobConfiguration.IsValidDate())
+                    return;
 
                 ListCopyOption.SourceWebUrlName = ListCopyOption.SourceWebUrlName?.Trim();
                 if (ListCopyOption.DependencyCopyLocation == DependencyCopyLocation.ParentSite && ParentWebUrls?.Count > 0)

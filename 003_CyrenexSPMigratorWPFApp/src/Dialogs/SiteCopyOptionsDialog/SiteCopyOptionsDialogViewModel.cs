@@ -375,6 +375,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.SiteCopyOptionsDialog
         {
             try
             {
+                // A scheduled time already passed shows the schedule box's overdue message instead.
+                if (IsScheduledMigration && !ScheduleJobConfiguration.IsValidDate())
+                    return;
                 bool canProceed = false;
 
                 if (!CanProceedCopyForMysites)

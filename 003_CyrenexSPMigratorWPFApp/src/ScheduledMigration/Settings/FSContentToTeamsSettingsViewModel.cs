@@ -1,5 +1,9 @@
 using Caliburn.Micro;
+using Newtonsoft.Json;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
+using Cyrenex.SPMigrator.Services.Extensions;
+using Cyrenex.SPMigrator.Services.MigrationHistory;
+using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.WPF.App.Messages;
@@ -72,8 +76,21 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                 new WizardStep { Title="Review Screen", StepNumber = 4, TeamScreenName = FileSystemContentToTeamsScreen.ReviewScreen.ToString(), IsLastRecord = true}
             };
         }
+        /// <summary>The job's saved content template (CopyOptions) and copy options (AditionalInfo), read back for the global settings step.</summary>
+        private ContentMigrationTemplateMessage _contentMigrationTemplateMessage;
+        private ImportCopyOptionsMessage _importCopyOptionsMessage;
+
+        /// <summary>
+        /// The saved settings come back from the first job: its content template, its copy options
+        /// (the second half of its AditionalInfo, beside the channel folder) and, for several jobs,
+        /// the plan's people mappings.
+        /// </summary>
         private void DeserializeObjects()
         {
+            _contentMigrationTemplateMessage = ScheduledItems[0].CopyOptions.DeserializeTo<ContentMigrationTemplateMessage>();
+            _importCopyOptionsMessage = JsonConvert.DeserializeObject<Tuple<Resource, ImportCopyOptionsMessage>>(ScheduledItems[0].AditionalInfo ?? "null")?.Item2;
+            if (ScheduledItems.Count > 1 && !string.IsNullOrEmpty(_scheduleMasterItem.PeopleInfo))
+                MigrationConfig.PeopleOrGroupMappings = JsonConvert.DeserializeObject<List<SKPeopleOrGroupInfo>>(_scheduleMasterItem.PeopleInfo);
         }
 
         private void CollapseAllControls()
@@ -103,8 +120,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                                     MigrationBaseFactory), MigrationBaseFactory, 0, (int)FileSystemContentToTeamsScreen.GlobalSettings, true, null, true)
                             {HeaderDescription = "Perform User & Group mappings to handle unresolved users, if any."};
 
-                            // Saved mappings are filled before content loads.
-                            await MappingsViewModel.FillSavedMappings();
+                            // The job's mappings (MigrationConfig) are filled before content loads.
+                            MappingsViewModel.FillMappingsFromSettings();
                             await MappingsViewModel.LoadContent();
                         }
                         // Runs on every visit, clearing both searches and the selected user or
@@ -118,7 +135,11 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                     case FileSystemContentToTeamsScreen.GlobalSettings:
                         if (GlobalSettingsViewModel == null)
                         {
-                            GlobalSettingsViewModel = new FileSystemGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, 7, HasAzureConection);
+                            GlobalSettingsViewModel = new FileSystemGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, 7, HasAzureConection) { IsFromSettings = true };
+                            if (_contentMigrationTemplateMessage != null)
+                                GlobalSettingsViewModel.ContentMigrationTemplateMessage = _contentMigrationTemplateMessage;
+                            if (_importCopyOptionsMessage != null)
+                                GlobalSettingsViewModel.ImportCopyOptionsMessage = _importCopyOptionsMessage;
                         }
                         GobalSettingsViewModelVisibility = Visibility.Visible;
                         break;
@@ -186,14 +207,39 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
         {
             return (FileSystemContentToTeamsScreen)value;
         }
+        /// <summary>
+        /// Every job takes the global settings step's content template (CopyOptions) and copy
+        /// options (beside its channel folder in AditionalInfo), and the mappings step's people
+        /// mappings in its config; the jobs are saved and the screen closes. On failure the error is
+        /// logged and the screen stays open.
+        /// </summary>
         private async Task UpdateScheduleItems()
         {
             try
-            {  
-            }
-            catch (Exception)
             {
+                MigrationConfig.IsTurbo = GlobalSettingsViewModel.ContentMigrationTemplateMessage.IsTurboEnabled;
+                MigrationConfig.PeopleOrGroupMappings = MappingsViewModel.UsersGrpsMappingDialogView.PeopleOrGroupMappings ?? new List<SKPeopleOrGroupInfo>();
+                foreach (var item in ScheduledItems)
+                {
+                    var destination = JsonConvert.DeserializeObject<Tuple<Resource, ImportCopyOptionsMessage>>(item.AditionalInfo).Item1;
+                    item.CopyOptions = SerializationHelper.Serialize(GlobalSettingsViewModel.ContentMigrationTemplateMessage);
+                    item.AditionalInfo = JsonConvert.SerializeObject(Tuple.Create(destination, GlobalSettingsViewModel.ImportCopyOptionsMessage));
+                    item.MigrationConfig = JsonConvert.SerializeObject(MigrationConfig);
+                    item.ModifiedOn = DateTime.Now;
+                }
+                await IoC.Get<IMigrationHistoryManager>().UpdateScheduleItemsAsync(ScheduledItems);
+                EventAggregator.PublishOnUIThread(new CloseAddDialogMessage(ParentId, GetType()));
             }
+            catch (Exception ex)
+            {
+                MigrationConfig.Logger.LogException(ex);
+            }
+        }
+
+        /// <summary>Closes without saving.</summary>
+        public void Close()
+        {
+            EventAggregator.PublishOnUIThread(new CloseAddDialogMessage(ParentId, GetType(), isClose: true));
         }
         public void NavigateToNextScreen(bool isPrevious = false)
         {

@@ -1,5 +1,7 @@
 using Caliburn.Micro;
+using Newtonsoft.Json;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
+using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.WPF.App.Messages;
@@ -71,8 +73,14 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                 new WizardStep { Title="Review Screen", StepNumber = 4, TeamScreenName = FileSystemContentToTeamsScreen.ReviewScreen.ToString(), IsLastRecord = true}
             };
         }
+        /// <summary>
+        /// The saved settings come back from the jobs' own config (MigrationConfig: its template and
+        /// people mappings); several jobs of a plan share the plan's people mappings.
+        /// </summary>
         private void DeserializeObjects()
         {
+            if (ScheduledItems.Count > 1 && !string.IsNullOrEmpty(_scheduleMasterItem.PeopleInfo))
+                MigrationConfig.PeopleOrGroupMappings = JsonConvert.DeserializeObject<List<SKPeopleOrGroupInfo>>(_scheduleMasterItem.PeopleInfo);
         }
 
         private void CollapseAllControls()
@@ -102,8 +110,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                                     MigrationBaseFactory), MigrationBaseFactory, 0, (int)FileSystemContentToTeamsScreen.GlobalSettings, true, null, true)
                             {HeaderDescription = "Perform User & Group mappings to handle unresolved users, if any."};
 
-                            // Saved mappings are filled before content loads.
-                            await MappingsViewModel.FillSavedMappings();
+                            // The job's mappings (MigrationConfig) are filled before content loads.
+                            MappingsViewModel.FillMappingsFromSettings();
                             await MappingsViewModel.LoadContent();
                         }
                         // Every visit clears both searches and the selected user or group.
@@ -116,7 +124,13 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                     case FileSystemContentToTeamsScreen.GlobalSettings:
                         if (GlobalSettingsViewModel == null)
                         {
-                            GlobalSettingsViewModel = new FileSystemGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, 7, HasAzureConection);
+                            GlobalSettingsViewModel = new FileSystemGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, 7, HasAzureConection)
+                            {
+                                IsFromSettings = true,
+                                SilentModeActionBehaviour = MigrationConfig.Template?.SilentModeActionBehaviour ?? new SilentModeActionBehaviour(),
+                                ListCopyOption = MigrationConfig.Template?.ListCopyOption ?? new ListCopyOption()
+                            };
+                            GlobalSettingsViewModel.ContentMigrationTemplateMessage.IsTurboEnabled = MigrationConfig.IsTurbo;
                         }
                         GobalSettingsViewModelVisibility = Visibility.Visible;
                         break;
@@ -184,14 +198,36 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
         {
             return (FileSystemContentToTeamsScreen)value;
         }
+        /// <summary>
+        /// Every job takes the settings of the global settings step (item-exists behaviour, list
+        /// options, turbo) and the mappings step's people mappings in its config; the jobs are saved
+        /// and the screen closes. On failure the error is logged and the screen stays open.
+        /// </summary>
         private async Task UpdateScheduleItems()
         {
             try
-            {  
-            }
-            catch (Exception)
             {
+                MigrationConfig.IsTurbo = GlobalSettingsViewModel.ContentMigrationTemplateMessage.IsTurboEnabled;
+                MigrationConfig.Template = new SKMigrationTemplate(GlobalSettingsViewModel.SilentModeActionBehaviour, GlobalSettingsViewModel.ListCopyOption);
+                MigrationConfig.PeopleOrGroupMappings = MappingsViewModel.UsersGrpsMappingDialogView.PeopleOrGroupMappings ?? new List<SKPeopleOrGroupInfo>();
+                foreach (var item in ScheduledItems)
+                {
+                    item.MigrationConfig = JsonConvert.SerializeObject(MigrationConfig);
+                    item.ModifiedOn = DateTime.Now;
+                }
+                await IoC.Get<IMigrationHistoryManager>().UpdateScheduleItemsAsync(ScheduledItems);
+                EventAggregator.PublishOnUIThread(new CloseAddDialogMessage(ParentId, GetType()));
             }
+            catch (Exception ex)
+            {
+                MigrationConfig.Logger.LogException(ex);
+            }
+        }
+
+        /// <summary>Closes without saving.</summary>
+        public void Close()
+        {
+            EventAggregator.PublishOnUIThread(new CloseAddDialogMessage(ParentId, GetType(), isClose: true));
         }
         public void NavigateToNextScreen(bool isPrevious = false)
         {

@@ -361,7 +361,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                         var groupConfiguration = GroupsConfigurationViewModel.GrpsConversations.FirstOrDefault(s => s.Id == chat.Id);
                         if (groupConfiguration != null)
                         {
-                            chat.CanMigrate = groupConfiguration.CanMigrate;
+                            chat.CanMigrate = chatMigrationInfo.CanMigrate = groupConfiguration.CanMigrate;
                             // Only group DMs (MPIM) get a destination chat. It is matched on topic
                             // via EqualInvariant. When none matches, an SKChat carrying only the
                             // topic is stored.

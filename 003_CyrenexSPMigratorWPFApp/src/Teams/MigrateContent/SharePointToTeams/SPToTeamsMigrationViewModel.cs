@@ -935,7 +935,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                            ? GobalSettingsViewModel.ScheduleJobConfiguration.ScheduledDate : DateTime.Now.AddMinutes(2),
                     EndsOn = GobalSettingsViewModel.ScheduleJobConfiguration.EndsOn,
                     StartsFrom = GobalSettingsViewModel.ScheduleJobConfiguration.StartFrom,
-                    MigrationStatus = ScheduledMigrationStatus.InProgress,
+                    MigrationStatus = ScheduledMigrationStatus.Scheduled,
                     ScheduleInterval = GobalSettingsViewModel.IsScheduledMigration ? GobalSettingsViewModel.ScheduleJobConfiguration.SelectedInterval : ScheduleInterval.None
                 };
                 await MigrationHistoryManager.SaveScheduledMasterItemAsync(masterJob);
@@ -999,7 +999,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                 MigrationConfig = JsonConvert.SerializeObject(MigrationConfig),
                 SharePointObect = SharePointSiteObject.Library,
                 MigrationModule = MigrationModule.GraphTeams,
-                MigrationStatus = ScheduledMigrationStatus.InProgress,
+                MigrationStatus = ScheduledMigrationStatus.Scheduled,
                 SelectedSourceItems = JsonConvert.SerializeObject(item),
                 AditionalInfo = JsonConvert.SerializeObject(_spToTeamAdditionalInfo),
                 ParentId = GobalSettingsViewModel.ScheduleJobConfiguration.ScheduleParent?.Id ?? 0,
@@ -1186,7 +1186,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                     MigrationConfig = JsonConvert.SerializeObject(MigrationConfig),
                     SharePointObect = SharePointSiteObject.GraphTeamsExchange,
                     MigrationModule = MigrationModule,
-                    MigrationStatus = ScheduledMigrationStatus.InProgress,
+                    MigrationStatus = ScheduledMigrationStatus.Scheduled,
                     ParentId = GobalSettingsViewModel.ScheduleJobConfiguration.ScheduleParent?.Id ?? 0,
                     ParentName = GobalSettingsViewModel.ScheduleJobConfiguration.ScheduleParent != null
                   ? GobalSettingsViewModel.ScheduleJobConfiguration.ScheduleParent.Title : string.Empty,

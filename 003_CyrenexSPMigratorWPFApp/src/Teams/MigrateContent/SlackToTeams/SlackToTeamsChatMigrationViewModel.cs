@@ -448,7 +448,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                 SharePointObect = SharePointSiteObject.Settings,
                 MigrationModule = MigrationModule,
                 CreatedOn = DateTime.Now,
-                MigrationStatus = ScheduledMigrationStatus.InProgress
+                MigrationStatus = ScheduledMigrationStatus.Scheduled
             };
             // Without a parent, ParentId is 0 and ParentName is empty.
             scheduledItem.ParentId = SlackGlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleParent?.Id ?? 0;

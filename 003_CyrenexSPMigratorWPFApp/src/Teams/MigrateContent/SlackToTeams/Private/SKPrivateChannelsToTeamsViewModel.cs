@@ -903,7 +903,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams.Private
                         ScheduleConfig = SlackGlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleConfig,
                         StartsFrom = SlackGlobalSettingsViewModel.ScheduleJobConfiguration.StartFrom,
                         EndsOn = SlackGlobalSettingsViewModel.ScheduleJobConfiguration.EndsOn,
-                        MigrationStatus = ScheduledMigrationStatus.Running,
+                        MigrationStatus = ScheduledMigrationStatus.Scheduled,
                         ScheduleInterval = SlackGlobalSettingsViewModel.IsScheduledMigration ? SlackGlobalSettingsViewModel.ScheduleJobConfiguration.SelectedInterval : ScheduleInterval.OneTime
                     };
                     await MigrationHistoryManager.SaveScheduledMasterItemAsync(masterJob);
@@ -1272,7 +1272,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams.Private
                     ScheduleConfig = SlackGlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleConfig,
                     StartsFrom = SlackGlobalSettingsViewModel.ScheduleJobConfiguration.StartFrom,
                     EndsOn = SlackGlobalSettingsViewModel.ScheduleJobConfiguration.EndsOn,
-                    MigrationStatus = ScheduledMigrationStatus.Running,
+                    MigrationStatus = ScheduledMigrationStatus.Scheduled,
                     ScheduleInterval = SlackGlobalSettingsViewModel.IsScheduledMigration ? SlackGlobalSettingsViewModel.ScheduleJobConfiguration.SelectedInterval : ScheduleInterval.OneTime
                 };
                 await MigrationHistoryManager.SaveScheduledMasterItemAsync(masterJob);
@@ -1344,7 +1344,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams.Private
                 SharePointObect = SharePointSiteObject.TEAMS,
                 MigrationModule = MigrationModule.SLACKPRIVATECHANNELS,
                 CreatedOn = DateTime.Now,
-                MigrationStatus = ScheduledMigrationStatus.Running,
+                MigrationStatus = ScheduledMigrationStatus.Scheduled,
                 ParentId = SlackGlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleMasterParent?.Id ?? 0,
                 ParentName = SlackGlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleMasterParent != null ?
                     SlackGlobalSettingsViewModel.ScheduleJobConfiguration.ScheduleMasterParent.Title : string.Empty,
