@@ -159,12 +159,8 @@ namespace Cyrenex.SPMigrator.SKModels
         SlackPrivateChannel,
         Jira,
         ClickUp,
-        // The content options' modules: the SharePoint smart mapping of a whole site, a file system import to
-        // Microsoft 365, and a content migration whose source columns come from a spreadsheet the user fills in
-        // (manual process).
+        // The content options' module of the SharePoint smart mapping of a whole site.
         S2SmartMappingForSite,
-        FileSystemToO365,
-        ManualProcess,
         // The Slack migrator (Slack to Slack and its connection steps) and the Slack to Teams wizard, as the
         // Teams connection step tells them apart.
         SlackMigrator,
@@ -215,6 +211,10 @@ namespace Cyrenex.SPMigrator.SKModels
         Dropbox = DropboxToMO365,
         OneDrive = OneDriveToMO365,
         ImportContent = Import,
+        // The content options' names of the file system import to Microsoft 365 (the import screen's module)
+        // and of the import whose files and metadata a spreadsheet lists (manual process).
+        FileSystemToO365 = Import,
+        ManualProcess = ImportWithExternalMetadata,
         ImportMetadataExcel = ImportWithExternalMetadata,
         SiteContent = MigrateContent,
         SiteContentMigration = MigrateContent,

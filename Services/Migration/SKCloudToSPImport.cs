@@ -3,12 +3,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Cyrenex.SharePoint.Client;
 using Cyrenex.SPMigrator.Services.Cloud;
 using Cyrenex.SPMigrator.Services.Contracts;
+using Cyrenex.SPMigrator.Services.Contracts.Helper;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Cloud;
 using Cyrenex.SPMigrator.SKModels.MessageType;
+using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
 
 namespace Cyrenex.SPMigrator.Services.Migration
 {
@@ -60,6 +64,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 }
                 using (var importer = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
                     await importer.StartImportFromFsToSP(tree, target, siteUrl, importOptions, template);
+                if (template?.CanConsiderSharingLinks == true)
+                    await ApplySharingLinks(items, tree, target, siteUrl, importOptions, template);
             }
             finally
             {
@@ -67,6 +73,64 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 {
                     try { File.Delete(path); }
                     catch (IOException) { }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The source's shared links, as the copy options take them: each active link of an imported
+        /// item becomes a sharing link of its kind there, with its expiry and, when the source link had
+        /// a password, the options' default password; a link for anyone only when external links are
+        /// considered. Where the copy keeps unique permissions, the site group the options name gets,
+        /// on the item, the level the link gives (Edit or Read) through the run's permission level mappings.
+        /// </summary>
+        private async Task ApplySharingLinks(List<SKCloudItemInfo> items, List<SKFileSystemTree> tree, Resource target, string siteUrl,
+            ImportCopyOptionsMessage importOptions, ContentMigrationTemplateMessage template)
+        {
+            var config = OMigrationConfigPackage;
+            var list = SKFileSystemToSPImporter.TargetList(config.DestinationConnection, target, siteUrl, out string baseFolder);
+            var web = list.Web;
+            var destList = SharePointRequest.ToModel(list);
+            var group = template.SelectedBoxGroupType == SPGroupType.Owners ? web.AssociatedOwnerGroup
+                : template.SelectedBoxGroupType == SPGroupType.Members ? web.AssociatedMemberGroup
+                : template.SelectedBoxGroupType == SPGroupType.Visitors ? web.AssociatedVisitorGroup : null;
+            using (var helper = MigrationBaseFactory.GetInstance<ISKFileSystemToSPHelper>())
+            using (var permissionMigrator = MigrationBaseFactory.GetInstance<ISKPermissionMigrator>())
+            {
+                foreach (var item in (items ?? new List<SKCloudItemInfo>()).Where(i => i.SharingLink?.IsActive == true))
+                {
+                    var link = item.SharingLink;
+                    var placed = tree.FirstOrDefault(t => t.ID == item.ID);
+                    if (placed == null || (link.AllowsAnonymousAccess && !template.CanConsiderExternalSharingLinks))
+                        continue;
+                    string destPath;
+                    try { destPath = SKFileSystemToSPImporter.DestinationPath(helper, placed, baseFolder, importOptions); }
+                    catch (InvalidOperationException) { continue; }
+                    var spItem = SharePointRequest.ItemAt(web, destPath);
+                    if (spItem == null)
+                        continue;
+                    bool isEdit = link.LinkKind == SharingLinkKind.OrganizationEdit || link.LinkKind == SharingLinkKind.AnonymousEdit;
+                    lock (web.Server.SyncRoot)
+                    {
+                        var shared = new SharePointHost.SPSharingLink
+                        {
+                            ItemUrl = destPath,
+                            List = list,
+                            LinkKind = link.LinkKind.ToString(),
+                            IsEditLink = isEdit,
+                            Expiration = link.Expiration,
+                            Password = link.CanUpdatePassword ? template.SharingLinkDefaultPassword : null
+                        };
+                        shared.Url = web.Server.BaseUrl + destPath + "?share=" + shared.ShareId;
+                        web.SharingLinks.Add(shared);
+                    }
+                    if (!template.IsUniquePermissions || group == null)
+                        continue;
+                    string level = SKSiteObjectMappings.MapPermissionLevel(config.PermisssionLevelMappings, new SKPermission { Name = isEdit ? "Edit" : "Read" });
+                    await permissionMigrator.MigrateItemPermission(destList, new List<PermissionInfo>
+                    {
+                        new PermissionInfo { Name = group.Title, LoginName = group.LoginName, PrincipalType = PrincipalType.Group, PermissionLevels = level }
+                    }, spItem.Id, item.Name, item.AbsoluteUrl, destPath, true);
                 }
             }
         }

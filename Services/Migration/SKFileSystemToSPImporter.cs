@@ -31,6 +31,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
             var config = OMigrationConfigPackage;
             var list = TargetList(config.DestinationConnection, destination, siteUrl, out string baseFolder);
             var destList = SharePointRequest.ToModel(list);
+            // A folder opened in the destination pane arrives as siteUrl; past here it names the web.
+            siteUrl = list.Web.Url;
 
             var items = (fileSystemTree ?? new List<SKFileSystemTree>())
                 .OrderBy(i => IsFolder(i) ? 0 : 1).ThenBy(i => (i.Url ?? string.Empty).Trim('/').Count(c => c == '/')).ToList();
@@ -93,8 +95,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
                     config.SetItemSize(item.Size);
                 }
 
-                // The local time stamps and owner become the item's.
-                var metadata = new FileMetadata { AuthorTimeStamps = Stamps(item) };
+                // The local time stamps and owner become the item's, and the mapped properties its columns.
+                var metadata = new FileMetadata { AuthorTimeStamps = Stamps(item), FieldValues = MappedValues(item, isFolder, template, importOptions) };
                 var result = await helper.UpdateMetaDataOfFile(destList, item.FullUrl, destPath, metadata);
                 row.Action = MigrateAction.ADD;
                 if (!string.IsNullOrEmpty(result.Item2))
@@ -120,7 +122,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
 
         /// <summary>
         /// The library destination names at siteUrl, and the folder the tree goes into: a folder
-        /// chosen as the destination, otherwise the library's root.
+        /// chosen as the destination, or the library's folder siteUrl is the URL of (the folder opened
+        /// in the destination pane), otherwise the library's root.
         /// </summary>
         internal static SharePointHost.SPList TargetList(SPMigrator.Helper.Common.Connection connection, Resource destination, string siteUrl, out string baseFolder)
         {
@@ -128,8 +131,10 @@ namespace Cyrenex.SPMigrator.Services.Migration
             var list = (Guid.TryParse(destination?.ID, out var id) ? web.GetListById(id) : null)
                        ?? web.GetListForUrl(destination?.Url ?? string.Empty)
                        ?? throw new InvalidOperationException($"The library '{destination?.Name}' does not exist at {siteUrl}.");
+            string opened = web.ResolvePath(siteUrl);
             baseFolder = destination?.NodeType == SharePointSiteObject.Folder && !string.IsNullOrEmpty(destination.Url)
-                ? list.ResolveUrl(destination.Url) : list.RootFolderUrl;
+                ? list.ResolveUrl(destination.Url)
+                : opened.StartsWith(list.RootFolderUrl + "/", StringComparison.OrdinalIgnoreCase) ? opened : list.RootFolderUrl;
             return list;
         }
 
@@ -152,6 +157,79 @@ namespace Cyrenex.SPMigrator.Services.Migration
             }
             return baseFolder.TrimEnd('/') + "/" + string.Join("/", segments);
         }
+
+        /// <summary>
+        /// The column values the file-system property mappings give the item: each destination column
+        /// takes the value of its mapped property (Name, Title, Created, Modified, Author, Editor, or an
+        /// Office document's own property when the options read them); the content type mapped to
+        /// File or Folder becomes the item's. Properties the item lacks set nothing.
+        /// </summary>
+        internal static List<SKListItemFieldInfo> MappedValues(SKFileSystemTree item, bool isFolder, ContentMigrationTemplateMessage template, ImportCopyOptionsMessage importOptions)
+        {
+            var properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+            {
+                ["Name"] = item.Name,
+                ["Title"] = item.NameWithOutExtension ?? System.IO.Path.GetFileNameWithoutExtension(item.Name ?? string.Empty),
+                ["Created"] = Utc(item.Created),
+                ["Modified"] = Utc(item.Modified),
+                ["Author"] = item.Author,
+                ["Editor"] = item.Author
+            };
+            if (!isFolder && importOptions?.CanExtractOfficeProperties == true)
+                foreach (var property in OfficeProperties(item.FullUrl))
+                    properties[property.Key] = property.Value;
+            var values = new List<SKListItemFieldInfo>();
+            foreach (var mapping in template?.FileSystemColumnMappings ?? new List<SKFieldMappingInfo>())
+            {
+                string source = mapping?.DestField == null ? null : mapping.MappedSourceFields?.FirstOrDefault()?.InternalName;
+                if (source != null && properties.TryGetValue(source, out string value) && !string.IsNullOrEmpty(value))
+                    values.Add(new SKListItemFieldInfo(mapping.DestField.InternalName, mapping.DestField.FieldTypeAsString, mapping.DestField.FieldTypeAsString, value));
+            }
+            var contentType = template?.ContentTypeMapping?.FirstOrDefault(m => string.Equals(m.Key?.Name, isFolder ? "Folder" : "File", StringComparison.OrdinalIgnoreCase)).Value;
+            if (!string.IsNullOrEmpty(contentType?.Id?.Value))
+                values.Add(new SKListItemFieldInfo { Name = "ContentTypeId", Value = contentType.Id.Value });
+            return values;
+        }
+
+        /// <summary>The document properties of an Office (Open XML) file: its summary properties and its own custom ones.</summary>
+        private static Dictionary<string, string> OfficeProperties(string path)
+        {
+            var properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            string extension = System.IO.Path.GetExtension(path ?? string.Empty).ToLowerInvariant();
+            try
+            {
+                using (DocumentFormat.OpenXml.Packaging.OpenXmlPackage document =
+                       extension.StartsWith(".doc") || extension.StartsWith(".dot") ? DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(path, false)
+                       : extension.StartsWith(".xl") ? DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(path, false)
+                       : extension.StartsWith(".pp") || extension.StartsWith(".pot") ? (DocumentFormat.OpenXml.Packaging.OpenXmlPackage)DocumentFormat.OpenXml.Packaging.PresentationDocument.Open(path, false)
+                       : null)
+                {
+                    if (document == null)
+                        return properties;
+                    var summary = document.PackageProperties;
+                    properties["Title"] = summary.Title;
+                    properties["Subject"] = summary.Subject;
+                    properties["Author"] = summary.Creator;
+                    properties["Keywords"] = summary.Keywords;
+                    properties["Comments"] = summary.Description;
+                    properties["Category"] = summary.Category;
+                    properties["LastSavedBy"] = summary.LastModifiedBy;
+                    var custom = (document as DocumentFormat.OpenXml.Packaging.WordprocessingDocument)?.CustomFilePropertiesPart
+                                 ?? (document as DocumentFormat.OpenXml.Packaging.SpreadsheetDocument)?.CustomFilePropertiesPart
+                                 ?? (document as DocumentFormat.OpenXml.Packaging.PresentationDocument)?.CustomFilePropertiesPart;
+                    foreach (var property in custom?.Properties?.Elements<DocumentFormat.OpenXml.CustomProperties.CustomDocumentProperty>()
+                                             ?? Enumerable.Empty<DocumentFormat.OpenXml.CustomProperties.CustomDocumentProperty>())
+                        properties[property.Name] = property.InnerText;
+                }
+            }
+            catch (Exception e) when (e is System.IO.IOException || e is DocumentFormat.OpenXml.Packaging.OpenXmlPackageException || e is System.IO.FileFormatException)
+            {
+                // An old binary Office file or a damaged one has no properties to read here.
+            }
+            return properties;
+        }
+
+        private static string Utc(string date) => DateTime.TryParse(date, out var value) ? value.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") : null;
 
         private static List<SKListItemFieldInfo> Stamps(SKFileSystemTree item)
         {

@@ -93,9 +93,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 .Where(m => m.DestField != null && m.MappedSourceFields?.Count > 0).ToList();
             if (mappings.Count == 0 || files.Count == 0)
                 return;
-            var list = ResolveList(target, siteUrl);
+            var list = SKFileSystemToSPImporter.TargetList(OMigrationConfigPackage.DestinationConnection, target, siteUrl, out string baseFolder);
             var destList = SharePointRequest.ToModel(list);
-            string baseFolder = BaseFolder(list, target);
             using (var helper = MigrationBaseFactory.GetInstance<ISKFileSystemToSPHelper>())
             {
                 foreach (var file in files)
@@ -125,8 +124,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
             string folder = (value ?? string.Empty).Replace('\\', '/').Trim().Trim('/');
             if (folder.Length == 0)
                 return folder;
-            var list = ResolveList(target, siteUrl);
-            foreach (var root in new[] { BaseFolder(list, target), list.RootFolderUrl })
+            var list = SKFileSystemToSPImporter.TargetList(OMigrationConfigPackage.DestinationConnection, target, siteUrl, out string baseFolder);
+            foreach (var root in new[] { baseFolder, list.RootFolderUrl })
             {
                 string prefix = root.Trim('/') + "/";
                 if (folder.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
@@ -136,18 +135,6 @@ namespace Cyrenex.SPMigrator.Services.Migration
             }
             return folder;
         }
-
-        private SharePointHost.SPList ResolveList(Resource target, string siteUrl)
-        {
-            var web = SharePointRequest.Web(OMigrationConfigPackage.DestinationConnection, siteUrl);
-            return (Guid.TryParse(target?.ID, out var id) ? web.GetListById(id) : null)
-                   ?? web.GetListForUrl(target?.Url ?? string.Empty)
-                   ?? throw new InvalidOperationException($"The library '{target?.Name}' does not exist at {siteUrl}.");
-        }
-
-        // As the file-system importer places the tree: in the chosen folder, else the library's root.
-        private static string BaseFolder(SharePointHost.SPList list, Resource target) =>
-            target?.NodeType == SharePointSiteObject.Folder && !string.IsNullOrEmpty(target.Url) ? list.ResolveUrl(target.Url) : list.RootFolderUrl;
 
         private void ReportMissing(string sourcePath, string name, string siteUrl)
         {

@@ -27,12 +27,8 @@ namespace Cyrenex.SPMigrator.Services.PostMigration
             return Task.Run(() =>
             {
                 var config = OMigrationConfigPackage;
-                var web = SharePointRequest.Web(config.DestinationConnection, siteUrl);
-                var list = (Guid.TryParse(target?.ID, out var id) ? web.GetListById(id) : null)
-                           ?? web.GetListForUrl(target?.Url ?? string.Empty)
-                           ?? throw new InvalidOperationException($"The library '{target?.Name}' does not exist at {siteUrl}.");
-                // As the importer places the tree: in the chosen folder, else the library's root.
-                string baseFolder = target?.NodeType == SharePointSiteObject.Folder && !string.IsNullOrEmpty(target.Url) ? list.ResolveUrl(target.Url) : list.RootFolderUrl;
+                // As the importer places the tree: in the chosen (or opened) folder, else the library's root.
+                var list = SKFileSystemToSPImporter.TargetList(config.DestinationConnection, target, siteUrl, out string baseFolder);
                 foreach (var item in items ?? new List<SKCloudItemInfo>())
                 {
                     config.CancellationToken.ThrowIfCancellationRequested();

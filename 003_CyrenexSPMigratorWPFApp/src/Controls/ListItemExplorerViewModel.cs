@@ -81,6 +81,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             }
         }
 
+        /// <summary>Where the import screens copy to: the folder shown, as an absolute URL, else the web (the list's root folder).</summary>
+        public string FolderUrl => string.IsNullOrEmpty(CurrentFolderUrl) || !Uri.TryCreate(SiteUrl, UriKind.Absolute, out var web)
+            ? SiteUrl : web.GetLeftPart(UriPartial.Authority) + CurrentFolderUrl;
+
         /// <summary>The view whose columns are shown.</summary>
         public SKListViewDetail ViewDetail
         {

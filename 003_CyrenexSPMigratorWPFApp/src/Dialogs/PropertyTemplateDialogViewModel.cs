@@ -1287,8 +1287,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
             {
                 IsBusy = true;
                 // The last argument is false only for Box. The confirmed permission level mappings
-                // are stored on the shared MigrationConfig, not on this dialog.
-                Dialogs.PermissionsMappingsDialog.PermissionsMappingDialogViewModel permissionsMappingDialogViewModel = new Dialogs.PermissionsMappingsDialog.PermissionsMappingDialogViewModel(EventAggregator, SPContentFactory(InputDataPackage.SourceConnetion, InputDataPackage.SourceSiteUrl, MigrationBaseFactory), SPContentFactory(InputDataPackage.TargetConnection, InputDataPackage.TargetConnection.SiteUrl, MigrationBaseFactory), MigrationConfig, !(MigrationModule == MigrationModule.BoxToO365));
+                // are stored on the shared MigrationConfig, not on this dialog. A cloud import has no
+                // SharePoint source: the levels its shared links give are named as the destination names them.
+                var levelSource = InputDataPackage.SourceConnetion ?? InputDataPackage.TargetConnection;
+                Dialogs.PermissionsMappingsDialog.PermissionsMappingDialogViewModel permissionsMappingDialogViewModel = new Dialogs.PermissionsMappingsDialog.PermissionsMappingDialogViewModel(EventAggregator, SPContentFactory(levelSource, InputDataPackage.SourceConnetion != null ? InputDataPackage.SourceSiteUrl : levelSource.SiteUrl, MigrationBaseFactory), SPContentFactory(InputDataPackage.TargetConnection, InputDataPackage.TargetConnection.SiteUrl, MigrationBaseFactory), MigrationConfig, !(MigrationModule == MigrationModule.BoxToO365));
                 permissionsMappingDialogViewModel.PermissionMappingDialogView.BoxLoginUserName = BoxLoginUserName;
                 ModalPopupResult PermissionsMappingDialogViewModel = await DialogManager.ShowModalPopup(permissionsMappingDialogViewModel, this);
                 if (PermissionsMappingDialogViewModel.Result == MetroDialogResult.Ok)

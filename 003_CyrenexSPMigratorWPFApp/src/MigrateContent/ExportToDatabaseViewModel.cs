@@ -76,9 +76,12 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         }
         /// <summary>
         /// True only when all of these hold: no migration is running, the explorer is idle, at
-        /// least one resource is selected, every selected resource is a list item, and a database
+        /// least one resource is selected, every selected resource is a list or library, and a database
         /// or an Azure connection string is set. A missing login view model gives false.
         /// </summary>
+        /// <summary>The explorer's list and library nodes, whose items become a table's rows.</summary>
+        private static bool IsListOrLibrary(Resource resource) => resource.NodeType == SharePointSiteObject.List || resource.NodeType == SharePointSiteObject.Library;
+
         public bool CanCopy
         {
             get
@@ -86,7 +89,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                       
                     if (SourceExplorer != null && !IsMigrationInProgress && !SourceExplorer.IsBusy)
                         if (SourceExplorer.SelectedResources?.Count > 0)
-                            if(SourceExplorer.SelectedResources.All(s=>s.Resource.NodeType== SharePointSiteObject.LISTITEM))
+                            if(SourceExplorer.SelectedResources.All(s=>IsListOrLibrary(s.Resource)))
                             return (!string.IsNullOrEmpty(DBServerLoginViewModel?.SelectedDataBase) || !string.IsNullOrEmpty(DBServerLoginViewModel?.AzureConnectionString));
                    return false;
             }
@@ -221,9 +224,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 
                     using (var skSQLMigrator = MigrationBaseFactory.GetInstance<ISKListToSQLImport>())
                     {
-                        // Only list items are exported. A selected database uses
+                        // Only lists and libraries are exported. A selected database uses
                         // TableConnectionString; otherwise the Azure connection string is used.
-                        await skSQLMigrator.StartImportFromListsToSQL((SourceExplorer.SelectedResources.Where(s => s.Resource.NodeType == SharePointSiteObject.LISTITEM).Select(S => S.Resource)).ToList(), !string.IsNullOrEmpty(DBServerLoginViewModel.SelectedDataBase) ? DBServerLoginViewModel.TableConnectionString : DBServerLoginViewModel.AzureConnectionString);
+                        await skSQLMigrator.StartImportFromListsToSQL((SourceExplorer.SelectedResources.Where(s => IsListOrLibrary(s.Resource)).Select(S => S.Resource)).ToList(), !string.IsNullOrEmpty(DBServerLoginViewModel.SelectedDataBase) ? DBServerLoginViewModel.TableConnectionString : DBServerLoginViewModel.AzureConnectionString);
                     }
                     // Closes the queue. The listener is awaited afterwards so every queued item is
                     // handled before the status is read.

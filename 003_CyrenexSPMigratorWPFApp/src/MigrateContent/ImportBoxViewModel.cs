@@ -737,7 +737,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         ShowTurboButton = HasAzureConection && TargetConnection.Environment == SharePointEnvironment.OnPremises,
                         ShowMapContentType = false,
                         BoxItems = SourceExplorer.SelectedResources,
-                        DestFolderUrl = TargetItemsExplorer.SiteUrl,
+                        DestFolderUrl = TargetItemsExplorer.FolderUrl,
                         BoxLoginUserName = SourceExplorer.LoginUserName,
                         IsAdminAccount = !string.IsNullOrEmpty(_boxService.UserId)
                     };
@@ -879,7 +879,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         case ActionType.Copy:
                             using (ISKCloudToSPImport skMigrator = MigrationBaseFactory.GetInstance<ISKCloudToSPImport>())
                             {
-                                await skMigrator.StartImportFromCloudToSp(ItemsHierarchy, CloudStorage.Box, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);
+                                await skMigrator.StartImportFromCloudToSp(ItemsHierarchy, CloudStorage.Box, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);
                             }
 
                             MigrationConfig.FinishAddItems();
@@ -894,7 +894,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         case ActionType.Reconcile:
                             using (ISKColudPostMigrator skMigrator = MigrationBaseFactory.GetInstance<ISKColudPostMigrator>())
                             {
-                                await skMigrator.StartCloudPostMigration(ItemsHierarchy, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);
+                                await skMigrator.StartCloudPostMigration(ItemsHierarchy, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);
                             }
                             MigrationConfig.FinishAddItems();
                             await BlockingCollectionHandle;
@@ -926,7 +926,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 NotifyMigrationCompleted();
                 IsSrcConnectionEnabled = true;
                 EventAggregator?.PublishOnBackgroundThread(new UpdateRecentSessions() { IsUpdate = true });
-                await TargetItemsExplorer.RefreshCollection();
+                if (TargetItemsExplorer != null) await TargetItemsExplorer.RefreshCollection();
                 ShowMigrationCompletionDialog(ActionType, ActionType == ActionType.Copy);
             }
         }
@@ -1251,6 +1251,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 TargetExplorerVisibility = Visibility.Visible;
                 IsDestConnectionEnabled = true;
+                // The items pane gives way to the sites and lists, so another list can be opened.
+                TargetItemsExplorer = null;
             }
         }
 

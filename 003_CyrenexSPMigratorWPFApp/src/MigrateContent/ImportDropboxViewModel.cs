@@ -455,7 +455,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         ShowTurboButton = HasAzureConection && TargetConnection.Environment == SharePointEnvironment.OnPremises,
                         ShowMapContentType = false,
                         DropBoxItems = SourceExplorer.SelectedResources,
-                        DestFolderUrl = TargetItemsExplorer.SiteUrl,
+                        DestFolderUrl = TargetItemsExplorer.FolderUrl,
                     };
 
                     var dialogResult = await DialogManager.ShowModalPopup(propertyTemplateDialog, this);
@@ -558,7 +558,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         case ActionType.Migrate:
                             using (var skMigrator = MigrationBaseFactory.GetInstance<ISKCloudToSPImport>())
                             {
-                                await skMigrator.StartImportFromCloudToSp(ItemsHierarchy, CloudStorage.Dropbox, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);
+                                await skMigrator.StartImportFromCloudToSp(ItemsHierarchy, CloudStorage.Dropbox, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);
                             }
                             MigrationConfig.FinishAddItems();
                             await BlockingCollectionHandle;
@@ -570,7 +570,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         case ActionType.PostMigration:
                             using (var skMigrator = MigrationBaseFactory.GetInstance<ISKColudPostMigrator>())
                             {
-                                await skMigrator.StartCloudPostMigration(ItemsHierarchy, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);                                
+                                await skMigrator.StartCloudPostMigration(ItemsHierarchy, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);                                
                             }
                             MigrationConfig.FinishAddItems();
                             await BlockingCollectionHandle;
@@ -606,7 +606,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 NotifyMigrationCompleted();
                 IsSrcConnectionEnabled = true;
                 EventAggregator.PublishOnBackgroundThread(new UpdateRecentSessions { IsUpdate = true });
-                await TargetItemsExplorer.RefreshCollection();
+                if (TargetItemsExplorer != null) await TargetItemsExplorer.RefreshCollection();
                 ShowMigrationCompletionDialog(ActionType, ActionType == ActionType.Migrate);
             }
         }
@@ -890,6 +890,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 TargetExplorerVisibility = Visibility.Visible;
                 IsDestConnectionEnabled = true;
+                // The items pane gives way to the sites and lists, so another list can be opened.
+                TargetItemsExplorer = null;
             }
         }
 

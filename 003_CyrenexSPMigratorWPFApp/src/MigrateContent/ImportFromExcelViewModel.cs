@@ -598,6 +598,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 TargetExplorerVisibility = Visibility.Visible;
                 IsDestConnectionEnabled = true;
+                // The items pane gives way to the sites and lists, so another list can be opened.
+                TargetItemsExplorer = null;
             }
         }
 

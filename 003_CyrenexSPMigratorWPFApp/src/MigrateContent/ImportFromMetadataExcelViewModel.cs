@@ -1021,7 +1021,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     MigrationConfig.SubModule = MigrationSubModule.ImportExcelMetadataToSP;
                     using (var skMigrator = MigrationBaseFactory.GetInstance<ISKImportFilesByPath>())
                     {
-                        await skMigrator.StartImportFilesByPathToSp(_selectedFilePath, SelectedSheetName, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, SelectedSrcColName, SelectedTargetColName, SelectedColNameForFileNames, _cmTemplateMessage, _importCopyOptionsMessage, _excelManager);
+                        await skMigrator.StartImportFilesByPathToSp(_selectedFilePath, SelectedSheetName, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, SelectedSrcColName, SelectedTargetColName, SelectedColNameForFileNames, _cmTemplateMessage, _importCopyOptionsMessage, _excelManager);
                     }
                 }
                 else
@@ -1088,7 +1088,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 NotifyMigrationCompleted();
                 EventAggregator.PublishOnBackgroundThread(new UpdateRecentSessions() { IsUpdate = true });
                 // Only the import path has a list-item view to refresh.
-                if (IsImportToSP) await TargetItemsExplorer.RefreshCollection();
+                if (IsImportToSP && TargetItemsExplorer != null) await TargetItemsExplorer.RefreshCollection();
                 ShowMigrationCompletionDialog(ActionType.Import);
             }
         }
@@ -1136,7 +1136,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                             SelectedFilePath = _selectedFilePath,
                             SelectedSheetName = SelectedSheetName,
                             TargetResourceId = TargetExplorer.SelectedResource.Resource.ID,
-                            TargetItemsUrl = TargetItemsExplorer.SiteUrl,
+                            TargetItemsUrl = TargetItemsExplorer.FolderUrl,
                             SelectedSourceColumn = SelectedSrcColName,
                             SelectedTargetCoumn = SelectedTargetColName,
                             SelectedColNameForFileNames = SelectedColNameForFileNames,
@@ -1256,6 +1256,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 TargetExplorerVisibility = System.Windows.Visibility.Visible;
                 IsDestConnectionEnabled = true;
+                // The items pane gives way to the sites and lists, so another list can be opened.
+                TargetItemsExplorer = null;
             }
         }
 

@@ -456,7 +456,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         ShowTurboButton = HasAzureConection && TargetConnection.Environment == SharePointEnvironment.OnPremises,
                         ShowMapContentType = false,
                         GDItems = SourceExplorer.SelectedResources,
-                        DestFolderUrl = TargetItemsExplorer.SiteUrl,
+                        DestFolderUrl = TargetItemsExplorer.FolderUrl,
                     };
 
                     var dialogResult = await DialogManager.ShowModalPopup(propertyTemplateDialog, this);
@@ -559,7 +559,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         case ActionType.Migrate:
                             using (var skMigrator = MigrationBaseFactory.GetInstance<ISKCloudToSPImport>())
                             {
-                                await skMigrator.StartImportFromCloudToSp(ItemsHierarchy, CloudStorage.GoogleDrive, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);
+                                await skMigrator.StartImportFromCloudToSp(ItemsHierarchy, CloudStorage.GoogleDrive, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);
                             }
                             MigrationConfig.FinishAddItems();
                             await BlockingCollectionHandle;
@@ -571,7 +571,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         case ActionType.PostMigration:
                             using (var skMigrator = MigrationBaseFactory.GetInstance<ISKColudPostMigrator>())
                             {
-                                await skMigrator.StartCloudPostMigration(ItemsHierarchy, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);                                
+                                await skMigrator.StartCloudPostMigration(ItemsHierarchy, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, _importCopyOptionsMessage, _cmTemplateMessage, services);                                
                             }
                             MigrationConfig.FinishAddItems();
                             await BlockingCollectionHandle;
@@ -607,7 +607,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 NotifyMigrationCompleted();
                 IsSrcConnectionEnabled = true;
                 EventAggregator.PublishOnBackgroundThread(new UpdateRecentSessions { IsUpdate = true });
-                await TargetItemsExplorer.RefreshCollection();
+                if (TargetItemsExplorer != null) await TargetItemsExplorer.RefreshCollection();
                 ShowMigrationCompletionDialog(ActionType, ActionType == ActionType.Migrate);
             }
         }
@@ -884,6 +884,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 TargetExplorerVisibility = Visibility.Visible;
                 IsDestConnectionEnabled = true;
+                // The items pane gives way to the sites and lists, so another list can be opened.
+                TargetItemsExplorer = null;
             }
         }
 

@@ -652,7 +652,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     ShowTurboButton = HasAzureConection && TargetConnection.Environment == SharePointEnvironment.OnPremises,
                     ShowMapContentType = false,
                     OneDriveItems = SourceExplorer.SelectedResources,
-                    DestFolderUrl = TargetItemsExplorer.SiteUrl
+                    DestFolderUrl = TargetItemsExplorer.FolderUrl
                 };
                 var dialogResult = await DialogManager.ShowModalPopup(propertyTemplateDialog, this);
 
@@ -768,7 +768,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                             using (var skMigrator = MigrationBaseFactory.GetInstance<ISKCloudToSPImport>())
                             {
                                 await skMigrator.StartImportFromCloudToSp(ItemsHierarchy, CloudStorage.OneDrive,
-                                    TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, importCopyOptionsMessage,
+                                    TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, importCopyOptionsMessage,
                                     _cmTemplateMessage, services);
                             }
 
@@ -784,7 +784,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                             using (var skMigrator = MigrationBaseFactory.GetInstance<ISKColudPostMigrator>())
                             {
                                 await skMigrator.StartCloudPostMigration(ItemsHierarchy, TargetExplorer.SelectedResource.Resource,
-                                    TargetItemsExplorer.SiteUrl, importCopyOptionsMessage, _cmTemplateMessage, services);
+                                    TargetItemsExplorer.FolderUrl, importCopyOptionsMessage, _cmTemplateMessage, services);
                             }
 
                             this.MigrationConfig.FinishAddItems();
@@ -822,7 +822,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 EventAggregator.PublishOnBackgroundThread(new UpdateRecentSessions { IsUpdate = true });
 
                 //Refresh Destination Items
-                await TargetItemsExplorer.RefreshCollection();
+                if (TargetItemsExplorer != null) await TargetItemsExplorer.RefreshCollection();
 
                 ShowMigrationCompletionDialog(ActionType, ActionType == ActionType.CopyEverythingToSp);
             }
@@ -1095,6 +1095,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 TargetExplorerVisibility = Visibility.Visible;
                 IsDestConnectionEnabled = true;
+                // The items pane gives way to the sites and lists, so another list can be opened.
+                TargetItemsExplorer = null;
             }
         }
 

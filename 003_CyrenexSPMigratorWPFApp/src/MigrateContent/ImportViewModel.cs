@@ -583,7 +583,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         {
                             ShowTurboButton = (HasAzureConection && TargetConnection.Environment == SharePointEnvironment.Office365),
                             FileSystemHierarchy = SourceExplorer.SelectedResources.ToList(),
-                            DestFolderUrl = TargetItemsExplorer.SiteUrl
+                            DestFolderUrl = TargetItemsExplorer.FolderUrl
                         };
                         // An automatic post-migration check reuses the ReplaceWith of the
                         // preceding copy options.
@@ -840,7 +840,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                             BlockingCollectionHandle = Task.Run(() => StartListening());
                             using (ISKFileSystemToSPImporter skMigrator = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
                             {
-                                await skMigrator.StartImportFromFsToSP(_fileSystemTree, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, _importCopyOptionsMessage, _cmTemplateMessage);
+                                await skMigrator.StartImportFromFsToSP(_fileSystemTree, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, _importCopyOptionsMessage, _cmTemplateMessage);
                             }
                             MigrationConfig.FinishAddItems();
                             await BlockingCollectionHandle;
@@ -854,7 +854,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                             inventoryTask = Task.Run(() => StartInventoryListening());
                             using (ISKFileSystemToSpPreMigrator skMigrator = MigrationBaseFactory.GetInstance<ISKFileSystemToSpPreMigrator>())
                             {
-                                await skMigrator.FSToSPPreMigrationCheck(_fileSystemTree, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl, _importCopyOptionsMessage, _cmTemplateMessage);
+                                await skMigrator.FSToSPPreMigrationCheck(_fileSystemTree, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl, _importCopyOptionsMessage, _cmTemplateMessage);
                             }
                             MigrationConfig.FinishAddItems();
                             MigrationConfig.InventoryItems.CompleteAdding();
@@ -866,7 +866,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                             {
                                 MigrationBaseFactory.MigrationConfig.ActionType = ActionType.PostMigrationCheck;
                                 BlockingCollectionHandle = Task.Run(() => StartListening());
-                                await Task.Run(() => skMigrator.StartFileSystemPostMigration(_fileSystemTree, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.SiteUrl,
+                                await Task.Run(() => skMigrator.StartFileSystemPostMigration(_fileSystemTree, TargetExplorer.SelectedResource.Resource, TargetItemsExplorer.FolderUrl,
                                      _importCopyOptionsMessage, _cmTemplateMessage));
                             }
                             MigrationConfig.FinishAddItems();
@@ -912,7 +912,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     NotifyMigrationCompleted();
                     EventAggregator.PublishOnBackgroundThread(new UpdateRecentSessions() { IsUpdate = true });
                     // Reloads the target folder view so the results appear.
-                    await TargetItemsExplorer.RefreshCollection();
+                    if (TargetItemsExplorer != null) await TargetItemsExplorer.RefreshCollection();
 
                     // Showing Migration complete dialog
 
@@ -1019,7 +1019,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         ImportAdditionalOptions adnlOptions = new ImportAdditionalOptions()
                         {
                             LibraryId = TargetExplorer.SelectedResource.Resource.ID,
-                            FolderUrl = TargetItemsExplorer.SiteUrl,
+                            FolderUrl = TargetItemsExplorer.FolderUrl,
                             ImportCopyOptions = _importCopyOptionsMessage
                         };
                         // The job holds JSON snapshots of MigrationConfig and the source tree,
@@ -1612,6 +1612,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 TargetExplorerVisibility = Visibility.Visible;
                 IsDestConnectionEnabled = true;
+                // The items pane gives way to the sites and lists, so another list can be opened.
+                TargetItemsExplorer = null;
             }
         }
 

@@ -17,6 +17,8 @@ using Cyrenex.SPMigrator.Services.Inventory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Migration;
+using Cyrenex.SPMigrator.SKModels.Common;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
 using SharePointHost;
 using Xunit;
 
@@ -116,6 +118,33 @@ namespace Cyrenex.SPMigrator.Tests.MigrateContent
             var row = pre.InventoryItems.Select(e => e.InventoryItem).Single(i => i?.Name == "a|b.txt");
             Assert.Equal(ItemMigrationStatus.Warning, row.Status);
             Assert.Equal(pre.Report.Id, row.SessionId);
+        }
+
+        // A folder opened in the right pane is the destination (the pane gives its URL), and the dialog's property
+        // and content type mappings fill the imported file's columns.
+        [Fact]
+        public async Task ImportLandsInOpenedFolderWithMappedProperties()
+        {
+            var library = _sp.Webs[0].AddList("Documents", "Shared Documents", true);
+            library.AddFolder("/Shared Documents", "Inbox");
+            library.AddField("DocTitle", "Document title", "Text");
+            var template = Template(ItemExistsCopyBehaviour.ReplaceItem);
+            template.FileSystemColumnMappings = new List<SKFieldMappingInfo>
+            {
+                new SKFieldMappingInfo { DestField = new SKField { InternalName = "DocTitle", FieldTypeAsString = "Text" }, MappedSourceFields = { new SKField { InternalName = "Title" } } }
+            };
+            template.ContentTypeMapping = new XmlDictionary<SKContentTypeBase, SKContentTypeBase>
+            {
+                { new SKContentTypeBase { Name = "File" }, new SKContentTypeBase { Name = "Report", Id = new SKContentTypeId("0x0101AB") } }
+            };
+            var file = new SKFileSystemTree { ID = "f", Name = "q1.txt", NameWithOutExtension = "q1", Url = "q1.txt", FullUrl = Path.Combine(_root, "Reports", "q1.txt"), Size = 7, Type = SharePointSiteObject.FileSystemFile };
+
+            using (var importer = Factory(Run(ActionType.Migration)).GetInstance<ISKFileSystemToSPImporter>())
+                await importer.StartImportFromFsToSP(new List<SKFileSystemTree> { file }, new Resource(SharePointSiteObject.Library) { ID = library.Id.ToString() },
+                    _sp.BaseUrl + "/Shared Documents/Inbox", new ImportCopyOptionsMessage(), template);
+
+            var item = library.GetItemByUrl("/Shared Documents/Inbox/q1.txt");
+            Assert.Equal(("q1", "0x0101AB"), (item.Values["DocTitle"], item.Values["ContentTypeId"]));
         }
     }
 }

@@ -8,5 +8,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PropertyTemplateDialog
     /// </summary>
     public partial class AlfrescoPropertyTemplateDialogView : ChildWindow
     {
+        public AlfrescoPropertyTemplateDialogView()
+        {
+            InitializeComponent();
+        }
     }
 }
