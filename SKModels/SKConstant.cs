@@ -222,14 +222,38 @@ namespace Cyrenex.SPMigrator.SKModels
 
         /// <summary>
         /// The packages a licence may list, each with the module it unlocks. The licence server is
-        /// not rebuilt, so each id is the name of its module.
+        /// not rebuilt, so each id is the name of its module as the gate checking it names it: the
+        /// shell's menu, the Migration, Teams and Slack homes' entries, the modules scheduled jobs are
+        /// saved with (the scheduler's gate) and the governance scheduler's GovernanceStateless.
         /// </summary>
         public static readonly List<LicensePackage> Packages = new List<LicensePackage>
         {
             new LicensePackage { Id = nameof(MigrationModule.User), Module = MigrationModule.User },
             new LicensePackage { Id = nameof(MigrationModule.SecurityManager), Module = MigrationModule.SecurityManager },
             new LicensePackage { Id = nameof(MigrationModule.Governance), Module = MigrationModule.Governance },
-            new LicensePackage { Id = nameof(MigrationModule.Turbo), Module = MigrationModule.Turbo }
+            new LicensePackage { Id = nameof(MigrationModule.Turbo), Module = MigrationModule.Turbo },
+            new LicensePackage { Id = nameof(MigrationModule.SiteObjects), Module = MigrationModule.SiteObjects },
+            new LicensePackage { Id = nameof(MigrationModule.ContentMigration), Module = MigrationModule.ContentMigration },
+            new LicensePackage { Id = nameof(MigrationModule.MetadataBulkEdit), Module = MigrationModule.MetadataBulkEdit },
+            new LicensePackage { Id = nameof(MigrationModule.Export), Module = MigrationModule.Export },
+            new LicensePackage { Id = nameof(MigrationModule.Import), Module = MigrationModule.Import },
+            new LicensePackage { Id = nameof(MigrationModule.ImportMetadataInExcel), Module = MigrationModule.ImportMetadataInExcel },
+            new LicensePackage { Id = nameof(MigrationModule.ImportFromExcel), Module = MigrationModule.ImportFromExcel },
+            new LicensePackage { Id = nameof(MigrationModule.GSuite), Module = MigrationModule.GSuite },
+            new LicensePackage { Id = nameof(MigrationModule.Dropbox), Module = MigrationModule.Dropbox },
+            new LicensePackage { Id = nameof(MigrationModule.OneDrive), Module = MigrationModule.OneDrive },
+            new LicensePackage { Id = nameof(MigrationModule.Box), Module = MigrationModule.Box },
+            new LicensePackage { Id = nameof(MigrationModule.Alfresco), Module = MigrationModule.Alfresco },
+            new LicensePackage { Id = nameof(MigrationModule.SPToTeams), Module = MigrationModule.SPToTeams },
+            new LicensePackage { Id = nameof(MigrationModule.TeamsToTeams), Module = MigrationModule.TeamsToTeams },
+            new LicensePackage { Id = nameof(MigrationModule.SlackToTeams), Module = MigrationModule.SlackToTeams },
+            new LicensePackage { Id = nameof(MigrationModule.SlackUserMessages), Module = MigrationModule.SlackUserMessages },
+            new LicensePackage { Id = nameof(MigrationModule.SlackPrivateChannels), Module = MigrationModule.SlackPrivateChannels },
+            new LicensePackage { Id = nameof(MigrationModule.ExportToFileSystem), Module = MigrationModule.ExportToFileSystem },
+            new LicensePackage { Id = nameof(MigrationModule.TeamsToTeamsContent), Module = MigrationModule.TeamsToTeamsContent },
+            new LicensePackage { Id = nameof(MigrationModule.FileSystemToTeamsContent), Module = MigrationModule.FileSystemToTeamsContent },
+            new LicensePackage { Id = nameof(MigrationModule.SlackToTeamsContent), Module = MigrationModule.SlackToTeamsContent },
+            new LicensePackage { Id = nameof(MigrationModule.GovernanceStateless), Module = MigrationModule.GovernanceStateless }
         };
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -8,6 +9,7 @@ using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Templates;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
+using Cyrenex.SPMigrator.WPF.App.Dialogs.AlertMessageDialog;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Dialogs
@@ -55,6 +57,16 @@ namespace Cyrenex.SPMigrator.Tests.Dialogs
             Assert.Contains("RCPT TO:<lead@localhost>", lines);
             Assert.DoesNotContain("other@localhost", lines);
             Assert.Contains("3 errors", lines);
+        }
+
+        [Fact]
+        public void RuleListOffersTheModulesTheExportAndAlfrescoScreensStamp()
+        {
+            // ExportViewModel reports as ExportToFileSystem, AlfrescoToSPContentViewModel as Alfresco.
+            var offered = new AlertMessageDialogViewModel(null).MigrationTypeOptions.Select(o => o.Module).ToList();
+
+            Assert.Contains(MigrationModule.ExportToFileSystem, offered);
+            Assert.Contains(MigrationModule.Alfresco, offered);
         }
 
         /// <summary>Answers one SMTP session and returns what the client sent.</summary>

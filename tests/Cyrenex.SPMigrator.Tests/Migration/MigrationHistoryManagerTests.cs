@@ -4,6 +4,9 @@ using System.Threading.Tasks;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
+using Cyrenex.SPMigrator.WPF.App.Common.ViewModels;
+using Cyrenex.SPMigrator.WPF.App.Reporting;
+using Caliburn.Micro;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Migration
@@ -51,6 +54,25 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             var recent = await history.GetRecentMigrationSessionsAsync(2);
 
             Assert.Equal(new[] { reports[2].Id, reports[1].Id }, recent.ConvertAll(r => r.Id));
+        }
+
+        // A0: a recent session no open tab shows (migrationhomeviewmodel.OpenRecentHistoryItem) opens its report tab.
+        [Fact]
+        public async Task RecentSessionNoTabShowsOpensItsReportTab()
+        {
+            var history = new MigrationHistoryManager(_folder);
+            var report = new MigrationReport { Module = MigrationModule.MigrateContent };
+            await history.SaveMigrationReportAsync(report);
+            await history.SaveTransferredItemDetailsAsync(new TransferredItem { Title = "plan.txt", SessionId = report.Id, Status = ItemMigrationStatus.Failed });
+            var host = new BaseMigrationItemsViewModel(new EventAggregator(), history, null);
+
+            host.AddItemPreMigrationSessionDetails((await history.GetRecentMigrationSessionsAsync(1))[0]);
+
+            var tab = Assert.IsType<MigrationSessionDetailsViewModel>(host.ActiveItem);
+            Assert.Equal(report.Id, tab.SessionId);
+            for (int i = 0; i < 100 && tab.TransferredItems.Count == 0; i++)
+                await Task.Delay(20);
+            Assert.Equal("plan.txt", Assert.Single(tab.TransferredItems).Title);
         }
     }
 }

@@ -4,8 +4,11 @@ using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Migration;
+using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.WPF.App.Helper;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
+using Cyrenex.SPMigrator.WPF.App.Reporting;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -45,16 +48,36 @@ namespace Cyrenex.SPMigrator.WPF.App.Common.ViewModels
         }
 
         /// <summary>
-        /// Shows a stored session: the open tab that shows it (its current session has this id) is
-        /// activated.
+        /// Shows a stored session: the open tab that shows it (its current session or report has this
+        /// id) is activated; otherwise a report tab for the session is opened and read from the store.
         /// </summary>
-        public void AddItemPreMigrationSessionDetails(MigrationSessionReport report)
+        public async void AddItemPreMigrationSessionDetails(MigrationSessionReport report)
         {
             if (report == null)
                 return;
-            var open = Items.FirstOrDefault(item => SessionIdOf(item) == report.Id);
+            var open = Items.FirstOrDefault(item => SessionIdOf(item) == report.Id)
+                ?? Items.OfType<MigrationSessionDetailsViewModel>().FirstOrDefault(d => d.SessionId == report.Id);
             if (open != null)
+            {
                 ActivateItem(open);
+                return;
+            }
+            var details = new MigrationSessionDetailsViewModel(MigrationHistoryManager, EventAggregator)
+            {
+                SessionId = report.Id,
+                IsTurbo = report.IsTurboMode,
+                MigrationSessionReport = report,
+                DisplayName = ModelHelper.PrepareMigrationType(report.Module).Name ?? report.Module.ToString()
+            };
+            ActivateItem(details);
+            try
+            {
+                await details.PopulateSessionDetailsAsync();
+            }
+            catch (Exception ex)
+            {
+                SKLogger.Log(ex, "The session report could not be read.");
+            }
         }
 
         public void Handle(NavigateToMessage message)

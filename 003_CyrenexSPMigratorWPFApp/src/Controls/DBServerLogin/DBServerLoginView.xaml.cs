@@ -15,11 +15,19 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.DBServerLogin
     public partial class DBServerLoginView : UserControl
     {
         /// <summary>
-        /// The view model provides all behavior through Caliburn.Micro bindings keyed on the x:Name
-        /// values.
+        /// The view model provides the behavior through Caliburn.Micro bindings keyed on the x:Name
+        /// values; only the password, which a PasswordBox does not bind, is handed over here.
         /// </summary>
         public DBServerLoginView()
         {
+            InitializeComponent();
+        }
+
+        /// <summary>A PasswordBox does not bind its password: it is handed to the view model as typed.</summary>
+        private void Password_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is DBServerLoginViewModel viewModel)
+                viewModel.Password = ((PasswordBox)sender).Password;
         }
     }
 }

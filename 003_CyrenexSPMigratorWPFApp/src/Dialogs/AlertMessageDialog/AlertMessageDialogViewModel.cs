@@ -15,14 +15,20 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.AlertMessageDialog
     /// </summary>
     public class AlertMessageDialogViewModel : MetroDialogViewModel
     {
-        /// <summary>The migration kinds a rule may watch.</summary>
+        /// <summary>
+        /// The migration kinds a rule may watch, as the screens and scheduled runs stamp them on their
+        /// reports: e.g. the export screen's ExportToFileSystem (a scheduled export's Export), the Alfresco
+        /// screens' Alfresco and the Teams/Slack screens' and scheduled runs' own.
+        /// </summary>
         private static readonly MigrationModule[] AlertableTypes =
         {
-            MigrationModule.MigrateSiteObjects, MigrationModule.MigrateContent, MigrationModule.Export,
+            MigrationModule.MigrateSiteObjects, MigrationModule.MigrateContent, MigrationModule.Export, MigrationModule.ExportToFileSystem,
             MigrationModule.Import, MigrationModule.ExcelImport, MigrationModule.ImportWithExternalMetadata,
-            MigrationModule.BulkMetaDataUpdate, MigrationModule.AlfrescoToSPO, MigrationModule.DropboxToMO365,
-            MigrationModule.OneDriveToMO365, MigrationModule.BoxToMO365, MigrationModule.GoogleDriveToMO365,
-            MigrationModule.SPToTeams, MigrationModule.TeamToTeams, MigrationModule.SlackToTeams
+            MigrationModule.BulkMetaDataUpdate, MigrationModule.Alfresco,
+            MigrationModule.DropboxToMO365, MigrationModule.OneDriveToMO365, MigrationModule.BoxToMO365, MigrationModule.GoogleDriveToMO365,
+            MigrationModule.SPToTeams, MigrationModule.TeamToTeams, MigrationModule.TeamToTeamsContent, MigrationModule.FileSystemToTeamsContent,
+            MigrationModule.SlackToTeams, MigrationModule.SlackToTeamsContent, MigrationModule.SlackToTeamsDM,
+            MigrationModule.SlackUserMessages, MigrationModule.SlackPrivateChannels
         };
 
         private string toAddress;
