@@ -40,6 +40,8 @@ using Cyrenex.SPMigrator.WPF.App.Controls;
 using Cyrenex.SPMigrator.WPF.App.Export;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
+using Cyrenex.SPMigrator.WPF.App.Dialogs;
+using Cyrenex.SPMigrator.WPF.App.Dialogs.ActionFailureDialog;
 using Cyrenex.SPMigrator.WPF.App.Models;
 using Cyrenex.SPMigrator.WPF.App.Reporting;
 using Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent;
@@ -63,7 +65,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
     /// rules say so, and updates the scheduled item, its history and the report shown in the
     /// session explorer.
     /// </summary>
-    public class ScheduledMigrationViewModel : ScheduledBaseScreen, INotifier
+    public class ScheduledMigrationViewModel : ScheduledBaseScreen, INotifier, IHandle<CloseDialogMessage>
     {
         #region Internal methods
 
@@ -2541,5 +2543,16 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
         }
 
         #endregion
+
+        /// <summary>Hides this run's completion or failure dialog when it is closed.</summary>
+        public void Handle(CloseDialogMessage message)
+        {
+            if (message == null || message.ViewModelId != ViewModelId)
+                return;
+            if (message.DialogType == typeof(MigrationCompleteDialogViewModel))
+                MigrationCompleteDialogVisibility = Visibility.Collapsed;
+            else if (message.DialogType == typeof(ActionFailureDialogViewModel))
+                ActionFailureDialogVisibility = Visibility.Collapsed;
+        }
     }
 }
