@@ -73,7 +73,7 @@ namespace Cyrenex.SPMigrator.Teams
         {
             if (!source.Exists)
                 throw new DirectoryNotFoundException($"The folder '{source.FullName}' does not exist.");
-            var siteConnection = new Connection { SiteUrl = siteUrl, RootSiteUrl = siteUrl, MicrosoftConnections = new List<MicrosoftConnection> { connection } };
+            var siteConnection = SiteConnection(connection, siteUrl);
             EnsureFolder(siteConnection, siteUrl, destFolderUrl);
 
             using (var upload = new SKCloudCalls(siteConnection, OMigrationConfigPackage))
@@ -93,22 +93,6 @@ namespace Cyrenex.SPMigrator.Teams
                 UploadFolder(folder, siteUrl, destSubFolder, mergeNestedFolders, connection);
                 if (!mergeNestedFolders)
                     Report(folder.Name, destSubFolder, SharePointSiteObject.Folder, MigrateAction.Create, ItemMigrationStatus.Success, null, folder.FullName);
-            }
-        }
-
-        /// <summary>Makes each missing folder of folderUrl below its library's root.</summary>
-        private static void EnsureFolder(Connection connection, string siteUrl, string folderUrl)
-        {
-            var web = SharePointRequest.Web(connection, siteUrl);
-            string path = web.ResolvePath(folderUrl);
-            var list = web.GetListForUrl(path) ?? throw new InvalidOperationException($"No library holds '{path}' at {web.Url}.");
-            string current = list.RootFolderUrl;
-            foreach (string name in path.Substring(current.Length).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                string next = current + "/" + name;
-                if (!list.FolderExists(next))
-                    list.AddFolder(current, name);
-                current = next;
             }
         }
     }

@@ -7,6 +7,7 @@ using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Slack;
+using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Slack;
 using Cyrenex.SPMigrator.Teams.Contracts;
 using Cyrenex.SPMigrator.Teams.Helper;
@@ -15,9 +16,11 @@ using Newtonsoft.Json.Linq;
 namespace Cyrenex.SPMigrator.Teams
 {
     /// <summary>
-    /// Brings Slack direct chats into Teams chats: the chat's members are matched to tenant users by
-    /// email, a chat of them is created (one-on-one for two, group otherwise) and its messages imported.
-    /// A chat with fewer than two matched members is reported and skipped.
+    /// Brings Slack direct chats into Teams chats: the chat's members are matched to tenant users (the
+    /// run's mappings, else by email); the chat chosen for it (Chat: an existing chat, or a new
+    /// group chat of that topic) or a new chat of its ChatType gets its messages when
+    /// CanMigrateConversationsAsPosts, and its files go to the signed-in user's OneDrive when
+    /// CanMigrateFiles. A new chat with fewer than two matched members is reported and skipped.
     /// </summary>
     public class SKSlackDMMigrator : SlackToTeamsImporter, ISKSlackDMMigrator
     {
@@ -76,22 +79,38 @@ namespace Cyrenex.SPMigrator.Teams
                     {
                         var members = slack.GetMembers(chat.Id).Select(id => Match(slackUsers.TryGetValue(id, out var u) ? u : null, tenantUsers))
                             .Where(u => u != null).GroupBy(u => u.Id).Select(g => g.First()).ToList();
-                        if (members.Count < 2)
+                        string chatId = chat.Chat?.Id;
+                        if (chatId == null)
                         {
-                            Report(chat.Name ?? chat.Id, null, SharePointSiteObject.TeamsChatsContents, MigrateAction.Skip, ItemMigrationStatus.Warning, "Fewer than two of its members have a tenant account");
-                            continue;
-                        }
-                        var created = await client.PostAsync("chats", new JObject
-                        {
-                            ["chatType"] = members.Count == 2 ? "oneOnOne" : "group",
-                            ["members"] = new JArray(members.Select(m => new JObject
+                            if (members.Count < 2)
                             {
-                                ["@odata.type"] = "#microsoft.graph.aadUserConversationMember",
-                                ["roles"] = new JArray("owner"),
-                                ["user@odata.bind"] = $"{GraphSettings.BaseUrl.TrimEnd('/')}/users('{m.Id}')"
-                            }))
-                        });
-                        await ImportConversation(client, $"chats/{created["id"]}/messages", null, slack.GetMessages(chat.Id, Oldest(slackMigrationInfo)), slackUsers, tenantUsers, slackMigrationInfo);
+                                Report(chat.Name ?? chat.Id, null, SharePointSiteObject.TeamsChatsContents, MigrateAction.Skip, ItemMigrationStatus.Warning, "Fewer than two of its members have a tenant account");
+                                continue;
+                            }
+                            // A one-on-one chat (as chosen, and of two members) or a group chat, with the chosen topic.
+                            bool isOneOnOne = (chat.ChatType == ChatType.OneOnOne || chat.ChatType == ChatType.USER) && members.Count == 2;
+                            var body = new JObject
+                            {
+                                ["chatType"] = isOneOnOne ? "oneOnOne" : "group",
+                                ["members"] = new JArray(members.Select(m => new JObject
+                                {
+                                    ["@odata.type"] = "#microsoft.graph.aadUserConversationMember",
+                                    ["roles"] = new JArray("owner"),
+                                    ["user@odata.bind"] = $"{GraphSettings.BaseUrl.TrimEnd('/')}/users('{m.Id}')"
+                                }))
+                            };
+                            if (!isOneOnOne && !string.IsNullOrEmpty(chat.Chat?.Topic))
+                                body["topic"] = chat.Chat.Topic;
+                            chatId = (string)(await client.PostAsync("chats", body))["id"];
+                        }
+                        if (chat.CanMigrateConversationsAsPosts)
+                            await ImportConversation(client, $"chats/{chatId}/messages", null, slack.GetMessages(chat.Id, Oldest(slackMigrationInfo)), slackUsers, tenantUsers, slackMigrationInfo);
+                        if (chat.CanMigrateFiles)
+                        {
+                            // Files shared in a chat live in the sender's OneDrive, in "Microsoft Teams Chat Files".
+                            string driveUrl = (string)(await client.GetAsync("me/drive"))["webUrl"];
+                            CopyFiles(slack, slack.GetFiles(chat.Id), SiteConnection(slackMigrationInfo.MicrosoftConnection, driveUrl), driveUrl, driveUrl.TrimEnd('/') + "/Microsoft Teams Chat Files");
+                        }
                     }
                     catch (OperationCanceledException) { throw; }
                     catch (Exception ex)

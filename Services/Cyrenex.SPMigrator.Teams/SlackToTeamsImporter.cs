@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Cyrenex.SPMigrator.GraphClient;
+using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Slack;
@@ -17,8 +18,10 @@ namespace Cyrenex.SPMigrator.Teams
 {
     /// <summary>
     /// Brings Slack channels into teams: each configured channel becomes a channel (found by name
-    /// or created), its Slack members join the team when the tenant has a user of the same email,
-    /// and its conversations become posts and replies with their author and time.
+    /// or created), its Slack members join the team as the tenant users they map to (invited when
+    /// the tenant lacks them and the job allows it), its conversations become posts and replies
+    /// with their author and time and/or an HTML page in the channel's folder, and its files go
+    /// into that folder.
     /// </summary>
     public class SlackToTeamsImporter : TeamsMigratorBase, ISlackToTeamsImporter
     {
@@ -70,10 +73,28 @@ namespace Cyrenex.SPMigrator.Teams
                     {
                         var target = await EnsureChannel(client, teamId, name, channel.Description, channel.KindOfChannel);
                         info.ChannelMigrationInfos?.Add(target);
-                        await AddMembers(client, teamId, slack.GetMembers(channel.id), slackUsers, tenantUsers, info);
-                        if (channel.CanMigrateConversations && channel.ConversationsMigrateAs != ConversationsMigrateAs.None && channel.ConversationsMigrateAs != ConversationsMigrateAs.Disable)
-                            await ImportConversation(client, $"teams/{teamId}/channels/{target.Channel.Id}/messages", target.Channel.Url,
-                                slack.GetMessages(channel.id, Oldest(info)), slackUsers, tenantUsers, info);
+                        await AddMembers(client, teamId, slack.GetMembers(channel.id), slackUsers, tenantUsers, info.CanAddNonExistingMembers || channel.CanAddNonExistingMembers);
+                        bool asPosts = channel.CanMigrateConversations && (channel.ConversationsMigrateAs == ConversationsMigrateAs.Post || channel.ConversationsMigrateAs == ConversationsMigrateAs.Both || channel.ConversationsMigrateAs == ConversationsMigrateAs.Enable);
+                        bool asPage = channel.CanMigrateConversations && (channel.ConversationsMigrateAs == ConversationsMigrateAs.Html || channel.ConversationsMigrateAs == ConversationsMigrateAs.Both);
+                        if (!asPosts && !asPage && !channel.CanMigrateFiles)
+                            continue;
+                        var messages = asPosts || asPage ? slack.GetMessages(channel.id, Oldest(info)) : new List<SlackMessage>();
+                        if (asPosts)
+                            await ImportConversation(client, $"teams/{teamId}/channels/{target.Channel.Id}/messages", target.Channel.Url, messages, slackUsers, tenantUsers, info);
+                        if (!asPage && !channel.CanMigrateFiles)
+                            continue;
+                        // The channel's folder of the team site takes the conversation page and the files.
+                        string siteUrl = (string)(await client.GetAsync($"groups/{teamId}/sites/root"))["webUrl"];
+                        string folderUrl = (string)(await client.GetAsync($"teams/{teamId}/channels/{target.Channel.Id}/filesFolder"))["webUrl"];
+                        var site = SiteConnection(info.MicrosoftConnection, siteUrl);
+                        if (asPage)
+                            SaveConversationPage(site, siteUrl, folderUrl, name, messages.Select(m =>
+                            {
+                                slackUsers.TryGetValue(m.User ?? string.Empty, out var author);
+                                return (author?.RealName ?? author?.Name ?? m.User, m.CreatedOn, WebUtility.HtmlEncode(m.Text ?? string.Empty), m.ThreadTs != null && m.ThreadTs != m.Ts);
+                            }));
+                        if (channel.CanMigrateFiles)
+                            CopyFiles(slack, slack.GetFiles(channel.id), site, siteUrl, folderUrl);
                     }
                     catch (OperationCanceledException) { throw; }
                     catch (Exception ex)
@@ -91,34 +112,46 @@ namespace Cyrenex.SPMigrator.Teams
             return info.NoOfDays > 0 ? DateTime.Now.AddDays(-info.NoOfDays) : info.MigrationStartDate;
         }
 
-        /// <summary>Slack members are matched to tenant users by email; one with no match is reported as a warning.</summary>
-        private async Task AddMembers(GraphBaseClient client, string teamId, List<string> memberIds, Dictionary<string, SlackUser> slackUsers, List<SKTeamsUser> tenantUsers, SlackMigrationInfo info)
+        /// <summary>
+        /// Slack members join the team as the tenant user they map to (the run's mappings, else the
+        /// same email); one with no tenant user is invited when canInvite is set, else reported.
+        /// </summary>
+        private Task AddMembers(GraphBaseClient client, string teamId, List<string> memberIds, Dictionary<string, SlackUser> slackUsers, List<SKTeamsUser> tenantUsers, bool canInvite)
         {
-            var current = new HashSet<string>((await client.GetCollectionAsync($"teams/{teamId}/members")).Select(m => (string)m["userId"]));
-            foreach (string memberId in memberIds)
+            return AddTeamMembers(client, teamId, memberIds.Select(id =>
             {
-                slackUsers.TryGetValue(memberId, out var slackUser);
-                var user = Match(slackUser, tenantUsers);
-                if (user == null)
-                {
-                    Report(slackUser?.Name ?? memberId, null, SharePointSiteObject.Team, MigrateAction.Skip, ItemMigrationStatus.Warning, "No tenant user has this member's email");
-                    continue;
-                }
-                if (!current.Add(user.Id)) continue;
-                await client.PostAsync($"teams/{teamId}/members", new JObject
-                {
-                    ["@odata.type"] = "#microsoft.graph.aadUserConversationMember",
-                    ["roles"] = new JArray(),
-                    ["user@odata.bind"] = $"{GraphSettings.BaseUrl.TrimEnd('/')}/users('{user.Id}')"
-                });
-            }
+                slackUsers.TryGetValue(id, out var slackUser);
+                return (id, slackUser?.RealName ?? slackUser?.Name ?? id, slackUser?.Email, false);
+            }), tenantUsers, canInvite);
         }
 
-        public static SKTeamsUser Match(SlackUser slackUser, List<SKTeamsUser> tenantUsers)
+        /// <summary>The tenant user a Slack user maps to: the run's mapping for the user, else the tenant user of the same email.</summary>
+        protected SKTeamsUser Match(SlackUser slackUser, List<SKTeamsUser> tenantUsers)
         {
-            if (string.IsNullOrEmpty(slackUser?.Email)) return null;
-            return tenantUsers.FirstOrDefault(u => string.Equals(u.Mail, slackUser.Email, StringComparison.OrdinalIgnoreCase)
-                                                || string.Equals(u.UserPrincipalName, slackUser.Email, StringComparison.OrdinalIgnoreCase));
+            if (slackUser == null) return null;
+            return MapUser(tenantUsers, slackUser.Id, slackUser.Email);
+        }
+
+        /// <summary>Downloads each Slack file with the Slack token into the folder of the team site, one report row a file.</summary>
+        protected void CopyFiles(SlackClient slack, List<SlackFileInfo> files, Connection site, string siteUrl, string folderUrl)
+        {
+            var (list, folder) = EnsureFolder(site, siteUrl, folderUrl);
+            foreach (var file in files)
+            {
+                OMigrationConfigPackage?.CancellationToken.ThrowIfCancellationRequested();
+                string fileName = string.IsNullOrEmpty(file.Name) ? file.Title ?? file.Id : file.Name;
+                try
+                {
+                    list.SaveFile(folder + "/" + fileName, slack.DownloadFile(file), "Migrated from Slack");
+                    OMigrationConfigPackage?.SetItemSize(file.Size);
+                    Report(fileName, list.Web.Server.BaseUrl + folder + "/" + fileName, SharePointSiteObject.File, MigrateAction.Create, ItemMigrationStatus.Success, "File migrated", file.UrlPrivate);
+                }
+                catch (OperationCanceledException) { throw; }
+                catch (Exception ex)
+                {
+                    ReportError(fileName, SharePointSiteObject.File, ex);
+                }
+            }
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for the OneDrive paths of Microsoft Graph (driveItem REST). Each user has one drive
 // ("drive-{userId}") holding folders and files in memory; items can be shared with other users.
-// Answers: /me/drive, /me/drive/root/children, /me/drive/sharedWithMe,
+// Answers: /me/drive (its webUrl the user's OneDrive library on the SharePoint stand-in), /me/drive/root/children, /me/drive/sharedWithMe,
 // /me/drive/items/{id}/children and /content, /drives/{driveId}/items/{id}/children and /content.
 // A listing answers PageSize items a page, with @odata.nextLink ($skiptoken) while more follow.
 using System;
@@ -90,6 +90,28 @@ namespace GraphHost
             }
         }
 
+        /// <summary>
+        /// The address of the user's OneDrive library (SharePointRootUrl/personal/{userId}/Documents);
+        /// its site and "Documents" library are made on the SharePoint stand-in running there, when
+        /// one runs and has none yet.
+        /// </summary>
+        private string AddPersonalSite(string userId, string displayName)
+        {
+            string site = "/personal/" + userId;
+            try
+            {
+                var sharePoint = SharePointHost.SharePointServer.At(SharePointRootUrl);
+                lock (sharePoint.SyncRoot)
+                {
+                    var web = sharePoint.FindWeb(site) ?? sharePoint.AddWeb(site, displayName ?? userId);
+                    if (web.GetListByUrl("Documents") == null)
+                        web.AddList("Documents", "Documents", true);
+                }
+            }
+            catch (WebException) { }
+            return SharePointRootUrl + site + "/Documents";
+        }
+
         private List<JObject> DriveItems(string driveId)
         {
             if (!_driveItems.TryGetValue(driveId, out var items)) _driveItems[driveId] = items = new List<JObject>();
@@ -97,14 +119,14 @@ namespace GraphHost
         }
 
         /// <summary>Answers a drive path (true), or leaves the request to the other paths (false).</summary>
-        private bool AnswerDrive(HttpListenerContext ctx, string path, string skipToken)
+        private bool AnswerDrive(HttpListenerContext ctx, string path, string skipToken, string callerId)
         {
             string[] seg = path.Split('/');
             string driveId, rest;
             if (seg.Length >= 2 && seg[0] == "me" && seg[1] == "drive")
             {
-                if (SignedInUserId == null) return false;
-                driveId = DriveIdOf(SignedInUserId);
+                if (callerId == null) return false;
+                driveId = DriveIdOf(callerId);
                 rest = string.Join("/", seg.Skip(2));
             }
             else if (seg.Length >= 2 && seg[0] == "drives")
@@ -118,18 +140,19 @@ namespace GraphHost
             var r = rest.Split('/');
             if (rest == "" && seg[0] == "me")
             {
-                var user = Items("users").FirstOrDefault(u => (string)u["id"] == SignedInUserId);
+                var user = Items("users").FirstOrDefault(u => (string)u["id"] == callerId);
                 Reply(ctx, 200, new JObject
                 {
                     ["id"] = driveId,
                     ["driveType"] = "business",
-                    ["owner"] = new JObject { ["user"] = new JObject { ["id"] = SignedInUserId, ["displayName"] = user?["displayName"] } }
+                    ["webUrl"] = AddPersonalSite(callerId, (string)user?["displayName"]),
+                    ["owner"] = new JObject { ["user"] = new JObject { ["id"] = callerId, ["displayName"] = user?["displayName"] } }
                 });
                 return true;
             }
             if (rest == "sharedWithMe" && seg[0] == "me")
             {
-                _sharedWithMe.TryGetValue(SignedInUserId, out var shared);
+                _sharedWithMe.TryGetValue(callerId, out var shared);
                 ReplyPage(ctx, path, shared ?? new List<JObject>(), skipToken);
                 return true;
             }

@@ -3,8 +3,12 @@
 // REST calls the Teams services make: /me, /users, /groups, /groups/{id}/team, /groups/{id}/sites/root,
 // /teams/{id}/channels (and filesFolder, messages, replies, members), /chats and their messages,
 // /me/memberOf and /users/{id}/memberOf (the directory roles and groups a user belongs to),
-// and the drive paths of OneDrive (GraphServer.Drives.cs).
-// Every request needs a bearer token; an unknown path answers 404 in Graph's error shape.
+// POST /invitations (a guest user for an address the tenant lacks), and the drive paths of OneDrive
+// (GraphServer.Drives.cs). A group made through POST /groups gets its team site (/sites/{mailNickname}
+// with its "Shared Documents" library) on the SharePoint stand-in running at SharePointRootUrl.
+// Every request needs a bearer token; /me (and a message posted without a "from") is the user the
+// token names: the identity stand-in's tokens are JWT-shaped and carry the user's oid and upn.
+// An unknown path answers 404 in Graph's error shape.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +17,7 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using SharePointHost;
 
 namespace GraphHost
 {
@@ -27,7 +32,10 @@ namespace GraphHost
         public string BaseUrl { get; }
         /// <summary>The SharePoint address team sites are given (a team's site is SharePointRootUrl/sites/alias).</summary>
         public string SharePointRootUrl { get; set; }
-        /// <summary>The id of the user /me answers for.</summary>
+        /// <summary>
+        /// The id of the user /me answers for when the token is not one the identity stand-in
+        /// issued (an opaque string a test hands the client); a JWT-shaped token names its own user.
+        /// </summary>
         public string SignedInUserId { get; set; }
         /// <summary>Every request seen, as "METHOD path".</summary>
         public List<string> Requests { get; } = new List<string>();
@@ -59,7 +67,6 @@ namespace GraphHost
         {
             var user = new JObject { ["displayName"] = displayName, ["userPrincipalName"] = userPrincipalName, ["mail"] = userPrincipalName };
             Add("users", user);
-            if (SignedInUserId == null) SignedInUserId = (string)user["id"];
             return user;
         }
 
@@ -141,6 +148,7 @@ namespace GraphHost
                 string alias = (string)group["mailNickname"] ?? ((string)group["displayName"] ?? "group").Replace(" ", "");
                 if (group["mail"] == null) group["mail"] = alias + "@" + new Uri(SharePointRootUrl).Host;
                 Add("groups/" + group["id"] + "/sites", new JObject { ["id"] = NewId(), ["name"] = alias, ["webUrl"] = SharePointRootUrl + "/sites/" + alias });
+                AddTeamSite(alias, (string)group["displayName"]);
                 return group;
             }
         }
@@ -174,6 +182,79 @@ namespace GraphHost
             return channel;
         }
 
+        /// <summary>
+        /// The group's site on the SharePoint stand-in at SharePointRootUrl, with the "Documents"
+        /// library at "Shared Documents" (channel folders go there), when a SharePoint stand-in runs
+        /// there and has no such site yet.
+        /// </summary>
+        private void AddTeamSite(string alias, string title)
+        {
+            SharePointServer sharePoint;
+            try { sharePoint = SharePointServer.At(SharePointRootUrl); }
+            catch (WebException) { return; }
+            lock (sharePoint.SyncRoot)
+            {
+                var web = sharePoint.FindWeb("/sites/" + alias) ?? sharePoint.AddWeb("/sites/" + alias, title ?? alias);
+                if (web.GetListByUrl("Shared Documents") == null)
+                    web.AddList("Documents", "Shared Documents", true);
+            }
+        }
+
+        /// <summary>
+        /// The id of the user the bearer token was issued to: a JWT-shaped token (as the identity
+        /// stand-in issues) names it by oid or upn; any other token stands for SignedInUserId.
+        /// Null when the token names no user of this tenant.
+        /// </summary>
+        private string CallerOf(string token)
+        {
+            string[] parts = token.Split('.');
+            if (parts.Length != 3)
+                return SignedInUserId;
+            JObject claims;
+            try
+            {
+                string payload = parts[1].Replace('-', '+').Replace('_', '/');
+                payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
+                claims = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload)));
+            }
+            catch (Exception) { return SignedInUserId; }
+            string oid = (string)claims["oid"], upn = (string)claims["upn"] ?? (string)claims["preferred_username"];
+            var user = Items("users").FirstOrDefault(u => (string)u["id"] == oid)
+                       ?? Items("users").FirstOrDefault(u => upn != null && (string.Equals((string)u["userPrincipalName"], upn, StringComparison.OrdinalIgnoreCase)
+                                                                              || string.Equals((string)u["mail"], upn, StringComparison.OrdinalIgnoreCase)));
+            return (string)user?["id"];
+        }
+
+        /// <summary>
+        /// POST /invitations: a guest user for an address the tenant lacks (its sign-in name the
+        /// address with #EXT#), or the user who already has it, with the invitation's redeem link.
+        /// </summary>
+        private JObject Invite(JObject body)
+        {
+            string email = (string)body["invitedUserEmailAddress"];
+            var user = Items("users").FirstOrDefault(u => string.Equals((string)u["mail"], email, StringComparison.OrdinalIgnoreCase));
+            if (user == null)
+            {
+                user = Add("users", new JObject
+                {
+                    ["displayName"] = (string)body["invitedUserDisplayName"] ?? email,
+                    ["userPrincipalName"] = email.Replace('@', '_') + "#EXT#@" + new Uri(SharePointRootUrl).Host,
+                    ["mail"] = email,
+                    ["userType"] = "Guest"
+                });
+            }
+            return Add("invitations", new JObject
+            {
+                ["invitedUserEmailAddress"] = email,
+                ["invitedUserDisplayName"] = user["displayName"],
+                ["inviteRedirectUrl"] = body["inviteRedirectUrl"],
+                ["inviteRedeemUrl"] = BaseUrl + "/redeem?user=" + user["id"],
+                ["sendInvitationMessage"] = body["sendInvitationMessage"] ?? false,
+                ["status"] = "PendingAcceptance",
+                ["invitedUser"] = new JObject { ["id"] = user["id"] }
+            });
+        }
+
         private string SiteOf(string groupId) => (string)Items("groups/" + groupId + "/sites").FirstOrDefault()?["webUrl"];
 
         private async Task Loop()
@@ -203,6 +284,7 @@ namespace GraphHost
                 Reply(ctx, 401, Error("InvalidAuthenticationToken", "Access token is empty."));
                 return;
             }
+            string callerId = CallerOf(auth.Substring(7));
             JObject body = null;
             if (request.HasEntityBody)
                 using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
@@ -217,12 +299,12 @@ namespace GraphHost
                 switch (request.HttpMethod)
                 {
                     case "GET":
-                        if (AnswerDrive(ctx, path, request.QueryString["$skiptoken"])) return;
+                        if (AnswerDrive(ctx, path, request.QueryString["$skiptoken"], callerId)) return;
                         if (path == "sites/root") { Reply(ctx, 200, new JObject { ["id"] = "root", ["webUrl"] = SharePointRootUrl }); return; }
-                        if (path == "me") { ReplyItem(ctx, Items("users").FirstOrDefault(u => (string)u["id"] == SignedInUserId)); return; }
+                        if (path == "me") { ReplyItem(ctx, Items("users").FirstOrDefault(u => (string)u["id"] == callerId)); return; }
                         if (seg.Last().Equals("memberOf", StringComparison.OrdinalIgnoreCase) && (seg.Length == 2 && seg[0] == "me" || seg.Length == 3 && seg[0] == "users"))
                         {
-                            string userId = seg[0] == "me" ? SignedInUserId : seg[1];
+                            string userId = seg[0] == "me" ? callerId : seg[1];
                             if (!Items("users").Any(u => (string)u["id"] == userId)) { ReplyItem(ctx, null); return; }
                             Reply(ctx, 200, MemberOf(userId));
                             return;
@@ -246,6 +328,17 @@ namespace GraphHost
                         return;
                     case "POST":
                         if (path == "groups") { Reply(ctx, 201, CreateGroup(body)); return; }
+                        if (path == "invitations")
+                        {
+                            if (string.IsNullOrEmpty((string)body["invitedUserEmailAddress"])) { Reply(ctx, 400, Error("BadRequest", "invitedUserEmailAddress is required.")); return; }
+                            Reply(ctx, 201, Invite(body));
+                            return;
+                        }
+                        if ((seg.Last() == "messages" || seg.Last() == "replies") && body["from"] == null && callerId != null)
+                        {
+                            var caller = Items("users").First(u => (string)u["id"] == callerId);
+                            body["from"] = new JObject { ["user"] = new JObject { ["id"] = callerId, ["displayName"] = caller["displayName"] } };
+                        }
                         if (seg.Length == 3 && seg[0] == "teams" && seg[2] == "channels")
                         {
                             if (!Items("teams").Any(t => (string)t["id"] == seg[1])) { Reply(ctx, 404, Error("NotFound", "No team with id " + seg[1])); return; }

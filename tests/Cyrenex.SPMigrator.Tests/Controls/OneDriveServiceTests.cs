@@ -23,6 +23,7 @@ namespace Cyrenex.SPMigrator.Tests.Controls
                 CloudConfig.OneDriveConfig.ApiBaseUrl = server.BaseUrl;
                 var me = (string)server.AddUser("Me", "me@example.com")["id"];
                 var bob = (string)server.AddUser("Bob", "bob@example.com")["id"];
+                server.SignedInUserId = me;
                 var docs = (string)server.AddDriveItem(me, null, "Docs")["id"];
                 server.AddDriveItem(me, null, "a.txt", new byte[] { 1 });
                 server.AddDriveItem(me, docs, "b.txt", new byte[] { 1, 2 });

@@ -82,7 +82,7 @@ namespace Cyrenex.SPMigrator.Tests.Teams
             {
                 SlackUserConnection = slackConnection,
                 MicrosoftConnection = new MicrosoftConnection { DisplayableId = "ann@contoso.test", PrivateAccessToken = "ann-token" },
-                ChatMigrationInfo = new List<SKChatMigrationInfo> { new SKChatMigrationInfo { Conversation = chat } }
+                ChatMigrationInfo = new List<SKChatMigrationInfo> { new SKChatMigrationInfo { Conversation = chat, CanMigrateConversationsAsPosts = true } }
             };
             using (var migrator = _factory.GetInstance<ISKSlackDMMigrator>())
                 migrator.StartUsersDMsMigrations(Job(slackConnection), new List<SKUserMigrationInfo> { user }).Wait();

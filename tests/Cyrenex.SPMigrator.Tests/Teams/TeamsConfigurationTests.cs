@@ -48,6 +48,7 @@ namespace Cyrenex.SPMigrator.Tests.Teams
         public void CurrentUserIsAddedAsTemporaryOwnerOnlyWhereItIsNotOwnerYet()
         {
             var admin = _graph.AddUser("Admin", "admin@contoso.test");
+            _graph.SignedInUserId = (string)admin["id"];
             string owned = (string)_graph.AddTeam("Sales")["id"];
             string other = (string)_graph.AddTeam("Legal")["id"];
             using (var provider = _factory.GetInstance<ITeamsDataProvider>())

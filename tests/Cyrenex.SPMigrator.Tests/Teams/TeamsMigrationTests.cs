@@ -111,11 +111,10 @@ namespace Cyrenex.SPMigrator.Tests.Teams
         }
 
         [Fact]
-        public void FileSystemFolderBecomesAChannelWhoseFilesFolderGetsTheFiles()
+        public void FileSystemFolderBecomesANewTeamWhoseChannelFolderGetsTheFiles()
         {
-            var team = _graph.AddTeam("Legal");
+            // A folder becomes a team the tenant lacks: Graph makes its site, where the files land.
             var site = SharePointServer.Start(_graph.SharePointRootUrl);
-            site.AddWeb("/sites/Legal", "Legal").AddList("Documents", "Shared Documents", true);
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "Contracts");
             Directory.CreateDirectory(Path.Combine(folder, "2020"));
             File.WriteAllText(Path.Combine(folder, "2020", "nda.txt"), "signed");
@@ -126,20 +125,90 @@ namespace Cyrenex.SPMigrator.Tests.Teams
                     {
                         new TeamConfiguredResource
                         {
-                            TeamName = "Legal", CanMigrate = true,
+                            TeamName = "NewLegal", TeamGroupAliasName = "NewLegal", CanMigrate = true,
                             Channels = new List<ChannelConfiguredResource> { new ChannelConfiguredResource { id = folder, ChannelName = "Contracts", CanMigrate = true } }
                         }
                     }, _ms).Wait();
 
+                var team = _graph.Items("teams").Single(t => (string)t["displayName"] == "NewLegal");
                 Assert.Contains(_graph.Items($"teams/{team["id"]}/channels"), c => (string)c["displayName"] == "Contracts");
-                var list = site.GetWeb(_graph.SharePointRootUrl + "/sites/Legal").GetListByUrl("Shared Documents");
-                Assert.Equal("signed", System.Text.Encoding.UTF8.GetString(list.GetItemByUrl("/sites/Legal/Shared Documents/Contracts/2020/nda.txt").File.Content));
+                var list = site.GetWeb(_graph.SharePointRootUrl + "/sites/NewLegal").GetListByUrl("Shared Documents");
+                Assert.Equal("signed", System.Text.Encoding.UTF8.GetString(list.GetItemByUrl("/sites/NewLegal/Shared Documents/Contracts/2020/nda.txt").File.Content));
                 Assert.Contains(_rows, r => r.Title == "nda.txt" && r.Status == ItemMigrationStatus.Success);
             }
             finally
             {
                 site.Stop();
                 Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+
+        [Fact]
+        public void TeamsToTeamsMovesEveryTeamWithItsChannelsAndMembers()
+        {
+            var ann = _graph.AddUser("Ann", "ann@contoso.test");
+            var sales = _graph.AddTeam("Sales");
+            var legal = _graph.AddTeam("Legal");
+            _graph.AddChannel((string)sales["id"], "Leads");
+            _graph.AddChannel((string)legal["id"], "Cases");
+            using (var client = new GraphBaseClient(_ms, null))
+                client.PostAsync($"teams/{legal["id"]}/members", new Newtonsoft.Json.Linq.JObject { ["roles"] = new Newtonsoft.Json.Linq.JArray("owner"), ["user@odata.bind"] = $"{_graph.BaseUrl}/users('{ann["id"]}')" }).Wait();
+
+            // The configuration step lists both teams; their channels were never opened (Channels null).
+            using (var importer = _factory.GetInstance<ITeamsToTeamsImporter>())
+                importer.StartTeamsToTeamsMigration(new List<TeamConfiguredResource>
+                {
+                    new TeamConfiguredResource { Id = (string)sales["id"], TeamName = "Sales", DestinationName = "Sales EU", CanMigrate = true },
+                    new TeamConfiguredResource { Id = (string)legal["id"], TeamName = "Legal", DestinationName = "Legal EU", CanMigrate = true }
+                }, _ms, _ms).Wait();
+
+            var salesEu = _graph.Items("teams").Single(t => (string)t["displayName"] == "Sales EU");
+            var legalEu = _graph.Items("teams").Single(t => (string)t["displayName"] == "Legal EU");
+            Assert.Contains(_graph.Items($"teams/{salesEu["id"]}/channels"), c => (string)c["displayName"] == "Leads");
+            Assert.Contains(_graph.Items($"teams/{legalEu["id"]}/channels"), c => (string)c["displayName"] == "Cases");
+            var member = _graph.Items($"teams/{legalEu["id"]}/members").Single();
+            Assert.Equal((string)ann["id"], (string)member["userId"]);
+            Assert.Equal("owner", (string)member["roles"][0]);
+        }
+
+        [Fact]
+        public void ChannelFilesAreFlattenedAndItsConversationSavedAsAPageWithoutPosts()
+        {
+            var site = SharePointServer.Start(_graph.SharePointRootUrl);
+            try
+            {
+                var user = _graph.AddUser("Ann", "ann@contoso.test");
+                var source = _graph.AddTeam("Sales");
+                var channel = _graph.AddChannel((string)source["id"], "Leads");
+                _graph.AddMessage($"teams/{source["id"]}/channels/{channel["id"]}/messages", (string)user["id"], "first");
+                var docs = site.FindWeb("/sites/Sales").GetListByUrl("Shared Documents");
+                docs.AddFolder("/sites/Sales/Shared Documents", "Leads");
+                docs.AddFolder("/sites/Sales/Shared Documents/Leads", "2020");
+                docs.SaveFile("/sites/Sales/Shared Documents/Leads/2020/q1.txt", System.Text.Encoding.UTF8.GetBytes("q1"), null);
+
+                using (var importer = _factory.GetInstance<ITeamsToTeamsImporter>())
+                    importer.StartTeamsToTeamsMigration(new List<TeamConfiguredResource>
+                    {
+                        new TeamConfiguredResource
+                        {
+                            Id = (string)source["id"], TeamName = "Sales", DestinationName = "SalesEU", CanMigrate = true,
+                            Channels = new List<ChannelConfiguredResource>
+                            {
+                                new ChannelConfiguredResource { id = (string)channel["id"], ChannelName = "Leads", CanMigrate = true, CanMigrateFiles = true, CanMergeNestedFolder = true, CanMigrateConversations = true, ConversationsMigrateAs = ConversationsMigrateAs.Html }
+                            }
+                        }
+                    }, _ms, _ms).Wait();
+
+                var dest = _graph.Items("teams").Single(t => (string)t["displayName"] == "SalesEU");
+                var destChannel = _graph.Items($"teams/{dest["id"]}/channels").Single(c => (string)c["displayName"] == "Leads");
+                Assert.Empty(_graph.Items($"teams/{dest["id"]}/channels/{destChannel["id"]}/messages"));
+                var library = site.FindWeb("/sites/SalesEU").GetListByUrl("Shared Documents");
+                Assert.Equal("q1", System.Text.Encoding.UTF8.GetString(library.GetItemByUrl("/sites/SalesEU/Shared Documents/Leads/q1.txt").File.Content));
+                Assert.Contains("first", System.Text.Encoding.UTF8.GetString(library.GetItemByUrl("/sites/SalesEU/Shared Documents/Leads/Leads.html").File.Content));
+            }
+            finally
+            {
+                site.Stop();
             }
         }
 
@@ -184,6 +253,58 @@ namespace Cyrenex.SPMigrator.Tests.Teams
         }
 
         [Fact]
+        public void SlackMembersJoinAsTheirMappedUsersAndTheOthersAreInvited()
+        {
+            var bob = _graph.AddUser("Bob", "bob@contoso.test");
+            var team = _graph.AddTeam("Engineering");
+            var slackBob = _slack.AddUser("bob", "bob@old.test");
+            var slackEve = _slack.AddUser("eve", "eve@elsewhere.test");
+            var dev = _slack.AddConversation("dev", false, false, (string)slackBob["id"], (string)slackEve["id"]);
+            // The mappings step mapped Slack's bob to the tenant's Bob.
+            _config.PeopleOrGroupMappings = new List<SKPeopleOrGroupInfo>
+            {
+                new SKPeopleOrGroupInfo { SourceUserOrGroup = new SKPeopleOrGroupInfo { NameOrId = (string)slackBob["id"], Email = "bob@old.test" }, DestUserOrGroup = new SKPeopleOrGroupInfo { LoginName = "bob@contoso.test" } }
+            };
+            var job = SlackJob(new SKTenantGroup { Id = (string)team["id"] });
+            job.CanAddNonExistingMembers = true;
+
+            using (var importer = _factory.GetInstance<ISlackToTeamsImporter>())
+                importer.MigrateChannels(new List<ChannelConfiguredResource> { new ChannelConfiguredResource { id = (string)dev["id"], ChannelName = "dev", CanMigrate = true } }, job).Wait();
+
+            var guest = _graph.Items("users").Single(u => (string)u["mail"] == "eve@elsewhere.test");
+            Assert.Equal("Guest", (string)guest["userType"]);
+            Assert.Equal(new[] { (string)bob["id"], (string)guest["id"] }, _graph.Items($"teams/{team["id"]}/members").Select(m => (string)m["userId"]));
+        }
+
+        [Fact]
+        public void SlackChatsGoIntoTheChosenChatOrANewGroupChatOfTheirTopic()
+        {
+            var ann = _graph.AddUser("Ann", "ann@contoso.test");
+            var bob = _graph.AddUser("Bob", "bob@contoso.test");
+            var slackAnn = _slack.AddUser("ann", "ann@contoso.test");
+            var slackBob = _slack.AddUser("bob", "bob@contoso.test");
+            var dm = _slack.AddConversation(null, false, true, (string)slackAnn["id"], (string)slackBob["id"]);
+            _slack.AddMessage((string)dm["id"], (string)slackAnn["id"], "hi");
+            string existing;
+            using (var client = new GraphBaseClient(_ms, null))
+                existing = (string)client.PostAsync("chats", new Newtonsoft.Json.Linq.JObject { ["chatType"] = "group", ["topic"] = "Project" }).Result["id"];
+
+            using (var migrator = _factory.GetInstance<ISKSlackDMMigrator>())
+                migrator.StartChatsMigrations(SlackJob(), new List<SKChatMigrationInfo>
+                {
+                    new SKChatMigrationInfo { Id = (string)dm["id"], ChatType = ChatType.GroupChat, Chat = new SKChat { Id = existing, Topic = "Project" }, CanMigrateConversationsAsPosts = true },
+                    new SKChatMigrationInfo { Id = (string)dm["id"], ChatType = ChatType.GroupChat, Chat = new SKChat { Topic = "Ann and Bob" } }
+                }).Wait();
+
+            Assert.Equal("hi", (string)_graph.Items($"chats/{existing}/messages").Single()["body"]["content"]);
+            var created = _graph.Items("chats").Single(c => (string)c["id"] != existing);
+            Assert.Equal("group", (string)created["chatType"]);
+            Assert.Equal("Ann and Bob", (string)created["topic"]);
+            // Its messages were not chosen.
+            Assert.Empty(_graph.Items($"chats/{created["id"]}/messages"));
+        }
+
+        [Fact]
         public void SlackDirectChatBecomesATeamsChat()
         {
             var ann = _graph.AddUser("Ann", "ann@contoso.test");
@@ -194,7 +315,7 @@ namespace Cyrenex.SPMigrator.Tests.Teams
             _slack.AddMessage((string)dm["id"], (string)slackAnn["id"], "hi");
 
             using (var migrator = _factory.GetInstance<ISKSlackDMMigrator>())
-                migrator.StartChatsMigrations(SlackJob(), new List<SKChatMigrationInfo> { new SKChatMigrationInfo { Id = (string)dm["id"], CanMigrate = true } }).Wait();
+                migrator.StartChatsMigrations(SlackJob(), new List<SKChatMigrationInfo> { new SKChatMigrationInfo { Id = (string)dm["id"], CanMigrate = true, CanMigrateConversationsAsPosts = true } }).Wait();
 
             var chat = _graph.Items("chats").Single();
             Assert.Equal("oneOnOne", (string)chat["chatType"]);

@@ -28,6 +28,7 @@ namespace Cyrenex.SPMigrator.Tests.Teams
                 var user = graph.AddUser("Bob", "bob@contoso.test");
                 graph.AddDirectoryRole("Global Administrator", (string)admin["id"]);
                 var connection = new MicrosoftConnection { PrivateAccessToken = "token" };
+                graph.SignedInUserId = (string)admin["id"];
 
                 using (var client = new GraphClient.GraphClient(connection, new CyrenexBaseConfig()))
                     Assert.True(await client.IsGlobalAdministrator());

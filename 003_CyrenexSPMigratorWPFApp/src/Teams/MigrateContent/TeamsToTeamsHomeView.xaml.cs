@@ -8,7 +8,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
     public partial class TeamsToTeamsHomeView : UserControl
     {
         /// <summary>
-        /// InitializeComponent loads the XAML, which here holds only an empty grid.
+        /// InitializeComponent loads the XAML: the two buttons that open the Teams to Teams wizards.
         /// </summary>
         public TeamsToTeamsHomeView()
         {

@@ -81,7 +81,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
             return new List<WizardStep>
             {
                 new WizardStep { Title = "Connect to Source", Description = "Connect to your source tenant", StepNumber = 1, TeamScreenName = TeamsToTeamsScreen.SourceConnection.ToString() },
-                new WizardStep { Title = "Choose Source Team", Description = "Choose the team to migrate", StepNumber = 2, TeamScreenName = TeamsToTeamsScreen.SourceItems.ToString() },
+                new WizardStep { Title = "Choose Source Teams", Description = "Choose the teams to migrate", StepNumber = 2, TeamScreenName = TeamsToTeamsScreen.SourceItems.ToString() },
                 new WizardStep { Title = "Connect Destination", Description = "Connect to your target tenant", StepNumber = 3, TeamScreenName = TeamsToTeamsScreen.DestinationConnection.ToString() },
                 new WizardStep { Title = "Teams Configurations", Description = "Plan how to migrate teams", StepNumber = 4, TeamScreenName = TeamsToTeamsScreen.TeamConfiguration.ToString() },
                 new WizardStep { Title = "Mappings", Description = "Plan your mappings", StepNumber = 5, TeamScreenName = TeamsToTeamsScreen.Mappings.ToString() },
@@ -130,7 +130,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                             TeamSourceResourceExplorerViewModel = new TeamResourceExplorerViewModel(EventAggregator, MigrationBaseFactory, ExplorerPosition.Source, ViewModelId, SourceConnection.SelectedTeamConnection, (int)TeamsToTeamsScreen.DestinationConnection, false)
                             {
                                 Title = "Choose Team",
-                                ScreenDescription = "Select the team to migrate to your target tenant."
+                                ScreenDescription = "Select the teams to migrate to your target tenant."
                             };
                             await TeamSourceResourceExplorerViewModel.FetchTeamsAsync();
                         }
@@ -165,7 +165,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                                 SourceConnection.SelectedTeamConnection, TargetConnection.SelectedTeamConnection, (int)TeamsToTeamsScreen.Mappings);
                             // The target's group aliases first: Initailize checks the teams' aliases against them.
                             await TeamsConfigurationViewModel.FetchDestinationTeamsAsync();
-                            await TeamsConfigurationViewModel.Initailize(new List<SKTenantGroup> { TeamSourceResourceExplorerViewModel.SelectedTeam });
+                            // Every team picked in the source step (the one in focus when the grid reports none).
+                            var sourceTeams = TeamSourceResourceExplorerViewModel.SelectedTeams.Count > 0 ? TeamSourceResourceExplorerViewModel.SelectedTeams : new List<SKTenantGroup> { TeamSourceResourceExplorerViewModel.SelectedTeam };
+                            await TeamsConfigurationViewModel.Initailize(sourceTeams);
                             await TeamsConfigurationViewModel.CheckUserPermissionsOnTeams();
                         }
                         TeamsConfigurationViewModel.ClearSearchText();
@@ -375,7 +377,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                     CanMigrateFiles = c.CanMigrateFiles,
                     DestinationName = c.DestName?.Trim(),
                     KindOfChannel = c.KindOfChannel,
-                    CanMigrate = c.CanMigrate
+                    CanMigrate = c.CanMigrate,
+                    CanAddNonExistingMembers = GlobalSettingsViewModel.CanAddNonExistingMembers
                 }).ToList()
             };
         }

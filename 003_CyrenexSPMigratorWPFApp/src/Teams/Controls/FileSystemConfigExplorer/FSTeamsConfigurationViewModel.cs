@@ -102,7 +102,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemConfigExplorer
                 Resource = new SKChannel { Id = path, DisplayName = name },
                 DestName = name,
                 KindOfChannel = KindOfChannel.Regular,
-                FSObjectMigrateAs = SPObjectMigrateAs.Folder
+                // The job makes each sub-folder a channel of the team.
+                FSObjectMigrateAs = SPObjectMigrateAs.CreateNewChannel
             };
             TeamsModuleValidator.UpdateActionMessage(channel);
             return channel;

@@ -7,6 +7,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls
 	{
 		public TeamsConnectionsControlView()
 		{
+			InitializeComponent();
 		}
 	}
 }

@@ -71,6 +71,19 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamResourceExplorer
             }
         }
 
+        /// <summary>
+        /// The teams picked in the grid: every one where AllowMultiResourceSelection is set (the
+        /// Teams to Teams step moves them all), else the one picked last.
+        /// </summary>
+        public List<SKTenantGroup> SelectedTeams { get; private set; } = new List<SKTenantGroup>();
+
+        /// <summary>The grid's selection changed.</summary>
+        public void OnTeamsSelected(System.Collections.IList selectedItems)
+        {
+            var picked = selectedItems?.Cast<SKTenantGroup>().ToList() ?? new List<SKTenantGroup>();
+            SelectedTeams = AllowMultiResourceSelection ? picked : picked.Take(1).ToList();
+        }
+
         /// <summary>The picked team's site; filled by FetchAndFillConnection.</summary>
         public string SiteUrl { get; set; }
 

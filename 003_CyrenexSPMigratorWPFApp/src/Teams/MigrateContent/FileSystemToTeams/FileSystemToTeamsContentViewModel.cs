@@ -309,6 +309,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
         {
             return new ChannelResource
             {
+                // The row's Id is the picked file or folder, which the run reads.
+                Id = fileInformation.Path,
                 Resource = new SKChannel { DisplayName = fileInformation.Name },
                 DestName = fileInformation.Name,
                 FSObjectMigrateAs = SPObjectMigrateAs.Folder
@@ -525,12 +527,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                     // and then end.
                     BlockingCollectionHandle = Task.Run(StartListening);
                     // The picked files and folders (walked, then filtered by the settings' date range)
-                    // go into the channel folder through the file system import.
-                    var destination = await GetDestinationFolderAsync();
-                    var tree = await Task.Run(() => GetSelectedNodes().SelectMany(n => AddFolderContent(n)).ToList());
-                    tree = _fileSystemManager.FilterFileSystemByDate(tree, GlobalSettingsViewModel.ContentMigrationTemplateMessage);
-                    using (var importer = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
-                        await importer.StartImportFromFsToSP(tree, destination, destination.SiteUrl, GlobalSettingsViewModel.ImportCopyOptionsMessage, GlobalSettingsViewModel.ContentMigrationTemplateMessage);
+                    // go, as the configuration step's rows say, into the channel folder, a new
+                    // channel or the library, through the file system import.
+                    foreach (var (destination, nodes) in await GetImportsAsync())
+                    {
+                        var tree = _fileSystemManager.FilterFileSystemByDate(nodes, GlobalSettingsViewModel.ContentMigrationTemplateMessage);
+                        using (var importer = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
+                            await importer.StartImportFromFsToSP(tree, destination, destination.SiteUrl, GlobalSettingsViewModel.ImportCopyOptionsMessage, GlobalSettingsViewModel.ContentMigrationTemplateMessage);
+                    }
                     MigrationConfig.FinishAddItems();
                     await BlockingCollectionHandle;
                     SetMigrationStatusFromConfig();
@@ -672,10 +676,83 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
             return destination;
         }
 
-        /// <summary>The explorer's picked files and folders as the import's top-level nodes.</summary>
+        /// <summary>
+        /// The explorer's picked files and folders as the import's top-level nodes: with the
+        /// configuration step (folders picked), only its rows to migrate, under their destination
+        /// names; the rows a channel or the library takes are left to GetImportsAsync.
+        /// </summary>
         private List<SKFileSystemTree> GetSelectedNodes()
         {
-            return SourceExplorer.SelectedResources.Select(s => ToNode(s.Type == Constant.FileFolder ? (FileSystemInfo)new DirectoryInfo(s.Path) : new FileInfo(s.Path), string.Empty, null)).ToList();
+            var rows = FSChannelConfigurationViewModel?.RawSlackChannelResources;
+            return SourceExplorer.SelectedResources
+                .Select(s => (Item: s, Row: rows?.FirstOrDefault(r => r.Id == s.Path)))
+                .Where(p => rows == null || p.Row != null && p.Row.CanMigrate && p.Row.FSObjectMigrateAs == SPObjectMigrateAs.MigrateAsFolder && !p.Row.CanMergeNestedFolder)
+                .Select(p =>
+                {
+                    var node = ToNode(p.Item.Type == Constant.FileFolder ? (FileSystemInfo)new DirectoryInfo(p.Item.Path) : new FileInfo(p.Item.Path), string.Empty, null);
+                    if (p.Row != null)
+                        Rename(node, p.Row.DestName);
+                    return node;
+                }).ToList();
+        }
+
+        private static void Rename(SKFileSystemTree node, string name)
+        {
+            if (string.IsNullOrWhiteSpace(name))
+                return;
+            node.Name = node.SourceItemTitle = name.Trim();
+            node.Url = "/" + node.Name;
+        }
+
+        /// <summary>
+        /// What the run imports, where: without the configuration step every picked item goes into
+        /// the chosen folder. With it, each row to migrate goes as its FSObjectMigrateAs says: as a
+        /// folder named DestName into the chosen folder; as a new channel DestName of the team (its
+        /// content into the channel's folder); or its content into the library's root. With
+        /// CanMergeNestedFolder the row's files lose their sub-folders.
+        /// </summary>
+        private async Task<List<(Resource Destination, List<SKFileSystemTree> Nodes)>> GetImportsAsync()
+        {
+            var folder = await GetDestinationFolderAsync();
+            var rows = FSChannelConfigurationViewModel?.RawSlackChannelResources;
+            if (rows == null)
+                return new List<(Resource, List<SKFileSystemTree>)> { (folder, await Task.Run(() => GetSelectedNodes().SelectMany(n => AddFolderContent(n)).ToList())) };
+            var library = _contentMigrationInputPackage?.TargetList ?? (await GetSharedDocumentLibraryAsync(MigrationConfig.DestinationConnection)).ToResource();
+            var imports = new List<(Resource, List<SKFileSystemTree>)>();
+            foreach (var row in rows.Where(r => r.CanMigrate && !string.IsNullOrEmpty(r.Id)))
+            {
+                var top = ToNode(Directory.Exists(row.Id) ? (FileSystemInfo)new DirectoryInfo(row.Id) : new FileInfo(row.Id), string.Empty, null);
+                var destination = folder;
+                bool keepTop = true;
+                if (row.FSObjectMigrateAs == SPObjectMigrateAs.CreateNewChannel && Equals(top.Type, SharePointSiteObject.FileSystemFolder))
+                {
+                    // The channel's folder is the folder of its name at the library's root.
+                    SKChannel channel;
+                    using (var teamsImporter = MigrationBaseFactory.GetInstance<ISKSharepointToTeamsImporter>())
+                        channel = await teamsImporter.CreateChannel(TargetConnection.SelectedTeamConnection, row.DestName.Trim(), row.DestName.Trim(), TeamTargetResourceExplorerViewModel.SelectedTeam.Id);
+                    destination = library;
+                    Rename(top, channel.DisplayName);
+                }
+                else if (row.FSObjectMigrateAs == SPObjectMigrateAs.MergeToLibrary && Equals(top.Type, SharePointSiteObject.FileSystemFolder))
+                {
+                    destination = library;
+                    keepTop = false;
+                    top.Url = string.Empty;
+                }
+                else
+                    Rename(top, row.DestName);
+                var nodes = await Task.Run(() => AddFolderContent(top).ToList());
+                if (row.CanMergeNestedFolder)
+                    nodes = nodes.Where(n => n == top || Equals(n.Type, SharePointSiteObject.FileSystemFile)).Select(n =>
+                    {
+                        if (n != top) n.Url = top.Url + "/" + n.Name;
+                        return n;
+                    }).ToList();
+                if (!keepTop)
+                    nodes.Remove(top);
+                imports.Add((destination, nodes));
+            }
+            return imports;
         }
 
         /// <summary>The node followed by, for a folder, everything below it (hidden and system items left out).</summary>
