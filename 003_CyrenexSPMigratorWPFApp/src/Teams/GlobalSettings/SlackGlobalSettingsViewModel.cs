@@ -609,9 +609,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.GlobalSettings
 			// Must run before anything assigns ReplaceWith, which checks values against this list.
 			PopulateSpecialCharacters();
 			ImportCopyOptionsMessage = new ImportCopyOptionsMessage { ReplaceWith = "_", CanAllowSpecialChars = true };
+			// The Teams runs merge into a team or channel that exists already, as the review says.
 			ContentMigrationTemplateMessage = new ContentMigrationTemplateMessage
 			{
-				SilentModeActionBehaviour = new SilentModeActionBehaviour()
+				SilentModeActionBehaviour = new SilentModeActionBehaviour { SiteObjectExistsBehaviour = SiteObjectExistsBehaviour.MergeSourceWithDestination }
 			};
 			IsDMMigration = MigrationBaseFactory.MigrationConfig.MigrationModule == MigrationModule.SlackDirectMessage;
 

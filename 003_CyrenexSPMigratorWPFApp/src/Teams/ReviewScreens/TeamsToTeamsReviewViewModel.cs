@@ -130,11 +130,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreens
             }
             messages.Add(itemMessage + ";");
 
-            bool merge = behaviour.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.MergeSourceWithDestination;
+            // The run always moves into a team or channel of the same name that exists already.
             if (!IsContentMigration)
-                messages.Add("If Team or Channel already exists at the destination, " + (merge ? "merge the source object with the respective destination object" : "skip the object migration") + ";");
+                messages.Add("If Team or Channel already exists at the destination, merge the source object with the respective destination object;");
             else if (IsContentChannelMigration)
-                messages.Add("If Channel already exists at the destination, " + (merge ? "merge the source channel with the respective destination channel" : "skip the channel migration") + ";");
+                messages.Add("If Channel already exists at the destination, merge the source channel with the respective destination channel;");
 
             messages.Add("If any warning occurs during the migration, " + (behaviour.WarningBehaviour == WarningBehaviour.Ignore ? "ignore the warning and continue migration" : "stop the migration") + ";");
             messages.Add("If any error occurs during the migration, " + (behaviour.ErrorBehaviour == ErrorBehaviour.Ignore ? "ignore the error and continue migration" : "stop the migration") + ";");

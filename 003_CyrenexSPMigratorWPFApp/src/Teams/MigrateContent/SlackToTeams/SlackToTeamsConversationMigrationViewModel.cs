@@ -666,7 +666,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                             chatMigrationInfo.ChatType = ChatType.GroupChat;
                             var destChat = GroupsConfigurationViewModel.DestinationChats.FirstOrDefault(s => s.Topic.EqualInvariant(userConfiguration.DestName));
 
-                            chatMigrationInfo.Chat = new SKChat()
+                            chatMigrationInfo.Chat = destChat ?? new SKChat()
                             {
                                 Topic = userConfiguration.DestName
                             };
@@ -678,6 +678,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
 
                         chatMigrationInfo.CanMigrateFiles = userConfiguration.CanMigrateFiles;
                         chatMigrationInfo.CanMigrateConversationsAsPosts = userConfiguration.CanMigrateConversations;
+                        // The scheduled run takes only the chats marked CanMigrate.
+                        chatMigrationInfo.CanMigrate = true;
                         skChatMigrationInfo.Add(chatMigrationInfo);
 
                     }
@@ -707,6 +709,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                         chatMigrationInfo.Chat = destChat ?? new SKChat() { Topic = groupConfiguration.DestName };
                         chatMigrationInfo.CanMigrateFiles = groupConfiguration.CanMigrateFiles;
                         chatMigrationInfo.CanMigrateConversationsAsPosts = groupConfiguration.CanMigrateConversations;
+                        chatMigrationInfo.CanMigrate = true;
                     }
                     skChatMigrationInfo.Add(chatMigrationInfo);
 
