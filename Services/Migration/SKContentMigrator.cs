@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Cyrenex.SharePoint.Client;
@@ -18,7 +19,10 @@ namespace Cyrenex.SPMigrator.Services.Migration
     /// <summary>
     /// Copies items of a SharePoint list or library into another: folders first (parents before
     /// children), then files with their versions and plain items with their values. Every item
-    /// gets a report row.
+    /// gets a report row. The content options hold: the date-range and CAML filters choose the
+    /// items, the version limit the versions a file brings, the content type mapping the content
+    /// type a copied item takes, and the item-exists choice what happens to an item the
+    /// destination has.
     /// </summary>
     public class SKContentMigrator : SKMigratorBase, ISKContentMigrator
     {
@@ -35,30 +39,40 @@ namespace Cyrenex.SPMigrator.Services.Migration
         public async Task StartContentMigration(List<string> itemIds, ContentMigrationTemplateMessage template, Resource srcList, Resource destList,
             string srcSiteUrl, string destSiteUrl, SharePointSiteObject nodeType, string srcViewId)
         {
-            var config = OMigrationConfigPackage;
-            var srcWeb = SharePointRequest.Web(config.SourceConnection, srcSiteUrl);
-            var destWeb = SharePointRequest.Web(config.DestinationConnection, destSiteUrl);
-            var source = FindList(srcWeb, srcList) ?? throw new InvalidOperationException($"The source list '{srcList?.Name}' does not exist at {srcSiteUrl}.");
-            var target = FindList(destWeb, destList) ?? throw new InvalidOperationException($"The destination list '{destList?.Name}' does not exist at {destSiteUrl}.");
-            var destModel = SharePointRequest.ToModel(target);
-
-            // A selected folder brings everything under it; folders go first, shallowest first,
-            // so each parent exists before its children.
-            List<SPListItem> items;
-            lock (srcWeb.Server.SyncRoot)
+            try
             {
-                var selected = (itemIds ?? new List<string>()).Select(id => int.TryParse(id, out int n) ? source.GetItemById(n) : null).Where(i => i != null).ToList();
-                items = selected.Concat(selected.Where(i => i.IsFolder).SelectMany(f => source.Items.Where(i => i.ServerRelativeUrl != null
-                        && i.ServerRelativeUrl.StartsWith(f.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase))))
-                    .Distinct()
-                    .OrderBy(i => i.IsFolder ? 0 : 1).ThenBy(i => Depth(i.ServerRelativeUrl)).ThenBy(i => i.Id)
-                    .ToList();
+                var config = OMigrationConfigPackage;
+                var srcWeb = SharePointRequest.Web(config.SourceConnection, srcSiteUrl);
+                var destWeb = SharePointRequest.Web(config.DestinationConnection, destSiteUrl);
+                var source = FindList(srcWeb, srcList) ?? throw new InvalidOperationException($"The source list '{srcList?.Name}' does not exist at {srcSiteUrl}.");
+                var target = FindList(destWeb, destList) ?? throw new InvalidOperationException($"The destination list '{destList?.Name}' does not exist at {destSiteUrl}.");
+                var destModel = SharePointRequest.ToModel(target);
+
+                // A selected folder brings everything under it; folders go first, shallowest first,
+                // so each parent exists before its children.
+                List<SPListItem> items;
+                lock (srcWeb.Server.SyncRoot)
+                {
+                    var selected = (itemIds ?? new List<string>()).Select(id => int.TryParse(id, out int n) ? source.GetItemById(n) : null).Where(i => i != null).ToList();
+                    items = selected.Concat(selected.Where(i => i.IsFolder).SelectMany(f => source.Items.Where(i => i.ServerRelativeUrl != null
+                            && i.ServerRelativeUrl.StartsWith(f.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase))))
+                        .Distinct()
+                        .OrderBy(i => i.IsFolder ? 0 : 1).ThenBy(i => Depth(i.ServerRelativeUrl)).ThenBy(i => i.Id)
+                        .ToList();
+                }
+                // The filters choose among the items (folders are always kept, so the chosen items have their place).
+                items = Filter(items, source, template);
+
+                foreach (var item in items)
+                {
+                    config.CancellationToken.ThrowIfCancellationRequested();
+                    await CopyItem(item, source, target, destModel, srcSiteUrl, destSiteUrl, template);
+                }
             }
-
-            foreach (var item in items)
+            catch (Exception ex)
             {
-                config.CancellationToken.ThrowIfCancellationRequested();
-                await CopyItem(item, source, target, destModel, srcSiteUrl, destSiteUrl, template);
+                NotifyRunFailed(OMigrationConfigPackage, "Copying content", ex);
+                throw;
             }
         }
 
@@ -76,6 +90,55 @@ namespace Cyrenex.SPMigrator.Services.Migration
             {
                 var behaviour = template?.SilentModeActionBehaviour?.ItemExisitsCopyBehaviour ?? ItemExistsCopyBehaviour.ReplaceItem;
                 var existing = destPath != null ? target.GetItemByUrl(destPath) : FindExistingItem(item, target, template?.BehaviourColumn);
+                // A file copied onto an existing one as a new version of it brings its current content only.
+                bool latestOnly = false;
+                if (!item.IsFolder && existing != null)
+                {
+                    switch (behaviour)
+                    {
+                        case ItemExistsCopyBehaviour.SkipItem:
+                        case ItemExistsCopyBehaviour.DoNothing:
+                            MigrationHelper.ItemSkipInitializer(item.Name, kind, target.Title, row);
+                            return;
+                        // Only a source changed after the existing item is copied.
+                        case ItemExistsCopyBehaviour.SKIP_MERGE:
+                            if (Stamp(item, "Modified") <= Stamp(existing, "Modified"))
+                            {
+                                MigrationHelper.ItemSkipInitializer(item.Name, kind, target.Title, row);
+                                return;
+                            }
+                            break;
+                        // Only an item nobody changed at the destination after the source's last change is overwritten.
+                        case ItemExistsCopyBehaviour.OverwriteUnchanged:
+                            if (Stamp(existing, "Modified") > Stamp(item, "Modified"))
+                            {
+                                MigrationHelper.ItemSkipInitializer(item.Name, kind, target.Title, row);
+                                return;
+                            }
+                            break;
+                        // The existing item goes and the source is copied afresh.
+                        case ItemExistsCopyBehaviour.ReplaceItem:
+                            target.DeleteItem(existing.Id);
+                            existing = null;
+                            break;
+                        // The existing item stays; the source is written beside it under the next free numbered name.
+                        case ItemExistsCopyBehaviour.KeepBoth:
+                        case ItemExistsCopyBehaviour.RenameNew:
+                        case ItemExistsCopyBehaviour.CreateCopyOfFile:
+                            destPath = destPath == null ? null : FreeName(target, destPath);
+                            existing = null;
+                            break;
+                        // Copied without looking: a plain item is added again (a file gets its versions on top).
+                        case ItemExistsCopyBehaviour.FORCECOPY:
+                            if (item.File == null)
+                                existing = null;
+                            break;
+                        case ItemExistsCopyBehaviour.UpdateVersion:
+                        case ItemExistsCopyBehaviour.CopyMinorVersion:
+                            latestOnly = true;
+                            break;
+                    }
+                }
                 int destId;
                 if (item.IsFolder)
                 {
@@ -89,13 +152,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
                         return;
                     }
                 }
-                else if (existing != null && behaviour == ItemExistsCopyBehaviour.SkipItem)
-                {
-                    MigrationHelper.ItemSkipInitializer(item.Name, kind, target.Title, row);
-                    return;
-                }
                 else if (item.File != null)
-                    destId = CopyFile(item, target, destPath);
+                    destId = CopyFile(item, target, destPath, latestOnly ? 0 : template?.IsLimitEnabled == true ? template.Versions : -1);
                 else
                 {
                     using (var itemMigrator = MigrationBaseFactory.GetInstance<ISKListItemMigrator>())
@@ -106,6 +164,9 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 var destItem = target.GetItemById(destId);
                 var values = (item.File != null || item.IsFolder ? ColumnValues(item, source, target, template) : new List<SKListItemFieldInfo>())
                     .Concat(StampFields.Where(f => item.Values.ContainsKey(f)).Select(f => new SKListItemFieldInfo { Name = f, Value = item.Values[f] })).ToList();
+                string contentTypeId = MappedContentTypeId(item, source, target, template);
+                if (contentTypeId != null)
+                    values.Add(new SKListItemFieldInfo { Name = "ContentTypeId", Value = contentTypeId });
                 destItem.SetValues(SharePointRequest.ServerValues(target, values));
 
                 if (template?.IsUniquePermissions == true && item.HasUniqueRoleAssignments)
@@ -147,9 +208,11 @@ namespace Cyrenex.SPMigrator.Services.Migration
 
         /// <summary>
         /// Saves each source version's content in order (so the history is kept), creating missing
-        /// folders above; an existing file gets the versions added on top of its own.
+        /// folders above; an existing file gets the versions added on top of its own. With a
+        /// version limit only the last that many versions are saved (0: the current content alone,
+        /// below 0: every version).
         /// </summary>
-        private int CopyFile(SPListItem item, SPList target, string destPath)
+        private int CopyFile(SPListItem item, SPList target, string destPath, int versionLimit)
         {
             string parent = destPath.Substring(0, destPath.LastIndexOf('/'));
             if (!target.FolderExists(parent))
@@ -157,6 +220,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
             List<SPItemVersion> versions;
             lock (item.List.Web.Server.SyncRoot)
                 versions = item.Versions.ToList();
+            if (versionLimit >= 0)
+                versions = versions.Skip(Math.Max(0, versions.Count - versionLimit)).ToList();
             SPListItem saved = null;
             foreach (var version in versions.Where(v => v.Content != null))
             {
@@ -221,5 +286,71 @@ namespace Cyrenex.SPMigrator.Services.Migration
         }
 
         private static int Depth(string url) => url?.Count(c => c == '/') ?? 0;
+
+        /// <summary>
+        /// The items the options' filters let through: with a CAML filter the items the query
+        /// finds, with a date range those whose Created (or Modified) date lies in it, both ends
+        /// included. Folders always pass.
+        /// </summary>
+        private static List<SPListItem> Filter(List<SPListItem> items, SPList source, ContentMigrationTemplateMessage template)
+        {
+            if (template?.AdvancedFilterType == AdvancedFilterType.CAMLQuery && !string.IsNullOrWhiteSpace(template.CAMLQuery))
+            {
+                var found = new HashSet<int>(source.GetItems(template.CAMLQuery).Select(i => i.Id));
+                items = items.Where(i => i.IsFolder || found.Contains(i.Id)).ToList();
+            }
+            if (template?.IsFilterByRangeEnabled == true && DateTime.TryParse(template.FilterRangeStartDate, out var start)
+                && DateTime.TryParse(template.FilterRangeEndDate, out var end))
+            {
+                string field = template.FilterByRangeType == TimeStamps.Created ? "Created" : "Modified";
+                items = items.Where(i => i.IsFolder || (Stamp(i, field) >= start.Date && Stamp(i, field) < end.Date.AddDays(1))).ToList();
+            }
+            return items;
+        }
+
+        /// <summary>An item's date (Created, Modified) as the server keeps it; the earliest date when it has none.</summary>
+        private static DateTime Stamp(SPListItem item, string field)
+        {
+            return item.Values.TryGetValue(field, out var text) && DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var date)
+                ? date : DateTime.MinValue;
+        }
+
+        /// <summary>The first of "name (1).ext", "name (2).ext" ... no item of the list has.</summary>
+        private static string FreeName(SPList target, string path)
+        {
+            int slash = path.LastIndexOf('/'), dot = path.LastIndexOf('.');
+            if (dot <= slash)
+                dot = path.Length;
+            for (int n = 1; ; n++)
+            {
+                string candidate = path.Substring(0, dot) + $" ({n})" + path.Substring(dot);
+                if (target.GetItemByUrl(candidate) == null)
+                    return candidate;
+            }
+        }
+
+        /// <summary>
+        /// The destination list's content type the item takes under the content type mapping: the
+        /// mapping of the item's content type (ContentTypeId; the closest mapped ancestor, or the
+        /// one of its name), matched in the destination list by id or name. Null without a mapping.
+        /// </summary>
+        private static string MappedContentTypeId(SPListItem item, SPList source, SPList target, ContentMigrationTemplateMessage template)
+        {
+            if (template?.ContentTypeMapping == null || template.ContentTypeMapping.Count == 0 || !item.Values.TryGetValue("ContentTypeId", out var sourceId) || string.IsNullOrEmpty(sourceId))
+                return null;
+            lock (source.Web.Server.SyncRoot)
+            {
+                string sourceName = source.ContentTypes.FirstOrDefault(c => string.Equals(c.Id, sourceId, StringComparison.OrdinalIgnoreCase))?.Name;
+                var mapped = template.ContentTypeMapping
+                    .Where(m => m.Key != null && ((m.Key.Id?.Value != null && sourceId.StartsWith(m.Key.Id.Value, StringComparison.OrdinalIgnoreCase))
+                                                  || (sourceName != null && string.Equals(m.Key.Name, sourceName, StringComparison.OrdinalIgnoreCase))))
+                    .OrderByDescending(m => string.Equals(m.Key.Name, sourceName, StringComparison.OrdinalIgnoreCase) ? int.MaxValue : m.Key.Id?.Value?.Length ?? 0)
+                    .Select(m => m.Value).FirstOrDefault();
+                if (mapped == null)
+                    return null;
+                return target.ContentTypes.FirstOrDefault(c => mapped.Id?.Value != null && c.Id.StartsWith(mapped.Id.Value, StringComparison.OrdinalIgnoreCase))?.Id
+                       ?? target.ContentTypes.FirstOrDefault(c => string.Equals(c.Name, mapped.Name, StringComparison.OrdinalIgnoreCase))?.Id;
+            }
+        }
     }
 }

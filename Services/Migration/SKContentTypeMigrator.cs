@@ -27,69 +27,77 @@ namespace Cyrenex.SPMigrator.Services.Migration
         /// </summary>
         public Task StartMigrateContentTypes(List<SKContentTypeBase> contentTypes)
         {
-            var config = OMigrationConfigPackage;
-            string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
-            var srcWeb = SharePointServer.At(srcUrl).GetWeb(srcUrl);
-            var destWeb = SharePointServer.At(destUrl).GetWeb(destUrl);
-            foreach (var contentType in contentTypes ?? new List<SKContentTypeBase>())
+            try
             {
-                config.CancellationToken.ThrowIfCancellationRequested();
-                var row = MigrationHelper.CreateItemDetails(contentType.Name, "Content Type", SharePointSiteObject.ContentTypes, config, srcUrl, destUrl,
-                    sourceObjectPath: contentType.Id?.Value, destinationObjectPath: contentType.Name);
-                config.NotifyItemTransferred(row);
-                try
+                var config = OMigrationConfigPackage;
+                string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
+                var srcWeb = SharePointServer.At(srcUrl).GetWeb(srcUrl);
+                var destWeb = SharePointServer.At(destUrl).GetWeb(destUrl);
+                foreach (var contentType in contentTypes ?? new List<SKContentTypeBase>())
                 {
-                    var source = SKSchemaCopy.FindContentType(srcWeb, contentType)
-                                 ?? throw new InvalidOperationException($"Content type '{contentType.Name}' does not exist in the source web.");
-                    var existing = SKSchemaCopy.FindContentType(destWeb, contentType);
-                    if (existing != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
+                    config.CancellationToken.ThrowIfCancellationRequested();
+                    var row = MigrationHelper.CreateItemDetails(contentType.Name, "Content Type", SharePointSiteObject.ContentTypes, config, srcUrl, destUrl,
+                        sourceObjectPath: contentType.Id?.Value, destinationObjectPath: contentType.Name);
+                    config.NotifyItemTransferred(row);
+                    try
                     {
-                        MigrationHelper.ItemSkipInitializer(contentType.Name, SharePointSiteObject.ContentTypes, config.CurrentDestinationWeb.SiteName, row);
-                        continue;
+                        var source = SKSchemaCopy.FindContentType(srcWeb, contentType)
+                                     ?? throw new InvalidOperationException($"Content type '{contentType.Name}' does not exist in the source web.");
+                        var existing = SKSchemaCopy.FindContentType(destWeb, contentType);
+                        if (existing != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
+                        {
+                            MigrationHelper.ItemSkipInitializer(contentType.Name, SharePointSiteObject.ContentTypes, config.CurrentDestinationWeb.SiteName, row);
+                            continue;
+                        }
+
+                        List<SPField> sourceFields;
+                        lock (srcWeb.Server.SyncRoot)
+                            sourceFields = source.FieldLinks.Select(l => srcWeb.SiteFields.FirstOrDefault(f => f.Id == l.FieldId)
+                                                                          ?? srcWeb.SiteFields.FirstOrDefault(f => string.Equals(f.InternalName, l.Name, StringComparison.OrdinalIgnoreCase)))
+                                .Where(f => f != null).ToList();
+                        var destFields = sourceFields.Select(f => SKSchemaCopy.CopyField(f, destWeb)).ToList();
+
+                        lock (destWeb.Server.SyncRoot)
+                        {
+                            if (existing == null)
+                            {
+                                existing = destWeb.AddContentType(source.Name, source.Group, ParentId(source.Id), destFields.Select(f => f.InternalName).ToArray());
+                                row.Action = MigrateAction.ADD;
+                            }
+                            else
+                            {
+                                existing.Group = source.Group;
+                                foreach (var field in destFields.Where(f => existing.FieldLinks.All(l => l.FieldId != f.Id)))
+                                    existing.FieldLinks.Add(new SPFieldLink { FieldId = field.Id, Name = field.InternalName, Required = field.Required });
+                                row.Action = MigrateAction.UPDATE;
+                            }
+                            existing.Description = source.Description;
+                            existing.Hidden = source.Hidden;
+                        }
+                        MigrationHelper.ItemSuccessInitializer(row);
                     }
-
-                    List<SPField> sourceFields;
-                    lock (srcWeb.Server.SyncRoot)
-                        sourceFields = source.FieldLinks.Select(l => srcWeb.SiteFields.FirstOrDefault(f => f.Id == l.FieldId)
-                                                                      ?? srcWeb.SiteFields.FirstOrDefault(f => string.Equals(f.InternalName, l.Name, StringComparison.OrdinalIgnoreCase)))
-                            .Where(f => f != null).ToList();
-                    var destFields = sourceFields.Select(f => SKSchemaCopy.CopyField(f, destWeb)).ToList();
-
-                    lock (destWeb.Server.SyncRoot)
+                    catch (OperationCanceledException)
                     {
-                        if (existing == null)
-                        {
-                            existing = destWeb.AddContentType(source.Name, source.Group, ParentId(source.Id), destFields.Select(f => f.InternalName).ToArray());
-                            row.Action = MigrateAction.ADD;
-                        }
-                        else
-                        {
-                            existing.Group = source.Group;
-                            foreach (var field in destFields.Where(f => existing.FieldLinks.All(l => l.FieldId != f.Id)))
-                                existing.FieldLinks.Add(new SPFieldLink { FieldId = field.Id, Name = field.InternalName, Required = field.Required });
-                            row.Action = MigrateAction.UPDATE;
-                        }
-                        existing.Description = source.Description;
-                        existing.Hidden = source.Hidden;
+                        MigrationHelper.ItemAbortStatusInitializer(row);
+                        throw;
                     }
-                    MigrationHelper.ItemSuccessInitializer(row);
+                    catch (Exception ex)
+                    {
+                        config.Logger?.LogException(ex, $"StartMigrateContentTypes: While copying the content type '{contentType.Name}', following exception occurred: ");
+                        MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
+                    }
+                    finally
+                    {
+                        config.NotifyItemTransferred(row, SaveMode.Append);
+                    }
                 }
-                catch (OperationCanceledException)
-                {
-                    MigrationHelper.ItemAbortStatusInitializer(row);
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    config.Logger?.LogException(ex, $"StartMigrateContentTypes: While copying the content type '{contentType.Name}', following exception occurred: ");
-                    MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
-                }
-                finally
-                {
-                    config.NotifyItemTransferred(row, SaveMode.Append);
-                }
+                return Task.CompletedTask;
             }
-            return Task.CompletedTask;
+            catch (Exception ex)
+            {
+                NotifyRunFailed(OMigrationConfigPackage, "Copying content types", ex);
+                throw;
+            }
         }
 
         /// <summary>

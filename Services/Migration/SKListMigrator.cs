@@ -128,7 +128,9 @@ namespace Cyrenex.SPMigrator.Services.Migration
             List<string> itemIds;
             lock (source.Web.Server.SyncRoot)
                 itemIds = source.Items.Select(i => i.Id.ToString()).ToList();
-            if (itemIds.Count == 0)
+            // The copy options: no content unless IsListContent; item permissions, a date range and a version limit as chosen.
+            var option = config.Template?.ListCopyOption;
+            if (itemIds.Count == 0 || option?.IsListContent == false)
                 return;
             var template = new ContentMigrationTemplateMessage
             {
@@ -136,7 +138,13 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 ColumnMappings = new List<SKFieldMappingInfo>(),
                 FileSystemColumnMappings = new List<SKFieldMappingInfo>(),
                 SilentModeActionBehaviour = config.Template?.SilentModeActionBehaviour ?? new SilentModeActionBehaviour(),
-                IsUniquePermissions = true
+                IsUniquePermissions = option?.CanPreserveItemUniquePermissions ?? true,
+                IsFilterByRangeEnabled = option?.IsFilterByRangeEnabled == true,
+                FilterByRangeType = option?.FilterByRangeType ?? TimeStamps.Created,
+                FilterRangeStartDate = option?.FilterRangeStartDate.ToString(),
+                FilterRangeEndDate = option?.FilterRangeEndDate.ToString(),
+                IsLimitEnabled = option?.IsLimitEnabled == true,
+                Versions = option?.Versions ?? 0
             };
             using (var contentMigrator = MigrationBaseFactory.GetInstance<ISKContentMigrator>())
                 await contentMigrator.StartContentMigration(itemIds, template, new Resource { ID = source.Id.ToString(), Name = source.Title },

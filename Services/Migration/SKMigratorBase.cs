@@ -1,5 +1,7 @@
 using System;
+using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.SKModels.Events;
 using Cyrenex.SPMigrator.Services.Common;
 using Cyrenex.SPMigrator.Services.Factory;
 
@@ -52,6 +54,18 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 default:
                     return "View Only";
             }
+        }
+
+        /// <summary>
+        /// An action that failed as a whole (it could not start or go on, as opposed to one item's
+        /// failure, which its report row holds): the screen following the run (the config's
+        /// Notifier) shows the failure dialog. A cancelled run is no failure.
+        /// </summary>
+        internal static void NotifyRunFailed(MigrationConfigPackage config, string action, Exception ex)
+        {
+            if (ex is OperationCanceledException)
+                return;
+            config?.Notifier?.MigrationExceptionCaught(new GenericExceptionEventArgs { Title = action + " failed", Message = ex.GetExceptionMessage() });
         }
 
         public virtual void Dispose()

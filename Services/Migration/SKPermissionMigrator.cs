@@ -65,48 +65,56 @@ namespace Cyrenex.SPMigrator.Services.Migration
         /// </summary>
         public Task StartMigratePermissions(List<SKPermission> permissions)
         {
-            var config = MigrationConfig;
-            string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
-            var sourceWeb = Web(config.SourceConnection, srcUrl);
-            var destWeb = Web(null, destUrl);
-            var migrationHelper = MigrationBaseFactory.GetInstance<ISKMigrationHelper>();
-            foreach (var permission in permissions ?? new List<SKPermission>())
+            try
             {
-                config.CancellationToken.ThrowIfCancellationRequested();
-                string destName = SKSiteObjectMappings.MapPermissionLevel(config.PermisssionLevelMappings, permission);
-                var row = migrationHelper.CreateItemDetails(permission.Name, "Permission Level", SharePointSiteObject.SPPermissions, config, srcUrl, destUrl,
-                    sourceObjectPath: permission.Name, destinationObjectPath: destName);
-                config.NotifyItemTransferred(row);
-                try
+                var config = MigrationConfig;
+                string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
+                var sourceWeb = Web(config.SourceConnection, srcUrl);
+                var destWeb = Web(null, destUrl);
+                var migrationHelper = MigrationBaseFactory.GetInstance<ISKMigrationHelper>();
+                foreach (var permission in permissions ?? new List<SKPermission>())
                 {
-                    if (SKSiteObjectMappings.FindLevel(sourceWeb, permission.Name) == null)
-                        throw new InvalidOperationException($"Permission level '{permission.Name}' does not exist in the source site.");
-                    if (SKSiteObjectMappings.FindLevel(destWeb, destName) != null)
+                    config.CancellationToken.ThrowIfCancellationRequested();
+                    string destName = SKSiteObjectMappings.MapPermissionLevel(config.PermisssionLevelMappings, permission);
+                    var row = migrationHelper.CreateItemDetails(permission.Name, "Permission Level", SharePointSiteObject.SPPermissions, config, srcUrl, destUrl,
+                        sourceObjectPath: permission.Name, destinationObjectPath: destName);
+                    config.NotifyItemTransferred(row);
+                    try
                     {
-                        migrationHelper.ItemSkipInitializer(destName, SharePointSiteObject.SPPermissions, config.CurrentDestinationWeb.SiteName, row);
-                        continue;
+                        if (SKSiteObjectMappings.FindLevel(sourceWeb, permission.Name) == null)
+                            throw new InvalidOperationException($"Permission level '{permission.Name}' does not exist in the source site.");
+                        if (SKSiteObjectMappings.FindLevel(destWeb, destName) != null)
+                        {
+                            migrationHelper.ItemSkipInitializer(destName, SharePointSiteObject.SPPermissions, config.CurrentDestinationWeb.SiteName, row);
+                            continue;
+                        }
+                        lock (destWeb.Server.SyncRoot)
+                            destWeb.RoleDefinitions.Add(destName);
+                        row.Action = MigrateAction.ADD;
+                        migrationHelper.ItemSuccessInitializer(row);
                     }
-                    lock (destWeb.Server.SyncRoot)
-                        destWeb.RoleDefinitions.Add(destName);
-                    row.Action = MigrateAction.ADD;
-                    migrationHelper.ItemSuccessInitializer(row);
+                    catch (OperationCanceledException)
+                    {
+                        migrationHelper.ItemAbortStatusInitializer(row);
+                        throw;
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger?.LogException(ex, $"StartMigratePermissions: While copying the permission level '{permission.Name}', following exception occurred: ");
+                        migrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
+                    }
+                    finally
+                    {
+                        config.NotifyItemTransferred(row, SaveMode.Append);
+                    }
                 }
-                catch (OperationCanceledException)
-                {
-                    migrationHelper.ItemAbortStatusInitializer(row);
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    Logger?.LogException(ex, $"StartMigratePermissions: While copying the permission level '{permission.Name}', following exception occurred: ");
-                    migrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
-                }
-                finally
-                {
-                    config.NotifyItemTransferred(row, SaveMode.Append);
-                }
+                return Task.CompletedTask;
             }
-            return Task.CompletedTask;
+            catch (Exception ex)
+            {
+                SKMigratorBase.NotifyRunFailed(MigrationConfig, "Copying permission levels", ex);
+                throw;
+            }
         }
     }
 }

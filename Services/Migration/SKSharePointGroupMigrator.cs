@@ -25,71 +25,79 @@ namespace Cyrenex.SPMigrator.Services.Migration
         /// </summary>
         public Task StartMigrateGroups(List<SKPeopleOrGroupInfo> groups)
         {
-            var config = OMigrationConfigPackage;
-            string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
-            var srcServer = SharePointServer.At(srcUrl);
-            var destServer = SharePointServer.At(destUrl);
-            foreach (var group in groups ?? new List<SKPeopleOrGroupInfo>())
+            try
             {
-                config.CancellationToken.ThrowIfCancellationRequested();
-                string destName = SKSiteObjectMappings.MapPrincipal(config.PeopleOrGroupMappings, group.LoginName, group.Name);
-                var row = MigrationHelper.CreateItemDetails(group.Name, "Group", SharePointSiteObject.SPGroups, config, srcUrl, destUrl,
-                    sourceObjectPath: group.LoginName, destinationObjectPath: destName);
-                config.NotifyItemTransferred(row);
-                try
+                var config = OMigrationConfigPackage;
+                string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
+                var srcServer = SharePointServer.At(srcUrl);
+                var destServer = SharePointServer.At(destUrl);
+                foreach (var group in groups ?? new List<SKPeopleOrGroupInfo>())
                 {
-                    var source = SKSiteObjectMappings.FindSource(srcServer, group, true)
-                                 ?? throw new InvalidOperationException($"Group '{group.Name}' does not exist in the source site.");
-                    var dest = destServer.ResolvePrincipal(destName, true);
-                    if (dest != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
+                    config.CancellationToken.ThrowIfCancellationRequested();
+                    string destName = SKSiteObjectMappings.MapPrincipal(config.PeopleOrGroupMappings, group.LoginName, group.Name);
+                    var row = MigrationHelper.CreateItemDetails(group.Name, "Group", SharePointSiteObject.SPGroups, config, srcUrl, destUrl,
+                        sourceObjectPath: group.LoginName, destinationObjectPath: destName);
+                    config.NotifyItemTransferred(row);
+                    try
                     {
-                        MigrationHelper.ItemSkipInitializer(destName, SharePointSiteObject.SPGroups, config.CurrentDestinationWeb.SiteName, row);
-                        continue;
-                    }
-                    List<SPPrincipal> members;
-                    SPPrincipal owner;
-                    lock (srcServer.SyncRoot)
-                    {
-                        members = source.Members.ToList();
-                        owner = source.Owner;
-                    }
-                    lock (destServer.SyncRoot)
-                    {
-                        row.Action = dest == null ? MigrateAction.ADD : MigrateAction.UPDATE;
-                        dest = dest ?? destServer.AddGroup(destName);
-                        dest.Description = source.Description;
-                        dest.OnlyAllowMembersViewMembership = source.OnlyAllowMembersViewMembership;
-                        dest.AllowMembersEditMembership = source.AllowMembersEditMembership;
-                        dest.AllowRequestToJoinLeave = source.AllowRequestToJoinLeave;
-                        dest.AutoAcceptRequestToJoinLeave = source.AutoAcceptRequestToJoinLeave;
-                        dest.RequestToJoinLeaveEmailSetting = source.RequestToJoinLeaveEmailSetting;
-                        if (owner != null)
-                            dest.Owner = ReferenceEquals(owner, source) ? dest : Ensure(destServer, owner);
-                        foreach (var member in members)
+                        var source = SKSiteObjectMappings.FindSource(srcServer, group, true)
+                                     ?? throw new InvalidOperationException($"Group '{group.Name}' does not exist in the source site.");
+                        var dest = destServer.ResolvePrincipal(destName, true);
+                        if (dest != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
                         {
-                            var destMember = Ensure(destServer, member);
-                            if (!dest.Members.Contains(destMember))
-                                dest.Members.Add(destMember);
+                            MigrationHelper.ItemSkipInitializer(destName, SharePointSiteObject.SPGroups, config.CurrentDestinationWeb.SiteName, row);
+                            continue;
                         }
+                        List<SPPrincipal> members;
+                        SPPrincipal owner;
+                        lock (srcServer.SyncRoot)
+                        {
+                            members = source.Members.ToList();
+                            owner = source.Owner;
+                        }
+                        lock (destServer.SyncRoot)
+                        {
+                            row.Action = dest == null ? MigrateAction.ADD : MigrateAction.UPDATE;
+                            dest = dest ?? destServer.AddGroup(destName);
+                            dest.Description = source.Description;
+                            dest.OnlyAllowMembersViewMembership = source.OnlyAllowMembersViewMembership;
+                            dest.AllowMembersEditMembership = source.AllowMembersEditMembership;
+                            dest.AllowRequestToJoinLeave = source.AllowRequestToJoinLeave;
+                            dest.AutoAcceptRequestToJoinLeave = source.AutoAcceptRequestToJoinLeave;
+                            dest.RequestToJoinLeaveEmailSetting = source.RequestToJoinLeaveEmailSetting;
+                            if (owner != null)
+                                dest.Owner = ReferenceEquals(owner, source) ? dest : Ensure(destServer, owner);
+                            foreach (var member in members)
+                            {
+                                var destMember = Ensure(destServer, member);
+                                if (!dest.Members.Contains(destMember))
+                                    dest.Members.Add(destMember);
+                            }
+                        }
+                        MigrationHelper.ItemSuccessInitializer(row);
                     }
-                    MigrationHelper.ItemSuccessInitializer(row);
+                    catch (OperationCanceledException)
+                    {
+                        MigrationHelper.ItemAbortStatusInitializer(row);
+                        throw;
+                    }
+                    catch (Exception ex)
+                    {
+                        config.Logger?.LogException(ex, $"StartMigrateGroups: While copying the group '{group.Name}', following exception occurred: ");
+                        MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
+                    }
+                    finally
+                    {
+                        config.NotifyItemTransferred(row, SaveMode.Append);
+                    }
                 }
-                catch (OperationCanceledException)
-                {
-                    MigrationHelper.ItemAbortStatusInitializer(row);
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    config.Logger?.LogException(ex, $"StartMigrateGroups: While copying the group '{group.Name}', following exception occurred: ");
-                    MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
-                }
-                finally
-                {
-                    config.NotifyItemTransferred(row, SaveMode.Append);
-                }
+                return Task.CompletedTask;
             }
-            return Task.CompletedTask;
+            catch (Exception ex)
+            {
+                NotifyRunFailed(OMigrationConfigPackage, "Copying groups", ex);
+                throw;
+            }
         }
 
         /// <summary>

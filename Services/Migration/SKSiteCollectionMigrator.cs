@@ -11,9 +11,9 @@ namespace Cyrenex.SPMigrator.Services.Migration
 {
     /// <summary>
     /// Copies site collections: each becomes the root web of a new site collection under a managed
-    /// path of the destination web application ("sites", or "personal" for personal sites), or a
-    /// sub-site of a destination site, and is copied there by the web migrator with its lists and
-    /// sub-sites.
+    /// path of the destination web application (the site collection prefix the copy options chose,
+    /// "sites" when none; "personal" for personal sites), or a sub-site of a destination site, and
+    /// is copied there by the web migrator with its lists and sub-sites.
     /// </summary>
     public class SKSiteCollectionMigrator : SKMigratorBase, ISKSiteCollectionMigrator
     {
@@ -23,7 +23,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
 
         public Task StartSiteCollectionMigration(Resource sourceSiteCollection, Resource destination)
         {
-            return MigrateUnder(new List<Resource> { sourceSiteCollection }, WebApplicationUrl(destination) + "/sites");
+            string prefix = OMigrationConfigPackage.Template?.ListCopyOption?.SiteCollectionUrlPrefix?.Path?.Trim('/') ?? "sites";
+            return MigrateUnder(new List<Resource> { sourceSiteCollection }, WebApplicationUrl(destination) + (prefix.Length == 0 ? string.Empty : "/" + prefix));
         }
 
         public Task MigrateOneDriveSitesAsSubSites(List<Resource> sourceSites, Resource destinationSite)

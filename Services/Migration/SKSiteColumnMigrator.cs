@@ -26,46 +26,54 @@ namespace Cyrenex.SPMigrator.Services.Migration
         /// </summary>
         public Task StartMigrateSiteColumns(List<SKField> fields)
         {
-            var config = OMigrationConfigPackage;
-            string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
-            var srcWeb = SharePointServer.At(srcUrl).GetWeb(srcUrl);
-            var destWeb = SharePointServer.At(destUrl).GetWeb(destUrl);
-            foreach (var field in fields ?? new List<SKField>())
+            try
             {
-                config.CancellationToken.ThrowIfCancellationRequested();
-                var row = MigrationHelper.CreateItemDetails(field.DisplayName ?? field.Title ?? field.InternalName, "Site Column", SharePointSiteObject.SiteColums,
-                    config, srcUrl, destUrl, sourceObjectId: field.Id, sourceObjectPath: field.InternalName, destinationObjectPath: field.InternalName);
-                config.NotifyItemTransferred(row);
-                try
+                var config = OMigrationConfigPackage;
+                string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
+                var srcWeb = SharePointServer.At(srcUrl).GetWeb(srcUrl);
+                var destWeb = SharePointServer.At(destUrl).GetWeb(destUrl);
+                foreach (var field in fields ?? new List<SKField>())
                 {
-                    var source = SKSchemaCopy.FindField(srcWeb, field)
-                                 ?? throw new InvalidOperationException($"Site column '{field.InternalName}' does not exist in the source web.");
-                    var existing = SKSchemaCopy.FindField(destWeb, field);
-                    if (existing != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
+                    config.CancellationToken.ThrowIfCancellationRequested();
+                    var row = MigrationHelper.CreateItemDetails(field.DisplayName ?? field.Title ?? field.InternalName, "Site Column", SharePointSiteObject.SiteColums,
+                        config, srcUrl, destUrl, sourceObjectId: field.Id, sourceObjectPath: field.InternalName, destinationObjectPath: field.InternalName);
+                    config.NotifyItemTransferred(row);
+                    try
                     {
-                        MigrationHelper.ItemSkipInitializer(field.InternalName, SharePointSiteObject.SiteColums, config.CurrentDestinationWeb.SiteName, row);
-                        continue;
+                        var source = SKSchemaCopy.FindField(srcWeb, field)
+                                     ?? throw new InvalidOperationException($"Site column '{field.InternalName}' does not exist in the source web.");
+                        var existing = SKSchemaCopy.FindField(destWeb, field);
+                        if (existing != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
+                        {
+                            MigrationHelper.ItemSkipInitializer(field.InternalName, SharePointSiteObject.SiteColums, config.CurrentDestinationWeb.SiteName, row);
+                            continue;
+                        }
+                        row.Action = existing == null ? MigrateAction.ADD : MigrateAction.UPDATE;
+                        SKSchemaCopy.CopyField(source, destWeb);
+                        MigrationHelper.ItemSuccessInitializer(row);
                     }
-                    row.Action = existing == null ? MigrateAction.ADD : MigrateAction.UPDATE;
-                    SKSchemaCopy.CopyField(source, destWeb);
-                    MigrationHelper.ItemSuccessInitializer(row);
+                    catch (OperationCanceledException)
+                    {
+                        MigrationHelper.ItemAbortStatusInitializer(row);
+                        throw;
+                    }
+                    catch (Exception ex)
+                    {
+                        config.Logger?.LogException(ex, $"StartMigrateSiteColumns: While copying the site column '{field.InternalName}', following exception occurred: ");
+                        MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
+                    }
+                    finally
+                    {
+                        config.NotifyItemTransferred(row, SaveMode.Append);
+                    }
                 }
-                catch (OperationCanceledException)
-                {
-                    MigrationHelper.ItemAbortStatusInitializer(row);
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    config.Logger?.LogException(ex, $"StartMigrateSiteColumns: While copying the site column '{field.InternalName}', following exception occurred: ");
-                    MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
-                }
-                finally
-                {
-                    config.NotifyItemTransferred(row, SaveMode.Append);
-                }
+                return Task.CompletedTask;
             }
-            return Task.CompletedTask;
+            catch (Exception ex)
+            {
+                NotifyRunFailed(OMigrationConfigPackage, "Copying site columns", ex);
+                throw;
+            }
         }
     }
 }

@@ -23,60 +23,68 @@ namespace Cyrenex.SPMigrator.Services.Migration
         /// </summary>
         public Task StartMigrateUsers(List<SKPeopleOrGroupInfo> users)
         {
-            var config = OMigrationConfigPackage;
-            string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
-            var srcServer = SharePointServer.At(srcUrl);
-            var destServer = SharePointServer.At(destUrl);
-            foreach (var user in users ?? new List<SKPeopleOrGroupInfo>())
+            try
             {
-                config.CancellationToken.ThrowIfCancellationRequested();
-                string destLogin = SKSiteObjectMappings.MapPrincipal(config.PeopleOrGroupMappings, user.LoginName, user.Name);
-                var row = MigrationHelper.CreateItemDetails(user.Name, "User", SharePointSiteObject.SPUsers, config, srcUrl, destUrl,
-                    sourceObjectPath: user.LoginName, destinationObjectPath: destLogin);
-                config.NotifyItemTransferred(row);
-                try
+                var config = OMigrationConfigPackage;
+                string srcUrl = config.CurrentSourceWeb.SiteUrl, destUrl = config.CurrentDestinationWeb.SiteUrl;
+                var srcServer = SharePointServer.At(srcUrl);
+                var destServer = SharePointServer.At(destUrl);
+                foreach (var user in users ?? new List<SKPeopleOrGroupInfo>())
                 {
-                    var source = SKSiteObjectMappings.FindSource(srcServer, user, false)
-                                 ?? throw new InvalidOperationException($"User '{user.LoginName ?? user.Name}' does not exist in the source site.");
-                    var existing = destServer.ResolvePrincipal(destLogin, false);
-                    if (existing != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
+                    config.CancellationToken.ThrowIfCancellationRequested();
+                    string destLogin = SKSiteObjectMappings.MapPrincipal(config.PeopleOrGroupMappings, user.LoginName, user.Name);
+                    var row = MigrationHelper.CreateItemDetails(user.Name, "User", SharePointSiteObject.SPUsers, config, srcUrl, destUrl,
+                        sourceObjectPath: user.LoginName, destinationObjectPath: destLogin);
+                    config.NotifyItemTransferred(row);
+                    try
                     {
-                        MigrationHelper.ItemSkipInitializer(destLogin, SharePointSiteObject.SPUsers, config.CurrentDestinationWeb.SiteName, row);
-                        continue;
+                        var source = SKSiteObjectMappings.FindSource(srcServer, user, false)
+                                     ?? throw new InvalidOperationException($"User '{user.LoginName ?? user.Name}' does not exist in the source site.");
+                        var existing = destServer.ResolvePrincipal(destLogin, false);
+                        if (existing != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
+                        {
+                            MigrationHelper.ItemSkipInitializer(destLogin, SharePointSiteObject.SPUsers, config.CurrentDestinationWeb.SiteName, row);
+                            continue;
+                        }
+                        lock (destServer.SyncRoot)
+                        {
+                            if (existing == null)
+                            {
+                                // A mapped account keeps the mapped login; its name and email come from the source.
+                                destServer.AddUser(destLogin, source.Title, source.Email);
+                                row.Action = MigrateAction.ADD;
+                            }
+                            else
+                            {
+                                existing.Title = source.Title;
+                                existing.Email = source.Email ?? existing.Email;
+                                row.Action = MigrateAction.UPDATE;
+                            }
+                        }
+                        MigrationHelper.ItemSuccessInitializer(row);
                     }
-                    lock (destServer.SyncRoot)
+                    catch (OperationCanceledException)
                     {
-                        if (existing == null)
-                        {
-                            // A mapped account keeps the mapped login; its name and email come from the source.
-                            destServer.AddUser(destLogin, source.Title, source.Email);
-                            row.Action = MigrateAction.ADD;
-                        }
-                        else
-                        {
-                            existing.Title = source.Title;
-                            existing.Email = source.Email ?? existing.Email;
-                            row.Action = MigrateAction.UPDATE;
-                        }
+                        MigrationHelper.ItemAbortStatusInitializer(row);
+                        throw;
                     }
-                    MigrationHelper.ItemSuccessInitializer(row);
+                    catch (Exception ex)
+                    {
+                        config.Logger?.LogException(ex, $"StartMigrateUsers: While copying the user '{user.LoginName}', following exception occurred: ");
+                        MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
+                    }
+                    finally
+                    {
+                        config.NotifyItemTransferred(row, SaveMode.Append);
+                    }
                 }
-                catch (OperationCanceledException)
-                {
-                    MigrationHelper.ItemAbortStatusInitializer(row);
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    config.Logger?.LogException(ex, $"StartMigrateUsers: While copying the user '{user.LoginName}', following exception occurred: ");
-                    MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
-                }
-                finally
-                {
-                    config.NotifyItemTransferred(row, SaveMode.Append);
-                }
+                return Task.CompletedTask;
             }
-            return Task.CompletedTask;
+            catch (Exception ex)
+            {
+                NotifyRunFailed(OMigrationConfigPackage, "Copying users", ex);
+                throw;
+            }
         }
     }
 }

@@ -15,6 +15,9 @@ namespace Cyrenex.SPMigrator.Services.Migration
     /// <summary>
     /// Copies webs as sub-sites of the run's destination web: the web (created with the source's
     /// name and title, or reused), its lists through the list migrator, then its own sub-sites.
+    /// The copy options (the run template's ListCopyOption) hold: a single web takes the URL name
+    /// and title given for it, lists and libraries are copied unless CanMigrateListAndLibraries is
+    /// off, sub-sites unless IsSubsites is off.
     /// </summary>
     public class SKWebMigrator : SKMigratorBase, ISKWebMigrator
     {
@@ -44,27 +47,40 @@ namespace Cyrenex.SPMigrator.Services.Migration
 
         public async Task StartWebMigration(List<string> sourceWebUrls)
         {
-            var config = OMigrationConfigPackage;
-            string destParentUrl = config.CurrentDestinationWeb.SiteUrl.TrimEnd('/');
-            foreach (var url in sourceWebUrls ?? new List<string>())
+            try
             {
-                config.CancellationToken.ThrowIfCancellationRequested();
-                var source = SharePointServer.At(url).FindWeb(url);
-                if (source == null)
+                var config = OMigrationConfigPackage;
+                string destParentUrl = config.CurrentDestinationWeb.SiteUrl.TrimEnd('/');
+                var option = config.Template?.ListCopyOption;
+                // One web copied on its own takes the URL name and title its options give (else its own).
+                bool single = option?.IsSingleList == true && sourceWebUrls?.Count == 1;
+                foreach (var url in sourceWebUrls ?? new List<string>())
                 {
-                    config.Logger?.LogError($"StartWebMigration: the web '{url}' no longer exists");
-                    continue;
+                    config.CancellationToken.ThrowIfCancellationRequested();
+                    var source = SharePointServer.At(url).FindWeb(url);
+                    if (source == null)
+                    {
+                        config.Logger?.LogError($"StartWebMigration: the web '{url}' no longer exists");
+                        continue;
+                    }
+                    string name = single && !string.IsNullOrWhiteSpace(option.SourceWebUrlName) ? option.SourceWebUrlName.Trim() : Leaf(source);
+                    await CopyWeb(source, destParentUrl + "/" + name, true, single && !string.IsNullOrWhiteSpace(option.Title) ? option.Title.Trim() : null);
                 }
-                await CopyWeb(source, destParentUrl + "/" + Leaf(source), true);
+            }
+            catch (Exception ex)
+            {
+                NotifyRunFailed(OMigrationConfigPackage, "Copying sites", ex);
+                throw;
             }
         }
 
         /// <summary>
         /// Copies the source web to destWebUrl: the web is created there when missing (an existing
         /// one is reused, or skipped when the site-object rule says Skip and reportWeb is set),
-        /// then its lists and sub-sites are copied into it. Returns whether the web was copied.
+        /// then its lists and sub-sites are copied into it. A new web takes the title given, else
+        /// the source's. Returns whether the web was copied.
         /// </summary>
-        internal async Task<bool> CopyWeb(SPWeb source, string destWebUrl, bool reportWeb)
+        internal async Task<bool> CopyWeb(SPWeb source, string destWebUrl, bool reportWeb, string title = null)
         {
             var config = OMigrationConfigPackage;
             var destServer = SharePointServer.At(destWebUrl);
@@ -85,7 +101,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 }
                 if (dest == null)
                 {
-                    dest = destServer.AddWeb(destWebUrl, source.Title);
+                    dest = destServer.AddWeb(destWebUrl, title ?? source.Title);
                     row.Action = MigrateAction.ADD;
                 }
                 else
@@ -103,8 +119,12 @@ namespace Cyrenex.SPMigrator.Services.Migration
                         { ID = l.Id.ToString(), Name = l.Title, SiteUrl = source.Url }).ToList();
                     subWebs = source.Server.Webs.Where(w => w != source && w.ParentWeb == source).ToList();
                 }
-                using (var listMigrator = MigrationBaseFactory.GetInstance<ISKListMigrator>())
-                    await listMigrator.StartListMigration(lists);
+                var option = config.Template?.ListCopyOption;
+                if (option?.CanMigrateListAndLibraries != false)
+                    using (var listMigrator = MigrationBaseFactory.GetInstance<ISKListMigrator>())
+                        await listMigrator.StartListMigration(lists);
+                if (option?.IsSubsites == false)
+                    subWebs.Clear();
                 foreach (var subWeb in subWebs)
                 {
                     config.CancellationToken.ThrowIfCancellationRequested();

@@ -25,67 +25,75 @@ namespace Cyrenex.SPMigrator.Services.Migration
         /// </summary>
         public Task StartWorkflowMigration(List<SKWorkFlow> workflows, string sourceSiteUrl, string destinationSiteUrl)
         {
-            var config = OMigrationConfigPackage;
-            var srcWeb = SharePointServer.At(sourceSiteUrl).GetWeb(sourceSiteUrl);
-            var destWeb = SharePointServer.At(destinationSiteUrl).GetWeb(destinationSiteUrl);
-            foreach (var workflow in workflows ?? new List<SKWorkFlow>())
+            try
             {
-                config.CancellationToken.ThrowIfCancellationRequested();
-                var row = MigrationHelper.CreateItemDetails(workflow.Name, "Workflow", SharePointSiteObject.WorkFlow, config, sourceSiteUrl, destinationSiteUrl,
-                    sourceObjectId: workflow.ID, sourceObjectPath: workflow.Url, destinationObjectPath: workflow.Name);
-                config.NotifyItemTransferred(row);
-                try
+                var config = OMigrationConfigPackage;
+                var srcWeb = SharePointServer.At(sourceSiteUrl).GetWeb(sourceSiteUrl);
+                var destWeb = SharePointServer.At(destinationSiteUrl).GetWeb(destinationSiteUrl);
+                foreach (var workflow in workflows ?? new List<SKWorkFlow>())
                 {
-                    var source = SKWorkflowCopy.FindWorkflow(srcWeb, workflow)
-                                 ?? throw new InvalidOperationException($"Workflow '{workflow.Name}' does not exist in the source site.");
-                    Guid destListId = Guid.Empty;
-                    if (!source.IsReusable)
+                    config.CancellationToken.ThrowIfCancellationRequested();
+                    var row = MigrationHelper.CreateItemDetails(workflow.Name, "Workflow", SharePointSiteObject.WorkFlow, config, sourceSiteUrl, destinationSiteUrl,
+                        sourceObjectId: workflow.ID, sourceObjectPath: workflow.Url, destinationObjectPath: workflow.Name);
+                    config.NotifyItemTransferred(row);
+                    try
                     {
-                        destListId = (SKWorkflowCopy.MatchingList(srcWeb, destWeb, source.AssociatedListId)
-                                      ?? throw new InvalidOperationException($"The list '{SKWorkflowCopy.ListTitle(srcWeb, source.AssociatedListId)}' the workflow runs on does not exist in the destination site.")).Id;
-                    }
-                    var existing = SKWorkflowCopy.FindInDestination(destWeb, source.Name, destListId);
-                    if (existing != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
-                    {
-                        MigrationHelper.ItemSkipInitializer(source.Name, SharePointSiteObject.WorkFlow, config.CurrentDestinationWeb?.SiteName, row);
-                        continue;
-                    }
-                    var taskListId = EnsureList(srcWeb, destWeb, source.TaskListId, "Workflow Tasks");
-                    var historyListId = EnsureList(srcWeb, destWeb, source.HistoryListId, "Workflow History");
-                    lock (destWeb.Server.SyncRoot)
-                    {
-                        if (existing == null)
+                        var source = SKWorkflowCopy.FindWorkflow(srcWeb, workflow)
+                                     ?? throw new InvalidOperationException($"Workflow '{workflow.Name}' does not exist in the source site.");
+                        Guid destListId = Guid.Empty;
+                        if (!source.IsReusable)
                         {
-                            existing = new SPWorkflow { Name = source.Name, AssociatedListId = destListId };
-                            destWeb.Workflows.Add(existing);
-                            row.Action = MigrateAction.ADD;
+                            destListId = (SKWorkflowCopy.MatchingList(srcWeb, destWeb, source.AssociatedListId)
+                                          ?? throw new InvalidOperationException($"The list '{SKWorkflowCopy.ListTitle(srcWeb, source.AssociatedListId)}' the workflow runs on does not exist in the destination site.")).Id;
                         }
-                        else
-                            row.Action = MigrateAction.UPDATE;
-                        existing.Description = source.Description;
-                        existing.PlatformType = source.PlatformType;
-                        existing.RestrictToType = source.RestrictToType;
-                        existing.TaskListId = taskListId;
-                        existing.HistoryListId = historyListId;
+                        var existing = SKWorkflowCopy.FindInDestination(destWeb, source.Name, destListId);
+                        if (existing != null && config.Template?.SilentModeActionBehaviour?.SiteObjectExistsBehaviour == SiteObjectExistsBehaviour.Skip)
+                        {
+                            MigrationHelper.ItemSkipInitializer(source.Name, SharePointSiteObject.WorkFlow, config.CurrentDestinationWeb?.SiteName, row);
+                            continue;
+                        }
+                        var taskListId = EnsureList(srcWeb, destWeb, source.TaskListId, "Workflow Tasks");
+                        var historyListId = EnsureList(srcWeb, destWeb, source.HistoryListId, "Workflow History");
+                        lock (destWeb.Server.SyncRoot)
+                        {
+                            if (existing == null)
+                            {
+                                existing = new SPWorkflow { Name = source.Name, AssociatedListId = destListId };
+                                destWeb.Workflows.Add(existing);
+                                row.Action = MigrateAction.ADD;
+                            }
+                            else
+                                row.Action = MigrateAction.UPDATE;
+                            existing.Description = source.Description;
+                            existing.PlatformType = source.PlatformType;
+                            existing.RestrictToType = source.RestrictToType;
+                            existing.TaskListId = taskListId;
+                            existing.HistoryListId = historyListId;
+                        }
+                        MigrationHelper.ItemSuccessInitializer(row);
                     }
-                    MigrationHelper.ItemSuccessInitializer(row);
+                    catch (OperationCanceledException)
+                    {
+                        MigrationHelper.ItemAbortStatusInitializer(row);
+                        throw;
+                    }
+                    catch (Exception ex)
+                    {
+                        config.Logger?.LogException(ex, $"StartWorkflowMigration: While copying the workflow '{workflow.Name}', following exception occurred: ");
+                        MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
+                    }
+                    finally
+                    {
+                        config.NotifyItemTransferred(row, SaveMode.Append);
+                    }
                 }
-                catch (OperationCanceledException)
-                {
-                    MigrationHelper.ItemAbortStatusInitializer(row);
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    config.Logger?.LogException(ex, $"StartWorkflowMigration: While copying the workflow '{workflow.Name}', following exception occurred: ");
-                    MigrationHelper.ItemErrorStatusInitializer(row, ex.GetExceptionMessage());
-                }
-                finally
-                {
-                    config.NotifyItemTransferred(row, SaveMode.Append);
-                }
+                return Task.CompletedTask;
             }
-            return Task.CompletedTask;
+            catch (Exception ex)
+            {
+                NotifyRunFailed(OMigrationConfigPackage, "Copying workflows", ex);
+                throw;
+            }
         }
 
         /// <summary>

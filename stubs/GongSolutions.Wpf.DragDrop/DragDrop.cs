@@ -1,5 +1,5 @@
 // Stand-in for GongSolutions.Wpf.DragDrop.DragDrop: the attached properties that make an element a drag source
-// (IsDragSource) or a drop target (IsDropTarget, DropHandler), and the mouse/drag event handling behind them.
+// (IsDragSource, DragHandler) or a drop target (IsDropTarget, DropHandler), and the mouse/drag event handling behind them.
 using System;
 using System.Linq;
 using System.Windows;
@@ -28,6 +28,9 @@ namespace GongSolutions.Wpf.DragDrop
         public static readonly DependencyProperty DropHandlerProperty = DependencyProperty.RegisterAttached(
             "DropHandler", typeof(IDropTarget), typeof(DragDrop));
 
+        public static readonly DependencyProperty DragHandlerProperty = DependencyProperty.RegisterAttached(
+            "DragHandler", typeof(IDragSource), typeof(DragDrop));
+
         public static bool GetIsDragSource(UIElement target) => (bool)target.GetValue(IsDragSourceProperty);
 
         public static void SetIsDragSource(UIElement target, bool value) => target.SetValue(IsDragSourceProperty, value);
@@ -40,9 +43,14 @@ namespace GongSolutions.Wpf.DragDrop
 
         public static void SetDropHandler(UIElement target, IDropTarget value) => target.SetValue(DropHandlerProperty, value);
 
+        public static IDragSource GetDragHandler(UIElement target) => (IDragSource)target.GetValue(DragHandlerProperty);
+
+        public static void SetDragHandler(UIElement target, IDragSource value) => target.SetValue(DragHandlerProperty, value);
+
         // The pending drag: where the button went down and what lies under it.
         private static Point dragStartPosition;
-        private static object dragData;
+        private static DragInfo dragData;
+        private static IDragSource dragSourceHandler;
         private static DropTargetAdorner dropTargetAdorner;
 
         private static void OnIsDragSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -91,7 +99,7 @@ namespace GongSolutions.Wpf.DragDrop
         /// The item under the pointer; in a list with several items selected, including that one, all of them.
         /// Outside a list, the element's DataContext.
         /// </summary>
-        private static object GetDragData(object sender, DependencyObject origin)
+        private static DragInfo GetDragData(object sender, DependencyObject origin)
         {
             if (sender is ItemsControl itemsControl)
             {
@@ -99,12 +107,13 @@ namespace GongSolutions.Wpf.DragDrop
                 if (container == null) return null;
                 var item = itemsControl.ItemContainerGenerator.ItemFromContainer(container);
                 if (itemsControl is ListBox listBox && listBox.SelectedItems.Count > 1 && listBox.SelectedItems.Contains(item))
-                    return listBox.SelectedItems.Cast<object>().ToList();
+                    return new DragInfo(item, listBox.SelectedItems.Cast<object>().ToList());
                 if (itemsControl is MultiSelector selector && selector.SelectedItems.Count > 1 && selector.SelectedItems.Contains(item))
-                    return selector.SelectedItems.Cast<object>().ToList();
-                return item;
+                    return new DragInfo(item, selector.SelectedItems.Cast<object>().ToList());
+                return new DragInfo(item, new[] { item });
             }
-            return (sender as FrameworkElement)?.DataContext;
+            var context = (sender as FrameworkElement)?.DataContext;
+            return context == null ? null : new DragInfo(context, new[] { context });
         }
 
         private static void DragSourceOnMouseMove(object sender, MouseEventArgs e)
@@ -114,9 +123,26 @@ namespace GongSolutions.Wpf.DragDrop
             if (Math.Abs(position.X - dragStartPosition.X) < SystemParameters.MinimumHorizontalDragDistance &&
                 Math.Abs(position.Y - dragStartPosition.Y) < SystemParameters.MinimumVerticalDragDistance)
                 return;
-            var data = new DataObject(DataFormat.Name, dragData);
+            var dragInfo = dragData;
             dragData = null;
-            System.Windows.DragDrop.DoDragDrop((DependencyObject)sender, data, DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link);
+            // The source's handler learns the drag starts (and may change what it carries) and how it
+            // ended: Dropped from the target that took it, else DragCancelled.
+            var handler = GetDragHandler((UIElement)sender);
+            handler?.StartDrag(dragInfo);
+            dragSourceHandler = handler;
+            try
+            {
+                if (dragInfo.Data != null)
+                    System.Windows.DragDrop.DoDragDrop((DependencyObject)sender, new DataObject(DataFormat.Name, dragInfo.Data),
+                        DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link);
+            }
+            finally
+            {
+                // Still set: no target took the drop.
+                if (dragSourceHandler != null)
+                    handler.DragCancelled();
+                dragSourceHandler = null;
+            }
         }
 
         private static void DragSourceOnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -148,7 +174,12 @@ namespace GongSolutions.Wpf.DragDrop
             handler.DragOver(dropInfo);
             RemoveAdorner();
             if (dropInfo.Effects != DragDropEffects.None)
+            {
                 handler.Drop(dropInfo);
+                var source = dragSourceHandler;
+                dragSourceHandler = null;
+                source?.Dropped(dropInfo);
+            }
             e.Effects = dropInfo.Effects;
             e.Handled = true;
         }

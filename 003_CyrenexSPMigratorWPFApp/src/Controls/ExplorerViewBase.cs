@@ -1,5 +1,6 @@
 using System;
 using Caliburn.Micro;
+using GongSolutions.Wpf.DragDrop;
 using System.Threading.Tasks;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.Migration;
@@ -16,7 +17,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
     /// owns it (ParentViewModelId), the side it stands on, the run's factory and configuration,
     /// and the busy, error and search state every explorer shows.
     /// </summary>
-    public abstract class ExplorerViewBase : Screen
+    public abstract class ExplorerViewBase : Screen, IDragSource
     {
         private bool isBusy;
         private bool hasErrors;
@@ -139,6 +140,22 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
                 isDragSource = value;
                 NotifyOfPropertyChange(() => IsDragSource);
             }
+        }
+
+        /// <summary>A drag starts from the explorer's list (its view names the explorer as DragHandler): its own drops are refused until it ends.</summary>
+        public virtual void StartDrag(IDragInfo dragInfo)
+        {
+            IsDragSource = true;
+        }
+
+        public virtual void Dropped(IDropInfo dropInfo)
+        {
+            IsDragSource = false;
+        }
+
+        public virtual void DragCancelled()
+        {
+            IsDragSource = false;
         }
 
         /// <summary>Shows the explorer's confirmations and error details.</summary>

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using GongSolutions.Wpf.DragDrop;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.Services.SharePoint;
@@ -22,8 +23,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
     /// they are SelectedResources. Opening a list or library publishes a FetchListItemsMessage, on
     /// which the screen shows the list's items on this side. WebId is the id of the web the
     /// explorer stands in, which the migration names its source and target webs by.
+    /// Nodes dragged from the other side's explorer and dropped here start the screen's copy
+    /// (a DraggedMessage naming the dragged node's kind); the node dropped on becomes this side's pick.
     /// </summary>
-    public class ResourceExplorerViewModel : ExplorerViewBase
+    public class ResourceExplorerViewModel : ExplorerViewBase, IDropTarget
     {
         private readonly Func<Resource, Task<List<Resource>>> loadChildren;
         private BindableCollection<ResourceNode> resources = new BindableCollection<ResourceNode>();
@@ -295,6 +298,28 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
                 IsBusy = false;
             }
             Search();
+        }
+
+        /// <summary>Nodes of another explorer's drag are taken; a drag that started here is not.</summary>
+        public void DragOver(IDropInfo dropInfo)
+        {
+            if (!IsDragSource && DraggedNodes(dropInfo.Data).Count > 0)
+                dropInfo.Effects = System.Windows.DragDropEffects.Copy;
+        }
+
+        public void Drop(IDropInfo dropInfo)
+        {
+            var dragged = DraggedNodes(dropInfo.Data);
+            if (IsDragSource || dragged.Count == 0)
+                return;
+            if (dropInfo.TargetItem is ResourceNode target)
+                OnResourcesSelected(new List<ResourceNode> { target });
+            EventAggregator?.PublishOnUIThread(new DraggedMessage { ViewModelId = ParentViewModelId, SharePointSiteObject = dragged[0].Resource.NodeType });
+        }
+
+        private static List<ResourceNode> DraggedNodes(object data)
+        {
+            return data is ResourceNode node ? new List<ResourceNode> { node } : (data as IEnumerable)?.OfType<ResourceNode>().ToList() ?? new List<ResourceNode>();
         }
     }
 }

@@ -1040,8 +1040,10 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 switch (e.SaveMode)
                 {
                     // Queued and Partial saves of inventory items are handled the same way.
-                    // Complete saves of inventory items are ignored.
+                    // Complete saves of inventory items are ignored. The content inventory
+                    // queues its rows as New.
                     case SaveMode.Queued:
+                    case SaveMode.New:
                         if (e.Items is null)
                         {
                             // Only a single item gets its session id stamped here. Items in a
@@ -1117,7 +1119,10 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 switch (e.SaveMode)
                 {
+                    // The content migrator and its checks send a row first as INSERT, and the
+                    // copy sends its final state as Append.
                     case SaveMode.Queued:
+                    case SaveMode.INSERT:
                         if (e.Items is null)
                         {
                             e.Item.SessionId = e.ReportId;
@@ -1139,6 +1144,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         }
                         break;
                     case SaveMode.Complete:
+                    case SaveMode.Append:
                         if (e.Items is null)
                         {
                             e.Item.SessionId = e.ReportId;
@@ -1185,13 +1191,20 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             // and only once they leave InProgress and allow it. Versions, permissions and the
             // other kinds below change the report totals but never the progress count.
             if ((item.SPObject == SharePointSiteObject.ListItems || item.SPObject == SharePointSiteObject.PageContentsItems ||
-                item.SPObject == SharePointSiteObject.DocumentItems || item.SPObject == SharePointSiteObject.FileItems )
+                item.SPObject == SharePointSiteObject.DocumentItems || item.SPObject == SharePointSiteObject.FileItems ||
+                item.SPObject == SharePointSiteObject.ListItem || item.SPObject == SharePointSiteObject.File)
                 && item.Status != ItemMigrationStatus.InProgress && item.CanIncrementProgressBar)
                 ListItemsMigrated += 1;
+            // A row in its final state counts as processed (the completion dialog shows it).
+            if (item.Status != ItemMigrationStatus.InProgress)
+                MigrationConfig.Report.ItemsProcessed++;
             switch (item.SPObject)
             {
                 case SharePointSiteObject.ListContent:
                 case SharePointSiteObject.ListItems:
+                // The content migrator's and its checks' rows: plain items and files (folders are Folders).
+                case SharePointSiteObject.ListItem:
+                case SharePointSiteObject.File:
                 case SharePointSiteObject.DocumentItems:
                 case SharePointSiteObject.FileItems:
                 case SharePointSiteObject.FileVersions:
@@ -1405,8 +1418,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         public override void Handle(DraggedMessage message)
         {
             // A drag starts a copy, not a pre-check, and only when the copy button would be
-            // enabled.
-            if (ViewModelId == message.ViewModelId && message.SharePointSiteObject == SharePointSiteObject.ListItems && CanCopy)
+            // enabled. The list item pane's drop names its rows SPListItem.
+            if (ViewModelId == message.ViewModelId && message.SharePointSiteObject == SharePointSiteObject.SPListItem && CanCopy)
             {
                 CheckNotifications(false);
             }

@@ -638,14 +638,20 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             }
         }
 
+        /// <summary>
+        /// A drop on the target side starts the forms migration, as the Migrate forms button does:
+        /// libraries dropped on the target explorer, rows on its item pane.
+        /// </summary>
         public override void Handle(DraggedMessage message)
         {
             if (this.ViewModelId == message.ViewModelId
-                && message.SharePointSiteObject == SharePointSiteObject.ViewElementOrContentTypeLink
+                && (message.SharePointSiteObject == SharePointSiteObject.ViewElementOrContentTypeLink
+                    || message.SharePointSiteObject == SharePointSiteObject.DocumentLibrary
+                    || message.SharePointSiteObject == SharePointSiteObject.SPListItem)
                 && CanCopy)
             {
+                StartInfoPathFormsMigrationAsync();
             }
-
         }
     }
 }

@@ -332,8 +332,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 
         /// <summary>
         /// Items arrive either singly (Items null) or as a list. Add updates the counters only for
-        /// Synchronize and PostCopy. Update and AddOrUpdate always update them. Exceptions are
-        /// logged and not rethrown, and the UI is refreshed in every case.
+        /// Synchronize, PostCopy and the checks. Update and AddOrUpdate always update them; Save and Append
+        /// (a row's final state, as the migrators send it after its first Add) are updates.
+        /// Exceptions are logged and not rethrown, and the UI is refreshed in every case.
         /// </summary>
         protected override async Task SaveQueuedTransferredItem(TransferredItemSaveEventArgs e)
         {
@@ -348,7 +349,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                             // SessionId here.
                             e.Item.SessionId = e.ReportId;
                             await MigrationHistoryManager.SaveTransferredItemDetailsAsync(e.Item);
-                            if (ActionType == ActionType.Synchronize || ActionType == ActionType.PostCopy)
+                            // The checks send each row once, in its final state, so their rows count here.
+                            if (ActionType == ActionType.Synchronize || ActionType == ActionType.PostCopy || IsCheck)
                             {
                                 UpdateStatistics(e.Item);
                             }
@@ -357,11 +359,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         else if (e.Items != null)
                         {
                             await MigrationHistoryManager.SaveTransferredItemDetailsAsync(e.Items);
-                            if (ActionType == ActionType.Synchronize || ActionType == ActionType.PostCopy)
+                            if (ActionType == ActionType.Synchronize || ActionType == ActionType.PostCopy || IsCheck)
                                 UpdateStatistics(e.Items, isUpdate: false);
                         }
                         break;
                     case SaveMode.Update:
+                    case SaveMode.Save:
+                    case SaveMode.Append:
                         if (e.Items == null)
                         {
                             e.Item.SessionId = e.ReportId;
@@ -398,6 +402,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             }
         }
 
+        /// <summary>A pre- or post-migration check is running (its rows are final when first sent).</summary>
+        private bool IsCheck => ActionType == ActionType.PreCheck || ActionType == ActionType.CopyPreMigration || ActionType == ActionType.PostCheck;
+
         /// <summary>
         /// SiteInfo records never touch the counters. On Success and PartialSuccess, terms and
         /// personal, group and modern group sites count as items; every other object counts as a
@@ -410,6 +417,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 return;
             }
+            // A row in its final state counts as processed (the completion dialog shows it).
+            if (item.Status != ItemMigrationStatus.InProgress)
+                MigrationConfig.Report.ItemsProcessed++;
 
             switch (item.Status)
             {
@@ -486,10 +496,11 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         /// <param name="status">migration status</param>
         public override void CancelIfRequested(ItemMigrationStatus status)
         {
-            // Silent cancel applies only to Copy, and at most once per run, because
+            // Silent cancel applies only to copies, and at most once per run, because
             // IsCancelledByBehaviour is set when it fires. Tabs 0 to 7 share one rule. Any other
             // tab never cancels.
-            if (ActionType== ActionType.Copy && !IsCancelledByBehaviour)
+            // Web and list copies run as CopyMigration, site collections as TransferSiteCollection, the term store as Migrate.
+            if ((ActionType == ActionType.Copy || ActionType == ActionType.Migrate || ActionType == ActionType.CopyMigration || ActionType == ActionType.TransferSiteCollection) && !IsCancelledByBehaviour)
             {
                 bool isTrue;
                 switch (SelectedTabIndex)
@@ -551,6 +562,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             var warnings = items.Count(i => i.Status == ItemMigrationStatus.Warning);
             var failed = items.Count(i => i.Status == ItemMigrationStatus.Failed);
             MigrationConfig.Report.ItemCount += success;
+            MigrationConfig.Report.ItemsProcessed += items.Count(i => i.Status != ItemMigrationStatus.InProgress);
             MigrationConfig.Report.Success = MigrationConfig.Report.ItemCount + MigrationConfig.Report.SiteObjectCount;
             MigrationConfig.Report.Warning += warnings;
             MigrationConfig.Report.Error += failed;

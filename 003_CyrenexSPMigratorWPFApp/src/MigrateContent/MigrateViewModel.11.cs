@@ -151,7 +151,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     MigrationConfig.CurrentDestinationWeb.WebId = TargetPermissionExplorer.WebId;
                     vm.SelectedItems = SourcePermissionExplorer.SelectedItems.ToList();
                     break;
+                // The term store's Copy button opens the dialog for the TaxonomySessionGroup.
                 case SharePointSiteObject.ManagedMetaData:
+                case SharePointSiteObject.TaxonomySessionGroup:
                     MigrationConfig.CurrentSourceWeb.WebId = SourceManagedMetadataExplorer.WebId;
                     MigrationConfig.CurrentDestinationWeb.WebId = TargetManagedMetadataExplorer.WebId;
                     vm.MetaDataSelectedItems = SourceManagedMetadataExplorer.SelectedItems.ToList();

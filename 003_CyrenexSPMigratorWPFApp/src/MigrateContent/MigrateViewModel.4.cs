@@ -233,6 +233,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             // This is stored in the field because the web and list checks read
             // _preCheckConfiguration and not the message.
             _preCheckConfiguration = message.PreCheckConfiguration;
+            // The Pre-check button runs as PreCheck; the checks below know a pre-check as CopyPreMigration.
+            if (ActionType == ActionType.PreCheck)
+                ActionType = ActionType.CopyPreMigration;
             switch (message.ListCopyOptionsFor)
             {
                 case ListCopyOptionsFor.Web:
@@ -249,7 +252,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 
                     await StartPreMigrationCheckForWebs();
                     break;
+                // The Pre-check and Post-check buttons open the dialog for lists and libraries as ListItem.
                 case ListCopyOptionsFor.List:
+                case ListCopyOptionsFor.ListItem:
                     // Lists go to the pre- or post-migration check by the current ActionType. Webs
                     // decide this inside StartPreMigrationCheckForWebs.
                     if (ActionType == ActionType.CopyPreMigration)

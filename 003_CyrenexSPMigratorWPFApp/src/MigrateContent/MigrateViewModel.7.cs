@@ -287,7 +287,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                                                                  destCrntWeb.Resource.Name, ListCopyOptionsFor.SingleList, SourceExplorer.SiteUrl);
                         }
                     }
-                    else if (SourceExplorer.SelectedResources.All(r => r.Resource.NodeType == SharePointSiteObject.List || r.Resource.NodeType == SharePointSiteObject.Folder))
+                    // The explorer gives libraries as Library nodes; they are copied as lists are.
+                    else if (SourceExplorer.SelectedResources.All(r => r.Resource.NodeType == SharePointSiteObject.List || r.Resource.NodeType == SharePointSiteObject.Library || r.Resource.NodeType == SharePointSiteObject.Folder))
                     {
                         List<string> webUrls = await Task.Run(() => SPContentFactory(TargetConnection, TargetExplorer.SiteUrl, MigrationBaseFactory).GetAccessibleParentWebs());
                         if (SourceExplorer.SelectedResources.Count == 1)

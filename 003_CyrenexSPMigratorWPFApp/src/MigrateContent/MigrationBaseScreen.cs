@@ -54,10 +54,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             MigrationHistoryManager = migrationHistoryManager;
             EventAggregator = eventAggregator;
 
+            // The screen follows its runs: the services hand it progress and failures of an action
+            // as a whole (MigrationExceptionCaught opens the failure dialog).
             MigrationConfig = new MigrationConfigPackage
             {
                 Id = ViewModelId,
-                Logger = new SKLogger(ViewModelId)
+                Logger = new SKLogger(ViewModelId),
+                Notifier = this
             };
             // The run's own scope: the config is registered in it, so the factory resolved there
             // (and every migrator it gives out) works with this screen's run.
@@ -303,8 +306,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         }
 
         /// <summary>
-        /// Stores one queued row: a first save is inserted; a later one updates the stored row and
-        /// adds its outcome to the report's tallies. A failed save is logged and the queue goes on.
+        /// Stores one queued row: a first save is inserted; a row's final state (UPDATE, Save,
+        /// Append) replaces the stored row. Every save after the first adds its outcome to the
+        /// report's tallies. A failed save is logged and the queue goes on.
         /// </summary>
         protected virtual async Task SaveQueuedTransferredItem(TransferredItemSaveEventArgs e)
         {
@@ -315,7 +319,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     if (item.SessionId == null)
                         item.SessionId = e.ReportId;
 
-                if (e.SaveMode == SaveMode.UPDATE)
+                if (e.SaveMode == SaveMode.UPDATE || e.SaveMode == SaveMode.Save || e.SaveMode == SaveMode.Append)
                 {
                     foreach (var item in items)
                         await MigrationHistoryManager.UpdateTransferredItemDetailsAsync(item, item.ItemId);

@@ -20,13 +20,16 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             config.InitializeReport(MigrationSessionType.Migration);
             var listener = Task.Run(() => config.TransferredItems.GetConsumingEnumerable().ToList());
 
-            config.NotifyItemTransferred(new TransferredItem { Title = "Tasks" });
-            config.NotifyItemTransferred(new TransferredItem { Title = "Tasks", Status = ItemMigrationStatus.Success }, SaveMode.UPDATE);
+            // As the migrators do: a row first, then its final state (the same row) as Append.
+            var row = new TransferredItem { Title = "Tasks", Status = ItemMigrationStatus.InProgress };
+            config.NotifyItemTransferred(row);
+            row.Status = ItemMigrationStatus.Success;
+            config.NotifyItemTransferred(row, SaveMode.Append);
             config.FinishAddItems();
             config.NotifyItemTransferred(new TransferredItem { Title = "late" });
 
             var saved = await listener;
-            Assert.Equal(new[] { SaveMode.INSERT, SaveMode.UPDATE }, saved.Select(e => e.SaveMode).ToArray());
+            Assert.Equal(new[] { SaveMode.INSERT, SaveMode.Append }, saved.Select(e => e.SaveMode).ToArray());
             Assert.All(saved, e => Assert.Equal(config.Report.Id, e.Item.SessionId));
             Assert.Equal(MigrationModule.MigrateSiteObjects, config.Report.Module);
         }

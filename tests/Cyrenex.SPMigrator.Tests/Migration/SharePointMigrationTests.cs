@@ -9,6 +9,7 @@ using Autofac;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.Logger;
 using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
@@ -48,7 +49,12 @@ namespace Cyrenex.SPMigrator.Tests.Migration
                 DestinationConnection = new Connection { SiteUrl = _dest.BaseUrl, RootSiteUrl = _dest.BaseUrl, SPVersion = SharePointVersion.O365 },
                 CurrentSourceWeb = new SKWebInfo(_src.BaseUrl + "/", "Root", _src.Webs[0].Id.ToString()),
                 CurrentDestinationWeb = new SKWebInfo(_dest.BaseUrl + "/", "Root", _dest.Webs[0].Id.ToString()),
-                Template = new SKMigrationTemplate { ListCopyOption = new ListCopyOption(), SilentModeActionBehaviour = new SilentModeActionBehaviour() }
+                // The copy options dialogs' defaults: lists with their content, item permissions and sub-sites.
+                Template = new SKMigrationTemplate
+                {
+                    ListCopyOption = new ListCopyOption { CanMigrateListAndLibraries = true, IsListContent = true, CanPreserveItemUniquePermissions = true, IsSubsites = true },
+                    SilentModeActionBehaviour = new SilentModeActionBehaviour()
+                }
             };
             _factory = _container.BeginLifetimeScope(b => b.RegisterInstance(_config)).Resolve<IMigrationBaseFactory>();
         }
@@ -96,6 +102,71 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Equal("v2", Encoding.UTF8.GetString(file.File.Content));
             Assert.Equal(2, file.Versions.Count);
             Assert.Equal("Alpha", _dest.FindWeb("/projects/alpha").Title);
+        }
+
+        // A2 site copy of one web with its options: the URL name and title given; without Subsites its sub-sites stay behind.
+        [Fact]
+        public async Task SingleWebTakesItsOptionsNameAndTitle()
+        {
+            var web = _src.AddWeb("/projects", "Projects");
+            _src.AddWeb("/projects/alpha", "Alpha");
+            var option = _config.Template.ListCopyOption;
+            (option.IsSingleList, option.SourceWebUrlName, option.Title, option.IsSubsites) = (true, "archive", "Archive", false);
+
+            using (var migrator = _factory.GetInstance<ISKWebMigrator>())
+                await migrator.StartWebMigration(new List<Resource> { new Resource(SharePointSiteObject.Web) { SiteUrl = web.Url } });
+
+            Assert.Equal("Archive", _dest.FindWeb("/archive").Title);
+            Assert.Null(_dest.FindWeb("/archive/alpha"));
+        }
+
+        // A2 content copy with its options: an existing file stays (Keep both) and the copy beside it brings its last version only.
+        [Fact]
+        public async Task ContentCopyKeepsTheExistingFileAndLimitsVersions()
+        {
+            var source = _src.Webs[0].AddList("Documents", "Shared Documents", true);
+            foreach (var text in new[] { "v1", "v2", "v3" })
+                source.SaveFile("/Shared Documents/a.txt", Encoding.UTF8.GetBytes(text), null);
+            var target = _dest.Webs[0].AddList("Documents", "Shared Documents", true);
+            target.SaveFile("/Shared Documents/a.txt", Encoding.UTF8.GetBytes("old"), null);
+            var options = new ContentMigrationTemplateMessage
+            {
+                SilentModeActionBehaviour = new SilentModeActionBehaviour { ItemExisitsCopyBehaviour = ItemExistsCopyBehaviour.KeepBoth },
+                IsLimitEnabled = true,
+                Versions = 1
+            };
+
+            using (var migrator = _factory.GetInstance<ISKContentMigrator>())
+                await migrator.StartContentMigration(new List<string> { source.GetItemByUrl("/Shared Documents/a.txt").Id.ToString() }, options,
+                    new Resource { ID = source.Id.ToString() }, new Resource { ID = target.Id.ToString() }, _src.BaseUrl, _dest.BaseUrl, SharePointSiteObject.Library, null);
+
+            Assert.Equal("old", Encoding.UTF8.GetString(target.GetItemByUrl("/Shared Documents/a.txt").File.Content));
+            var copy = target.GetItemByUrl("/Shared Documents/a (1).txt");
+            Assert.Equal("v3", Encoding.UTF8.GetString(copy.File.Content));
+            Assert.Single(copy.Versions);
+        }
+
+        // A2 bulk edit: each item edited is a report row, sent first and then with its outcome (Append).
+        [Fact]
+        public async Task BulkEditReportsEachItem()
+        {
+            var tasks = _src.Webs[0].AddList("Tasks", "Lists/Tasks", false);
+            tasks.AddField("Priority", "Priority", "Text");
+            var item = tasks.AddItem(new Dictionary<string, string> { ["Title"] = "first" });
+            var modes = new List<SaveMode>();
+            _config.ItemTransferred += (row, mode) => modes.Add(mode);
+            var template = new SKBulkUpdateTemplate();
+            template.ContentTypeAndItsFields.Add(new SKModels.Mapping.SKContentTypeAndItsFields
+            {
+                BulkMedataColumnMappings = new List<SKModels.Mapping.BulkMedataColumnMappings> { new SKModels.Mapping.BulkMedataColumnMappings { InternalName = "Priority", Type = "Text", Value = "High" } }
+            });
+
+            using (var editor = _factory.GetInstance<ISKBulkUpdateMetadata>())
+                await editor.StartBulkUpdate(new List<string> { item.Id.ToString() }, new Resource { ID = tasks.Id.ToString() }, _src.BaseUrl, null, template);
+
+            Assert.Equal("High", item.Values["Priority"]);
+            Assert.Equal(new[] { SaveMode.INSERT, SaveMode.Append }, modes.ToArray());
+            Assert.Equal(ItemMigrationStatus.Success, _config.ReportItems.Single().Status);
         }
 
         // A3: a local folder tree is imported into a library, folders first, files with their content.

@@ -12,6 +12,7 @@ using Cyrenex.SPMigrator.Services.Contracts.PreMigration;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.Services.Inventory;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Events;
 using Cyrenex.SPMigrator.SKModels.Inventory;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Migration;
@@ -61,6 +62,27 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             _container.Dispose();
             _src.Stop();
             _dest.Stop();
+        }
+
+        private class FailureRecorder : Helper.Notification.INotifier
+        {
+            public GenericExceptionEventArgs Failure;
+            public void NotifyProgress(string message) { }
+            public void MigrationExceptionCaught(GenericExceptionEventArgs e) => Failure = e;
+        }
+
+        // The failure dialog: a copy whose destination cannot be reached tells the screen following the run.
+        [Fact]
+        public async Task CopyThatCannotReachItsDestinationTellsTheScreen()
+        {
+            var screen = new FailureRecorder();
+            _config.Notifier = screen;
+            _dest.Stop();
+
+            using (var migrator = _factory.GetInstance<ISKUserMigrator>())
+                await Assert.ThrowsAnyAsync<Exception>(() => migrator.StartMigrateUsers(new List<SKPeopleOrGroupInfo>()));
+
+            Assert.Equal("Copying users failed", screen.Failure?.Title);
         }
 
         // Copy permissions: a custom level is added under its mapped name; one the target has is skipped.

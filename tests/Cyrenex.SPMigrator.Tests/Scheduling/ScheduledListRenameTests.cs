@@ -46,7 +46,7 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
         {
             var tasks = _src.Webs[0].AddList("Tasks", "Lists/Tasks", false);
             tasks.AddItem(new Dictionary<string, string> { ["Title"] = "first" });
-            var option = new ListCopyOption { AdditionalListInfos = new List<AdditionalListInfo> { new AdditionalListInfo { ListId = tasks.Id, RenameAs = "Work Items" } } };
+            var option = new ListCopyOption { IsListContent = true, AdditionalListInfos = new List<AdditionalListInfo> { new AdditionalListInfo { ListId = tasks.Id, RenameAs = "Work Items" } } };
             var config = new MigrationConfigPackage
             {
                 MigrationModule = MigrationModule.MigrateSiteObjects,

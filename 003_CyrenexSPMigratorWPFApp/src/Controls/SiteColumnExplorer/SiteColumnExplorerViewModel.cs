@@ -19,6 +19,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.SiteColumnExplorer
             IEventAggregator eventAggregator, Guid parentViewModelId, ExplorerPosition position)
             : base(migrationBaseFactory, spContentManager, dialogManager, eventAggregator, parentViewModelId, position)
         {
+            // The grid binds SiteColumns, which is Items: a newly loaded or searched Items is shown through it.
+            PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(Items)) NotifyOfPropertyChange(() => SiteColumns); };
             // Not awaited: it catches its own errors, and the screen watches IsBusy.
             _ = LoadItems();
         }

@@ -207,6 +207,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                     ListCopyOption.CustomLocationUrl = ParentWebUrls[0];
                 ListCopyOption.IsCopyAsSubsite = ListCopyOption.WebDependencyLocation == DependencyWebCopyLocation.Subsite;
                 ListCopyOption.IsTurboEnabled = IsTurboEnabled;
+                // The services decide on an existing web, list, column, content type or workflow by
+                // SiteObjectExistsBehaviour: skipping existing items skips it, any other choice merges into it.
+                SilentModeActionBehaviour.SiteObjectExistsBehaviour = SilentModeActionBehaviour.ItemExisitsCopyBehaviour == ItemExistsCopyBehaviour.SkipItem
+                    ? SiteObjectExistsBehaviour.Skip : SiteObjectExistsBehaviour.MergeSourceWithDestination;
 
                 Proceed(new ListCopyOptionsResultMessage
                 {

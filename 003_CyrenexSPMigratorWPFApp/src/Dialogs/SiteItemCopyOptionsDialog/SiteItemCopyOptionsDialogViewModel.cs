@@ -66,6 +66,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
 
         public void Copy()
         {
+            // The services decide on an existing user, group, permission level or term store item by
+            // SiteObjectExistsBehaviour: skipping existing items skips it, any other choice merges into it.
+            SilentModeActionBehaviour.SiteObjectExistsBehaviour = SilentModeActionBehaviour.ItemExisitsCopyBehaviour == ItemExistsCopyBehaviour.SkipItem
+                ? SiteObjectExistsBehaviour.Skip : SiteObjectExistsBehaviour.MergeSourceWithDestination;
             var template = new SKMigrationTemplate(SilentModeActionBehaviour, new ListCopyOption())
             {
                 ViewModelId = ParentId,
