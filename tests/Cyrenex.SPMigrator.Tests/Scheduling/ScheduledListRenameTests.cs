@@ -48,7 +48,7 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
         {
             var tasks = _src.Webs[0].AddList("Tasks", "Lists/Tasks", false);
             tasks.AddItem(new Dictionary<string, string> { ["Title"] = "first" });
-            var option = new ListCopyOption { IsSingleList = true, Title = "Work Items" };
+            var option = new ListCopyOption { IsListContent = true, IsSingleList = true, Title = "Work Items" };
             var config = new MigrationConfigPackage
             {
                 MigrationModule = MigrationModule.MigrateSiteObjects,
