@@ -229,7 +229,8 @@ namespace Cyrenex.SPMigrator.SKModels
             new LicensePackage { Id = nameof(MigrationModule.User), Module = MigrationModule.User },
             new LicensePackage { Id = nameof(MigrationModule.SecurityManager), Module = MigrationModule.SecurityManager },
             new LicensePackage { Id = nameof(MigrationModule.Governance), Module = MigrationModule.Governance },
-            new LicensePackage { Id = nameof(MigrationModule.Turbo), Module = MigrationModule.Turbo }
+            new LicensePackage { Id = nameof(MigrationModule.Turbo), Module = MigrationModule.Turbo },
+            new LicensePackage { Id = nameof(MigrationModule.GovernanceStateless), Module = MigrationModule.GovernanceStateless }
         };
     }
 }

@@ -329,6 +329,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                         GraphItems.Add(PrepareGetGraphItem(default(ChartControlType), ReportItemType.AdminCollectionCount, ReportModule.SPListAnalytics));
                     }
                     GraphItems.Add(PrepareGetGraphItem(ChartControlType.Bar,ReportItemType.ReportOnLastActivity,ReportModule.Audit));
+                    // A kind no widget is built for (Text, Flower, DetailText, the admin
+                    // collection count's) gives a tile with no screen, which is not shown.
+                    GraphItems.RemoveRange(GraphItems.Where(s => s.Screen == null).ToList());
                     await FetchTenantSiteObjectsCounts();
                     await FetchSiteObjectsCounts();
                     // Not awaited. Saved charts are appended after the built-in widgets and may
@@ -436,12 +439,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
 
                     if (SelectedResourseFilterType == ResourseFilterType.Sites) {
                         using (ISiteAnalytics listAnalytics = GovernanceBaseFactory.GetInstance<ISiteAnalytics>()) {
-                            InActivitySitesCount = (await listAnalytics.GetRecentActiveSites(resources, auditFilter)).Count;
-                            // InActivitySitesCount holds the count returned by
-                            // GetRecentActiveSites, and ActiveSites is the remainder. For example,
-                            // 40 sites with 12 returned gives 28. Both keep their previous values
-                            // when the filter is not Sites.
-                            ActiveSites = SitesCount - InActivitySitesCount;
+                            ActiveSites = (await listAnalytics.GetRecentActiveSites(resources, auditFilter)).Count;
+                            // ActiveSites holds the count of sites GetRecentActiveSites returns
+                            // (active in the period), and InActivitySitesCount is the remainder.
+                            // For example, 40 sites with 12 returned gives 28 inactive. Both keep
+                            // their previous values when the filter is not Sites.
+                            InActivitySitesCount = SitesCount - ActiveSites;
                         }
                     }
                 }
@@ -580,19 +583,23 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                 case ReportItemType.InActiveTeams:
                     GridControlBase = new SPSiteGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, ReportModule.SPListAnalytics, message.SelectedResources, Connection);
                     break;
-                // BasicLevel marks a custom chart. Audit reports always use the audit grid;
-                // otherwise the grid follows ReportOn, and a ReportOn value with no case assigns
-                // nothing.
+                // BasicLevel marks a custom chart. Audit reports (and charts on activity logs)
+                // always use the audit grid; otherwise the grid follows ReportOn, whose other
+                // names for a kind (the chart templates' Site, ContentTypes, SiteColumns ...) open
+                // the same grid, and a ReportOn value with no case assigns nothing.
                 case ReportItemType.BasicLevel:
                     ReportModule reportModele = message.GraphInformation.ReportModule;
-                    if (message.GraphInformation.ReportType == ReportType.Audit)
+                    if (message.GraphInformation.ReportType == ReportType.Audit || message.GraphInformation.ReportOn == SPItemType.ActivityLogs)
                         GridControlBase = new AuditReportGridControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, viewFilterText: message.FilterText, activityName: message.ActivityName);
                     else
                         switch (message.GraphInformation.ReportOn) {
                             case SPItemType.TenantSites:
+                            case SPItemType.Site:
+                            case SPItemType.Sites:
                                 GridControlBase = new SP0365TeanantGridViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                             case SPItemType.SiteClassicSites:
+                            case SPItemType.Web:
                                 GridControlBase = new SMWebGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                             case SPItemType.SiteWeb:
@@ -603,30 +610,41 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                             case SPItemType.List:
                             case SPItemType.Library:
                             case SPItemType.ListItem:
+                            case SPItemType.Item:
+                            case SPItemType.Document:
+                            case SPItemType.Documents:
                                 GridControlBase = new SMItemGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                             case SPItemType.ContentType:
+                            case SPItemType.ContentTypes:
                                 GridControlBase = new SPContentTypeChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                             case SPItemType.Column:
+                            case SPItemType.SiteColumn:
+                            case SPItemType.SiteColumns:
                                 GridControlBase = new SPColumnGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                             case SPItemType.USER:
+                            case SPItemType.User:
                                 GridControlBase = new SMUserGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                             case SPItemType.Group:
                                 GridControlBase = new GroupStatisticsGridControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                             case SPItemType.RoleAssignment:
+                            case SPItemType.Permission:
                                 GridControlBase = new SPRoleAssignmentGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                         }
                     break;
             }
-            // Dates are filled from the message before the grid generates its controls.
+            // Dates are filled from the message before the grid generates its controls; the
+            // detail view shows the full grid, which the grids load only in view-all mode.
             FillDateFilters(message);
-            if (GridControlBase != null)
+            if (GridControlBase != null) {
+                GridControlBase.IsViewAll = true;
                 await GridControlBase.GenerateControlsAsync();
+            }
         }
         /// <summary>
         /// A chart with the same ID is replaced in place so it keeps its position; otherwise it is

@@ -51,7 +51,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
         private ActivateLicenseDialogViewModel LicenseDialog { get; set; }
 
         public HomeViewModel(ILifetimeScope scope, IEventAggregator eventAggregator, IConnectionManager connectionsManager, ITemporaryConnectionManager temporaryConnectionManager,
-            IMetroDialogManager dialogManager) : base(scope, eventAggregator, connectionsManager, temporaryConnectionManager, dialogManager)
+            IMetroDialogManager dialogManager) : base(scope, eventAggregator, connectionsManager, temporaryConnectionManager, dialogManager, true)
         {
             ConnectionExplorer = new WPF.App.Controls.ConnectionDropdown.ConnectionDropdownViewModel(connectionsManager, ConnectionLocator.Source, eventAggregator, ViewModelId, "Select connection");
             ConnectionExplorer.ConnectionSelected += ConnectionSelected;

@@ -15,7 +15,12 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Logger;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.Services.ScheduledMigration;
+using Cyrenex.SPMigrator.WPF.App.Governance.Controls;
+using Cyrenex.SPMigrator.WPF.App.Governance.Dialogs;
+using Cyrenex.SPMigrator.WPF.App.Governance.Messages;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
+using System.Windows;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance
 {
@@ -129,7 +134,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
             {
                 IsBusy = true;
                 JobStatus = "Collecting...";
-                var job = await FindJobAsync() ?? new ScheduleJobView
+                var existing = await FindJobAsync();
+                var job = existing ?? new ScheduleJobView
                 {
                     Id = Guid.NewGuid(),
                     SiteColId = Resources[0].SiteId.ToString(),
@@ -140,12 +146,24 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
                     MachineId = Environment.MachineName,
                     UserName = Connection.Credentials?.UserName
                 };
+                // The scheduler reads a daily job's time from its interval configuration: the job
+                // runs every day at the time of its first collection.
+                if (string.IsNullOrEmpty(job.IntervalConfiguration))
+                    job.IntervalConfiguration = new ScheduleConfiguration { StartFrom = DateTime.Now, Daily = new Daily { Time = DateTime.Now.TimeOfDay } }.GetIntervalConfiguration(0);
                 job.Status = ScheduledJobStatus.Inprogress;
                 job.LastRan = DateTime.UtcNow;
                 using (var store = GovernanceBaseFactory.GetInstance<ISqliteManager>())
                 {
                     store.CyrenexBaseConfig = GovernanceConfig;
                     await store.SaveOrUpdateDataCollectionJobAsync(job.GetDataCollectionJob(), true);
+                }
+                if (existing == null)
+                {
+                    // As when a job is created elsewhere: the scheduler takes the new job, and the
+                    // dialog's "Governance Settings" link opens the jobs tab.
+                    EventAggregator.PublishOnUIThread(new UpdateGovernanceScheduledJobsMessage());
+                    _ = DialogManager.ShowModalPopup(new InformationDialogViewModel(EventAggregator, Constant.Info, "Data Collection Job created successfully. Reports will be available after the completion of the Job. You can manage your Job(s) at",
+                        Visibility.Visible, "Governance Settings", 1, new List<KeyValuePair<string, string>>()) { Module = MigrationModule.Governance }, this);
                 }
                 await GovernanceBaseFactory.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
                 await LoadJobAndTotalsAsync();

@@ -14,6 +14,7 @@ using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SKGovernance.Services.SPHelper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using SharePointHost;
@@ -107,6 +108,24 @@ namespace Cyrenex.SPMigrator.Tests.Governance
                 var assignments = await users.GetRoleAssignments(_resources, new AuditFilter());
                 Assert.Equal(new[] { "HR:Read", "HR:Contribute" }.OrderBy(x => x), assignments.Select(a => $"{a.WebTitle}:{a.RoleDefs}").OrderBy(x => x));
             }
+        }
+
+        [Fact]
+        public async Task SiteAndWebAssignmentsAreCollectedBesideTheItems()
+        {
+            var owner = _sp.AddUser("i:0#.f|membership|owner@t.onmicrosoft.com", "Owner", "owner@t.com");
+            var hr = _sp.FindWeb("/sites/hr");
+            hr.BreakRoleInheritance(false);
+            hr.AddRoleAssignment(owner, "Full Control");
+            var team = _sp.AddWeb("/sites/hr/team", "Team");
+            team.BreakRoleInheritance(false);
+            team.AddRoleAssignment(owner, "Edit");
+            var run = await CollectedRun();
+            using (var users = run.GetInstance<IUserAnalytics>())
+                Assert.Equal(new[] { $"{SharePointSiteObject.Site} HR:Full Control", $"{SharePointSiteObject.Web} Team:Edit" }, (await users.GetRoleAssignments(_resources, new AuditFilter()))
+                    .Where(a => a.SPSiteObject != SharePointSiteObject.ListItem).Select(a => $"{a.SPSiteObject} {a.WebTitle}:{a.RoleDefs}"));
+            using (var sites = run.GetInstance<ISiteAnalytics>())
+                Assert.True((await sites.GetSubWebStatistics(_resources, new AuditFilter(), true)).Single().HasUniqueRoleAssignments);
         }
 
         [Fact]

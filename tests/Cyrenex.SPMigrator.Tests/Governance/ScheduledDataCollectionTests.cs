@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using Caliburn.Micro;
 using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.BackgroundManager;
 using Cyrenex.SKGovernance.Services.Models;
@@ -13,6 +14,8 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Logger;
 using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.WPF.App.Governance.Controls;
 using Newtonsoft.Json;
 using SharePointHost;
 using Xunit;
@@ -21,7 +24,8 @@ namespace Cyrenex.SPMigrator.Tests.Governance
 {
     /// <summary>
     /// A data-collection job as the job form stores it (scheduled every two hours, on this machine,
-    /// its user protected) and as the governance scheduler finds and runs it.
+    /// its user protected), found and run by the program's scheduler (GovernanceScheduledHomeViewModel,
+    /// as AppBootstrapper.Governance starts it) on a tick, with the licence that includes its package.
     /// </summary>
     public class ScheduledDataCollectionTests : IDisposable
     {
@@ -29,6 +33,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         private readonly SharePointServer _sp;
         private readonly string _storeFolder = Path.Combine(Path.GetTempPath(), "gov-sched-" + Guid.NewGuid().ToString("N"));
         private readonly IContainer _container;
+        private readonly LicenseModel _licence = MigratorClientContext.Current.LicenseInfo;
 
         public ScheduledDataCollectionTests()
         {
@@ -57,24 +62,34 @@ namespace Cyrenex.SPMigrator.Tests.Governance
                 UserName = EncryptionHelper.Encrypt("admin@contoso.com")
             };
             await store.SaveOrUpdateDataCollectionJobAsync(job.GetDataCollectionJob(), false);
+            // A daily job whose time was never stored (as the connection tab saved its jobs): it
+            // cannot be read, and the tick goes on with the other jobs.
+            var unreadable = new ScheduleJobView { Id = Guid.NewGuid(), SiteColUrl = job.SiteColUrl, Status = ScheduledJobStatus.Scheduled, ScheduleInterval = GovernanceScheduleInterval.daily_run, MachineId = job.MachineId };
+            await store.SaveOrUpdateDataCollectionJobAsync(unreadable.GetDataCollectionJob(), false);
 
-            var due = (await store.GetScheduleJobsAsync(ScheduledJobStatus.Scheduled)).Single();
-            Assert.Equal(DeviceHelper.MachineId, due.MachineId);
-            Assert.Equal("admin@contoso.com", EncryptionHelper.Decrypt(due.UserName));
-            Assert.Equal(2, JsonConvert.DeserializeObject<Hourly>(due.IntervalConfiguration).Hours);
+            // The licence the test grants opens the scheduler's gate.
+            MigratorClientContext.Current.LicenseInfo = new LicenseModel { Packages = SKConstant.Packages.Where(p => p.Module == MigrationModule.GovernanceStateless).Select(p => p.Id).ToList() };
+            var config = new GovernanceConfigPackage { Id = Guid.NewGuid(), Logger = new SKLogger(Guid.NewGuid()) };
+            config.Scope = _container.BeginLifetimeScope(b => b.RegisterInstance(config));
+            var scheduler = new GovernanceScheduledHomeViewModel(new EventAggregator(), null, store) { GovernanceConfig = config };
+            await scheduler.GetScheduledJobsAsync(true);
+            scheduler.Scheduler_Elapsed();
 
-            var batch = new GovernanceConfigPackage { Logger = new SKLogger(Guid.NewGuid()) };
-            batch.Scope = _container.BeginLifetimeScope(b => b.RegisterInstance(batch));
-            due.Status = ScheduledJobStatus.Inprogress;
-            due.LastRan = DateTime.UtcNow;
-            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { due });
-
-            Assert.Equal(ScheduledJobStatus.Scheduled, (await store.GetDataCollectionJobsAsync()).Single().Status);
-            Assert.NotNull(await store.GetActiveSCBySiteColIdAsync(_sp.FindWeb("/sites/ops").Id.ToString()));
+            var siteId = _sp.FindWeb("/sites/ops").Id.ToString();
+            // The run is not awaited by the tick: its end is when the job is stored as scheduled again with what it read.
+            for (var i = 0; i < 100 && (await store.GetActiveSCBySiteColIdAsync(siteId) == null
+                                        || (await store.GetDataCollectionJobsAsync()).Single(j => j.Id == job.Id).Status != ScheduledJobStatus.Scheduled); i++)
+                await Task.Delay(100);
+            var ran = (await store.GetDataCollectionJobsAsync()).Single(j => j.Id == job.Id);
+            Assert.Equal(ScheduledJobStatus.Scheduled, ran.Status);
+            Assert.NotEqual(DateTime.MinValue, ran.LastRan);
+            Assert.Equal("admin@contoso.com", EncryptionHelper.Decrypt(ran.UserName));
+            Assert.NotNull(await store.GetActiveSCBySiteColIdAsync(siteId));
         }
 
         public void Dispose()
         {
+            MigratorClientContext.Current.LicenseInfo = _licence;
             _container.Dispose();
             _sp.Stop();
             if (Directory.Exists(_storeFolder))

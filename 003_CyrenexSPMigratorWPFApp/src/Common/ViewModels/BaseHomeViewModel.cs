@@ -109,7 +109,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Common.ViewModels
             if (message.ViewModelId != ViewModelId)
                 return;
             if (AddConnectionDialogViewModel == null || AddConnectionDialogViewModel.EventAggregator == null)
-                AddConnectionDialogViewModel = new Dialogs.AddConnectionDialogViewModel(EventAggregator, ConnectionManager, TemporaryConnectionManager, ViewModelId);
+                AddConnectionDialogViewModel = new Dialogs.AddConnectionDialogViewModel(EventAggregator, ConnectionManager, TemporaryConnectionManager, ViewModelId, Scope.Resolve<Cyrenex.SPMigrator.Services.Factory.IMigrationBaseFactory>());
             AddConnectionDialogViewModel.Handle(message);
             AddConnectionDialogVisibility = Visibility.Visible;
         }

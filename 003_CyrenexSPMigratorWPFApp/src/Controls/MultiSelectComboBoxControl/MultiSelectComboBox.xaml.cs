@@ -49,7 +49,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.MultiSelectComboBoxControl
 
         public static readonly DependencyProperty IsDropDownOpenProperty = DependencyProperty.Register(
             nameof(IsDropDownOpen), typeof(bool), typeof(MultiSelectComboBox),
-            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsDropDownOpenChanged));
 
         public static readonly DependencyProperty MaxDropDownHeightProperty = DependencyProperty.Register(
             nameof(MaxDropDownHeight), typeof(double), typeof(MultiSelectComboBox), new PropertyMetadata(300d));
@@ -63,6 +63,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.MultiSelectComboBoxControl
         /// </summary>
         public static readonly RoutedEvent ButtonItemClickEvent = EventManager.RegisterRoutedEvent(
             nameof(ButtonItemClick), RoutingStrategy.Bubble, typeof(EventHandler<ButtonItemClickEventArgs>), typeof(MultiSelectComboBox));
+
+        /// <summary>Raised when the user ticks or clears an entry (after SelectedItems holds the new selection).</summary>
+        public static readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent(
+            nameof(SelectionChanged), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MultiSelectComboBox));
+
+        /// <summary>Raised when the list closes.</summary>
+        public static readonly RoutedEvent DropDownClosedEvent = EventManager.RegisterRoutedEvent(
+            nameof(DropDownClosed), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MultiSelectComboBox));
 
         /// <summary>Set while the control itself writes selection state, so the echoes are ignored.</summary>
         private bool syncing;
@@ -143,6 +151,24 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.MultiSelectComboBoxControl
         {
             add => AddHandler(ButtonItemClickEvent, value);
             remove => RemoveHandler(ButtonItemClickEvent, value);
+        }
+
+        public event RoutedEventHandler SelectionChanged
+        {
+            add => AddHandler(SelectionChangedEvent, value);
+            remove => RemoveHandler(SelectionChangedEvent, value);
+        }
+
+        public event RoutedEventHandler DropDownClosed
+        {
+            add => AddHandler(DropDownClosedEvent, value);
+            remove => RemoveHandler(DropDownClosedEvent, value);
+        }
+
+        private static void OnIsDropDownOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (!(bool)e.NewValue)
+                ((MultiSelectComboBox)d).RaiseEvent(new RoutedEventArgs(DropDownClosedEvent));
         }
 
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -231,6 +257,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.MultiSelectComboBoxControl
                 syncing = false;
             }
             UpdateText();
+            RaiseEvent(new RoutedEventArgs(SelectionChangedEvent));
         }
 
         /// <summary>

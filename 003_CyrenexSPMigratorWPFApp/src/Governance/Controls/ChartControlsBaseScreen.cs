@@ -170,6 +170,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             });
         }
 
+        /// <summary>The parent screen shows the widget maximized (read-only while shown).</summary>
+        public void Maximize()
+        {
+            EventAggregator?.PublishOnUIThread(new MaximizeViewMessage { ViewModelId = ParentViewModelId, MaximizeGraphViewModel = new MaximizeGraphViewModel(this, null) });
+        }
+
         /// <summary>The parent closes every open ellipsis menu of its widgets (e.g. when the user scrolls).</summary>
         public void Handle(CloseEllipseButtonMessage message)
         {

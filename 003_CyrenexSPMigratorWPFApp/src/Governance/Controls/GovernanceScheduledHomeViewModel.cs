@@ -77,240 +77,249 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                     // GetScheduledJobsAsync replaces this list.
                     foreach (var sitem in _scheduledJobs.Where(s => s.Status == ScheduledJobStatus.Scheduled))
                     {
-                        bool canStart = false;
-
-                        // A job is skipped before StartsFrom or after EndsOn. An EndsOn of
-                        // DateTime.MinValue means there is no end date.
-                        if (DateTime.Now < sitem.StartsFrom.ToLocalTime() || (sitem.EndsOn != DateTime.MinValue && DateTime.Now > sitem.EndsOn.ToLocalTime()))
+                        // A job whose settings cannot be read (e.g. no interval configuration) is logged and
+                        // skipped; the tick goes on with the other jobs.
+                        try
                         {
-                            continue;
-                        }
-                        switch (sitem.ScheduleInterval)
-                        {
-                            case GovernanceScheduleInterval.Hourly:
-                                var hourlyConfig = JsonConvert.DeserializeObject<Hourly>(sitem.IntervalConfiguration);
+                            bool canStart = false;
 
-                                TimeSpan hourDiff = sitem.StartsFrom.ToLocalTime() - DateTime.Now;
+                            // A job is skipped before StartsFrom or after EndsOn. An EndsOn of
+                            // DateTime.MinValue means there is no end date.
+                            if (DateTime.Now < sitem.StartsFrom.ToLocalTime() || (sitem.EndsOn != DateTime.MinValue && DateTime.Now > sitem.EndsOn.ToLocalTime()))
+                            {
+                                continue;
+                            }
+                            switch (sitem.ScheduleInterval)
+                            {
+                                case GovernanceScheduleInterval.Hourly:
+                                    var hourlyConfig = JsonConvert.DeserializeObject<Hourly>(sitem.IntervalConfiguration);
 
-                                if (hourlyConfig.Interval == GovernanceInterval.Hour)
-                                {
-                                    if (hourDiff.TotalMinutes <= 0)
+                                    TimeSpan hourDiff = sitem.StartsFrom.ToLocalTime() - DateTime.Now;
+
+                                    if (hourlyConfig.Interval == GovernanceInterval.Hour)
                                     {
-                                        // A LastRan of DateTime.MinValue is taken as never run, so
-                                        // the job starts as soon as its window opens.
-                                        if (sitem.LastRan.ToLocalTime() == DateTime.MinValue)
+                                        if (hourDiff.TotalMinutes <= 0)
                                         {
-                                            canStart = true;
-                                            sitem.Status = ScheduledJobStatus.Inprogress;
-
-                                        }
-                                        else
-                                        {
-                                            var nextHour = sitem.LastRan.ToLocalTime().AddHours(hourlyConfig.Hours);
-                                            var hourdiff = nextHour - DateTime.Now;
-
-                                            // Convert.ToInt32 rounds to the nearest whole number,
-                                            // so the job is due once fewer than about 30 seconds
-                                            // remain. With LastRan 10:00 and Hours 3, it is due
-                                            // from about 12:59:30. The second test starts the job
-                                            // at once when StartsFrom was moved past the last run
-                                            // but before the next slot.
-                                            if (Convert.ToInt32(hourdiff.TotalMinutes) <= 0
-                                                || (sitem.LastRan.ToLocalTime() <= sitem.StartsFrom.ToLocalTime() && sitem.StartsFrom.ToLocalTime() < nextHour))
+                                            // A LastRan of DateTime.MinValue is taken as never run, so
+                                            // the job starts as soon as its window opens.
+                                            if (sitem.LastRan.ToLocalTime() == DateTime.MinValue)
                                             {
                                                 canStart = true;
                                                 sitem.Status = ScheduledJobStatus.Inprogress;
 
                                             }
+                                            else
+                                            {
+                                                var nextHour = sitem.LastRan.ToLocalTime().AddHours(hourlyConfig.Hours);
+                                                var hourdiff = nextHour - DateTime.Now;
 
+                                                // Convert.ToInt32 rounds to the nearest whole number,
+                                                // so the job is due once fewer than about 30 seconds
+                                                // remain. With LastRan 10:00 and Hours 3, it is due
+                                                // from about 12:59:30. The second test starts the job
+                                                // at once when StartsFrom was moved past the last run
+                                                // but before the next slot.
+                                                if (Convert.ToInt32(hourdiff.TotalMinutes) <= 0
+                                                    || (sitem.LastRan.ToLocalTime() <= sitem.StartsFrom.ToLocalTime() && sitem.StartsFrom.ToLocalTime() < nextHour))
+                                                {
+                                                    canStart = true;
+                                                    sitem.Status = ScheduledJobStatus.Inprogress;
+
+                                                }
+
+                                            }
                                         }
-                                    }
-                                }
-                                else
-                                {
-
-                                    if (sitem.LastRan.ToLocalTime() == DateTime.MinValue)
-                                    {
-
-                                        canStart = true;
-                                        sitem.Status = ScheduledJobStatus.Inprogress;
-
                                     }
                                     else
                                     {
 
-
-                                        // Outside Hour mode the Hours value is added as days, and
-                                        // only the time of day of that next run is compared with
-                                        // now. For example, a last run at 09:00 makes the job due
-                                        // from about 08:59:30 onward.
-                                        var nextDay = sitem.LastRan.ToLocalTime().AddDays(hourlyConfig.Hours);
-
-                                        var timediff = nextDay.TimeOfDay - DateTime.Now.TimeOfDay;
-
-                                        if (Convert.ToInt32(timediff.TotalMinutes) <= 0
-                                            || (sitem.LastRan.ToLocalTime() <= sitem.StartsFrom.ToLocalTime() && sitem.StartsFrom.ToLocalTime() < nextDay))
+                                        if (sitem.LastRan.ToLocalTime() == DateTime.MinValue)
                                         {
+
+                                            canStart = true;
+                                            sitem.Status = ScheduledJobStatus.Inprogress;
+
+                                        }
+                                        else
+                                        {
+
+
+                                            // Outside Hour mode the Hours value is added as days, and
+                                            // only the time of day of that next run is compared with
+                                            // now. For example, a last run at 09:00 makes the job due
+                                            // from about 08:59:30 onward.
+                                            var nextDay = sitem.LastRan.ToLocalTime().AddDays(hourlyConfig.Hours);
+
+                                            var timediff = nextDay.TimeOfDay - DateTime.Now.TimeOfDay;
+
+                                            if (Convert.ToInt32(timediff.TotalMinutes) <= 0
+                                                || (sitem.LastRan.ToLocalTime() <= sitem.StartsFrom.ToLocalTime() && sitem.StartsFrom.ToLocalTime() < nextDay))
+                                            {
+                                                canStart = true;
+                                                sitem.Status = ScheduledJobStatus.Inprogress;
+
+                                            }
+                                        }
+                                    }
+                                    break;
+                                case GovernanceScheduleInterval.Daily:
+                                    var dailyConfig = JsonConvert.DeserializeObject<Daily>(sitem.IntervalConfiguration);
+                                    // The stored time is UTC and is converted to local before it is
+                                    // compared with the local clock.
+                                    dailyConfig.Time = DateTimeHelper.ConvertUTCTimeToLocal(dailyConfig.Time);
+
+                                    if (dailyConfig != null)
+                                    {
+                                        var timediff = dailyConfig.Time - DateTime.Now.TimeOfDay;
+                                        // The job is due only when the rounded minute difference is
+                                        // exactly 0. For a 14:00 job, that is a tick between about
+                                        // 13:59:30 and 14:00:30, so a tick must land inside that
+                                        // minute.
+                                        if (Convert.ToInt32(timediff.TotalMinutes) == 0)
+                                        {
+
                                             canStart = true;
                                             sitem.Status = ScheduledJobStatus.Inprogress;
 
                                         }
                                     }
-                                }
-                                break;
-                            case GovernanceScheduleInterval.Daily:
-                                var dailyConfig = JsonConvert.DeserializeObject<Daily>(sitem.IntervalConfiguration);
-                                // The stored time is UTC and is converted to local before it is
-                                // compared with the local clock.
-                                dailyConfig.Time = DateTimeHelper.ConvertUTCTimeToLocal(dailyConfig.Time);
+                                    break;
+                                case GovernanceScheduleInterval.Weekly:
+                                    var weekConfig = JsonConvert.DeserializeObject<Weekly>(sitem.IntervalConfiguration);
+                                    weekConfig.Time = DateTimeHelper.ConvertUTCTimeToLocal(weekConfig.Time);
 
-                                if (dailyConfig != null)
-                                {
-                                    var timediff = dailyConfig.Time - DateTime.Now.TimeOfDay;
-                                    // The job is due only when the rounded minute difference is
-                                    // exactly 0. For a 14:00 job, that is a tick between about
-                                    // 13:59:30 and 14:00:30, so a tick must land inside that
-                                    // minute.
-                                    if (Convert.ToInt32(timediff.TotalMinutes) == 0)
-                                    {
+                                    var weekdiff = DateTime.Now.TimeOfDay - weekConfig.Time;
 
-                                        canStart = true;
-                                        sitem.Status = ScheduledJobStatus.Inprogress;
-
-                                    }
-                                }
-                                break;
-                            case GovernanceScheduleInterval.Weekly:
-                                var weekConfig = JsonConvert.DeserializeObject<Weekly>(sitem.IntervalConfiguration);
-                                weekConfig.Time = DateTimeHelper.ConvertUTCTimeToLocal(weekConfig.Time);
-
-                                var weekdiff = DateTime.Now.TimeOfDay - weekConfig.Time;
-
-                                // This uses the same half-minute window as Daily, and the weekday
-                                // must also match.
-                                if (weekConfig != null && weekConfig.Day == DateTime.Now.DayOfWeek && Convert.ToInt32(weekdiff.TotalMinutes) == 0)
-                                {
-                                    canStart = true;
-                                    sitem.Status = ScheduledJobStatus.Inprogress;
-
-                                }
-                                break;
-
-                            case GovernanceScheduleInterval.Monthly:
-                                var monthConfig = JsonConvert.DeserializeObject<Monthly>(sitem.IntervalConfiguration);
-                                monthConfig.Time = DateTimeHelper.ConvertUTCTimeToLocal(monthConfig.Time);
-                                monthConfig.SchduleDate = monthConfig.SchduleDate.ToLocalTime();
-
-                                // The day of the month and the time come from SchduleDate, not
-                                // from Time. The job is due from 0 to 1 minute after that time,
-                                // e.g. 08:00:00 to 08:01:00.
-                                if (monthConfig != null && monthConfig.SchduleDate.Day == DateTime.Now.Day)
-                                {
-                                    var monthdiff = monthConfig.SchduleDate.TimeOfDay - DateTime.Now.TimeOfDay;
-                                    if ((monthdiff.TotalMinutes >= -1) && (monthdiff.TotalMinutes <= 0))
+                                    // This uses the same half-minute window as Daily, and the weekday
+                                    // must also match.
+                                    if (weekConfig != null && weekConfig.Day == DateTime.Now.DayOfWeek && Convert.ToInt32(weekdiff.TotalMinutes) == 0)
                                     {
                                         canStart = true;
                                         sitem.Status = ScheduledJobStatus.Inprogress;
 
-
                                     }
-                                }
-                                break;
-                            default:
-                                break;
+                                    break;
 
-                        }
+                                case GovernanceScheduleInterval.Monthly:
+                                    var monthConfig = JsonConvert.DeserializeObject<Monthly>(sitem.IntervalConfiguration);
+                                    monthConfig.Time = DateTimeHelper.ConvertUTCTimeToLocal(monthConfig.Time);
+                                    monthConfig.SchduleDate = monthConfig.SchduleDate.ToLocalTime();
 
-                        if (canStart)
-                        {
-
-                            // MachineId is read lazily. A job runs only on the machine whose id it
-                            // stores.
-                            if (string.IsNullOrEmpty(DeviceHelper.MachineId))
-                            {
-                                DeviceHelper.GetMachineId();
-                            }
-                            if (DeviceHelper.MachineId == sitem.MachineId)
-                            {
-                                bool isExpired = false;
-                                // Credentials are checked only for Autonomous jobs. Any exception
-                                // during the check counts as expired.
-                                if (sitem.AuthenticationType == AuthenticationType.Autonomous)
-                                {
-                                    ConnectionHelper connectionHelper = new ConnectionHelper();
-                                    try
+                                    // The day of the month and the time come from SchduleDate, not
+                                    // from Time. The job is due from 0 to 1 minute after that time,
+                                    // e.g. 08:00:00 to 08:01:00.
+                                    if (monthConfig != null && monthConfig.SchduleDate.Day == DateTime.Now.Day)
                                     {
-                                        if (sitem.ConenctionType == ConnectionType.Microsoft)
+                                        var monthdiff = monthConfig.SchduleDate.TimeOfDay - DateTime.Now.TimeOfDay;
+                                        if ((monthdiff.TotalMinutes >= -1) && (monthdiff.TotalMinutes <= 0))
                                         {
-                                            // For Microsoft connections, only the first entry of
-                                            // MicrosoftConnections is checked.
-                                            isExpired = await connectionHelper.IsExpired(sitem.CreateAndGetConnection(sitem.SiteColUrl).MicrosoftConnections[0], GovernanceConfig as CyrenexBaseConfig);
+                                            canStart = true;
+                                            sitem.Status = ScheduledJobStatus.Inprogress;
+
+
+                                        }
+                                    }
+                                    break;
+                                default:
+                                    break;
+
+                            }
+
+                            if (canStart)
+                            {
+
+                                // MachineId is read lazily. A job runs only on the machine whose id it
+                                // stores.
+                                if (string.IsNullOrEmpty(DeviceHelper.MachineId))
+                                {
+                                    DeviceHelper.GetMachineId();
+                                }
+                                if (DeviceHelper.MachineId == sitem.MachineId)
+                                {
+                                    bool isExpired = false;
+                                    // Credentials are checked only for Autonomous jobs. Any exception
+                                    // during the check counts as expired.
+                                    if (sitem.AuthenticationType == AuthenticationType.Autonomous)
+                                    {
+                                        ConnectionHelper connectionHelper = new ConnectionHelper();
+                                        try
+                                        {
+                                            if (sitem.ConenctionType == ConnectionType.Microsoft)
+                                            {
+                                                // For Microsoft connections, only the first entry of
+                                                // MicrosoftConnections is checked.
+                                                isExpired = await connectionHelper.IsExpired(sitem.CreateAndGetConnection(sitem.SiteColUrl).MicrosoftConnections[0], GovernanceConfig as CyrenexBaseConfig);
+                                            }
+                                            else
+                                            {
+                                                isExpired = await connectionHelper.IsExpired(sitem.CreateAndGetConnection(sitem.SiteColUrl), GovernanceConfig as CyrenexBaseConfig);
+                                            }
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            isExpired = true;
+                                        }
+
+                                        if (isExpired == true)
+                                        {
+                                            // notify the user
+
+                                            Notification notification = new Notification()
+                                            {
+                                                RecordId = sitem.UserId,
+                                                NotificationType = NotificationType.Information,
+                                                ModuleType = NotificationModuleType.SharePointGovernance,
+                                                Time = DateTime.Now,
+                                                Title = sitem.SiteColUrl,
+                                                Message = "This job requires re-authentication ",
+                                                IsMicrosoftConnection = (sitem.ConenctionType == ConnectionType.Microsoft) ? true : false
+                                            };
+                                            NotifyNotification(notification);
+                                            isExpired = true;
+                                            // An expired job is saved as Error, so it is absent from
+                                            // the next reload of Scheduled jobs.
+                                            sitem.Status = ScheduledJobStatus.Error;
+                                            await _sqliteManager.SaveOrUpdateDataCollectionJobAsync(sitem.GetDataCollectionJob(), true);
+                                        }
+                                    }
+
+                                    if (!isExpired)
+                                    {
+                                        sitem.Status = ScheduledJobStatus.Inprogress;
+                                        // LastRan is stored in UTC, and the schedule checks above
+                                        // convert it to local time.
+                                        sitem.LastRan = DateTime.UtcNow;
+                                        // The started job is saved to table storage when
+                                        // IsLogAnalytics is set, and to SQLite otherwise.
+                                        if (SKConstant.IsLogAnalytics)
+                                        {
+                                            using (var cloudStorage = GovernanceBaseFactory.GetInstance<ITableStorageContract>())
+                                            {
+                                                cloudStorage.CyrenexBaseConfig = GovernanceConfig as CyrenexBaseConfig;
+                                                await cloudStorage.SaveDataCollection(ModelViewHelper.GetDataCollectionFromScheduleJobView(sitem));
+                                            }
                                         }
                                         else
                                         {
-                                            isExpired = await connectionHelper.IsExpired(sitem.CreateAndGetConnection(sitem.SiteColUrl), GovernanceConfig as CyrenexBaseConfig);
+                                            await _sqliteManager.SaveOrUpdateDataCollectionJobAsync(sitem.GetDataCollectionJob(), true);
                                         }
-                                    }
-                                    catch (Exception ex)
-                                    {
-                                        isExpired = true;
+                                        // _startJobs grows across ticks. The startedJobs filter when
+                                        // calling RunScheduledJobs keeps each run to this tick's jobs.
+                                        _startJobs.Add(sitem);
+                                        startedJobs.Add(sitem.Id);
                                     }
 
-                                    if (isExpired == true)
-                                    {
-                                        // notify the user
 
-                                        Notification notification = new Notification()
-                                        {
-                                            RecordId = sitem.UserId,
-                                            NotificationType = NotificationType.Information,
-                                            ModuleType = NotificationModuleType.SharePointGovernance,
-                                            Time = DateTime.Now,
-                                            Title = sitem.SiteColUrl,
-                                            Message = "This job requires re-authentication ",
-                                            IsMicrosoftConnection = (sitem.ConenctionType == ConnectionType.Microsoft) ? true : false
-                                        };
-                                        NotifyNotification(notification);
-                                        isExpired = true;
-                                        // An expired job is saved as Error, so it is absent from
-                                        // the next reload of Scheduled jobs.
-                                        sitem.Status = ScheduledJobStatus.Error;
-                                        await _sqliteManager.SaveOrUpdateDataCollectionJobAsync(sitem.GetDataCollectionJob(), true);
-                                    }
                                 }
-
-                                if (!isExpired)
+                                else
                                 {
-                                    sitem.Status = ScheduledJobStatus.Inprogress;
-                                    // LastRan is stored in UTC, and the schedule checks above
-                                    // convert it to local time.
-                                    sitem.LastRan = DateTime.UtcNow;
-                                    // The started job is saved to table storage when
-                                    // IsLogAnalytics is set, and to SQLite otherwise.
-                                    if (SKConstant.IsLogAnalytics)
-                                    {
-                                        using (var cloudStorage = GovernanceBaseFactory.GetInstance<ITableStorageContract>())
-                                        {
-                                            cloudStorage.CyrenexBaseConfig = GovernanceConfig as CyrenexBaseConfig;
-                                            await cloudStorage.SaveDataCollection(ModelViewHelper.GetDataCollectionFromScheduleJobView(sitem));
-                                        }
-                                    }
-                                    else
-                                    {
-                                        await _sqliteManager.SaveOrUpdateDataCollectionJobAsync(sitem.GetDataCollectionJob(), true);
-                                    }
-                                    // _startJobs grows across ticks. The startedJobs filter when
-                                    // calling RunScheduledJobs keeps each run to this tick's jobs.
-                                    _startJobs.Add(sitem);
-                                    startedJobs.Add(sitem.Id);
+                                    // This job should run in another machine
                                 }
-
-
                             }
-                            else
-                            {
-                                // This job should run in another machine
-                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            MigratorClientContext.Current.CyrenexBaseConfig.Logger.LogException(ex, $"[Scheduler_Elapsed] Job {sitem.Id} ({sitem.SiteColUrl})");
                         }
                     }
                     if (startedJobs.Count > 0)

@@ -152,12 +152,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Dialogs
         #region Methods
 
         /// <summary>
-        /// Navigation is published only when Module is GovernanceDashboard, but the dialog closes
-        /// in every case.
+        /// Navigation is published only when Module is Governance (what the governance job screens
+        /// that open this dialog set), but the dialog closes in every case.
         /// </summary>
         public void OnLinkClick()
         {
-            if (Module == MigrationModule.GovernanceDashboard)
+            if (Module == MigrationModule.Governance)
             {
                 EventAggregator.PublishOnUIThread(new NavigateToGovernanceSettings());
             }

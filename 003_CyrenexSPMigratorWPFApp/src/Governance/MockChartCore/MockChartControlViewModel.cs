@@ -46,6 +46,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.MockChartCore
         public bool IsBusy { get => isBusy; set { isBusy = value; NotifyOfPropertyChange(() => IsBusy); } }
         public bool HasItems { get => hasItems; set { hasItems = value; NotifyOfPropertyChange(() => HasItems); } }
         public SeriesCollection SeriesCollection { get => seriesCollection; set { seriesCollection = value; NotifyOfPropertyChange(() => SeriesCollection); } }
+        /// <summary>True for the pie previews (drawn as a doughnut); the others are drawn on axes.</summary>
+        public bool IsPieChart { get => isPieChart; set { isPieChart = value; NotifyOfPropertyChange(() => IsPieChart); } }
+        private bool isPieChart;
         /// <summary>The sample points' labels (the X axis of the bar and line previews).</summary>
         public List<string> Labels { get; } = SampleValues.Select(v => v.Label).ToList();
 
@@ -65,6 +68,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.MockChartCore
                         case ChartControlType.PieC:
                             foreach (var (label, value) in SampleValues)
                                 series.Add(new PieSeries { Title = label, Values = new ChartValues<ObservableValue> { new ObservableValue(value) }, DataLabels = true });
+                            IsPieChart = true;
                             break;
                         case ChartControlType.LineC:
                         case ChartControlType.Spline:

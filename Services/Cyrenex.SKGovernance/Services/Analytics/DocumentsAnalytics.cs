@@ -101,7 +101,7 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             var items = new List<SMItem>();
             foreach (var data in await CollectedData.Of(_store, resources))
                 items.AddRange(data.RoleAssignments
-                    .Where(r => !string.IsNullOrEmpty(r.ItemUrl ?? r.ObjectUrl) && match(data, r))
+                    .Where(r => !string.IsNullOrEmpty(r.ItemUrl ?? r.ObjectUrl) && UserAnalytics.WebAt(data, r.ObjectUrl) == null && match(data, r))
                     .GroupBy(r => r.ItemUrl ?? r.ObjectUrl, StringComparer.OrdinalIgnoreCase)
                     .Select(g => (Url: g.Key, r: g.First()))
                     .Select(x => new SMItem

@@ -60,8 +60,9 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                     RoleDefinitions = r.RoleDefinitions,
                     RoleDefs = string.Join(", ", r.RoleDefinitions),
                     SiteUrl = data.Site.Url,
-                    WebTitle = WebOf(data, r.ObjectUrl)?.Title,
-                    SPSiteObject = SharePointSiteObject.ListItem,
+                    WebTitle = (WebAt(data, r.ObjectUrl) ?? WebOf(data, r.ObjectUrl))?.Title,
+                    // A site's or web's own assignments are at its address; the others are items'.
+                    SPSiteObject = WebAt(data, r.ObjectUrl)?.Id == data.Site.SiteId ? SharePointSiteObject.Site : WebAt(data, r.ObjectUrl) != null ? SharePointSiteObject.Web : SharePointSiteObject.ListItem,
                     HasUniqueRoleAssignments = true
                 }));
             return CollectedData.Limit(rows.OrderBy(r => r.SiteUrl).ThenBy(r => r.ObjectUrl), filter);
@@ -86,6 +87,12 @@ namespace Cyrenex.SKGovernance.Services.Analytics
         {
             return data.RoleAssignments.Where(r => r.IsGroup == isGroup && string.Equals(r.PrincipalName, loginName, StringComparison.OrdinalIgnoreCase))
                        .Select(r => r.ObjectUrl).Distinct(StringComparer.OrdinalIgnoreCase).Count();
+        }
+
+        /// <summary>The web at this address (a site's or web's own role assignments are collected at it), else null.</summary>
+        internal static SPO365Web WebAt(SiteCollectionData data, string objectUrl)
+        {
+            return data.Webs.FirstOrDefault(w => string.Equals((w.Url ?? string.Empty).TrimEnd('/'), (objectUrl ?? string.Empty).TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The web whose lists hold the object: the list whose root folder is the longest prefix of its URL.</summary>

@@ -346,7 +346,9 @@ CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
                     data.RoleAssignments.Add(new SKMRoleAssignment
                     {
                         ObjectUrl = Text(reader, 0), PrincipalName = Text(reader, 1), IsGroup = reader.GetBoolean(2),
-                        RoleDefinitions = (Text(reader, 3) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList()
+                        RoleDefinitions = (Text(reader, 3) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList(),
+                        // Only the assignments of objects with permissions of their own are collected.
+                        HasUniqueRoleAssignments = true
                     });
             using (var reader = Command(connection, null, "SELECT Id, Name, Description, GroupName, ParentContentTypeId, Hidden, WebTitle, ListTitle, Scope "
                                                           + "FROM ContentTypes WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())

@@ -134,6 +134,18 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                             LibraryCount = lists.Count(l => l.IsLibrary),
                             ItemsCount = lists.Sum(l => l.ItemCount)
                         });
+                        // The site's (those in force on its root web) and the uniquely-permissioned
+                        // webs' own role assignments, at the web's address, as the web and permission
+                        // reports read them.
+                        if (web == root || web.HasUniqueRoleAssignments)
+                            data.RoleAssignments.AddRange((web == root ? web.EffectiveRoleAssignments : web.RoleAssignments).Select(r => new SKMRoleAssignment
+                            {
+                                ObjectUrl = web.Url,
+                                PrincipalName = r.Principal.LoginName,
+                                IsGroup = r.Principal.IsGroup,
+                                RoleDefinitions = r.Roles.ToList(),
+                                HasUniqueRoleAssignments = true
+                            }));
                         foreach (var item in web.Lists.SelectMany(l => l.Items).Where(i => i.HasUniqueRoleAssignments))
                             data.RoleAssignments.AddRange(item.RoleAssignments.Select(r => new SKMRoleAssignment
                             {

@@ -9,6 +9,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore
     {
         public ChartCoreView()
         {
+            InitializeComponent();
         }
     }
 }

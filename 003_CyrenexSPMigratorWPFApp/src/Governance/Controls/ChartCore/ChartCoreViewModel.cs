@@ -6,6 +6,7 @@ using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels.ViewModel;
 using Cyrenex.SPMigrator.WPF.App.Governance.Models;
+using Cyrenex.SPMigrator.WPF.App.Governance.Models.Messages;
 using Cyrenex.SPMigrator.WPF.App.Helper;
 using Cyrenex.SKGovernance.Services.Graphs;
 using NormeZo.ChartControls;
@@ -59,6 +60,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore
         /// <summary>True where the chart is only shown (maximized, or previewed in a dialog): no edit or delete.</summary>
         public bool IsReadOnlyView { get => isReadOnlyView; set { isReadOnlyView = value; NotifyOfPropertyChange(() => IsReadOnlyView); } }
         public SeriesCollection SeriesCollection { get => seriesCollection; set { seriesCollection = value; NotifyOfPropertyChange(() => SeriesCollection); } }
+        /// <summary>True when the chart's type is a pie kind (drawn as a doughnut), else it is drawn on axes.</summary>
+        public bool IsPieChart { get => isPieChart; set { isPieChart = value; NotifyOfPropertyChange(() => IsPieChart); } }
+        private bool isPieChart;
 
         /// <summary>The X axis labels of the drawn series (one per point).</summary>
         public List<string> Labels { get => labels; set { labels = value; NotifyOfPropertyChange(() => Labels); } }
@@ -87,12 +91,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore
                 using (var graphManager = GovernanceConfig.GetInstance<IGraphManager>())
                     data = await graphManager.GetGraphDataAsync(context != null || graphInformation == null ? GraphContext.ToGraphInformation() : graphInformation, Resources ?? new List<SMResource>());
                 Labels = data.FirstOrDefault()?.Activities.Select(a => a.Name).ToList() ?? new List<string>();
+                IsPieChart = false;
                 switch (GraphContext.WidgeType)
                 {
                     case ChartControlType.Pie:
                     case ChartControlType.PieC:
                     case ChartControlType.PieChart:
                         SeriesCollection = (await ChartHelper.GenerateDoughnutGraph(data.Take(1).ToList())).Series;
+                        IsPieChart = true;
                         break;
                     case ChartControlType.LineC:
                     case ChartControlType.Line:
@@ -119,6 +125,43 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore
             {
                 IsBusy = false;
             }
+        }
+
+        /// <summary>The chart's full grid: the hosting screen opens the grid of the chart's kind (ReportOn) for its resources and period.</summary>
+        public void ViewAll()
+        {
+            EventAggregator?.PublishOnUIThread(new ViewAllMessage
+            {
+                ViewModel = ParentViewModelId,
+                ChildViewModelId = ViewModelId,
+                ReportItemType = ReportItemType.BasicLevel,
+                ChartControlType = ChartControlType.Detail,
+                ReportModule = GraphContext.ReportModule,
+                GraphInformation = GraphContext,
+                CustomChartName = GraphContext.Name,
+                SelectedResources = Resources,
+                SelectedDateFilter = AuditFilter.DateFilter,
+                FromDate = AuditFilter.FromDateTime,
+                ToDate = AuditFilter.ToDateTime
+            });
+        }
+
+        /// <summary>The hosting screen shows the chart maximized (read-only while shown).</summary>
+        public void Maximize()
+        {
+            EventAggregator?.PublishOnUIThread(new MaximizeViewMessage { ViewModelId = ParentViewModelId, MaximizeGraphViewModel = new MaximizeGraphViewModel(null, this) });
+        }
+
+        /// <summary>The hosting screen opens the chart dialog on the chart's settings.</summary>
+        public void Edit()
+        {
+            EventAggregator?.PublishOnUIThread(new EditViewMessage { ViewModelId = ParentViewModelId, ChartCoreViewModel = this });
+        }
+
+        /// <summary>The hosting screen asks to confirm, then removes and deletes the saved chart.</summary>
+        public void Delete()
+        {
+            EventAggregator?.PublishOnUIThread(new EditViewMessage { ViewModelId = ParentViewModelId, ChartCoreViewModel = this, CanDelete = true });
         }
     }
 }

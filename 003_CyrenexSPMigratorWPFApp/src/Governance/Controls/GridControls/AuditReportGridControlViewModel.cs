@@ -93,6 +93,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         {
             switch (ReportItemType)
             {
+                case ReportItemType.BasicLevel:
                 case ReportItemType.CustomWidgetReport:
                     // Requires GraphContext to be set. Only the constructor that takes a
                     // GraphContext supplies one.

@@ -126,6 +126,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     SelectedColumnNames = new List<string>(GetSelectedColumnNames());
                     await PrepareGroupStatisticsAsync(true);
                     break;
+                case ReportItemType.BasicLevel:
                 case ReportItemType.UserActivityWidget:
                     Title = GraphContext.Name;
                     DateFilterVisibility = Visibility.Collapsed;

@@ -93,6 +93,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         {
             switch (ReportItemType)
             {
+                case ReportItemType.BasicLevel:
+                    // A saved chart's full grid (the dashboard's View all): the documents of its
+                    // resources, with the chart's name, period and filters.
+                    InitCustomWidgetColumnsAndFilters();
+                    _rawSMItems = await DocumentsAnalytics.GetDocumentProperties(Connection, SMResources, 0) ?? new List<SMItem>();
+                    InitCustomWidgetItems(_rawSMItems);
+                    break;
                 case ReportItemType.DocumentsLastModified:
                     Title = "Documents last modified";
                     // ColumnIndex is the zero-based display position, so List Title is shown

@@ -157,6 +157,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     await Task.Run(() => PrepareUsersWithNoActivity());
                     break;
 
+                case ReportItemType.BasicLevel:
                 case ReportItemType.CustomRepport:
                     Title = GraphContext.Name;
                     DateFilterVisibility = Visibility.Collapsed;

@@ -241,7 +241,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 // carry over.
                 AuditFilter.Limit = 0;
 
-                _rawspWebs = await SiteAnalytics.GetSubWebStatistics(SMResources, AuditFilter, true);
+                _rawspWebs = await SiteAnalytics.GetSubWebStatistics(SMResources, AuditFilter, ReportItemType != ReportItemType.RecentWebActivities);
                 HasItems = _rawspWebs.Count > 0;
 
                 SelectedColumnNames = new List<string>(GetSelectedColumnNames());
@@ -278,12 +278,23 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     DataGridColumnNames = new BindableCollection<DataGridHeader>(ModelHelper.GetSitesWithNoDocumentActivates());
                     await Task.Run(PrepareSitesWithNoDocumentActivates);
                     break;
+                case ReportItemType.InActiveSites:
+                    Title = "Inactive sites";
+                    await PrepareInActiveSites();
+                    break;
+                // The dashboard's sites and subsites card: every web, the root webs included
+                // (loaded on this thread, as the grid's view is bound here).
+                case ReportItemType.RecentWebActivities:
+                    Title = "Sites and subsites";
+                    GetWebStatistics();
+                    break;
                 case ReportItemType.WebsStatistics:
                     Title = "Web statistics";
                     DateFilterVisibility = Visibility.Collapsed;
                     DataGridColumnNames = new BindableCollection<DataGridHeader>(ModelHelper.GetFilterColumns(SPItemType.Web, ReportType.Overview, false));
                     await Task.Run(GetWebStatistics);
                     break;
+                case ReportItemType.BasicLevel:
                 case ReportItemType.CustomWidgetReport:
                     Title = GraphContext.Name;
                     // This overload takes a Task-returning delegate, so the await lasts until
@@ -291,6 +302,25 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     await Task.Run(CustomWidgetReport);
                     break;
             }
+        }
+
+        /// <summary>
+        /// The dashboard's inactive sites card: the chosen sites with no change in the period (those
+        /// its active sites count leaves out).
+        /// </summary>
+        private async Task PrepareInActiveSites()
+        {
+            try
+            {
+                IsBusy = true;
+                FillAuditFilterDate();
+                AuditFilter.Limit = 0;
+                var sites = (await SiteAnalytics.GetActiveAndInActiveSites(SMResources, AuditFilter)).Where(s => !s.IsActive).ToList();
+                Items = CollectionViewSource.GetDefaultView(sites);
+                HasItems = sites.Count > 0;
+            }
+            catch (Exception ex) { GoverananceConfig.Logger.LogException(ex); }
+            finally { IsBusy = false; }
         }
 
         private void CreateActivityColumnsOrders()

@@ -273,6 +273,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     DataGridColumnNames = new BindableCollection<DataGridHeader>(ModelHelper.GetTopSitesHighestVisitsUniqueViewersColumns(true));
                     await FetchTopExternalOrphanUsers();
                     break;
+                case ReportItemType.BasicLevel:
                 case ReportItemType.CustomWidgetChart:
                     Title = GraphContext.Name;
                     await CustomWidgetReport();

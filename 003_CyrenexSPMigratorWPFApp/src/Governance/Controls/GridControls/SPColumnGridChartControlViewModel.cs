@@ -78,6 +78,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         {
             switch (ReportItemType)
             {
+                case ReportItemType.BasicLevel:
                 case ReportItemType.CustomReport:
                     Title = GraphContext.Name;
                     await CustomWidgetReport();

@@ -244,6 +244,18 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
 
                     break;
 
+                // The dashboard's lists, libraries and items cards, and its inactive lists and
+                // libraries card (loaded on this thread, as the grid's view is bound here).
+                case ReportItemType.AllListsFromSites:
+                    Title = "Lists and libraries";
+                    DataGridColumnNames = new BindableCollection<SKViewModel.DataGridHeader>(ModelHelper.GetListLibrariesColumns(false));
+                    PrepareAllListLibraryAndStatistics();
+                    break;
+                case ReportItemType.InActiveListsLibraries:
+                    Title = "Inactive lists and libraries";
+                    DataGridColumnNames = new BindableCollection<SKViewModel.DataGridHeader>(ModelHelper.GetListLibrariesColumns(false));
+                    PrepareListLibraryByNoActivities();
+                    break;
                 case ReportItemType.ListsAndLibraryStatistics:
                     Title = "All list and libraries and its statistics";
                     DataGridColumnNames = new BindableCollection<SKViewModel.DataGridHeader>(ModelHelper.GetListLibrariesColumns(false));
@@ -392,6 +404,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     await FetchListsLibrariesData();
                     break;
 
+                case ReportItemType.BasicLevel:
                 case ReportItemType.CustomWidget:
                     {
                         Title = GraphContext.Name;
@@ -1128,7 +1141,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
             var presetFilters = new List<ViewFilter>();
             if (!string.IsNullOrEmpty(ViewFilterText))
             {
-                if (ReportItemType == ReportItemType.CustomWidget)
+                if (ReportItemType == ReportItemType.CustomWidget || ReportItemType == ReportItemType.BasicLevel)
                 {
                     // A custom-widget drill-down filters on the widget's X-axis column with the
                     // clicked value from ViewFilterText, using that column's control type when the

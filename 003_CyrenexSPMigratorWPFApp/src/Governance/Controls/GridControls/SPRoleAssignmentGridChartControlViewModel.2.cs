@@ -61,6 +61,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         {
             switch (ReportItemType)
             {
+                case ReportItemType.BasicLevel:
                 case ReportItemType.CustomWidget:
                     // In this class, GraphContext is set only by the second constructor.
                     Title = GraphContext.Name;
