@@ -583,13 +583,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                 case ReportItemType.InActiveTeams:
                     GridControlBase = new SPSiteGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, ReportModule.SPListAnalytics, message.SelectedResources, Connection);
                     break;
-                // BasicLevel marks a custom chart. Audit reports (and charts on activity logs)
-                // always use the audit grid; otherwise the grid follows ReportOn, whose other
-                // names for a kind (the chart templates' Site, ContentTypes, SiteColumns ...) open
-                // the same grid, and a ReportOn value with no case assigns nothing.
+                // BasicLevel marks a custom chart. Audit reports, and charts on activities (of logs,
+                // users or groups), always use the audit grid; otherwise the grid follows ReportOn,
+                // whose other names for a kind (the chart templates' Site, ContentTypes, SiteColumns
+                // ...) open the same grid, and a ReportOn value with no case assigns nothing.
                 case ReportItemType.BasicLevel:
                     ReportModule reportModele = message.GraphInformation.ReportModule;
-                    if (message.GraphInformation.ReportType == ReportType.Audit || message.GraphInformation.ReportOn == SPItemType.ActivityLogs)
+                    if (message.GraphInformation.ReportType == ReportType.Audit || new[] { SPItemType.ActivityLogs, SPItemType.UserActivity, SPItemType.GroupActivity }.Contains(message.GraphInformation.ReportOn))
                         GridControlBase = new AuditReportGridControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, viewFilterText: message.FilterText, activityName: message.ActivityName);
                     else
                         switch (message.GraphInformation.ReportOn) {

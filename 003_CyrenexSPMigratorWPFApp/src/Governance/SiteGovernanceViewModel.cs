@@ -157,15 +157,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
                     store.CyrenexBaseConfig = GovernanceConfig;
                     await store.SaveOrUpdateDataCollectionJobAsync(job.GetDataCollectionJob(), true);
                 }
+                // As when a job is created elsewhere, the dialog's "Governance Settings" link opens
+                // the jobs tab.
                 if (existing == null)
-                {
-                    // As when a job is created elsewhere: the scheduler takes the new job, and the
-                    // dialog's "Governance Settings" link opens the jobs tab.
-                    EventAggregator.PublishOnUIThread(new UpdateGovernanceScheduledJobsMessage());
                     _ = DialogManager.ShowModalPopup(new InformationDialogViewModel(EventAggregator, Constant.Info, "Data Collection Job created successfully. Reports will be available after the completion of the Job. You can manage your Job(s) at",
                         Visibility.Visible, "Governance Settings", 1, new List<KeyValuePair<string, string>>()) { Module = MigrationModule.Governance }, this);
-                }
                 await GovernanceBaseFactory.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
+                // The scheduler takes the job, scheduled again after its run, into its list.
+                EventAggregator.PublishOnUIThread(new UpdateGovernanceScheduledJobsMessage());
                 await LoadJobAndTotalsAsync();
                 if (Dashboard != null) await Dashboard.InitializeAsync();
             }
