@@ -168,7 +168,32 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
         public Task<List<SMUser>> GetExternalUsers(Connection connection, string siteUrl)
         {
             var web = Web(connection, siteUrl);
-            return Task.FromResult(SiteUsers(web).Select(p => (SMUser)ToModel(p)).Where(u => u.IsExternal).ToList());
+            var site = SiteCollectionOf(web);
+            var users = SiteUsers(web).Select(p => (SMUser)ToModel(p)).Where(u => u.IsExternal).ToList();
+            lock (web.Server.SyncRoot)
+                foreach (var user in users)
+                    user.IsSiteAdmin = site.SiteCollectionAdministrators.Any(a => a.Id == user.Id);
+            return Task.FromResult(users);
+        }
+
+        public Task<bool> AddSiteCollectionAdmins(Connection connection, string siteUrl, List<SMUser> users)
+        {
+            var site = SiteCollectionOf(Web(connection, siteUrl));
+            bool success = true;
+            foreach (var user in users ?? new List<SMUser>())
+            {
+                var principal = Find(site, user);
+                if (principal == null)
+                {
+                    Logger?.LogInfoMessage($"AddSiteCollectionAdmins: '{user.LoginName}' is not a user of {site.Url}.");
+                    success = false;
+                    continue;
+                }
+                lock (site.Server.SyncRoot)
+                    if (!site.SiteCollectionAdministrators.Contains(principal))
+                        site.SiteCollectionAdministrators.Add(principal);
+            }
+            return Task.FromResult(success);
         }
 
         /// <summary>The users who still have access to the web while their accounts are gone from the directory.</summary>
@@ -197,6 +222,8 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                     foreach (var w in web.Server.Webs.Where(w => w == web || IsBelow(w, web)).ToList())
                     {
                         w.RoleAssignments.RemoveAll(a => a.Principal == principal);
+                        foreach (var list in w.Lists)
+                            list.RoleAssignments.RemoveAll(a => a.Principal == principal);
                         foreach (var a in w.RoleAssignments.Where(a => a.Principal.IsGroup))
                             a.Principal.Members.Remove(principal);
                         foreach (var link in w.SharingLinks)

@@ -133,17 +133,17 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                     Url = SharePointRequest.ToModel(l).Url,
                     SiteUrl = web.Url,
                     SPSiteObject = l.IsLibrary ? SharePointSiteObject.Library : SharePointSiteObject.List,
-                    ItemCount = l.Items.Count
+                    ItemCount = l.Items.Count,
+                    HasUniqueRoleAssignments = l.HasUniqueRoleAssignments
                 }).ToList());
             }
         }
 
-        /// <summary>Lists hold no permissions of their own here, so a list shows those of its web.</summary>
         public Task<List<SKMRoleAssignment>> GetRoleAssignments(Connection connection, string siteUrl, Guid? listId)
         {
             var web = Web(connection, siteUrl);
-            var list = listId.HasValue ? web.GetListById(listId.Value) : null;
-            var result = web.EffectiveRoleAssignments.Select(a => ToModel(web, a, list)).ToList();
+            var list = ListOf(web, listId);
+            var result = (list?.EffectiveRoleAssignments ?? web.EffectiveRoleAssignments).Select(a => ToModel(web, a, list)).ToList();
             return Task.FromResult(result);
         }
 
@@ -169,6 +169,9 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
             bool isPropagationAcknowledged, SMOptions options, Resource listOrItem)
         {
             var web = Web(connection, siteUrl);
+            var list = ListFor(web, listOrItem);
+            if (list != null)
+                return Task.FromResult(GrantOnList(list, principals, levels));
             var item = listOrItem == null || string.IsNullOrEmpty(listOrItem.Url) ? null : SharePointRequest.ItemAt(web, SPWeb.Combine(web.ServerRelativeUrl, listOrItem.Url));
             if (item != null)
                 return Task.FromResult(GrantOnItem(item, principals, levels));
@@ -184,20 +187,53 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
         public Task<bool> GrantPermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
             List<SMPermissionLevel> levels, SMOptions options)
         {
-            return Task.FromResult(GrantOnSites(connection, (resources ?? new List<SMResource>()).Select(r => r.Url), principals, levels, options));
+            resources = resources ?? new List<SMResource>();
+            bool success = true;
+            // A list is found by its title in its web.
+            foreach (var resource in resources.Where(r => r.SPSiteObject == SharePointSiteObject.List || r.SPSiteObject == SharePointSiteObject.Library))
+            {
+                var web = Web(connection, resource.SiteUrl);
+                SPList list;
+                lock (web.Server.SyncRoot)
+                    list = web.Lists.FirstOrDefault(l => string.Equals(l.Title, resource.Title, StringComparison.OrdinalIgnoreCase));
+                if (list == null)
+                {
+                    Logger?.LogInfoMessage($"GrantPermissions: the list '{resource.Title}' is not in {web.Url}.");
+                    success = false;
+                    continue;
+                }
+                success &= GrantOnList(list, principals, levels);
+            }
+            var sites = resources.Where(r => r.SPSiteObject != SharePointSiteObject.List && r.SPSiteObject != SharePointSiteObject.Library).Select(r => r.Url).ToList();
+            return Task.FromResult(GrantOnSites(connection, sites, principals, levels, options) && success);
         }
 
         public Task<bool> RemoveRoleAssignments(Connection connection, string siteUrl, List<SKMRoleAssignment> roleAssignments, bool copyRoleAssignments)
         {
             var web = Web(connection, siteUrl);
-            web.BreakRoleInheritance(copyRoleAssignments);
             bool success = true;
             foreach (var assignment in roleAssignments)
             {
+                // An assignment read on a list (ListUrl) is taken from that list.
+                SPList list;
+                lock (web.Server.SyncRoot)
+                    list = string.IsNullOrEmpty(assignment.ListUrl) ? null
+                        : web.Lists.FirstOrDefault(l => string.Equals(l.RootFolderUrl, assignment.ListUrl, StringComparison.OrdinalIgnoreCase));
                 var principal = Find(web, assignment.Member);
-                if (principal == null || !web.RemoveRoleAssignment(principal))
+                bool removed;
+                if (list != null)
                 {
-                    Logger?.LogInfoMessage($"RemoveRoleAssignments: '{assignment.Member?.Name}' has no permissions on {web.Url}.");
+                    list.BreakRoleInheritance(copyRoleAssignments);
+                    removed = principal != null && list.RemoveRoleAssignment(principal);
+                }
+                else
+                {
+                    web.BreakRoleInheritance(copyRoleAssignments);
+                    removed = principal != null && web.RemoveRoleAssignment(principal);
+                }
+                if (!removed)
+                {
+                    Logger?.LogInfoMessage($"RemoveRoleAssignments: '{assignment.Member?.Name}' has no permissions on {list?.Title ?? web.Url}.");
                     success = false;
                 }
             }
@@ -244,7 +280,9 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
         {
             var web = Web(connection, resource?.SiteUrl);
             var result = new List<SKMRoleAssignment>();
-            var assignments = web.EffectiveRoleAssignments;
+            // A list or library resource is checked on the list itself.
+            var list = ListFor(web, resource);
+            var assignments = list?.EffectiveRoleAssignments ?? web.EffectiveRoleAssignments;
             foreach (var principal in principals ?? new List<SMPrincipal>())
             {
                 var found = Find(web, principal);
@@ -253,10 +291,10 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                 foreach (var assignment in assignments)
                 {
                     if (assignment.Principal == found)
-                        result.Add(ToModel(web, assignment, null));
+                        result.Add(ToModel(web, assignment, list));
                     else if (assignment.Principal.IsGroup && !found.IsGroup && assignment.Principal.Members.Contains(found))
                     {
-                        var viaGroup = ToModel(web, assignment, null);
+                        var viaGroup = ToModel(web, assignment, list);
                         viaGroup.GroupUser = viaGroup.Member;
                         viaGroup.Member = ToModel(found);
                         viaGroup.PrincipalName = found.Title;
@@ -461,6 +499,50 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
             return success;
         }
 
+        /// <summary>A list that inherits stops inheriting, keeping what it inherited, before it is given its own permissions.</summary>
+        private bool GrantOnList(SPList list, List<SMPrincipal> principals, List<SMPermissionLevel> levels)
+        {
+            bool success = true;
+            list.BreakRoleInheritance(true);
+            foreach (var principal in principals ?? new List<SMPrincipal>())
+            {
+                var found = list.Web.Server.EnsurePrincipal(NameOf(principal), IsGroup(principal));
+                foreach (var level in LevelNames(levels))
+                {
+                    try
+                    {
+                        list.AddRoleAssignment(found, level);
+                    }
+                    catch (InvalidOperationException ex)
+                    {
+                        Logger?.LogException(ex, $"GrantPermission: '{principal.Name}' on '{list.Title}': ");
+                        success = false;
+                    }
+                }
+            }
+            return success;
+        }
+
+        /// <summary>The list a list or library resource names: by its id, else by its (server- or web-relative) URL; null for other resources.</summary>
+        private static SPList ListFor(SPWeb web, Resource resource)
+        {
+            if (resource == null || (resource.NodeType != SharePointSiteObject.List && resource.NodeType != SharePointSiteObject.Library))
+                return null;
+            if (Guid.TryParse(resource.ID, out var listId))
+                return ListOf(web, listId);
+            lock (web.Server.SyncRoot)
+                return web.Lists.FirstOrDefault(l => string.Equals(l.RootFolderUrl, resource.Url, StringComparison.OrdinalIgnoreCase)
+                                                     || string.Equals(l.RootFolderUrl, SPWeb.Combine(web.ServerRelativeUrl, resource.Url), StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The web's list listId; null when listId is null.</summary>
+        private static SPList ListOf(SPWeb web, Guid? listId)
+        {
+            if (!listId.HasValue)
+                return null;
+            return web.GetListById(listId.Value) ?? throw new InvalidOperationException($"The list {listId} is not in {web.Url}.");
+        }
+
         private bool GrantOnItem(SPListItem item, List<SMPrincipal> principals, List<SMPermissionLevel> levels)
         {
             bool success = true;
@@ -662,9 +744,10 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                 WebTitle = web.Title,
                 ListTitle = list?.Title,
                 ListUrl = list?.RootFolderUrl,
-                Scope = web.HasUniqueRoleAssignments ? web.Url : web.FirstUniqueAncestor.Url,
+                Scope = list != null && list.HasUniqueRoleAssignments ? web.Server.BaseUrl + list.RootFolderUrl
+                    : web.HasUniqueRoleAssignments ? web.Url : web.FirstUniqueAncestor.Url,
                 SPSiteObject = list == null ? SharePointSiteObject.Web : list.IsLibrary ? SharePointSiteObject.Library : SharePointSiteObject.List,
-                HasUniqueRoleAssignments = web.HasUniqueRoleAssignments
+                HasUniqueRoleAssignments = list?.HasUniqueRoleAssignments ?? web.HasUniqueRoleAssignments
             };
         }
     }

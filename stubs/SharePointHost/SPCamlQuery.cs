@@ -99,8 +99,26 @@ namespace SharePointHost
                 throw new InvalidOperationException($"One or more field types are not installed properly. Field '{name}' does not exist in list '{list.Title}'.");
             bool byLookupId = fieldRef.GetAttribute("LookupId").Equals("TRUE", StringComparison.OrdinalIgnoreCase);
             string actual = ValueOf(item, name);
-            if (byLookupId && actual != null && actual.Contains(";#"))
-                actual = actual.Substring(0, actual.IndexOf(";#", StringComparison.Ordinal));
+            // A lookup value is stored as "id;#text" (a multi lookup as "id;#text;#id;#text"):
+            // LookupId='TRUE' compares the ids, otherwise SharePoint compares the texts.
+            if (actual != null && actual.Contains(";#") && (byLookupId || IsLookup(list, name)))
+            {
+                var parts = actual.Split(new[] { ";#" }, StringSplitOptions.None);
+                var values = parts.Where((p, i) => i % 2 == (byLookupId ? 0 : 1)).ToList();
+                if (values.Count > 1 && condition.LocalName != "IsNull" && condition.LocalName != "IsNotNull")
+                    return values.Any(v => Matches(list, item, condition, v));
+                actual = values.FirstOrDefault();
+            }
+            return Matches(list, item, condition, actual);
+        }
+
+        private static bool IsLookup(SPList list, string name) =>
+            list.GetField(name)?.TypeAsString?.StartsWith("Lookup", StringComparison.OrdinalIgnoreCase) == true;
+
+        private static bool Matches(SPList list, SPListItem item, XmlElement condition, string actual)
+        {
+            var children = condition.ChildNodes.OfType<XmlElement>().ToList();
+            string name = children.First(c => c.LocalName == "FieldRef").GetAttribute("Name");
 
             switch (condition.LocalName)
             {

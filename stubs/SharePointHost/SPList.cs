@@ -1,5 +1,5 @@
-// Stand-in for a SharePoint list or document library: its settings, fields and items (folders,
-// files and plain items), held in memory by the SharePoint stand-in server. Versions follow
+// Stand-in for a SharePoint list or document library: its settings, fields, items (folders,
+// files and plain items) and role assignments (own, or inherited from its web), held in memory by the SharePoint stand-in server. Versions follow
 // SharePoint's numbering: major * 512 + minor (1.0 = 512, 1.1 = 513, 0.1 = 1).
 using System;
 using System.Collections.Generic;
@@ -35,6 +35,83 @@ namespace SharePointHost
         /// <summary>The id of the list's default view ("All Items", "All Documents").</summary>
         public Guid DefaultViewId { get; } = Guid.NewGuid();
         public string DefaultViewUrl => RootFolderUrl + (IsLibrary ? "/Forms/AllItems.aspx" : "/AllItems.aspx");
+        /// <summary>Whether the list has its own permissions; a new list inherits its web's.</summary>
+        public bool HasUniqueRoleAssignments { get; private set; }
+        /// <summary>The list's own role assignments; a list that inherits uses its web's.</summary>
+        public List<SPRoleAssignment> RoleAssignments { get; } = new List<SPRoleAssignment>();
+
+        /// <summary>The role assignments in force on the list.</summary>
+        public List<SPRoleAssignment> EffectiveRoleAssignments
+        {
+            get
+            {
+                lock (Sync)
+                    return HasUniqueRoleAssignments ? RoleAssignments.ToList() : Web.EffectiveRoleAssignments;
+            }
+        }
+
+        /// <summary>Stops inheriting; copyRoleAssignments keeps the web's assignments as the list's own.</summary>
+        public void BreakRoleInheritance(bool copyRoleAssignments)
+        {
+            lock (Sync)
+            {
+                if (HasUniqueRoleAssignments)
+                    return;
+                var inherited = Web.EffectiveRoleAssignments;
+                HasUniqueRoleAssignments = true;
+                RoleAssignments.Clear();
+                if (copyRoleAssignments)
+                    foreach (var a in inherited)
+                    {
+                        var copy = new SPRoleAssignment { Principal = a.Principal };
+                        copy.Roles.AddRange(a.Roles);
+                        RoleAssignments.Add(copy);
+                    }
+            }
+        }
+
+        /// <summary>Inherits its web's permissions again; the list's own assignments are dropped.</summary>
+        public void ResetRoleInheritance()
+        {
+            lock (Sync)
+            {
+                HasUniqueRoleAssignments = false;
+                RoleAssignments.Clear();
+            }
+        }
+
+        /// <summary>Gives the principal a permission level of the web on the list; the list must have unique permissions.</summary>
+        public void AddRoleAssignment(SPPrincipal principal, string roleDefinition)
+        {
+            lock (Sync)
+            {
+                if (!HasUniqueRoleAssignments)
+                    throw new InvalidOperationException($"The list '{Title}' inherits its permissions; break inheritance first.");
+                string role = Web.RoleDefinitions.FirstOrDefault(r => r.Equals(roleDefinition, StringComparison.OrdinalIgnoreCase))
+                              ?? throw new InvalidOperationException($"Permission level '{roleDefinition}' does not exist in the web.");
+                var assignment = RoleAssignments.FirstOrDefault(r => r.Principal == principal);
+                if (assignment == null)
+                    RoleAssignments.Add(assignment = new SPRoleAssignment { Principal = principal });
+                if (!assignment.Roles.Contains(role, StringComparer.OrdinalIgnoreCase))
+                    assignment.Roles.Add(role);
+            }
+        }
+
+        /// <summary>As SPWeb.RemoveRoleAssignment, on the list's own assignments.</summary>
+        public bool RemoveRoleAssignment(SPPrincipal principal, IEnumerable<string> roleDefinitions = null)
+        {
+            lock (Sync)
+            {
+                var assignment = RoleAssignments.FirstOrDefault(r => r.Principal == principal);
+                if (assignment == null)
+                    return false;
+                int removed = roleDefinitions == null ? assignment.Roles.Count
+                    : assignment.Roles.RemoveAll(r => roleDefinitions.Contains(r, StringComparer.OrdinalIgnoreCase));
+                if (roleDefinitions == null || assignment.Roles.Count == 0)
+                    RoleAssignments.Remove(assignment);
+                return removed > 0;
+            }
+        }
 
         internal SPList(SPWeb web, string title, string rootFolderUrl, bool isLibrary, Guid templateFeatureId)
         {

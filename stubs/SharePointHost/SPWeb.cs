@@ -1,5 +1,6 @@
 // Stand-in for a SharePoint web (site): its lists, its features, its permission levels, its role
-// assignments (own or inherited from the parent web) and its default groups, held in memory by
+// assignments (own or inherited from the parent web), its default groups and (a site collection's
+// root) its administrators, held in memory by
 // the SharePoint stand-in server.
 using System;
 using System.Collections.Generic;
@@ -34,6 +35,8 @@ namespace SharePointHost
         public SPPrincipal AssociatedOwnerGroup { get; set; }
         public SPPrincipal AssociatedMemberGroup { get; set; }
         public SPPrincipal AssociatedVisitorGroup { get; set; }
+        /// <summary>The site collection's administrators (kept on its root web).</summary>
+        public List<SPPrincipal> SiteCollectionAdministrators { get; } = new List<SPPrincipal>();
         /// <summary>Whether members (not only owners) may share the site and invite others.</summary>
         public bool MembersCanShare { get; set; } = true;
         /// <summary>The sharing settings of the site collection this web is the root of.</summary>

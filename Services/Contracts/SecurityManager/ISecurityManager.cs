@@ -26,14 +26,23 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
 
         Task<List<SKListBase>> GetLists(Connection connection, string siteUrl);
 
-        /// <summary>The web at siteUrl stops inheriting its parent's permissions; copyRoleAssignments keeps the inherited ones as its own.</summary>
-        Task<bool> BreakRoleInheritance(Connection connection, string siteUrl, bool copyRoleAssignments);
+        /// <summary>
+        /// The web at siteUrl (or its list listId) stops inheriting its parent's permissions;
+        /// copyRoleAssignments keeps the inherited ones as its own.
+        /// </summary>
+        Task<bool> BreakRoleInheritance(Connection connection, string siteUrl, bool copyRoleAssignments, Guid? listId = null);
 
-        /// <summary>The web at siteUrl drops its own permissions and inherits its parent's again (a site collection's root has no parent: false).</summary>
-        Task<bool> ResetRoleInheritance(Connection connection, string siteUrl);
+        /// <summary>
+        /// The web at siteUrl (or its list listId) drops its own permissions and inherits its
+        /// parent's again (a site collection's root has no parent: false).
+        /// </summary>
+        Task<bool> ResetRoleInheritance(Connection connection, string siteUrl, Guid? listId = null);
 
-        /// <summary>The permissions in force on the parent of the web at siteUrl (empty for a site collection's root).</summary>
-        Task<List<SKMRoleAssignment>> GetParentRoleAssignments(Connection connection, string siteUrl);
+        /// <summary>
+        /// The permissions in force on the parent of the web at siteUrl (empty for a site
+        /// collection's root), or, for its list listId, on that web.
+        /// </summary>
+        Task<List<SKMRoleAssignment>> GetParentRoleAssignments(Connection connection, string siteUrl, Guid? listId = null);
 
         /// <summary>The permissions in force on the web (listId null) or on one of its lists.</summary>
         Task<List<SKMRoleAssignment>> GetRoleAssignments(Connection connection, string siteUrl, Guid? listId);
@@ -45,7 +54,7 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
 
         /// <summary>
         /// Gives the principals the levels on the web at siteUrl, or on listOrItem when it is a
-        /// list item of that web. The site's default level is given when levels is empty.
+        /// list or a list item of that web. The site's default level is given when levels is empty.
         /// </summary>
         Task<bool> GrantPermission(Connection connection, string siteUrl, List<SMPrincipal> principals, List<SMPermissionLevel> levels,
             bool isPropagationAcknowledged, SMOptions options, Resource listOrItem);
@@ -54,10 +63,14 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
         Task<bool> GrantPermissions(Connection connection, List<Resource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
             List<SMPermissionLevel> levels, SMOptions options);
 
+        /// <summary>Grants on each resource: a list (SPSiteObject List or Library, its web SiteUrl) or a web.</summary>
         Task<bool> GrantPermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
             List<SMPermissionLevel> levels, SMOptions options);
 
-        /// <summary>Takes the assignments away from the web at siteUrl, breaking its inheritance first when it has none of its own.</summary>
+        /// <summary>
+        /// Takes the assignments away from the web at siteUrl (from its list where an assignment
+        /// was read on one, ListUrl), breaking its inheritance first when it has none of its own.
+        /// </summary>
         Task<bool> RemoveRoleAssignments(Connection connection, string siteUrl, List<SKMRoleAssignment> roleAssignments, bool copyRoleAssignments);
 
         /// <summary>Takes the levels (or every level, removeAll) of the principals away on each resource's web.</summary>
@@ -132,6 +145,9 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
 
         /// <summary>Takes the users' access to the web and the webs below it away.</summary>
         Task<bool> RemoveUsersFromSite(Connection connection, string siteUrl, List<SMUser> users);
+
+        /// <summary>Makes the users administrators of the site collection of the web at siteUrl.</summary>
+        Task<bool> AddSiteCollectionAdmins(Connection connection, string siteUrl, List<SMUser> users);
 
         Task<List<SMAccessRequest>> GetAccessRequests(Connection connection, string siteUrl);
 
