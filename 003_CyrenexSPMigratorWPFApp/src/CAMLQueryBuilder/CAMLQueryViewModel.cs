@@ -4,6 +4,7 @@ using Cyrenex.SPMigrator.Services.Contracts.Helper;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
+using Cyrenex.SPMigrator.SKModels.ViewModel;
 using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder.Models;
 using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder.Models.FilterValues;
@@ -255,13 +256,25 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
             if (filter == null)
                 return;
             filter.SelectedFilterValue.FilterOperator = FilterOperator.In;
-            var dialog = new InFilterTemplateDialogViewModel(filter.SelectedFilterValue.SelectedFieldValues);
+            // A lookup's values are shown by their item IDs.
+            var dialog = new InFilterTemplateDialogViewModel(filter.SelectedFilterValue.SelectedFieldValues?.Select(v => v is FieldValueNode node ? node.Id : v));
             var result = await IoC.Get<IMetroDialogManager>().ShowModalPopup(dialog, this);
             if (result?.Result == MetroDialogResult.Ok && result.Data is IEnumerable<object> values)
             {
-                filter.SelectedFilterValue.SelectedFieldValues = new BindableCollection<object>(values);
+                filter.SelectedFilterValue.SelectedFieldValues = InValues(filter, values);
                 BuildQuery();
             }
+        }
+
+        /// <summary>
+        /// The values typed in the IN-filter dialog as the query takes them: on a lookup field each
+        /// is an item ID (a FieldValueNode, which the query matches by LookupId), else the text.
+        /// </summary>
+        public static BindableCollection<object> InValues(Filter filter, IEnumerable<object> values)
+        {
+            string type = filter.SelectedFilterValue.FilterSkField?.SKField?.FieldTypeAsString;
+            bool isLookup = type == FieldTypes.Lookup || type == FieldTypes.LookupMulti;
+            return new BindableCollection<object>(values.Select(v => isLookup && v is string id ? new FieldValueNode { Id = id } : v));
         }
 
         /// <summary>Writes the CAML text of the current rows into QueryOutput.</summary>

@@ -40,8 +40,9 @@ namespace Cyrenex.SPMigrator.Tests.Caml
             _sp = SharePointServer.Start($"http://127.0.0.1:{Interlocked.Increment(ref _port)}");
             var tasks = _sp.FindWeb("/").AddList("Tasks", "Lists/Tasks", false);
             tasks.AddField("Amount", "Amount", "Number");
-            foreach (var (title, amount) in new[] { ("a", "5"), ("b", "1"), ("x", "0"), ("c", "12"), ("d", "3") })
-                tasks.AddItem(new Dictionary<string, string> { ["Title"] = title, ["Amount"] = amount });
+            tasks.AddField("Color", "Color", "Lookup");
+            foreach (var (title, amount, color) in new[] { ("a", "5", "1;#Red"), ("b", "1", "2;#Blue"), ("x", "0", "1;#Red"), ("c", "12", "3;#Green"), ("d", "3", "2;#Blue") })
+                tasks.AddItem(new Dictionary<string, string> { ["Title"] = title, ["Amount"] = amount, ["Color"] = color });
             _list = new SKListOrLibrary { Id = tasks.Id, Title = "Tasks" };
             _connection = new Connection { SiteUrl = _sp.BaseUrl, RootSiteUrl = _sp.BaseUrl, SPVersion = SharePointVersion.O365 };
 
@@ -87,6 +88,19 @@ namespace Cyrenex.SPMigrator.Tests.Caml
 
             Assert.Equal(new[] { "ID", "Title" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(new[] { "c", "a" }, table.Rows.Cast<DataRow>().Select(r => (string)r["Title"]));
+        }
+
+        // A lookup row: its IN values are item ids, a typed value is the looked-up text.
+        [Theory]
+        [InlineData(FilterOperator.In, "1;3", "a,x,c")]
+        [InlineData(FilterOperator.Eq, "Blue", "b,d")]
+        public async Task A_lookup_filter_matches_by_item_id_or_text(FilterOperator op, string value, string expected)
+        {
+            var query = new Query { Filters = new BindableCollection<Filter> { QueryBuilderTests.Row("Color", "Lookup", op, value) } };
+
+            var table = await Run(new QueryBuilder().GetQuery(query));
+
+            Assert.Equal(expected.Split(','), table.Rows.Cast<DataRow>().Select(r => (string)r["Title"]));
         }
 
         [Fact]

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using Caliburn.Micro;
-using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
-using Cyrenex.SPMigrator.SKModels.ViewModel;
 using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder;
 using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder.Models;
 using Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder.Models.FilterValues;
@@ -15,7 +13,10 @@ namespace Cyrenex.SPMigrator.Tests.Caml
     /// <summary>The CAML text QueryBuilder writes from the query builder's rows.</summary>
     public class QueryBuilderTests
     {
-        /// <summary>A filter row on field internalName of the type, with the value in the form the type takes.</summary>
+        /// <summary>
+        /// A filter row on field internalName of the type as the query view fills it: the typed
+        /// value, or the values of its IN dialog (value split at ';') as EditInValues keeps them.
+        /// </summary>
         internal static Filter Row(string internalName, string type, FilterOperator op, string value, LogicalOperator join = LogicalOperator.And)
         {
             SKField field = type == FieldTypes.DateTime ? new SKFieldDateTime { Format = DateTimeFormat.DateTime } : new SKField();
@@ -27,15 +28,8 @@ namespace Cyrenex.SPMigrator.Tests.Caml
             selected.FilterSkField = new FilterSkField(field);
             selected.FilterOperator = op;
             selected.LogicalOperator = join;
-            var values = (value ?? string.Empty).Split(';');
-            if (type == FieldTypes.Lookup && op == FilterOperator.In)
-                selected.SelectedFieldValues = new BindableCollection<object>(values.Select(v => new FieldValueNode { Id = v }));
-            else if (type == FieldTypes.Lookup)
-                selected.FieldValueNode = new FieldValueNode { Id = value };
-            else if (type == FieldTypes.User)
-                selected.PeoplePicker = new SelectedPrincipals { SelectedItems = new BindableCollection<SMPrincipal> { new SMPrincipal { Name = value } } };
-            else if (op == FilterOperator.In)
-                selected.SelectedFieldValues = new BindableCollection<object>(values);
+            if (op == FilterOperator.In)
+                selected.SelectedFieldValues = CAMLQueryViewModel.InValues(filter, (value ?? string.Empty).Split(';'));
             return filter;
         }
 
@@ -53,7 +47,7 @@ namespace Cyrenex.SPMigrator.Tests.Caml
         [InlineData("Text", FilterOperator.IsNull, null, "<IsNull><FieldRef Name=\"F\" /></IsNull>")]
         [InlineData("Boolean", FilterOperator.Eq, "true", "<Eq><FieldRef Name=\"F\" /><Value Type=\"Boolean\">1</Value></Eq>")]
         [InlineData("DateTime", FilterOperator.Geq, "1/2/2024 3:04:05 PM", "<Geq><FieldRef Name=\"F\" /><Value IncludeTimeValue=\"false\" Type=\"DateTime\">2024-01-02T15:04:05Z</Value></Geq>")]
-        [InlineData("Lookup", FilterOperator.Eq, "7", "<Eq><FieldRef Name=\"F\" LookupId=\"TRUE\" /><Value Type=\"Integer\">7</Value></Eq>")]
+        [InlineData("Lookup", FilterOperator.Eq, "Red", "<Eq><FieldRef Name=\"F\" /><Value Type=\"Lookup\">Red</Value></Eq>")]
         [InlineData("User", FilterOperator.Eq, "Ann", "<Eq><FieldRef Name=\"F\" /><Value Type=\"User\">Ann</Value></Eq>")]
         [InlineData("Text", FilterOperator.In, "a;b", "<In><FieldRef Name=\"F\" /><Values><Value Type=\"Text\">a</Value><Value Type=\"Text\">b</Value></Values></In>")]
         [InlineData("Lookup", FilterOperator.In, "3;4", "<In><FieldRef Name=\"F\" LookupId=\"TRUE\" /><Values><Value Type=\"Integer\">3</Value><Value Type=\"Integer\">4</Value></Values></In>")]
