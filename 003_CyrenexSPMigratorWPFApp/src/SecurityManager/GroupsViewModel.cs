@@ -738,6 +738,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
                 IsBusy = false;
             }
         }
+        /// <summary>Opens Grant Permissions on the pane's site or list.</summary>
+        public void GrantPermissions()
+        {
+            EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(WebPermissionOperations.GrantPermissions, ParentId) { ListId = ListId });
+        }
         public void CheckPermissions(bool canGrantPermissions)
         {
             EventAggregator.PublishOnUIThread(new WebPermissionOperationsMessage(canGrantPermissions ? WebPermissionOperations.CheckPermissionsGrant : WebPermissionOperations.CheckPermissions, ParentId) { ListId = ListId });

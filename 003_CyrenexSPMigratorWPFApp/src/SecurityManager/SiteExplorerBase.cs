@@ -4,6 +4,7 @@ using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.SharePoint;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,10 +30,19 @@ public class SiteExplorerBase : ISiteExplorerBase
     string siteUrl;
     Connection connection;
 
+    // A web below the connection's own is a Site node of the tree: it loads its children from its
+    // own URL and is asked whether it inherits (a Web node is the connection's web).
+    static Resource SiteNode(SKWeb web)
+    {
+        var resource = web.ToResource();
+        resource.NodeType = SharePointSiteObject.Site;
+        return resource;
+    }
+
     async Task<List<Resource>> LoadWebAndListsAsync(ISecurityManager securityManager)
     {
         // Webs come first and lists follow, so webs appear above lists in the result.
-        var webResources = (await securityManager.GetWebs(connection, siteUrl)).Select(w => w.ToResource()).ToList();
+        var webResources = (await securityManager.GetWebs(connection, siteUrl)).Select(SiteNode).ToList();
         var listResources = (await securityManager.GetLists(connection, siteUrl)).Select(l => l.ToResource()).ToList();
         webResources.AddRange(listResources);
         return webResources;
@@ -40,7 +50,7 @@ public class SiteExplorerBase : ISiteExplorerBase
 
     async Task<List<Resource>> LoadWebsAsync(ISecurityManager securityManager)
     {
-        var webResources = (await securityManager.GetWebs(connection, siteUrl)).Select(w => w.ToResource()).ToList();
+        var webResources = (await securityManager.GetWebs(connection, siteUrl)).Select(SiteNode).ToList();
         return webResources;
     }
 

@@ -22,7 +22,8 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
     /// <summary>
     /// The dialogs the groups panes ask for: a pane publishes a WebPermissionOperationsMessage
     /// (check, grant, remove, inherit, break, compare inheritance) or a PermissionsMessage (one group's
-    /// row menu, or the pane's Edit Permissions); the screen opens the dialog on the pane's site and reloads the pane after it.
+    /// row menu, or the pane's Edit Permissions); the screen opens the dialog on the pane's site (or,
+    /// on a list's pane, its list) and reloads the pane after it.
     /// </summary>
     public partial class SiteMangementViewModel : IHandle<WebPermissionOperationsMessage>, IHandle<PermissionsMessage>
     {
@@ -43,10 +44,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
 
         /// <summary>
         /// The site-level buttons of a pane. The inherit/break buttons follow their labels: on a site
-        /// with its own permissions Inherit Permissions drops them (after a confirmation); on an
-        /// inheriting site the same button reads Break With Permissions (copy the parent's) and the
-        /// other one, which sends BreakWithPermissions, reads Break Without Permissions (start empty
-        /// and set up the default groups).
+        /// (or list) with its own permissions Inherit Permissions drops them (after a confirmation);
+        /// on an inheriting one the same button reads Break With Permissions (copy the parent's) and
+        /// the other one, which sends BreakWithPermissions, reads Break Without Permissions (start
+        /// empty; a site then sets up its default groups). Nothing a dialog or the service throws
+        /// leaves the handler.
         /// </summary>
         public async void Handle(WebPermissionOperationsMessage message)
         {
@@ -56,6 +58,18 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             var resource = pane?.SelectedSite;
             if (resource == null)
                 return;
+            try
+            {
+                await RunOperation(message, pane, resource);
+            }
+            catch (Exception ex)
+            {
+                _migrationBaseFactory?.MigrationConfig?.Logger?.LogException(ex);
+            }
+        }
+
+        private async Task RunOperation(WebPermissionOperationsMessage message, GroupsViewModel pane, Resource resource)
+        {
             switch (message.Operation)
             {
                 case WebPermissionOperations.CheckPermissions:
@@ -106,6 +120,18 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             var resource = pane?.SelectedSite;
             if (resource == null)
                 return;
+            try
+            {
+                await RunAction(message, pane, resource);
+            }
+            catch (Exception ex)
+            {
+                _migrationBaseFactory?.MigrationConfig?.Logger?.LogException(ex);
+            }
+        }
+
+        private async Task RunAction(PermissionsMessage message, GroupsViewModel pane, Resource resource)
+        {
             switch (message.PermissionAction)
             {
                 case PermissionAction.AddUser:
@@ -190,13 +216,41 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             await ReloadPane(pane);
         }
 
+        /// <summary>The lists ticked on the lists tab can be given permissions together.</summary>
+        public bool CanGrantPermissions => _selectedLists.Count > 0;
+
+        /// <summary>Grant Permissions on the lists ticked on the manage pane's lists tab; the lists reload after it.</summary>
+        public async void GrantPermissions()
+        {
+            var site = ManageView?.SelectedSite;
+            if (site == null || _selectedLists.Count == 0)
+                return;
+            try
+            {
+                var lists = _selectedLists.Select(l => new SMResource
+                {
+                    Title = l.Name, Url = l.Url, SiteUrl = l.SiteUrl, SPSiteObject = l.NodeType,
+                    SiteCollectionUrl = string.IsNullOrEmpty(l.SiteCollectionUrl) ? l.SiteUrl : l.SiteCollectionUrl
+                }).ToList();
+                var grant = new Dialogs.GrantPermissionsDialog.GrantPermissionsDialogViewModel(_migrationBaseFactory, _eventAggregator, site, _connection, ViewModelId,
+                    SiteTreeViewModel, Dialogs.GrantPermissionVMFrom.UniquePermissionsVM, true, lists) { PopupTitle = Constant.GrantPermissions, DialogManager = _dialogManager };
+                await grant.GrantPermissionViewModel.GetPermissionLevels();
+                if (await OpenDialog(grant))
+                    await ManageView.GetLists();
+            }
+            catch (Exception ex)
+            {
+                _migrationBaseFactory?.MigrationConfig?.Logger?.LogException(ex);
+            }
+        }
+
         /// <summary>Drops the site's own permissions once the user confirms.</summary>
         private async Task InheritFromParent(GroupsViewModel pane, Resource resource)
         {
             var confirm = new ConfirmDialogViewModel(SKConstant.Confirm, $"You are about to inherit permissions from the parent site. Any custom permissions of '{resource.Name}' will be lost. Continue?", 80);
             if (await _dialogManager.ShowModalPopup(confirm, this) != MetroDialogResult.Ok)
                 return;
-            await RunInheritance(pane, resource, "Inherit Permissions", s => s.ResetRoleInheritance(_connection, resource.SiteUrl));
+            await RunInheritance(pane, resource, "Inherit Permissions", s => s.ResetRoleInheritance(_connection, resource.SiteUrl, pane.GetListId(pane.ListId)));
         }
 
         /// <summary>
@@ -206,9 +260,10 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
         private async Task BreakInheritance(GroupsViewModel pane, Resource resource, bool copyRoleAssignments)
         {
             string title = copyRoleAssignments ? "Break With Permissions" : "Break Without Permissions";
-            if (!await RunInheritance(pane, resource, title, s => s.BreakRoleInheritance(_connection, resource.SiteUrl, copyRoleAssignments)))
+            if (!await RunInheritance(pane, resource, title, s => s.BreakRoleInheritance(_connection, resource.SiteUrl, copyRoleAssignments, pane.GetListId(pane.ListId))))
                 return;
-            if (!copyRoleAssignments)
+            // A list starts empty; default groups are a site's.
+            if (!copyRoleAssignments && string.IsNullOrEmpty(pane.ListId))
             {
                 await OpenDialog(new SetUpDefaultGroupsDialogViewModel(_migrationBaseFactory, _eventAggregator, new List<Resource> { resource }, _connection, ViewModelId,
                     WebPermissionOperations.BreakWithOutPermissions, SiteCollectionUrls(resource)));
@@ -239,12 +294,17 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             return done;
         }
 
-        /// <summary>Reads the site's inheritance again and reloads the pane's rows and buttons.</summary>
+        /// <summary>Reads the site's (or the pane's list's) inheritance again and reloads the pane's rows and buttons.</summary>
         private async Task ReloadPane(GroupsViewModel pane)
         {
             try
             {
-                await pane.GetCurrentWebPermissions();
+                if (string.IsNullOrEmpty(pane.ListId))
+                    await pane.GetCurrentWebPermissions();
+                else
+                    using (ISecurityManager securityManager = _migrationBaseFactory.GetInstance<ISecurityManager>())
+                        pane.SelectedSite.HasUniquePermission = (await securityManager.GetLists(_connection, pane.SelectedSite.SiteUrl))
+                            .FirstOrDefault(l => l.Id == pane.GetListId(pane.ListId))?.HasUniqueRoleAssignments;
                 await pane.UpdateButtonNames(pane.ListId);
             }
             catch (Exception ex)

@@ -6,13 +6,13 @@ using Autofac;
 using Cyrenex.SharePoint.Client;
 using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.Logger;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
-using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using SharePointHost;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.WPF.App.SecurityManager;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.SecurityManager
@@ -42,8 +42,10 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             builder.RegisterModule<MigrationServicesModule>();
             _container = builder.Build();
             _connection = new Connection { SiteUrl = _sp.BaseUrl, RootSiteUrl = _sp.BaseUrl, SPVersion = SharePointVersion.O365 };
-            _config = new MigrationConfigPackage { Logger = new SKLogger(Guid.NewGuid()), DestinationConnection = _connection };
-            _manager = _container.BeginLifetimeScope(b => b.RegisterInstance(_config)).Resolve<IMigrationBaseFactory>().GetInstance<ISecurityManager>();
+            // The run the Security Manager screen makes for its picked connection.
+            var factory = SiteMangementViewModel.NewRun(_container, _connection);
+            _config = factory.MigrationConfig;
+            _manager = factory.GetInstance<ISecurityManager>();
         }
 
         public void Dispose()

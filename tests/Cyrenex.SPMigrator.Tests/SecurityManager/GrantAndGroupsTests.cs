@@ -5,13 +5,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.Logger;
-using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
-using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using SharePointHost;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.WPF.App.SecurityManager;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.SecurityManager
@@ -38,8 +37,8 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             builder.RegisterModule<MigrationServicesModule>();
             _container = builder.Build();
             _connection = new Connection { SiteUrl = _sp.BaseUrl, RootSiteUrl = _sp.BaseUrl, SPVersion = SharePointVersion.O365 };
-            var config = new MigrationConfigPackage { Logger = new SKLogger(Guid.NewGuid()), DestinationConnection = _connection };
-            _manager = _container.BeginLifetimeScope(b => b.RegisterInstance(config)).Resolve<IMigrationBaseFactory>().GetInstance<ISecurityManager>();
+            // The run the Security Manager screen makes for its picked connection.
+            _manager = SiteMangementViewModel.NewRun(_container, _connection).GetInstance<ISecurityManager>();
         }
 
         public void Dispose()

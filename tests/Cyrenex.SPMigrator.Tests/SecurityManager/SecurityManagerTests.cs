@@ -5,13 +5,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.Logger;
-using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
-using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using SharePointHost;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.WPF.App.SecurityManager;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.SecurityManager
@@ -41,8 +41,8 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             builder.RegisterModule<MigrationServicesModule>();
             _container = builder.Build();
             _connection = new Connection { SiteUrl = _sp.BaseUrl, RootSiteUrl = _sp.BaseUrl, SPVersion = SharePointVersion.O365 };
-            var config = new MigrationConfigPackage { Logger = new SKLogger(Guid.NewGuid()), DestinationConnection = _connection };
-            _manager = _container.BeginLifetimeScope(b => b.RegisterInstance(config)).Resolve<IMigrationBaseFactory>().GetInstance<ISecurityManager>();
+            // The run the Security Manager screen makes for its picked connection.
+            _manager = SiteMangementViewModel.NewRun(_container, _connection).GetInstance<ISecurityManager>();
         }
 
         public void Dispose()
@@ -91,6 +91,50 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.Equal("Full Control", Assert.Single(await _manager.GetRoleAssignments(_connection, _hrUrl, null)).RoleDefs);
             Assert.False(await _manager.ResetRoleInheritance(_connection, _root.Url));
             Assert.Empty(await _manager.GetParentRoleAssignments(_connection, _root.Url));
+        }
+
+        // The site tree: a sub-site opens onto its own sub-sites and lists.
+        [Fact]
+        public async Task SiteTreeOpensASubSiteOnItsOwnChildren()
+        {
+            _sp.AddWeb("/sites/hr/team", "Team");
+            _hr.AddList("Docs", "Docs", true);
+            var factory = SiteMangementViewModel.NewRun(_container, _connection);
+            var explorer = new SiteExplorerBase { MigrationBaseFactory = factory, MigrationConfig = factory.MigrationConfig };
+
+            var hr = (await explorer.LoadChildren(null, _connection, true)).Single(r => r.SiteUrl == _hrUrl);
+
+            Assert.Equal(new[] { "Team", "Docs" }, (await explorer.LoadChildren(hr, _connection, true)).Select(r => r.Name));
+        }
+
+        // A list pane: breaking without copying empties the list and leaves its web alone; the
+        // pane's grant and removal change only the list; compare reads the web; restoring brings
+        // the web's permissions back. Lists ticked on the lists tab are granted together.
+        [Fact]
+        public async Task ListInheritanceGrantAndRemoveActOnTheList()
+        {
+            var docs = _hr.AddList("Docs", "Docs", true);
+            var tasks = _hr.AddList("Tasks", "Lists/Tasks", false);
+            var list = (await _manager.GetLists(_connection, _hrUrl)).Single(l => l.Id == docs.Id).ToResource();
+            Assert.False(list.HasUniquePermission);
+            Assert.True(await _manager.BreakRoleInheritance(_connection, _hrUrl, false, docs.Id));
+            Assert.Empty(await _manager.GetRoleAssignments(_connection, _hrUrl, docs.Id));
+            Assert.False(await _manager.WebHasUniqueRoleAssignments(_connection, _hrUrl));
+            Assert.Equal("Full Control", Assert.Single(await _manager.GetParentRoleAssignments(_connection, _hrUrl, docs.Id)).RoleDefs);
+
+            var edit = new List<SMPermissionLevel> { new SMPermissionLevel { Name = "Edit" } };
+            Assert.True(await _manager.GrantPermission(_connection, _hrUrl, new List<SMPrincipal> { User("jane") }, edit, true, new SMOptions(), list));
+            var rows = await _manager.GetRoleAssignments(_connection, _hrUrl, docs.Id);
+            Assert.Equal("Edit", Assert.Single(rows).RoleDefs);
+            Assert.True(await _manager.RemoveRoleAssignments(_connection, _hrUrl, rows, true));
+            Assert.Empty(docs.RoleAssignments);
+            Assert.True(await _manager.ResetRoleInheritance(_connection, _hrUrl, docs.Id));
+            Assert.Equal("Full Control", Assert.Single(await _manager.GetRoleAssignments(_connection, _hrUrl, docs.Id)).RoleDefs);
+
+            Assert.True(await _manager.GrantPermissions(_connection, new List<SMResource> { new SMResource { Title = "Tasks", SiteUrl = _hrUrl, SPSiteObject = SharePointSiteObject.List } },
+                new List<SMPrincipal> { User("bob") }, false, edit, new SMOptions()));
+            Assert.Equal("bob", tasks.RoleAssignments.Last().Principal.LoginName);
+            Assert.DoesNotContain(_root.RoleAssignments, a => a.Principal.LoginName == "jane" || a.Principal.LoginName == "bob");
         }
 
         // Browsing a tenant's tree: its site collections (root first, personal sites apart as

@@ -5,15 +5,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Cyrenex.SPMigrator.Helper.Common;
-using Cyrenex.SPMigrator.Helper.Logger;
-using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
-using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Requests;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using SharePointHost;
+using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.WPF.App.SecurityManager;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.SecurityManager
@@ -42,8 +41,8 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             builder.RegisterModule<MigrationServicesModule>();
             _container = builder.Build();
             _connection = new Connection { SiteUrl = _sp.BaseUrl, RootSiteUrl = _sp.BaseUrl, SPVersion = SharePointVersion.O365 };
-            var config = new MigrationConfigPackage { Logger = new SKLogger(Guid.NewGuid()), DestinationConnection = _connection };
-            _manager = _container.BeginLifetimeScope(b => b.RegisterInstance(config)).Resolve<IMigrationBaseFactory>().GetInstance<ISecurityManager>();
+            // The run the Security Manager screen makes for its picked connection.
+            _manager = SiteMangementViewModel.NewRun(_container, _connection).GetInstance<ISecurityManager>();
         }
 
         public void Dispose()
@@ -113,6 +112,19 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.True(await _manager.RemoveUsersFromSite(_connection, _hr.Url, users));
             Assert.Empty(await _manager.GetExternalUsers(_connection, _hr.Url));
             Assert.Empty(_hr.SharingLinks[0].Members);
+        }
+
+        // Guests ticked in the external users dialog become site collection administrators.
+        [Fact]
+        public async Task AddExternalUsersAsSiteCollectionAdmins()
+        {
+            var guest = _sp.AddUser("i:0#.f|membership|eve_fabrikam.com#ext#@contoso.onmicrosoft.com", "Eve", "eve@fabrikam.com");
+            _hr.AddRoleAssignment(guest, "Read");
+            var users = await _manager.GetExternalUsers(_connection, _hr.Url);
+            Assert.False(Assert.Single(users).IsSiteAdmin);
+
+            Assert.True(await _manager.AddSiteCollectionAdmins(_connection, _hr.Url, users));
+            Assert.True(Assert.Single(await _manager.GetExternalUsers(_connection, _hr.Url)).IsSiteAdmin);
         }
 
         // Accounts gone from the directory that still reach the site through a group are dead accounts.

@@ -205,9 +205,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                             if (!held.OrderBy(n => n).SequenceEqual(names.OrderBy(n => n), StringComparer.OrdinalIgnoreCase))
                             {
                                 success &= await securityManager.RemoveRoleAssignments(_connection, assignment.SiteUrl, new List<SKMRoleAssignment> { assignment }, true);
+                                // An assignment read on a list (ListUrl) gets its levels back on that list.
                                 if (levels.Count > 0)
                                     success &= await securityManager.GrantPermission(_connection, assignment.SiteUrl, new List<SMPrincipal> { principal }, levels, true,
-                                        new SMOptions { CanIncludeLists = IsListLibrarySelected, CanIncludeItems = IsItemsSelected }, null);
+                                        new SMOptions { CanIncludeLists = IsListLibrarySelected, CanIncludeItems = IsItemsSelected },
+                                        string.IsNullOrEmpty(assignment.ListUrl) ? null : new Resource(assignment.SPSiteObject) { Url = assignment.ListUrl, SiteUrl = assignment.SiteUrl });
                             }
                         }
                     }

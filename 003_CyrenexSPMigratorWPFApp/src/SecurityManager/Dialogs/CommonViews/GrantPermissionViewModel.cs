@@ -1088,7 +1088,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
                                 permissions,
                                 IsPropAcknowledgement,
                                 options,
-                                IsLibrary || SelectedResource.NodeType == SharePointSiteObject.ITEM || SelectedResource.NodeType == SharePointSiteObject.LIST ? SelectedResource : null
+                                IsLibrary || SelectedResource.NodeType == SharePointSiteObject.ITEM || SelectedResource.NodeType == SharePointSiteObject.LIST || SelectedResource.NodeType == SharePointSiteObject.Library ? SelectedResource : null
                                 );
                             }
                             else
@@ -1154,7 +1154,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
                                 // refreshes. ListId is set only for list or item grants.
                                 _dialogBase.EventAggregator.PublishOnUIThread(new MessageEvents.SecurityManager.GroupPermissionsUpdatedMessage
                                 {
-                                    ListId = SelectedResource.NodeType == SharePointSiteObject.ITEM || SelectedResource.NodeType == SharePointSiteObject.LIST ? SelectedResource.ID : null,
+                                    ListId = SelectedResource.NodeType == SharePointSiteObject.ITEM || SelectedResource.NodeType == SharePointSiteObject.LIST || SelectedResource.NodeType == SharePointSiteObject.Library ? SelectedResource.ID : null,
                                     ViewModelId = ParentViewModelId
                                 });
                                 _dialogBase.CloseOnComplete();

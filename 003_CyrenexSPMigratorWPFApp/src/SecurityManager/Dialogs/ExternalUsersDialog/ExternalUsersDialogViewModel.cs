@@ -13,7 +13,8 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.ExternalUsersDialog
 {
     /// <summary>
     /// The external (guest) users of a site: a site tree of its own on the left, the external
-    /// users of the site chosen in it, and the removal of the ticked ones from the site.
+    /// users of the site chosen in it, the ticked ones made site collection administrators or
+    /// removed from the site.
     /// </summary>
     public class ExternalUsersDialogViewModel : SecurityManagerDialogBase, IHandle<SiteChangedMessage>
     {
@@ -67,6 +68,37 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.ExternalUsersDialog
 
         public async void RefreshCollection()
         {
+            await LoadExternalUsers();
+        }
+
+        /// <summary>Makes the ticked users administrators of the selected site's site collection, then reloads the list.</summary>
+        public async void AddAdmins()
+        {
+            var users = ExternalUsers.Where(d => d.IsSelected).Select(d => d.SMUser).ToList();
+            if (selectedSite == null || users.Count == 0)
+                return;
+            IsBusy = true;
+            try
+            {
+                await CreateReport(SecurityActionType.AddMembers);
+                using (ISecurityManager securityManager = MigrationBaseFactory.GetInstance<ISecurityManager>())
+                {
+                    if (await securityManager.AddSiteCollectionAdmins(_connection, selectedSite.SiteUrl, users))
+                        NotifySuccess(Constant.AddAdminSuccess, PopupTitle);
+                    else
+                        NotifyError(null, Constant.AddAdminError, PopupTitle);
+                }
+                await UpdateReport();
+            }
+            catch (Exception ex)
+            {
+                NotifyError(ex, Constant.AddAdminException, PopupTitle);
+            }
+            finally
+            {
+                IsBusy = false;
+                ShowNotification();
+            }
             await LoadExternalUsers();
         }
 

@@ -57,8 +57,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.InheritanceCheckDia
                 InitializeCancellationToken();
                 using (ISecurityManager securityManager = MigrationBaseFactory.GetInstance<ISecurityManager>())
                 {
-                    var site = await securityManager.GetRoleAssignments(_connection, SelectedSite.SiteUrl, null);
-                    var parent = await securityManager.GetParentRoleAssignments(_connection, SelectedSite.SiteUrl);
+                    // A list (or library) is compared with its web.
+                    Guid? listId = SelectedSite.NodeType == SharePointSiteObject.List || SelectedSite.NodeType == SharePointSiteObject.Library
+                        ? Guid.Parse(SelectedSite.ID) : (Guid?)null;
+                    var site = await securityManager.GetRoleAssignments(_connection, SelectedSite.SiteUrl, listId);
+                    var parent = await securityManager.GetParentRoleAssignments(_connection, SelectedSite.SiteUrl, listId);
                     _allItems = BuildItems(site, parent);
                 }
                 Filter();
