@@ -148,17 +148,6 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             NotifyOfPropertyChange(() => CanGrantPermissions);
         }
 
-        protected override void OnDeactivate(bool close)
-        {
-            if (close)
-            {
-                _eventAggregator.Unsubscribe(this);
-                ConnectionExplorer?.Dispose();
-                _migrationBaseFactory?.MigrationConfig?.Scope?.Dispose();
-            }
-            base.OnDeactivate(close);
-        }
-
         /// <summary>Tells this screen's tree messages from those of trees in dialogs.</summary>
         public Guid ViewModelId { get; }
 
