@@ -1,8 +1,10 @@
 // Stand-in for Caliburn.Micro 3.x Message: the attached Message.Attach text holds one or more
 // messages separated by ';'. A message is either "Method(args)" (sent on a button's Click, else
 // a left mouse button release) or "[Event Name] = [Action Method(args)]" (sent when the element
-// raises that event). The method of the element's action target (Action.TargetWithoutContext, else
-// its DataContext) with that name and argument count is called. Arguments: 'text' or a literal
+// raises that event). The method with that name and argument count is called on the first action target
+// (Action.Target or Action.TargetWithoutContext: a bound view's view model) found from the element up
+// through its parents that has one, else on the element's DataContext, as Caliburn's SetMethodBinding does;
+// so a button in a row template calls its screen's method. Arguments: 'text' or a literal
 // (converted to the parameter type, enums by name), $dataContext, $eventArgs, $source (the
 // element), $source.Property / $this.Property, and ElementName.Property for a named element.
 using System;
@@ -12,6 +14,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 
 namespace Caliburn.Micro
 {
@@ -97,9 +100,18 @@ namespace Caliburn.Micro
 
             public void Raise(object sender, EventArgs e)
             {
-                var target = Xaml.Action.GetTargetWithoutContext(_element) ?? _element.DataContext;
-                var method = target?.GetType().GetMethods()
-                    .FirstOrDefault(m => m.Name == _name && m.GetParameters().Length == _args.Length);
+                object target = null;
+                MethodInfo method = null;
+                for (DependencyObject current = _element; current != null && method == null; current = Parent(current))
+                {
+                    target = Xaml.Action.GetHandler(current);
+                    method = FindMethod(target);
+                }
+                if (method == null)
+                {
+                    target = _element.DataContext;
+                    method = FindMethod(target);
+                }
                 if (method == null)
                     return;
 
@@ -114,6 +126,12 @@ namespace Caliburn.Micro
                     System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
                 }
             }
+
+            private MethodInfo FindMethod(object target) => target?.GetType().GetMethods()
+                .FirstOrDefault(m => m.Name == _name && m.GetParameters().Length == _args.Length);
+
+            private static DependencyObject Parent(DependencyObject element) =>
+                (element is Visual || element is System.Windows.Media.Media3D.Visual3D ? VisualTreeHelper.GetParent(element) : null) ?? LogicalTreeHelper.GetParent(element);
 
             private object Resolve(string arg, EventArgs e)
             {

@@ -1,4 +1,5 @@
-// Stand-in for Caliburn.Micro 3.x ViewModelBinder: binds a view to its view model through its DataContext,
+// Stand-in for Caliburn.Micro 3.x ViewModelBinder: binds a view to its view model (Action.Target: its DataContext
+// and the target of its elements' messages),
 // then applies the naming conventions to the view's named elements (x:Name, the names in the view's own
 // name scope, so not those of templates or of nested views):
 // - a name matching a public method of the view model: the element's default event (a button's or menu
@@ -34,7 +35,7 @@ namespace Caliburn.Micro
             if (!(view is FrameworkElement element))
                 return;
 
-            element.DataContext = viewModel;
+            Xaml.Action.SetTarget(element, viewModel);
             (viewModel as IViewAware)?.AttachView(view, context);
             if (viewModel is Screen screen && !(bool)element.GetValue(ViewLoadedHookedProperty))
             {
