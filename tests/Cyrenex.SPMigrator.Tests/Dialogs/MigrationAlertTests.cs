@@ -60,13 +60,16 @@ namespace Cyrenex.SPMigrator.Tests.Dialogs
         }
 
         [Fact]
-        public void RuleListOffersTheModulesTheExportAndAlfrescoScreensStamp()
+        public void RuleListOffersTheModulesTheScreensStamp()
         {
-            // ExportViewModel reports as ExportToFileSystem, AlfrescoToSPContentViewModel as Alfresco.
+            // ExportViewModel reports as ExportToFileSystem, AlfrescoToSPContentViewModel as Alfresco, InfoPath and the
+            // database export as their screens' modules, the bulk edit sheet runs as BulkImport/BulkExport and a
+            // scheduled file system to Teams run as FileSystemToTeams.
             var offered = new AlertMessageDialogViewModel(null).MigrationTypeOptions.Select(o => o.Module).ToList();
 
-            Assert.Contains(MigrationModule.ExportToFileSystem, offered);
-            Assert.Contains(MigrationModule.Alfresco, offered);
+            foreach (var stamped in new[] { MigrationModule.ExportToFileSystem, MigrationModule.Alfresco, MigrationModule.InfoPathForms,
+                MigrationModule.SourceToTargetDatabase, MigrationModule.BulkImport, MigrationModule.BulkExport, MigrationModule.FileSystemToTeams })
+                Assert.Contains(stamped, offered);
         }
 
         /// <summary>Answers one SMTP session and returns what the client sent.</summary>

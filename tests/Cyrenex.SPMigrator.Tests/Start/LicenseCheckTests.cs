@@ -27,6 +27,7 @@ namespace Cyrenex.SPMigrator.Tests.Start
                 MigrationModule.Dropbox, MigrationModule.OneDrive, MigrationModule.Box, MigrationModule.Alfresco, MigrationModule.SPToTeams,
                 MigrationModule.TeamsToTeams, MigrationModule.SlackToTeams, MigrationModule.SKSlackToTeams, MigrationModule.SKSlackToTeamsPrivateChannel,
                 MigrationModule.ExportToFileSystem, MigrationModule.TeamsContentMigration, MigrationModule.FileSystemTeams, MigrationModule.MsTeams,
+                MigrationModule.FileSystemToTeams,
                 MigrationModule.GovernanceStateless
             };
             foreach (var gate in gates)

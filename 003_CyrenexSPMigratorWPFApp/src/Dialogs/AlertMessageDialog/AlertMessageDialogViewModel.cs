@@ -18,15 +18,17 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.AlertMessageDialog
         /// <summary>
         /// The migration kinds a rule may watch, as the screens and scheduled runs stamp them on their
         /// reports: e.g. the export screen's ExportToFileSystem (a scheduled export's Export), the Alfresco
-        /// screens' Alfresco and the Teams/Slack screens' and scheduled runs' own.
+        /// screens' Alfresco, the InfoPath, database export and bulk edit sheet import/export screens' own
+        /// and the Teams/Slack screens' and scheduled runs' own.
         /// </summary>
         private static readonly MigrationModule[] AlertableTypes =
         {
             MigrationModule.MigrateSiteObjects, MigrationModule.MigrateContent, MigrationModule.Export, MigrationModule.ExportToFileSystem,
             MigrationModule.Import, MigrationModule.ExcelImport, MigrationModule.ImportWithExternalMetadata,
-            MigrationModule.BulkMetaDataUpdate, MigrationModule.Alfresco,
+            MigrationModule.BulkMetaDataUpdate, MigrationModule.BulkImport, MigrationModule.BulkExport, MigrationModule.Alfresco,
+            MigrationModule.InfoPathForms, MigrationModule.SourceToTargetDatabase,
             MigrationModule.DropboxToMO365, MigrationModule.OneDriveToMO365, MigrationModule.BoxToMO365, MigrationModule.GoogleDriveToMO365,
-            MigrationModule.SPToTeams, MigrationModule.TeamToTeams, MigrationModule.TeamToTeamsContent, MigrationModule.FileSystemToTeamsContent,
+            MigrationModule.SPToTeams, MigrationModule.TeamToTeams, MigrationModule.TeamToTeamsContent, MigrationModule.FileSystemToTeams, MigrationModule.FileSystemToTeamsContent,
             MigrationModule.SlackToTeams, MigrationModule.SlackToTeamsContent, MigrationModule.SlackToTeamsDM,
             MigrationModule.SlackUserMessages, MigrationModule.SlackPrivateChannels
         };

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Cyrenex.SPMigrator.WPF.App.Dialogs.AlfrescoConnectionDialog
@@ -13,6 +14,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.AlfrescoConnectionDialog
 		public AlfrescoConnectionDialogView()
 		{
 			InitializeComponent();
+		}
+
+		/// <summary>A PasswordBox does not bind its password: it is handed to the view model as typed.</summary>
+		private void Password_PasswordChanged(object sender, RoutedEventArgs e)
+		{
+			if (DataContext is AlfrescoConnectionDialogViewModel viewModel)
+				viewModel.Password = ((PasswordBox)sender).Password;
 		}
 	}
 }
