@@ -251,6 +251,7 @@ namespace Cyrenex.SPMigrator.SKModels
             new LicensePackage { Id = nameof(MigrationModule.SlackPrivateChannels), Module = MigrationModule.SlackPrivateChannels },
             new LicensePackage { Id = nameof(MigrationModule.ExportToFileSystem), Module = MigrationModule.ExportToFileSystem },
             new LicensePackage { Id = nameof(MigrationModule.TeamsToTeamsContent), Module = MigrationModule.TeamsToTeamsContent },
+            new LicensePackage { Id = nameof(MigrationModule.FileSystemToTeams), Module = MigrationModule.FileSystemToTeams },
             new LicensePackage { Id = nameof(MigrationModule.FileSystemToTeamsContent), Module = MigrationModule.FileSystemToTeamsContent },
             new LicensePackage { Id = nameof(MigrationModule.SlackToTeamsContent), Module = MigrationModule.SlackToTeamsContent },
             new LicensePackage { Id = nameof(MigrationModule.GovernanceStateless), Module = MigrationModule.GovernanceStateless }

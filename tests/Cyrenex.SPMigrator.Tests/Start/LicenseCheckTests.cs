@@ -26,7 +26,7 @@ namespace Cyrenex.SPMigrator.Tests.Start
                 MigrationModule.Import, MigrationModule.ImportMetadataInExcel, MigrationModule.ImportFromExcel, MigrationModule.GSuite,
                 MigrationModule.Dropbox, MigrationModule.OneDrive, MigrationModule.Box, MigrationModule.Alfresco, MigrationModule.SPToTeams,
                 MigrationModule.TeamsToTeams, MigrationModule.SlackToTeams, MigrationModule.SKSlackToTeams, MigrationModule.SKSlackToTeamsPrivateChannel,
-                MigrationModule.ExportToFileSystem, MigrationModule.TeamsContentMigration, MigrationModule.FileSystemTeams, MigrationModule.MsTeams,
+                MigrationModule.ExportToFileSystem, MigrationModule.TeamsContentMigration, MigrationModule.FileSystem_Teams, MigrationModule.FileSystemTeams, MigrationModule.MsTeams,
                 MigrationModule.GovernanceStateless
             };
             foreach (var gate in gates)
