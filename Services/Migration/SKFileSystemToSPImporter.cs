@@ -191,13 +191,24 @@ namespace Cyrenex.SPMigrator.Services.Migration
             return values;
         }
 
-        /// <summary>The document properties of an Office (Open XML) file: its summary properties and its own custom ones.</summary>
+        /// <summary>
+        /// The document properties of an Office (Open XML) file (its summary, extended and custom ones) or of
+        /// a PDF file (its document information), as the property mapping dialog offers them.
+        /// </summary>
         private static Dictionary<string, string> OfficeProperties(string path)
         {
             var properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             string extension = System.IO.Path.GetExtension(path ?? string.Empty).ToLowerInvariant();
             try
             {
+                if (extension == ".pdf")
+                {
+                    var reader = new iTextSharp.text.pdf.PdfReader(path);
+                    foreach (var entry in reader.Info)
+                        properties[entry.Key] = entry.Value;
+                    reader.Close();
+                    return properties;
+                }
                 using (DocumentFormat.OpenXml.Packaging.OpenXmlPackage document =
                        extension.StartsWith(".doc") || extension.StartsWith(".dot") ? DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(path, false)
                        : extension.StartsWith(".xl") ? DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(path, false)
@@ -214,6 +225,11 @@ namespace Cyrenex.SPMigrator.Services.Migration
                     properties["Comments"] = summary.Description;
                     properties["Category"] = summary.Category;
                     properties["LastSavedBy"] = summary.LastModifiedBy;
+                    var extended = (document as DocumentFormat.OpenXml.Packaging.WordprocessingDocument)?.ExtendedFilePropertiesPart
+                                   ?? (document as DocumentFormat.OpenXml.Packaging.SpreadsheetDocument)?.ExtendedFilePropertiesPart
+                                   ?? (document as DocumentFormat.OpenXml.Packaging.PresentationDocument)?.ExtendedFilePropertiesPart;
+                    properties["Company"] = extended?.Properties?.Company?.Text;
+                    properties["Manager"] = extended?.Properties?.Manager?.Text;
                     var custom = (document as DocumentFormat.OpenXml.Packaging.WordprocessingDocument)?.CustomFilePropertiesPart
                                  ?? (document as DocumentFormat.OpenXml.Packaging.SpreadsheetDocument)?.CustomFilePropertiesPart
                                  ?? (document as DocumentFormat.OpenXml.Packaging.PresentationDocument)?.CustomFilePropertiesPart;
@@ -224,7 +240,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
             }
             catch (Exception e) when (e is System.IO.IOException || e is DocumentFormat.OpenXml.Packaging.OpenXmlPackageException || e is System.IO.FileFormatException)
             {
-                // An old binary Office file or a damaged one has no properties to read here.
+                // An old binary Office file, or a damaged Office or PDF file, has no properties to read here.
             }
             return properties;
         }

@@ -217,6 +217,10 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             && (SourceExplorer.IsDataListLevel ? SourceExplorer.SelectedResources?.Count > 0 : SourceExplorer.SelectedNodes?.Count > 0)
             && TargetItemsExplorer != null && TargetExplorer?.SelectedResource != null && !IsMigrationInProgress;
 
+        /// <summary>Where the copy goes: the folder opened in the target list, else the list's root folder (absolute URLs).</summary>
+        private string DestFolderUrl => string.IsNullOrEmpty(TargetItemsExplorer.CurrentFolderUrl)
+            ? TargetItemsExplorer.SiteUrl.TrimEnd('/') + "/" + TargetItemsExplorer.CurrentList?.Url : TargetItemsExplorer.FolderUrl;
+
         /// <summary>Asks the Alfresco copy options and mappings for the selection, then copies it into the open list.</summary>
         public async void ShowPropertyTemplateDialog()
         {
@@ -240,7 +244,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 var dialog = new AlfrescoPropertyTemplateDialogViewModel(MigrationBaseFactory, EventAggregator, inputPackage, ViewModelId, MigrationModule.Alfresco,
                     SourceExplorer.AlfrescoService, !SourceExplorer.IsDataListLevel, SourceExplorer.IsDataListLevel, SourceExplorer.AspectNames, SourceExplorer.AspectProperties)
                 {
-                    DestFolderUrl = TargetItemsExplorer.SiteUrl
+                    DestFolderUrl = DestFolderUrl
                 };
                 var dialogResult = await DialogManager.ShowModalPopup(dialog, this);
                 if (dialogResult.Result == MetroDialogResult.Ok)
@@ -299,13 +303,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     {
                         var itemIds = SourceExplorer.SelectedResources.Select(r => Convert.ToString(r["Item Id"])).ToList();
                         var dataList = SourceExplorer.CurrentItem;
-                        await migrator.StartAlfrescoListItemsMigration(itemIds, connection, _cmTemplateMessage, destList, TargetItemsExplorer.SiteUrl, connection.SiteUrl,
+                        await migrator.StartAlfrescoListItemsMigration(itemIds, connection, _cmTemplateMessage, destList, DestFolderUrl, connection.SiteUrl,
                             dataList?.Name, srcFields, dataList?.GetFieldValue("dataListItemType", dataList?.NodeType));
                     }
                     else
                     {
                         await migrator.StartAlfrescoContentMigration(SourceExplorer.SelectedNodes.Select(n => n.Node).ToList(), connection, SourceExplorer.ActiveParent, _cmTemplateMessage,
-                            destList, TargetItemsExplorer.SiteUrl, _importCopyOptionsMessage, connection.SiteUrl, SourceExplorer.SiteName, srcFields);
+                            destList, DestFolderUrl, _importCopyOptionsMessage, connection.SiteUrl, SourceExplorer.SiteName, srcFields);
                     }
                 }
                 MigrationConfig.FinishAddItems();
@@ -418,6 +422,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 TargetExplorerVisibility = Visibility.Visible;
                 IsDestConnectionEnabled = true;
+                // The list left is no longer where a copy goes.
+                TargetItemsExplorer = null;
             }
         }
 

@@ -74,14 +74,14 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 }
             }
         }
+        /// <summary>The explorer's list and library nodes, whose items become a table's rows.</summary>
+        private static bool IsListOrLibrary(Resource resource) => resource.NodeType == SharePointSiteObject.List || resource.NodeType == SharePointSiteObject.Library;
+
         /// <summary>
         /// True only when all of these hold: no migration is running, the explorer is idle, at
         /// least one resource is selected, every selected resource is a list or library, and a database
         /// or an Azure connection string is set. A missing login view model gives false.
         /// </summary>
-        /// <summary>The explorer's list and library nodes, whose items become a table's rows.</summary>
-        private static bool IsListOrLibrary(Resource resource) => resource.NodeType == SharePointSiteObject.List || resource.NodeType == SharePointSiteObject.Library;
-
         public bool CanCopy
         {
             get

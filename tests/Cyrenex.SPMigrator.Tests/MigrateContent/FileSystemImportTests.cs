@@ -146,5 +146,43 @@ namespace Cyrenex.SPMigrator.Tests.MigrateContent
             var item = library.GetItemByUrl("/Shared Documents/Inbox/q1.txt");
             Assert.Equal(("q1", "0x0101AB"), (item.Values["DocTitle"], item.Values["ContentTypeId"]));
         }
+
+        // With the Office/PDF option a PDF's own document information fills the mapped column, and the post-check
+        // warns where the target's column no longer holds it.
+        [Fact]
+        public async Task PdfPropertiesAreImportedAndCheckedAfterwards()
+        {
+            var library = _sp.Webs[0].AddList("Documents", "Shared Documents", true);
+            library.AddField("DocTitle", "Document title", "Text");
+            string path = Path.Combine(_root, "plan.pdf");
+            using (var stream = File.Create(path))
+            {
+                var document = new iTextSharp.text.Document();
+                iTextSharp.text.pdf.PdfWriter.GetInstance(document, stream);
+                document.AddTitle("Budget 2025");
+                document.Open();
+                document.Add(new iTextSharp.text.Paragraph("plan"));
+                document.Close();
+            }
+            var template = Template(ItemExistsCopyBehaviour.ReplaceItem);
+            template.FileSystemColumnMappings = new List<SKFieldMappingInfo>
+            {
+                new SKFieldMappingInfo { DestField = new SKField { InternalName = "DocTitle", FieldTypeAsString = "Text" }, MappedSourceFields = { new SKField { InternalName = "Title" } } }
+            };
+            var tree = new List<SKFileSystemTree> { new SKFileSystemTree { ID = "p", Name = "plan.pdf", NameWithOutExtension = "plan", Url = "plan.pdf", FullUrl = path, Size = new FileInfo(path).Length, Type = SharePointSiteObject.FileSystemFile } };
+            var target = new Resource(SharePointSiteObject.Library) { ID = library.Id.ToString() };
+            var options = new ImportCopyOptionsMessage { CanExtractOfficeProperties = true };
+
+            using (var importer = Factory(Run(ActionType.Migration)).GetInstance<ISKFileSystemToSPImporter>())
+                await importer.StartImportFromFsToSP(tree, target, _sp.BaseUrl, options, template);
+            var item = library.GetItemByUrl("/Shared Documents/plan.pdf");
+            Assert.Equal("Budget 2025", item.Values["DocTitle"]);
+
+            item.Values["DocTitle"] = "Edited";
+            var post = Run(ActionType.PostMigrationCheck);
+            using (var check = Factory(post).GetInstance<ISkFileSystemPostMigration>())
+                await check.StartFileSystemPostMigration(tree, target, _sp.BaseUrl, options, template);
+            Assert.Equal(ItemMigrationStatus.Warning, post.ReportItems.Single().Status);
+        }
     }
 }

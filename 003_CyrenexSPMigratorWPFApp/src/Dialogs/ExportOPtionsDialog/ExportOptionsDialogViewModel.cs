@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using Microsoft.Win32;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
@@ -73,7 +72,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ExportOPtionsDialog
         /// <summary>Paths longer than the file system allows go under LimitExceededPath instead.</summary>
         public bool IsLimit256 { get; set; }
         public string LimitExceededPath { get; set; }
-        /// <summary>The workbook the exported items' metadata is written to.</summary>
+        /// <summary>The folder the exported items' metadata workbook is written to.</summary>
         public string SelectedFilePath { get; set; }
 
         public bool CanShowAdvanceOptions { get; set; }
@@ -162,14 +161,16 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ExportOPtionsDialog
 
         #endregion
 
-        /// <summary>Picks the workbook the items' metadata is written to.</summary>
+        /// <summary>Picks the folder the items' metadata workbook is written to (the export writes the list's workbook into it).</summary>
         public void BrowseMetadataFile()
         {
-            var dialog = new SaveFileDialog { FileName = "Metadata", DefaultExt = ".xlsx", Filter = "Excel documents (.xlsx)|*.xlsx" };
-            if (dialog.ShowDialog() == true)
+            using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = SelectedFilePath ?? Destpath ?? string.Empty })
             {
-                SelectedFilePath = dialog.FileName;
-                NotifyOfPropertyChange(() => SelectedFilePath);
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    SelectedFilePath = dialog.SelectedPath;
+                    NotifyOfPropertyChange(() => SelectedFilePath);
+                }
             }
         }
 
