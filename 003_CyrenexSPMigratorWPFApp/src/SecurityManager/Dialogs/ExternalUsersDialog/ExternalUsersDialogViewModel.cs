@@ -22,7 +22,6 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.ExternalUsersDialog
         private BindableCollection<ExternalUser> externalUsers = new BindableCollection<ExternalUser>();
         private SiteTreeViewModel siteTreeViewModel;
         private Resource selectedSite;
-        private bool isTreeCollapsed;
 
         public ExternalUsersDialogViewModel(IMigrationBaseFactory migrationBaseFactory, IEventAggregator eventAggregator, Connection connection)
             : base(eventAggregator, migrationBaseFactory)
@@ -45,12 +44,6 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.ExternalUsersDialog
             set { externalUsers = value; NotifyOfPropertyChange(() => ExternalUsers); }
         }
 
-        public bool IsTreeCollapsed
-        {
-            get { return isTreeCollapsed; }
-            set { isTreeCollapsed = value; NotifyOfPropertyChange(() => IsTreeCollapsed); }
-        }
-
         /// <summary>A selection in this dialog's tree loads that site's external users.</summary>
         public async void Handle(SiteChangedMessage message)
         {
@@ -60,10 +53,10 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.ExternalUsersDialog
             await LoadExternalUsers();
         }
 
-        /// <summary>Folds the site tree away or back.</summary>
+        /// <summary>Back: the dialog closes and the screen shows again.</summary>
         public void LeftBtn()
         {
-            IsTreeCollapsed = !IsTreeCollapsed;
+            Close();
         }
 
         public async void RefreshCollection()
