@@ -584,12 +584,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                     GridControlBase = new SPSiteGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, ReportModule.SPListAnalytics, message.SelectedResources, Connection);
                     break;
                 // BasicLevel marks a custom chart. Audit reports, and charts on activities (of logs,
-                // users or groups), always use the audit grid; otherwise the grid follows ReportOn,
-                // whose other names for a kind (the chart templates' Site, ContentTypes, SiteColumns
-                // ...) open the same grid, and a ReportOn value with no case assigns nothing.
+                // users or groups; a SQL chart on users or groups reads the collected ones), always use
+                // the audit grid; otherwise the grid follows ReportOn, whose other names for a kind (the
+                // chart templates' Site, ContentTypes, SiteColumns ...) open the same grid, and a
+                // ReportOn value with no case assigns nothing.
                 case ReportItemType.BasicLevel:
                     ReportModule reportModele = message.GraphInformation.ReportModule;
-                    if (message.GraphInformation.ReportType == ReportType.Audit || new[] { SPItemType.ActivityLogs, SPItemType.UserActivity, SPItemType.GroupActivity }.Contains(message.GraphInformation.ReportOn))
+                    if (message.GraphInformation.ReportType == ReportType.Audit || message.GraphInformation.ReportOn == SPItemType.ActivityLogs
+                        || message.GraphInformation.ReportType != ReportType.SQL && new[] { SPItemType.UserActivity, SPItemType.GroupActivity }.Contains(message.GraphInformation.ReportOn))
                         GridControlBase = new AuditReportGridControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, viewFilterText: message.FilterText, activityName: message.ActivityName);
                     else
                         switch (message.GraphInformation.ReportOn) {
@@ -626,9 +628,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                                 break;
                             case SPItemType.USER:
                             case SPItemType.User:
+                            case SPItemType.UserActivity:
                                 GridControlBase = new SMUserGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                             case SPItemType.Group:
+                            case SPItemType.GroupActivity:
                                 GridControlBase = new GroupStatisticsGridControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, reportModele, message.SelectedResources, Connection, message.GraphInformation, filterText: message.FilterText, activityName: message.ActivityName);
                                 break;
                             case SPItemType.RoleAssignment:

@@ -149,7 +149,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
                 // The scheduler reads a daily job's time from its interval configuration: the job
                 // runs every day at the time of its first collection.
                 if (string.IsNullOrEmpty(job.IntervalConfiguration))
-                    job.IntervalConfiguration = new ScheduleConfiguration { StartFrom = DateTime.Now, Daily = new Daily { Time = DateTime.Now.TimeOfDay } }.GetIntervalConfiguration(0);
+                    job.IntervalConfiguration = new ScheduleConfiguration { SelectedInterval = GovernanceScheduleInterval.daily_run, StartFrom = DateTime.Now, Daily = new Daily { Time = DateTime.Now.TimeOfDay } }.GetIntervalConfiguration(0);
                 job.Status = ScheduledJobStatus.Inprogress;
                 job.LastRan = DateTime.UtcNow;
                 using (var store = GovernanceBaseFactory.GetInstance<ISqliteManager>())

@@ -7,6 +7,7 @@
 // so a button in a row template calls its screen's method. Arguments: 'text' or a literal
 // (converted to the parameter type, enums by name), $dataContext, $eventArgs, $source (the
 // element), $source.Property / $this.Property, and ElementName.Property for a named element.
+// A Hyperlink's message is sent on its Click, from the element holding it.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -31,7 +32,9 @@ namespace Caliburn.Micro
 
         private static void OnAttachChanged(DependencyObject target, DependencyPropertyChangedEventArgs args)
         {
-            if (args.OldValue != null || !(target is FrameworkElement element) || !(args.NewValue is string text))
+            var element = target as FrameworkElement;
+            var link = target as System.Windows.Documents.Hyperlink;
+            if (args.OldValue != null || (element == null && link == null) || !(args.NewValue is string text))
                 return;
 
             foreach (var part in SplitTopLevel(text, ';'))
@@ -47,6 +50,14 @@ namespace Caliburn.Micro
                 if (action.Length == 0)
                     continue;
 
+                // A Hyperlink (a content element, not a FrameworkElement) sends its message on Click,
+                // resolved from the element that holds it (Caliburn's Hyperlink convention).
+                if (link != null)
+                {
+                    if (eventName == null || eventName == "Click")
+                        link.Click += (s, e) => { if (link.Parent is FrameworkElement holder) new Handler(holder, action).Raise(s, e); };
+                    continue;
+                }
                 var handler = new Handler(element, action);
                 if (eventName == null)
                 {

@@ -2,6 +2,7 @@ using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.SKModels.Governance;
+using Cyrenex.SPMigrator.SKModels.Office365API;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls.ChartCore;
@@ -17,7 +18,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Dialogs
     /// <summary>
     /// The add/edit chart dialog of the dashboard (AddGraphItem, and a saved chart's edit): the
     /// chart's settings as a GraphContext held by ChartCoreViewModel, picked from the template gallery
-    /// (DefaultTemplatesControlViewModel) for a new chart, with its name and, for a custom module,
+    /// (DefaultTemplatesControlViewModel) or designed (its "new chart" tile) for a new chart, with its name and, for a custom module,
     /// the module's name and description. Save closes it with Ok; the caller stores the chart.
     /// </summary>
     public class GraphItemDialogViewModel : DialogBase, IHandle<ProceedNextMsg>, IHandle<EmprtyChartCoreMsg>
@@ -83,7 +84,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Dialogs
             }
         }
 
-        /// <summary>The gallery's Next: the picked template's settings become the new chart's (its own id and module kept).</summary>
+        /// <summary>
+        /// The gallery's Next: the picked template's settings become the new chart's (its own id and
+        /// module kept); with the "new chart" tile (or none) picked, the chart is designed first.
+        /// </summary>
         public async void Handle(ProceedNextMsg message)
         {
             if (message?.ViewModelId != ViewModelId) return;
@@ -95,7 +99,22 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Dialogs
                 information.ReportModule = ChartCoreViewModel.GraphContext.ReportModule;
                 await ChartCoreViewModel.PrepareGraphItemsAndGenerateGraph(null, information);
                 GraphName = template.Name;
+                CurrentScreen = CustomChartScreen.Details;
             }
+            else
+                CurrentScreen = CustomChartScreen.WidgetDesign;
+        }
+
+        /// <summary>What a designed chart can report on (its View all opens the grid of that kind).</summary>
+        public List<SPItemType> ReportOnTypes { get; } = Enum.GetValues(typeof(SPItemType)).Cast<SPItemType>().Where(t => t != SPItemType.SPValid).ToList();
+
+        /// <summary>The chart types a designed chart can be drawn as.</summary>
+        public List<ChartControlType> WidgetTypes { get; } = new List<ChartControlType> { ChartControlType.Bar, ChartControlType.Column, ChartControlType.StackedBar, ChartControlType.Line, ChartControlType.Spline, ChartControlType.Area, ChartControlType.Pie };
+
+        /// <summary>The design step's Next: the chart is drawn from the settings chosen, then named.</summary>
+        public async void DrawDesignedChart()
+        {
+            await ChartCoreViewModel.PrepareGraphItemsAndGenerateGraph(ChartCoreViewModel.GraphContext, null);
             CurrentScreen = CustomChartScreen.Details;
         }
 
