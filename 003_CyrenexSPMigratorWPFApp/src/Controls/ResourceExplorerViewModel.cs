@@ -300,6 +300,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             Search();
         }
 
+        /// <summary>The Properties button: the screen shows the selected list's or library's properties, read with this explorer's connection.</summary>
+        public void ViewItemDetailsDialog()
+        {
+            var resource = SelectedResource?.Resource;
+            if (resource != null && (resource.NodeType == SharePointSiteObject.List || resource.NodeType == SharePointSiteObject.Library))
+                EventAggregator?.PublishOnUIThread(new ShowSiteItemPropertiesMessage { Item = resource, ObjectType = resource.NodeType, ViewModelId = ParentViewModelId, Connection = Connection });
+        }
+
         /// <summary>Nodes of another explorer's drag are taken; a drag that started here is not.</summary>
         public void DragOver(IDropInfo dropInfo)
         {

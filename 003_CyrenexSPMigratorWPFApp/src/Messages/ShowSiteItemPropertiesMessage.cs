@@ -9,5 +9,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Messages
         public Guid ViewModelId { get; set; }
         public object Item { get; set; }
         public SharePointSiteObject ObjectType { get; set; }
+        /// <summary>The connection a site explorer reads a list's or library's properties with (Item is its node's Resource).</summary>
+        public Cyrenex.SPMigrator.Helper.Common.Connection Connection { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using Cyrenex.SPMigrator.WPF.App.Messages;
 using Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.ContentTypePropertiesDialog;
@@ -26,6 +27,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 {
                     var dialog = new ContentTypePropertiesDialogViewModel(contentType);
                     await dialog.PreparingProperties();
+                    await DialogManager.ShowModalPopup(dialog, this);
+                }
+                else if (message.Item is Resource list)
+                {
+                    // A list or library of a site explorer: its properties are read from its site.
+                    var dialog = new SiteItemDetailsDialogViewModel(message.ObjectType, ViewModelId, MigrationBaseFactory);
+                    await dialog.LoadProperties(message.Connection, list.SiteUrl, list.ID);
                     await DialogManager.ShowModalPopup(dialog, this);
                 }
                 else
