@@ -96,11 +96,17 @@ namespace GongSolutions.Wpf.DragDrop
         }
 
         /// <summary>
-        /// The item under the pointer; in a list with several items selected, including that one, all of them.
-        /// Outside a list, the element's DataContext.
+        /// The item under the pointer (in a tree, the node at any depth); in a list with several items selected,
+        /// including that one, all of them. Outside a list, the element's DataContext.
         /// </summary>
         private static DragInfo GetDragData(object sender, DependencyObject origin)
         {
+            // In a tree the item is the node under the pointer, at any depth.
+            if (sender is TreeView)
+            {
+                var node = origin.GetVisualAncestor<TreeViewItem>();
+                return node == null ? null : new DragInfo(node.DataContext, new[] { node.DataContext });
+            }
             if (sender is ItemsControl itemsControl)
             {
                 var container = itemsControl.ContainerFromElement(origin);

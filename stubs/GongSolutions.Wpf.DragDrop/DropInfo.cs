@@ -1,8 +1,9 @@
 // Stand-in for GongSolutions.Wpf.DragDrop.DropInfo: works out, from a drag event over a target, the data,
-// the item under the pointer and the insert position.
+// the item under the pointer (in a tree, the node at any depth) and the insert position.
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using GongSolutions.Wpf.DragDrop.Utilities;
 
 namespace GongSolutions.Wpf.DragDrop
 {
@@ -38,6 +39,14 @@ namespace GongSolutions.Wpf.DragDrop
             else
             {
                 TargetItem = (sender as FrameworkElement)?.DataContext;
+            }
+
+            // In a tree the target is the node under the pointer, at any depth.
+            if (sender is TreeView)
+            {
+                var node = (e.OriginalSource as DependencyObject)?.GetVisualAncestor<TreeViewItem>();
+                VisualTargetItem = node;
+                TargetItem = node?.DataContext;
             }
         }
 

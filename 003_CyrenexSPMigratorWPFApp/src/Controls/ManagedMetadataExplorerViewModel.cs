@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using GongSolutions.Wpf.DragDrop;
 using Cyrenex.SPMigrator.Services.Contracts;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
@@ -18,9 +19,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
     /// on one side of the migration screen. The store is read once per load; a term group's term
     /// sets are put into the tree when the group is first expanded. The selection tells the screen
     /// what to copy (SelectedItems, CurrentTermGroup/CurrentTermSet/CurrentTerm, TermSetGroups) and
-    /// raises ItemsSelected.
+    /// raises ItemsSelected. Terms dragged from the other side's tree and dropped here start the
+    /// screen's term store copy (a DraggedMessage); the node dropped on becomes this side's pick.
     /// </summary>
-    public class ManagedMetadataExplorerViewModel : ExplorerViewBase
+    public class ManagedMetadataExplorerViewModel : ExplorerViewBase, IDropTarget
     {
         private BindableCollection<MetaDataGroupSet> managedDataGroupSet = new BindableCollection<MetaDataGroupSet>();
         private BindableCollection<object> selectedItems = new BindableCollection<object>();
@@ -365,6 +367,27 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
                     node.Terms.AddRange(ToNodes(t.Terms, set));
                 return node;
             }).ToList();
+        }
+
+        /// <summary>A drag of the other side's tree may be dropped; a drag that started here may not.</summary>
+        public void DragOver(IDropInfo dropInfo)
+        {
+            if (dropInfo.Data != null)
+            {
+                dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
+                dropInfo.Effects = IsDragSource ? System.Windows.DragDropEffects.None : System.Windows.DragDropEffects.Copy;
+            }
+        }
+
+        public void Drop(IDropInfo dropInfo)
+        {
+            if (IsDragSource)
+                return;
+            if (dropInfo.TargetItem is MetaDataTermGroup || dropInfo.TargetItem is MetaDataTermSet || dropInfo.TargetItem is MetaDataTerm)
+                OnItemSelected(dropInfo.TargetItem);
+            var kind = dropInfo.Data is MetaDataTerm ? SharePointSiteObject.ManagedMetaDataTerm
+                : dropInfo.Data is MetaDataTermSet ? SharePointSiteObject.ManagedMetaDataTermSet : SharePointSiteObject.ManagedMetaDataGroup;
+            EventAggregator?.PublishOnUIThread(new DraggedMessage { ViewModelId = MigrationConfig?.Id ?? ParentViewModelId, SharePointSiteObject = kind });
         }
 
         /// <summary>A copy of a term set (its terms shared), so callers that reset Terms leave the store as read.</summary>
