@@ -18,7 +18,8 @@ namespace Cyrenex.SPMigrator.Teams
     /// Copies teams, or channels of one team, into another tenant or team: the destination team and
     /// channels are found by name or created, a team gets the source team's members (as the users
     /// they map to), then each channel's posts and their replies are imported with their original
-    /// author and time and/or saved as an HTML page, and its files copied, as the channel's options say.
+    /// time, by the user their author maps to, and/or saved as an HTML page, and its files copied, as
+    /// the channel's options say.
     /// </summary>
     public class TeamsToTeamsImporter : TeamsMigratorBase, ITeamsToTeamsImporter
     {
@@ -89,6 +90,9 @@ namespace Cyrenex.SPMigrator.Teams
 
         private async Task MigrateChannels(GraphBaseClient sourceClient, GraphBaseClient destClient, List<ChannelConfiguredResource> channels, string sourceTeamId, string destTeamId)
         {
+            // A post's author becomes the destination user they map to (MapUser), as a team's members do.
+            var sourceUsers = (await sourceClient.GetCollectionAsync("users")).Select(GraphBaseClient.ToUser).ToList();
+            var destUsers = (await destClient.GetCollectionAsync("users")).Select(GraphBaseClient.ToUser).ToList();
             foreach (var channel in channels.Where(c => c.CanMigrate))
             {
                 string destName = string.IsNullOrEmpty(channel.DestinationName) ? channel.ChannelName : channel.DestinationName;
@@ -99,7 +103,7 @@ namespace Cyrenex.SPMigrator.Teams
                     bool asPosts = channel.CanMigrateConversations && (channel.ConversationsMigrateAs == ConversationsMigrateAs.Post || channel.ConversationsMigrateAs == ConversationsMigrateAs.Both || channel.ConversationsMigrateAs == ConversationsMigrateAs.Enable);
                     bool asPage = channel.CanMigrateConversations && (channel.ConversationsMigrateAs == ConversationsMigrateAs.Html || channel.ConversationsMigrateAs == ConversationsMigrateAs.Both);
                     if (asPosts)
-                        await CopyMessages(sourceClient, destClient, sourcePath, $"teams/{destTeamId}/channels/{info.Channel.Id}/messages", info.Channel.Url, channel);
+                        await CopyMessages(sourceClient, destClient, sourcePath, $"teams/{destTeamId}/channels/{info.Channel.Id}/messages", info.Channel.Url, channel, sourceUsers, destUsers);
                     if (!asPage && !channel.CanMigrateFiles)
                         continue;
                     string destSite = (string)(await destClient.GetAsync($"groups/{destTeamId}/sites/root"))["webUrl"];
@@ -178,7 +182,8 @@ namespace Cyrenex.SPMigrator.Teams
         /// Posts oldest first, each followed by its replies; a message that fails is reported and skipped.
         /// With incremental load (as the Slack import), only posts after MigrationStartDate, or of the last NoOfDays days when that is above 0.
         /// </summary>
-        private async Task CopyMessages(GraphBaseClient sourceClient, GraphBaseClient destClient, string sourcePath, string destPath, string destUrl, ChannelConfiguredResource channel)
+        private async Task CopyMessages(GraphBaseClient sourceClient, GraphBaseClient destClient, string sourcePath, string destPath, string destUrl, ChannelConfiguredResource channel,
+            List<SKTeamsUser> sourceUsers, List<SKTeamsUser> destUsers)
         {
             DateTime oldest = !channel.IsIncrementalLoadEnabled ? DateTime.MinValue
                 : (channel.NoOfDays > 0 ? DateTime.Now.AddDays(-channel.NoOfDays) : channel.MigrationStartDate).ToUniversalTime();
@@ -186,16 +191,17 @@ namespace Cyrenex.SPMigrator.Teams
                 .OrderBy(m => (DateTime)m["createdDateTime"]).ToList();
             foreach (var post in posts)
             {
-                string newId = await CopyOne(destClient, destPath, null, post, destUrl, channel.CanShowMigratedFromMsg);
+                string newId = await CopyOne(destClient, destPath, null, post, destUrl, channel.CanShowMigratedFromMsg, sourceUsers, destUsers);
                 if (newId == null) continue;
                 var replies = (await sourceClient.GetCollectionAsync($"{sourcePath}/{post["id"]}/replies")).OrderBy(m => (DateTime)m["createdDateTime"]);
                 foreach (var reply in replies)
-                    await CopyOne(destClient, destPath, newId, reply, destUrl, channel.CanShowMigratedFromMsg);
+                    await CopyOne(destClient, destPath, newId, reply, destUrl, channel.CanShowMigratedFromMsg, sourceUsers, destUsers);
             }
         }
 
         /// <summary>With showMigratedFrom a line says who wrote the message in the source team and when (as the Slack import does).</summary>
-        private async Task<string> CopyOne(GraphBaseClient destClient, string destPath, string replyToId, JObject message, string destUrl, bool showMigratedFrom)
+        private async Task<string> CopyOne(GraphBaseClient destClient, string destPath, string replyToId, JObject message, string destUrl, bool showMigratedFrom,
+            List<SKTeamsUser> sourceUsers, List<SKTeamsUser> destUsers)
         {
             string title = "Message " + message["id"];
             try
@@ -205,7 +211,10 @@ namespace Cyrenex.SPMigrator.Teams
                 string html = (string)message["body"]?["content"];
                 if (showMigratedFrom)
                     html += $"<br/><i>Migrated from Teams: posted by {WebUtility.HtmlEncode(author)} on {created.ToUniversalTime():yyyy-MM-dd HH:mm} UTC</i>";
-                string id = await ImportMessage(destClient, destPath, replyToId, html, created, (string)message["from"]?["user"]?["id"], author);
+                string fromId = (string)message["from"]?["user"]?["id"];
+                var sourceUser = sourceUsers.FirstOrDefault(u => u.Id == fromId);
+                var user = MapUser(destUsers, fromId, sourceUser?.Mail, sourceUser?.UserPrincipalName);
+                string id = await ImportMessage(destClient, destPath, replyToId, html, created, user?.Id, user?.DisplayName ?? author);
                 Report(title, destUrl, SharePointSiteObject.TeamsChatsContents, MigrateAction.Create, ItemMigrationStatus.Success, replyToId == null ? "Post migrated" : "Reply migrated");
                 return id;
             }

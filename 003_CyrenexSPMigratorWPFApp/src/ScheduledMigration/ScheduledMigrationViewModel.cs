@@ -1550,7 +1550,11 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
         /// <summary>
         /// Scheduled file system content to Teams job (saved by the content wizard). SelectedSourceItems
         /// holds the picked files and folders (folders are walked now, as a scheduled import's are);
-        /// AditionalInfo the channel folder of the team site and the copy options.
+        /// AditionalInfo the channel folder of the team site and the copy options, and, when the
+        /// wizard's configuration step made rows, the team's library, the team and each row's choice
+        /// (source path, migrate as, flatten): a folder row to become a new channel gets it and goes
+        /// into the channel's folder, one to merge into the library gives its content to the
+        /// library's root, any other goes into the channel folder; a flattened row loses its sub-folders.
         /// </summary>
         public async Task StartFSContentToTeamsMigrataionAsync()
         {
@@ -1559,7 +1563,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 MigrationConfig.Logger.LogInfoMessage("Started: StartFSContentToTeamsMigrataionAsync");
                 NotifyMigrationStarted();
                 PrepareMigrationConfig();
-                var (destination, importOptions) = JsonConvert.DeserializeObject<Tuple<Resource, MessageType.ImportCopyOptionsMessage>>(ScheduledItem.AditionalInfo);
+                var (destination, importOptions, library, teamId, rows) = JsonConvert.DeserializeObject<Tuple<Resource, MessageType.ImportCopyOptionsMessage, Resource, string, List<Tuple<string, SPObjectMigrateAs, bool>>>>(ScheduledItem.AditionalInfo);
                 MigrationConfig.Report.SourceUrl = MigrationConfig.Report.SourceName = Constant.MyComputer;
                 MigrationConfig.Report.DestinationUrl = MigrationConfig.Report.DestinationName = destination.SiteUrl;
                 MigrationConfig.Report.SourceType = EnvironmentType.FileSystem;
@@ -1574,11 +1578,17 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 await UpdateScheduledItem();
                 MigrationConfig.PeopleOrGroupMappings = await GetSavedPeopleOrGroupMappings();
                 CMTemplateMessage = ScheduledItem.CopyOptions.DeserializeTo<MessageType.ContentMigrationTemplateMessage>();
-                await Task.Run(() => GetFileSystemTree(CMTemplateMessage, new ImportAdditionalOptions { ImportCopyOptions = importOptions }));
-                using (var importer = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
+                if (rows == null)
                 {
-                    await importer.StartImportFromFsToSP(FileSystemTree, destination, destination.SiteUrl, importOptions, CMTemplateMessage);
+                    await Task.Run(() => GetFileSystemTree(CMTemplateMessage, new ImportAdditionalOptions { ImportCopyOptions = importOptions }));
+                    using (var importer = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
+                    {
+                        await importer.StartImportFromFsToSP(FileSystemTree, destination, destination.SiteUrl, importOptions, CMTemplateMessage);
+                    }
                 }
+                else
+                    foreach (var node in JsonConvert.DeserializeObject<List<SKFileSystemTree>>(ScheduledItem.SelectedSourceItems))
+                        await ImportFSContentRowAsync(node, rows.FirstOrDefault(r => r.Item1 == node.FullUrl), destination, library, teamId, importOptions);
                 MigrationConfig.FinishAddItems();
                 await BlockingCollectionHandle;
                 MigrationConfig.Report.MigrationStatus = MigrationStatus = MigrationStatus.Completed;
@@ -1967,6 +1977,40 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 ShowMigrationCompleteDialog();
             }
         }
+        /// <summary>
+        /// One configuration row of a scheduled file system content job, as the wizard's run does it:
+        /// the folder walked (filtered by the template's dates), then imported into its destination.
+        /// </summary>
+        private async Task ImportFSContentRowAsync(SKFileSystemTree node, Tuple<string, SPObjectMigrateAs, bool> row, Resource folder, Resource library, string teamId,
+            MessageType.ImportCopyOptionsMessage importOptions)
+        {
+            bool isFolder = Enum.TryParse(Convert.ToString(node.Type), out SharePointSiteObject kind) && (kind == SharePointSiteObject.Folder || kind == SharePointSiteObject.FileSystemFolder);
+            bool toChannel = isFolder && row?.Item2 == SPObjectMigrateAs.CreateNewChannel;
+            bool toLibrary = isFolder && row?.Item2 == SPObjectMigrateAs.MergeToLibrary;
+            if (toChannel)
+            {
+                // The channel's folder is the folder of its name at the library's root.
+                using (var teamsImporter = MigrationBaseFactory.GetInstance<ISKSharepointToTeamsImporter>())
+                    node.Name = (await teamsImporter.CreateChannel(MigrationConfig.DestinationConnection.MicrosoftConnections.FirstOrDefault(), node.Name, node.Name, teamId)).DisplayName;
+                node.Url = "/" + node.Name;
+            }
+            FileSystemTree = new List<SKFileSystemTree>();
+            if (!toLibrary)
+                FileSystemTree.Add(node);
+            if (isFolder)
+                await Task.Run(() => IterateFileSystemFolders(node.FullUrl, toLibrary ? string.Empty : node.Name, node.ID, CMTemplateMessage,
+                    new ImportAdditionalOptions { ImportCopyOptions = importOptions }, IoC.Get<IZetaFileSystemManager>()));
+            if (row?.Item3 == true)
+                FileSystemTree = FileSystemTree.Where(n => n == node || Equals(n.Type, SharePointSiteObject.File)).Select(n =>
+                {
+                    if (n != node) n.Url = (toLibrary ? string.Empty : node.Name) + "/" + n.Name;
+                    return n;
+                }).ToList();
+            var destination = toChannel || toLibrary ? library : folder;
+            using (var importer = MigrationBaseFactory.GetInstance<ISKFileSystemToSPImporter>())
+                await importer.StartImportFromFsToSP(FileSystemTree, destination, destination.SiteUrl, importOptions, CMTemplateMessage);
+        }
+
         //Store file system tree
         private void GetFileSystemTree(MessageType.ContentMigrationTemplateMessage contentMigrationTemplateMessage, ImportAdditionalOptions importoptions)
         {

@@ -82,6 +82,12 @@ namespace Cyrenex.SPMigrator.Tests.Teams
         public void TeamsToTeamsCreatesTheTeamAndCopiesPostsWithRepliesInOrder()
         {
             var user = _graph.AddUser("Ann", "ann@contoso.test");
+            var bob = _graph.AddUser("Bob", "bob@contoso.test");
+            // The mappings step mapped Ann to Bob: her posts are Bob's in the destination team.
+            _config.PeopleOrGroupMappings = new List<SKPeopleOrGroupInfo>
+            {
+                new SKPeopleOrGroupInfo { SourceUserOrGroup = new SKPeopleOrGroupInfo { Email = "ann@contoso.test" }, DestUserOrGroup = new SKPeopleOrGroupInfo { LoginName = "bob@contoso.test" } }
+            };
             var source = _graph.AddTeam("Sales");
             var channel = _graph.AddChannel((string)source["id"], "Leads");
             string messages = $"teams/{source["id"]}/channels/{channel["id"]}/messages";
@@ -106,7 +112,7 @@ namespace Cyrenex.SPMigrator.Tests.Teams
             var copied = _graph.Items($"teams/{dest["id"]}/channels/{destChannel["id"]}/messages").Single();
             Assert.Equal("first", (string)copied["body"]["content"]);
             Assert.Equal(new DateTime(2020, 1, 1, 9, 0, 0, DateTimeKind.Utc), ((DateTime)copied["createdDateTime"]).ToUniversalTime());
-            Assert.Equal((string)user["id"], (string)copied["from"]["user"]["id"]);
+            Assert.Equal((string)bob["id"], (string)copied["from"]["user"]["id"]);
             Assert.Equal("answer", (string)_graph.Items($"teams/{dest["id"]}/channels/{destChannel["id"]}/messages/{copied["id"]}/replies").Single()["body"]["content"]);
         }
 

@@ -599,8 +599,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                 GlobalSettingsViewModel.ContentMigrationTemplateMessage.ContentTypeMapping = MappingsViewModel.TeamsContentTypeMappingsViewModel.ContentTypeMappings;
                 SetScheduleTimeForMiration();
                 MigrationConfig.ActionType = ActionType.Content;
-                // The job holds the picked files and folders (walked when it runs), the template, and
-                // the channel folder with the copy options.
+                // The job holds the picked files and folders (walked when it runs), the template, the
+                // channel folder with the copy options, and for the configuration step's rows the
+                // library, the team and each row's choice (migrate as, flatten), which the run follows.
+                var rows = FSChannelConfigurationViewModel?.RawSlackChannelResources;
                 var schedule = GlobalSettingsViewModel.ScheduleJobConfiguration;
                 var scheduledItem = new ScheduledItem
                 {
@@ -613,7 +615,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                     MigrationStatus = ScheduledMigrationStatus.Pending,
                     SelectedSourceItems = JsonConvert.SerializeObject(GetSelectedNodes()),
                     CopyOptions = SerializationHelper.Serialize(GlobalSettingsViewModel.ContentMigrationTemplateMessage),
-                    AditionalInfo = JsonConvert.SerializeObject(Tuple.Create(await GetDestinationFolderAsync(), GlobalSettingsViewModel.ImportCopyOptionsMessage)),
+                    AditionalInfo = JsonConvert.SerializeObject(Tuple.Create(await GetDestinationFolderAsync(), GlobalSettingsViewModel.ImportCopyOptionsMessage,
+                        rows == null ? null : _contentMigrationInputPackage?.TargetList ?? (await GetSharedDocumentLibraryAsync(MigrationConfig.DestinationConnection)).ToResource(),
+                        TeamTargetResourceExplorerViewModel.SelectedTeam?.Id,
+                        rows?.Where(r => r.CanMigrate).Select(r => Tuple.Create(r.Id, r.FSObjectMigrateAs, r.CanMergeNestedFolder)).ToList())),
                     ParentId = schedule.ScheduleParent?.Id ?? 0,
                     ParentName = schedule.ScheduleParent?.Title ?? string.Empty,
                     ScheduleInterval = schedule.SelectedInterval,
@@ -679,14 +684,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
         /// <summary>
         /// The explorer's picked files and folders as the import's top-level nodes: with the
         /// configuration step (folders picked), only its rows to migrate, under their destination
-        /// names; the rows a channel or the library takes are left to GetImportsAsync.
+        /// names (where each goes is the row's choice, followed by GetImportsAsync or the scheduled run).
         /// </summary>
         private List<SKFileSystemTree> GetSelectedNodes()
         {
             var rows = FSChannelConfigurationViewModel?.RawSlackChannelResources;
             return SourceExplorer.SelectedResources
                 .Select(s => (Item: s, Row: rows?.FirstOrDefault(r => r.Id == s.Path)))
-                .Where(p => rows == null || p.Row != null && p.Row.CanMigrate && p.Row.FSObjectMigrateAs == SPObjectMigrateAs.MigrateAsFolder && !p.Row.CanMergeNestedFolder)
+                .Where(p => rows == null || p.Row != null && p.Row.CanMigrate)
                 .Select(p =>
                 {
                     var node = ToNode(p.Item.Type == Constant.FileFolder ? (FileSystemInfo)new DirectoryInfo(p.Item.Path) : new FileInfo(p.Item.Path), string.Empty, null);
