@@ -54,12 +54,16 @@ namespace Cyrenex.SPMigrator.Teams
         };
 
         /// <summary>
-        /// The team named name, or a new one (its group first, then the team on it) with that name,
+        /// The team named name, or whose group has the alias (the configuration step's "merge with
+        /// the existing team"), or a new one (its group first, then the team on it) with that name,
         /// description, privacy and alias; an empty alias becomes the name without spaces.
         /// </summary>
         protected async Task<(string Id, bool IsNew)> EnsureTeam(GraphBaseClient client, string name, string description, KindOfTeam kind, string alias)
         {
-            var existing = (await client.GetCollectionAsync("teams")).FirstOrDefault(t => string.Equals((string)t["displayName"], name, StringComparison.OrdinalIgnoreCase));
+            var teams = await client.GetCollectionAsync("teams");
+            var sameAlias = string.IsNullOrEmpty(alias) ? null : (await client.GetCollectionAsync("groups")).FirstOrDefault(g => string.Equals((string)g["mailNickname"], alias, StringComparison.OrdinalIgnoreCase));
+            var existing = teams.FirstOrDefault(t => string.Equals((string)t["displayName"], name, StringComparison.OrdinalIgnoreCase))
+                           ?? teams.FirstOrDefault(t => sameAlias != null && (string)t["id"] == (string)sameAlias["id"]);
             if (existing != null)
                 return ((string)existing["id"], false);
             var group = await client.PostAsync("groups", new JObject

@@ -178,6 +178,23 @@ namespace Cyrenex.SPMigrator.Tests.Teams
         }
 
         [Fact]
+        public void TeamsToTeamsMergesIntoTheTeamWhoseAliasTheConfigurationStepFound()
+        {
+            var sales = _graph.AddTeam("Sales");
+            var vertrieb = _graph.AddTeam("Vertrieb");
+            _graph.AddChannel((string)sales["id"], "Leads");
+
+            using (var importer = _factory.GetInstance<ITeamsToTeamsImporter>())
+                importer.StartTeamsToTeamsMigration(new List<TeamConfiguredResource>
+                {
+                    new TeamConfiguredResource { Id = (string)sales["id"], TeamName = "Sales", DestinationName = "Sales EU", TeamGroupAliasName = "Vertrieb", CanMigrate = true }
+                }, _ms, _ms).Wait();
+
+            Assert.DoesNotContain(_graph.Items("teams"), t => (string)t["displayName"] == "Sales EU");
+            Assert.Contains(_graph.Items($"teams/{vertrieb["id"]}/channels"), c => (string)c["displayName"] == "Leads");
+        }
+
+        [Fact]
         public void ChannelFilesAreFlattenedAndItsConversationSavedAsAPageWithoutPosts()
         {
             var site = SharePointServer.Start(_graph.SharePointRootUrl);

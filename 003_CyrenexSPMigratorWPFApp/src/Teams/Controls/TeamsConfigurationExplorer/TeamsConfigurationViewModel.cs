@@ -645,7 +645,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamsConfigurationExplorer
             if (teamResourceViewModel.CanMigrate)
             {
                 teamResourceViewModel.ActionDescription = $"Migrate “{teamResourceViewModel.Team.DisplayName}” Team as “{teamResourceViewModel.DestName}” in destination tenant" +
-                    $" with “{teamResourceViewModel.KindOfChannel.ToString()}” privacy level and Group alias as “{teamResourceViewModel.GroupAlias}”";
+                    $" with “{teamResourceViewModel.KindOfTeam.ToString()}” privacy level and Group alias as “{teamResourceViewModel.GroupAlias}”";
             }
             else
             {
