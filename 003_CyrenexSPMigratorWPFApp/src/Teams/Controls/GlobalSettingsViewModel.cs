@@ -311,9 +311,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
             // This property raises no change notification, so its value has to be settled here,
             // before the view reads it.
             ShowTurboButton = hasAzureConnection;
-            // Content and Chat modules both count as content migration. This decides whether
-            // NavigateToNextScreen builds a ContentMigrationTemplateMessage.
-            IsContentMigration = MigrationConfig.MigrationModule == MigrationModule.ChatMigration || MigrationConfig.MigrationModule == MigrationModule.ContentMigration;
+            // Content and Chat modules both count as content migration (Chat: the Teams to Teams
+            // content wizard, TeamsContentMigration, whose runs read the template). This decides
+            // whether NavigateToNextScreen builds a ContentMigrationTemplateMessage.
+            IsContentMigration = IsChatMigration || MigrationConfig.MigrationModule == MigrationModule.ContentMigration;
             TurboOptionVisibility = Visibility.Visible;
             // Defaults copy everything with zero versions. Both filter-range dates start at the
             // current time.
@@ -347,11 +348,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
             ScheduleJobConfiguration = new ScheduledMigration.ScheduleConfigurationViewModel();
             // Teams and Chat show the migrated-message and site settings options. Only Chat also
             // shows the option to add non-existing members.
-            if (MigrationConfig.MigrationModule == MigrationModule.TeamsMigration || MigrationConfig.MigrationModule == MigrationModule.ChatMigration)
+            if (MigrationConfig.MigrationModule == MigrationModule.TeamsMigration || IsChatMigration)
             {
                 CanShowMigratedMessageVisibility = Visibility.Visible;
                 CanShowSiteSettings = true;
-                if (MigrationConfig.MigrationModule == MigrationModule.ChatMigration)
+                if (IsChatMigration)
                 {
                     CanAddNonExistingMembersVisibility = Visibility.Visible;
                 }
@@ -378,13 +379,16 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
             }
         }
 
+        /// <summary>The Chat module: the Teams to Teams content wizard names it TeamsContentMigration.</summary>
+        private bool IsChatMigration => MigrationConfig.MigrationModule == MigrationModule.ChatMigration || MigrationConfig.MigrationModule == MigrationModule.TeamsContentMigration;
+
         /// <summary>
         /// Does nothing outside Teams and Chat. In those modules it switches off site structure,
         /// list and library copying, list content, workflows, views and columns.
         /// </summary>
         public void MigrateAssociatedTeam()
         {
-            if (MigrationConfig.MigrationModule == MigrationModule.TeamsMigration || MigrationConfig.MigrationModule == MigrationModule.ChatMigration)
+            if (MigrationConfig.MigrationModule == MigrationModule.TeamsMigration || IsChatMigration)
             {
                 ListCopyOption.IsSiteNavigationAndQuickLaunch = false;
                 ListCopyOption.IsSubsites = false;

@@ -635,8 +635,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.GlobalSettings
 				UnAuthenticatedUserMsg = "This conversation migrated from <-- Channel name -->";
 			}
 
-			// The add-non-existing-members option is shown only for public and private channels.
-			if (MigrationConfig.MigrationModule == MigrationModule.SlackPublicChannel || MigrationConfig.MigrationModule == MigrationModule.SlackPrivateChannel)
+			// The add-non-existing-members option is shown only for public and private channels (the
+			// channel contents and private channels wizards, MsTeams and SLACKPRIVATECHANNELS, whose jobs carry it).
+			if (MigrationConfig.MigrationModule == MigrationModule.SlackPublicChannel || MigrationConfig.MigrationModule == MigrationModule.SlackPrivateChannel
+				|| MigrationConfig.MigrationModule == MigrationModule.MsTeams || MigrationConfig.MigrationModule == MigrationModule.SLACKPRIVATECHANNELS)
 			{
 				CanAddNonExistingMembersVisibility = Visibility.Visible;
 			}

@@ -82,6 +82,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamResourceExplorer
         {
             var picked = selectedItems?.Cast<SKTenantGroup>().ToList() ?? new List<SKTenantGroup>();
             SelectedTeams = AllowMultiResourceSelection ? picked : picked.Take(1).ToList();
+            // The wizard's later steps were made for the teams picked before (a team added to the
+            // selection leaves SelectedTeam as it was).
+            EventAggregator.PublishOnUIThread(new Messages.ResetTeamValuesMessage { CurrentScreenNumber = NextScreenNumber - 1, ViewModelId = ParentViewModelId });
         }
 
         /// <summary>The picked team's site; filled by FetchAndFillConnection.</summary>
