@@ -199,6 +199,14 @@ namespace SharePointHost
     {
         public SPPrincipal Principal { get; set; }
         public List<string> Roles { get; } = new List<string>();
+
+        /// <summary>A copy of the assignment, as an object breaking inheritance takes its parent's.</summary>
+        public SPRoleAssignment Copy()
+        {
+            var copy = new SPRoleAssignment { Principal = Principal };
+            copy.Roles.AddRange(Roles);
+            return copy;
+        }
     }
 
     internal static class DictionaryExtensions

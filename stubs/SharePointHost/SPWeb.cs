@@ -92,12 +92,7 @@ namespace SharePointHost
                 HasUniqueRoleAssignments = true;
                 RoleAssignments.Clear();
                 if (copyRoleAssignments)
-                    foreach (var a in inherited)
-                    {
-                        var copy = new SPRoleAssignment { Principal = a.Principal };
-                        copy.Roles.AddRange(a.Roles);
-                        RoleAssignments.Add(copy);
-                    }
+                    RoleAssignments.AddRange(inherited.Select(a => a.Copy()));
             }
         }
 
