@@ -84,11 +84,7 @@ namespace SharePointHost
                     throw new InvalidOperationException($"The list '{Title}' inherits its permissions; break inheritance first.");
                 string role = Web.RoleDefinitions.FirstOrDefault(r => r.Equals(roleDefinition, StringComparison.OrdinalIgnoreCase))
                               ?? throw new InvalidOperationException($"Permission level '{roleDefinition}' does not exist in the web.");
-                var assignment = RoleAssignments.FirstOrDefault(r => r.Principal == principal);
-                if (assignment == null)
-                    RoleAssignments.Add(assignment = new SPRoleAssignment { Principal = principal });
-                if (!assignment.Roles.Contains(role, StringComparer.OrdinalIgnoreCase))
-                    assignment.Roles.Add(role);
+                SPRoleAssignment.Grant(RoleAssignments, principal, role);
             }
         }
 
@@ -97,14 +93,7 @@ namespace SharePointHost
         {
             lock (Sync)
             {
-                var assignment = RoleAssignments.FirstOrDefault(r => r.Principal == principal);
-                if (assignment == null)
-                    return false;
-                int removed = roleDefinitions == null ? assignment.Roles.Count
-                    : assignment.Roles.RemoveAll(r => roleDefinitions.Contains(r, StringComparer.OrdinalIgnoreCase));
-                if (roleDefinitions == null || assignment.Roles.Count == 0)
-                    RoleAssignments.Remove(assignment);
-                return removed > 0;
+                return SPRoleAssignment.Revoke(RoleAssignments, principal, roleDefinitions);
             }
         }
 

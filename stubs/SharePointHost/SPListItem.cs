@@ -143,11 +143,7 @@ namespace SharePointHost
             {
                 if (!List.Web.RoleDefinitions.Any(r => r.Equals(roleDefinition, StringComparison.OrdinalIgnoreCase)))
                     throw new InvalidOperationException($"Permission level '{roleDefinition}' does not exist in the web.");
-                var assignment = RoleAssignments.FirstOrDefault(r => r.Principal == principal);
-                if (assignment == null)
-                    RoleAssignments.Add(assignment = new SPRoleAssignment { Principal = principal });
-                if (!assignment.Roles.Contains(roleDefinition, StringComparer.OrdinalIgnoreCase))
-                    assignment.Roles.Add(roleDefinition);
+                SPRoleAssignment.Grant(RoleAssignments, principal, roleDefinition);
             }
         }
 
@@ -199,6 +195,32 @@ namespace SharePointHost
     {
         public SPPrincipal Principal { get; set; }
         public List<string> Roles { get; } = new List<string>();
+
+        /// <summary>Gives the principal the level among an object's assignments (its assignment is added when it has none).</summary>
+        internal static void Grant(List<SPRoleAssignment> assignments, SPPrincipal principal, string role)
+        {
+            var assignment = assignments.FirstOrDefault(r => r.Principal == principal);
+            if (assignment == null)
+                assignments.Add(assignment = new SPRoleAssignment { Principal = principal });
+            if (!assignment.Roles.Contains(role, StringComparer.OrdinalIgnoreCase))
+                assignment.Roles.Add(role);
+        }
+
+        /// <summary>
+        /// Takes the given levels (all of them when roleDefinitions is null) from the principal among an object's
+        /// assignments; an assignment left with no level goes. False when the principal had none of them.
+        /// </summary>
+        internal static bool Revoke(List<SPRoleAssignment> assignments, SPPrincipal principal, IEnumerable<string> roleDefinitions)
+        {
+            var assignment = assignments.FirstOrDefault(r => r.Principal == principal);
+            if (assignment == null)
+                return false;
+            int removed = roleDefinitions == null ? assignment.Roles.Count
+                : assignment.Roles.RemoveAll(r => roleDefinitions.Contains(r, StringComparer.OrdinalIgnoreCase));
+            if (roleDefinitions == null || assignment.Roles.Count == 0)
+                assignments.Remove(assignment);
+            return removed > 0;
+        }
 
         /// <summary>A copy of the assignment, as an object breaking inheritance takes its parent's.</summary>
         public SPRoleAssignment Copy()
