@@ -29,10 +29,9 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
             var text = searchText?.Trim();
             if (string.IsNullOrEmpty(text))
                 return Task.FromResult(result);
-            // User asks for users alone; a group kind for groups (and site users with includeSiteUsers);
-            // SecurityGroup (what "User | SecurityGroup" gives) and All for both.
-            bool groups = principalType != PrincipalType.User;
-            bool users = principalType == PrincipalType.User || principalType == PrincipalType.SecurityGroup || principalType == PrincipalType.All || includeSiteUsers;
+            // The kinds combine: User asks for users (as includeSiteUsers does); any other kind for groups.
+            bool groups = (principalType & ~PrincipalType.User) != PrincipalType.None;
+            bool users = principalType.HasFlag(PrincipalType.User) || includeSiteUsers;
             var urls = siteUrls != null && siteUrls.Count > 0 ? siteUrls : new List<string> { connection?.SiteUrl };
             foreach (var url in urls.Where(u => !string.IsNullOrEmpty(u)).Distinct(StringComparer.OrdinalIgnoreCase))
             {

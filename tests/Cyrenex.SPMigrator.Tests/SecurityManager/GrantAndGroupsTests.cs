@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 using Cyrenex.SPMigrator.SKModels;
@@ -66,6 +67,40 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             var editors = _sp.Principals.Single(p => p.IsGroup && p.Title == "Editors");
             Assert.Contains(editors.Members, m => m.LoginName == "jane@example.org");
             Assert.DoesNotContain(_root.RoleAssignments, a => a.Principal.LoginName == "jane@example.org");
+        }
+
+        // The grant dialog's picker, made as the dialog makes it on the screen's site tree, finds a
+        // user and a group by name; Share gives them the level on the site and on a list.
+        [Fact]
+        public async Task GrantPickerFindsUsersAndGroupsByName()
+        {
+            _sp.AddUser("i:0#.f|membership|jane.doe@contoso.com", "Jane Doe", "jane.doe@contoso.com");
+            _sp.AddGroup("Team Leads");
+            var docs = _root.AddList("Docs", "Docs", true);
+            var factory = SiteMangementViewModel.NewRun(_container, _connection);
+            var tree = new SiteTreeViewModel(factory, new EventAggregator(), _connection, new SiteExplorerBase { MigrationBaseFactory = factory, MigrationConfig = factory.MigrationConfig });
+            await Until(() => tree.SelectedResourceNodes.Count > 0 && !tree.IsBusy);
+            var picker = new PeoplePicker(factory, _connection, tree.GetSiteCollectionUrls(), true, PrincipalType.USER | PrincipalType.SKDISTRIBUTIONLIST | PrincipalType.GROUP, false);
+            foreach (var name in new[] { "Jane", "Team" })
+            {
+                picker.SMPrincipals = null;
+                picker.SearchText = name;
+                await Until(() => picker.SMPrincipals != null && !picker.IsFetchingData);
+                picker.SelectedItem = Assert.Single(picker.SMPrincipals);
+            }
+
+            var edit = new List<SMPermissionLevel> { new SMPermissionLevel { Name = "Edit" } };
+            Assert.True(await _manager.GrantPermission(_connection, _root.Url, picker.SelectedItems.ToList(), edit, true, new SMOptions(), null));
+            var list = (await _manager.GetLists(_connection, _root.Url)).Single(l => l.Id == docs.Id).ToResource();
+            Assert.True(await _manager.GrantPermission(_connection, _root.Url, picker.SelectedItems.ToList(), edit, true, new SMOptions(), list));
+            foreach (var assignments in new[] { _root.RoleAssignments, docs.RoleAssignments })
+                Assert.Equal(new[] { "Jane Doe", "Team Leads" }, assignments.Where(a => a.Roles.Contains("Edit")).Select(a => a.Principal.Title));
+        }
+
+        private static async Task Until(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+                await Task.Delay(50);
         }
 
         // Names already taken are refused with an error the dialog may go on from.
