@@ -296,6 +296,9 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.SetUpDefaultGroupsD
             // selectedSites must hold at least one site. Only the first one drives the group
             // lookup, the suggested names and the update.
             SelectedSite = selectedSites[0];
+            VisitorsGrpPicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls);
+            MembersGrpPicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls);
+            OwnersGrpPicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls);
             // Groups are loaded only for a single site. With several sites, Groups stays null and
             // no default group or suggested name is filled in. GetExistingGroups is async void, so
             // this constructor goes on once that method reaches an await that has not yet
@@ -306,9 +309,6 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.SetUpDefaultGroupsD
             // every other mode each of the three starts on an existing group.
             IsNewOwnersGroup = IsNewVisitorsGroup = IsNewMembersGroup = (permission == WebPermissionOperations.BreakWithOutPermissions);
             BreakPermissionValidator = new BreakPermissionValidator();
-            VisitorsGrpPicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls);
-            MembersGrpPicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls);
-            OwnersGrpPicker = new PeoplePicker(migrationBaseFactory, connection, siteColUrls);
             // Turns validation on for every later Error and indexer read.
             isDirty = true;            
             PopupHeight = 700;           
