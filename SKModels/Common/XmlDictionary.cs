@@ -9,8 +9,11 @@ namespace Cyrenex.SPMigrator.SKModels.Common
     /// A dictionary that XmlSerializer can write and read (a plain Dictionary cannot): each entry
     /// is an &lt;item&gt; holding a &lt;key&gt; and a &lt;value&gt;, each written by the serializer of its type.
     /// The mapping dialogs hand their content type mappings (source -> destination) on in it.
+    /// As JSON (a scheduled job's saved copy options) it is a list of key/value pairs: JSON names
+    /// only text keys, and these keys are content types.
     /// </summary>
     [XmlRoot("dictionary")]
+    [Newtonsoft.Json.JsonArray]
     public class XmlDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IXmlSerializable
     {
         public XmlSchema GetSchema() => null;

@@ -7,20 +7,25 @@ namespace Cyrenex.SPMigrator.Helper.ConfigPackage
 {
     /// <summary>
     /// What every run (migration, report, scheduled job) carries: its id, its logger, the token
-    /// that cancels it and the container scope its services are resolved from.
+    /// that cancels it and the container scope its services are resolved from. A scheduled job stores
+    /// the id only: the screen that reads the job back gives it a logger, cancellation and scope of its own.
     /// </summary>
     public class CyrenexBaseConfig
     {
         public Guid Id { get; set; } = Guid.NewGuid();
 
+        [Newtonsoft.Json.JsonIgnore]
         public ISKLogger Logger { get; set; }
 
+        [Newtonsoft.Json.JsonIgnore]
         public CancellationToken CancellationToken { get; set; }
 
         /// <summary>The source of CancellationToken; cancelling it stops the run.</summary>
+        [Newtonsoft.Json.JsonIgnore]
         public CancellationTokenSource cts { get; set; }
 
         /// <summary>The lifetime scope, begun for this run, that its factory resolves services from.</summary>
+        [Newtonsoft.Json.JsonIgnore]
         public ILifetimeScope Scope { get; set; }
 
         /// <summary>
