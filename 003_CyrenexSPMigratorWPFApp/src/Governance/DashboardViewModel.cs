@@ -552,6 +552,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                     break;
                 case ReportItemType.SMSites:
                 case ReportItemType.SPSiteActiveStatus:
+                case ReportItemType.ActiveSites:
                 case ReportItemType.RecentSiteActivities:
                 case ReportItemType.AllSitesList:
                     GridControlBase = new SPSiteGridChartControlViewModel(ViewModelId, _viewAllGovernanceConfig, EventAggregator, message.ReportItemType, ReportModule.SPListAnalytics, message.SelectedResources, Connection) { ViewFilterText = message.FilterText };

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Autofac;
 using Caliburn.Micro;
 using Cyrenex.SKGovernance.Services.AuditManager;
-using Cyrenex.SKGovernance.Services.BackgroundManager;
 using Cyrenex.SKGovernance.Services.Factory;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SKGovernance.Services.SPHelper;
@@ -15,19 +14,14 @@ using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Logger;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
-using Cyrenex.SPMigrator.Services.ScheduledMigration;
-using Cyrenex.SPMigrator.WPF.App.Governance.Controls;
-using Cyrenex.SPMigrator.WPF.App.Governance.Dialogs;
-using Cyrenex.SPMigrator.WPF.App.Governance.Messages;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
-using System.Windows;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance
 {
     /// <summary>
     /// The governance tab of one connection (ItemsViewModel opens it on StartGovernanceMessage):
-    /// the site collection the connection reaches, the data-collection job that reads it into the
-    /// local store, and the dashboard (DashboardViewModel) over what that job collected. The tab is a
+    /// the site collection the connection reaches, the data-collection job that the scheduler runs
+    /// to read it into the local store, and the dashboard (DashboardViewModel) over what that job collected. The tab is a
     /// governance run of its own: its configuration and the factory of its services live in a
     /// child scope that closes with the tab.
     /// </summary>
@@ -105,7 +99,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
                 await LoadJobAndTotalsAsync();
                 // The dashboard reports on the site collection (its widgets send their messages to
                 // this tab's id). Its own configuration is a child of this tab's, whose token it
-                // cancels when made, so this tab takes a fresh one for its collection runs.
+                // cancels when made, so this tab takes a fresh one for the services its factory gives.
                 Dashboard = new DashboardViewModel(ViewModelId, GovernanceBaseFactory, EventAggregator, new List<SMResource>(), Resources, Connection, null, DialogManager);
                 GovernanceConfig.cts = new CancellationTokenSource();
                 GovernanceConfig.CancellationToken = GovernanceConfig.cts.Token;
@@ -122,78 +116,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
             }
         }
 
-        /// <summary>
-        /// Runs the site collection's data-collection job now (it is made, scheduled daily, when the
-        /// site collection has none): the job reads the site collection into the local store, and
-        /// the totals are then computed again from what it stored.
-        /// </summary>
-        public async void CollectNow()
-        {
-            if (Resources.Count == 0 || IsBusy) return;
-            try
-            {
-                IsBusy = true;
-                JobStatus = "Collecting...";
-                var existing = await FindJobAsync();
-                var job = existing ?? new ScheduleJobView
-                {
-                    Id = Guid.NewGuid(),
-                    SiteColId = Resources[0].SiteId.ToString(),
-                    SiteColUrl = Resources[0].Url,
-                    ScheduleInterval = GovernanceScheduleInterval.daily_run,
-                    ScheduledDate = DateTime.UtcNow,
-                    StartsFrom = DateTime.UtcNow,
-                    MachineId = Environment.MachineName,
-                    UserName = Connection.Credentials?.UserName
-                };
-                // The scheduler reads a daily job's time from its interval configuration: the job
-                // runs every day at the time of its first collection.
-                if (string.IsNullOrEmpty(job.IntervalConfiguration))
-                    job.IntervalConfiguration = new ScheduleConfiguration { SelectedInterval = GovernanceScheduleInterval.daily_run, StartFrom = DateTime.Now, Daily = new Daily { Time = DateTime.Now.TimeOfDay } }.GetIntervalConfiguration(0);
-                job.Status = ScheduledJobStatus.Inprogress;
-                job.LastRan = DateTime.UtcNow;
-                using (var store = GovernanceBaseFactory.GetInstance<ISqliteManager>())
-                {
-                    store.CyrenexBaseConfig = GovernanceConfig;
-                    await store.SaveOrUpdateDataCollectionJobAsync(job.GetDataCollectionJob(), true);
-                }
-                // As when a job is created elsewhere, the dialog's "Governance Settings" link opens
-                // the jobs tab.
-                if (existing == null)
-                    _ = DialogManager.ShowModalPopup(new InformationDialogViewModel(EventAggregator, Constant.Info, "Data Collection Job created successfully. Reports will be available after the completion of the Job. You can manage your Job(s) at",
-                        Visibility.Visible, "Governance Settings", 1, new List<KeyValuePair<string, string>>()) { Module = MigrationModule.Governance }, this);
-                await GovernanceBaseFactory.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
-                // The scheduler takes the job, scheduled again after its run, into its list.
-                EventAggregator.PublishOnUIThread(new UpdateGovernanceScheduledJobsMessage());
-                await LoadJobAndTotalsAsync();
-                if (Dashboard != null) await Dashboard.InitializeAsync();
-            }
-            catch (Exception ex)
-            {
-                JobStatus = "The data collection failed: " + ex.Message;
-                GovernanceConfig.Logger.LogException(ex, "");
-            }
-            finally
-            {
-                IsBusy = false;
-            }
-        }
-
-        private async Task<ScheduleJobView> FindJobAsync()
+        private async Task<DataCollectionJob> FindJobAsync()
         {
             using (var store = GovernanceBaseFactory.GetInstance<ISqliteManager>())
             {
                 store.CyrenexBaseConfig = GovernanceConfig;
-                var job = (await store.GetDataCollectionJobsAsync())
+                return (await store.GetDataCollectionJobsAsync())
                     .FirstOrDefault(s => !s.IsSoftDelete && s.SiteColId == Resources[0].SiteId.ToString());
-                if (job == null) return null;
-                return new ScheduleJobView
-                {
-                    Id = job.Id, SiteColId = job.SiteColId, SiteColUrl = job.SiteColUrl, IsEntireTenantSync = job.IsEntireTenantSync,
-                    IsCentralAdmin = job.IsCentralAdmin, Status = job.Status, ScheduleInterval = job.ScheduleInterval,
-                    IntervalConfiguration = job.IntervalConfiguration, ScheduledDate = job.ScheduledDate, StartsFrom = job.StartsFrom,
-                    EndsOn = job.EndsOn, LastRan = job.LastRan, MachineId = job.MachineId, UserId = job.UserId, UserName = job.UserName
-                };
             }
         }
 

@@ -9,6 +9,7 @@ using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Office365API;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.WPF.App.Helper;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Governance
@@ -30,6 +31,8 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             data.Lists.Add(new SPO365List { Id = Guid.NewGuid(), Title = "Documents", IsLibrary = true, ItemCount = 4, Size = 900 });
             data.Lists.Add(new SPO365List { Id = Guid.NewGuid(), Title = "Policies", IsLibrary = true, ItemCount = 2, Size = 100 });
             data.Lists.Add(new SPO365List { Id = Guid.NewGuid(), Title = "Tasks", IsLibrary = false, ItemCount = 7 });
+            data.Webs.Add(new SPO365Web { Id = Guid.NewGuid(), Title = "HR", Url = "http://127.0.0.1/sites/hr", ListsCount = 1, LibraryCount = 2 });
+            data.Webs.Add(new SPO365Web { Id = Guid.NewGuid(), Title = "Team", Url = "http://127.0.0.1/sites/hr/team", ListsCount = 1 });
             data.Users.Add(new SMUser { LoginName = "a", Title = "Ann", IsExternal = false });
             data.Users.Add(new SMUser { LoginName = "b", Title = "Bob", IsExternal = true });
             data.Users.Add(new SMUser { LoginName = "c", Title = "Cy", IsExternal = true });
@@ -52,6 +55,24 @@ namespace Cyrenex.SPMigrator.Tests.Governance
 
                 Assert.Equal(new[] { "Documents:4", "Policies:2" }, series[0].Activities.Select(a => a.Name + ":" + a.Count));
                 Assert.Equal(new[] { 900, 100 }, series[1].Activities.Select(a => a.Count));
+            }
+        }
+
+        [Fact]
+        public async Task ListAndWebTemplatesReadTheCollectedValuesTheirAxesName()
+        {
+            var resources = new List<SMResource> { new SMResource { SiteId = _siteId } };
+            var templates = ModelHelper.GetDefaultListTemplates().Concat(ModelHelper.GetDefaultSiteTemplates()).ToList();
+            using (var manager = new GraphManager(_store))
+            {
+                async Task<IEnumerable<string>> Points(string template) =>
+                    (await manager.GetGraphDataAsync(templates.First(t => t.Name == template), resources))[0].Activities.Select(a => a.Name + ":" + a.Count);
+
+                Assert.Equal(new[] { "Documents:900", "Policies:100", "Tasks:0" }, await Points("Top Libraries by size"));
+                Assert.Equal(new[] { "Documents:4", "Policies:2", "Tasks:7" }, await Points("Top List/Libraries with highest items"));
+                Assert.Equal(new[] { "DocumentLibrary:2", "GenericList:1" }, await Points("Lists/Libraries by templates"));
+                // The web chart counts the sub webs, as its grid (the web grid) lists them.
+                Assert.Equal(new[] { "Team:1" }, await Points("Top Webs with highest Lists/Libraries"));
             }
         }
 

@@ -11,12 +11,14 @@ using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.BackgroundManager;
 using Cyrenex.SKGovernance.Services.Contracts;
 using Cyrenex.SKGovernance.Services.DashBoard;
+using Cyrenex.SKGovernance.Services.Graphs;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SKGovernance.Services.SPHelper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Logger;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.WPF.App.Helper;
 using SharePointHost;
 using Xunit;
 
@@ -111,6 +113,21 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         }
 
         [Fact]
+        public async Task ActivityTemplateCountsTheSitesAuditRowsByDay()
+        {
+            var batch = NewBatch();
+            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { await ScheduleJob(_sp.BaseUrl + "/sites/hr") });
+            var hr = _sp.FindWeb("/sites/hr");
+            var resources = new List<SMResource> { new SMResource { SiteId = hr.Id, Url = hr.Url, SiteUrl = hr.Url } };
+            var template = ModelHelper.GetDefaultSiteTemplates().First(t => t.Name == "Internal vs External Activities");
+
+            var series = await new GraphManager(batch.GetInstance<ISqliteManager>(), batch.GetInstance<ISPDataProvider>()).GetGraphDataAsync(template, resources);
+
+            // Today's creations: the two files and the sub web's task.
+            Assert.Equal(DateTime.UtcNow.Date.ToShortDateString() + ":3", series[0].Activities.Select(a => a.Name + ":" + a.Count).Single());
+        }
+
+        [Fact]
         public async Task JobWhoseServerDoesNotAnswerEndsInError()
         {
             var job = await ScheduleJob("http://127.0.0.1:1/sites/none");
@@ -129,10 +146,12 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { job });
 
             var store = batch.GetInstance<ISqliteManager>();
+            var siteId = _sp.FindWeb("/sites/hr").Id.ToString();
+            Assert.Equal("HR", (await store.GetActiveSCBySiteColIdAsync(siteId)).Site.Title);
             job.IsSoftDelete = true;
             await store.SaveOrUpdateDataCollectionJobAsync(job, true);
 
-            Assert.Null(await store.GetActiveSCBySiteColIdAsync(_sp.FindWeb("/sites/hr").Id.ToString()));
+            Assert.Null(await store.GetActiveSCBySiteColIdAsync(siteId));
         }
 
         public void Dispose()

@@ -111,6 +111,14 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         }
 
         [Fact]
+        public async Task GroupsOfAnotherSiteCollectionAreNotItsGroups()
+        {
+            var run = await CollectedRun();
+            using (var users = run.GetInstance<IUserAnalytics>())
+                Assert.Equal(new[] { "HR Members " + _sp.BaseUrl + "/sites/hr" }, (await users.GetGroupStatistics(null, _resources, new AuditFilter())).Select(g => $"{g.Group.Title} {g.Group.SiteCollectionUrl}"));
+        }
+
+        [Fact]
         public async Task SiteAndWebAssignmentsAreCollectedBesideTheItems()
         {
             var owner = _sp.AddUser("i:0#.f|membership|owner@t.onmicrosoft.com", "Owner", "owner@t.com");

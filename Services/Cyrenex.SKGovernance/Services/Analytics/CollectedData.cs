@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 
@@ -102,6 +103,31 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             foreach (var web in webs)
                 web.IndirectWebsCount = webs.Count(w => w.DepthCount > web.DepthCount + 1 && IsBelow(w.Url, web.Url));
             return webs;
+        }
+
+        /// <summary>The site's lists and libraries as the list grids show them (SPListProperties rows), with their web's title and address.</summary>
+        public static List<SPO365List> ToLists(SiteCollectionData data)
+        {
+            var webs = data.Webs.ToDictionary(w => w.Id);
+            return data.Lists.Select(l =>
+            {
+                webs.TryGetValue(l.WebId, out var web);
+                l.ListId = l.Id;
+                l.SiteId = data.Site.SiteId;
+                l.SiteUrl = data.Site.Url;
+                l.ListTitle = l.Title;
+                l.ListUrl = l.Url;
+                l.WebTitle = web?.Title;
+                l.WebUrl = web?.Url;
+                l.BaseType = l.IsLibrary ? BaseType.DocumentLibrary : BaseType.GenericList;
+                l.BaseTemplate = l.IsLibrary ? ListTemplateType.DocumentLibrary : ListTemplateType.GenericList;
+                l.TotalFileCount = l.IsLibrary ? l.ItemCount : 0;
+                l.TotalFolderCount = l.FolderCount;
+                l.TotalSize = l.Size;
+                l.TotalUniqueItems = l.UniquePermissionItemsCount;
+                l.HasUniqueScopes = l.UniquePermissionItemsCount > 0;
+                return l;
+            }).ToList();
         }
 
         private static bool IsBelow(string url, string parentUrl)

@@ -78,26 +78,7 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                 SiteCollectionData data = await _store.GetSiteCollectionDataAsync(siteId);
                 if (data == null)
                     continue;
-                var webs = data.Webs.ToDictionary(w => w.Id);
-                lists.AddRange(data.Lists.Select(l =>
-                {
-                    webs.TryGetValue(l.WebId, out var web);
-                    l.ListId = l.Id;
-                    l.SiteId = siteId;
-                    l.SiteUrl = data.Site.Url;
-                    l.ListTitle = l.Title;
-                    l.ListUrl = l.Url;
-                    l.WebTitle = web?.Title;
-                    l.WebUrl = web?.Url;
-                    l.BaseType = l.IsLibrary ? BaseType.DocumentLibrary : BaseType.GenericList;
-                    l.BaseTemplate = l.IsLibrary ? ListTemplateType.DocumentLibrary : ListTemplateType.GenericList;
-                    l.TotalFileCount = l.IsLibrary ? l.ItemCount : 0;
-                    l.TotalFolderCount = l.FolderCount;
-                    l.TotalSize = l.Size;
-                    l.TotalUniqueItems = l.UniquePermissionItemsCount;
-                    l.HasUniqueScopes = l.UniquePermissionItemsCount > 0;
-                    return (SPListProperties)l;
-                }));
+                lists.AddRange(CollectedData.ToLists(data));
             }
             return lists;
         }

@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SKGovernance.Services.SPHelper;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Office365API;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
@@ -15,14 +17,40 @@ namespace Cyrenex.SKGovernance.Services.Graphs
     /// <summary>Keeps the saved charts in the local governance store and computes their series from the collected data.</summary>
     public class GraphManager : IGraphManager
     {
-        // Axis names the chart dialog offers for an object's name (e.g. "Site Name", "User Name").
-        private static readonly string[] NameColumns = { "Title", "Name", "ListTitle", "WebTitle", "PrincipalName", "LoginName" };
+        // The chart axes' names that name no property of their rows as it is called, and the
+        // properties they read (first found on the row; "A+B" adds two, "*" is the row itself, so
+        // Count counts the rows, as it does for a name ending in "Objects"), as the grids name them.
+        private static readonly Dictionary<string, string[]> Columns = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["Site Name"] = new[] { "Title" },
+            ["Group Name"] = new[] { "Title" },
+            ["User Name"] = new[] { "Title" },
+            ["Items count"] = new[] { "ItemCount" },
+            ["Files Count"] = new[] { "TotalFileCount" },
+            ["Unique Item Count"] = new[] { "TotalUniqueItems" },
+            ["Has Item with Unique Permissions"] = new[] { "HasUniqueScopes" },
+            ["Total Items"] = new[] { "ItemsCount" },
+            ["Total Size"] = new[] { "TotalSize", "StorageUsage" },
+            ["List Template"] = new[] { "BaseTemplate" },
+            ["Page Visits"] = new[] { "PagesVisited" },
+            ["List/Libraries count"] = new[] { "ListsCount+LibraryCount" },
+            ["Users"] = new[] { "UserName", "*" },
+            ["Activities"] = new[] { "*" },
+            ["Lists & Libraries"] = new[] { "*" }
+        };
 
         private readonly ISqliteManager _store;
+        private readonly ISPDataProvider _spDataProvider;
 
         public GraphManager(ISqliteManager store)
         {
             _store = store;
+        }
+
+        /// <summary>With the data provider, charts of activities read the sites' audit rows.</summary>
+        public GraphManager(ISqliteManager store, ISPDataProvider spDataProvider) : this(store)
+        {
+            _spDataProvider = spDataProvider;
         }
 
         public Task<List<GraphInformation>> GetGraphsAsync() => _store.GetGraphsAsync();
@@ -45,16 +73,29 @@ namespace Cyrenex.SKGovernance.Services.Graphs
         public async Task<List<ActivityData>> GetGraphDataAsync(GraphInformation graph, List<SMResource> resources)
         {
             var rows = new List<object>();
-            foreach (var data in await Analytics.CollectedData.Of(_store, resources))
-                rows.AddRange(RowsOf(graph.ReportOn, data));
+            if (string.Equals(graph.YName, "Activities", StringComparison.OrdinalIgnoreCase) || graph.ReportOn == SPItemType.ActivityLogs)
+            {
+                // A chart of activities reads the audit rows of its period and operations (items'
+                // creations and changes, as the audit grid lists them); content types and columns have
+                // none, and a chart on webs leaves out the root webs' (the web grid lists the sub webs).
+                if (_spDataProvider != null && !new[] { SPItemType.ContentType, SPItemType.ContentTypes, SPItemType.Column, SPItemType.SiteColumn, SPItemType.SiteColumns }.Contains(graph.ReportOn))
+                    rows.AddRange((await _spDataProvider.GetAuditReports(resources, new AuditFilter { DateFilter = graph.DateFilter, FromDateTime = graph.FromDate, ToDateTime = graph.ToDate, AuditOperations = graph.AuditOperations }))
+                        .Where(r => graph.ReportOn != SPItemType.Web || !string.Equals(r.SiteUrl, r.SiteCollectionUrl, StringComparison.OrdinalIgnoreCase)));
+            }
+            else
+                foreach (var data in await Analytics.CollectedData.Of(_store, resources))
+                    rows.AddRange(RowsOf(graph.ReportOn, data));
 
+            // A yes/no view filter (e.g. "Is External User") keeps the rows whose column has the value it is checked for.
+            foreach (var filter in (graph.ViewFilters ?? new List<ViewFilter>()).Where(f => f.SelectedColumn?.ControlType == SGFieldType.Bool))
+                rows = rows.Where(r => !(Value(r, filter.SelectedColumn.Name) is bool value) || value == filter.IsChecked).ToList();
             var series = new List<ActivityData> { Series(rows, graph.XName, graph.YName, graph.YAggregate) };
             if (!string.IsNullOrEmpty(graph.Y2Name))
                 series.Add(Series(rows, graph.XName, graph.Y2Name, graph.Y2Aggregate));
             return series;
         }
 
-        /// <summary>The collected rows of one site collection that a chart on the kind reads.</summary>
+        /// <summary>The collected rows of one site collection that a chart on the kind reads, as the kind's grid shows them.</summary>
         private static IEnumerable<object> RowsOf(SPItemType reportOn, SiteCollectionData data)
         {
             switch (reportOn)
@@ -66,18 +107,22 @@ namespace Cyrenex.SKGovernance.Services.Graphs
                 case SPItemType.SiteCommunication:
                     return new object[] { Analytics.CollectedData.ToSite<SPO365TenantSite>(data) };
                 case SPItemType.Web:
+                    // The sub webs, as the web grid lists them (the root web is the site).
+                    return Analytics.CollectedData.ToWebs(data).Where(w => w.DepthCount > 0);
                 case SPItemType.SiteWeb:
                     return Analytics.CollectedData.ToWebs(data);
                 case SPItemType.List:
-                    return data.Lists.Where(l => !l.IsLibrary);
-                case SPItemType.Library:
-                    return data.Lists.Where(l => l.IsLibrary);
                 case SPItemType.Resource:
-                    return data.Lists;
+                    return Analytics.CollectedData.ToLists(data);
+                case SPItemType.Library:
+                case SPItemType.Documents:
+                    return Analytics.CollectedData.ToLists(data).Where(l => l.IsLibrary);
                 case SPItemType.User:
                 case SPItemType.USER:
+                case SPItemType.UserActivity:
                     return data.Users;
                 case SPItemType.Group:
+                case SPItemType.GroupActivity:
                     return data.Groups;
                 case SPItemType.ContentType:
                 case SPItemType.ContentTypes:
@@ -86,32 +131,35 @@ namespace Cyrenex.SKGovernance.Services.Graphs
                 case SPItemType.RoleAssignment:
                     return data.RoleAssignments;
                 default:
-                    // Activity logs, documents, items and columns: the collection gathers none.
+                    // Items and columns: the collection gathers none.
                     return Enumerable.Empty<object>();
             }
         }
 
         /// <summary>
-        /// One series: the rows grouped by the X column's value (a date column groups by day),
-        /// each group's value the aggregate of the Y column (Count counts the rows; Sum, Average,
-        /// Max and Min read a numeric column), in X order.
+        /// One series: the rows that hold the X and Y columns grouped by the X column's value (a
+        /// date column groups by day), each group's value the aggregate of the Y column in X order:
+        /// Sum, Average, Max and Min of a number, Distinct the different values; Count (or none)
+        /// counts the rows, or adds up a number column (an item count, a size).
         /// </summary>
         private static ActivityData Series(List<object> rows, string xName, string yName, string aggregate)
         {
             var series = new ActivityData { Name = yName };
-            foreach (var group in rows.GroupBy(r => Key(Value(r, xName, true))).OrderBy(g => g.Key.Date).ThenBy(g => g.Key.Name, StringComparer.OrdinalIgnoreCase))
+            var points = rows.Select(r => (X: Value(r, xName), Y: Value(r, yName)))
+                             .Where(p => p.Y != Missing && p.X != Missing && !string.IsNullOrEmpty(Convert.ToString(p.X)));
+            foreach (var group in points.GroupBy(p => Key(p.X)).OrderBy(g => g.Key.Date).ThenBy(g => g.Key.Name, StringComparer.OrdinalIgnoreCase))
             {
-                var values = group.Select(r => Number(Value(r, yName, false))).ToList();
+                var values = group.Select(p => p.Y).ToList();
                 double value;
-                switch ((aggregate ?? "Count").Trim().ToLowerInvariant())
+                switch ((aggregate ?? string.Empty).Trim().ToLowerInvariant())
                 {
-                    case "sum": value = values.Sum(); break;
-                    case "average": case "avg": value = values.Count == 0 ? 0 : values.Average(); break;
-                    case "max": case "maximum": value = values.DefaultIfEmpty(0).Max(); break;
-                    case "min": case "minimum": value = values.DefaultIfEmpty(0).Min(); break;
-                    case "distinct count": case "distinctcount":
-                        value = group.Select(r => Convert.ToString(Value(r, yName, true))).Distinct(StringComparer.OrdinalIgnoreCase).Count(); break;
-                    default: value = group.Count(); break;
+                    case "sum": value = values.Sum(Number); break;
+                    case "average": case "avg": value = values.Average(Number); break;
+                    case "max": case "maximum": value = values.Max(Number); break;
+                    case "min": case "minimum": value = values.Min(Number); break;
+                    case "distinct": case "distinct count": case "distinctcount":
+                        value = values.Where(v => v != null).Select(v => v is string text ? text.ToLowerInvariant() : v).Distinct().Count(); break;
+                    default: value = values.Sum(v => v is ICollection || v is IConvertible && !(v is string || v is bool || v is Enum || v is DateTime) ? Number(v) : 1); break;
                 }
                 series.Activities.Add(new ActivityCount { Name = group.Key.Name, ActivityDate = group.Key.Date, Count = (int)Math.Round(value) });
             }
@@ -127,21 +175,31 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             return (Convert.ToString(value) ?? string.Empty, DateTime.MinValue);
         }
 
+        private static readonly object Missing = new object();
+
         /// <summary>
-        /// The row's value of the column the chart names: its property whose name is the axis name
-        /// without spaces (e.g. "Storage Used"), else (when nameFallback) the row's name column for
-        /// an axis naming an object ("Site Name", "User Name", "Scope" ...).
+        /// The row's value of the column the chart names (Missing when its rows have no such column):
+        /// its property described by that name (the audit rows'), else the property Columns gives
+        /// for it, else its property whose name is the axis name without spaces (e.g. "Storage Used").
         /// </summary>
-        private static object Value(object row, string columnName, bool nameFallback)
+        private static object Value(object row, string columnName)
         {
             if (string.IsNullOrEmpty(columnName))
-                return null;
+                return Missing;
             var type = row.GetType();
-            var key = columnName.Replace(" ", string.Empty);
-            var property = type.GetProperty(key, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-            if (property == null && nameFallback)
-                property = NameColumns.Select(n => type.GetProperty(n)).FirstOrDefault(p => p != null && p.GetValue(row) != null);
-            return property?.GetValue(row);
+            var described = type.GetProperties().FirstOrDefault(p => string.Equals(p.GetCustomAttribute<DescriptionAttribute>()?.Description, columnName, StringComparison.OrdinalIgnoreCase));
+            if (described != null)
+                return described.GetValue(row);
+            var names = Columns.TryGetValue(columnName, out var aliases) ? aliases : columnName.EndsWith(" Objects", StringComparison.OrdinalIgnoreCase) ? new[] { "*" } : new string[0];
+            foreach (var name in names.Concat(new[] { columnName.Replace(" ", string.Empty) }))
+            {
+                if (name == "*")
+                    return row;
+                var parts = name.Split('+').Select(n => type.GetProperty(n, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)).ToList();
+                if (parts.All(p => p != null))
+                    return parts.Count == 1 ? parts[0].GetValue(row) : parts.Sum(p => Number(p.GetValue(row)));
+            }
+            return Missing;
         }
 
         private static double Number(object value)
@@ -150,6 +208,7 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             {
                 case null: return 0;
                 case bool b: return b ? 1 : 0;
+                case ICollection collection: return collection.Count;
                 case IConvertible c when !(value is string) && !(value is DateTime): return Convert.ToDouble(c);
                 default: return double.TryParse(Convert.ToString(value), out var d) ? d : 0;
             }

@@ -29,7 +29,8 @@ namespace Cyrenex.SKGovernance.Services.Graphs
         /// <summary>
         /// The chart's series over the resources' collected site collections: the rows of what it
         /// reports on, grouped by its X column, each group's value the Y aggregate (a second
-        /// series for Y2 when it has one). Kinds the collection does not gather give no points.
+        /// series for Y2 when it has one); a chart of activities reads the sites' audit rows. Kinds the
+        /// collection does not gather give no points.
         /// </summary>
         Task<List<ActivityData>> GetGraphDataAsync(GraphInformation graph, List<SMResource> resources);
     }

@@ -166,7 +166,8 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                         Email = p.Email,
                         IsExternal = p.LoginName != null && p.LoginName.IndexOf("#ext#", StringComparison.OrdinalIgnoreCase) >= 0
                     }).ToList();
-                    data.Groups = server.Principals.Where(p => p.IsGroup).Select(p => new SMGroup { LoginName = p.LoginName, Title = p.Title }).ToList();
+                    // Its groups: those its webs and items give permissions to.
+                    data.Groups = assigned.Where(p => p.IsGroup).Distinct().Select(p => new SMGroup { LoginName = p.LoginName, Title = p.Title }).ToList();
                     return data;
                 }
             });
