@@ -23,6 +23,8 @@ namespace Cyrenex.SPMigrator.SKModels
         public string CreatedBy { get; set; }
         /// <summary>The folder this entry was listed in.</summary>
         public FileInformation Parent { get; set; }
+        /// <summary>The explorer's icon; left out of JSON (a PowerShell script's items), as a bitmap's dispatcher can't be written.</summary>
+        [System.Runtime.Serialization.IgnoreDataMember]
         public ImageSource ImageSource { get; set; }
         /// <summary>Set when the entry (or a folder below it) could not be read; ErrorMessage says why.</summary>
         public bool IsError { get; set; }

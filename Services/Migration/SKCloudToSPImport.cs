@@ -135,8 +135,9 @@ namespace Cyrenex.SPMigrator.Services.Migration
             }
         }
 
-        /// <summary>Folders carry a *Folder site object type (BoxFolder, DropboxFolder, ...).</summary>
-        internal static bool IsFolder(SKCloudItemInfo item) => item.Type.ToString().EndsWith("Folder", StringComparison.Ordinal);
+        /// <summary>Folders carry a folder site object type: the OneDrive screen's Folder, or BoxFolder, DropboxFolder, GoogleDriveFolder.</summary>
+        internal static bool IsFolder(SKCloudItemInfo item) => item.Type == SharePointSiteObject.Folder || item.Type == SharePointSiteObject.BoxFolder
+            || item.Type == SharePointSiteObject.DropboxFolder || item.Type == SharePointSiteObject.GoogleDriveFolder;
 
         private static Task<Stream> Download(SKCloudItemInfo item, CloudStorage storage, CloudStorageServices services)
         {

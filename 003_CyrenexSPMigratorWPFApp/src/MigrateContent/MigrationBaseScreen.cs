@@ -41,7 +41,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 
         private bool isBusy;
         private bool isMigrationInProgress;
-        private MigrationStatus migrationStatus;
+        // No run yet (the enum's first value is InProgress, which the screens' connection pickers wait out).
+        private MigrationStatus migrationStatus = MigrationStatus.NotSet;
         private string tabToolTip;
         private long dataConsumed;
 
