@@ -360,6 +360,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
 
                         break;
                     case SaveMode.Save:
+                    case SaveMode.Append:
                     case SaveMode.IncrementalUpdate:
                         if (e.Items == null)
                         {
