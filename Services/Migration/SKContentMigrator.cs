@@ -252,10 +252,11 @@ namespace Cyrenex.SPMigrator.Services.Migration
             return values;
         }
 
-        /// <summary>A plain item already in the destination: the one with the same value in the behaviour column, when one is set.</summary>
+        /// <summary>A plain item already in the destination: the one with the same value in the behaviour column (Title when none is set).</summary>
         private static SPListItem FindExistingItem(SPListItem item, SPList target, string behaviourColumn)
         {
-            if (string.IsNullOrEmpty(behaviourColumn) || !item.Values.TryGetValue(behaviourColumn, out var value))
+            behaviourColumn = string.IsNullOrEmpty(behaviourColumn) ? "Title" : behaviourColumn;
+            if (!item.Values.TryGetValue(behaviourColumn, out var value))
                 return null;
             lock (target.Web.Server.SyncRoot)
                 return target.Items.FirstOrDefault(i => !i.IsFolder && i.File == null && i.Values.TryGetValue(behaviourColumn, out var v) && v == value);

@@ -17,8 +17,8 @@ namespace Cyrenex.SPMigrator.Services.Migration
 {
     /// <summary>
     /// Copies lists of the run's source web into its destination web: the list itself (created,
-    /// or reused, by the list connector), the columns the destination lacks (column connector),
-    /// then every item (content migrator).
+    /// or reused, by the list connector), its own permissions when chosen, the columns the destination
+    /// lacks (column connector), then every item (content migrator).
     /// </summary>
     public class SKListMigrator : SKMigratorBase, ISKListMigrator
     {
@@ -114,6 +114,9 @@ namespace Cyrenex.SPMigrator.Services.Migration
 
             // The columns of the source the destination lacks.
             var target = SharePointRequest.List(SharePointRequest.Web(config.DestinationConnection, destSiteUrl), destList);
+            var option = config.Template?.ListCopyOption;
+            if (option?.IsCustomPermissions == true && source.HasUniqueRoleAssignments)
+                CopyPermissions(source, target);
             List<SKField> missing;
             lock (source.Web.Server.SyncRoot)
                 missing = source.Fields.Where(f => !f.FromBaseType && target.GetField(f.InternalName) == null)
@@ -146,7 +149,6 @@ namespace Cyrenex.SPMigrator.Services.Migration
             lock (source.Web.Server.SyncRoot)
                 itemIds = source.Items.Select(i => i.Id.ToString()).ToList();
             // The copy options: no content unless IsListContent; item permissions, a date range and a version limit as chosen.
-            var option = config.Template?.ListCopyOption;
             if (itemIds.Count == 0 || option?.IsListContent == false)
                 return;
             var template = new ContentMigrationTemplateMessage
@@ -168,6 +170,34 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 await contentMigrator.StartContentMigration(itemIds, template, new Resource { ID = source.Id.ToString(), Name = source.Title },
                     new Resource { ID = destList.Id.ToString(), Name = destList.Title }, srcSiteUrl, destSiteUrl,
                     source.IsLibrary ? SharePointSiteObject.Library : SharePointSiteObject.List, null);
+        }
+
+        /// <summary>
+        /// A list with its own permissions (the Permissions option): the copy stops inheriting and each
+        /// user or group (under the user and group mappings) gets its levels (under the permission level mappings).
+        /// </summary>
+        private void CopyPermissions(SPList source, SPList target)
+        {
+            var config = OMigrationConfigPackage;
+            List<SPRoleAssignment> assignments;
+            lock (source.Web.Server.SyncRoot)
+                assignments = source.RoleAssignments.Select(a => a.Copy()).ToList();
+            target.BreakRoleInheritance(false);
+            foreach (var assignment in assignments)
+            {
+                var principal = target.Web.Server.EnsurePrincipal(SKSiteObjectMappings.MapPrincipal(config.PeopleOrGroupMappings, assignment.Principal.LoginName, assignment.Principal.Title), assignment.Principal.IsGroup);
+                foreach (var role in assignment.Roles)
+                {
+                    try
+                    {
+                        target.AddRoleAssignment(principal, SKSiteObjectMappings.MapPermissionLevel(config.PermisssionLevelMappings, new SKPermission { Name = role }));
+                    }
+                    catch (InvalidOperationException ex)
+                    {
+                        config.Logger?.LogException(ex, $"CopyPermissions: '{target.Title}' could not give '{principal.LoginName}' the level '{role}': ");
+                    }
+                }
+            }
         }
 
         private SPWeb SourceWeb() => SharePointRequest.Web(OMigrationConfigPackage.SourceConnection, OMigrationConfigPackage.CurrentSourceWeb.SiteUrl);

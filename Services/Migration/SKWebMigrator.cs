@@ -120,9 +120,21 @@ namespace Cyrenex.SPMigrator.Services.Migration
                     subWebs = source.Server.Webs.Where(w => w != source && w.ParentWeb == source).ToList();
                 }
                 var option = config.Template?.ListCopyOption;
+                // The lists keep their own titles and URLs: a single web's title is not a single list's.
+                bool single = option?.IsSingleList == true;
                 if (option?.CanMigrateListAndLibraries != false)
-                    using (var listMigrator = MigrationBaseFactory.GetInstance<ISKListMigrator>())
-                        await listMigrator.StartListMigration(lists);
+                    try
+                    {
+                        if (single)
+                            option.IsSingleList = false;
+                        using (var listMigrator = MigrationBaseFactory.GetInstance<ISKListMigrator>())
+                            await listMigrator.StartListMigration(lists);
+                    }
+                    finally
+                    {
+                        if (single)
+                            option.IsSingleList = true;
+                    }
                 if (option?.IsSubsites == false)
                     subWebs.Clear();
                 foreach (var subWeb in subWebs)

@@ -143,12 +143,14 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Equal("Alpha", _dest.FindWeb("/projects/alpha").Title);
         }
 
-        // A2 site copy of one web with its options: the URL name and title given; without Subsites its sub-sites stay behind.
+        // A2 site copy of one web with its options: the URL name and title given (its lists keep theirs); without Subsites its sub-sites stay behind.
         [Fact]
         public async Task SingleWebTakesItsOptionsNameAndTitle()
         {
             var web = _src.AddWeb("/projects", "Projects");
             _src.AddWeb("/projects/alpha", "Alpha");
+            web.AddList("Tasks", "Lists/Tasks", false);
+            web.AddList("Docs", "Docs", true);
             var option = _config.Template.ListCopyOption;
             (option.IsSingleList, option.SourceWebUrlName, option.Title, option.IsSubsites) = (true, "archive", "Archive", false);
 
@@ -156,7 +158,26 @@ namespace Cyrenex.SPMigrator.Tests.Migration
                 await migrator.StartWebMigration(new List<Resource> { new Resource(SharePointSiteObject.Web) { SiteUrl = web.Url } });
 
             Assert.Equal("Archive", _dest.FindWeb("/archive").Title);
+            Assert.Equal(new[] { "Tasks", "Docs" }, _dest.FindWeb("/archive").Lists.Select(l => l.Title));
             Assert.Null(_dest.FindWeb("/archive/alpha"));
+        }
+
+        // A2 list copy with Permissions (the dialog's default): a list with its own permissions keeps them, through the permission level mappings.
+        [Fact]
+        public async Task ListCopyBringsTheListsOwnPermissions()
+        {
+            var hrDocs = _src.Webs[0].AddList("HR Docs", "HR Docs", true);
+            hrDocs.BreakRoleInheritance(false);
+            hrDocs.AddRoleAssignment(_src.AddUser("i:0#.f|membership|hr1@contoso.com", "hr1", "hr1@contoso.com"), "Contribute");
+            _config.Template.ListCopyOption.IsCustomPermissions = true;
+            _config.PermisssionLevelMappings = new List<SKPermission> { new SKPermission { Name = "Contribute", MappedPermissionLevel = "Edit" } };
+
+            using (var migrator = _factory.GetInstance<ISKListMigrator>())
+                await migrator.StartListMigration(new List<Resource> { new Resource(SharePointSiteObject.Library) { ID = hrDocs.Id.ToString(), Name = "HR Docs" } });
+
+            var copy = _dest.Webs[0].GetListByUrl("HR Docs");
+            Assert.True(copy.HasUniqueRoleAssignments);
+            Assert.Equal(new[] { "i:0#.f|membership|hr1@contoso.com:Edit" }, copy.RoleAssignments.Select(a => a.Principal.LoginName + ":" + string.Join(",", a.Roles)));
         }
 
         // A2 content copy with its options: an existing file stays (Keep both) and the copy beside it brings its last version only.
@@ -183,6 +204,26 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             var copy = target.GetItemByUrl("/Shared Documents/a (1).txt");
             Assert.Equal("v3", Encoding.UTF8.GetString(copy.File.Content));
             Assert.Single(copy.Versions);
+        }
+
+        // A2 content screen: its options dialog sets no behaviour column, so a plain item is known by its Title (Skip keeps it, Replace replaces it).
+        [Fact]
+        public async Task ContentCopyKnowsAPlainItemByItsTitle()
+        {
+            var source = _src.Webs[0].AddList("Issues", "Lists/Issues", false);
+            source.AddField("Priority", "Priority", "Text");
+            var item = source.AddItem(new Dictionary<string, string> { ["Title"] = "Printer jam", ["Priority"] = "High" });
+            var target = _dest.Webs[0].AddList("Issues", "Lists/Issues", false);
+            target.AddField("Priority", "Priority", "Text");
+            target.AddItem(new Dictionary<string, string> { ["Title"] = "Printer jam", ["Priority"] = "Low" });
+            foreach (var (behaviour, expected) in new[] { (ItemExistsCopyBehaviour.SkipItem, "Low"), (ItemExistsCopyBehaviour.ReplaceItem, "High") })
+            {
+                var options = new ContentMigrationTemplateMessage { SilentModeActionBehaviour = new SilentModeActionBehaviour { ItemExisitsCopyBehaviour = behaviour } };
+                using (var migrator = _factory.GetInstance<ISKContentMigrator>())
+                    await migrator.StartContentMigration(new List<string> { item.Id.ToString() }, options,
+                        new Resource { ID = source.Id.ToString() }, new Resource { ID = target.Id.ToString() }, _src.BaseUrl, _dest.BaseUrl, SharePointSiteObject.List, null);
+                Assert.Equal(new[] { "Printer jam:" + expected }, target.Items.Select(i => i.Values["Title"] + ":" + i.Values["Priority"]));
+            }
         }
 
         // A2 bulk edit: each item edited is a report row, sent first and then with its outcome (Append).
