@@ -231,14 +231,14 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                                 // Takes the last non-empty URL segment, so a site URL ending in
                                 // "/sites/team/" gives "team".
                                 var srcUrlName = srcWeb.Resource.SiteUrl.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Last();
-                                await ViewListCopyOptionsDialogForPrecheck(webUrls, true, false, srcUrlName, destCrntWeb.Resource.Name, destCrntWeb.Resource.SiteUrl, srcWeb.Resource.Name, ListCopyOptionsFor.Web);
+                                await ViewListCopyOptionsDialogForPrecheck(webUrls, true, false, srcUrlName, destCrntWeb?.Resource?.Name, destCrntWeb?.Resource?.SiteUrl, srcWeb.Resource.Name, ListCopyOptionsFor.Web);
                             }
                             else
                             {
                                 // With several sources no single source or destination name
                                 // applies, so empty strings are passed and the current destination
                                 // web name is passed in the last name slot.
-                                await ViewListCopyOptionsDialogForPrecheck(webUrls, true, true, string.Empty, string.Empty, string.Empty, destCrntWeb.Resource.Name, ListCopyOptionsFor.Web);
+                                await ViewListCopyOptionsDialogForPrecheck(webUrls, true, true, string.Empty, string.Empty, string.Empty, destCrntWeb?.Resource?.Name, ListCopyOptionsFor.Web);
                             }
                         }
                         else if (SourceExplorer.SelectedResources.All(r => r.Resource.NodeType == SharePointSiteObject.List || r.Resource.NodeType == SharePointSiteObject.Library))
@@ -318,12 +318,12 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                                 // The same dialog is opened as in PreMigrationCheck with the same
                                 // arguments; ActionType set above is the only difference between
                                 // the two calls.
-                                await ViewListCopyOptionsDialogForPrecheck(webUrls, true, false, srcUrlName, destCrntWeb.Resource.Name, destCrntWeb.Resource.SiteUrl, srcWeb.Resource.Name, ListCopyOptionsFor.Web);
+                                await ViewListCopyOptionsDialogForPrecheck(webUrls, true, false, srcUrlName, destCrntWeb?.Resource?.Name, destCrntWeb?.Resource?.SiteUrl, srcWeb.Resource.Name, ListCopyOptionsFor.Web);
 
                             }
                             else
                             {
-                                await ViewListCopyOptionsDialogForPrecheck(webUrls, true, true, string.Empty, string.Empty, string.Empty, destCrntWeb.Resource.Name, ListCopyOptionsFor.Web);
+                                await ViewListCopyOptionsDialogForPrecheck(webUrls, true, true, string.Empty, string.Empty, string.Empty, destCrntWeb?.Resource?.Name, ListCopyOptionsFor.Web);
                             }
                         }
                         else if (SourceExplorer.SelectedResources.All(r => r.Resource.NodeType == SharePointSiteObject.List || r.Resource.NodeType == SharePointSiteObject.Library))

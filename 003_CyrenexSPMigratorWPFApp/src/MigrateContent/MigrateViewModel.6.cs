@@ -428,7 +428,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 
             // The selection handed to the dialog depends on what is being copied. For resources,
             // AdvanceOptions is also called after the source objects are set.
-            if (listCopyOptionsFor == ListCopyOptionsFor.Resource || listCopyOptionsFor == ListCopyOptionsFor.ResourceFromList)
+            if (listCopyOptionsFor == ListCopyOptionsFor.Resource || listCopyOptionsFor == ListCopyOptionsFor.Resources || listCopyOptionsFor == ListCopyOptionsFor.ResourceFromList)
             {
                 ListCopyOptionsDialog.SourceObjects = SourceExplorer.SelectedResources.Select(s => s.Resource).ToList();
                 ListCopyOptionsDialog.AdvanceOptions();
@@ -496,7 +496,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 ListCopyOptionsDialog.IsMultipleList = true;
             }
 
-            if (listCopyOptionsFor == ListCopyOptionsFor.Resource || listCopyOptionsFor == ListCopyOptionsFor.ResourceFromList)
+            if (listCopyOptionsFor == ListCopyOptionsFor.Resource || listCopyOptionsFor == ListCopyOptionsFor.Resources || listCopyOptionsFor == ListCopyOptionsFor.ResourceFromList)
             {
                 ListCopyOptionsDialog.IsSiteContentTab = Visibility.Visible;
                 ListCopyOptionsDialog.IsSiteContent = true;

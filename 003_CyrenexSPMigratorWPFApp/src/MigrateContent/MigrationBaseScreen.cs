@@ -41,7 +41,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 
         private bool isBusy;
         private bool isMigrationInProgress;
-        private MigrationStatus migrationStatus;
+        // No run yet (InProgress is the enum's first value): the screens' connection pickers work only outside a run.
+        private MigrationStatus migrationStatus = MigrationStatus.NotSet;
         private string tabToolTip;
         private long dataConsumed;
 
