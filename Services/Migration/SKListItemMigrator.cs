@@ -25,12 +25,12 @@ namespace Cyrenex.SPMigrator.Services.Migration
             try
             {
                 var list = SharePointRequest.List(Web(connection, siteUrl), destList);
-                return Task.FromResult(!(int.TryParse(itemId, out int id) && list.DeleteItem(id)));
+                return Task.FromResult(int.TryParse(itemId, out int id) && list.DeleteItem(id));
             }
             catch (Exception ex)
             {
                 Logger?.LogException(ex, $"DeleteItem: While deleting item '{itemId}' of '{destList?.Title}', following exception occurred: ");
-                return Task.FromResult(true);
+                return Task.FromResult(false);
             }
         }
 

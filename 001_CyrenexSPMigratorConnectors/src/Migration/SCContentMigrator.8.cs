@@ -204,7 +204,8 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
         public SKFieldMappingInfo GetExistanceCheckCoumn(ContentMigrationTemplateMessage CMTemplateMessage, string srcSiteUrl, string srcSitename, SKListOrLibrary destList)
         {
             //Check whether Behaviours column mapped to any dest field.
-            SKFieldMappingInfo file_ExistanceCheckCol = CMTemplateMessage.FileSystemColumnMappings.FirstOrDefault(sc => sc.MappedSourceFields.FirstOrDefault(scv => scv.DisplayName.Equals(CMTemplateMessage.BehaviourColumn)) != null);
+            // The mapping dialog names a sheet column by its InternalName alone.
+            SKFieldMappingInfo file_ExistanceCheckCol = CMTemplateMessage.FileSystemColumnMappings.FirstOrDefault(sc => sc.MappedSourceFields.FirstOrDefault(scv => (scv.DisplayName ?? scv.InternalName) == CMTemplateMessage.BehaviourColumn) != null);
             //If not mapped pass first mapped field
             if (file_ExistanceCheckCol == null)
             {
@@ -231,7 +232,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
             }
             else //Check whether Behaviours column mapped with multiple dest fields
             {
-                List<SKFieldMappingInfo> multiMappedFileCols = CMTemplateMessage.FileSystemColumnMappings.Where(sc => sc.MappedSourceFields.FirstOrDefault(scv => scv.DisplayName.Equals(CMTemplateMessage.BehaviourColumn)) != null).ToList();
+                List<SKFieldMappingInfo> multiMappedFileCols = CMTemplateMessage.FileSystemColumnMappings.Where(sc => sc.MappedSourceFields.FirstOrDefault(scv => (scv.DisplayName ?? scv.InternalName) == CMTemplateMessage.BehaviourColumn) != null).ToList();
                 // A behaviour column mapped to several destination fields only raises a warning;
                 // the first mapping found is still used.
                 if (file_ExistanceCheckCol?.DestField != null && multiMappedFileCols.Count > 1)

@@ -81,7 +81,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                     if (destFileInfo.IsFileExistsInTarget && ((SKImportToSpResource)cloudResource).MigrationTemplate.SilentModeActionBehaviour?.ItemExisitsCopyBehaviour == ItemExistsCopyBehaviour.ReplaceItem)
                     {
                         using var listItemMigrator = MigrationBaseFactory.GetInstance<ISKListItemMigrator>();
-                        destFileInfo.IsFileExistsInTarget = await listItemMigrator.DeleteItem(OMigrationConfigPackage.DestinationConnection, ((SKImportToSpResource)cloudResource).DestList.SiteUrl,
+                        destFileInfo.IsFileExistsInTarget = !await listItemMigrator.DeleteItem(OMigrationConfigPackage.DestinationConnection, ((SKImportToSpResource)cloudResource).DestList.SiteUrl,
                             ((SKImportToSpResource)cloudResource).DestList, destFileInfo.DestItemId);
                     }
                     // The destination check can change the target path, for example when a file

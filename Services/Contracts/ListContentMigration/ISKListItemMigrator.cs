@@ -11,7 +11,7 @@ namespace Cyrenex.SPMigrator.Services.Contracts.ListContentMigration
     /// <summary>Reads, writes and deletes the items of a destination list.</summary>
     public interface ISKListItemMigrator : IDisposable
     {
-        /// <summary>Deletes the item with this id; returns true when it could not be deleted.</summary>
+        /// <summary>Deletes the item with this id; returns true when it was deleted.</summary>
         Task<bool> DeleteItem(Connection connection, string siteUrl, SKListOrLibrary destList, string itemId);
 
         /// <summary>The list's items as list rows (z:row elements with ows_ attributes).</summary>

@@ -32,6 +32,7 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
         private readonly SharePointServer _dest;
         private readonly IContainer _container;
         private readonly IMigrationBaseFactory _factory;
+        private readonly MigrationConfigPackage _config;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 
         public SpreadsheetImportTests()
@@ -41,7 +42,7 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
             var builder = new ContainerBuilder();
             builder.RegisterModule<MigrationServicesModule>();
             _container = builder.Build();
-            var config = new MigrationConfigPackage
+            var config = _config = new MigrationConfigPackage
             {
                 MigrationModule = MigrationModule.ImportMetadataExcel,
                 Logger = new SKLogger(Guid.NewGuid()),
@@ -146,6 +147,32 @@ namespace Cyrenex.SPMigrator.Tests.Scheduling
             }
 
             Assert.Equal(new[] { "T-501", "T-502" }, tickets.Items.Select(i => i.Values["TicketNo"]).OrderBy(t => t));
+        }
+
+        // ReplaceItem with the import dialog's mappings (a sheet column named by its InternalName alone): the first
+        // T-501 row replaces the item and writes no warning; the second finds it already deleted, so only it warns.
+        [Fact]
+        public async Task OnlyAReplaceWhoseDeleteFailsIsReportedAsCopiedAsNew()
+        {
+            var tickets = _dest.Webs[0].AddList("Tickets", "Lists/Tickets", false);
+            tickets.AddField("TicketNo", "TicketNo", "Text");
+            tickets.AddItem(new Dictionary<string, string> { ["Title"] = "old", ["TicketNo"] = "T-501" });
+            string workbook = Workbook("Rows", new[] { "Ticket", "Name" }, new[] { "T-501", "first" }, new[] { "T-501", "second" });
+            var options = new ImportExcelOptionsMessage
+            {
+                Sheet = "Rows",
+                BehaviourColumn = "Ticket",
+                SilentModeActionBehaviour = new SilentModeActionBehaviour { ItemExisitsCopyBehaviour = ItemExistsCopyBehaviour.ReplaceItem },
+                FileSystemColumnMappings = new List<SKFieldMappingInfo> { Map("Ticket", "TicketNo"), Map("Name", "Title") }
+            };
+            options.FileSystemColumnMappings.ForEach(m => m.MappedSourceFields[0].DisplayName = null);
+
+            using (var importer = _factory.GetInstance<ISKExcelToSPImporter>())
+            using (var excel = _factory.GetInstance<IExcelManager>())
+                await importer.ImportFromExcelSheetToSp(workbook, options, new Resource(SharePointSiteObject.List) { ID = tickets.Id.ToString(), SiteUrl = _dest.BaseUrl }, _dest.BaseUrl + "/Lists/Tickets", excel);
+
+            Assert.Equal(new[] { "first", "second" }, tickets.Items.Select(i => i.Values["Title"]));
+            Assert.Equal(new[] { "second" }, _config.ReportItems.Where(r => r.Status == ItemMigrationStatus.Warning).Select(r => r.Title));
         }
     }
 }
