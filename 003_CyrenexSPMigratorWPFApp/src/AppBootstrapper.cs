@@ -88,11 +88,6 @@ namespace Cyrenex.SPMigrator.WPF.App
             return ((IEnumerable<object>)_container.Resolve(typeof(IEnumerable<>).MakeGenericType(service))).ToList();
         }
 
-        protected override void BuildUp(object instance)
-        {
-            _container.InjectProperties(instance);
-        }
-
         protected override void OnStartup(object sender, StartupEventArgs e)
         {
             InitializeMappings();

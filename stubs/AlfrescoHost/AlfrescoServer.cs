@@ -183,22 +183,6 @@ namespace AlfrescoHost
             }
         }
 
-        /// <summary>Adds a link node (app:filelink / app:folderlink) pointing at target.</summary>
-        public AlfrescoNode AddLink(AlfrescoNode parent, string name, AlfrescoNode target)
-        {
-            lock (SyncRoot)
-            {
-                var node = new AlfrescoNode
-                {
-                    Id = NewId(), Name = name, NodeType = target.IsFolder ? "app:folderlink" : "app:filelink", ParentId = parent.Id,
-                    CreatedAt = DateTimeOffset.UtcNow, ModifiedAt = DateTimeOffset.UtcNow, CreatedBy = "admin", ModifiedBy = "admin"
-                };
-                node.Properties["cm:destination"] = target.Id;
-                Nodes.Add(node);
-                return node;
-            }
-        }
-
         public AlfrescoPersonRecord AddPerson(string id, string firstName, string lastName, string email)
         {
             lock (SyncRoot)

@@ -5,7 +5,5 @@ namespace Caliburn.Micro
 {
     public class ActivationEventArgs : EventArgs
     {
-        /// <summary>True when this activation also initialized the screen (its first one).</summary>
-        public bool WasInitialized { get; set; }
     }
 }

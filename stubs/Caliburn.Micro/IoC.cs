@@ -12,9 +12,6 @@ namespace Caliburn.Micro
         public static Func<Type, IEnumerable<object>> GetAllInstances = service =>
             throw new InvalidOperationException("IoC is not initialized.");
 
-        public static Action<object> BuildUp = instance =>
-            throw new InvalidOperationException("IoC is not initialized.");
-
         public static T Get<T>(string key = null)
         {
             return (T)GetInstance(typeof(T), key);

@@ -12,6 +12,7 @@ namespace Caliburn.Micro
         private readonly Dictionary<object, WeakReference> views = new Dictionary<object, WeakReference>();
         private string displayName;
         private bool isActive;
+        private bool isInitialized;
 
         public Screen()
         {
@@ -30,8 +31,6 @@ namespace Caliburn.Micro
             private set { isActive = value; NotifyOfPropertyChange(nameof(IsActive)); }
         }
 
-        public bool IsInitialized { get; private set; }
-
         public event System.EventHandler<ActivationEventArgs> Activated;
 
         public event System.EventHandler<DeactivationEventArgs> Deactivated;
@@ -41,16 +40,15 @@ namespace Caliburn.Micro
             if (IsActive)
                 return;
 
-            var wasInitialized = false;
-            if (!IsInitialized)
+            if (!isInitialized)
             {
-                IsInitialized = wasInitialized = true;
+                isInitialized = true;
                 OnInitialize();
             }
 
             IsActive = true;
             OnActivate();
-            Activated?.Invoke(this, new ActivationEventArgs { WasInitialized = wasInitialized });
+            Activated?.Invoke(this, new ActivationEventArgs());
         }
 
         void IDeactivate.Deactivate(bool close)

@@ -50,18 +50,20 @@ namespace CloudStorageHost
             }
         }
 
-        public string AddFolder(string parentId, string name, string ownerId)
+        /// <summary>Adds a folder created (and last modified) when the caller says, else now.</summary>
+        public string AddFolder(string parentId, string name, string ownerId, DateTimeOffset? created = null, DateTimeOffset? modified = null)
         {
-            return AddItem("folder", parentId, name, ownerId, null);
+            return AddItem("folder", parentId, name, ownerId, null, null, created, modified);
         }
 
-        public string AddFile(string parentId, string name, string ownerId, byte[] content, JObject sharedLink = null)
+        public string AddFile(string parentId, string name, string ownerId, byte[] content, JObject sharedLink = null, DateTimeOffset? created = null, DateTimeOffset? modified = null)
         {
-            return AddItem("file", parentId, name, ownerId, content, sharedLink);
+            return AddItem("file", parentId, name, ownerId, content, sharedLink, created, modified);
         }
 
-        private string AddItem(string type, string parentId, string name, string ownerId, byte[] content, JObject sharedLink = null)
+        private string AddItem(string type, string parentId, string name, string ownerId, byte[] content, JObject sharedLink, DateTimeOffset? created, DateTimeOffset? modified)
         {
+            var createdAt = created ?? DateTimeOffset.Now;
             lock (SyncRoot)
             {
                 string id = (_nextId++).ToString();
@@ -69,7 +71,7 @@ namespace CloudStorageHost
                 Items.Add(new JObject
                 {
                     ["type"] = type, ["id"] = id, ["name"] = name, ["size"] = content?.Length ?? 0,
-                    ["created_at"] = "2024-01-02T10:00:00-08:00", ["modified_at"] = "2024-01-03T10:00:00-08:00",
+                    ["created_at"] = createdAt.ToString("yyyy-MM-ddTHH:mm:sszzz"), ["modified_at"] = (modified ?? createdAt).ToString("yyyy-MM-ddTHH:mm:sszzz"),
                     ["created_by"] = owner, ["modified_by"] = owner, ["owned_by"] = owner,
                     ["shared_link"] = sharedLink, ["parent"] = new JObject { ["type"] = "folder", ["id"] = parentId }
                 });

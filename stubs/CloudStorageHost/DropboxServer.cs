@@ -31,15 +31,16 @@ namespace CloudStorageHost
 
         public JObject AddFolder(string path, bool shared = false)
         {
-            return Add("folder", path, null, shared);
+            return Add("folder", path, null, shared, null);
         }
 
-        public JObject AddFile(string path, byte[] content, bool shared = false)
+        /// <summary>Adds a file its client last modified when the caller says, else now; the server keeps it from now.</summary>
+        public JObject AddFile(string path, byte[] content, bool shared = false, DateTime? clientModified = null)
         {
-            return Add("file", path, content, shared);
+            return Add("file", path, content, shared, clientModified);
         }
 
-        private JObject Add(string tag, string path, byte[] content, bool shared)
+        private JObject Add(string tag, string path, byte[] content, bool shared, DateTime? clientModified)
         {
             lock (SyncRoot)
             {
@@ -51,8 +52,8 @@ namespace CloudStorageHost
                 if (tag == "file")
                 {
                     entry["size"] = content.Length;
-                    entry["client_modified"] = "2024-02-01T09:30:00Z";
-                    entry["server_modified"] = "2024-02-01T09:31:00Z";
+                    entry["client_modified"] = (clientModified ?? DateTime.Now).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    entry["server_modified"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
                     Contents[path] = content;
                 }
                 if (shared)

@@ -32,21 +32,27 @@ namespace CloudStorageHost
             return server;
         }
 
-        /// <summary>Adds a folder (content null) or a file under parentId ("root" for My Drive) and returns its id; a mimeType (content null) makes a native document.</summary>
-        public string Add(string parentId, string title, byte[] content, bool sharedWithMe = false, string mimeType = null)
+        /// <summary>
+        /// Adds a folder (content null) or a file under parentId ("root" for My Drive) and returns its id; a mimeType (content null)
+        /// makes a native document. A sharingUser ({displayName, emailAddress}) owns it and shared it with the account; created and
+        /// modified are now unless the caller says.
+        /// </summary>
+        public string Add(string parentId, string title, byte[] content, JObject sharingUser = null, string mimeType = null, DateTime? created = null, DateTime? modified = null)
         {
+            bool sharedWithMe = sharingUser != null;
+            var createdDate = (created ?? DateTime.Now).ToUniversalTime();
             lock (SyncRoot)
             {
                 string id = "gd" + (_nextId++);
                 var file = new JObject
                 {
                     ["id"] = id, ["title"] = title, ["mimeType"] = mimeType ?? (content == null ? FolderMimeType : "application/octet-stream"),
-                    ["createdDate"] = "2024-03-01T08:00:00.000Z", ["modifiedDate"] = "2024-03-02T08:00:00.000Z",
-                    ["ownerNames"] = new JArray(sharedWithMe ? "Other User" : (string)About["name"]), ["lastModifyingUserName"] = (string)About["name"],
+                    ["createdDate"] = createdDate.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"), ["modifiedDate"] = (modified?.ToUniversalTime() ?? createdDate).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+                    ["ownerNames"] = new JArray(sharedWithMe ? (string)sharingUser["displayName"] : (string)About["name"]), ["lastModifyingUserName"] = (string)About["name"],
                     ["parents"] = new JArray(new JObject { ["id"] = parentId, ["isRoot"] = parentId == "root" }), ["labels"] = new JObject { ["trashed"] = false },
                     ["shared"] = sharedWithMe
                 };
-                if (sharedWithMe) file["sharingUser"] = new JObject { ["displayName"] = "Other User", ["emailAddress"] = "other@example.com" };
+                if (sharedWithMe) file["sharingUser"] = sharingUser;
                 if (content != null) { file["fileSize"] = content.Length.ToString(); Contents[id] = content; }
                 Files.Add(file);
                 return id;

@@ -16,10 +16,7 @@ namespace Cyrenex.SharePoint.Client
 
         public APIClient(CyrenexBaseConfig migrationConfig)
         {
-            MigrationConfig = migrationConfig;
         }
-
-        public CyrenexBaseConfig MigrationConfig { get; }
 
         /// <summary>The stored sign-ins of a workspace's Slack members: refused.</summary>
         public Task<List<SlackDBUser>> GetSlackUsers(string adminUserId, string workspaceId, string slackToken)

@@ -16,9 +16,6 @@ namespace GongSolutions.Wpf.DragDrop
         /// <summary>The data format dragged items travel in.</summary>
         public static DataFormat DataFormat { get; } = DataFormats.GetDataFormat("GongSolutions.Wpf.DragDrop");
 
-        /// <summary>Drops onto a target with no DropHandler go here.</summary>
-        public static IDropTarget DefaultDropHandler { get; } = new DefaultDropHandler();
-
         public static readonly DependencyProperty IsDragSourceProperty = DependencyProperty.RegisterAttached(
             "IsDragSource", typeof(bool), typeof(DragDrop), new UIPropertyMetadata(false, OnIsDragSourceChanged));
 
@@ -156,12 +153,10 @@ namespace GongSolutions.Wpf.DragDrop
             dragData = null;
         }
 
-        private static IDropTarget HandlerOf(object sender) => GetDropHandler((UIElement)sender) ?? DefaultDropHandler;
-
         private static void DropTargetOnDragOver(object sender, DragEventArgs e)
         {
             var dropInfo = new DropInfo(sender, e);
-            HandlerOf(sender).DragOver(dropInfo);
+            GetDropHandler((UIElement)sender)?.DragOver(dropInfo);
             ShowAdorner(dropInfo);
             e.Effects = dropInfo.Effects;
             e.Handled = true;
@@ -176,8 +171,8 @@ namespace GongSolutions.Wpf.DragDrop
         private static void DropTargetOnDrop(object sender, DragEventArgs e)
         {
             var dropInfo = new DropInfo(sender, e);
-            var handler = HandlerOf(sender);
-            handler.DragOver(dropInfo);
+            var handler = GetDropHandler((UIElement)sender);
+            handler?.DragOver(dropInfo);
             RemoveAdorner();
             if (dropInfo.Effects != DragDropEffects.None)
             {

@@ -9,8 +9,6 @@ namespace SharePointHost
         public Guid Id { get; set; } = Guid.NewGuid();
         public string Name { get; set; }
         public string Description { get; set; }
-        /// <summary>True for the site collection's own group (local term sets).</summary>
-        public bool IsSiteCollectionGroup { get; set; }
         public List<SPTermSet> TermSets { get; } = new List<SPTermSet>();
 
         public SPTermSet AddTermSet(string name, string description = null)

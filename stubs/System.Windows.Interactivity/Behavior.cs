@@ -7,28 +7,7 @@ namespace System.Windows.Interactivity
 
         protected DependencyObject AssociatedObjectBase => associatedObject;
 
-        /// <summary>Attaches to the element: remembers it and runs OnAttached.</summary>
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (ReferenceEquals(dependencyObject, associatedObject)) return;
-            if (associatedObject != null) throw new InvalidOperationException("The behavior is already attached to another element.");
-            associatedObject = dependencyObject;
-            OnAttached();
-        }
-
-        /// <summary>Runs OnDetaching and forgets the element.</summary>
-        public void Detach()
-        {
-            if (associatedObject == null) return;
-            OnDetaching();
-            associatedObject = null;
-        }
-
         protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
         {
         }
     }

@@ -2,7 +2,6 @@
 // container the subclass configures, and the subclass shows its root view model with DisplayRootViewFor.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Windows;
 
 namespace Caliburn.Micro
@@ -13,7 +12,7 @@ namespace Caliburn.Micro
 
         protected Application Application { get; private set; }
 
-        /// <summary>Runs once: sets the platform, the view assemblies and IoC, configures, and hooks the application's start and exit.</summary>
+        /// <summary>Runs once: sets the platform, the view assembly and IoC, configures, and hooks the application's start.</summary>
         public void Initialize()
         {
             if (isInitialized)
@@ -21,18 +20,15 @@ namespace Caliburn.Micro
             isInitialized = true;
 
             PlatformProvider.Current = new XamlPlatformProvider();
-            AssemblySource.Instance.AddRange(SelectAssemblies());
+            AssemblySource.Instance.Add(GetType().Assembly);
 
             IoC.GetInstance = GetInstance;
             IoC.GetAllInstances = GetAllInstances;
-            IoC.BuildUp = BuildUp;
 
             Application = Application.Current;
             if (Application != null)
             {
                 Application.Startup += OnStartup;
-                Application.Exit += OnExit;
-                Application.DispatcherUnhandledException += (s, e) => OnUnhandledException(s, e);
             }
 
             Configure();
@@ -40,11 +36,6 @@ namespace Caliburn.Micro
 
         protected virtual void Configure()
         {
-        }
-
-        protected virtual IEnumerable<Assembly> SelectAssemblies()
-        {
-            return new[] { GetType().Assembly };
         }
 
         protected virtual object GetInstance(Type service, string key)
@@ -57,19 +48,7 @@ namespace Caliburn.Micro
             return new[] { Activator.CreateInstance(service) };
         }
 
-        protected virtual void BuildUp(object instance)
-        {
-        }
-
         protected virtual void OnStartup(object sender, StartupEventArgs e)
-        {
-        }
-
-        protected virtual void OnExit(object sender, EventArgs e)
-        {
-        }
-
-        protected virtual void OnUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
         }
 
