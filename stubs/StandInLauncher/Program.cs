@@ -6,8 +6,10 @@
 // - the HTTP ones listen on this machine at the addresses the program's settings name: the Microsoft identity
 //   platform (IdentitySettings.Authority, OneDrive's AuthBaseUrl), Microsoft Graph with OneDrive
 //   (GraphSettings.BaseUrl, OneDrive's ApiBaseUrl), Slack (SlackSettings.BaseUrl), Box, Dropbox and Google Drive
-//   (CloudConfig) and the update server ("UpdateServerUrl", else VersionInfo.ServerUrl). A setting that points
-//   away from this machine names a real server, so no stand-in is started for it.
+//   (CloudConfig) and the update server ("UpdateServerUrl", else VersionInfo.ServerUrl), whose latest release is
+//   the program's own version (SKConstant.CurrentVersion); the mail server listens where MailSettings points and
+//   keeps each mail in the folder Mail beside this program. A setting that points away from this machine names a
+//   real server, so no stand-in is started for it.
 // Each holds what a new tenant or account holds, nothing more: the tenant's root site collection with its
 // Documents library, and one user who can sign in (UserName, Password).
 using System;
@@ -21,12 +23,14 @@ using CloudStorageHost;
 using Cyrenex.SPMigrator.GraphClient;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.Common.Authentication;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Cloud;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Deployment;
 using Cyrenex.SPMigrator.Slack;
 using GraphHost;
 using IdentityHost;
+using MailHost;
 using SharePointHost;
 using SlackHost;
 using UpdateHost;
@@ -109,7 +113,10 @@ namespace StandInLauncher
             }
 
             foreach (string url in OnThisMachine(ConfigurationManager.AppSettings["UpdateServerUrl"] ?? VersionInfo.ServerUrl))
-                UpdateServer.Start(url);
+                UpdateServer.Start(url).LatestVersion = SKConstant.CurrentVersion.ToString();
+
+            if (OnThisMachine($"smtp://{MailSettings.Host}:{MailSettings.Port}").Any())
+                MailServer.Start(MailSettings.Host, MailSettings.Port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Mail"));
         }
 
         /// <summary>The addresses on this machine among urls, one for each authority (one server answers there).</summary>

@@ -1,9 +1,9 @@
 // Stand-in for the program's update server. It is not that server: it listens on a base address
-// on this machine (e.g. http://127.0.0.1:8085), holds the latest release in memory and answers
+// on this machine (e.g. http://127.0.0.1:8085), holds the latest release its caller gives it in memory and answers
 //   GET {base}/version            -> {"Version": "...", "DownloadUrl": "...", "HelpUrl": "..."}
 //   GET {base}/download/setup.exe -> the installer bytes (Installer)
 //   GET {base}/releasenotes       -> the release notes (ReleaseNotes, HTML)
-// Anything else is 404.
+// A release or installer it does not hold, and anything else, is 404.
 using System;
 using System.Net;
 using System.Text;
@@ -18,10 +18,10 @@ namespace UpdateHost
 
         public string BaseUrl { get; }
 
-        /// <summary>The latest release's version, e.g. "9.1.0.0".</summary>
-        public string LatestVersion { get; set; } = "1.0.0.0";
+        /// <summary>The latest release's version, e.g. "9.1.0.0"; none until the caller sets it.</summary>
+        public string LatestVersion { get; set; }
 
-        public byte[] Installer { get; set; } = new byte[0];
+        public byte[] Installer { get; set; }
 
         public string ReleaseNotes { get; set; } = "<html><body>Release notes</body></html>";
 
@@ -66,7 +66,7 @@ namespace UpdateHost
 
             switch (path.ToLowerInvariant())
             {
-                case "/version":
+                case "/version" when LatestVersion != null:
                     var version = new JObject
                     {
                         ["Version"] = LatestVersion,
@@ -75,7 +75,7 @@ namespace UpdateHost
                     };
                     Write(context, "application/json", Encoding.UTF8.GetBytes(version.ToString()));
                     break;
-                case "/download/setup.exe":
+                case "/download/setup.exe" when Installer != null:
                     Write(context, "application/octet-stream", Installer);
                     break;
                 case "/releasenotes":

@@ -1,13 +1,11 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
+using System.Linq;
 using System.Threading.Tasks;
 using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Deployment;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Deployment;
+using MailHost;
 using UpdateHost;
 using Xunit;
 
@@ -15,7 +13,7 @@ namespace Cyrenex.SPMigrator.Tests.Dialogs
 {
     /// <summary>
     /// A11 feedback / send report: mails go through EmailHelper to the mail server MailSettings
-    /// names (a tiny SMTP listener here). A0: the start-up update check asks the update-server
+    /// names (the mail stand-in here). A0: the start-up update check asks the update-server
     /// stand-in through UpdateService.
     /// </summary>
     public class MailAndUpdateTests
@@ -23,9 +21,9 @@ namespace Cyrenex.SPMigrator.Tests.Dialogs
         private static int _port = 8600;
 
         [Fact]
-        public async Task FeedbackMailReachesTheMailServerWithItsRecipients()
+        public void FeedbackMailReachesTheMailServerWithItsRecipients()
         {
-            var smtp = new TinySmtpServer(++_port, refuseRecipients: false);
+            var smtp = MailServer.Start("127.0.0.1", 0);
             MailSettings.Host = "127.0.0.1";
             MailSettings.Port = smtp.Port;
 
@@ -35,23 +33,26 @@ namespace Cyrenex.SPMigrator.Tests.Dialogs
                 var body = helper.GetEmailTemplate(EmailTemplateFor.Feedback).Replace("{Name}", "Ann").Replace("{Feedback}", "Works well");
                 sent = helper.SendEmail("Feedback", body, SKConstant.cyrenexMigratorAlias, SKConstant.cyrenexSupportAlias + ";" + SKConstant.cyrenexSalesAlias);
             }
+            smtp.Stop();
 
             Assert.True(sent);
-            var session = await smtp.Session;
-            Assert.Contains("RCPT TO:<support@localhost>", session);
-            Assert.Contains("RCPT TO:<sales@localhost>", session);
-            Assert.Contains("Works well", session);
+            var mail = Assert.Single(smtp.Messages);
+            Assert.Equal(new[] { "support@localhost", "sales@localhost" }, mail.To.ToArray());
+            Assert.Contains("Works well", mail.Data);
         }
 
         [Fact]
         public void RefusedMailIsReportedAsNotSent()
         {
-            var smtp = new TinySmtpServer(++_port, refuseRecipients: true);
+            var smtp = MailServer.Start("127.0.0.1", 0);
+            smtp.Mailboxes.Add(SKConstant.cyrenexSalesAlias);
             MailSettings.Host = "127.0.0.1";
             MailSettings.Port = smtp.Port;
 
             using (var helper = new EmailHelper())
                 Assert.False(helper.SendEmail("Feedback", "x", SKConstant.cyrenexMigratorAlias, SKConstant.cyrenexSupportAlias));
+            smtp.Stop();
+            Assert.Empty(smtp.Messages);
         }
 
         [Fact]
@@ -74,61 +75,6 @@ namespace Cyrenex.SPMigrator.Tests.Dialogs
             }
 
             Assert.Null(await new UpdateService(new Version(1, 0)).GetNewVersionAsync());
-        }
-
-        /// <summary>Answers one SMTP session and keeps what the client sent.</summary>
-        private sealed class TinySmtpServer
-        {
-            private readonly TcpListener _listener;
-
-            public TinySmtpServer(int port, bool refuseRecipients)
-            {
-                Port = port;
-                _listener = new TcpListener(IPAddress.Loopback, port);
-                _listener.Start();
-                Session = Task.Run(() => Serve(refuseRecipients));
-            }
-
-            public int Port { get; }
-
-            public Task<string> Session { get; }
-
-            private async Task<string> Serve(bool refuseRecipients)
-            {
-                var lines = new List<string>();
-                try
-                {
-                    using (var client = await _listener.AcceptTcpClientAsync())
-                    using (var stream = client.GetStream())
-                    using (var reader = new StreamReader(stream))
-                    using (var writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" })
-                    {
-                        writer.WriteLine("220 localhost");
-                        bool inData = false;
-                        string line;
-                        while ((line = reader.ReadLine()) != null)
-                        {
-                            lines.Add(line);
-                            if (inData)
-                            {
-                                if (line == ".") { inData = false; writer.WriteLine("250 queued"); }
-                                continue;
-                            }
-                            var verb = line.Split(' ')[0].ToUpperInvariant();
-                            if (verb == "EHLO" || verb == "HELO") writer.WriteLine("250 localhost");
-                            else if (verb == "RCPT") writer.WriteLine(refuseRecipients ? "550 no such mailbox" : "250 ok");
-                            else if (verb == "DATA") { inData = true; writer.WriteLine("354 go on"); }
-                            else if (verb == "QUIT") { writer.WriteLine("221 bye"); break; }
-                            else writer.WriteLine("250 ok");
-                        }
-                    }
-                }
-                finally
-                {
-                    _listener.Stop();
-                }
-                return string.Join("\n", lines);
-            }
         }
     }
 }
