@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -7,7 +8,9 @@ using Cyrenex.SPMigrator.GraphClient;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.Common.Authentication;
 using Cyrenex.SPMigrator.Helper.Migration;
+using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls;
 using GraphHost;
 using IdentityHost;
 using Xunit;
@@ -58,6 +61,40 @@ namespace Cyrenex.SPMigrator.Tests.Teams
             {
                 graph.Stop();
                 identity.Stop();
+            }
+        }
+
+        // The step's add form on a new tenant: the account has not consented to the app, so it is saved without a
+        // sign-in (the connection list then signs it in through the sign-in page and its consent); a wrong password is not saved.
+        [Fact]
+        public async Task AddFormSavesAnAccountThatHasNotYetConsented()
+        {
+            int port = Interlocked.Add(ref _port, 2);
+            var identity = IdentityServer.Start($"http://127.0.0.1:{port}");
+            var store = Path.Combine(Path.GetTempPath(), "ms-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                IdentitySettings.Authority = identity.BaseUrl;
+                identity.AddApplication(IdentitySettings.ClientId(AuthenticationModule.TeamsMigrator), new TeamsAuth(MigrationModule.FileSystemToTeams).Scopes);
+                identity.AddAccount("ann@contoso.test", "secret", "Ann");
+                var manager = new MicrosoftConnectionManager(store);
+                AddTeamConnectionViewModel Form(string password) => new AddTeamConnectionViewModel(manager, new Caliburn.Micro.EventAggregator(), null,
+                    new MigrationConfigPackage { MigrationModule = MigrationModule.FileSystemToTeams }, Guid.NewGuid(), null, false, null) { UserName = "ann@contoso.test", Password = password };
+
+                var wrong = Form("wrong");
+                Assert.False(await wrong.ConnectAsync());
+                Assert.Empty(manager.GetAllMicrosoftConnection());
+
+                var form = Form("secret");
+                Assert.True(await form.ConnectAsync());
+                Assert.Equal("ann@contoso.test", Assert.Single(manager.GetAllMicrosoftConnection()).DisplayableId);
+                Assert.True(string.IsNullOrEmpty(form.MicrosoftConnection.PrivateAccessToken));
+            }
+            finally
+            {
+                identity.Stop();
+                if (Directory.Exists(store))
+                    Directory.Delete(store, true);
             }
         }
     }

@@ -17,7 +17,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls
     /// <summary>
     /// The in-screen form of the Teams connection step that adds (or edits) a Microsoft 365
     /// connection: it signs the account in with its user name and password (Teams app), saves it
-    /// and tells the connection list (CloseAddDialogMessage) that it closed.
+    /// and tells the connection list (CloseAddDialogMessage) that it closed. An account that has not
+    /// yet consented to the app is saved unsigned; the list then signs it in through the sign-in page
+    /// and its consent.
     /// </summary>
     public class AddTeamConnectionViewModel : BaseWidgetScreen
     {
@@ -128,7 +130,16 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls
             {
                 SetBusy(true, "Signing in...");
                 var module = MigrationConfig?.MigrationModule ?? default(MigrationModule);
-                MicrosoftConnection connection = await new TeamsAuth(module).GetAuthContextAsync(new AuthorizeParameters { UserName = account, Password = Password }, module);
+                MicrosoftConnection connection;
+                try
+                {
+                    connection = await new TeamsAuth(module).GetAuthContextAsync(new AuthorizeParameters { UserName = account, Password = Password }, module);
+                }
+                catch (OAuth2Exception ex) when (ex.Message.Contains("AADSTS65001"))
+                {
+                    // No consent to the app yet, which only the sign-in page gives: the list's sign-in asks for it.
+                    connection = new MicrosoftConnection { Id = Guid.NewGuid().ToString(), DisplayableId = account, AuthenticationModule = AuthenticationModule.TeamsMigrator, MigrationModule = module, ConnectedDate = DateTime.Now };
+                }
                 connection.DisplayableId = string.IsNullOrEmpty(connection.DisplayableId) ? account : connection.DisplayableId;
                 connection.Password = Password;
                 connection.AuthenticationType = AuthenticationType;

@@ -694,13 +694,17 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls
                     }
                     // When the dialog was not just closed, the list is reloaded and the selection
                     // is set again because the bound collection was replaced. The screen then
-                    // moves forward without the sign-in steps of NavigateToNextScreen.
+                    // moves forward without the sign-in steps of NavigateToNextScreen, unless the
+                    // account was saved without a sign-in (no consent yet): those steps sign it in.
                     if (!message.IsClose)
                     {
                         EventAggregator.PublishOnUIThread(new RefreshConnectionMessage { MigratorMenu = MigratorMenu.DestinationTeam });
                         LoadConnections();
                         SelectedTeamConnection = AddTeamConnectionViewModel.MicrosoftConnection ?? SelectedTeamConnection;
-                        EventAggregator.PublishOnCurrentThread(new NavigationMessage { ScreenNumber = NextScreenNumber, ViewModelId = ParentViewModelId });
+                        if (string.IsNullOrEmpty(SelectedTeamConnection?.PrivateAccessToken))
+                            NavigateToNextScreen();
+                        else
+                            EventAggregator.PublishOnCurrentThread(new NavigationMessage { ScreenNumber = NextScreenNumber, ViewModelId = ParentViewModelId });
                     }
                     // The panel is closed and dropped in every case, so the next add or edit gets
                     // a new dialog.
