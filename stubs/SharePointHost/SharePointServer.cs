@@ -1,7 +1,8 @@
 // Stand-in for a SharePoint server (farm or tenant). It is not SharePoint: it holds webs, lists,
 // fields, items, files with their versions, role assignments and features in memory, and answers
 // the requests the SharePoint clients make. A server is started at a base address chosen by the
-// caller (for example http://127.0.0.1:5011); clients find it from the URL their connection holds.
+// caller (for example http://127.0.0.1:5011); clients find it from the URL their connection holds. A browser reaches its
+// sign-in page over HTTP once Listen is called (SharePointServer.Http.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +10,7 @@ using System.Net;
 
 namespace SharePointHost
 {
-    public class SharePointServer
+    public partial class SharePointServer
     {
         private static readonly Dictionary<string, SharePointServer> Running = new Dictionary<string, SharePointServer>(StringComparer.OrdinalIgnoreCase);
 
@@ -62,6 +63,7 @@ namespace SharePointHost
                 if (Running.TryGetValue(key, out var s) && s == this)
                     Running.Remove(key);
             }
+            try { _listener?.Stop(); _listener?.Close(); } catch (ObjectDisposedException) { }
         }
 
         /// <summary>

@@ -2,7 +2,8 @@
 // no stand-in; this launcher starts each one where the program looks for it, then runs the program (App.Main)
 // with the program's own configuration file (Cyrenex.SPMigrator.WPF.App.exe.config):
 // - SharePoint and Alfresco answer in this process (the program finds them by a connection's URL:
-//   SharePointServer.At, AlfrescoServer.At), at SharePointUrl and AlfrescoUrl, which a connection names;
+//   SharePointServer.At, AlfrescoServer.At), at SharePointUrl and AlfrescoUrl, which a connection names; a browser
+//   sign-in finds SharePoint's sign-in page over HTTP at SharePointUrl;
 // - the HTTP ones listen on this machine at the addresses the program's settings name: the Microsoft identity
 //   platform (IdentitySettings.Authority, OneDrive's AuthBaseUrl), Microsoft Graph with OneDrive
 //   (GraphSettings.BaseUrl, OneDrive's ApiBaseUrl), Slack (SlackSettings.BaseUrl), Box, Dropbox and Google Drive
@@ -61,7 +62,7 @@ namespace StandInLauncher
 
         private static void StartStandIns()
         {
-            var sharePoint = SharePointServer.Start(SharePointUrl);
+            var sharePoint = SharePointServer.Start(SharePointUrl).Listen();
             sharePoint.CurrentUserLoginName = "i:0#.f|membership|" + UserName;
             sharePoint.Webs[0].AddList("Documents", "Shared Documents", true);
             sharePoint.Webs[0].AddRoleAssignment(sharePoint.AddUser(sharePoint.CurrentUserLoginName, DisplayName, UserName), "Full Control");

@@ -1,5 +1,6 @@
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.MigrationHistory;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
@@ -11,6 +12,7 @@ using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -21,10 +23,11 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
     /// scheduled items), a page at a time. Expanding a row builds that plan's screen
     /// (ScheduleMasterHomeViewModel) and loads its items; the plan screens ask this list, through
     /// OpenScheduleItemOperationMessage, to edit or delete their items, and report their totals
-    /// through UpdateMasterJobMessage.
+    /// through UpdateMasterJobMessage. A job whose browser sign-in expired is signed in again here
+    /// (BrowserLoginDialog); the plan's jobs then take the new cookies (UpdateCookies) and are saved.
     /// </summary>
     public class ScheduleMasterJobsViewModel : PaginationBaseScreen, IHandle<UpdateMasterJobMessage>,
-        IHandle<OpenScheduleItemOperationMessage>, IHandle<UpdateTeamsJobsMessage>
+        IHandle<OpenScheduleItemOperationMessage>, IHandle<UpdateTeamsJobsMessage>, IHandle<CookieSenderMessage>
     {
         private readonly IEventAggregator _eventAggregator;
         private readonly IMigrationHistoryManager _migrationHistoryManager;
@@ -38,6 +41,17 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
 
         /// <summary>The plan whose item edit is open in the overlay.</summary>
         private ScheduledMasterModel _editingMasterJob;
+
+        /// <summary>The job signing in again through BrowserLoginDialog, which answers to this id.</summary>
+        private ScheduledItemViewModel _signingIn;
+        private readonly Guid _browserLoginId = Guid.NewGuid();
+        private BrowserLoginDialogViewModel browserLoginDialog;
+
+        public BrowserLoginDialogViewModel BrowserLoginDialog
+        {
+            get { return browserLoginDialog; }
+            set { browserLoginDialog = value; NotifyOfPropertyChange(() => BrowserLoginDialog); }
+        }
 
         public override string DisplayName { get => "Master Jobs"; set { } }
 
@@ -184,6 +198,15 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             CloseUpdating();
         }
 
+        /// <summary>Opens the browser sign-in at the site of the job's expired connection.</summary>
+        public void SignInAgain(ScheduledItemViewModel item)
+        {
+            var config = Newtonsoft.Json.JsonConvert.DeserializeObject<MigrationConfigPackage>(item.ScheduledItem.MigrationConfig);
+            var connection = item.ConnectionPosition == ConnectionPosition.Destination ? config.DestinationConnection : config.SourceConnection;
+            _signingIn = item;
+            BrowserLoginDialog = new BrowserLoginDialogViewModel(connection.SiteUrl, _browserLoginId, _eventAggregator, MigratorClientContext.Current.CyrenexBaseConfig, connection.IsAccessTokenAuth);
+        }
+
         public void CloseUpdating()
         {
             OverlayVisibility = Visibility.Collapsed;
@@ -263,6 +286,39 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
         public async void Handle(UpdateTeamsJobsMessage message)
         {
             await GetAllMasterJobs();
+        }
+
+        /// <summary>
+        /// The sign-in's cookies go to the job's browser sign-in connections on that site; its plan's jobs take the
+        /// job's connections (UpdateCookies) and are saved, so their runs sign in with them.
+        /// </summary>
+        public async void Handle(CookieSenderMessage message)
+        {
+            var item = _signingIn;
+            if (message.ViewModelId != _browserLoginId || message.IsCookiesCleared || item == null)
+                return;
+            _signingIn = null;
+            BrowserLoginDialog = null;
+            try
+            {
+                if (message.Cookies == null || message.Cookies.Count == 0)
+                    throw new InvalidOperationException("The browser sign-in sent no cookies. " + message.ErrorMsg);
+                var config = Newtonsoft.Json.JsonConvert.DeserializeObject<MigrationConfigPackage>(item.ScheduledItem.MigrationConfig);
+                foreach (var connection in new[] { config.SourceConnection, config.DestinationConnection })
+                    if (connection?.AuthenticationType == AuthenticationType.BrowserBased && new Uri(connection.SiteUrl).Authority.Equals(new Uri(message.SiteUrl).Authority, StringComparison.OrdinalIgnoreCase))
+                        connection.Cookies = message.Cookies.Cast<Cookie>().ToList();
+                item.ScheduledItem.MigrationConfig = Newtonsoft.Json.JsonConvert.SerializeObject(config);
+                var planScreen = MasterJobItems.FirstOrDefault(m => m.ScheduleMasterHomeViewModel?.Scheduled?.Any(s => s.ScheduledJobs.Contains(item)) == true)?.ScheduleMasterHomeViewModel;
+                if (planScreen == null)
+                    return;
+                planScreen.UpdateCookies(item);
+                foreach (var job in planScreen.Scheduled.SelectMany(s => s.ScheduledJobs))
+                    await _migrationHistoryManager.UpdateScheduledItemAsync(job.ScheduledItem);
+            }
+            catch (Exception ex)
+            {
+                MigratorClientContext.Current.CyrenexBaseConfig.Logger.LogException(ex);
+            }
         }
 
         #endregion

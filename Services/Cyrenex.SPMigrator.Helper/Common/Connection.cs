@@ -62,8 +62,7 @@ namespace Cyrenex.SPMigrator.Helper.Common
         /// <summary>The user name and password the connection signs in with; null for a cookie or token sign-in.</summary>
         public Cyrenex.SPMigrator.SKModels.Credentials.Basic Credentials { get; set; }
 
-        /// <summary>The cookies of a browser (cloud service) sign-in, sent with each request.</summary>
-        [JsonIgnore]
+        /// <summary>The cookies of a browser (cloud service) sign-in, sent with each request; a scheduled job keeps them.</summary>
         public System.Collections.Generic.List<System.Net.Cookie> Cookies { get; set; }
 
         /// <summary>The site's address without its path (scheme and host).</summary>

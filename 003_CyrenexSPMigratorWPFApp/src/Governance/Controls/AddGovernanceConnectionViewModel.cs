@@ -6,11 +6,13 @@ using Cyrenex.SPMigrator.Helper.MessageType;
 using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Credentials;
+using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.MetroDialogManager;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 
 namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
@@ -19,8 +21,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
     /// The add-connection area of the governance screens: a SharePoint Online site collection (or
     /// tenant) address and how to sign in. Save checks the site answers, keeps the connection and
     /// tells the pickers (AutoConnectMessage to parentId); the area then closes (CloseDialogMessage).
+    /// With browser sign-in, Save first opens the browser sign-in at the site; the connection is
+    /// saved with the cookies it sends back (CookieSenderMessage to this form's id).
     /// </summary>
-    public class AddGovernanceConnectionViewModel : BaseScreen, IDataErrorInfo
+    public class AddGovernanceConnectionViewModel : BaseScreen, IDataErrorInfo, IHandle<CookieSenderMessage>
     {
         private readonly AddConnectionValidator _validator = new AddConnectionValidator();
         private readonly IMetroDialogManager _dialogManager;
@@ -33,6 +37,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
         private string _password;
         private string _errorMessage;
         private AuthenticationType _authenticationType = AuthenticationType.CredentialsManager;
+        private BrowserLoginDialogViewModel _browserLoginDialogViewModel;
 
         public AddGovernanceConnectionViewModel(IEventAggregator eventAggregator, IMetroDialogManager dialogManager,
             IConnectionManager connectionManager, IGovernanceBaseFactory governanceBaseFactory, Guid parentId)
@@ -42,6 +47,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             _connectionManager = connectionManager;
             _governanceBaseFactory = governanceBaseFactory;
             _parentId = parentId;
+            EventAggregator?.Subscribe(this);
+        }
+
+        /// <summary>The browser sign-in at the site, open while the user signs in.</summary>
+        public BrowserLoginDialogViewModel BrowserLoginDialogViewModel
+        {
+            get => _browserLoginDialogViewModel;
+            set { _browserLoginDialogViewModel = value; NotifyOfPropertyChange(() => BrowserLoginDialogViewModel); }
         }
 
         /// <summary>The site address typed in the address box.</summary>
@@ -130,8 +143,31 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             NotifyOfPropertyChange(string.Empty);
             if (!_validator.Validate(this).IsValid)
                 return;
+            if (AuthenticationType == AuthenticationType.BrowserBased)
+            {
+                BrowserLoginDialogViewModel = new BrowserLoginDialogViewModel(SiteUrl, ViewModelId, EventAggregator, _governanceBaseFactory.GovernanceConfigPackage, IsAccessTokenAuth);
+                return;
+            }
+            await SaveConnection(SiteUrl, null, null);
+        }
 
-            var uri = new Uri(SiteUrl);
+        /// <summary>The browser sign-in's result: the connection is saved with its cookies (and its Microsoft sign-in).</summary>
+        public async void Handle(CookieSenderMessage message)
+        {
+            if (message.ViewModelId != ViewModelId || message.IsCookiesCleared)
+                return;
+            BrowserLoginDialogViewModel = null;
+            if (!string.IsNullOrEmpty(message.ErrorMsg) || message.Cookies == null || message.Cookies.Count == 0)
+            {
+                ErrorMessage = "The browser sign-in failed: " + (message.ErrorMsg ?? "no cookies were received.");
+                return;
+            }
+            await SaveConnection(message.SiteUrl ?? SiteUrl, message.Cookies.Cast<Cookie>().ToList(), message.MicrosoftConnection);
+        }
+
+        private async Task SaveConnection(string siteUrl, List<Cookie> cookies, MicrosoftConnection microsoftConnection)
+        {
+            var uri = new Uri(siteUrl);
             var url = uri.AbsoluteUri.TrimEnd('/');
             var connection = new Connection
             {
@@ -143,7 +179,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                 SPVersion = SharePointVersion.SPO,
                 AuthenticationType = AuthenticationType,
                 IsAccessTokenAuth = IsAccessTokenAuth,
-                Credentials = AuthenticationType == AuthenticationType.CredentialsManager ? new Basic { UserName = UserName, Password = Password } : null
+                Credentials = AuthenticationType == AuthenticationType.CredentialsManager ? new Basic { UserName = UserName, Password = Password } : null,
+                Cookies = cookies,
+                MicrosoftConnections = microsoftConnection == null ? null : new List<MicrosoftConnection> { microsoftConnection }
             };
             try
             {
