@@ -2,12 +2,15 @@
 // no stand-in; this launcher starts each one where the program looks for it, then runs the program (App.Main)
 // with the program's own configuration file (Cyrenex.SPMigrator.WPF.App.exe.config):
 // - SharePoint and Alfresco answer in this process (the program finds them by a connection's URL:
-//   SharePointServer.At, AlfrescoServer.At), at SharePointUrl and AlfrescoUrl, which a connection names;
+//   SharePointServer.At, AlfrescoServer.At), at SharePointUrl and AlfrescoUrl, which a connection names; a browser
+//   sign-in finds SharePoint's sign-in page over HTTP at SharePointUrl;
 // - the HTTP ones listen on this machine at the addresses the program's settings name: the Microsoft identity
 //   platform (IdentitySettings.Authority, OneDrive's AuthBaseUrl), Microsoft Graph with OneDrive
 //   (GraphSettings.BaseUrl, OneDrive's ApiBaseUrl), Slack (SlackSettings.BaseUrl), Box, Dropbox and Google Drive
-//   (CloudConfig) and the update server ("UpdateServerUrl", else VersionInfo.ServerUrl). A setting that points
-//   away from this machine names a real server, so no stand-in is started for it.
+//   (CloudConfig) and the update server ("UpdateServerUrl", else VersionInfo.ServerUrl), whose latest release is
+//   the program's own version (SKConstant.CurrentVersion); the mail server listens where MailSettings points and
+//   keeps each mail in the folder Mail beside this program. A setting that points away from this machine names a
+//   real server, so no stand-in is started for it.
 // Each holds what a new tenant or account holds, nothing more: the tenant's root site collection with its
 // Documents library, and one user who can sign in (UserName, Password).
 using System;
@@ -21,12 +24,14 @@ using CloudStorageHost;
 using Cyrenex.SPMigrator.GraphClient;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.Common.Authentication;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Cloud;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Deployment;
 using Cyrenex.SPMigrator.Slack;
 using GraphHost;
 using IdentityHost;
+using MailHost;
 using SharePointHost;
 using SlackHost;
 using UpdateHost;
@@ -57,7 +62,7 @@ namespace StandInLauncher
 
         private static void StartStandIns()
         {
-            var sharePoint = SharePointServer.Start(SharePointUrl);
+            var sharePoint = SharePointServer.Start(SharePointUrl).Listen();
             sharePoint.CurrentUserLoginName = "i:0#.f|membership|" + UserName;
             sharePoint.Webs[0].AddList("Documents", "Shared Documents", true);
             sharePoint.Webs[0].AddRoleAssignment(sharePoint.AddUser(sharePoint.CurrentUserLoginName, DisplayName, UserName), "Full Control");
@@ -109,7 +114,10 @@ namespace StandInLauncher
             }
 
             foreach (string url in OnThisMachine(ConfigurationManager.AppSettings["UpdateServerUrl"] ?? VersionInfo.ServerUrl))
-                UpdateServer.Start(url);
+                UpdateServer.Start(url).LatestVersion = SKConstant.CurrentVersion.ToString();
+
+            if (OnThisMachine($"smtp://{MailSettings.Host}:{MailSettings.Port}").Any())
+                MailServer.Start(MailSettings.Host, MailSettings.Port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Mail"));
         }
 
         /// <summary>The addresses on this machine among urls, one for each authority (one server answers there).</summary>
