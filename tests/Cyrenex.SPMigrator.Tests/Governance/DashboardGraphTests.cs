@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.Graphs;
 using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Office365API;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
@@ -86,6 +87,9 @@ namespace Cyrenex.SPMigrator.Tests.Governance
                 var activities = await manager.GetGraphDataAsync(new GraphInformation { ReportOn = SPItemType.ActivityLogs, XName = "Activity Date", YName = "Activities", YAggregate = "Count" }, resources);
 
                 Assert.Equal(new[] { "False:1", "True:2" }, users[0].Activities.Select(a => a.Name + ":" + a.Count));
+                // The stored users are users (the principal-type template's X), not None.
+                var kinds = await manager.GetGraphDataAsync(ModelHelper.GetDefaultUserGroupTemplates().First(t => t.Name == "Principal type and count"), resources);
+                Assert.Equal(new[] { PrincipalType.User + ":3" }, kinds[0].Activities.Select(a => a.Name + ":" + a.Count));
                 Assert.Empty(activities[0].Activities);
             }
         }

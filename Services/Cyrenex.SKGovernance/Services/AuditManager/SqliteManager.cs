@@ -336,10 +336,10 @@ CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
                     });
             using (var reader = Command(connection, null, "SELECT LoginName, Title, Email, IsExternal FROM Users WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
                 while (reader.Read())
-                    data.Users.Add(new SMUser { LoginName = Text(reader, 0), Title = Text(reader, 1), Email = Text(reader, 2), IsExternal = reader.GetBoolean(3) });
+                    data.Users.Add(new SMUser { LoginName = Text(reader, 0), Title = Text(reader, 1), Email = Text(reader, 2), IsExternal = reader.GetBoolean(3), PrincipalType = PrincipalType.User });
             using (var reader = Command(connection, null, "SELECT LoginName, Title FROM Groups WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
                 while (reader.Read())
-                    data.Groups.Add(new SMGroup { LoginName = Text(reader, 0), Title = Text(reader, 1) });
+                    data.Groups.Add(new SMGroup { LoginName = Text(reader, 0), Title = Text(reader, 1), PrincipalType = PrincipalType.SharePointGroup });
             using (var reader = Command(connection, null, "SELECT ObjectUrl, PrincipalName, IsGroup, RoleDefinitions FROM RoleAssignments WHERE SiteId = $siteId",
                                         ("$siteId", siteId)).ExecuteReader())
                 while (reader.Read())
