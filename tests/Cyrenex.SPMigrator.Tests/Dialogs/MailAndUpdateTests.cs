@@ -5,7 +5,7 @@ using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Deployment;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Deployment;
-using MailHost;
+using netDumbster.smtp;
 using UpdateHost;
 using Xunit;
 
@@ -23,9 +23,9 @@ namespace Cyrenex.SPMigrator.Tests.Dialogs
         [Fact]
         public void FeedbackMailReachesTheMailServerWithItsRecipients()
         {
-            var smtp = MailServer.Start("127.0.0.1", 0);
+            var smtp = SimpleSmtpServer.Start();
             MailSettings.Host = "127.0.0.1";
-            MailSettings.Port = smtp.Port;
+            MailSettings.Port = smtp.Configuration.Port;
 
             bool sent;
             using (var helper = new EmailHelper())
@@ -36,23 +36,21 @@ namespace Cyrenex.SPMigrator.Tests.Dialogs
             smtp.Stop();
 
             Assert.True(sent);
-            var mail = Assert.Single(smtp.Messages);
-            Assert.Equal(new[] { "support@localhost", "sales@localhost" }, mail.To.ToArray());
+            var mail = Assert.Single(smtp.ReceivedEmail);
+            Assert.Equal(new[] { "support@localhost", "sales@localhost" }, mail.ToAddresses.Select(a => a.Address).ToArray());
             Assert.Contains("Works well", mail.Data);
         }
 
         [Fact]
-        public void RefusedMailIsReportedAsNotSent()
+        public void UnreachableMailServerIsReportedAsNotSent()
         {
-            var smtp = MailServer.Start("127.0.0.1", 0);
-            smtp.Mailboxes.Add(SKConstant.cyrenexSalesAlias);
+            var smtp = SimpleSmtpServer.Start();
             MailSettings.Host = "127.0.0.1";
-            MailSettings.Port = smtp.Port;
+            MailSettings.Port = smtp.Configuration.Port;
+            smtp.Stop();
 
             using (var helper = new EmailHelper())
                 Assert.False(helper.SendEmail("Feedback", "x", SKConstant.cyrenexMigratorAlias, SKConstant.cyrenexSupportAlias));
-            smtp.Stop();
-            Assert.Empty(smtp.Messages);
         }
 
         [Fact]

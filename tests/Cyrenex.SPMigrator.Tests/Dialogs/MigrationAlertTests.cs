@@ -7,7 +7,7 @@ using Cyrenex.SPMigrator.Services.Templates;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
 using Cyrenex.SPMigrator.WPF.App.Dialogs.AlertMessageDialog;
-using MailHost;
+using netDumbster.smtp;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Dialogs
@@ -37,20 +37,20 @@ namespace Cyrenex.SPMigrator.Tests.Dialogs
             alerts.SaveAlert(failedContent);
             alerts.SaveAlert(completedContent);
 
-            var smtp = MailServer.Start("127.0.0.1", 0);
+            var smtp = SimpleSmtpServer.Start();
             MailSettings.Host = "127.0.0.1";
-            MailSettings.Port = smtp.Port;
+            MailSettings.Port = smtp.Configuration.Port;
             var sender = new MigrationAlertSender(alerts);
             var report = new MigrationReport { Module = MigrationModule.Export, Status = MigrationConclusion.Failed, Error = 3, SourceName = "HR" };
 
             Assert.Equal(0, sender.SendAlerts(report));
-            Assert.Empty(smtp.Messages);
+            Assert.Equal(0, smtp.ReceivedEmailCount);
 
             report.Module = MigrationModule.MigrateContent;
             Assert.Equal(1, sender.SendAlerts(report));
             smtp.Stop();
-            var mail = Assert.Single(smtp.Messages);
-            Assert.Equal(new[] { "ops@localhost", "lead@localhost" }, mail.To.ToArray());
+            var mail = Assert.Single(smtp.ReceivedEmail);
+            Assert.Equal(new[] { "ops@localhost", "lead@localhost" }, mail.ToAddresses.Concat(mail.CcAddresses).Select(a => a.Address).ToArray());
             Assert.Contains("3 errors", mail.Data);
         }
 
