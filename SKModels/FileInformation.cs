@@ -24,7 +24,7 @@ namespace Cyrenex.SPMigrator.SKModels
         /// <summary>The folder this entry was listed in.</summary>
         public FileInformation Parent { get; set; }
         /// <summary>The explorer's icon; left out of JSON (a PowerShell script's items), as a bitmap's dispatcher can't be written.</summary>
-        [System.Runtime.Serialization.IgnoreDataMember]
+        [Newtonsoft.Json.JsonIgnore]
         public ImageSource ImageSource { get; set; }
         /// <summary>Set when the entry (or a folder below it) could not be read; ErrorMessage says why.</summary>
         public bool IsError { get; set; }
