@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.Graphs;
 using Cyrenex.SKGovernance.Services.Models;
+using Cyrenex.SKGovernance.Services.SPHelper;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Office365API;
@@ -44,7 +45,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         public async Task SavedChartDrawsTheLibrariesItemsAndSizeFromTheStore()
         {
             var resources = new List<SMResource> { new SMResource { SiteId = _siteId } };
-            using (var manager = new GraphManager(_store))
+            using (var manager = new GraphManager(_store, new SPDataProvider(null)))
             {
                 await manager.CreateGraphAsync(new GraphInformation
                 {
@@ -64,7 +65,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         {
             var resources = new List<SMResource> { new SMResource { SiteId = _siteId } };
             var templates = ModelHelper.GetDefaultListTemplates().Concat(ModelHelper.GetDefaultSiteTemplates()).ToList();
-            using (var manager = new GraphManager(_store))
+            using (var manager = new GraphManager(_store, new SPDataProvider(null)))
             {
                 async Task<IEnumerable<string>> Points(string template) =>
                     (await manager.GetGraphDataAsync(templates.First(t => t.Name == template), resources))[0].Activities.Select(a => a.Name + ":" + a.Count);
@@ -81,7 +82,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         public async Task CountGroupsUsersAndActivityKindsGiveNoPoints()
         {
             var resources = new List<SMResource> { new SMResource { SiteId = _siteId } };
-            using (var manager = new GraphManager(_store))
+            using (var manager = new GraphManager(_store, new SPDataProvider(null)))
             {
                 var users = await manager.GetGraphDataAsync(new GraphInformation { ReportOn = SPItemType.User, XName = "Is External", YName = "Users", YAggregate = "Count" }, resources);
                 var activities = await manager.GetGraphDataAsync(new GraphInformation { ReportOn = SPItemType.ActivityLogs, XName = "Activity Date", YName = "Activities", YAggregate = "Count" }, resources);

@@ -42,14 +42,10 @@ namespace Cyrenex.SKGovernance.Services.Graphs
         private readonly ISqliteManager _store;
         private readonly ISPDataProvider _spDataProvider;
 
-        public GraphManager(ISqliteManager store)
+        /// <summary>With the data provider, charts of activities read the sites' audit rows.</summary>
+        public GraphManager(ISqliteManager store, ISPDataProvider spDataProvider)
         {
             _store = store;
-        }
-
-        /// <summary>With the data provider, charts of activities read the sites' audit rows.</summary>
-        public GraphManager(ISqliteManager store, ISPDataProvider spDataProvider) : this(store)
-        {
             _spDataProvider = spDataProvider;
         }
 
