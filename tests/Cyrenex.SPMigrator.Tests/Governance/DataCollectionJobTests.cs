@@ -113,18 +113,24 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         }
 
         [Fact]
-        public async Task ActivityTemplateCountsTheSitesAuditRowsByDay()
+        public async Task ActivityTemplatesSplitByTheirLegendAndFilterExternalUsers()
         {
             var batch = NewBatch();
             await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { await ScheduleJob(_sp.BaseUrl + "/sites/hr") });
             var hr = _sp.FindWeb("/sites/hr");
+            var docs = hr.GetListByUrl("Shared Documents").Items;
+            docs.Single(i => i.Name == "a.txt").Values["Author"] = "ann";
+            docs.Single(i => i.Name == "b.txt").Values["Author"] = "guest_x.com#ext#";
             var resources = new List<SMResource> { new SMResource { SiteId = hr.Id, Url = hr.Url, SiteUrl = hr.Url } };
-            var template = ModelHelper.GetDefaultSiteTemplates().First(t => t.Name == "Internal vs External Activities");
+            var graphs = new GraphManager(batch.GetInstance<ISqliteManager>(), batch.GetInstance<ISPDataProvider>());
+            async Task<IEnumerable<string>> Series(GraphInformation template) =>
+                (await graphs.GetGraphDataAsync(template, resources)).Select(s => s.Name + ":" + string.Join(",", s.Activities.Select(a => a.Name + "=" + a.Count)));
 
-            var series = await new GraphManager(batch.GetInstance<ISqliteManager>(), batch.GetInstance<ISPDataProvider>()).GetGraphDataAsync(template, resources);
-
-            // Today's creations: the two files and the sub web's task.
-            Assert.Equal(DateTime.UtcNow.Date.ToShortDateString() + ":3", series[0].Activities.Select(a => a.Name + ":" + a.Count).Single());
+            // Today's creations (the two files, the guest's one, and the sub web's task) split by the users' kind.
+            var today = DateTime.UtcNow.Date.ToShortDateString();
+            Assert.Equal(new[] { $"External:{today}=1", $"Internal:{today}=2" }, await Series(ModelHelper.GetDefaultSiteTemplates().First(t => t.Name == "Internal vs External Activities")));
+            // The template's Yes_No filter "Is External User" keeps the guest's activity only.
+            Assert.Equal(new[] { "Activities:guest_x.com#ext#=1" }, await Series(ModelHelper.GetDefaultListItemTemplates().First(t => t.Name == "Top External users with highest content activities")));
         }
 
         [Fact]

@@ -34,6 +34,8 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             ["List Template"] = new[] { "BaseTemplate" },
             ["Page Visits"] = new[] { "PagesVisited" },
             ["List/Libraries count"] = new[] { "ListsCount+LibraryCount" },
+            // The legend the audit grid groups by the users' kind.
+            ["Internal vs External"] = new[] { "ExternalOrInternalUser" },
             ["Users"] = new[] { "UserName", "*" },
             ["Activities"] = new[] { "*" },
             ["Lists & Libraries"] = new[] { "*" }
@@ -82,12 +84,29 @@ namespace Cyrenex.SKGovernance.Services.Graphs
                 foreach (var data in await Analytics.CollectedData.Of(_store, resources))
                     rows.AddRange(RowsOf(graph.ReportOn, data));
 
-            // A yes/no view filter (e.g. "Is External User") keeps the rows whose column has the value it is checked for.
-            foreach (var filter in (graph.ViewFilters ?? new List<ViewFilter>()).Where(f => f.SelectedColumn?.ControlType == SGFieldType.Bool))
+            // A yes/no view filter (e.g. "Is External User", a Bool or Yes_No column) keeps the rows whose column has the value it is checked for.
+            foreach (var filter in (graph.ViewFilters ?? new List<ViewFilter>()).Where(f => f.SelectedColumn?.ControlType == SGFieldType.Bool || f.SelectedColumn?.ControlType == SGFieldType.Yes_No))
                 rows = rows.Where(r => !(Value(r, filter.SelectedColumn.Name) is bool value) || value == filter.IsChecked).ToList();
-            var series = new List<ActivityData> { Series(rows, graph.XName, graph.YName, graph.YAggregate) };
-            if (!string.IsNullOrEmpty(graph.Y2Name))
-                series.Add(Series(rows, graph.XName, graph.Y2Name, graph.Y2Aggregate));
+            // A legend the rows have a column for splits each series by its values, as the audit grid
+            // groups the rows (one series a value, each with every X point, so they line up).
+            var legend = rows.Count > 0 && Value(rows[0], graph.SelectedLegend) != Missing ? graph.SelectedLegend : null;
+            var series = new List<ActivityData>();
+            foreach (var (yName, aggregate) in new[] { (graph.YName, graph.YAggregate), (graph.Y2Name, graph.Y2Aggregate) }.Where((y, i) => i == 0 || !string.IsNullOrEmpty(y.Item1)))
+            {
+                var all = Series(rows, graph.XName, yName, aggregate);
+                if (legend == null)
+                    series.Add(all);
+                else
+                    foreach (var part in rows.GroupBy(r => Convert.ToString(Value(r, legend))).OrderBy(g => g.Key, StringComparer.OrdinalIgnoreCase))
+                    {
+                        var points = Series(part.ToList(), graph.XName, yName, aggregate).Activities;
+                        series.Add(new ActivityData
+                        {
+                            Name = string.IsNullOrEmpty(graph.Y2Name) ? part.Key : part.Key + " " + yName,
+                            Activities = all.Activities.Select(a => new ActivityCount { Name = a.Name, ActivityDate = a.ActivityDate, Count = points.FirstOrDefault(p => p.Name == a.Name)?.Count ?? 0 }).ToList()
+                        });
+                    }
+            }
             return series;
         }
 
