@@ -70,11 +70,14 @@ namespace Cyrenex.SPMigrator.Tests.Governance
                 async Task<IEnumerable<string>> Points(string template) =>
                     (await manager.GetGraphDataAsync(templates.First(t => t.Name == template), resources))[0].Activities.Select(a => a.Name + ":" + a.Count);
 
-                Assert.Equal(new[] { "Documents:900", "Policies:100", "Tasks:0" }, await Points("Top Libraries by size"));
+                // A list's size is not collected (only a library's files): the libraries only.
+                Assert.Equal(new[] { "Documents:900", "Policies:100" }, await Points("Top Libraries by size"));
                 Assert.Equal(new[] { "Documents:4", "Policies:2", "Tasks:7" }, await Points("Top List/Libraries with highest items"));
                 Assert.Equal(new[] { "DocumentLibrary:2", "GenericList:1" }, await Points("Lists/Libraries by templates"));
                 // The web chart counts the sub webs, as its grid (the web grid) lists them.
                 Assert.Equal(new[] { "Team:1" }, await Points("Top Webs with highest Lists/Libraries"));
+                // Page views and visits are not collected: no points.
+                Assert.All(await manager.GetGraphDataAsync(templates.First(t => t.Name == "Top Sites with highest visits and unique viewers"), resources), s => Assert.Empty(s.Activities));
             }
         }
 

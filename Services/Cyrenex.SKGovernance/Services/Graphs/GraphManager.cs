@@ -32,7 +32,9 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             ["Total Items"] = new[] { "ItemsCount" },
             ["Total Size"] = new[] { "TotalSize", "StorageUsage" },
             ["List Template"] = new[] { "BaseTemplate" },
-            ["Page Visits"] = new[] { "PagesVisited" },
+            // Not collected (no points): pages' views and visits.
+            ["Page Views"] = new string[0],
+            ["Page Visits"] = new string[0],
             ["List/Libraries count"] = new[] { "ListsCount+LibraryCount" },
             // The legend the audit grid groups by the users' kind.
             ["Internal vs External"] = new[] { "ExternalOrInternalUser" },
@@ -193,7 +195,8 @@ namespace Cyrenex.SKGovernance.Services.Graphs
         private static readonly object Missing = new object();
 
         /// <summary>
-        /// The row's value of the column the chart names (Missing when its rows have no such column):
+        /// The row's value of the column the chart names (Missing when its rows have no such column,
+        /// or the collection gathers none, as Columns' empty entries and a list's size):
         /// its property described by that name (the audit rows'), else the property Columns gives
         /// for it, else its property whose name is the axis name without spaces (e.g. "Storage Used").
         /// </summary>
@@ -206,6 +209,9 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             if (described != null)
                 return described.GetValue(row);
             var names = Columns.TryGetValue(columnName, out var aliases) ? aliases : columnName.EndsWith(" Objects", StringComparison.OrdinalIgnoreCase) ? new[] { "*" } : new string[0];
+            // A column not collected; a list's size (only a library's files are read).
+            if (aliases?.Length == 0 || row is SPO365List list && !list.IsLibrary && string.Equals(columnName, "Total Size", StringComparison.OrdinalIgnoreCase))
+                return Missing;
             foreach (var name in names.Concat(new[] { columnName.Replace(" ", string.Empty) }))
             {
                 if (name == "*")
