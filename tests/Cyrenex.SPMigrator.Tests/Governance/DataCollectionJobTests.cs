@@ -129,6 +129,8 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             // Today's creations (the two files, the guest's one, and the sub web's task) split by the users' kind.
             var today = DateTime.UtcNow.Date.ToShortDateString();
             Assert.Equal(new[] { $"External:{today}=1", $"Internal:{today}=2" }, await Series(ModelHelper.GetDefaultSiteTemplates().First(t => t.Name == "Internal vs External Activities")));
+            // A pie draws one series: the legend's values are its slices.
+            Assert.Equal(new[] { "Activities:External=1,Internal=2" }, await Series(ModelHelper.GetDefaultUserGroupTemplates().First(t => t.Name == "Internal and External user activities")));
             // The template's Yes_No filter "Is External User" keeps the guest's activity only.
             Assert.Equal(new[] { "Activities:guest_x.com#ext#=1" }, await Series(ModelHelper.GetDefaultListItemTemplates().First(t => t.Name == "Top External users with highest content activities")));
         }

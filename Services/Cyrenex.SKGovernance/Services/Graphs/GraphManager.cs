@@ -90,13 +90,15 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             foreach (var filter in (graph.ViewFilters ?? new List<ViewFilter>()).Where(f => f.SelectedColumn?.ControlType == SGFieldType.Bool || f.SelectedColumn?.ControlType == SGFieldType.Yes_No))
                 rows = rows.Where(r => !(Value(r, filter.SelectedColumn.Name) is bool value) || value == filter.IsChecked).ToList();
             // A legend the rows have a column for splits each series by its values, as the audit grid
-            // groups the rows (one series a value, each with every X point, so they line up).
+            // groups the rows (one series a value, each with every X point, so they line up); a pie
+            // draws one series, its points as slices, so there the legend's values are the slices.
             var legend = rows.Count > 0 && Value(rows[0], graph.SelectedLegend) != Missing ? graph.SelectedLegend : null;
+            bool pie = graph.WidgeType == ChartControlType.Pie || graph.WidgeType == ChartControlType.PieC || graph.WidgeType == ChartControlType.PieChart;
             var series = new List<ActivityData>();
             foreach (var (yName, aggregate) in new[] { (graph.YName, graph.YAggregate), (graph.Y2Name, graph.Y2Aggregate) }.Where((y, i) => i == 0 || !string.IsNullOrEmpty(y.Item1)))
             {
-                var all = Series(rows, graph.XName, yName, aggregate);
-                if (legend == null)
+                var all = Series(rows, legend != null && pie ? legend : graph.XName, yName, aggregate);
+                if (legend == null || pie)
                     series.Add(all);
                 else
                     foreach (var part in rows.GroupBy(r => Convert.ToString(Value(r, legend))).OrderBy(g => g.Key, StringComparer.OrdinalIgnoreCase))
