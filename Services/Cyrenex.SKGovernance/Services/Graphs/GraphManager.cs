@@ -32,8 +32,12 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             ["Total Items"] = new[] { "ItemsCount" },
             ["Total Size"] = new[] { "TotalSize", "StorageUsage" },
             ["List Template"] = new[] { "BaseTemplate" },
-            ["Page Visits"] = new[] { "PagesVisited" },
+            // Not collected (no points): pages' views and visits.
+            ["Page Views"] = new string[0],
+            ["Page Visits"] = new string[0],
             ["List/Libraries count"] = new[] { "ListsCount+LibraryCount" },
+            // The legend the audit grid groups by the users' kind.
+            ["Internal vs External"] = new[] { "ExternalOrInternalUser" },
             ["Users"] = new[] { "UserName", "*" },
             ["Activities"] = new[] { "*" },
             ["Lists & Libraries"] = new[] { "*" }
@@ -42,14 +46,10 @@ namespace Cyrenex.SKGovernance.Services.Graphs
         private readonly ISqliteManager _store;
         private readonly ISPDataProvider _spDataProvider;
 
-        public GraphManager(ISqliteManager store)
+        /// <summary>With the data provider, charts of activities read the sites' audit rows.</summary>
+        public GraphManager(ISqliteManager store, ISPDataProvider spDataProvider)
         {
             _store = store;
-        }
-
-        /// <summary>With the data provider, charts of activities read the sites' audit rows.</summary>
-        public GraphManager(ISqliteManager store, ISPDataProvider spDataProvider) : this(store)
-        {
             _spDataProvider = spDataProvider;
         }
 
@@ -86,12 +86,31 @@ namespace Cyrenex.SKGovernance.Services.Graphs
                 foreach (var data in await Analytics.CollectedData.Of(_store, resources))
                     rows.AddRange(RowsOf(graph.ReportOn, data));
 
-            // A yes/no view filter (e.g. "Is External User") keeps the rows whose column has the value it is checked for.
-            foreach (var filter in (graph.ViewFilters ?? new List<ViewFilter>()).Where(f => f.SelectedColumn?.ControlType == SGFieldType.Bool))
+            // A yes/no view filter (e.g. "Is External User", a Bool or Yes_No column) keeps the rows whose column has the value it is checked for.
+            foreach (var filter in (graph.ViewFilters ?? new List<ViewFilter>()).Where(f => f.SelectedColumn?.ControlType == SGFieldType.Bool || f.SelectedColumn?.ControlType == SGFieldType.Yes_No))
                 rows = rows.Where(r => !(Value(r, filter.SelectedColumn.Name) is bool value) || value == filter.IsChecked).ToList();
-            var series = new List<ActivityData> { Series(rows, graph.XName, graph.YName, graph.YAggregate) };
-            if (!string.IsNullOrEmpty(graph.Y2Name))
-                series.Add(Series(rows, graph.XName, graph.Y2Name, graph.Y2Aggregate));
+            // A legend the rows have a column for splits each series by its values, as the audit grid
+            // groups the rows (one series a value, each with every X point, so they line up); a pie
+            // draws one series, its points as slices, so there the legend's values are the slices.
+            var legend = rows.Count > 0 && Value(rows[0], graph.SelectedLegend) != Missing ? graph.SelectedLegend : null;
+            bool pie = graph.WidgeType == ChartControlType.Pie || graph.WidgeType == ChartControlType.PieC || graph.WidgeType == ChartControlType.PieChart;
+            var series = new List<ActivityData>();
+            foreach (var (yName, aggregate) in new[] { (graph.YName, graph.YAggregate), (graph.Y2Name, graph.Y2Aggregate) }.Where((y, i) => i == 0 || !string.IsNullOrEmpty(y.Item1)))
+            {
+                var all = Series(rows, legend != null && pie ? legend : graph.XName, yName, aggregate);
+                if (legend == null || pie)
+                    series.Add(all);
+                else
+                    foreach (var part in rows.GroupBy(r => Convert.ToString(Value(r, legend))).OrderBy(g => g.Key, StringComparer.OrdinalIgnoreCase))
+                    {
+                        var points = Series(part.ToList(), graph.XName, yName, aggregate).Activities;
+                        series.Add(new ActivityData
+                        {
+                            Name = string.IsNullOrEmpty(graph.Y2Name) ? part.Key : part.Key + " " + yName,
+                            Activities = all.Activities.Select(a => new ActivityCount { Name = a.Name, ActivityDate = a.ActivityDate, Count = points.FirstOrDefault(p => p.Name == a.Name)?.Count ?? 0 }).ToList()
+                        });
+                    }
+            }
             return series;
         }
 
@@ -178,7 +197,8 @@ namespace Cyrenex.SKGovernance.Services.Graphs
         private static readonly object Missing = new object();
 
         /// <summary>
-        /// The row's value of the column the chart names (Missing when its rows have no such column):
+        /// The row's value of the column the chart names (Missing when its rows have no such column,
+        /// or the collection gathers none, as Columns' empty entries and a list's size):
         /// its property described by that name (the audit rows'), else the property Columns gives
         /// for it, else its property whose name is the axis name without spaces (e.g. "Storage Used").
         /// </summary>
@@ -191,6 +211,9 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             if (described != null)
                 return described.GetValue(row);
             var names = Columns.TryGetValue(columnName, out var aliases) ? aliases : columnName.EndsWith(" Objects", StringComparison.OrdinalIgnoreCase) ? new[] { "*" } : new string[0];
+            // A column not collected; a list's size (only a library's files are read).
+            if (aliases?.Length == 0 || row is SPO365List list && !list.IsLibrary && string.Equals(columnName, "Total Size", StringComparison.OrdinalIgnoreCase))
+                return Missing;
             foreach (var name in names.Concat(new[] { columnName.Replace(" ", string.Empty) }))
             {
                 if (name == "*")
