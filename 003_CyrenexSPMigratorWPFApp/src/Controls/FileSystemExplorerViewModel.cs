@@ -190,6 +190,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             // when the view loads.
             RawResourceList = SelectedResources = new BindableCollection<FileInformation>();
             ZetaFileSystemManager = IoC.Get<IZetaFileSystemManager>();
+            DialogManager = IoC.Get<MetroDialogManager.IMetroDialogManager>();
             MigrationModule = migrationModule;
         }
 
