@@ -219,11 +219,10 @@ namespace SharePointHost
             string now = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
             item.Values["Created"] = now;
             item.Values["Modified"] = now;
-            if (path != null)
-            {
-                item.Values["FileLeafRef"] = path.Substring(path.LastIndexOf('/') + 1);
-                item.Values["FileRef"] = path;
-            }
+            // A plain list item has no file, yet the server gives it a FileRef in the root folder: <id>_.000.
+            string fileRef = path ?? RootFolderUrl + "/" + item.Id + "_.000";
+            item.Values["FileLeafRef"] = fileRef.Substring(fileRef.LastIndexOf('/') + 1);
+            item.Values["FileRef"] = fileRef;
             Items.Add(item);
             return item;
         }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Autofac;
+using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.ExcelUtility;
 using Cyrenex.SPMigrator.Helper.Logger;
@@ -75,6 +76,8 @@ namespace Cyrenex.SPMigrator.Tests.Export
 
             var rows = _factory.GetInstance<ISKListItemHelper>().GetListItems(list, null, new SKMigrationTemplate());
             Assert.Equal(new[] { "1", "0" }, rows.Select(r => r.Attributes["ows_Attachments"].Value));
+            // ExportService tells the workbook's rows apart by their FileRef (ItemAbsolutePath).
+            Assert.Equal(new[] { "/Lists/Tasks/1_.000", "/Lists/Tasks/2_.000" }, rows.Select(SKHelper.GetFileRefUrl));
 
             var attachment = _factory.GetInstance<ISKListToExcelHelper>().GetAttachmentsInfo(null, _sp.BaseUrl, list, new List<int> { item.Id }).Single();
             // ExportService asks for the attachment by its URL relative to the site.
