@@ -308,8 +308,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 
         /// <summary>
         /// Stores one queued row: a first save is inserted; a row's final state (UPDATE, Save,
-        /// Append) replaces the stored row. Every save after the first adds its outcome to the
-        /// report's tallies. A failed save is logged and the queue goes on.
+        /// Append, Silent) replaces the stored row. Every save after the first adds its outcome to the
+        /// report's tallies; an export's rows count when they are final. A failed save is logged
+        /// and the queue goes on.
         /// </summary>
         protected virtual async Task SaveQueuedTransferredItem(TransferredItemSaveEventArgs e)
         {
@@ -320,7 +321,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     if (item.SessionId == null)
                         item.SessionId = e.ReportId;
 
-                if (e.SaveMode == SaveMode.UPDATE || e.SaveMode == SaveMode.Save || e.SaveMode == SaveMode.Append)
+                if (e.SaveMode == SaveMode.UPDATE || e.SaveMode == SaveMode.Save || e.SaveMode == SaveMode.Append || e.SaveMode == SaveMode.Silent)
                 {
                     foreach (var item in items)
                         await MigrationHistoryManager.UpdateTransferredItemDetailsAsync(item, item.ItemId);
@@ -329,7 +330,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 {
                     await MigrationHistoryManager.SaveTransferredItemDetailsAsync(items);
                 }
-                if (e.SaveMode != SaveMode.INSERT)
+                // An export sends each row once, in its final state (INSERT); a file or folder it
+                // announces first (UPDATE) ends with its outcome (Silent).
+                if (ActionType == ActionType.Export ? e.SaveMode != SaveMode.UPDATE : e.SaveMode != SaveMode.INSERT)
                     foreach (var item in items)
                         CountItem(item);
             }

@@ -329,6 +329,9 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             }
         }
 
+        /// <summary>The job is an export: it sends each row once, in its final state (a file or folder announced first ends as Silent).</summary>
+        private bool IsExportJob => ScheduledItem.MigrationModule == MigrationModule.ExportToFileSystem || ScheduledItem.MigrationModule == MigrationModule.Export;
+
         /// <summary>
         /// Writes one item or a batch according to SaveMode, then updates the report counters.
         /// Failures are logged and not rethrown, and the UI is refreshed in every case.
@@ -340,8 +343,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 switch (e.SaveMode)
                 {
                     case SaveMode.CreateOnly:
-                        // A single create-only item is stored without touching any counter. Only
-                        // create-only batches feed the statistics.
+                        // A single create-only item is stored without touching any counter, unless
+                        // it is an export's row. Create-only batches feed the statistics.
                         if (e.Items == null)
                         {
                             // For single items, create-only and incremental-update use the report
@@ -349,6 +352,9 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                             // MigrationConfig.Report.Id.
                             e.Item.SessionId = e.ReportId;
                             await MigrationHistoryManager.SaveTransferredItemDetailsAsync(e.Item);
+                            // An export sends each row once, in its final state.
+                            if (IsExportJob)
+                                UpdateStatistics(e.Item);
                         }
                         else
                         {
@@ -361,21 +367,23 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                         break;
                     case SaveMode.Save:
                     case SaveMode.Append:
+                    case SaveMode.Silent:
                     case SaveMode.IncrementalUpdate:
+                        // An export's update only announces a file or folder; its outcome comes as Silent.
+                        bool counts = !(IsExportJob && e.SaveMode == SaveMode.IncrementalUpdate);
                         if (e.Items == null)
                         {
                             e.Item.SessionId = e.ReportId;
                             await MigrationHistoryManager.UpdateTransferredItemDetailsAsync(e.Item, e.Item.ItemId);
-                            UpdateStatistics(e.Item);
+                            if (counts) UpdateStatistics(e.Item);
                         }
                         else
                         {
                             await MigrationHistoryManager.UpdateTransferredItemDetailsAsync(e.Items);
-                            UpdateStatistics(e.Items, true);
+                            if (counts) UpdateStatistics(e.Items, true);
                         }
 
                         break;
-                    case SaveMode.Silent:
                     case SaveMode.CreateAndIncrement:
                         if (e.Items == null)
                         {
