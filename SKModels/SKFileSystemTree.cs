@@ -15,6 +15,8 @@ namespace Cyrenex.SPMigrator.SKModels
         public string SourceItemTitle { get; set; }
         public double Size { get; set; }
         public string Author { get; set; }
+        /// <summary>Who last changed the item, where the source tells (a cloud item); else the author stands for it.</summary>
+        public string Editor { get; set; }
         public string Created { get; set; }
         public string Modified { get; set; }
         /// <summary>Content type (or kind) of the source item; matched by name against mapped content types.</summary>

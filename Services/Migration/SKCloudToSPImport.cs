@@ -169,6 +169,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
             SourceItemTitle = item.SourceItemTitle,
             Size = item.Size,
             Author = item.Author,
+            Editor = item.Editor,
             Created = item.Created,
             Modified = item.Modified,
             Type = type,

@@ -173,7 +173,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 ["Created"] = Utc(item.Created),
                 ["Modified"] = Utc(item.Modified),
                 ["Author"] = item.Author,
-                ["Editor"] = item.Author
+                ["Editor"] = item.Editor ?? item.Author
             };
             if (!isFolder && importOptions?.CanExtractOfficeProperties == true)
                 foreach (var property in OfficeProperties(item.FullUrl))
@@ -257,7 +257,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
             if (!string.IsNullOrWhiteSpace(item.Author))
             {
                 stamps.Add(new SKListItemFieldInfo { Name = "Author", Value = item.Author });
-                stamps.Add(new SKListItemFieldInfo { Name = "Editor", Value = item.Author });
+                stamps.Add(new SKListItemFieldInfo { Name = "Editor", Value = string.IsNullOrWhiteSpace(item.Editor) ? item.Author : item.Editor });
             }
             return stamps;
         }

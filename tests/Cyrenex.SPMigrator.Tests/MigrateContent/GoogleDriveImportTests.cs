@@ -17,12 +17,13 @@ using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Cloud;
 using Cyrenex.SPMigrator.SKModels.MessageType;
 using Cyrenex.SPMigrator.SKModels.Migration;
+using Newtonsoft.Json.Linq;
 using SharePointHost;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.MigrateContent
 {
-    /// <summary>The Google Drive import: Google's own documents have no binary content and are exported to Office formats.</summary>
+    /// <summary>The Google Drive import: Google's own documents have no binary content and are exported to Office formats; an item keeps its owner and its last modifier.</summary>
     public class GoogleDriveImportTests
     {
         private static int _port = 22700;
@@ -41,7 +42,9 @@ namespace Cyrenex.SPMigrator.Tests.MigrateContent
             {
                 CloudConfig.GoogleDriveConfig.ApiBaseUrl = drive.BaseUrl;
                 const string docx = "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
-                string id = drive.Add("root", "Plan v1.2", null, mimeType: "application/vnd.google-apps.document");
+                // Marta owns the document and shared it with the account (Admin), which changed it last.
+                drive.About["name"] = "Admin";
+                string id = drive.Add("root", "Plan v1.2", null, new JObject { ["displayName"] = "Marta", ["emailAddress"] = "marta@example.com" }, "application/vnd.google-apps.document");
                 drive.Exports[id] = new Dictionary<string, byte[]> { [docx] = Encoding.UTF8.GetBytes("exported plan") };
                 var library = sp.Webs[0].AddList("Documents", "Shared Documents", true);
 
@@ -52,7 +55,8 @@ namespace Cyrenex.SPMigrator.Tests.MigrateContent
                 var items = new List<SKCloudItemInfo>
                 {
                     new SKCloudItemInfo { ID = "f", ItemId = doc.Id, Name = name, NameWithOutExtension = doc.Title, Extension = ".docx", SourceItemTitle = doc.Title,
-                        Url = "/" + name, AbsoluteUrl = "/" + doc.Title, Type = SharePointSiteObject.GoogleDriveFile, AdditionalInfo = doc.MimeType, IsRootItem = true }
+                        Url = "/" + name, AbsoluteUrl = "/" + doc.Title, Type = SharePointSiteObject.GoogleDriveFile, AdditionalInfo = doc.MimeType, IsRootItem = true,
+                        Author = doc.OwnerNames.FirstOrDefault(), Editor = doc.LastModifyingUserName }
                 };
 
                 var config = new MigrationConfigPackage
@@ -70,7 +74,9 @@ namespace Cyrenex.SPMigrator.Tests.MigrateContent
                         new ImportCopyOptionsMessage(), new ContentMigrationTemplateMessage { SilentModeActionBehaviour = new SilentModeActionBehaviour() },
                         new CloudStorageServices { GoogleDriveService = service });
 
-                Assert.Equal("exported plan", Encoding.UTF8.GetString(library.GetItemByUrl("/Shared Documents/Plan v1.2.docx").File.Content));
+                var imported = library.GetItemByUrl("/Shared Documents/Plan v1.2.docx");
+                Assert.Equal("exported plan", Encoding.UTF8.GetString(imported.File.Content));
+                Assert.Equal(("Marta", "Admin"), (sp.ResolvePrincipal(imported.Values["Author"], false)?.Title, sp.ResolvePrincipal(imported.Values["Editor"], false)?.Title));
             }
             finally
             {
