@@ -50,20 +50,20 @@ namespace CloudStorageHost
             }
         }
 
-        /// <summary>Adds a folder created (and last modified) when the caller says, else now.</summary>
-        public string AddFolder(string parentId, string name, string ownerId, DateTimeOffset? created = null, DateTimeOffset? modified = null)
+        /// <summary>Adds a folder created (and last modified) now.</summary>
+        public string AddFolder(string parentId, string name, string ownerId)
         {
-            return AddItem("folder", parentId, name, ownerId, null, null, created, modified);
+            return AddItem("folder", parentId, name, ownerId, null, null);
         }
 
-        public string AddFile(string parentId, string name, string ownerId, byte[] content, JObject sharedLink = null, DateTimeOffset? created = null, DateTimeOffset? modified = null)
+        public string AddFile(string parentId, string name, string ownerId, byte[] content, JObject sharedLink = null)
         {
-            return AddItem("file", parentId, name, ownerId, content, sharedLink, created, modified);
+            return AddItem("file", parentId, name, ownerId, content, sharedLink);
         }
 
-        private string AddItem(string type, string parentId, string name, string ownerId, byte[] content, JObject sharedLink, DateTimeOffset? created, DateTimeOffset? modified)
+        private string AddItem(string type, string parentId, string name, string ownerId, byte[] content, JObject sharedLink)
         {
-            var createdAt = created ?? DateTimeOffset.Now;
+            var createdAt = DateTimeOffset.Now;
             lock (SyncRoot)
             {
                 string id = (_nextId++).ToString();
@@ -71,7 +71,7 @@ namespace CloudStorageHost
                 Items.Add(new JObject
                 {
                     ["type"] = type, ["id"] = id, ["name"] = name, ["size"] = content?.Length ?? 0,
-                    ["created_at"] = createdAt.ToString("yyyy-MM-ddTHH:mm:sszzz"), ["modified_at"] = (modified ?? createdAt).ToString("yyyy-MM-ddTHH:mm:sszzz"),
+                    ["created_at"] = createdAt.ToString("yyyy-MM-ddTHH:mm:sszzz"), ["modified_at"] = createdAt.ToString("yyyy-MM-ddTHH:mm:sszzz"),
                     ["created_by"] = owner, ["modified_by"] = owner, ["owned_by"] = owner,
                     ["shared_link"] = sharedLink, ["parent"] = new JObject { ["type"] = "folder", ["id"] = parentId }
                 });

@@ -31,16 +31,16 @@ namespace CloudStorageHost
 
         public JObject AddFolder(string path, bool shared = false)
         {
-            return Add("folder", path, null, shared, null);
+            return Add("folder", path, null, shared);
         }
 
-        /// <summary>Adds a file its client last modified when the caller says, else now; the server keeps it from now.</summary>
-        public JObject AddFile(string path, byte[] content, bool shared = false, DateTime? clientModified = null)
+        /// <summary>Adds a file its client (and the server) last modified now.</summary>
+        public JObject AddFile(string path, byte[] content, bool shared = false)
         {
-            return Add("file", path, content, shared, clientModified);
+            return Add("file", path, content, shared);
         }
 
-        private JObject Add(string tag, string path, byte[] content, bool shared, DateTime? clientModified)
+        private JObject Add(string tag, string path, byte[] content, bool shared)
         {
             lock (SyncRoot)
             {
@@ -52,7 +52,7 @@ namespace CloudStorageHost
                 if (tag == "file")
                 {
                     entry["size"] = content.Length;
-                    entry["client_modified"] = (clientModified ?? DateTime.Now).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    entry["client_modified"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
                     entry["server_modified"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
                     Contents[path] = content;
                 }

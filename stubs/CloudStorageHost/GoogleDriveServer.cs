@@ -34,20 +34,20 @@ namespace CloudStorageHost
 
         /// <summary>
         /// Adds a folder (content null) or a file under parentId ("root" for My Drive) and returns its id; a mimeType (content null)
-        /// makes a native document. A sharingUser ({displayName, emailAddress}) owns it and shared it with the account; created and
-        /// modified are now unless the caller says.
+        /// makes a native document. A sharingUser ({displayName, emailAddress}) owns it and shared it with the account; the account
+        /// (About) made its last change, now.
         /// </summary>
-        public string Add(string parentId, string title, byte[] content, JObject sharingUser = null, string mimeType = null, DateTime? created = null, DateTime? modified = null)
+        public string Add(string parentId, string title, byte[] content, JObject sharingUser = null, string mimeType = null)
         {
             bool sharedWithMe = sharingUser != null;
-            var createdDate = (created ?? DateTime.Now).ToUniversalTime();
+            var createdDate = DateTime.UtcNow;
             lock (SyncRoot)
             {
                 string id = "gd" + (_nextId++);
                 var file = new JObject
                 {
                     ["id"] = id, ["title"] = title, ["mimeType"] = mimeType ?? (content == null ? FolderMimeType : "application/octet-stream"),
-                    ["createdDate"] = createdDate.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"), ["modifiedDate"] = (modified?.ToUniversalTime() ?? createdDate).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+                    ["createdDate"] = createdDate.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"), ["modifiedDate"] = createdDate.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
                     ["ownerNames"] = new JArray(sharedWithMe ? (string)sharingUser["displayName"] : (string)About["name"]), ["lastModifyingUserName"] = (string)About["name"],
                     ["parents"] = new JArray(new JObject { ["id"] = parentId, ["isRoot"] = parentId == "root" }), ["labels"] = new JObject { ["trashed"] = false },
                     ["shared"] = sharedWithMe
