@@ -11,14 +11,20 @@ using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.BackgroundManager;
 using Cyrenex.SKGovernance.Services.Contracts;
 using Cyrenex.SKGovernance.Services.DashBoard;
+using Cyrenex.SKGovernance.Services.Factory;
 using Cyrenex.SKGovernance.Services.Graphs;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SKGovernance.Services.SPHelper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.WPF.App.Dialogs;
+using Cyrenex.SPMigrator.WPF.App.Governance.Controls;
 using Cyrenex.SPMigrator.WPF.App.Helper;
+using Caliburn.Micro;
 using SharePointHost;
 using Xunit;
 
@@ -125,6 +131,24 @@ namespace Cyrenex.SPMigrator.Tests.Governance
 
             // Today's creations: the two files and the sub web's task.
             Assert.Equal(DateTime.UtcNow.Date.ToShortDateString() + ":3", series[0].Activities.Select(a => a.Name + ":" + a.Count).Single());
+        }
+
+        [Fact]
+        public void AddConnectionFormDoesNotSaveASiteThatDoesNotExist()
+        {
+            var package = NewBatch();
+            var connections = new ConnectionManager(_storeFolder);
+            var events = new EventAggregator();
+            var form = new AddGovernanceConnectionViewModel(events, null, connections, new GovernanceBaseFactory(package.Scope, package), Guid.NewGuid());
+            form.Initialize(_sp.BaseUrl + "/sites/nothere");
+            form.AuthenticationType = AuthenticationType.BrowserBased;
+
+            // The browser sign-in's cookies for the form: it saves the connection once the site is found.
+            events.PublishOnUIThread(new CookieSenderMessage(form.ViewModelId, new System.Net.CookieCollection { new System.Net.Cookie("FedAuth", "t", "/", "127.0.0.1") }, null) { SiteUrl = form.SiteUrl });
+            SpinWait.SpinUntil(() => form.ErrorMessage != null, 10000);
+
+            Assert.Empty(connections.GetAllConnection());
+            Assert.Contains("404", form.ErrorMessage);
         }
 
         [Fact]

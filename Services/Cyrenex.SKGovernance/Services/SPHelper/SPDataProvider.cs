@@ -296,9 +296,14 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
 
         private static bool IsSiteCollectionRoot(SPWeb web) => web.ServerRelativeUrl == "/" || SiteCollectionPath.IsMatch(web.ServerRelativeUrl);
 
-        /// <summary>The root web of the site collection holding path: the longest site collection root that is a prefix of it.</summary>
+        /// <summary>
+        /// The root web of the site collection holding the web at path: the longest site collection root that is a
+        /// prefix of it. A path no web is at fails as the server answers it (404).
+        /// </summary>
         private static SPWeb SiteCollectionRoot(SharePointServer server, string path)
         {
+            if (server.FindWeb(path) == null)
+                throw new WebException($"The remote server returned an error: (404) Not Found. ({server.BaseUrl}{path})", WebExceptionStatus.ProtocolError);
             return server.Webs.Where(w => IsSiteCollectionRoot(w) && (w.ServerRelativeUrl == "/" || path.Equals(w.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)
                                                                      || path.StartsWith(w.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase)))
                               .OrderByDescending(w => w.ServerRelativeUrl.Length).First();
