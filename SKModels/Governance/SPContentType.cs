@@ -10,6 +10,8 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         public string Group { get; set; }
         public string ParentContentTypeId { get; set; }
         public bool Hidden { get; set; }
+        /// <summary>The columns it carries (its field links).</summary>
+        public int FieldsCount { get; set; }
         public string SiteUrl { get; set; }
         public string WebTitle { get; set; }
         /// <summary>Empty for a web's (site) content type.</summary>

@@ -10,6 +10,8 @@ namespace Cyrenex.SPMigrator.SKModels.SecurityManager
         public string OwnerTitle { get; set; }
         public SMPrincipal Owner { get; set; }
         public List<SMUser> Users { get; set; } = new List<SMUser>();
+        /// <summary>The number of its users (the group grid's Users Count).</summary>
+        public int UsersCount => Users?.Count ?? 0;
         public bool OnlyAllowMembersViewMembership { get; set; }
         public bool AllowMembersEditMembership { get; set; }
         public bool AllowRequestToJoinLeave { get; set; }

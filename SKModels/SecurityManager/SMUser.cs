@@ -11,5 +11,7 @@ namespace Cyrenex.SPMigrator.SKModels.SecurityManager
         public bool IsSiteAdmin { get; set; }
         /// <summary>The account no longer exists in the directory (a dead account).</summary>
         public bool IsOrphan { get; set; }
+        /// <summary>The groups of its site collection the user is a member of.</summary>
+        public int GroupsCount { get; set; }
     }
 }

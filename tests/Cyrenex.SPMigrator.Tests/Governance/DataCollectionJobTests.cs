@@ -51,7 +51,12 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             docs.SaveFile("Shared Documents/a.txt", Encoding.UTF8.GetBytes("12345"), null);
             docs.SaveFile("Shared Documents/b.txt", Encoding.UTF8.GetBytes("123"), null)
                 .AddRoleAssignment(_sp.AddUser("i:0#.f|membership|guest_x.com#ext#@t.onmicrosoft.com", "Guest", "guest@x.com"), "Read");
-            _sp.AddGroup("HR Members");
+            var members = _sp.AddGroup("HR Members");
+            members.Members.Add(_sp.AddUser("i:0#.f|membership|ann@t.onmicrosoft.com", "Ann", "ann@t.com"));
+            hr.BreakRoleInheritance(false);
+            hr.AddRoleAssignment(members, "Contribute");
+            hr.AddSiteField("Clause", "Clause", "Text");
+            hr.AddContentType("Contract", "HR", "0x0101", "Clause");
 
             var builder = new ContainerBuilder();
             builder.Register(c => new SqliteManager(_storeFolder)).As<ISqliteManager>();
@@ -131,6 +136,22 @@ namespace Cyrenex.SPMigrator.Tests.Governance
 
             // Today's creations: the two files and the sub web's task.
             Assert.Equal(DateTime.UtcNow.Date.ToShortDateString() + ":3", series[0].Activities.Select(a => a.Name + ":" + a.Count).Single());
+        }
+
+        [Fact]
+        public async Task GroupAndContentTypeTemplatesCountTheCollectedMembersAndFields()
+        {
+            var batch = NewBatch();
+            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { await ScheduleJob(_sp.BaseUrl + "/sites/hr") });
+            var resources = new List<SMResource> { new SMResource { SiteId = _sp.FindWeb("/sites/hr").Id } };
+            var templates = ModelHelper.GetAllTemplates();
+            var manager = new GraphManager(batch.GetInstance<ISqliteManager>());
+            async Task<string> Points(string template) =>
+                string.Join(",", (await manager.GetGraphDataAsync(templates.First(t => t.Name == template), resources))[0].Activities.Select(a => a.Name + ":" + a.Count));
+
+            Assert.Equal("HR Members:1", await Points("Top Groups with highest users"));
+            Assert.Equal("Ann:1,Guest:0", await Points("Top Users and groups count"));
+            Assert.Equal("Contract:1", await Points("Top Content types with highest site columns"));
         }
 
         [Fact]

@@ -77,7 +77,7 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                     u.SiteCollectionUrl = data.Site.Url;
                     u.Name = u.Name ?? u.Title;
                     u.PrincipalType = PrincipalType.User;
-                    return new UserStatistics { User = u, UniquePermissionsCount = UniqueObjects(data, u.LoginName, false) };
+                    return new UserStatistics { User = u, UniquePermissionsCount = UniqueObjects(data, u.LoginName, false), GroupsCount = u.GroupsCount };
                 }));
             return CollectedData.Limit(rows.OrderByDescending(r => r.UniquePermissionsCount).ThenBy(r => r.User.Title), filter);
         }

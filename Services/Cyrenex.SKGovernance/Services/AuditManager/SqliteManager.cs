@@ -15,8 +15,8 @@ namespace Cyrenex.SKGovernance.Services.AuditManager
     /// <summary>
     /// Keeps the local governance store as a SQLite database in the program's local store
     /// (AppData\Cyrenex\Governance\Governance.db): the DataCollectionJobs table holds the jobs, the
-    /// Sites, Webs, Lists, Users, Groups and RoleAssignments tables what the last run collected from
-    /// each site collection (keyed by SiteId). The tables are made on first use.
+    /// Sites, Webs, Lists, Users, Groups (with GroupMembers), RoleAssignments and ContentTypes tables
+    /// what the last run collected from each site collection (keyed by SiteId). The tables are made on first use.
     /// </summary>
     public partial class SqliteManager : ISqliteManager
     {
@@ -42,11 +42,13 @@ CREATE TABLE IF NOT EXISTS Users (
     SiteId TEXT NOT NULL, LoginName TEXT, Title TEXT, Email TEXT, IsExternal INTEGER NOT NULL);
 CREATE TABLE IF NOT EXISTS Groups (
     SiteId TEXT NOT NULL, LoginName TEXT, Title TEXT);
+CREATE TABLE IF NOT EXISTS GroupMembers (
+    SiteId TEXT NOT NULL, GroupLoginName TEXT, LoginName TEXT);
 CREATE TABLE IF NOT EXISTS RoleAssignments (
     SiteId TEXT NOT NULL, ObjectUrl TEXT, PrincipalName TEXT, IsGroup INTEGER NOT NULL, RoleDefinitions TEXT);
 CREATE TABLE IF NOT EXISTS ContentTypes (
     SiteId TEXT NOT NULL, Id TEXT, Name TEXT, Description TEXT, GroupName TEXT, ParentContentTypeId TEXT, Hidden INTEGER NOT NULL,
-    WebTitle TEXT, ListTitle TEXT, Scope TEXT);
+    WebTitle TEXT, ListTitle TEXT, Scope TEXT, FieldsCount INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS UserPreferences (
     Id TEXT PRIMARY KEY, UserLoginName TEXT, ConenctionType INTEGER NOT NULL, SiteUrl TEXT, TenantId TEXT, CanShowJobPopup INTEGER NOT NULL);
 CREATE INDEX IF NOT EXISTS IX_Webs_SiteId ON Webs (SiteId);
@@ -54,13 +56,14 @@ CREATE INDEX IF NOT EXISTS IX_Lists_SiteId ON Lists (SiteId);
 CREATE INDEX IF NOT EXISTS IX_Users_SiteId ON Users (SiteId);
 CREATE INDEX IF NOT EXISTS IX_Groups_SiteId ON Groups (SiteId);
 CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId);
-CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
+CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);
+CREATE INDEX IF NOT EXISTS IX_GroupMembers_SiteId ON GroupMembers (SiteId);";
 
         private const string JobColumns = "Id, SiteColId, SiteColUrl, IsEntireTenantSync, IsCentralAdmin, IsSoftDelete, Status, ScheduleInterval, "
                                           + "IntervalConfiguration, ScheduledDate, StartsFrom, EndsOn, LastRan, MachineId, UserId, UserName";
 
         // The tables of collected data that hold rows of one site collection.
-        private static readonly string[] SiteTables = { "Sites", "Webs", "Lists", "Users", "Groups", "RoleAssignments", "ContentTypes" };
+        private static readonly string[] SiteTables = { "Sites", "Webs", "Lists", "Users", "Groups", "GroupMembers", "RoleAssignments", "ContentTypes" };
 
         private readonly string _storeFolderPath;
         private bool _schemaReady;
@@ -219,8 +222,13 @@ CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
                             ("$siteId", siteId), ("$login", user.LoginName), ("$title", user.Title), ("$email", user.Email),
                             ("$external", user.IsExternal)).ExecuteNonQuery();
                     foreach (var group in data.Groups)
+                    {
                         Command(connection, transaction, "INSERT INTO Groups (SiteId, LoginName, Title) VALUES ($siteId, $login, $title)",
                             ("$siteId", siteId), ("$login", group.LoginName), ("$title", group.Title)).ExecuteNonQuery();
+                        foreach (var member in group.Users)
+                            Command(connection, transaction, "INSERT INTO GroupMembers (SiteId, GroupLoginName, LoginName) VALUES ($siteId, $group, $login)",
+                                ("$siteId", siteId), ("$group", group.LoginName), ("$login", member.LoginName)).ExecuteNonQuery();
+                    }
                     foreach (var assignment in data.RoleAssignments)
                         Command(connection, transaction, "INSERT INTO RoleAssignments (SiteId, ObjectUrl, PrincipalName, IsGroup, RoleDefinitions) "
                                                          + "VALUES ($siteId, $url, $principal, $isGroup, $roles)",
@@ -228,10 +236,11 @@ CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
                             ("$isGroup", assignment.IsGroup), ("$roles", string.Join(";", assignment.RoleDefinitions))).ExecuteNonQuery();
                     foreach (var contentType in data.ContentTypes)
                         Command(connection, transaction, "INSERT INTO ContentTypes (SiteId, Id, Name, Description, GroupName, ParentContentTypeId, Hidden, WebTitle, "
-                                                         + "ListTitle, Scope) VALUES ($siteId, $id, $name, $description, $group, $parent, $hidden, $webTitle, $listTitle, $scope)",
+                                                         + "ListTitle, Scope, FieldsCount) VALUES ($siteId, $id, $name, $description, $group, $parent, $hidden, $webTitle, $listTitle, $scope, $fields)",
                             ("$siteId", siteId), ("$id", contentType.Id), ("$name", contentType.Name), ("$description", contentType.Description),
                             ("$group", contentType.Group), ("$parent", contentType.ParentContentTypeId), ("$hidden", contentType.Hidden),
-                            ("$webTitle", contentType.WebTitle), ("$listTitle", contentType.ListTitle), ("$scope", contentType.Scope)).ExecuteNonQuery();
+                            ("$webTitle", contentType.WebTitle), ("$listTitle", contentType.ListTitle), ("$scope", contentType.Scope),
+                            ("$fields", contentType.FieldsCount)).ExecuteNonQuery();
                     transaction.Commit();
                 }
             });
@@ -340,6 +349,17 @@ CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
             using (var reader = Command(connection, null, "SELECT LoginName, Title FROM Groups WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
                 while (reader.Read())
                     data.Groups.Add(new SMGroup { LoginName = Text(reader, 0), Title = Text(reader, 1), PrincipalType = PrincipalType.SharePointGroup });
+            // A group's users are the site collection's users it holds; a user counts the groups holding it.
+            using (var reader = Command(connection, null, "SELECT GroupLoginName, LoginName FROM GroupMembers WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
+                while (reader.Read())
+                {
+                    var group = data.Groups.FirstOrDefault(g => g.LoginName == Text(reader, 0));
+                    var user = data.Users.FirstOrDefault(u => u.LoginName == Text(reader, 1));
+                    if (group == null || user == null)
+                        continue;
+                    group.Users.Add(user);
+                    user.GroupsCount++;
+                }
             using (var reader = Command(connection, null, "SELECT ObjectUrl, PrincipalName, IsGroup, RoleDefinitions FROM RoleAssignments WHERE SiteId = $siteId",
                                         ("$siteId", siteId)).ExecuteReader())
                 while (reader.Read())
@@ -350,14 +370,14 @@ CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);";
                         // Only the assignments of objects with permissions of their own are collected.
                         HasUniqueRoleAssignments = true
                     });
-            using (var reader = Command(connection, null, "SELECT Id, Name, Description, GroupName, ParentContentTypeId, Hidden, WebTitle, ListTitle, Scope "
+            using (var reader = Command(connection, null, "SELECT Id, Name, Description, GroupName, ParentContentTypeId, Hidden, WebTitle, ListTitle, Scope, FieldsCount "
                                                           + "FROM ContentTypes WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
                 while (reader.Read())
                     data.ContentTypes.Add(new SPContentType
                     {
                         Id = Text(reader, 0), Name = Text(reader, 1), Description = Text(reader, 2), Group = Text(reader, 3),
                         ParentContentTypeId = Text(reader, 4), Hidden = reader.GetBoolean(5), SiteUrl = data.Site.Url, WebTitle = Text(reader, 6),
-                        ListTitle = Text(reader, 7), Scope = Text(reader, 8)
+                        ListTitle = Text(reader, 7), Scope = Text(reader, 8), FieldsCount = reader.GetInt32(9)
                     });
             return data;
         }

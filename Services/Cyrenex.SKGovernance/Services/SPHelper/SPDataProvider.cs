@@ -166,8 +166,13 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                         Email = p.Email,
                         IsExternal = p.LoginName != null && p.LoginName.IndexOf("#ext#", StringComparison.OrdinalIgnoreCase) >= 0
                     }).ToList();
-                    // Its groups: those its webs and items give permissions to.
-                    data.Groups = assigned.Where(p => p.IsGroup).Distinct().Select(p => new SMGroup { LoginName = p.LoginName, Title = p.Title }).ToList();
+                    // Its groups: those its webs and items give permissions to, with their users.
+                    data.Groups = assigned.Where(p => p.IsGroup).Distinct().Select(p => new SMGroup
+                    {
+                        LoginName = p.LoginName,
+                        Title = p.Title,
+                        Users = data.Users.Where(u => p.Members.Any(m => m.LoginName == u.LoginName)).ToList()
+                    }).ToList();
                     return data;
                 }
             });
@@ -287,6 +292,7 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                 Group = contentType.Group,
                 ParentContentTypeId = cut > 2 ? id.Substring(0, cut) : null,
                 Hidden = contentType.Hidden,
+                FieldsCount = contentType.FieldLinks.Count,
                 SiteUrl = root.Url,
                 WebTitle = web.Title,
                 ListTitle = list?.Title,
