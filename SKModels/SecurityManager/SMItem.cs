@@ -14,5 +14,7 @@ namespace Cyrenex.SPMigrator.SKModels.SecurityManager
         public string ListUrl { get; set; }
         /// <summary>The document's file (null for an item that is not a document).</summary>
         public SMFile File { get; set; }
+        /// <summary>When the item last changed.</summary>
+        public DateTime LastModifiedDateTime { get; set; }
     }
 }

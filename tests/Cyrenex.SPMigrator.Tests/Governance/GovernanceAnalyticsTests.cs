@@ -40,7 +40,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             _sp = SharePointServer.Start($"http://127.0.0.1:{Interlocked.Increment(ref _port)}");
             var hr = _sp.AddWeb("/sites/hr", "HR");
             var docs = hr.AddList("Documents", "Shared Documents", true);
-            docs.SaveFile("Shared Documents/a.txt", Encoding.UTF8.GetBytes("12345"), null);
+            docs.SaveFile("Shared Documents/a.txt", Encoding.UTF8.GetBytes("12345"), null).SetValues(new Dictionary<string, string> { ["Author"] = "i:0#.f|membership|guest_x.com#ext#@t.onmicrosoft.com" });
             var guest = _sp.AddUser("i:0#.f|membership|guest_x.com#ext#@t.onmicrosoft.com", "Guest", "guest@x.com");
             var shared = docs.SaveFile("Shared Documents/b.txt", Encoding.UTF8.GetBytes("123"), null);
             shared.BreakRoleInheritance();
@@ -161,7 +161,14 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             using (var lists = run.GetInstance<IListAnalytics>())
                 Assert.Equal("Workflow Tasks", (await lists.GetHiddenListProperties(_resources, new AuditFilter())).Single().ListTitle);
             using (var documents = run.GetInstance<IDocumentsAnalytics>())
+            {
                 Assert.Equal("Documents:2", (await documents.GetTopLibrariesWithHighestDocuments(_resources, new AuditFilter())).Select(l => $"{l.ListTitle}:{l.TotalFileCount}").Single());
+                // The documents grid (a saved chart's View all) lists the collected files with their authors.
+                Assert.Equal(new[] { "HR/Documents/a.txt guest@x.com", "HR/Documents/b.txt " }, (await documents.GetDocumentProperties(null, _resources, 0)).Select(d => $"{d.WebTitle}/{d.ListTitle}/{d.ItemTitle} {d.File?.Author?.Email}"));
+                // Both were saved now, so both are unchanged within a period that ended yesterday.
+                var lastWeek = new AuditFilter { DateFilter = DateFilter.CustomDateRange, FromDateTime = DateTime.UtcNow.AddDays(-7), ToDateTime = DateTime.UtcNow.AddDays(-1) };
+                Assert.Equal(2, (await documents.GetInActiveDocuments(null, _resources, lastWeek)).Count);
+            }
         }
 
         public void Dispose()

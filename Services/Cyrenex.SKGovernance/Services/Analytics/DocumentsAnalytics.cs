@@ -10,16 +10,23 @@ using Cyrenex.SPMigrator.SKModels.SecurityManager;
 
 namespace Cyrenex.SKGovernance.Services.Analytics
 {
-    /// <summary>Computes the document reports from the local governance store.</summary>
+    /// <summary>Computes the document reports from the local governance store (document activities from the sites' audit rows).</summary>
     public partial class DocumentsAnalytics : IDocumentsAnalytics
     {
         private readonly IListAnalytics _lists;
         private readonly ISqliteManager _store;
+        private readonly SPHelper.ISPDataProvider _spDataProvider;
 
         public DocumentsAnalytics(IListAnalytics lists, ISqliteManager store)
         {
             _lists = lists;
             _store = store;
+        }
+
+        /// <summary>With the data provider, the document activities read the sites' audit rows.</summary>
+        public DocumentsAnalytics(IListAnalytics lists, ISqliteManager store, SPHelper.ISPDataProvider spDataProvider) : this(lists, store)
+        {
+            _spDataProvider = spDataProvider;
         }
 
         public async Task<List<SPListProperties>> GetTopLibrariesWithHighestDocuments(List<SMResource> resources, AuditFilter filter)
@@ -45,40 +52,53 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             return Task.FromResult(new List<ActivityData> { new ActivityData { Name = "Departments" } });
         }
 
-        /// <summary>
-        /// The users with the most document activities. Activities are recorded only in the tenant's audit log, which the data collection
-        /// does not gather: the stored data yields no rows and a total of 0.
-        /// </summary>
+        /// <summary>The users with the most document activities in the period (the audit rows of the sites' library files); TotalCount sums them.</summary>
         public Task<TotalActivityCount<SMUser>> GetTopUsersWithHighestActivities(List<SMResource> resources, AuditFilter filter)
         {
-            return Task.FromResult(new TotalActivityCount<SMUser>());
+            return TopUsers(resources, filter, false);
         }
 
-        /// <summary>
-        /// The external users with the most document activities. Activities are recorded only in the tenant's audit log, which the data collection
-        /// does not gather: the stored data yields no rows and a total of 0.
-        /// </summary>
+        /// <summary>The external users with the most document activities in the period; TotalCount sums them.</summary>
         public Task<TotalActivityCount<SMUser>> GetTopExternalUsersWithHighestActivities(List<SMResource> resources, AuditFilter filter)
         {
-            return Task.FromResult(new TotalActivityCount<SMUser>());
+            return TopUsers(resources, filter, true);
         }
 
-        /// <summary>
-        /// Documents not changed within the period. The collection stores lists, not their
-        /// documents one by one, so the stored data yields no rows.
-        /// </summary>
-        public Task<List<SMItem>> GetInActiveDocuments(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, AuditFilter filter)
+        private async Task<TotalActivityCount<SMUser>> TopUsers(List<SMResource> resources, AuditFilter filter, bool onlyExternal)
         {
-            return Task.FromResult(new List<SMItem>());
+            if (_spDataProvider == null)
+                return new TotalActivityCount<SMUser>();
+            var period = new AuditFilter { DateFilter = filter?.DateFilter ?? DateFilter.None, FromDateTime = filter?.FromDateTime, ToDateTime = filter?.ToDateTime, OnlyExternalUser = onlyExternal };
+            var users = (await _spDataProvider.GetAuditReports(resources, period))
+                .Where(r => r.RecordType == AuditReportType.SharePointFileOperation && !string.IsNullOrEmpty(r.UserName))
+                .GroupBy(r => r.UserName, StringComparer.OrdinalIgnoreCase).ToList();
+            var known = (await CollectedData.Of(_store, resources)).SelectMany(d => d.Users).ToList();
+            return new TotalActivityCount<SMUser>
+            {
+                TotalCount = users.Sum(u => u.Count()),
+                ActivityCounts = CollectedData.Limit(users.OrderByDescending(u => u.Count()).ThenBy(u => u.Key).Select(u => new PropertyCount<SMUser>
+                {
+                    Property = known.FirstOrDefault(k => string.Equals(k.LoginName, u.Key, StringComparison.OrdinalIgnoreCase))
+                               ?? new SMUser { LoginName = u.Key, Name = u.Key, Title = u.Key, IsExternal = onlyExternal },
+                    Count = u.Count()
+                }), filter)
+            };
         }
 
-        /// <summary>
-        /// Each document's properties (its file and author). The collection stores lists, not their
-        /// documents one by one, so the stored data yields no rows.
-        /// </summary>
-        public Task<List<SMItem>> GetDocumentProperties(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit)
+        /// <summary>The collected documents not changed within the period, the longest unchanged first.</summary>
+        public async Task<List<SMItem>> GetInActiveDocuments(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, AuditFilter filter)
         {
-            return Task.FromResult(new List<SMItem>());
+            var (from, to) = AuditPeriod.Of(filter, DateTime.UtcNow);
+            var documents = (await CollectedData.Of(_store, resources)).SelectMany(d => d.Documents)
+                .Where(d => d.LastModifiedDateTime < from || d.LastModifiedDateTime > to);
+            return CollectedData.Limit(documents.OrderBy(d => d.LastModifiedDateTime).ThenBy(d => d.ItemUrl), filter);
+        }
+
+        /// <summary>Each collected document (its file and author), by site and address; limit 0 keeps all.</summary>
+        public async Task<List<SMItem>> GetDocumentProperties(Cyrenex.SPMigrator.Helper.Common.Connection connection, List<SMResource> resources, int limit)
+        {
+            var documents = (await CollectedData.Of(_store, resources)).SelectMany(d => d.Documents).OrderBy(d => d.SiteUrl).ThenBy(d => d.ItemUrl);
+            return (limit > 0 ? documents.Take(limit) : documents).ToList();
         }
 
         /// <summary>The items that have permissions of their own (a role assignment collected on an item), once each; limit 0 keeps all.</summary>

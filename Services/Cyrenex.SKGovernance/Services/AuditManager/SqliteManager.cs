@@ -15,7 +15,7 @@ namespace Cyrenex.SKGovernance.Services.AuditManager
     /// <summary>
     /// Keeps the local governance store as a SQLite database in the program's local store
     /// (AppData\Cyrenex\Governance\Governance.db): the DataCollectionJobs table holds the jobs, the
-    /// Sites, Webs, Lists, Users, Groups (with GroupMembers), RoleAssignments and ContentTypes tables
+    /// Sites, Webs, Lists, Users, Groups (with GroupMembers), RoleAssignments, ContentTypes and Documents tables
     /// what the last run collected from each site collection (keyed by SiteId). The tables are made on first use.
     /// </summary>
     public partial class SqliteManager : ISqliteManager
@@ -49,6 +49,9 @@ CREATE TABLE IF NOT EXISTS RoleAssignments (
 CREATE TABLE IF NOT EXISTS ContentTypes (
     SiteId TEXT NOT NULL, Id TEXT, Name TEXT, Description TEXT, GroupName TEXT, ParentContentTypeId TEXT, Hidden INTEGER NOT NULL,
     WebTitle TEXT, ListTitle TEXT, Scope TEXT, FieldsCount INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS Documents (
+    SiteId TEXT NOT NULL, Url TEXT, Name TEXT, Title TEXT, WebTitle TEXT, ListTitle TEXT, ListUrl TEXT, AuthorLoginName TEXT,
+    AuthorTitle TEXT, AuthorEmail TEXT, LastModifiedDate INTEGER NOT NULL);
 CREATE TABLE IF NOT EXISTS UserPreferences (
     Id TEXT PRIMARY KEY, UserLoginName TEXT, ConenctionType INTEGER NOT NULL, SiteUrl TEXT, TenantId TEXT, CanShowJobPopup INTEGER NOT NULL);
 CREATE INDEX IF NOT EXISTS IX_Webs_SiteId ON Webs (SiteId);
@@ -57,13 +60,14 @@ CREATE INDEX IF NOT EXISTS IX_Users_SiteId ON Users (SiteId);
 CREATE INDEX IF NOT EXISTS IX_Groups_SiteId ON Groups (SiteId);
 CREATE INDEX IF NOT EXISTS IX_RoleAssignments_SiteId ON RoleAssignments (SiteId);
 CREATE INDEX IF NOT EXISTS IX_ContentTypes_SiteId ON ContentTypes (SiteId);
-CREATE INDEX IF NOT EXISTS IX_GroupMembers_SiteId ON GroupMembers (SiteId);";
+CREATE INDEX IF NOT EXISTS IX_GroupMembers_SiteId ON GroupMembers (SiteId);
+CREATE INDEX IF NOT EXISTS IX_Documents_SiteId ON Documents (SiteId);";
 
         private const string JobColumns = "Id, SiteColId, SiteColUrl, IsEntireTenantSync, IsCentralAdmin, IsSoftDelete, Status, ScheduleInterval, "
                                           + "IntervalConfiguration, ScheduledDate, StartsFrom, EndsOn, LastRan, MachineId, UserId, UserName";
 
         // The tables of collected data that hold rows of one site collection.
-        private static readonly string[] SiteTables = { "Sites", "Webs", "Lists", "Users", "Groups", "GroupMembers", "RoleAssignments", "ContentTypes" };
+        private static readonly string[] SiteTables = { "Sites", "Webs", "Lists", "Users", "Groups", "GroupMembers", "RoleAssignments", "ContentTypes", "Documents" };
 
         private readonly string _storeFolderPath;
         private bool _schemaReady;
@@ -241,6 +245,14 @@ CREATE INDEX IF NOT EXISTS IX_GroupMembers_SiteId ON GroupMembers (SiteId);";
                             ("$group", contentType.Group), ("$parent", contentType.ParentContentTypeId), ("$hidden", contentType.Hidden),
                             ("$webTitle", contentType.WebTitle), ("$listTitle", contentType.ListTitle), ("$scope", contentType.Scope),
                             ("$fields", contentType.FieldsCount)).ExecuteNonQuery();
+                    foreach (var document in data.Documents)
+                        Command(connection, transaction, "INSERT INTO Documents (SiteId, Url, Name, Title, WebTitle, ListTitle, ListUrl, AuthorLoginName, AuthorTitle, "
+                                                         + "AuthorEmail, LastModifiedDate) VALUES ($siteId, $url, $name, $title, $webTitle, $listTitle, $listUrl, $login, "
+                                                         + "$authorTitle, $email, $modified)",
+                            ("$siteId", siteId), ("$url", document.ItemUrl), ("$name", document.Title), ("$title", document.ItemTitle),
+                            ("$webTitle", document.WebTitle), ("$listTitle", document.ListTitle), ("$listUrl", document.ListUrl),
+                            ("$login", document.File?.Author?.LoginName), ("$authorTitle", document.File?.Author?.Title),
+                            ("$email", document.File?.Author?.Email), ("$modified", Ticks(document.LastModifiedDateTime))).ExecuteNonQuery();
                     transaction.Commit();
                 }
             });
@@ -379,6 +391,20 @@ CREATE INDEX IF NOT EXISTS IX_GroupMembers_SiteId ON GroupMembers (SiteId);";
                         ParentContentTypeId = Text(reader, 4), Hidden = reader.GetBoolean(5), SiteUrl = data.Site.Url, WebTitle = Text(reader, 6),
                         ListTitle = Text(reader, 7), Scope = Text(reader, 8), FieldsCount = reader.GetInt32(9)
                     });
+            using (var reader = Command(connection, null, "SELECT Url, Name, Title, WebTitle, ListTitle, ListUrl, AuthorLoginName, AuthorTitle, AuthorEmail, LastModifiedDate "
+                                                          + "FROM Documents WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())
+                while (reader.Read())
+                {
+                    string url = Text(reader, 0) ?? string.Empty;
+                    data.Documents.Add(new SMItem
+                    {
+                        SiteId = data.Site.SiteId, SiteUrl = data.Site.Url, Url = url, ItemUrl = url, FolderUrl = url.Contains("/") ? url.Substring(0, url.LastIndexOf('/')) : string.Empty,
+                        Title = Text(reader, 1), ItemTitle = Text(reader, 2), WebTitle = Text(reader, 3), ListTitle = Text(reader, 4), ListUrl = Text(reader, 5),
+                        SPSiteObject = SharePointSiteObject.File,
+                        File = new SMFile { Author = reader.IsDBNull(6) ? null : new SMUser { LoginName = Text(reader, 6), Title = Text(reader, 7), Email = Text(reader, 8), PrincipalType = PrincipalType.User } },
+                        LastModifiedDateTime = Date(reader, 9)
+                    });
+                }
             return data;
         }
 

@@ -7,8 +7,8 @@ namespace Cyrenex.SKGovernance.Services.Models
 {
     /// <summary>
     /// What one run of a data-collection job read from a site collection: the site, its webs,
-    /// lists and libraries (with their item totals, hidden flag and versioning), content types, users, groups and unique permissions. The
-    /// reports are computed from it.
+    /// lists and libraries (with their item totals, hidden flag and versioning), content types, users, groups (with their users),
+    /// unique permissions and documents. The reports are computed from it.
     /// </summary>
     public class SiteCollectionData
     {
@@ -21,5 +21,7 @@ namespace Cyrenex.SKGovernance.Services.Models
         public List<SKMRoleAssignment> RoleAssignments { get; set; } = new List<SKMRoleAssignment>();
         /// <summary>The content types of its webs and lists (Scope says where each is defined).</summary>
         public List<SPContentType> ContentTypes { get; set; } = new List<SPContentType>();
+        /// <summary>The files of its libraries.</summary>
+        public List<SMItem> Documents { get; set; } = new List<SMItem>();
     }
 }

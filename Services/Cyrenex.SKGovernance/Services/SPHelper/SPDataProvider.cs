@@ -173,6 +173,9 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                         Title = p.Title,
                         Users = data.Users.Where(u => p.Members.Any(m => m.LoginName == u.LoginName)).ToList()
                     }).ToList();
+                    // Its documents: the files of its libraries, with their author and last change.
+                    data.Documents = webs.SelectMany(w => w.Lists).Where(l => l.IsLibrary).SelectMany(l => l.Items)
+                        .Where(i => !i.IsFolder && i.File != null).Select(i => ReadDocument(server, root, i)).ToList();
                     return data;
                 }
             });
@@ -255,6 +258,30 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                 SourceRelativeUrl = item.ServerRelativeUrl,
                 Version = item.UIVersion,
                 GroupByValue = operation.ToString()
+            };
+        }
+
+        /// <summary>A file of a library, as the document reports list it (its author resolved to the user the server knows).</summary>
+        private static SMItem ReadDocument(SharePointServer server, SPWeb root, SPListItem item)
+        {
+            item.Values.TryGetValue("Author", out var author);
+            var user = string.IsNullOrEmpty(author) ? null : server.ResolvePrincipal(author, false);
+            string url = server.BaseUrl + item.ServerRelativeUrl;
+            return new SMItem
+            {
+                SiteId = root.Id,
+                SiteUrl = root.Url,
+                Title = item.Name,
+                Url = url,
+                SPSiteObject = SharePointSiteObject.File,
+                ItemTitle = item.Values.TryGetValue("Title", out var title) && !string.IsNullOrEmpty(title) ? title : item.Name,
+                ItemUrl = url,
+                FolderUrl = url.Substring(0, url.LastIndexOf('/')),
+                WebTitle = item.List.Web.Title,
+                ListTitle = item.List.Title,
+                ListUrl = server.BaseUrl + item.List.RootFolderUrl,
+                File = new SMFile { Author = string.IsNullOrEmpty(author) ? null : new SMUser { LoginName = user?.LoginName ?? author, Title = user?.Title, Email = user?.Email } },
+                LastModifiedDateTime = item.Values.TryGetValue("Modified", out var m) && DateTime.TryParse(m, null, System.Globalization.DateTimeStyles.AdjustToUniversal, out var d) ? d : DateTime.MinValue
             };
         }
 
