@@ -11,14 +11,20 @@ using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.BackgroundManager;
 using Cyrenex.SKGovernance.Services.Contracts;
 using Cyrenex.SKGovernance.Services.DashBoard;
+using Cyrenex.SKGovernance.Services.Factory;
 using Cyrenex.SKGovernance.Services.Graphs;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SKGovernance.Services.SPHelper;
 using Cyrenex.SPMigrator.Helper.ConfigPackage;
 using Cyrenex.SPMigrator.Helper.Logger;
+using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
+using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.WPF.App.Dialogs;
+using Cyrenex.SPMigrator.WPF.App.Governance.Controls;
 using Cyrenex.SPMigrator.WPF.App.Helper;
+using Caliburn.Micro;
 using SharePointHost;
 using Xunit;
 
@@ -45,7 +51,12 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             docs.SaveFile("Shared Documents/a.txt", Encoding.UTF8.GetBytes("12345"), null);
             docs.SaveFile("Shared Documents/b.txt", Encoding.UTF8.GetBytes("123"), null)
                 .AddRoleAssignment(_sp.AddUser("i:0#.f|membership|guest_x.com#ext#@t.onmicrosoft.com", "Guest", "guest@x.com"), "Read");
-            _sp.AddGroup("HR Members");
+            var members = _sp.AddGroup("HR Members");
+            members.Members.Add(_sp.AddUser("i:0#.f|membership|ann@t.onmicrosoft.com", "Ann", "ann@t.com"));
+            hr.BreakRoleInheritance(false);
+            hr.AddRoleAssignment(members, "Contribute");
+            hr.AddSiteField("Clause", "Clause", "Text");
+            hr.AddContentType("Contract", "HR", "0x0101", "Clause");
 
             var builder = new ContainerBuilder();
             builder.Register(c => new SqliteManager(_storeFolder)).As<ISqliteManager>();
@@ -133,6 +144,40 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             Assert.Equal(new[] { "Activities:External=1,Internal=2" }, await Series(ModelHelper.GetDefaultUserGroupTemplates().First(t => t.Name == "Internal and External user activities")));
             // The template's Yes_No filter "Is External User" keeps the guest's activity only.
             Assert.Equal(new[] { "Activities:guest_x.com#ext#=1" }, await Series(ModelHelper.GetDefaultListItemTemplates().First(t => t.Name == "Top External users with highest content activities")));
+        }
+
+        [Fact]
+        public async Task GroupAndContentTypeTemplatesCountTheCollectedMembersAndFields()
+        {
+            var batch = NewBatch();
+            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { await ScheduleJob(_sp.BaseUrl + "/sites/hr") });
+            var resources = new List<SMResource> { new SMResource { SiteId = _sp.FindWeb("/sites/hr").Id } };
+            var templates = ModelHelper.GetAllTemplates();
+            var manager = new GraphManager(batch.GetInstance<ISqliteManager>());
+            async Task<string> Points(string template) =>
+                string.Join(",", (await manager.GetGraphDataAsync(templates.First(t => t.Name == template), resources))[0].Activities.Select(a => a.Name + ":" + a.Count));
+
+            Assert.Equal("HR Members:1", await Points("Top Groups with highest users"));
+            Assert.Equal("Ann:1,Guest:0", await Points("Top Users and groups count"));
+            Assert.Equal("Contract:1", await Points("Top Content types with highest site columns"));
+        }
+
+        [Fact]
+        public void AddConnectionFormDoesNotSaveASiteThatDoesNotExist()
+        {
+            var package = NewBatch();
+            var connections = new ConnectionManager(_storeFolder);
+            var events = new EventAggregator();
+            var form = new AddGovernanceConnectionViewModel(events, null, connections, new GovernanceBaseFactory(package.Scope, package), Guid.NewGuid());
+            form.Initialize(_sp.BaseUrl + "/sites/nothere");
+            form.AuthenticationType = AuthenticationType.BrowserBased;
+
+            // The browser sign-in's cookies for the form: it saves the connection once the site is found.
+            events.PublishOnUIThread(new CookieSenderMessage(form.ViewModelId, new System.Net.CookieCollection { new System.Net.Cookie("FedAuth", "t", "/", "127.0.0.1") }, null) { SiteUrl = form.SiteUrl });
+            SpinWait.SpinUntil(() => form.ErrorMessage != null, 10000);
+
+            Assert.Empty(connections.GetAllConnection());
+            Assert.Contains("404", form.ErrorMessage);
         }
 
         [Fact]

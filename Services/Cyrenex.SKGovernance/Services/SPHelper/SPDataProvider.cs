@@ -166,8 +166,16 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                         Email = p.Email,
                         IsExternal = p.LoginName != null && p.LoginName.IndexOf("#ext#", StringComparison.OrdinalIgnoreCase) >= 0
                     }).ToList();
-                    // Its groups: those its webs and items give permissions to.
-                    data.Groups = assigned.Where(p => p.IsGroup).Distinct().Select(p => new SMGroup { LoginName = p.LoginName, Title = p.Title }).ToList();
+                    // Its groups: those its webs and items give permissions to, with their users.
+                    data.Groups = assigned.Where(p => p.IsGroup).Distinct().Select(p => new SMGroup
+                    {
+                        LoginName = p.LoginName,
+                        Title = p.Title,
+                        Users = data.Users.Where(u => p.Members.Any(m => m.LoginName == u.LoginName)).ToList()
+                    }).ToList();
+                    // Its documents: the files of its libraries, with their author and last change.
+                    data.Documents = webs.SelectMany(w => w.Lists).Where(l => l.IsLibrary).SelectMany(l => l.Items)
+                        .Where(i => !i.IsFolder && i.File != null).Select(i => ReadDocument(server, root, i)).ToList();
                     return data;
                 }
             });
@@ -253,6 +261,30 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
             };
         }
 
+        /// <summary>A file of a library, as the document reports list it (its author resolved to the user the server knows).</summary>
+        private static SMItem ReadDocument(SharePointServer server, SPWeb root, SPListItem item)
+        {
+            item.Values.TryGetValue("Author", out var author);
+            var user = string.IsNullOrEmpty(author) ? null : server.ResolvePrincipal(author, false);
+            string url = server.BaseUrl + item.ServerRelativeUrl;
+            return new SMItem
+            {
+                SiteId = root.Id,
+                SiteUrl = root.Url,
+                Title = item.Name,
+                Url = url,
+                SPSiteObject = SharePointSiteObject.File,
+                ItemTitle = item.Values.TryGetValue("Title", out var title) && !string.IsNullOrEmpty(title) ? title : item.Name,
+                ItemUrl = url,
+                FolderUrl = url.Substring(0, url.LastIndexOf('/')),
+                WebTitle = item.List.Web.Title,
+                ListTitle = item.List.Title,
+                ListUrl = server.BaseUrl + item.List.RootFolderUrl,
+                File = new SMFile { Author = string.IsNullOrEmpty(author) ? null : new SMUser { LoginName = user?.LoginName ?? author, Title = user?.Title, Email = user?.Email } },
+                LastModifiedDateTime = item.Values.TryGetValue("Modified", out var m) && DateTime.TryParse(m, null, System.Globalization.DateTimeStyles.AdjustToUniversal, out var d) ? d : DateTime.MinValue
+            };
+        }
+
         private static SPO365List ReadList(SPList list)
         {
             var files = list.Items.Where(i => !i.IsFolder).ToList();
@@ -287,6 +319,7 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                 Group = contentType.Group,
                 ParentContentTypeId = cut > 2 ? id.Substring(0, cut) : null,
                 Hidden = contentType.Hidden,
+                FieldsCount = contentType.FieldLinks.Count,
                 SiteUrl = root.Url,
                 WebTitle = web.Title,
                 ListTitle = list?.Title,
@@ -296,9 +329,14 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
 
         private static bool IsSiteCollectionRoot(SPWeb web) => web.ServerRelativeUrl == "/" || SiteCollectionPath.IsMatch(web.ServerRelativeUrl);
 
-        /// <summary>The root web of the site collection holding path: the longest site collection root that is a prefix of it.</summary>
+        /// <summary>
+        /// The root web of the site collection holding the web at path: the longest site collection root that is a
+        /// prefix of it. A path no web is at fails as the server answers it (404).
+        /// </summary>
         private static SPWeb SiteCollectionRoot(SharePointServer server, string path)
         {
+            if (server.FindWeb(path) == null)
+                throw new WebException($"The remote server returned an error: (404) Not Found. ({server.BaseUrl}{path})", WebExceptionStatus.ProtocolError);
             return server.Webs.Where(w => IsSiteCollectionRoot(w) && (w.ServerRelativeUrl == "/" || path.Equals(w.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase)
                                                                      || path.StartsWith(w.ServerRelativeUrl + "/", StringComparison.OrdinalIgnoreCase)))
                               .OrderByDescending(w => w.ServerRelativeUrl.Length).First();
