@@ -153,7 +153,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { await ScheduleJob(_sp.BaseUrl + "/sites/hr") });
             var resources = new List<SMResource> { new SMResource { SiteId = _sp.FindWeb("/sites/hr").Id } };
             var templates = ModelHelper.GetAllTemplates();
-            var manager = new GraphManager(batch.GetInstance<ISqliteManager>());
+            var manager = new GraphManager(batch.GetInstance<ISqliteManager>(), batch.GetInstance<ISPDataProvider>());
             async Task<string> Points(string template) =>
                 string.Join(",", (await manager.GetGraphDataAsync(templates.First(t => t.Name == template), resources))[0].Activities.Select(a => a.Name + ":" + a.Count));
 
