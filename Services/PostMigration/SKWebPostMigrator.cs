@@ -19,14 +19,16 @@ namespace Cyrenex.SPMigrator.Services.PostMigration
         }
 
         /// <summary>
-        /// One row a web, looked for under the destination web at the source's last URL segment (where
-        /// the copy puts it): failed when it is not there; a warning naming the source's lists it lacks
+        /// One row a web, looked for under the destination web where the copy puts it: at the URL name
+        /// the check dialog gives for a web checked on its own, else at the source's last URL segment.
+        /// Failed when it is not there; a warning naming the source's lists it lacks
         /// (by list URL); successful otherwise.
         /// </summary>
         public Task StartWebsPostMigration(List<Resource> sourceWebs)
         {
             var config = OMigrationConfigPackage;
             string destParentUrl = config.CurrentDestinationWeb.SiteUrl.TrimEnd('/');
+            string urlName = sourceWebs?.Count == 1 ? config.PreCheckConfiguration?.SourceWebUrlName?.Trim() : null;
             foreach (var resource in sourceWebs ?? new List<Resource>())
             {
                 config.CancellationToken.ThrowIfCancellationRequested();
@@ -37,7 +39,7 @@ namespace Cyrenex.SPMigrator.Services.PostMigration
                 {
                     var source = SharePointServer.At(url)?.FindWeb(url)
                                  ?? throw new InvalidOperationException($"The web '{url}' does not exist in the source.");
-                    string destUrl = destParentUrl + "/" + SKWebMigrator.Leaf(source);
+                    string destUrl = destParentUrl + "/" + (string.IsNullOrEmpty(urlName) ? SKWebMigrator.Leaf(source) : urlName);
                     row.DestinationPath = destUrl;
                     var copy = SharePointServer.At(destUrl)?.FindWeb(destUrl);
                     if (copy == null)

@@ -19,15 +19,16 @@ namespace Cyrenex.SPMigrator.Services.PreMigration
         }
 
         /// <summary>
-        /// One row a web (the copy puts it under the destination web, at the source's last URL
-        /// segment): failed when the source no longer holds it; a warning when the destination
-        /// already has a web there (the copy reuses or skips it); ready otherwise, with the number of
-        /// lists and sub-sites to copy.
+        /// One row a web (the copy puts it under the destination web, at the URL name the check
+        /// dialog gives for a web checked on its own, else at the source's last URL segment): failed
+        /// when the source no longer holds it; a warning when the destination already has a web there
+        /// (the copy reuses or skips it); ready otherwise, with the number of lists and sub-sites to copy.
         /// </summary>
         public Task StartWebsPreMigration(List<Resource> sourceWebs)
         {
             var config = OMigrationConfigPackage;
             string destParentUrl = config.CurrentDestinationWeb.SiteUrl.TrimEnd('/');
+            string urlName = sourceWebs?.Count == 1 ? config.PreCheckConfiguration?.SourceWebUrlName?.Trim() : null;
             foreach (var resource in sourceWebs ?? new List<Resource>())
             {
                 config.CancellationToken.ThrowIfCancellationRequested();
@@ -41,7 +42,7 @@ namespace Cyrenex.SPMigrator.Services.PreMigration
                         MigrationHelper.ItemErrorStatusInitializer(row, $"The web '{url}' does not exist in the source.");
                     else
                     {
-                        string destUrl = destParentUrl + "/" + SKWebMigrator.Leaf(source);
+                        string destUrl = destParentUrl + "/" + (string.IsNullOrEmpty(urlName) ? SKWebMigrator.Leaf(source) : urlName);
                         row.DestinationPath = destUrl;
                         int lists, subWebs;
                         lock (server.SyncRoot)

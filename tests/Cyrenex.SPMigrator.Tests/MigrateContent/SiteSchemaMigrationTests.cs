@@ -13,6 +13,7 @@ using Cyrenex.SPMigrator.Services.Contracts.PreMigration;
 using Cyrenex.SPMigrator.Services.Factory;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Migration;
+using Cyrenex.SPMigrator.SKModels.PreMigration;
 using Cyrenex.SPMigrator.SKModels.SharePoint;
 using SharePointHost;
 using Xunit;
@@ -164,6 +165,25 @@ namespace Cyrenex.SPMigrator.Tests.MigrateContent
             Assert.Equal(new[] { ItemMigrationStatus.Warning, ItemMigrationStatus.Warning }, _config.ReportItems.Select(r => r.Status).ToArray());
             Assert.Contains(copy.Url, _config.ReportItems[0].Details);
             Assert.Contains("Policies", _config.ReportItems[1].Details);
+        }
+
+        // Web checks of one web look where the check dialog's URL name puts its copy: the copy there passes the post-check, and the pre-check warns a web is there.
+        [Fact]
+        public async Task WebChecksLookUnderTheCheckDialogsUrlName()
+        {
+            var warehouse = _src.AddWeb("/warehouse", "Warehouse");
+            warehouse.AddList("Stock", "Lists/Stock", false);
+            _dest.AddWeb("/wh2026", "Warehouse").AddList("Stock", "Lists/Stock", false);
+            _config.PreCheckConfiguration = new PreCheckConfiguration { WebDependencyLocation = DependencyWebCopyLocation.ExiistingWeb, ListTitle = "Warehouse", SourceWebUrlName = "wh2026" };
+            var rows = new List<Resource> { new Resource { Name = "Warehouse", SiteUrl = warehouse.Url, Url = warehouse.Url } };
+
+            using (var checker = _factory.GetInstance<IWebPostMigration>())
+                await checker.StartWebsPostMigration(rows);
+            using (var checker = _factory.GetInstance<ISKWebPreMigrator>())
+                await checker.StartWebsPreMigration(rows);
+
+            Assert.Equal(new[] { ItemMigrationStatus.Success, ItemMigrationStatus.Warning }, _config.ReportItems.Select(r => r.Status).ToArray());
+            Assert.All(_config.ReportItems, r => Assert.Equal(_dest.BaseUrl + "/wh2026", r.DestinationPath));
         }
     }
 }
