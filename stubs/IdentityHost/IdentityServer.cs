@@ -7,6 +7,10 @@
 //                                          permission asked for is consented, else the consent page
 //   POST /{tenant}/oauth2/v2.0/consent     accepting (or declining) the consent page: 302 to redirect_uri
 //   POST /{tenant}/oauth2/v2.0/token       grants authorization_code, refresh_token, password, client_credentials
+//   GET  /{tenant}/oauth2/v2.0/logout      the sign-out: the page saying the account is signed out (the sign-in
+//                                          keeps no browser session, so nothing else ends; a post_logout_redirect_uri
+//                                          is followed only when it is one the app registered, and this stand-in
+//                                          keeps no registered addresses)
 // Tokens are JWT-shaped (header.payload.signature, base64url) with an unsigned signature part; the
 // payload carries aud, tid, oid, upn, name, scp (or roles for app-only tokens) and exp.
 using System;
@@ -130,6 +134,7 @@ namespace IdentityHost
                     case "POST authorize": SignIn(ctx, tenant, form); return;
                     case "POST consent": Consent(ctx, form); return;
                     case "POST token": Token(ctx, tenant, form); return;
+                    case "GET logout": ReplyHtml(ctx, 200, Page("Sign out", "<p>You signed out of your account. It's a good idea to close all browser windows.</p>")); return;
                 }
             }
             ReplyJson(ctx, 405, Error("invalid_request", "Method not allowed."));

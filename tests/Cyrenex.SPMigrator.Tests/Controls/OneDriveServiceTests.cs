@@ -1,9 +1,13 @@
+using System;
 using System.Linq;
+using System.Net;
 using System.Threading;
+using System.Web;
 using Cyrenex.SPMigrator.Services.Cloud;
 using Cyrenex.SPMigrator.Services.Cloud.OneDrive;
 using Cyrenex.SPMigrator.SKModels.Cloud;
 using GraphHost;
+using IdentityHost;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Controls
@@ -48,6 +52,59 @@ namespace Cyrenex.SPMigrator.Tests.Controls
             {
                 server.Stop();
             }
+        }
+
+        // OneDrive sign-in as the screen runs it (code for a token), then "Sign in with another account": the sign-out page, and the other account's drive.
+        [Fact]
+        public void SignInWithAnotherAccountListsTheOtherAccountsDrive()
+        {
+            int port = Interlocked.Add(ref _port, 2);
+            var graph = GraphServer.Start($"http://127.0.0.1:{port}/v1.0");
+            var identity = IdentityServer.Start($"http://127.0.0.1:{port + 1}/common");
+            var config = CloudConfig.OneDriveConfig;
+            var (apiBase, authBase) = (config.ApiBaseUrl, config.AuthBaseUrl);
+            try
+            {
+                (config.ApiBaseUrl, config.AuthBaseUrl) = (graph.BaseUrl, identity.BaseUrl);
+                identity.AddApplication(config.ClientId, new string[0]);
+                foreach (var name in new[] { "ann", "bob" })
+                {
+                    identity.AddAccount(name + "@contoso.com", "pw", name);
+                    graph.AddDriveItem((string)graph.AddUser(name, name + "@contoso.com")["id"], null, name + ".txt", new byte[] { 1 });
+                }
+                var service = new OneDriveService();
+                string Drive(string login)
+                {
+                    string code = HttpUtility.ParseQueryString(new Uri(Send("POST", config.AuthBaseUrl + "/oauth2/v2.0/authorize", $"client_id={config.ClientId}&scope=offline_access&response_type=code&redirect_uri={config.RedirectUri}&login={login}&passwd=pw").Location).Query)["code"];
+                    service.InitializeAccessToken($"client_id={config.ClientId}&redirect_uri={config.RedirectUri}&client_secret={config.ClientSecret}&code={code}&grant_type=authorization_code");
+                    return service.GetFolderItemsAsync(null, false).Result.Items.Single().Name;
+                }
+
+                Assert.Equal("ann.txt", Drive("ann@contoso.com"));
+                Assert.Equal(HttpStatusCode.OK, Send("GET", $"{config.AuthBaseUrl}/oauth2/v2.0/logout?post_logout_redirect_uri={config.RedirectUri}", null).Status);
+                Assert.Equal("bob.txt", Drive("bob@contoso.com"));
+            }
+            finally
+            {
+                (config.ApiBaseUrl, config.AuthBaseUrl) = (apiBase, authBase);
+                identity.Stop();
+                graph.Stop();
+            }
+        }
+
+        /// <summary>A browser's request: the answer's status and redirect, the redirect not followed.</summary>
+        private static (HttpStatusCode Status, string Location) Send(string method, string url, string form)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            (request.Method, request.AllowAutoRedirect) = (method, false);
+            if (form != null)
+            {
+                request.ContentType = "application/x-www-form-urlencoded";
+                using (var writer = new System.IO.StreamWriter(request.GetRequestStream()))
+                    writer.Write(form);
+            }
+            try { using (var response = (HttpWebResponse)request.GetResponse()) return (response.StatusCode, response.Headers["Location"]); }
+            catch (WebException ex) when (ex.Response is HttpWebResponse response) { using (response) return (response.StatusCode, null); }
         }
     }
 }
