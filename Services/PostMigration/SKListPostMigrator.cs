@@ -9,7 +9,10 @@ using Cyrenex.SPMigrator.SKModels;
 
 namespace Cyrenex.SPMigrator.Services.PostMigration
 {
-    /// <summary>Compares each source list with the list at the same URL in the run's destination web.</summary>
+    /// <summary>
+    /// Compares each source list with the list where the copy puts it in the run's destination web: at the
+    /// list URL the check dialog gives for a list checked on its own, else at the source's URL.
+    /// </summary>
     public class SKListPostMigrator : SKMigratorBase, ISKListPostMigrator
     {
         public SKListPostMigrator(IMigrationBaseFactory migrationBaseFactory) : base(migrationBaseFactory)
@@ -21,6 +24,7 @@ namespace Cyrenex.SPMigrator.Services.PostMigration
             var config = OMigrationConfigPackage;
             var srcWeb = SharePointRequest.Web(config.SourceConnection, config.CurrentSourceWeb.SiteUrl);
             var destWeb = SharePointRequest.Web(config.DestinationConnection, config.CurrentDestinationWeb.SiteUrl);
+            string listUrl = sourceLists?.Count == 1 ? config.PreCheckConfiguration?.ListUrl?.Trim() : null;
             foreach (var resource in sourceLists ?? new List<Resource>())
             {
                 config.CancellationToken.ThrowIfCancellationRequested();
@@ -28,7 +32,7 @@ namespace Cyrenex.SPMigrator.Services.PostMigration
                 if (source == null)
                     continue;
                 var srcModel = SharePointRequest.ToModel(source);
-                var copy = destWeb.GetListByUrl(srcModel.Url);
+                var copy = destWeb.GetListByUrl(string.IsNullOrEmpty(listUrl) ? srcModel.Url : listUrl);
                 var kind = source.IsLibrary ? SharePointSiteObject.Library : SharePointSiteObject.List;
                 var row = MigrationHelper.CreateItemDetails(source.Title, kind.ToString(), kind, config, srcWeb.Url, destWeb.Url,
                     sourceObjectId: source.Id, destinationObjectId: copy?.Id, sourceObjectPath: srcModel.AbsoluteUrl);

@@ -19,14 +19,16 @@ namespace Cyrenex.SPMigrator.Services.PreMigration
 
         /// <summary>
         /// One row a list: failed when the source web no longer holds it; a warning when the
-        /// destination web already has a list at the same URL (the copy merges into it or skips it);
-        /// ready otherwise, with the number of items to copy.
+        /// destination web already has a list where the copy puts it (at the list URL the check dialog
+        /// gives for a list checked on its own, else at the source's URL; the copy merges into it or
+        /// skips it); ready otherwise, with the number of items to copy.
         /// </summary>
         public Task ListsPreMigrationCheck(List<Resource> sourceLists)
         {
             var config = OMigrationConfigPackage;
             var srcWeb = SharePointRequest.Web(config.SourceConnection, config.CurrentSourceWeb.SiteUrl);
             var destWeb = SharePointRequest.Web(config.DestinationConnection, config.CurrentDestinationWeb.SiteUrl);
+            string listUrl = sourceLists?.Count == 1 ? config.PreCheckConfiguration?.ListUrl?.Trim() : null;
             foreach (var resource in sourceLists ?? new List<Resource>())
             {
                 config.CancellationToken.ThrowIfCancellationRequested();
@@ -42,7 +44,7 @@ namespace Cyrenex.SPMigrator.Services.PreMigration
                         MigrationHelper.ItemErrorStatusInitializer(row, $"The destination site {config.CurrentDestinationWeb.SiteUrl} cannot be reached.");
                     else
                     {
-                        var copy = destWeb.GetListByUrl(SharePointRequest.ToModel(source).Url);
+                        var copy = destWeb.GetListByUrl(string.IsNullOrEmpty(listUrl) ? SharePointRequest.ToModel(source).Url : listUrl);
                         int count;
                         lock (srcWeb.Server.SyncRoot)
                             count = source.Items.Count;

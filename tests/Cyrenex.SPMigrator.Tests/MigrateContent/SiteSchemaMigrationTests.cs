@@ -167,9 +167,9 @@ namespace Cyrenex.SPMigrator.Tests.MigrateContent
             Assert.Contains("Policies", _config.ReportItems[1].Details);
         }
 
-        // Web checks of one web look where the check dialog's URL name puts its copy: the copy there passes the post-check, and the pre-check warns a web is there.
+        // Web and list checks of one web or list look where the check dialog's URL name or list URL puts its copy: the copy there passes the post-check, and the pre-check warns one is there.
         [Fact]
-        public async Task WebChecksLookUnderTheCheckDialogsUrlName()
+        public async Task ChecksLookWhereTheCheckDialogPutsTheCopy()
         {
             var warehouse = _src.AddWeb("/warehouse", "Warehouse");
             warehouse.AddList("Stock", "Lists/Stock", false);
@@ -184,6 +184,16 @@ namespace Cyrenex.SPMigrator.Tests.MigrateContent
 
             Assert.Equal(new[] { ItemMigrationStatus.Success, ItemMigrationStatus.Warning }, _config.ReportItems.Select(r => r.Status).ToArray());
             Assert.All(_config.ReportItems, r => Assert.Equal(_dest.BaseUrl + "/wh2026", r.DestinationPath));
+
+            var claims = _src.Webs[0].AddList("Claims Register", "Lists/ClaimsRegister", false);
+            _dest.Webs[0].AddList("Claims Copy", "Lists/ClaimsCopy", false);
+            _config.PreCheckConfiguration = new PreCheckConfiguration { WebDependencyLocation = DependencyWebCopyLocation.ExiistingWeb, ListTitle = "Claims Copy", ListUrl = "Lists/ClaimsCopy" };
+            var lists = new List<Resource> { new Resource(SharePointSiteObject.List) { ID = claims.Id.ToString(), Name = claims.Title, Url = "Lists/ClaimsRegister" } };
+            using (var checker = _factory.GetInstance<ISKListPostMigrator>())
+                await checker.StartPostMigrationCheckForLists(lists);
+            using (var checker = _factory.GetInstance<ISKListPreMigrator>())
+                await checker.ListsPreMigrationCheck(lists);
+            Assert.Equal(new[] { ItemMigrationStatus.Success, ItemMigrationStatus.Warning }, _config.ReportItems.Skip(2).Select(r => r.Status).ToArray());
         }
     }
 }
