@@ -46,14 +46,16 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                     if (result.Any(r => string.Equals(r.LoginName, p.LoginName, StringComparison.OrdinalIgnoreCase)
                                         && (p.IsGroup || string.Equals(r.SiteCollectionUrl, web.Url, StringComparison.OrdinalIgnoreCase))))
                         continue;
+                    // A guest (an outsider invited to the tenant) has #ext# in the login: an External person, whom Grant invites.
+                    bool guest = p.LoginName != null && p.LoginName.IndexOf("#ext#", StringComparison.OrdinalIgnoreCase) >= 0;
                     result.Add(p.IsGroup
                         ? new SMGroup { Id = p.Id, Name = p.Title, Title = p.Title, LoginName = p.LoginName, PrincipalType = PrincipalType.Group, SiteCollectionUrl = web.Url, Description = p.Description }
-                        : (SMPrincipal)new SMUser { Id = p.Id, Name = p.Title, Title = p.Title, LoginName = p.LoginName, Email = p.Email, PrincipalType = PrincipalType.User, SiteCollectionUrl = web.Url,
-                                                    IsExternal = p.LoginName != null && p.LoginName.IndexOf("#ext#", StringComparison.OrdinalIgnoreCase) >= 0 });
+                        : (SMPrincipal)new SMUser { Id = p.Id, Name = p.Title, Title = p.Title, LoginName = p.LoginName, Email = p.Email, PrincipalType = guest ? PrincipalType.External : PrincipalType.User,
+                                                    SiteCollectionUrl = web.Url, IsExternal = guest });
                 }
             }
             if (allowExternalEmails && EmailPattern.IsMatch(text) && !result.Any(r => string.Equals(r.Email, text, StringComparison.OrdinalIgnoreCase)))
-                result.Add(new SMUser { Name = text, Title = text, LoginName = text, Email = text, PrincipalType = PrincipalType.User, IsExternal = true });
+                result.Add(new SMUser { Name = text, Title = text, LoginName = text, Email = text, PrincipalType = PrincipalType.External, IsExternal = true });
             return Task.FromResult(result);
         }
 

@@ -11,7 +11,11 @@ using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using SharePointHost;
 using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.WPF.App.Controls;
+using Cyrenex.SPMigrator.WPF.App.Models;
 using Cyrenex.SPMigrator.WPF.App.SecurityManager;
+using Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs;
+using Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.SecurityManager
@@ -69,32 +73,37 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.DoesNotContain(_root.RoleAssignments, a => a.Principal.LoginName == "jane@example.org");
         }
 
-        // The grant dialog's picker, made as the dialog makes it on the screen's site tree, finds a
-        // user and a group by name; Share gives them the level on the site and on a list.
+        // The grant dialog's picker, on the screen's site tree, finds a user, a group and a guest by
+        // name; a guest picked forces the invitation on; Share gives them the level on the site and on a list.
         [Fact]
         public async Task GrantPickerFindsUsersAndGroupsByName()
         {
             _sp.AddUser("i:0#.f|membership|jane.doe@contoso.com", "Jane Doe", "jane.doe@contoso.com");
             _sp.AddGroup("Team Leads");
+            _sp.AddUser("i:0#.f|membership|gina_mail.test#ext#@contoso.onmicrosoft.com", "Gina Guest", "gina@mail.test");
             var docs = _root.AddList("Docs", "Docs", true);
             var factory = SiteMangementViewModel.NewRun(_container, _connection);
             var tree = new SiteTreeViewModel(factory, new EventAggregator(), _connection, new SiteExplorerBase { MigrationBaseFactory = factory, MigrationConfig = factory.MigrationConfig });
             await Until(() => tree.SelectedResourceNodes.Count > 0 && !tree.IsBusy);
-            var picker = new PeoplePicker(factory, _connection, tree.GetSiteCollectionUrls(), true, PrincipalType.USER | PrincipalType.SKDISTRIBUTIONLIST | PrincipalType.GROUP, false);
-            foreach (var name in new[] { "Jane", "Team" })
+            var grant = new GrantPermissionViewModel(factory, new EventAggregator(), new GrantVMContext { Resources = new List<ResourceNode> { new ResourceNode(tree.CurrentWeb) },
+                Connection = _connection, SiteTreeViewModel = tree, WhereGrantPermissionVMFrom = GrantPermissionVMFrom.SiteOrListPermissionsVM });
+            var picker = grant.UsersPicker;
+            foreach (var name in new[] { "Jane", "Team", "gina" })
             {
                 picker.SMPrincipals = null;
                 picker.SearchText = name;
                 await Until(() => picker.SMPrincipals != null && !picker.IsFetchingData);
                 picker.SelectedItem = Assert.Single(picker.SMPrincipals);
+                grant.SelectedUserChanged();
             }
+            Assert.Equal((true, false), (grant.CanSendEmail, grant.CanEnableEmail));
 
             var edit = new List<SMPermissionLevel> { new SMPermissionLevel { Name = "Edit" } };
             Assert.True(await _manager.GrantPermission(_connection, _root.Url, picker.SelectedItems.ToList(), edit, true, new SMOptions(), null));
             var list = (await _manager.GetLists(_connection, _root.Url)).Single(l => l.Id == docs.Id).ToResource();
             Assert.True(await _manager.GrantPermission(_connection, _root.Url, picker.SelectedItems.ToList(), edit, true, new SMOptions(), list));
             foreach (var assignments in new[] { _root.RoleAssignments, docs.RoleAssignments })
-                Assert.Equal(new[] { "Jane Doe", "Team Leads" }, assignments.Where(a => a.Roles.Contains("Edit")).Select(a => a.Principal.Title));
+                Assert.Equal(new[] { "Jane Doe", "Team Leads", "Gina Guest" }, assignments.Where(a => a.Roles.Contains("Edit")).Select(a => a.Principal.Title));
         }
 
         private static async Task Until(Func<bool> done)
