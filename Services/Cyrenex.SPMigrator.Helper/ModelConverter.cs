@@ -30,6 +30,7 @@ namespace Cyrenex.SPMigrator.Helper.Common
                 Name = web.Title,
                 Url = web.Url,
                 SiteUrl = web.Url,
+                SiteCollectionUrl = web.SiteUrl,
                 NodeType = web.IsRootWeb ? SharePointSiteObject.Site : SharePointSiteObject.Web,
                 HasUniquePermission = web.HasUniqueRoleAssignments
             };

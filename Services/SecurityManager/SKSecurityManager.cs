@@ -44,6 +44,7 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
             resource.Name = web.Title;
             resource.Url = web.Url;
             resource.SiteUrl = web.Url;
+            resource.SiteCollectionUrl = SiteCollectionOf(web).Url;
             return Task.FromResult(resource);
         }
 
@@ -53,7 +54,7 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
             lock (web.Server.SyncRoot)
             {
                 return Task.FromResult(web.Server.Webs.Where(w => w.ParentWeb == web).OrderBy(w => w.Title)
-                    .Select(w => new SKWeb { Id = w.Id.ToString("d"), Title = w.Title, Url = w.Url, ServerRelativeUrl = w.ServerRelativeUrl, SiteUrl = w.Url, IsRootWeb = false, HasUniqueRoleAssignments = w.HasUniqueRoleAssignments })
+                    .Select(w => new SKWeb { Id = w.Id.ToString("d"), Title = w.Title, Url = w.Url, ServerRelativeUrl = w.ServerRelativeUrl, SiteUrl = SiteCollectionOf(w).Url, IsRootWeb = false, HasUniqueRoleAssignments = w.HasUniqueRoleAssignments })
                     .ToList());
             }
         }

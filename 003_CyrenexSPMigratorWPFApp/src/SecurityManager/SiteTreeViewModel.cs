@@ -867,7 +867,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
 
         public List<string> GetSiteCollectionUrls()
         {
-            return GetSelectedResources().Select(s => string.IsNullOrEmpty(s.SiteCollectionUrl) ? s.SiteUrl : s.SiteCollectionUrl).Distinct().ToList();
+            return GetSelectedResources().Select(s => s.SiteCollectionUrl).Distinct().ToList();
         }
 
         /// <summary>

@@ -104,7 +104,10 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
 
             var hr = (await explorer.LoadChildren(null, _connection, true)).Single(r => r.SiteUrl == _hrUrl);
 
-            Assert.Equal(new[] { "Team", "Docs" }, (await explorer.LoadChildren(hr, _connection, true)).Select(r => r.Name));
+            var children = await explorer.LoadChildren(hr, _connection, true);
+            Assert.Equal(new[] { "Team", "Docs" }, children.Select(r => r.Name));
+            // The sub-site is in the site collection /sites/hr (the grant pickers search there).
+            Assert.Equal(_hrUrl, children[0].SiteCollectionUrl);
         }
 
         // A list pane: breaking without copying empties the list and leaves its web alone; the
