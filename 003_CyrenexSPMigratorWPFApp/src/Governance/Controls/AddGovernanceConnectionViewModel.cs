@@ -123,7 +123,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             get
             {
                 if (!_isDirty) return null;
-                return _validator.Validate(this).Errors.FirstOrDefault(e => e.PropertyName == columnName)?.ErrorMessage;
+                // The view binds the boxes SearchText and SearchUserName; the validator names what they hold SiteUrl and UserName.
+                var name = columnName == nameof(SearchText) ? nameof(SiteUrl) : columnName == nameof(SearchUserName) ? nameof(UserName) : columnName;
+                return _validator.Validate(this).Errors.FirstOrDefault(e => e.PropertyName == name)?.ErrorMessage;
             }
         }
 
