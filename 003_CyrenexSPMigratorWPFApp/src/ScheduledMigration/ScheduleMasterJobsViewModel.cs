@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Cyrenex.SPMigrator.Helper;
 using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services;
@@ -290,7 +291,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
 
         /// <summary>
         /// The sign-in's cookies go to the job's browser sign-in connections on that site; its plan's jobs take the
-        /// job's connections (UpdateCookies) and are saved, so their runs sign in with them.
+        /// job's connections (UpdateCookies) and are saved, so their runs sign in with them. A sign-in that sends no
+        /// cookies (closed without signing in) leaves the job as it was and tells the user why.
         /// </summary>
         public async void Handle(CookieSenderMessage message)
         {
@@ -318,6 +320,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             catch (Exception ex)
             {
                 MigratorClientContext.Current.CyrenexBaseConfig.Logger.LogException(ex);
+                await _dialogManager.ShowModalPopup(new ExceptionDetailsDialogViewModel(_eventAggregator, _browserLoginId, ex, ex.GetExceptionMessage()), this);
             }
         }
 
