@@ -55,7 +55,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             docs.AddFolder("Shared Documents", "Q1");
             docs.SaveFile("Shared Documents/Q1/big.bin", new byte[50], null);
             var list = new SMList { Url = _url + "/sites/hr/Shared Documents" };
-            var analytics = new Cyrenex.SKGovernance.Services.Analytics.DocumentsAnalytics(null, null);
+            var analytics = new Cyrenex.SKGovernance.Services.Analytics.DocumentsAnalytics(null, null, null);
 
             var folder = Assert.Single(await analytics.GetFolderProperties(null, list, new AuditFilter()));
             Assert.Equal(new object[] { "Q1", 1, 50L }, new object[] { folder.Name, folder.TotalFileCount, folder.TotalSize });

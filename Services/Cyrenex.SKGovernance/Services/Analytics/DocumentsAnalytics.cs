@@ -17,15 +17,11 @@ namespace Cyrenex.SKGovernance.Services.Analytics
         private readonly ISqliteManager _store;
         private readonly SPHelper.ISPDataProvider _spDataProvider;
 
-        public DocumentsAnalytics(IListAnalytics lists, ISqliteManager store)
+        /// <summary>The document activities read the sites' audit rows through the data provider.</summary>
+        public DocumentsAnalytics(IListAnalytics lists, ISqliteManager store, SPHelper.ISPDataProvider spDataProvider)
         {
             _lists = lists;
             _store = store;
-        }
-
-        /// <summary>With the data provider, the document activities read the sites' audit rows.</summary>
-        public DocumentsAnalytics(IListAnalytics lists, ISqliteManager store, SPHelper.ISPDataProvider spDataProvider) : this(lists, store)
-        {
             _spDataProvider = spDataProvider;
         }
 
@@ -66,8 +62,6 @@ namespace Cyrenex.SKGovernance.Services.Analytics
 
         private async Task<TotalActivityCount<SMUser>> TopUsers(List<SMResource> resources, AuditFilter filter, bool onlyExternal)
         {
-            if (_spDataProvider == null)
-                return new TotalActivityCount<SMUser>();
             var period = new AuditFilter { DateFilter = filter?.DateFilter ?? DateFilter.None, FromDateTime = filter?.FromDateTime, ToDateTime = filter?.ToDateTime, OnlyExternalUser = onlyExternal };
             var users = (await _spDataProvider.GetAuditReports(resources, period))
                 .Where(r => r.RecordType == AuditReportType.SharePointFileOperation && !string.IsNullOrEmpty(r.UserName))
