@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Cyrenex.SharePoint.Client;
 using Cyrenex.SPMigrator.Helper.Common;
@@ -172,17 +173,22 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
             var web = Web(connection, siteUrl);
             var list = ListFor(web, listOrItem);
             if (list != null)
-                return Task.FromResult(GrantOnList(list, principals, levels));
+                return Task.FromResult(GrantOnList(list, principals, levels) & GrantBelow(web, list, principals, levels, options)
+                                       & Invite(new[] { (web, list.Title, web.Server.BaseUrl + list.RootFolderUrl) }, principals, options));
             var item = listOrItem == null || string.IsNullOrEmpty(listOrItem.Url) ? null : SharePointRequest.ItemAt(web, SPWeb.Combine(web.ServerRelativeUrl, listOrItem.Url));
             if (item != null)
-                return Task.FromResult(GrantOnItem(item, principals, levels));
-            return Task.FromResult(GrantOnWeb(web, principals, levels, false));
+                return Task.FromResult(GrantOnItem(item, principals, levels)
+                                       & Invite(new[] { (web, item.Name, web.Server.BaseUrl + (item.ServerRelativeUrl ?? item.List.RootFolderUrl)) }, principals, options));
+            return Task.FromResult(GrantOnWeb(web, principals, levels, false) & GrantBelow(web, null, principals, levels, options)
+                                   & Invite(new[] { (web, web.Title, web.Url) }, principals, options));
         }
 
         public Task<bool> GrantPermissions(Connection connection, List<Resource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
             List<SMPermissionLevel> levels, SMOptions options)
         {
-            return Task.FromResult(GrantOnSites(connection, (resources ?? new List<Resource>()).Select(r => r.SiteUrl), principals, levels, options));
+            var places = new List<(SPWeb, string, string)>();
+            bool success = GrantOnSites(connection, (resources ?? new List<Resource>()).Select(r => r.SiteUrl), principals, levels, options, places);
+            return Task.FromResult(success & Invite(places, principals, options));
         }
 
         public Task<bool> GrantPermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
@@ -190,6 +196,7 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
         {
             resources = resources ?? new List<SMResource>();
             bool success = true;
+            var places = new List<(SPWeb, string, string)>();
             // A list is found by its title in its web.
             foreach (var resource in resources.Where(r => r.SPSiteObject == SharePointSiteObject.List || r.SPSiteObject == SharePointSiteObject.Library))
             {
@@ -203,10 +210,12 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                     success = false;
                     continue;
                 }
-                success &= GrantOnList(list, principals, levels);
+                success &= GrantOnList(list, principals, levels) & GrantBelow(web, list, principals, levels, options);
+                places.Add((web, list.Title, web.Server.BaseUrl + list.RootFolderUrl));
             }
             var sites = resources.Where(r => r.SPSiteObject != SharePointSiteObject.List && r.SPSiteObject != SharePointSiteObject.Library).Select(r => r.Url).ToList();
-            return Task.FromResult(GrantOnSites(connection, sites, principals, levels, options) && success);
+            success = GrantOnSites(connection, sites, principals, levels, options, places) && success;
+            return Task.FromResult(success & Invite(places, principals, options));
         }
 
         public Task<bool> RemoveRoleAssignments(Connection connection, string siteUrl, List<SKMRoleAssignment> roleAssignments, bool copyRoleAssignments)
@@ -461,11 +470,69 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
             return Task.FromResult<bool?>(web?.MembersCanShare);
         }
 
-        private bool GrantOnSites(Connection connection, IEnumerable<string> siteUrls, List<SMPrincipal> principals, List<SMPermissionLevel> levels, SMOptions options)
+        /// <summary>Grants on the sites (and their sub-sites, lists and items as the options ask); adds each site to places.</summary>
+        private bool GrantOnSites(Connection connection, IEnumerable<string> siteUrls, List<SMPrincipal> principals, List<SMPermissionLevel> levels, SMOptions options,
+            List<(SPWeb, string, string)> places)
         {
             bool success = true;
             foreach (var web in Expand(connection, siteUrls, options?.CanIncludeSubSites == true))
-                success &= GrantOnWeb(web, principals, levels, true);
+            {
+                success &= GrantOnWeb(web, principals, levels, true) & GrantBelow(web, null, principals, levels, options);
+                places.Add((web, web.Title, web.Url));
+            }
+            return success;
+        }
+
+        /// <summary>
+        /// What Grant's "Lists and libraries" and "Items" boxes add to a grant on a site (Items also to one on a list):
+        /// the site's lists and libraries with their own permissions, and the items with their own permissions; inheriting
+        /// ones already get the grant. People only added to groups reach what the groups reach.
+        /// </summary>
+        private bool GrantBelow(SPWeb web, SPList onList, List<SMPrincipal> principals, List<SMPermissionLevel> levels, SMOptions options)
+        {
+            bool lists = onList == null && options?.CanIncludeLists == true, items = options?.CanIncludeItems == true;
+            var direct = (levels ?? new List<SMPermissionLevel>()).Where(l => !IsGroupChoice(l)).ToList();
+            if (!lists && !items || (direct.Count == 0 && levels?.Count > 0))
+                return true;
+            bool success = true;
+            List<SPList> below;
+            lock (web.Server.SyncRoot)
+                below = onList != null ? new List<SPList> { onList } : web.Lists.ToList();
+            foreach (var list in below)
+            {
+                if (lists && list.HasUniqueRoleAssignments)
+                    success &= GrantOnList(list, principals, direct);
+                List<SPListItem> unique;
+                lock (web.Server.SyncRoot)
+                    unique = items ? list.Items.Where(i => i.HasUniqueRoleAssignments).ToList() : new List<SPListItem>();
+                foreach (var item in unique)
+                    success &= GrantOnItem(item, principals, direct);
+            }
+            return success;
+        }
+
+        /// <summary>
+        /// The invitation a SharePoint server sends when asked to: the dialog's text and where access was given (name,
+        /// URL), mailed to each person granted access who has an e-mail address (a SharePoint group has none).
+        /// </summary>
+        private bool Invite(IList<(SPWeb Web, string Name, string Url)> places, List<SMPrincipal> principals, SMOptions options)
+        {
+            if (options?.CanSendEmail != true || places.Count == 0)
+                return true;
+            bool success = true;
+            string body = "<p>" + WebUtility.HtmlEncode(options.EmailContent ?? string.Empty).Replace("\n", "<br/>") + "</p><p>"
+                          + string.Join("<br/>", places.Select(p => $"<a href=\"{p.Url}\">{WebUtility.HtmlEncode(p.Name)}</a>")) + "</p>";
+            using (var mail = new EmailHelper())
+            {
+                foreach (var principal in principals ?? new List<SMPrincipal>())
+                {
+                    var to = !string.IsNullOrEmpty(principal.Email) ? principal.Email : places[0].Web.Server.ResolvePrincipal(NameOf(principal), IsGroup(principal))?.Email;
+                    if (string.IsNullOrEmpty(to) || mail.SendEmail($"You have been invited to {string.Join(", ", places.Select(p => p.Name))}", body, SKConstant.cyrenexMigratorAlias, to))
+                        continue;
+                    Logger?.LogInfoMessage($"GrantPermission: the invitation to '{principal.Name}' ({to}) was not sent.");
+                    success = false;
+                }
+            }
             return success;
         }
 

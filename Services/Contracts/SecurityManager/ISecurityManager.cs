@@ -55,11 +55,13 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
         /// <summary>
         /// Gives the principals the levels on the web at siteUrl, or on listOrItem when it is a
         /// list or a list item of that web. The site's default level is given when levels is empty.
+        /// options.CanIncludeLists adds the web's lists with their own permissions, CanIncludeItems the
+        /// items with their own permissions; CanSendEmail mails each person EmailContent (an invitation).
         /// </summary>
         Task<bool> GrantPermission(Connection connection, string siteUrl, List<SMPrincipal> principals, List<SMPermissionLevel> levels,
             bool isPropagationAcknowledged, SMOptions options, Resource listOrItem);
 
-        /// <summary>Grants on each resource's web (and, with options.CanIncludeSubSites, the webs below it).</summary>
+        /// <summary>Grants on each resource's web (and, with options.CanIncludeSubSites, the webs below it), with the options as GrantPermission.</summary>
         Task<bool> GrantPermissions(Connection connection, List<Resource> resources, List<SMPrincipal> principals, bool isPermissionChecked,
             List<SMPermissionLevel> levels, SMOptions options);
 

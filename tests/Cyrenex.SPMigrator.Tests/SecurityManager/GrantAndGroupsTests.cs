@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Autofac;
 using Caliburn.Micro;
 using Cyrenex.SPMigrator.Helper.Common;
+using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.Contracts.SecurityManager;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
@@ -16,6 +17,7 @@ using Cyrenex.SPMigrator.WPF.App.Models;
 using Cyrenex.SPMigrator.WPF.App.SecurityManager;
 using Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews;
+using netDumbster.smtp;
 using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.SecurityManager
@@ -73,8 +75,31 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.DoesNotContain(_root.RoleAssignments, a => a.Principal.LoginName == "jane@example.org");
         }
 
+        // Grant on a site with its "Lists and libraries" box reaches the lists with their own
+        // permissions, with "Items" too the items with their own; inheriting ones are left as they are.
+        [Fact]
+        public async Task ListsAndItemsBoxesReachWhatHasItsOwnPermissions()
+        {
+            var notes = _root.AddList("Notes", "Lists/Notes", false);
+            var item = notes.AddItem(new Dictionary<string, string> { ["Title"] = "Salaries" });
+            item.BreakRoleInheritance();
+            var closed = _root.AddList("Closed", "Lists/Closed", false);
+            closed.BreakRoleInheritance(true);
+            var edit = new List<SMPermissionLevel> { new SMPermissionLevel { Name = "Edit" } };
+            foreach (var (login, options) in new[] { ("ann@example.org", new SMOptions()), ("bob@example.org", new SMOptions { CanIncludeLists = true }),
+                         ("cy@example.org", new SMOptions { CanIncludeLists = true, CanIncludeItems = true }) })
+                Assert.True(await _manager.GrantPermission(_connection, _root.Url, new List<SMPrincipal> { new SMUser { LoginName = login, Name = login } }, edit, true, options, null));
+
+            string Holders(List<SPRoleAssignment> assignments) => string.Join(" ", assignments.Where(a => a.Roles.Contains("Edit")).Select(a => a.Principal.LoginName));
+            Assert.Equal("ann@example.org bob@example.org cy@example.org", Holders(_root.RoleAssignments));
+            Assert.Equal("bob@example.org cy@example.org", Holders(closed.RoleAssignments));
+            Assert.Equal("cy@example.org", Holders(item.RoleAssignments));
+            Assert.False(notes.HasUniqueRoleAssignments);
+        }
+
         // The grant dialog's picker, on the screen's site tree, finds a user, a group and a guest by
-        // name; a guest picked forces the invitation on; Share gives them the level on the site and on a list.
+        // name; a guest picked forces the invitation on; Share gives them the level on the site and on a list,
+        // and the invitation with the dialog's text goes to each person (a group has no address), only when asked.
         [Fact]
         public async Task GrantPickerFindsUsersAndGroupsByName()
         {
@@ -98,10 +123,17 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             }
             Assert.Equal((true, false), (grant.CanSendEmail, grant.CanEnableEmail));
 
+            var smtp = SimpleSmtpServer.Start();
+            (MailSettings.Host, MailSettings.Port) = ("127.0.0.1", smtp.Configuration.Port);
+            grant.EmailContent = "Welcome to the site";
             var edit = new List<SMPermissionLevel> { new SMPermissionLevel { Name = "Edit" } };
-            Assert.True(await _manager.GrantPermission(_connection, _root.Url, picker.SelectedItems.ToList(), edit, true, new SMOptions(), null));
+            Assert.True(await _manager.GrantPermission(_connection, _root.Url, picker.SelectedItems.ToList(), edit, true,
+                new SMOptions { CanSendEmail = grant.CanSendEmail, EmailContent = grant.EmailContent }, null));
             var list = (await _manager.GetLists(_connection, _root.Url)).Single(l => l.Id == docs.Id).ToResource();
             Assert.True(await _manager.GrantPermission(_connection, _root.Url, picker.SelectedItems.ToList(), edit, true, new SMOptions(), list));
+            smtp.Stop();
+            Assert.Equal(new[] { "gina@mail.test", "jane.doe@contoso.com" }, smtp.ReceivedEmail.Select(m => m.ToAddresses.Single().Address).OrderBy(a => a));
+            Assert.All(smtp.ReceivedEmail, m => Assert.Contains("Welcome to the site", m.Data));
             foreach (var assignments in new[] { _root.RoleAssignments, docs.RoleAssignments })
                 Assert.Equal(new[] { "Jane Doe", "Team Leads", "Gina Guest" }, assignments.Where(a => a.Roles.Contains("Edit")).Select(a => a.Principal.Title));
         }

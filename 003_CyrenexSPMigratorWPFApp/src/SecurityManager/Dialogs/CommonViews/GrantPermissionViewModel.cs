@@ -1078,6 +1078,8 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
 
                                 var options = new SMOptions()
                                 {
+                                    CanIncludeItems = IsItemsSelected,
+                                    CanIncludeLists = IsListLibrarySelected,
                                     CanSendEmail = CanSendEmail,
                                     EmailContent = EmailContent,
                                     CanGrantDefaultPermission = permissions?.Count == 0
