@@ -1,9 +1,11 @@
 // Stand-in for Caliburn.Micro 3.x ConventionManager: the default property of each kind of element, which
-// ViewModelBinder binds to the view model's property named as the element, and the binding it sets.
+// ViewModelBinder binds to the view model's property named as the element, and the binding it sets
+// (a text box's binding validates through the view model's IDataErrorInfo, when it has one, so the box shows its errors).
 // A property that XAML already sets on the element (a binding or a value) is left alone.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -77,7 +79,8 @@ namespace Caliburn.Micro
                     element.SetBinding(target, new Binding(property.Name)
                     {
                         Mode = writable ? BindingMode.TwoWay : BindingMode.OneWay,
-                        UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
+                        UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
+                        ValidatesOnDataErrors = typeof(IDataErrorInfo).IsAssignableFrom(modelType)
                     });
             }
             else
