@@ -76,8 +76,10 @@ namespace Cyrenex.SPMigrator.Tests.Governance
                 Assert.Equal(new[] { "DocumentLibrary:2", "GenericList:1" }, await Points("Lists/Libraries by templates"));
                 // The web chart counts the sub webs, as its grid (the web grid) lists them.
                 Assert.Equal(new[] { "Team:1" }, await Points("Top Webs with highest Lists/Libraries"));
-                // Page views and visits are not collected: no points.
-                Assert.All(await manager.GetGraphDataAsync(templates.First(t => t.Name == "Top Sites with highest visits and unique viewers"), resources), s => Assert.Empty(s.Activities));
+                // Page views and visits are not collected: both series (Y and Y2), with no points.
+                var visits = await manager.GetGraphDataAsync(templates.First(t => t.Name == "Top Sites with highest visits and unique viewers"), resources);
+                Assert.Equal(new[] { "Page Views", "Page Visits" }, visits.Select(s => s.Name));
+                Assert.All(visits, s => Assert.Empty(s.Activities));
             }
         }
 
