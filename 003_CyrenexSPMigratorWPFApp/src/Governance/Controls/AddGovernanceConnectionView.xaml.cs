@@ -15,5 +15,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
         {
             InitializeComponent();
         }
+
+        /// <summary>A PasswordBox does not bind its password: it is handed to the view model as typed.</summary>
+        private void Password_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is AddGovernanceConnectionViewModel viewModel)
+                viewModel.Password = ((PasswordBox)sender).Password;
+        }
     }
 }
