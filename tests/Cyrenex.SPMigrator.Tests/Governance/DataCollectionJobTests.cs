@@ -21,6 +21,9 @@ using Cyrenex.SPMigrator.Services.Connections;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using Cyrenex.SPMigrator.SKModels;
+using Cyrenex.SPMigrator.SKModels.Office365API;
+using Cyrenex.SPMigrator.SKModels.ViewModel;
+using Cyrenex.SPMigrator.WPF.App.Governance.Models;
 using Cyrenex.SPMigrator.WPF.App.Dialogs;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls;
 using Cyrenex.SPMigrator.WPF.App.Helper;
@@ -144,6 +147,35 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             Assert.Equal(new[] { "Activities:External=1,Internal=2" }, await Series(ModelHelper.GetDefaultUserGroupTemplates().First(t => t.Name == "Internal and External user activities")));
             // The template's Yes_No filter "Is External User" keeps the guest's activity only.
             Assert.Equal(new[] { "Activities:guest_x.com#ext#=1" }, await Series(ModelHelper.GetDefaultListItemTemplates().First(t => t.Name == "Top External users with highest content activities")));
+        }
+
+        [Fact]
+        public async Task ReportsListOnlyTheRowsTheirGridsViewFiltersName()
+        {
+            var hr = _sp.FindWeb("/sites/hr");
+            hr.AddList("Cache", "Lists/Cache", false).Hidden = true;
+            var batch = NewBatch();
+            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { await ScheduleJob(_sp.BaseUrl + "/sites/hr") });
+            var docs = hr.GetListByUrl("Shared Documents").Items;
+            docs.Single(i => i.Name == "a.txt").Values["Author"] = "ann";
+            docs.Single(i => i.Name == "b.txt").Values["Author"] = "guest_x.com#ext#";
+            var resources = new List<SMResource> { new SMResource { SiteId = hr.Id, Url = hr.Url, SiteUrl = hr.Url } };
+            var audit = batch.GetInstance<ISPDataProvider>();
+
+            // A chart's View all: its saved filters (Is External User checked), as the grid takes them from the chart's context.
+            var template = ModelHelper.GetDefaultListItemTemplates().First(t => t.Name == "Top External users with highest content activities");
+            var saved = template.ToGraphContext(Enumerable.Empty<DataGridHeader>(), Enumerable.Empty<FilterOperator>()).ViewFilters.Select(ModelHelper.PrepareViewFilter).ToList();
+            Assert.Equal(new[] { "guest_x.com#ext#" }, (await audit.GetAuditReports(resources, new AuditFilter { DateFilter = template.DateFilter, ViewFilters = saved })).Select(r => r.UserName));
+            // The Lists grid's presets (Base Type LIST, Hidden No) leave out the library and the hidden list.
+            var lists = new List<ViewFilter> { new ViewFilter { EnumType = "BaseType", BaseType = BaseType.LIST, SelectedColumn = new DataGridHeader("Base Type", true) },
+                                               new ViewFilter { SelectedColumn = new DataGridHeader("Hidden", true), FilterOperator = FilterOperator.Equals, CustomValue = "No", IsChecked = true } };
+            Assert.Equal(new[] { "Tasks" }, (await batch.GetInstance<IListAnalytics>().GetListProperties(resources, new AuditFilter { ViewFilters = lists })).Select(l => l.ListTitle));
+            // Activity search's Advanced filter: "User Name contains ann" Or "Site Url contains /team".
+            var columns = ModelHelper.GetFilterColumns(SPItemType.SPValid, ReportType.Complete).ToList();
+            var advanced = new[] { new GovernanceViewFilter(columns) { SelectedColumn = columns.First(c => c.Name == "User Name"), FilterOperator = FilterOperator.Contains, CustomValue = "ann" },
+                                   new GovernanceViewFilter(columns) { SelectedColumn = columns.First(c => c.Name == "Site Url"), FilterOperator = FilterOperator.Contains, CustomValue = "/team", LogicalOperator = LogicalOperator.Or } };
+            var found = await audit.GetAuditReports(resources, new AuditFilter { DateFilter = DateFilter.LastWeek, ViewFilters = advanced.Select(ModelHelper.PrepareViewFilter).ToList() }, "", GovernanceItemsPerPage.Thousand, 1, "");
+            Assert.Equal(new[] { "Plan", "a.txt" }, found.Select(r => r.ListItemTitle).OrderBy(t => t, StringComparer.Ordinal));
         }
 
         [Fact]

@@ -25,7 +25,6 @@ namespace Cyrenex.SKGovernance.Services.Analytics
             return result;
         }
 
-        /// <summary>The rows, cut to the filter's Limit (0 or no filter for all).</summary>
         /// <summary>
         /// The site as the site grids show it, its totals worked out from the collected webs, lists
         /// and users: last activity is the latest change to an item of its lists.
@@ -143,9 +142,15 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                 : 0;
         }
 
+        /// <summary>
+        /// The rows the filter's view filters keep (the grid's column filters, GraphManager.Filter,
+        /// as a chart's keep its rows), cut to its Limit (0 or no filter for all): every report that
+        /// takes an AuditFilter returns its rows through here.
+        /// </summary>
         public static List<T> Limit<T>(IEnumerable<T> rows, AuditFilter filter)
         {
-            return (filter?.Limit > 0 ? rows.Take(filter.Limit) : rows).ToList();
+            var kept = Graphs.GraphManager.Filter(rows, filter?.ViewFilters);
+            return (filter?.Limit > 0 ? kept.Take(filter.Limit) : kept).ToList();
         }
     }
 }

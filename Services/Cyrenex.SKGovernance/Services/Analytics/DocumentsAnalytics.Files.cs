@@ -68,7 +68,7 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                             TotalSize = below.Where(i => !i.IsFolder).Sum(i => i.File?.Content?.LongLength ?? 0)
                         };
                     }).OrderByDescending(f => f.TotalFileCount);
-                    return (filter != null && filter.Limit > 0 ? folders.Take(filter.Limit) : folders).ToList();
+                    return CollectedData.Limit(folders, filter);
                 }
             });
         }

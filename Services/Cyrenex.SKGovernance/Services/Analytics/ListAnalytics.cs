@@ -66,7 +66,7 @@ namespace Cyrenex.SKGovernance.Services.Analytics
 
         private static List<SPListProperties> Limit(IEnumerable<SPListProperties> lists, AuditFilter filter)
         {
-            return (filter?.Limit > 0 ? lists.Take(filter.Limit) : lists).ToList();
+            return CollectedData.Limit(lists, filter);
         }
 
         /// <summary>The lists and libraries stored for each distinct site collection the resources belong to, with their web's title.</summary>

@@ -128,7 +128,7 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                     rows.Add((Rank(best), new UserPrevileges { User = smUser, HighestPrevilege = best, SiteName = data.Site.Title }));
                 }
             }
-            var ordered = rows.OrderBy(r => r.Rank).ThenBy(r => r.Row.SiteName).ThenBy(r => r.Row.User.Name).Select(r => r.Row);
+            var ordered = CollectedData.Limit(rows.OrderBy(r => r.Rank).ThenBy(r => r.Row.SiteName).ThenBy(r => r.Row.User.Name).Select(r => r.Row), filter);
             return (limit > 0 ? ordered.Take(limit) : ordered).ToList();
         }
 

@@ -80,7 +80,7 @@ namespace Cyrenex.SKGovernance.Services.DashBoard
         {
             var webs = (await CollectedSites(resources)).SelectMany(Analytics.CollectedData.ToWebs)
                 .OrderByDescending(w => w.TotalSize).ThenBy(w => w.Url).Cast<SPWebProperties>();
-            return (filter?.Limit > 0 ? webs.Take(filter.Limit) : webs).ToList();
+            return Analytics.CollectedData.Limit(webs, filter);
         }
 
         /// <summary>The sites using the most storage first; the filter's Limit caps the rows.</summary>
@@ -88,7 +88,7 @@ namespace Cyrenex.SKGovernance.Services.DashBoard
         {
             var sites = (await CollectedSites(resources)).Select(Analytics.CollectedData.ToSite<SPO365TenantSite>);
             var ordered = sites.OrderByDescending(s => s.StorageUsage).ThenBy(s => s.Title);
-            return (filter?.Limit > 0 ? ordered.Take(filter.Limit) : ordered).ToList();
+            return Analytics.CollectedData.Limit(ordered, filter);
         }
 
         private async Task<List<SiteCollectionData>> CollectedSites(List<SMResource> resources)

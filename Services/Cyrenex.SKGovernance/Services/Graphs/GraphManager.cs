@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Cyrenex.SKGovernance.Services.AuditManager;
 using Cyrenex.SKGovernance.Services.Models;
 using Cyrenex.SKGovernance.Services.SPHelper;
+using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.Governance;
 using Cyrenex.SPMigrator.SKModels.Office365API;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
@@ -76,19 +77,17 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             if (string.Equals(graph.YName, "Activities", StringComparison.OrdinalIgnoreCase) || graph.ReportOn == SPItemType.ActivityLogs)
             {
                 // A chart of activities reads the audit rows of its period and operations (items'
-                // creations and changes, as the audit grid lists them); content types and columns have
-                // none, and a chart on webs leaves out the root webs' (the web grid lists the sub webs).
-                if (_spDataProvider != null && !new[] { SPItemType.ContentType, SPItemType.ContentTypes, SPItemType.Column, SPItemType.SiteColumn, SPItemType.SiteColumns }.Contains(graph.ReportOn))
+                // creations and changes, as the audit grid lists them) that its kind reads (Reads).
+                if (_spDataProvider != null)
                     rows.AddRange((await _spDataProvider.GetAuditReports(resources, new AuditFilter { DateFilter = graph.DateFilter, FromDateTime = graph.FromDate, ToDateTime = graph.ToDate, AuditOperations = graph.AuditOperations }))
-                        .Where(r => graph.ReportOn != SPItemType.Web || !string.Equals(r.SiteUrl, r.SiteCollectionUrl, StringComparison.OrdinalIgnoreCase)));
+                        .Where(r => Reads(graph.ReportOn, r)));
             }
             else
                 foreach (var data in await Analytics.CollectedData.Of(_store, resources))
                     rows.AddRange(RowsOf(graph.ReportOn, data));
 
-            // A yes/no view filter (e.g. "Is External User", a Bool or Yes_No column) keeps the rows whose column has the value it is checked for.
-            foreach (var filter in (graph.ViewFilters ?? new List<ViewFilter>()).Where(f => f.SelectedColumn?.ControlType == SGFieldType.Bool || f.SelectedColumn?.ControlType == SGFieldType.Yes_No))
-                rows = rows.Where(r => !(Value(r, filter.SelectedColumn.Name) is bool value) || value == filter.IsChecked).ToList();
+            // The chart's view filters keep the rows its full grid lists (e.g. "Is External User" checked: the external users' activities).
+            rows = Filter(rows, graph.ViewFilters);
             // A legend the rows have a column for splits each series by its values, as the audit grid
             // groups the rows (one series a value, each with every X point, so they line up); a pie
             // draws one series, its points as slices, so there the legend's values are the slices.
@@ -223,6 +222,98 @@ namespace Cyrenex.SKGovernance.Services.Graphs
                     return parts.Count == 1 ? parts[0].GetValue(row) : parts.Sum(p => Number(p.GetValue(row)));
             }
             return Missing;
+        }
+
+        /// <summary>Whether a chart (or an "Activity On" filter) on this kind reads the audit row: content types and columns have none, webs leave out the root webs' (the web grid lists the sub webs).</summary>
+        private static bool Reads(SPItemType kind, AuditReportView row)
+        {
+            return !new[] { SPItemType.ContentType, SPItemType.ContentTypes, SPItemType.Column, SPItemType.SiteColumn, SPItemType.SiteColumns }.Contains(kind)
+                && (kind != SPItemType.Web || !string.Equals(row.SiteUrl, row.SiteCollectionUrl, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// The rows a report's view filters (AuditFilter.ViewFilters, a chart's ViewFilters) keep. A
+        /// filter tests the row's value of its column, read as Value reads a chart's column (on the row,
+        /// else on the object the row wraps, e.g. a group's statistics' Group), against its text, else
+        /// the enum member EnumType names, else its date (the same day); a yes/no column against its
+        /// Yes/No text or IsChecked; with audit operations it keeps the rows whose activity is among them.
+        /// LogicalOperator joins it to the filters before it (Or; else And). A filter on a column the
+        /// rows do not have is not applied.
+        /// </summary>
+        internal static List<T> Filter<T>(IEnumerable<T> rows, List<ViewFilter> filters)
+        {
+            var applied = (filters ?? new List<ViewFilter>()).Where(f => !string.IsNullOrEmpty(f?.SelectedColumn?.Name)).ToList();
+            return rows.Where(row =>
+            {
+                bool? kept = null;
+                foreach (var filter in applied)
+                {
+                    var value = Value(row, filter.SelectedColumn.Name);
+                    if (value == Missing)
+                        value = row.GetType().GetProperties().Where(p => p.PropertyType.IsClass && p.PropertyType != typeof(string) && !typeof(IEnumerable).IsAssignableFrom(p.PropertyType))
+                                   .Select(p => p.GetValue(row)).Where(v => v != null).Select(v => Value(v, filter.SelectedColumn.Name)).FirstOrDefault(v => v != Missing) ?? Missing;
+                    if (value == Missing)
+                        continue;
+                    bool match = Matches(row, value, filter);
+                    kept = kept == null ? match : filter.LogicalOperator == LogicalOperator.Or ? kept.Value || match : kept.Value && match;
+                }
+                return kept != false;
+            }).ToList();
+        }
+
+        private static bool Matches(object row, object value, ViewFilter filter)
+        {
+            var op = filter.FilterOperator;
+            bool negated = op == FilterOperator.NotEqualTo || op == FilterOperator.NotContains || op == FilterOperator.NotEqualToAny;
+            var member = string.IsNullOrEmpty(filter.EnumType) ? null : typeof(ViewFilter).GetProperties()
+                .FirstOrDefault(p => p.PropertyType.IsEnum && (p.Name == filter.EnumType || p.PropertyType.Name == filter.EnumType + "Type"));
+            object wanted = !string.IsNullOrEmpty(filter.CustomValue) ? filter.CustomValue : member != null ? member.GetValue(filter) : filter.DateTime;
+            // The activity filter: the rows whose operation is one of those chosen (none chosen: every one).
+            if (value is AuditOperation operation && filter.AuditOperations != null && string.IsNullOrEmpty(filter.CustomValue))
+                return filter.AuditOperations.Count == 0 || filter.AuditOperations.Contains(operation) != negated;
+            // "Activity On" a kind (the chart templates' ActivityLogs, Document, Item ...): the audit rows a chart on that kind reads.
+            if (wanted is SPItemType kind && row is AuditReportView audit)
+                return Reads(kind, audit) != negated;
+            if (value is bool flag)
+            {
+                string yesNo = (filter.CustomValue ?? string.Empty).Trim().ToLowerInvariant();
+                return (flag == (yesNo == "yes" || yesNo == "true" || yesNo != "no" && yesNo != "false" && filter.IsChecked)) != negated;
+            }
+            string text = value is IEnumerable list && !(value is string) ? string.Join(";", list.Cast<object>()) : Convert.ToString(value) ?? string.Empty;
+            string other = Convert.ToString(wanted) ?? string.Empty;
+            switch (op)
+            {
+                case FilterOperator.Contains: case FilterOperator.NotContains:
+                    return text.IndexOf(other, StringComparison.OrdinalIgnoreCase) >= 0 != negated;
+                case FilterOperator.BeginsWith: return text.StartsWith(other, StringComparison.OrdinalIgnoreCase);
+                case FilterOperator.EndsWith: return text.EndsWith(other, StringComparison.OrdinalIgnoreCase);
+                case FilterOperator.IsNull: return text.Length == 0;
+                case FilterOperator.IsNotNull: return text.Length > 0;
+                case FilterOperator.EqualToAny: case FilterOperator.NotEqualToAny: case FilterOperator.EqualToAll:
+                    var values = text.Split(';');
+                    var picked = other.Split(';', ',').Select(v => v.Trim()).Where(v => v.Length > 0);
+                    return (op == FilterOperator.EqualToAll ? picked.All(p => values.Any(v => Compare(v, p) == 0)) : picked.Any(p => values.Any(v => Compare(v, p) == 0))) != negated;
+                case FilterOperator.GreaterThan: return Compare(value, wanted) > 0;
+                case FilterOperator.GreaterThanorEqualTo: return Compare(value, wanted) >= 0;
+                case FilterOperator.LessThan: return Compare(value, wanted) < 0;
+                case FilterOperator.LessThanorEqualTo: return Compare(value, wanted) <= 0;
+                default: return Compare(value, wanted) == 0 != negated;
+            }
+        }
+
+        /// <summary>A column's value against a filter's: dates by day, numbers by value, an enum by its name or description, else the texts ignoring case.</summary>
+        private static int Compare(object value, object wanted)
+        {
+            if (value is DateTime date && (wanted is DateTime || DateTime.TryParse(Convert.ToString(wanted), out _)))
+                return date.Date.CompareTo((wanted as DateTime? ?? DateTime.Parse(Convert.ToString(wanted))).Date);
+            if (value is Enum && wanted is Enum && value.GetType() == wanted.GetType())
+                return Convert.ToInt64(value).CompareTo(Convert.ToInt64(wanted));
+            var member = value as Enum ?? wanted as Enum;
+            if (member != null && string.Equals(member.GetEnumDescription(), Convert.ToString(ReferenceEquals(member, value) ? wanted : value), StringComparison.OrdinalIgnoreCase))
+                return 0;
+            if (!(value is Enum) && value is IConvertible && !(value is string) && double.TryParse(Convert.ToString(wanted), out var number))
+                return Number(value).CompareTo(number);
+            return string.Compare(Convert.ToString(value), Convert.ToString(wanted), StringComparison.OrdinalIgnoreCase);
         }
 
         private static double Number(object value)

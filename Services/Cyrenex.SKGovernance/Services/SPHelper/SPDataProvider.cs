@@ -218,7 +218,7 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                                  .Where(r => operations == null || operations.Count == 0 || operations.Contains(r.Operation))
                                  .Where(r => auditFilter == null || !auditFilter.OnlyExternalUser || r.IsExternalUser)
                                  .OrderByDescending(r => r.CreationTime);
-                return (auditFilter != null && auditFilter.Limit > 0 ? result.Take(auditFilter.Limit) : result).ToList();
+                return Analytics.CollectedData.Limit(result, auditFilter);
             });
         }
 
