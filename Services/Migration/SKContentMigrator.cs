@@ -62,11 +62,15 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 }
                 // The filters choose among the items (folders are always kept, so the chosen items have their place).
                 items = Filter(items, source, template);
+                // The destination's plain items are read once, before the copy, so the items this run writes never count as existing.
+                List<SPListItem> destItems;
+                lock (destWeb.Server.SyncRoot)
+                    destItems = target.Items.Where(i => !i.IsFolder && i.File == null).ToList();
 
                 foreach (var item in items)
                 {
                     config.CancellationToken.ThrowIfCancellationRequested();
-                    await CopyItem(item, source, target, destModel, srcSiteUrl, destSiteUrl, template);
+                    await CopyItem(item, source, target, destModel, srcSiteUrl, destSiteUrl, template, destItems);
                 }
             }
             catch (Exception ex)
@@ -77,7 +81,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
         }
 
         private async Task CopyItem(SPListItem item, SPList source, SPList target, SKListOrLibrary destModel, string srcSiteUrl, string destSiteUrl,
-            ContentMigrationTemplateMessage template)
+            ContentMigrationTemplateMessage template, List<SPListItem> destItems)
         {
             var config = OMigrationConfigPackage;
             var kind = item.IsFolder ? SharePointSiteObject.Folder : item.File != null ? SharePointSiteObject.File : SharePointSiteObject.ListItem;
@@ -89,7 +93,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
             try
             {
                 var behaviour = template?.SilentModeActionBehaviour?.ItemExisitsCopyBehaviour ?? ItemExistsCopyBehaviour.ReplaceItem;
-                var existing = destPath != null ? target.GetItemByUrl(destPath) : FindExistingItem(item, target, template?.BehaviourColumn);
+                var existing = destPath != null ? target.GetItemByUrl(destPath) : FindExistingItem(item, destItems, template?.BehaviourColumn);
                 // A file copied onto an existing one as a new version of it brings its current content only.
                 bool latestOnly = false;
                 if (!item.IsFolder && existing != null)
@@ -252,14 +256,17 @@ namespace Cyrenex.SPMigrator.Services.Migration
             return values;
         }
 
-        /// <summary>A plain item already in the destination: the one with the same value in the behaviour column (Title when none is set).</summary>
-        private static SPListItem FindExistingItem(SPListItem item, SPList target, string behaviourColumn)
+        /// <summary>
+        /// A plain item the destination had before the copy: the one with the same value in the behaviour column (Title
+        /// when none is set) and the created time, as the connector's CheckIsItemExitsUsingDestItems tells them apart.
+        /// </summary>
+        private static SPListItem FindExistingItem(SPListItem item, List<SPListItem> destItems, string behaviourColumn)
         {
             behaviourColumn = string.IsNullOrEmpty(behaviourColumn) ? "Title" : behaviourColumn;
             if (!item.Values.TryGetValue(behaviourColumn, out var value))
                 return null;
-            lock (target.Web.Server.SyncRoot)
-                return target.Items.FirstOrDefault(i => !i.IsFolder && i.File == null && i.Values.TryGetValue(behaviourColumn, out var v) && v == value);
+            return destItems.FirstOrDefault(i => i.Values.TryGetValue(behaviourColumn, out var v) && v == value
+                && Stamp(item, "Created") - Stamp(i, "Created") < TimeSpan.FromSeconds(1));
         }
 
         private async Task CopyPermissions(SPListItem item, SKListOrLibrary destModel, int destId, string destPath)

@@ -144,7 +144,7 @@ namespace Cyrenex.SPMigrator.Services.Migration
                 }
             }
 
-            // The content: every item, with the run's item-exists behaviour; a plain item is known by its title.
+            // The content: every item, with the run's item-exists behaviour; a plain item is known by its title and created time.
             List<string> itemIds;
             lock (source.Web.Server.SyncRoot)
                 itemIds = source.Items.Select(i => i.Id.ToString()).ToList();

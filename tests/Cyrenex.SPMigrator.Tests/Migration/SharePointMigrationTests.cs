@@ -123,6 +123,26 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Equal(new[] { "first", "second" }, _dest.Webs[0].GetListByUrl("Lists/Tasks").Items.Select(i => i.Values["Title"]));
         }
 
+        // A list copy whose items share a title, told apart by their created time: Skip copies each once, and a rerun
+        // with Replace (the list copy options then merge into the existing list) replaces each by its own copy.
+        [Fact]
+        public async Task ListCopyKeepsItemsThatShareATitle()
+        {
+            var pumps = _src.Webs[0].AddList("Pumps", "Lists/Pumps", false);
+            foreach (var (title, day) in new[] { ("Pump", 1), ("Pump", 2), ("Valve", 3) })
+                pumps.AddItem(new Dictionary<string, string> { ["Title"] = title, ["Created"] = $"2024-03-0{day}T08:00:00Z" });
+            var behaviour = _config.Template.SilentModeActionBehaviour;
+            foreach (var whenItemExists in new[] { ItemExistsCopyBehaviour.SkipItem, ItemExistsCopyBehaviour.ReplaceItem })
+            {
+                _config.ProcessedObjects.Clear();
+                behaviour.ItemExisitsCopyBehaviour = whenItemExists;
+                behaviour.SiteObjectExistsBehaviour = whenItemExists == ItemExistsCopyBehaviour.SkipItem ? SiteObjectExistsBehaviour.Skip : SiteObjectExistsBehaviour.MergeSourceWithDestination;
+                using (var migrator = _factory.GetInstance<ISKListMigrator>())
+                    await migrator.StartListMigration(new List<Resource> { new Resource(SharePointSiteObject.List) { ID = pumps.Id.ToString(), Name = "Pumps" } });
+                Assert.Equal(pumps.Items.Select(i => i.Values["Title"] + i.Values["Created"]), _dest.Webs[0].GetListByUrl("Lists/Pumps").Items.Select(i => i.Values["Title"] + i.Values["Created"]));
+            }
+        }
+
         // A2 site copy: the web becomes a sub-site of the destination with its library, folders, files and sub-sites.
         [Fact]
         public async Task WebWithListsAndSubsitesIsCopied()
