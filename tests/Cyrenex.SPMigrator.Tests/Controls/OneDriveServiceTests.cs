@@ -54,7 +54,9 @@ namespace Cyrenex.SPMigrator.Tests.Controls
             }
         }
 
-        // OneDrive sign-in as the screen runs it (code for a token), then "Sign in with another account": the sign-out page, and the other account's drive.
+        // OneDrive sign-in as the screen runs it (code for a token), then "Sign in with another account": the screen's sign-out
+        // (LoadSourceExplorer) only sends its browser to the logout page, so what the product itself does is the second code
+        // exchange, whose token replaces the first account's in the service the explorer lists with.
         [Fact]
         public void SignInWithAnotherAccountListsTheOtherAccountsDrive()
         {
@@ -81,7 +83,6 @@ namespace Cyrenex.SPMigrator.Tests.Controls
                 }
 
                 Assert.Equal("ann.txt", Drive("ann@contoso.com"));
-                Assert.Equal(HttpStatusCode.OK, Send("GET", $"{config.AuthBaseUrl}/oauth2/v2.0/logout?post_logout_redirect_uri={config.RedirectUri}", null).Status);
                 Assert.Equal("bob.txt", Drive("bob@contoso.com"));
             }
             finally
