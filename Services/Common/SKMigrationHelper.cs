@@ -69,6 +69,8 @@ namespace Cyrenex.SPMigrator.Services.Common
             return new TransferredItem
             {
                 Title = title,
+                Type = objectType,
+                SPObject = siteObject,
                 SourceObjectId = !string.IsNullOrEmpty(sourceItemId) ? sourceItemId : sourceObjectId.HasValue && sourceObjectId.Value != Guid.Empty ? sourceObjectId.Value.ToString("d") : null,
                 SourcePath = !string.IsNullOrEmpty(sourceObjectPath) ? sourceObjectPath : sourceSiteUrl,
                 DestinationPath = !string.IsNullOrEmpty(destinationObjectPath) ? destinationObjectPath : destinationSiteUrl,

@@ -226,7 +226,8 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Single(copy.Versions);
         }
 
-        // A2 content screen: its options dialog sets no behaviour column, so a plain item is known by its Title (Skip keeps it, Replace replaces it).
+        // A2 content screen: its options dialog sets no behaviour column, so a plain item is known by its Title (Skip keeps it, Replace replaces it);
+        // its final row is a list item (the kind the screen counts) that is skipped or copied.
         [Fact]
         public async Task ContentCopyKnowsAPlainItemByItsTitle()
         {
@@ -236,13 +237,17 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             var target = _dest.Webs[0].AddList("Issues", "Lists/Issues", false);
             target.AddField("Priority", "Priority", "Text");
             target.AddItem(new Dictionary<string, string> { ["Title"] = "Printer jam", ["Priority"] = "Low" });
-            foreach (var (behaviour, expected) in new[] { (ItemExistsCopyBehaviour.SkipItem, "Low"), (ItemExistsCopyBehaviour.ReplaceItem, "High") })
+            var rows = new List<TransferredItem>();
+            _config.ItemTransferred += (row, mode) => { if (mode == SaveMode.Append) rows.Add(row); };
+            foreach (var (behaviour, expected, status) in new[] { (ItemExistsCopyBehaviour.SkipItem, "Low", ItemMigrationStatus.Skipped), (ItemExistsCopyBehaviour.ReplaceItem, "High", ItemMigrationStatus.Success) })
             {
+                rows.Clear();
                 var options = new ContentMigrationTemplateMessage { SilentModeActionBehaviour = new SilentModeActionBehaviour { ItemExisitsCopyBehaviour = behaviour } };
                 using (var migrator = _factory.GetInstance<ISKContentMigrator>())
                     await migrator.StartContentMigration(new List<string> { item.Id.ToString() }, options,
                         new Resource { ID = source.Id.ToString() }, new Resource { ID = target.Id.ToString() }, _src.BaseUrl, _dest.BaseUrl, SharePointSiteObject.List, null);
                 Assert.Equal(new[] { "Printer jam:" + expected }, target.Items.Select(i => i.Values["Title"] + ":" + i.Values["Priority"]));
+                Assert.Equal(new[] { (SharePointSiteObject.ListItem, status) }, rows.Select(r => (r.SPObject, r.Status)));
             }
         }
 
