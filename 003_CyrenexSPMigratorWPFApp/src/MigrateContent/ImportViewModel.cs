@@ -413,6 +413,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         /// <param name="item">Transferred item</param>
         private void UpdateStatistics(TransferredItem item)
         {
+            // A row in its final state counts as processed (the completion dialog shows it).
+            if (item.Status != ItemMigrationStatus.InProgress)
+                MigrationConfig.Report.ItemsProcessed++;
             // Statistics count only items outside the local file, folder, drive, attachment and
             // list item kinds; List items are always counted.
             if (!(item.SPObject != SharePointSiteObject.FileSystemFolder && item.SPObject != SharePointSiteObject.Folder && item.SPObject != SharePointSiteObject.FileSystemFile
