@@ -294,6 +294,9 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
                 isSelectedNodesChanged = true;
                 HasErrors = false;
                 List<ResourceNode> resources = new List<ResourceNode>();
+                // The rest runs once the constructor has returned, so the owner has named the tree
+                // (ViewModelId) before the first selection is published with it.
+                await Task.Yield();
 
                 Connection = await CookieHelper.GetConnectionCookies(Connection);
 

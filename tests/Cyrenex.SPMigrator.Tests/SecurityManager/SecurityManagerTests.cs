@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -11,6 +12,7 @@ using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.SKModels.SecurityManager;
 using SharePointHost;
 using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.WPF.App.Messages.SecurityManager;
 using Cyrenex.SPMigrator.WPF.App.SecurityManager;
 using Xunit;
 
@@ -108,6 +110,41 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.Equal(new[] { "Team", "Docs" }, children.Select(r => r.Name));
             // The sub-site is in the site collection /sites/hr (the grant pickers search there).
             Assert.Equal(_hrUrl, children[0].SiteCollectionUrl);
+        }
+
+        // The screen's tree, named by the screen as it is made, picks the connection's site on its
+        // own and tells that screen (whose pane then opens), on one thread as WPF's dispatcher runs it.
+        [Fact]
+        public void SiteTreeTellsItsScreenOfTheFirstSelection()
+        {
+            var factory = SiteMangementViewModel.NewRun(_container, _connection);
+            var (ui, events, seen, screenId) = (new UiThread(), new Caliburn.Micro.EventAggregator(), new Seen(), Guid.NewGuid());
+            events.Subscribe(seen);
+            var old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                var tree = new SiteTreeViewModel(factory, events, _connection, new SiteExplorerBase { MigrationBaseFactory = factory, MigrationConfig = factory.MigrationConfig }) { ViewModelId = screenId };
+                // It picks nothing while the screen is still making it, before the screen has named it.
+                Assert.Empty(tree.SelectedResourceNodes);
+                while (seen.Messages.Count == 0 && ui.Work.TryTake(out var work, 5000))
+                    work();
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(old); }
+            var message = Assert.Single(seen.Messages);
+            Assert.Equal((screenId, _root.Title), (message.ViewModelId, message.Resource?.Name));
+        }
+
+        private class UiThread : SynchronizationContext
+        {
+            public readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+            public override void Post(SendOrPostCallback d, object state) => Work.Add(() => d(state));
+        }
+
+        private class Seen : Caliburn.Micro.IHandle<SiteChangedMessage>
+        {
+            public readonly List<SiteChangedMessage> Messages = new List<SiteChangedMessage>();
+            public void Handle(SiteChangedMessage message) => Messages.Add(message);
         }
 
         // A list pane: breaking without copying empties the list and leaves its web alone; the
