@@ -242,11 +242,11 @@ namespace Cyrenex.SKGovernance.Services.Graphs
         /// </summary>
         internal static List<T> Filter<T>(IEnumerable<T> rows, List<ViewFilter> filters)
         {
-            var applied = (filters ?? new List<ViewFilter>()).Where(f => !string.IsNullOrEmpty(f?.SelectedColumn?.Name)).ToList();
+            var applied = (filters ?? new List<ViewFilter>()).Where(f => !string.IsNullOrEmpty(f?.SelectedColumn?.Name)).Select(f => (Filter: f, Wanted: Wanted(f))).ToList();
             return rows.Where(row =>
             {
                 bool? kept = null;
-                foreach (var filter in applied)
+                foreach (var (filter, wanted) in applied)
                 {
                     var value = Value(row, filter.SelectedColumn.Name);
                     if (value == Missing)
@@ -254,20 +254,25 @@ namespace Cyrenex.SKGovernance.Services.Graphs
                                    .Select(p => p.GetValue(row)).Where(v => v != null).Select(v => Value(v, filter.SelectedColumn.Name)).FirstOrDefault(v => v != Missing) ?? Missing;
                     if (value == Missing)
                         continue;
-                    bool match = Matches(row, value, filter);
+                    bool match = Matches(row, value, filter, wanted);
                     kept = kept == null ? match : filter.LogicalOperator == LogicalOperator.Or ? kept.Value || match : kept.Value && match;
                 }
                 return kept != false;
             }).ToList();
         }
 
-        private static bool Matches(object row, object value, ViewFilter filter)
+        /// <summary>The value a filter compares with: its text, else the enum member EnumType names, else its date.</summary>
+        private static object Wanted(ViewFilter filter)
+        {
+            var member = string.IsNullOrEmpty(filter.EnumType) ? null : typeof(ViewFilter).GetProperties()
+                .FirstOrDefault(p => p.PropertyType.IsEnum && (p.Name == filter.EnumType || p.PropertyType.Name == filter.EnumType + "Type"));
+            return !string.IsNullOrEmpty(filter.CustomValue) ? filter.CustomValue : member != null ? member.GetValue(filter) : filter.DateTime;
+        }
+
+        private static bool Matches(object row, object value, ViewFilter filter, object wanted)
         {
             var op = filter.FilterOperator;
             bool negated = op == FilterOperator.NotEqualTo || op == FilterOperator.NotContains || op == FilterOperator.NotEqualToAny;
-            var member = string.IsNullOrEmpty(filter.EnumType) ? null : typeof(ViewFilter).GetProperties()
-                .FirstOrDefault(p => p.PropertyType.IsEnum && (p.Name == filter.EnumType || p.PropertyType.Name == filter.EnumType + "Type"));
-            object wanted = !string.IsNullOrEmpty(filter.CustomValue) ? filter.CustomValue : member != null ? member.GetValue(filter) : filter.DateTime;
             // The activity filter: the rows whose operation is one of those chosen (none chosen: every one).
             if (value is AuditOperation operation && filter.AuditOperations != null && string.IsNullOrEmpty(filter.CustomValue))
                 return filter.AuditOperations.Count == 0 || filter.AuditOperations.Contains(operation) != negated;
