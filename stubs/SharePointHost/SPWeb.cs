@@ -13,6 +13,9 @@ namespace SharePointHost
         public SharePointServer Server { get; }
         public Guid Id { get; } = Guid.NewGuid();
         public string Title { get; set; }
+        /// <summary>The template the web was made from (e.g. "STS#3") and its language (LCID, e.g. 1033).</summary>
+        public string WebTemplate { get; set; } = "STS#3";
+        public uint Language { get; set; } = 1033;
         /// <summary>Server-relative URL, "/" for the root web.</summary>
         public string ServerRelativeUrl { get; }
         public string Url => Server.BaseUrl + (ServerRelativeUrl == "/" ? string.Empty : ServerRelativeUrl);
