@@ -46,6 +46,9 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         public string SiteCollectionUrl { get; set; }
         [Description("Site Name")]
         public string SiteTitle { get; set; }
+        /// <summary>The site's (root web's) template, e.g. "STS#3".</summary>
+        [Description("Template")]
+        public string Template { get; set; }
         [Description("Web Id")]
         public string WebId { get; set; }
         [Description("Web Title")]

@@ -15,6 +15,8 @@ namespace Cyrenex.SPMigrator.SKModels.Governance
         public string Description { get; set; }
         /// <summary>The web template, e.g. "STS#3" or "GROUP#0".</summary>
         public string Template { get; set; }
+        /// <summary>The site's (root web's) language (LCID, e.g. 1033).</summary>
+        public int Language { get; set; }
         public SMUser CreatedBy { get; set; }
         public DateTime TimeCreated { get; set; }
         /// <summary>Bytes used.</summary>

@@ -44,6 +44,7 @@ namespace Cyrenex.SKGovernance.Services.Analytics
                 WebTitle = string.IsNullOrEmpty(site.WebTitle) ? site.Title : site.WebTitle,
                 Description = site.Description,
                 Template = site.Template,
+                Language = site.Language,
                 Owner = site.Owner,
                 SecondaryContact = site.SecondaryContact,
                 CreatedBy = site.CreatedBy,

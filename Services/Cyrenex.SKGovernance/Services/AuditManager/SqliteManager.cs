@@ -30,10 +30,11 @@ CREATE TABLE IF NOT EXISTS DataCollectionJobs (
     MachineId TEXT, UserId TEXT, UserName TEXT);
 CREATE TABLE IF NOT EXISTS Sites (
     SiteId TEXT PRIMARY KEY, JobId TEXT NOT NULL, Title TEXT, Url TEXT, SPSiteObject INTEGER NOT NULL,
-    StorageUsed INTEGER NOT NULL, WebsCount INTEGER NOT NULL, LastSyncDate INTEGER NOT NULL);
+    StorageUsed INTEGER NOT NULL, WebsCount INTEGER NOT NULL, LastSyncDate INTEGER NOT NULL, Template TEXT,
+    Language INTEGER NOT NULL DEFAULT 0, SharingCapability INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS Webs (
     SiteId TEXT NOT NULL, Id TEXT NOT NULL, Title TEXT, Url TEXT, ListsCount INTEGER NOT NULL, LibraryCount INTEGER NOT NULL,
-    ItemsCount INTEGER NOT NULL);
+    ItemsCount INTEGER NOT NULL, WebTemplate TEXT, Language INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS Lists (
     SiteId TEXT NOT NULL, Id TEXT NOT NULL, WebId TEXT NOT NULL, Title TEXT, Url TEXT, IsLibrary INTEGER NOT NULL,
     ItemCount INTEGER NOT NULL, FolderCount INTEGER NOT NULL, Size INTEGER NOT NULL, UniquePermissionItemsCount INTEGER NOT NULL,
@@ -202,16 +203,18 @@ CREATE INDEX IF NOT EXISTS IX_Documents_SiteId ON Documents (SiteId);";
                         Command(connection, transaction, $"DELETE FROM {table} WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteNonQuery();
 
                     var site = data.Site;
-                    Command(connection, transaction, "INSERT INTO Sites (SiteId, JobId, Title, Url, SPSiteObject, StorageUsed, WebsCount, LastSyncDate) "
-                                                     + "VALUES ($siteId, $jobId, $title, $url, $object, $storage, $webs, $lastSync)",
+                    Command(connection, transaction, "INSERT INTO Sites (SiteId, JobId, Title, Url, SPSiteObject, StorageUsed, WebsCount, LastSyncDate, Template, Language, "
+                                                     + "SharingCapability) VALUES ($siteId, $jobId, $title, $url, $object, $storage, $webs, $lastSync, $template, $language, $sharing)",
                         ("$siteId", siteId), ("$jobId", data.JobId.ToString()), ("$title", site.Title), ("$url", site.Url),
                         ("$object", (int)site.SPSiteObject), ("$storage", site.StorageUsed), ("$webs", site.WebsCount),
-                        ("$lastSync", Ticks(site.LastSyncDate))).ExecuteNonQuery();
+                        ("$lastSync", Ticks(site.LastSyncDate)), ("$template", site.Template), ("$language", site.Language),
+                        ("$sharing", (int)site.SharingCapability)).ExecuteNonQuery();
                     foreach (var web in data.Webs)
-                        Command(connection, transaction, "INSERT INTO Webs (SiteId, Id, Title, Url, ListsCount, LibraryCount, ItemsCount) "
-                                                         + "VALUES ($siteId, $id, $title, $url, $lists, $libraries, $items)",
+                        Command(connection, transaction, "INSERT INTO Webs (SiteId, Id, Title, Url, ListsCount, LibraryCount, ItemsCount, WebTemplate, Language) "
+                                                         + "VALUES ($siteId, $id, $title, $url, $lists, $libraries, $items, $template, $language)",
                             ("$siteId", siteId), ("$id", web.Id.ToString()), ("$title", web.Title), ("$url", web.Url),
-                            ("$lists", web.ListsCount), ("$libraries", web.LibraryCount), ("$items", web.ItemsCount)).ExecuteNonQuery();
+                            ("$lists", web.ListsCount), ("$libraries", web.LibraryCount), ("$items", web.ItemsCount),
+                            ("$template", web.WebTemplate), ("$language", web.Language)).ExecuteNonQuery();
                     foreach (var list in data.Lists)
                         Command(connection, transaction, "INSERT INTO Lists (SiteId, Id, WebId, Title, Url, IsLibrary, ItemCount, FolderCount, Size, "
                                                          + "UniquePermissionItemsCount, LastItemModifiedDate, Hidden, EnableVersioning) VALUES ($siteId, $id, $webId, $title, $url, "
@@ -317,7 +320,8 @@ CREATE INDEX IF NOT EXISTS IX_Documents_SiteId ON Documents (SiteId);";
         private static SiteCollectionData ReadSiteCollectionData(SqliteConnection connection, string siteId)
         {
             SiteCollectionData data = null;
-            using (var reader = Command(connection, null, "SELECT JobId, Title, Url, SPSiteObject, StorageUsed, WebsCount, LastSyncDate FROM Sites WHERE SiteId = $siteId",
+            using (var reader = Command(connection, null, "SELECT JobId, Title, Url, SPSiteObject, StorageUsed, WebsCount, LastSyncDate, Template, Language, SharingCapability "
+                                                          + "FROM Sites WHERE SiteId = $siteId",
                                         ("$siteId", siteId)).ExecuteReader())
             {
                 if (!reader.Read())
@@ -333,17 +337,21 @@ CREATE INDEX IF NOT EXISTS IX_Documents_SiteId ON Documents (SiteId);";
                         SPSiteObject = (SharePointSiteObject)reader.GetInt32(3),
                         StorageUsed = reader.GetInt64(4),
                         WebsCount = reader.GetInt32(5),
-                        LastSyncDate = Date(reader, 6)
+                        LastSyncDate = Date(reader, 6),
+                        Template = Text(reader, 7),
+                        Language = reader.GetInt32(8),
+                        SharingCapability = (SharingCapabilities)reader.GetInt32(9)
                     }
                 };
             }
-            using (var reader = Command(connection, null, "SELECT Id, Title, Url, ListsCount, LibraryCount, ItemsCount FROM Webs WHERE SiteId = $siteId",
+            using (var reader = Command(connection, null, "SELECT Id, Title, Url, ListsCount, LibraryCount, ItemsCount, WebTemplate, Language FROM Webs WHERE SiteId = $siteId",
                                         ("$siteId", siteId)).ExecuteReader())
                 while (reader.Read())
                     data.Webs.Add(new SPO365Web
                     {
                         Id = Guid.Parse(reader.GetString(0)), SiteId = data.Site.SiteId, Title = Text(reader, 1), Url = Text(reader, 2),
-                        ListsCount = reader.GetInt32(3), LibraryCount = reader.GetInt32(4), ItemsCount = reader.GetInt32(5)
+                        ListsCount = reader.GetInt32(3), LibraryCount = reader.GetInt32(4), ItemsCount = reader.GetInt32(5),
+                        WebTemplate = Text(reader, 6), Language = reader.GetInt32(7)
                     });
             using (var reader = Command(connection, null, "SELECT Id, WebId, Title, Url, IsLibrary, ItemCount, FolderCount, Size, UniquePermissionItemsCount, "
                                                           + "LastItemModifiedDate, Hidden, EnableVersioning FROM Lists WHERE SiteId = $siteId", ("$siteId", siteId)).ExecuteReader())

@@ -33,6 +33,7 @@ namespace Cyrenex.SKGovernance.Services.Graphs
             ["Total Items"] = new[] { "ItemsCount" },
             ["Total Size"] = new[] { "TotalSize", "StorageUsage" },
             ["List Template"] = new[] { "BaseTemplate" },
+            ["Content Shared with"] = new[] { "SharingCapability" },
             // Not collected (no points): pages' views and visits.
             ["Page Views"] = new string[0],
             ["Page Visits"] = new string[0],

@@ -113,6 +113,9 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                             Title = root.Title,
                             Url = root.Url,
                             SPSiteObject = SharePointSiteObject.Site,
+                            Template = root.WebTemplate,
+                            Language = (int)root.Language,
+                            SharingCapability = Enum.TryParse(root.Sharing.SharingCapability, out SharingCapabilities sharing) ? sharing : SharingCapabilities.Disabled,
                             WebsCount = webs.Count,
                             LastSyncDate = DateTime.UtcNow
                         }
@@ -130,6 +133,8 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                             SiteId = root.Id,
                             Title = web.Title,
                             Url = web.Url,
+                            WebTemplate = web.WebTemplate,
+                            Language = (int)web.Language,
                             ListsCount = lists.Count(l => !l.IsLibrary),
                             LibraryCount = lists.Count(l => l.IsLibrary),
                             ItemsCount = lists.Sum(l => l.ItemCount)
@@ -248,6 +253,7 @@ namespace Cyrenex.SKGovernance.Services.SPHelper
                 SiteUrl = web.Url,
                 SiteCollectionUrl = root.Url,
                 SiteTitle = root.Title,
+                Template = root.WebTemplate,
                 WebId = web.Id.ToString(),
                 WebTitle = web.Title,
                 ListTitle = list.Title,
