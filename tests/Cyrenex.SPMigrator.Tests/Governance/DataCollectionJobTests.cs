@@ -195,6 +195,37 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         }
 
         [Fact]
+        public async Task SiteChartsAndGridShowTheSitesTemplatesLanguagesAndSharing()
+        {
+            var hr = _sp.FindWeb("/sites/hr");
+            hr.Sharing.SharingCapability = "ExternalUserAndGuestSharing";
+            var news = _sp.AddWeb("/sites/news", "News");
+            news.WebTemplate = "SITEPAGEPUBLISHING#0";
+            news.Language = 1031;
+            news.Sharing.SharingCapability = "Disabled";
+            news.AddList("Pages", "SitePages", true).SaveFile("SitePages/home.aspx", Encoding.UTF8.GetBytes("<p/>"), null);
+            _sp.AddWeb("/sites/news/blog", "Blog").WebTemplate = "BLOG#0";
+            var batch = NewBatch();
+            await batch.GetInstance<IDataUpdater>().RunScheduledJobs(new List<ScheduleJobView> { await ScheduleJob(hr.Url), await ScheduleJob(news.Url) });
+            var resources = new[] { hr, news }.Select(w => new SMResource { SiteId = w.Id, Url = w.Url, SiteUrl = w.Url }).ToList();
+            var store = batch.GetInstance<ISqliteManager>();
+            var graphs = new GraphManager(store, batch.GetInstance<ISPDataProvider>());
+            async Task<string> Points(string template) =>
+                string.Join(",", (await graphs.GetGraphDataAsync(ModelHelper.GetDefaultSiteTemplates().First(t => t.Name == template), resources))[0].Activities.Select(a => a.Name + "=" + a.Count));
+
+            Assert.Equal("SITEPAGEPUBLISHING#0=1,STS#3=1", await Points("Site template and sites count"));
+            Assert.Equal("BLOG#0=1,STS#3=1", await Points("Web template and webs count"));
+            Assert.Equal("1031=1,1033=1", await Points("Language and sites count"));
+            Assert.Equal("Disabled=1,ExternalUserAndGuestSharing=1", await Points("External sharing settings and sites count"));
+            Assert.Equal("SITEPAGEPUBLISHING#0=1,STS#3=3", await Points("Template & activities count"));
+            // The sites grid's "Content Shared with" column and the sharing doughnut.
+            Assert.Equal(new[] { "HR: Anyone", "News: Only people in your organization" },
+                (await new SiteAnalytics(store).GetSiteStatistics(resources, new AuditFilter())).Select(s => s.Title + ": " + s.SharingCapability.GetEnumDescription()).OrderBy(t => t));
+            Assert.Equal("Only people in your organization=1,Anyone=1",
+                string.Join(",", (await new SharingAnalytics(store).GetSharingSettingsAndSitesCount(resources))[0].Activities.Select(a => a.Name + "=" + a.Count)));
+        }
+
+        [Fact]
         public void AddConnectionFormDoesNotSaveASiteThatDoesNotExist()
         {
             var package = NewBatch();
