@@ -263,13 +263,19 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                 try
                 {
                     var web = site;
+                    var names = removeAll ? null : (levels ?? new List<SMPermissionLevel>()).Select(l => l.Name).ToList();
+                    var (lists, items) = Below(web, null, options);
                     foreach (var principal in principals ?? new List<SMPrincipal>())
                     {
                         var found = Find(web, principal);
-                        if (found == null || !web.EffectiveRoleAssignments.Any(a => a.Principal == found))
+                        if (found == null)
+                            continue;
+                        lists.ForEach(l => l.RemoveRoleAssignment(found, names));
+                        items.ForEach(i => i.RemoveRoleAssignment(found, names));
+                        if (!web.EffectiveRoleAssignments.Any(a => a.Principal == found))
                             continue;
                         web.BreakRoleInheritance(true);
-                        web.RemoveRoleAssignment(found, removeAll ? null : (levels ?? new List<SMPermissionLevel>()).Select(l => l.Name).ToList());
+                        web.RemoveRoleAssignment(found, names);
                         // One session report row per principal whose permissions went.
                         MigrationConfig?.NotifySMItemTransferred(SMHelper.CreateSMTransferredItem(principal.Name, SharePointSiteObject.Site,
                             new SMResource { Title = web.Title, Url = web.Url, SiteUrl = web.Url }, removeAll ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions));
@@ -490,25 +496,27 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
         /// </summary>
         private bool GrantBelow(SPWeb web, SPList onList, List<SMPrincipal> principals, List<SMPermissionLevel> levels, SMOptions options)
         {
-            bool lists = onList == null && options?.CanIncludeLists == true, items = options?.CanIncludeItems == true;
             var direct = (levels ?? new List<SMPermissionLevel>()).Where(l => !IsGroupChoice(l)).ToList();
-            if (!lists && !items || (direct.Count == 0 && levels?.Count > 0))
+            if (direct.Count == 0 && levels?.Count > 0)
                 return true;
-            bool success = true;
-            List<SPList> below;
+            var (lists, items) = Below(web, onList, options);
+            return lists.Aggregate(true, (success, list) => GrantOnList(list, principals, direct) & success)
+                   & items.Aggregate(true, (success, item) => GrantOnItem(item, principals, direct) & success);
+        }
+
+        /// <summary>
+        /// What the "Lists and libraries" and "Items" boxes reach below a site (or, Items, below the list onList): its
+        /// lists and libraries with their own permissions, and the items with their own permissions.
+        /// </summary>
+        private static (List<SPList> Lists, List<SPListItem> Items) Below(SPWeb web, SPList onList, SMOptions options)
+        {
+            bool lists = onList == null && options?.CanIncludeLists == true, items = options?.CanIncludeItems == true;
             lock (web.Server.SyncRoot)
-                below = onList != null ? new List<SPList> { onList } : web.Lists.ToList();
-            foreach (var list in below)
             {
-                if (lists && list.HasUniqueRoleAssignments)
-                    success &= GrantOnList(list, principals, direct);
-                List<SPListItem> unique;
-                lock (web.Server.SyncRoot)
-                    unique = items ? list.Items.Where(i => i.HasUniqueRoleAssignments).ToList() : new List<SPListItem>();
-                foreach (var item in unique)
-                    success &= GrantOnItem(item, principals, direct);
+                var below = onList != null ? new List<SPList> { onList } : web.Lists.ToList();
+                return (lists ? below.Where(l => l.HasUniqueRoleAssignments).ToList() : new List<SPList>(),
+                        items ? below.SelectMany(l => l.Items).Where(i => i.HasUniqueRoleAssignments).ToList() : new List<SPListItem>());
             }
-            return success;
         }
 
         /// <summary>

@@ -147,6 +147,15 @@ namespace SharePointHost
             }
         }
 
+        /// <summary>As SPWeb.RemoveRoleAssignment, on the item's own assignments.</summary>
+        public bool RemoveRoleAssignment(SPPrincipal principal, IEnumerable<string> roleDefinitions = null)
+        {
+            lock (Sync)
+            {
+                return SPRoleAssignment.Revoke(RoleAssignments, principal, roleDefinitions);
+            }
+        }
+
         /// <summary>The item as a Lists web service row: a z:row element with one ows_ attribute per value.</summary>
         public XmlNode ToRow()
         {

@@ -75,7 +75,10 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
         /// </summary>
         Task<bool> RemoveRoleAssignments(Connection connection, string siteUrl, List<SKMRoleAssignment> roleAssignments, bool copyRoleAssignments);
 
-        /// <summary>Takes the levels (or every level, removeAll) of the principals away on each resource's web.</summary>
+        /// <summary>
+        /// Takes the levels (or every level, removeAll) of the principals away on each resource's web and, as the
+        /// options' boxes ask, on its lists and items with their own permissions.
+        /// </summary>
         Task<bool> RemovePermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, List<SMPermissionLevel> levels,
             bool removeAll, SMOptions options);
 

@@ -77,6 +77,7 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
 
         // Grant on a site with its "Lists and libraries" box reaches the lists with their own
         // permissions, with "Items" too the items with their own; inheriting ones are left as they are.
+        // A removal with the boxes (as Edit Permissions makes before granting the new level) reaches as far.
         [Fact]
         public async Task ListsAndItemsBoxesReachWhatHasItsOwnPermissions()
         {
@@ -95,6 +96,10 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.Equal("bob@example.org cy@example.org", Holders(closed.RoleAssignments));
             Assert.Equal("cy@example.org", Holders(item.RoleAssignments));
             Assert.False(notes.HasUniqueRoleAssignments);
+
+            Assert.True(await _manager.RemovePermissions(_connection, new List<SMResource> { new SMResource { Url = _root.Url } },
+                new List<SMPrincipal> { new SMUser { LoginName = "cy@example.org" } }, edit, false, new SMOptions { CanIncludeLists = true, CanIncludeItems = true }));
+            Assert.Equal(("ann@example.org bob@example.org", "bob@example.org", ""), (Holders(_root.RoleAssignments), Holders(closed.RoleAssignments), Holders(item.RoleAssignments)));
         }
 
         // The grant dialog's picker, on the screen's site tree, finds a user, a group and a guest by

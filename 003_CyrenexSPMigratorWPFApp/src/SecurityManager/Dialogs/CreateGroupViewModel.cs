@@ -205,10 +205,14 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                             if (!held.OrderBy(n => n).SequenceEqual(names.OrderBy(n => n), StringComparer.OrdinalIgnoreCase))
                             {
                                 success &= await securityManager.RemoveRoleAssignments(_connection, assignment.SiteUrl, new List<SKMRoleAssignment> { assignment }, true);
+                                var options = new SMOptions { CanIncludeLists = IsListLibrarySelected, CanIncludeItems = IsItemsSelected };
+                                // The boxes take the levels not kept off the site's lists and items with their own permissions, where the new ones go.
+                                if ((IsListLibrarySelected || IsItemsSelected) && string.IsNullOrEmpty(assignment.ListUrl))
+                                    success &= await securityManager.RemovePermissions(_connection, new List<SMResource> { new SMResource { Url = assignment.SiteUrl, SiteUrl = assignment.SiteUrl } },
+                                        new List<SMPrincipal> { principal }, held.Except(names, StringComparer.OrdinalIgnoreCase).Select(n => new SMPermissionLevel { Name = n }).ToList(), false, options);
                                 // An assignment read on a list (ListUrl) gets its levels back on that list.
                                 if (levels.Count > 0)
-                                    success &= await securityManager.GrantPermission(_connection, assignment.SiteUrl, new List<SMPrincipal> { principal }, levels, true,
-                                        new SMOptions { CanIncludeLists = IsListLibrarySelected, CanIncludeItems = IsItemsSelected },
+                                    success &= await securityManager.GrantPermission(_connection, assignment.SiteUrl, new List<SMPrincipal> { principal }, levels, true, options,
                                         string.IsNullOrEmpty(assignment.ListUrl) ? null : new Resource(assignment.SPSiteObject) { Url = assignment.ListUrl, SiteUrl = assignment.SiteUrl });
                             }
                         }
