@@ -219,6 +219,10 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                         {
                             config.CancellationToken.ThrowIfCancellationRequested();
                             var group = await securityManager.CreateGroup(_connection, siteUrl, GroupFromForm(), levels);
+                            // As Grant does, the boxes also give the group its levels on the lists and items with their own permissions.
+                            if (IsListLibrarySelected || IsItemsSelected)
+                                success &= await securityManager.GrantPermission(_connection, siteUrl, new List<SMPrincipal> { group }, levels, true,
+                                    new SMOptions { CanIncludeLists = IsListLibrarySelected, CanIncludeItems = IsItemsSelected }, null);
                             created.Add(new SMPermissionLevel { ID = "group:" + group.Id, Name = group.Name, Description = group.Description, SPSiteObject = SharePointSiteObject.GROUP, SiteUrl = siteUrl });
                         }
                     }
