@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using Autofac;
 using Caliburn.Micro;
 using Cyrenex.SKGovernance.Services.Factory;
@@ -20,7 +21,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
 {
     /// <summary>
     /// The Governance add-connection form's browser sign-in: the sign-in dialog's CookieSenderMessage for the form saves
-    /// the connection with the cookies it captured, and they are read back with it.
+    /// the connection with the cookies it captured, and they are read back with it. A form that does not validate says why.
     /// </summary>
     public class AddConnectionBrowserSignInTests
     {
@@ -60,6 +61,21 @@ namespace Cyrenex.SPMigrator.Tests.Governance
                 if (Directory.Exists(store))
                     Directory.Delete(store, true);
             }
+        }
+
+        [Fact]
+        public async Task SaveWithNoPasswordSaysSoOnTheForm()
+        {
+            var connections = new ConnectionManager(Path.Combine(Path.GetTempPath(), "gov-" + Guid.NewGuid().ToString("N")));
+            // As the connections list's Add opens it: the form as made, credentials sign-in; the PasswordBox left empty.
+            var form = new AddGovernanceConnectionViewModel(new EventAggregator(), null, connections, null, Guid.NewGuid());
+            form.SearchText = "https://contoso.sharepoint.com/sites/hr";
+            form.SearchUserName = "ann@contoso.com";
+
+            await form.Save();
+
+            Assert.Contains("'Password'", form.ErrorMessage);
+            Assert.Empty(connections.GetAllConnection());
         }
     }
 }

@@ -143,15 +143,22 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
         {
             _isDirty = true;
             NotifyOfPropertyChange(string.Empty);
-            if (!_validator.Validate(this).IsValid)
+            // The form shows why it does not save (the boxes show no message, the PasswordBox not even an outline): the first error of each box.
+            var result = _validator.Validate(this);
+            ErrorMessage = result.IsValid ? null : string.Join(Environment.NewLine, result.Errors.GroupBy(e => e.PropertyName).Select(g => g.First().ErrorMessage));
+            if (!result.IsValid)
                 return;
             if (AuthenticationType == AuthenticationType.BrowserBased)
             {
-                BrowserLoginDialogViewModel = new BrowserLoginDialogViewModel(SiteUrl, ViewModelId, EventAggregator, _governanceBaseFactory.GovernanceConfigPackage, IsAccessTokenAuth);
+                OpenBrowserSignIn();
                 return;
             }
             await SaveConnection(SiteUrl, null, null);
         }
+
+        /// <summary>Apart from Save, which then runs where the sign-in's WPF controls do not load (Mono).</summary>
+        private void OpenBrowserSignIn() =>
+            BrowserLoginDialogViewModel = new BrowserLoginDialogViewModel(SiteUrl, ViewModelId, EventAggregator, _governanceBaseFactory.GovernanceConfigPackage, IsAccessTokenAuth);
 
         /// <summary>The browser sign-in's result: the connection is saved with its cookies (and its Microsoft sign-in).</summary>
         public async void Handle(CookieSenderMessage message)
