@@ -156,7 +156,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             await SaveConnection(SiteUrl, null, null);
         }
 
-        /// <summary>Apart from Save, which then runs where the sign-in's WPF controls do not load (Mono).</summary>
+        /// <summary>Opens the browser sign-in; kept out of Save so that Save loads where the sign-in's WPF types don't (Mono's tests).</summary>
         private void OpenBrowserSignIn() =>
             BrowserLoginDialogViewModel = new BrowserLoginDialogViewModel(SiteUrl, ViewModelId, EventAggregator, _governanceBaseFactory.GovernanceConfigPackage, IsAccessTokenAuth);
 
