@@ -186,6 +186,8 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                 _dialogBase.InitializeCancellationToken();
                 await _dialogBase.CreateReport(IsPermissionsOnly ? SecurityActionType.GRANT_PERMISSION : IsEditMode ? SecurityActionType.GroupSettings : SecurityActionType.CreateGroup, SecuritySessionType.CustomizePermissions);
                 var levels = ChosenLevels();
+                // The "Lists and libraries" and "Items" boxes, for a new group's levels as for an edit.
+                var options = new SMOptions { CanIncludeLists = IsListLibrarySelected, CanIncludeItems = IsItemsSelected };
                 using (var securityManager = _migrationBaseFactory.GetInstance<ISecurityManager>())
                 {
                     if (IsEditMode)
@@ -205,7 +207,6 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                             if (!held.OrderBy(n => n).SequenceEqual(names.OrderBy(n => n), StringComparer.OrdinalIgnoreCase))
                             {
                                 success &= await securityManager.RemoveRoleAssignments(_connection, assignment.SiteUrl, new List<SKMRoleAssignment> { assignment }, true);
-                                var options = new SMOptions { CanIncludeLists = IsListLibrarySelected, CanIncludeItems = IsItemsSelected };
                                 // The boxes take the levels not kept off the site's lists and items with their own permissions, where the new ones go.
                                 if ((IsListLibrarySelected || IsItemsSelected) && string.IsNullOrEmpty(assignment.ListUrl))
                                     success &= await securityManager.RemovePermissions(_connection, new List<SMResource> { new SMResource { Url = assignment.SiteUrl, SiteUrl = assignment.SiteUrl } },
@@ -225,8 +226,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                             var group = await securityManager.CreateGroup(_connection, siteUrl, GroupFromForm(), levels);
                             // As Grant does, the boxes also give the group its levels on the lists and items with their own permissions.
                             if (IsListLibrarySelected || IsItemsSelected)
-                                success &= await securityManager.GrantPermission(_connection, siteUrl, new List<SMPrincipal> { group }, levels, true,
-                                    new SMOptions { CanIncludeLists = IsListLibrarySelected, CanIncludeItems = IsItemsSelected }, null);
+                                success &= await securityManager.GrantPermission(_connection, siteUrl, new List<SMPrincipal> { group }, levels, true, options, null);
                             created.Add(new SMPermissionLevel { ID = "group:" + group.Id, Name = group.Name, Description = group.Description, SPSiteObject = SharePointSiteObject.GROUP, SiteUrl = siteUrl });
                         }
                     }
