@@ -251,20 +251,36 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
         }
 
         /// <summary>
-        /// A principal with none of the levels on a site is not an error: only a site that can't
-        /// be reached makes the removal fail.
+        /// A principal with none of the levels on a site is not an error: only a site or list that
+        /// can't be reached makes the removal fail.
         /// </summary>
         public Task<bool> RemovePermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, List<SMPermissionLevel> levels,
             bool removeAll, SMOptions options)
         {
             bool success = true;
-            foreach (var site in Expand(connection, (resources ?? new List<SMResource>()).Select(r => r.Url), options?.CanIncludeSubSites == true))
+            resources = resources ?? new List<SMResource>();
+            // A list or library (SiteUrl its web, Url its root folder) loses the levels itself and, with Items, on its items with their own permissions.
+            var onLists = resources.Where(r => r.SPSiteObject == SharePointSiteObject.List || r.SPSiteObject == SharePointSiteObject.Library).ToList();
+            var places = Expand(connection, resources.Except(onLists).Select(r => r.Url), options?.CanIncludeSubSites == true).Select(w => (Web: w, List: (SPList)null)).ToList();
+            foreach (var resource in onLists)
+            {
+                var web = Web(connection, resource.SiteUrl);
+                var list = ListFor(web, new Resource(resource.SPSiteObject) { Url = resource.Url });
+                if (list != null)
+                    places.Add((web, list));
+                else
+                {
+                    Logger?.LogInfoMessage($"RemovePermissions: the list '{resource.Url}' is not in {web.Url}.");
+                    success = false;
+                }
+            }
+            foreach (var (site, onList) in places)
             {
                 try
                 {
                     var web = site;
                     var names = removeAll ? null : (levels ?? new List<SMPermissionLevel>()).Select(l => l.Name).ToList();
-                    var (lists, items) = Below(web, null, options);
+                    var (lists, items) = Below(web, onList, options);
                     foreach (var principal in principals ?? new List<SMPrincipal>())
                     {
                         var found = Find(web, principal);
@@ -272,13 +288,21 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                             continue;
                         lists.ForEach(l => l.RemoveRoleAssignment(found, names));
                         items.ForEach(i => i.RemoveRoleAssignment(found, names));
-                        if (!web.EffectiveRoleAssignments.Any(a => a.Principal == found))
+                        if (!(onList?.EffectiveRoleAssignments ?? web.EffectiveRoleAssignments).Any(a => a.Principal == found))
                             continue;
-                        web.BreakRoleInheritance(true);
-                        web.RemoveRoleAssignment(found, names);
+                        if (onList != null)
+                        {
+                            onList.BreakRoleInheritance(true);
+                            onList.RemoveRoleAssignment(found, names);
+                        }
+                        else
+                        {
+                            web.BreakRoleInheritance(true);
+                            web.RemoveRoleAssignment(found, names);
+                        }
                         // One session report row per principal whose permissions went.
-                        MigrationConfig?.NotifySMItemTransferred(SMHelper.CreateSMTransferredItem(principal.Name, SharePointSiteObject.Site,
-                            new SMResource { Title = web.Title, Url = web.Url, SiteUrl = web.Url }, removeAll ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions));
+                        MigrationConfig?.NotifySMItemTransferred(SMHelper.CreateSMTransferredItem(principal.Name, onList != null ? SharePointSiteObject.List : SharePointSiteObject.Site,
+                            new SMResource { Title = onList?.Title ?? web.Title, Url = web.Url, SiteUrl = web.Url }, removeAll ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions));
                     }
                 }
                 catch (Exception ex)

@@ -100,6 +100,15 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.True(await _manager.RemovePermissions(_connection, new List<SMResource> { new SMResource { Url = _root.Url } },
                 new List<SMPrincipal> { new SMUser { LoginName = "cy@example.org" } }, edit, false, new SMOptions { CanIncludeLists = true, CanIncludeItems = true }));
             Assert.Equal(("ann@example.org bob@example.org", "bob@example.org", ""), (Holders(_root.RoleAssignments), Holders(closed.RoleAssignments), Holders(item.RoleAssignments)));
+
+            // On a list (as Edit Permissions on a list's row asks), Items reaches that list's items with their own permissions only.
+            var dan = new List<SMPrincipal> { new SMUser { LoginName = "dan@example.org", Name = "dan" } };
+            var notesResource = new Resource(SharePointSiteObject.List) { Url = notes.RootFolderUrl, SiteUrl = _root.Url };
+            Assert.True(await _manager.GrantPermission(_connection, _root.Url, dan, edit, true, new SMOptions { CanIncludeItems = true }, notesResource));
+            Assert.True(await _manager.GrantPermission(_connection, _root.Url, dan, edit, true, new SMOptions(), new Resource(SharePointSiteObject.List) { Url = closed.RootFolderUrl, SiteUrl = _root.Url }));
+            Assert.True(await _manager.RemovePermissions(_connection, new List<SMResource> { new SMResource { Url = notes.RootFolderUrl, SiteUrl = _root.Url, SPSiteObject = SharePointSiteObject.List } },
+                dan, edit, false, new SMOptions { CanIncludeLists = true, CanIncludeItems = true }));
+            Assert.Equal(("ann@example.org bob@example.org", "bob@example.org dan@example.org", ""), (Holders(notes.RoleAssignments), Holders(closed.RoleAssignments), Holders(item.RoleAssignments)));
         }
 
         // The grant dialog's picker, on the screen's site tree, finds a user, a group and a guest by

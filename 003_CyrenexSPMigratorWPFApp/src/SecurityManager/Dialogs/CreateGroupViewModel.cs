@@ -207,9 +207,12 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                             if (!held.OrderBy(n => n).SequenceEqual(names.OrderBy(n => n), StringComparer.OrdinalIgnoreCase))
                             {
                                 success &= await securityManager.RemoveRoleAssignments(_connection, assignment.SiteUrl, new List<SKMRoleAssignment> { assignment }, true);
-                                // The boxes take the levels not kept off the site's lists and items with their own permissions, where the new ones go.
-                                if ((IsListLibrarySelected || IsItemsSelected) && string.IsNullOrEmpty(assignment.ListUrl))
-                                    success &= await securityManager.RemovePermissions(_connection, new List<SMResource> { new SMResource { Url = assignment.SiteUrl, SiteUrl = assignment.SiteUrl } },
+                                // The boxes take the levels not kept off where the new ones go: the site's lists and items with their own
+                                // permissions, or, on a list's row, that list's items with their own permissions.
+                                if (IsListLibrarySelected || IsItemsSelected)
+                                    success &= await securityManager.RemovePermissions(_connection, new List<SMResource> { string.IsNullOrEmpty(assignment.ListUrl)
+                                            ? new SMResource { Url = assignment.SiteUrl, SiteUrl = assignment.SiteUrl }
+                                            : new SMResource { Url = assignment.ListUrl, SiteUrl = assignment.SiteUrl, Title = assignment.ListTitle, SPSiteObject = SharePointSiteObject.List } },
                                         new List<SMPrincipal> { principal }, held.Except(names, StringComparer.OrdinalIgnoreCase).Select(n => new SMPermissionLevel { Name = n }).ToList(), false, options);
                                 // An assignment read on a list (ListUrl) gets its levels back on that list.
                                 if (levels.Count > 0)
@@ -224,9 +227,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                         {
                             config.CancellationToken.ThrowIfCancellationRequested();
                             var group = await securityManager.CreateGroup(_connection, siteUrl, GroupFromForm(), levels);
-                            // As Grant does, the boxes also give the group its levels on the lists and items with their own permissions.
+                            // As Grant does, the boxes also give the group its levels on the lists and items with their own permissions;
+                            // with a list picked (list level), on that list and its items with their own permissions.
                             if (IsListLibrarySelected || IsItemsSelected)
-                                success &= await securityManager.GrantPermission(_connection, siteUrl, new List<SMPrincipal> { group }, levels, true, options, null);
+                                foreach (var list in _isListLevel ? _selectedSites.Where(n => n?.Resource != null && string.Equals(n.Resource.SiteUrl, siteUrl, StringComparison.OrdinalIgnoreCase)).Select(n => n.Resource).ToList() : new List<Resource> { null })
+                                    success &= await securityManager.GrantPermission(_connection, siteUrl, new List<SMPrincipal> { group }, levels, true, options, list);
                             created.Add(new SMPermissionLevel { ID = "group:" + group.Id, Name = group.Name, Description = group.Description, SPSiteObject = SharePointSiteObject.GROUP, SiteUrl = siteUrl });
                         }
                     }

@@ -880,7 +880,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
             // Clearing first raises a change with null, so bound views release the old instance
             // before the new one is set.
             this.CreateGroupViewModel = null;
-            this.CreateGroupViewModel = new CreateGroupViewModel(_migrationBaseFactory, null, this._connection, Guid.NewGuid(), _dialogBase, whereGrantPermissionVMFrom == GrantPermissionVMFrom.UniquePermissionsVM ? CreateGroupVMFrom.UniquePermissionsVM : default(CreateGroupVMFrom), SiteTreeViewModel.SelectedResourceNodes, this.IsListLevel, this._smResources?.Cast<SMResource>().ToList())
+            this.CreateGroupViewModel = new CreateGroupViewModel(_migrationBaseFactory, null, this._connection, Guid.NewGuid(), _dialogBase, whereGrantPermissionVMFrom == GrantPermissionVMFrom.UniquePermissionsVM ? CreateGroupVMFrom.UniquePermissionsVM : default(CreateGroupVMFrom), this.IsListLevel ? _selectedSites : SiteTreeViewModel.SelectedResourceNodes, this.IsListLevel, this._smResources?.Cast<SMResource>().ToList())
             {
                 IsFromGrantPermissionView = true,
                 IsListLibrarySelected = IsListLibrarySelected,
