@@ -77,7 +77,8 @@ namespace Cyrenex.SPMigrator.Services.Contracts.SecurityManager
 
         /// <summary>
         /// Takes the levels (or every level, removeAll) of the principals away on each resource's web and, as the
-        /// options' boxes ask, on its lists and items with their own permissions.
+        /// options' boxes ask, on its lists and items with their own permissions; a list or library resource
+        /// (SPSiteObject) loses them itself and, with CanIncludeItems, on its items with their own permissions.
         /// </summary>
         Task<bool> RemovePermissions(Connection connection, List<SMResource> resources, List<SMPrincipal> principals, List<SMPermissionLevel> levels,
             bool removeAll, SMOptions options);
