@@ -302,7 +302,7 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                         }
                         // One session report row per principal whose permissions went.
                         MigrationConfig?.NotifySMItemTransferred(SMHelper.CreateSMTransferredItem(principal.Name, onList != null ? SharePointSiteObject.List : SharePointSiteObject.Site,
-                            new SMResource { Title = onList?.Title ?? web.Title, Url = web.Url, SiteUrl = web.Url }, removeAll ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions));
+                            new SMResource { Title = onList?.Title ?? web.Title, Url = onList != null ? web.Server.BaseUrl + onList.RootFolderUrl : web.Url, SiteUrl = web.Url }, removeAll ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions));
                     }
                 }
                 catch (Exception ex)

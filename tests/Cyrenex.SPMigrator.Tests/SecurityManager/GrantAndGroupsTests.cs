@@ -32,6 +32,7 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
         private readonly SharePointServer _sp;
         private readonly IContainer _container;
         private readonly Connection _connection;
+        private readonly IMigrationBaseFactory _run;
         private readonly ISecurityManager _manager;
         private readonly SPWeb _root;
 
@@ -45,7 +46,8 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             _container = builder.Build();
             _connection = new Connection { SiteUrl = _sp.BaseUrl, RootSiteUrl = _sp.BaseUrl, SPVersion = SharePointVersion.O365 };
             // The run the Security Manager screen makes for its picked connection.
-            _manager = SiteMangementViewModel.NewRun(_container, _connection).GetInstance<ISecurityManager>();
+            _run = SiteMangementViewModel.NewRun(_container, _connection);
+            _manager = _run.GetInstance<ISecurityManager>();
         }
 
         public void Dispose()
@@ -109,6 +111,9 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.True(await _manager.RemovePermissions(_connection, new List<SMResource> { new SMResource { Url = notes.RootFolderUrl, SiteUrl = _root.Url, SPSiteObject = SharePointSiteObject.List } },
                 dan, edit, false, new SMOptions { CanIncludeLists = true, CanIncludeItems = true }));
             Assert.Equal(("ann@example.org bob@example.org", "bob@example.org dan@example.org", ""), (Holders(notes.RoleAssignments), Holders(closed.RoleAssignments), Holders(item.RoleAssignments)));
+            // The list's report row carries the list's title and URL.
+            var row = _run.MigrationConfig.SMReportItems.Last();
+            Assert.Equal(("dan", "Notes", _sp.BaseUrl + notes.RootFolderUrl), (row.Title, row.Resource.Title, row.Resource.Url));
         }
 
         // The grant dialog's picker, on the screen's site tree, finds a user, a group and a guest by
