@@ -226,12 +226,20 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                         foreach (var siteUrl in SiteUrls())
                         {
                             config.CancellationToken.ThrowIfCancellationRequested();
-                            var group = await securityManager.CreateGroup(_connection, siteUrl, GroupFromForm(), levels);
-                            // As Grant does, the boxes also give the group its levels on the lists and items with their own permissions;
-                            // with a list picked (list level), on that list and its items with their own permissions.
-                            if (IsListLibrarySelected || IsItemsSelected)
-                                foreach (var list in _isListLevel ? _selectedSites.Where(n => n?.Resource != null && string.Equals(n.Resource.SiteUrl, siteUrl, StringComparison.OrdinalIgnoreCase)).Select(n => n.Resource).ToList() : new List<Resource> { null })
-                                    success &= await securityManager.GrantPermission(_connection, siteUrl, new List<SMPrincipal> { group }, levels, true, options, list);
+                            // At list level the web only holds the group: its levels go where Grant there puts them, on the lists the
+                            // dialog was opened for (the lists tab's ticked ones, else the picked list) and, with Items, on their items
+                            // with their own permissions.
+                            var group = await securityManager.CreateGroup(_connection, siteUrl, GroupFromForm(), _isListLevel ? null : levels);
+                            var principals = new List<SMPrincipal> { group };
+                            if (_isListLevel && _smResources?.Count > 0)
+                                success &= await securityManager.GrantPermissions(_connection, _smResources.Where(r => string.Equals(string.IsNullOrEmpty(r.SiteUrl) ? r.Url : r.SiteUrl, siteUrl, StringComparison.OrdinalIgnoreCase)).ToList(),
+                                    principals, true, levels, options);
+                            else if (_isListLevel)
+                                foreach (var list in _selectedSites.Where(n => n?.Resource != null && string.Equals(n.Resource.SiteUrl, siteUrl, StringComparison.OrdinalIgnoreCase)).Select(n => n.Resource).ToList())
+                                    success &= await securityManager.GrantPermission(_connection, siteUrl, principals, levels, true, options, list);
+                            // As Grant does, the boxes also give the group its levels on the site's lists and items with their own permissions.
+                            else if (IsListLibrarySelected || IsItemsSelected)
+                                success &= await securityManager.GrantPermission(_connection, siteUrl, principals, levels, true, options, null);
                             created.Add(new SMPermissionLevel { ID = "group:" + group.Id, Name = group.Name, Description = group.Description, SPSiteObject = SharePointSiteObject.GROUP, SiteUrl = siteUrl });
                         }
                     }
