@@ -246,6 +246,10 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                     Logger?.LogInfoMessage($"RemoveRoleAssignments: '{assignment.Member?.Name}' has no permissions on {list?.Title ?? web.Url}.");
                     success = false;
                 }
+                // One session report row per assignment, as the removal dialogs' reports show them.
+                MigrationConfig?.NotifySMItemTransferred(SMHelper.CreateSMTransferredItem(assignment.Member?.Name, list != null ? SharePointSiteObject.List : SharePointSiteObject.Site,
+                    ReportResource(web, list), SecurityActionType.RemovePermissions, removed ? ItemMigrationStatus.Success : ItemMigrationStatus.Failed,
+                    removed ? null : $"'{assignment.Member?.Name}' has no permissions on {list?.Title ?? web.Url}."));
             }
             return Task.FromResult(success);
         }
@@ -302,7 +306,7 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                         }
                         // One session report row per principal whose permissions went.
                         MigrationConfig?.NotifySMItemTransferred(SMHelper.CreateSMTransferredItem(principal.Name, onList != null ? SharePointSiteObject.List : SharePointSiteObject.Site,
-                            new SMResource { Title = onList?.Title ?? web.Title, Url = onList != null ? web.Server.BaseUrl + onList.RootFolderUrl : web.Url, SiteUrl = web.Url }, removeAll ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions));
+                            ReportResource(web, onList), removeAll ? SecurityActionType.RemoveUniquePermissions : SecurityActionType.RemovePermissions));
                     }
                 }
                 catch (Exception ex)
@@ -621,6 +625,12 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                 }
             }
             return success;
+        }
+
+        /// <summary>A report row's place: the list (its title and URL) in its web, else the web.</summary>
+        private static SMResource ReportResource(SPWeb web, SPList list)
+        {
+            return new SMResource { Title = list?.Title ?? web.Title, Url = list != null ? web.Server.BaseUrl + list.RootFolderUrl : web.Url, SiteUrl = web.Url };
         }
 
         /// <summary>The list a list or library resource names: by its id, else by its (server- or web-relative) URL; null for other resources.</summary>

@@ -28,6 +28,7 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
         private readonly SharePointServer _sp;
         private readonly IContainer _container;
         private readonly Connection _connection;
+        private readonly IMigrationBaseFactory _run;
         private readonly ISecurityManager _manager;
         private readonly SPWeb _root, _hr;
         private readonly string _hrUrl;
@@ -44,7 +45,8 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             _container = builder.Build();
             _connection = new Connection { SiteUrl = _sp.BaseUrl, RootSiteUrl = _sp.BaseUrl, SPVersion = SharePointVersion.O365 };
             // The run the Security Manager screen makes for its picked connection.
-            _manager = SiteMangementViewModel.NewRun(_container, _connection).GetInstance<ISecurityManager>();
+            _run = SiteMangementViewModel.NewRun(_container, _connection);
+            _manager = _run.GetInstance<ISecurityManager>();
         }
 
         public void Dispose()
@@ -168,6 +170,9 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.Equal("Edit", Assert.Single(rows).RoleDefs);
             Assert.True(await _manager.RemoveRoleAssignments(_connection, _hrUrl, rows, true));
             Assert.Empty(docs.RoleAssignments);
+            // The removal's report row (as Edit Permissions on the list's row writes it) names the list and its URL.
+            var row = Assert.Single(_run.MigrationConfig.SMReportItems);
+            Assert.Equal(("jane", "Docs", _sp.BaseUrl + docs.RootFolderUrl), (row.Title, row.Resource.Title, row.Resource.Url));
             Assert.True(await _manager.ResetRoleInheritance(_connection, _hrUrl, docs.Id));
             Assert.Equal("Full Control", Assert.Single(await _manager.GetRoleAssignments(_connection, _hrUrl, docs.Id)).RoleDefs);
 
