@@ -241,15 +241,15 @@ namespace Cyrenex.SPMigrator.Services.SecurityManager
                     web.BreakRoleInheritance(copyRoleAssignments);
                     removed = principal != null && web.RemoveRoleAssignment(principal);
                 }
+                string error = removed ? null : $"'{assignment.Member?.Name}' has no permissions on {list?.Title ?? web.Url}.";
                 if (!removed)
                 {
-                    Logger?.LogInfoMessage($"RemoveRoleAssignments: '{assignment.Member?.Name}' has no permissions on {list?.Title ?? web.Url}.");
+                    Logger?.LogInfoMessage("RemoveRoleAssignments: " + error);
                     success = false;
                 }
                 // One session report row per assignment, as the removal dialogs' reports show them.
                 MigrationConfig?.NotifySMItemTransferred(SMHelper.CreateSMTransferredItem(assignment.Member?.Name, list != null ? SharePointSiteObject.List : SharePointSiteObject.Site,
-                    ReportResource(web, list), SecurityActionType.RemovePermissions, removed ? ItemMigrationStatus.Success : ItemMigrationStatus.Failed,
-                    removed ? null : $"'{assignment.Member?.Name}' has no permissions on {list?.Title ?? web.Url}."));
+                    ReportResource(web, list), SecurityActionType.RemovePermissions, removed ? ItemMigrationStatus.Success : ItemMigrationStatus.Failed, error));
             }
             return Task.FromResult(success);
         }
