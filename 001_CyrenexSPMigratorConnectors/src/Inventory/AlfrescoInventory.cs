@@ -95,10 +95,9 @@ namespace Cyrenex.SPMigrator.Connectors.Inventory
             }
             catch (Exception ex)
             {
-                // On failure the nodes gathered so far are returned rather than thrown, so callers
-                // may get a partial inventory.
+                // On failure the exception is rethrown, so callers never get a partial inventory.
                 OMigrationConfigPackage.Logger.LogException(ex, $"StartAlfrescoContentInventory : Error Occured ");
-                return nodes;
+                throw;
             }
 
         }
@@ -116,9 +115,8 @@ namespace Cyrenex.SPMigrator.Connectors.Inventory
                 {
                     alfrescoService.Token = await alfrescoService.InitializeAccessToken(OMigrationConfigPackage.AlfrescoConnection);
                     IEnumerable<Node> NodeChildrens = await alfrescoService.GetNodeChildrens(folderNode);
-                    // Count() runs before the null check, so a null result throws here and is
-                    // caught, returning 0.
-                    count = NodeChildrens.Count();
+                    // A null result gives a count of 0.
+                    count = NodeChildrens?.Count() ?? 0;
                     if (NodeChildrens != null)
                     {
                         foreach (Node node in NodeChildrens)
@@ -152,7 +150,7 @@ namespace Cyrenex.SPMigrator.Connectors.Inventory
             catch (Exception ex)
             {
                 OMigrationConfigPackage.Logger.LogError($"GetFolderItems : Error occured due to {ex.Message}.");
-                return 0;
+                throw;
             }
         }
 
@@ -191,9 +189,8 @@ namespace Cyrenex.SPMigrator.Connectors.Inventory
             catch (Exception ex)
             {
                 OMigrationConfigPackage.Logger.LogException(ex, $"StartAlfrescoListItemInventory : Error Occured ");
-                // A failure on any item stops the loop and returns only the items fetched before
-                // it.
-                return nodes;
+                // A failure on any item stops the loop and is rethrown to the caller.
+                throw;
             }
         }
 
