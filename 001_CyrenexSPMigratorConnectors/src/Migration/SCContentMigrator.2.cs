@@ -162,7 +162,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                     // Details already set on the item take precedence over the URL message.
                     MigrationHelper.ItemWarningInitializer(trItem,trItem.Details!=null? trItem.Details : logMessage);
                 }
-                else
+                else if (!fsFileCreationInfo.IsFileRenamed)
                 {
                     MigrationHelper.ItemSuccessInitializer(trItem, "File Imported Successfully");
                 }
