@@ -126,6 +126,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                         Tuple<string, string> result = await MigrateFile(cloudResource.DestList, file.DestItemUrlFromList, fileInfo, version, file.VersionComment);
                                         docInfo.IsException = !string.IsNullOrEmpty(result.Item2);
                                         docInfo.Message = result.Item2;
+                                        docInfo.FileSize = (long)fileInfo.Size;
                                         trItem.Action = SKModels.MigrateAction.Add;
                                     }
 
