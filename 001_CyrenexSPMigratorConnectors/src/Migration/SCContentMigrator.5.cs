@@ -240,7 +240,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                     // First tries to keep only the immediate parent folder directly under the
                     // library, falling back to the library root.
                     fileCreationInfo.DestFileUrlFromLibrary =
-                        await GetFilePath(MigrationHelper.UrlCombine(destList.Url, fileInfo.Url), destList.Url);
+                        await GetFilePath(MigrationHelper.UrlCombine(destList.Url, destFolderName), destList.Url);
                     OMigrationConfigPackage.CancellationToken.ThrowIfCancellationRequested();
                     fileCreationInfo.AbsoluteDestFileUrl = MigrationHelper.UrlCombine(spSiteRelativeUrl, fileCreationInfo.DestFileUrlFromLibrary);
                     // If still too long, the file is placed straight in the library root under its
@@ -335,7 +335,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                 }
             }
             FileCopyOutput fileCopyOutput = null;
-            var stream = await GetFileStream(string.Empty, skFile.ID, versionId);
+            using var stream = await GetFileStream(string.Empty, skFile.ID, versionId);
             if (isLargeFile)
             {
                 // Large files are first written to a local temporary file, which the chunked
