@@ -117,8 +117,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                     {
                         // This runs when the version list is empty, either because versioning is
                         // disabled or because no versions were returned, so the file is still
-                        // uploaded once. After this point migratedVersions may be null, and the
-                        // foreach below would then throw.
+                        // uploaded once.
                         await lt.MigrateFile(cloudResource, srcSiteUrl,
                             srcSiteName, destFileCreationInfo, skFileSystem, transItem);
                     }
