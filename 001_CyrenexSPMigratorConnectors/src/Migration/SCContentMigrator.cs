@@ -190,7 +190,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                 file.SrcSiteUrl = srcSiteUrl;
                 var fileName = file.Name;
                 file.ExternalFileName = file.Name;
-                var fileUrl = file.Url.Replace(SKConstant.PathSplitter, string.Empty);
+                var fileUrl = file.Url;
                 if (fileSystemToSPHelper.IsValidName(fileUrl.Substring(fileUrl.LastIndexOf(SKConstant.PathSplitter) + 1),false))
                 {
                     file.Name = fileSystemToSPHelper.EncodePath(fileUrl.Substring(fileUrl.LastIndexOf(SKConstant.PathSplitter) + 1));
