@@ -151,6 +151,16 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
             }
             catch (Exception ex)
             {
+                // Listed columns are shown again, so a failed ordering pass leaves them visible.
+                var failedGrid = target as DataGrid;
+                var selected = e.NewValue as IList<String>;
+                if (failedGrid != null && selected != null)
+                {
+                    foreach (var s in failedGrid.Columns.Where(s => s.Header != null && selected.Any(item => item != null && item.EqualInvariant(s.Header.ToString()))))
+                    {
+                        s.Visibility = Visibility.Visible;
+                    }
+                }
             }
         }
     }
