@@ -27,8 +27,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
         public static readonly DependencyProperty NumberZeroAllowedProperty = DependencyProperty.RegisterAttached("NumberZeroAllowed", typeof(bool), typeof(InputBehaviour),
            new FrameworkPropertyMetadata(false, FillNumberZeroAllowed));
         /// <summary>
-        /// Shared by all elements. Whichever of the three flags was set most recently, on any
-        /// element, decides the mode every handler uses.
+        /// Shared by all elements: the name of the flag set most recently on any element.
+        /// Handlers read the mode from the element itself.
         /// </summary>
         private static string propertyName;
         public static readonly DependencyProperty IsCharOnlyProperty = DependencyProperty.RegisterAttached("IsCharOnly", typeof(bool), typeof(InputBehaviour), new UIPropertyMetadata(false, OnValueChanged));
@@ -82,8 +82,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
         }
 
         /// <summary>
-        /// Static copy of the last NumberZeroAllowed value set on any element. It is read when a
-        /// number field would show 0.
+        /// Static copy of the last NumberZeroAllowed value set on any element. Number fields read
+        /// the value from the element itself.
         /// </summary>
         private static bool CanZeroNumberAllowed = false;
         private static void FillNumberZeroAllowed(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -142,6 +142,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
             }
         }
 
+        private static string GetMode(DependencyObject d)
+        {
+            if ((bool)d.GetValue(IsNumberOnlyProperty)) return "IsNumberOnly";
+            if ((bool)d.GetValue(IsCharOnlyProperty)) return "IsCharOnly";
+            if ((bool)d.GetValue(IsDecimalAllowedProperty)) return "IsDecimalAllowed";
+            return null;
+        }
+
         private static void OnTextInput(object sender, TextCompositionEventArgs e)
         {
             try
@@ -152,7 +160,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
                 // characters are typed.
                 element.TextChanged -= TextBox_TextChanged;
                 element.TextChanged += TextBox_TextChanged;
-                switch (propertyName)
+                switch (GetMode(element))
                 {
                     case "IsNumberOnly":
                         if (!int.TryParse(element.GetValue(MaximumNumberProperty).ToString(), out int MAX_NUMBER))
@@ -212,7 +220,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
             if (textbox != null)
             {
                
-                switch (propertyName)
+                switch (GetMode(textbox))
                 {
                     case "IsNumberOnly":
                         var numericString = textbox.Text.Replace(",", "");
@@ -235,7 +243,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
                                 }
                                 else
                                 {
-                                    textbox.Text = CanZeroNumberAllowed ? "0" : "1";
+                                    textbox.Text = GetNumberZeroAllowed(textbox) ? "0" : "1";
                                 }
                                 textbox.SelectionStart = textbox.Text.Length; 
                             } 
@@ -364,7 +372,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
             {
                 string text = Convert.ToString(e.DataObject.GetData(DataFormats.Text)).Trim();
                 var element = e.OriginalSource as TextBox;
-                switch (propertyName)
+                switch (GetMode(element))
                 {
                     case "IsNumberOnly":
                         if (!int.TryParse(element.GetValue(MaximumNumberProperty).ToString(), out int MAX_NUMBER))
@@ -384,9 +392,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
                         }
                         break;
                     case "IsDecimalAllowed":
-                        // A decimal paste is checked on its own text, not combined with the
+                        // A decimal paste is checked on its own text and combined with the
                         // existing text.
-                        if (!decimalRegex.IsMatch(text)) e.CancelCommand();
+                        if (!decimalRegex.IsMatch(text) || !decimalRegex.IsMatch(element.Text.Remove(element.SelectionStart, element.SelectionLength).Insert(element.SelectionStart, text).Replace(",", ""))) e.CancelCommand();
                         break;
                 }
             }
