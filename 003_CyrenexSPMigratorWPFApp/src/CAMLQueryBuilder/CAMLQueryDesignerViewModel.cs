@@ -194,11 +194,13 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
 
         #region - Events Recievers
         /// <summary>
-        /// Runs on every property change of the explorer. The designer is rebuilt only when the
+        /// Runs when the explorer's selected resource changes. The designer is rebuilt only when the
         /// selection is a list or document library; any other selected node hides it.
         /// </summary>
         private async void SourceExplorerEventReciever(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName != nameof(ResourceExplorerViewModel.SelectedResource))
+                return;
             if (ResourceExplorer.SelectedResource != null)
             {
                 var selectedList = ResourceExplorer.SelectedResource.Resource;
