@@ -104,7 +104,7 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
                 var clauses = new List<Filter>();
                 foreach (Filter filterObj in filters)
                 {
-                    if (filterObj.SelectedFilterValue.FilterSkField.SKField.Id != Guid.Empty)
+                    if (filterObj.SelectedFilterValue.FilterSkField.SKField?.Id != Guid.Empty)
                     {
                         // Default single-value layout. {5} puts ExtraParam (such as LookupId) on
                         // FieldRef, and {2} puts the Date attribute string on Value.
@@ -298,7 +298,7 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
                 case FieldTypes.GbwSRStart:
                 case FieldTypes.ObaDateTimeField:
                     var dtField = (filter.SelectedFilterValue.FilterSkField.SKField as SKFieldDateTime);
-                    var isDateTime = dtField.Format == DateTimeFormat.DateOnly ? "true" : "false";
+                    var isDateTime = dtField.Format == DateTimeFormat.DateOnly ? "false" : "true";
                     date = "IncludeTimeValue='" + isDateTime + "'";
                     DateTime dt;
                     // Only invariant 12-hour text with AM/PM is rewritten into the sortable ISO
@@ -427,7 +427,7 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
                 case FieldTypes.DateTime:
                     string dateTime = fieldValue as string;
                     var dtField = (filter.SelectedFilterValue.FilterSkField.SKField as SKFieldDateTime);
-                    var isDateTime = dtField.Format == DateTimeFormat.DateOnly ? "true" : "false";
+                    var isDateTime = dtField.Format == DateTimeFormat.DateOnly ? "false" : "true";
                     date = "IncludeTimeValue='" + isDateTime + "'";
 
                     DateTime dt;
@@ -466,7 +466,10 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
                     }
                     break;
                 case FieldTypes.User:
+                case FieldTypes.SendTo:
+                case FieldTypes.CallTo:
                 case FieldTypes.UserMulti:
+                case "GbwParticipants":
                     SMPrincipal selPeopleValue = fieldValue as SMPrincipal;
 
                     if (selPeopleValue != null)

@@ -46,7 +46,7 @@ namespace Cyrenex.SPMigrator.Tests.Caml
         [InlineData("Number", FilterOperator.Gt, "5", "<Gt><FieldRef Name=\"F\" /><Value Type=\"Number\">5</Value></Gt>")]
         [InlineData("Text", FilterOperator.IsNull, null, "<IsNull><FieldRef Name=\"F\" /></IsNull>")]
         [InlineData("Boolean", FilterOperator.Eq, "true", "<Eq><FieldRef Name=\"F\" /><Value Type=\"Boolean\">1</Value></Eq>")]
-        [InlineData("DateTime", FilterOperator.Geq, "1/2/2024 3:04:05 PM", "<Geq><FieldRef Name=\"F\" /><Value IncludeTimeValue=\"false\" Type=\"DateTime\">2024-01-02T15:04:05Z</Value></Geq>")]
+        [InlineData("DateTime", FilterOperator.Geq, "1/2/2024 3:04:05 PM", "<Geq><FieldRef Name=\"F\" /><Value IncludeTimeValue=\"true\" Type=\"DateTime\">2024-01-02T15:04:05Z</Value></Geq>")]
         [InlineData("Lookup", FilterOperator.Eq, "Red", "<Eq><FieldRef Name=\"F\" /><Value Type=\"Lookup\">Red</Value></Eq>")]
         [InlineData("User", FilterOperator.Eq, "Ann", "<Eq><FieldRef Name=\"F\" /><Value Type=\"User\">Ann</Value></Eq>")]
         [InlineData("Text", FilterOperator.In, "a;b", "<In><FieldRef Name=\"F\" /><Values><Value Type=\"Text\">a</Value><Value Type=\"Text\">b</Value></Values></In>")]
