@@ -406,11 +406,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.AlfrescoExplorer
                     var item = res.FirstOrDefault();
                     if (item.Definition != null)
                     {
+                        AspectProperties = new List<Cyrenex.SPMigrator.Alfresco.Models.Property>();
                         foreach (var prop in item.Definition.Properties)
                         {
                             prop.NodeType = item.NodeType;
-                            // This branch appends to the existing AspectProperties list, whereas
-                            // the branch below replaces it.
+                            // This branch fills a new AspectProperties list, as the branch below
+                            // also replaces it.
                             AspectProperties.Add(prop);
                         }
                     }
@@ -760,7 +761,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.AlfrescoExplorer
                         if ((this.IsDrillDownIntoSites && DrillDownCount == 3) || (resourceNode.Node.Parent != null && (resourceNode.Node.Parent.NodeType.EqualInvariant("st:site", StringComparison.OrdinalIgnoreCase) || resourceNode.Node.Parent.NodeType.EqualInvariant("rma:rmsite", StringComparison.OrdinalIgnoreCase))) || resourceNode.Node.NodeType.EqualInvariant("dl:dataList", StringComparison.OrdinalIgnoreCase))
                         {
                             this.SelectedListNode = resourceNode.Node;
-                            this.AspectNames = new List<string>(resourceNode.Node.AspectNames);
+                            this.AspectNames = new List<string>(resourceNode.Node.AspectNames ?? Enumerable.Empty<string>());
                         }
                         // Latches once a node named "sites" is entered. RollUp at a top-level path
                         // clears it, as does LoadResources(null).
