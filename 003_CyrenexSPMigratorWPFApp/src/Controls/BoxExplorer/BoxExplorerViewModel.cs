@@ -318,13 +318,18 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.BoxExplorer
             catch (WebException wex)
             {
                 var response = wex.Response as HttpWebResponse;
-                // Only a 403 sets an error message. Any other web failure leaves the lists empty
-                // and HasErrors false.
+                // Only a 403 sets an error message. Any other web failure leaves the lists empty,
+                // shows its message as the no-items text and keeps HasErrors false.
                 if (response != null && response.StatusCode == HttpStatusCode.Forbidden)
                 {
                     HasItems = HasErrors = true;
                     ErrorMsg = "This is not an admin/co-admin account, so please login with admin/co-admin account or choose self option for personal accounts";
                 }
+                else
+                {
+                    NoItemsText = wex.Message;
+                }
+                MigrationConfig.Logger.LogException(wex);
             }
             catch (System.Exception ex)
             {
