@@ -35,6 +35,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.BoxExplorer {
         /// BoxExplorerView
         /// </summary>
         public BoxExplorerView() {
+            InitializeComponent();
         }
 
         /// <summary>
