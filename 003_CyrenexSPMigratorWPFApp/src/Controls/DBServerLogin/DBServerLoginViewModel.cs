@@ -135,8 +135,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.DBServerLogin
             try
             {
                 IsBusy = true;
+                ServerInfos = new List<ServerInfo>();
 
-                // Found servers are added to ServerInfos without clearing it first. If enumeration
+                // Found servers replace any earlier ServerInfos rows. If enumeration
                 // fails, the error is only logged and the rows added so far stay.
                 using (var dtSources = SqlDataSourceEnumerator.Instance.GetDataSources())
                 {
@@ -162,6 +163,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.DBServerLogin
             }
             finally
             {
+                ServerInfos = new List<ServerInfo>(ServerInfos);
                 NotifyOfPropertyChange(() => CanEnableConnect);
                 IsBusy = false;
             }
