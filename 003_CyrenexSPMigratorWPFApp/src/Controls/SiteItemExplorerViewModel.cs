@@ -443,10 +443,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls
             catch (System.Exception ex)
             {
                 MigrationConfig.Logger.LogException(ex, "");
+                SiteItemsListView = RawUserGroupList;
             }
             finally
             {
-                HasItems = SiteItemsListView.Count > 0;
+                HasItems = SiteItemsListView != null && SiteItemsListView.Count > 0;
             }
         }
 
