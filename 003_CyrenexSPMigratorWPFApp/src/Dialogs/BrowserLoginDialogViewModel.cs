@@ -226,14 +226,15 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                         IsLoaded = true;
                         return;
                     }
+                    IsLoaded = true;
                     CloseBrowserWindow();
                 }
                 IsLoaded = true;
             }
             catch (Exception ex)
             {
-                // In this handler the catch does not set IsLoaded, so the error is published only
-                // if IsLoaded was already true.
+                // Set before closing so the error message is actually published.
+                IsLoaded = true;
                 _errorMsg = ex.GetExceptionMessage();
                 CloseBrowserWindow();
             }
