@@ -232,7 +232,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ColumnMappingDialog
                         }
                     }
                 }
-                else _rawSourceColumns.AddRange(Constant.DefaultColumns.Select(s => CreatePropertyColumn(s)));
+                else _rawSourceColumns.AddRange(Constant.DefaultColumns.Select(s => CreatePropertyColumn(s)).Where(c => !_rawSourceColumns.Any(r => r.Name.EqualInvariant(c.Name))).ToList());
             }
 
             // The complete list is published once; ContentTypeSelectionChanged later narrows this
@@ -382,7 +382,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ColumnMappingDialog
                         // ones hold exactly one name in MappedColumn.
                         if (item.IsMulti)
                         {
-                            destinationColumns[i].MappedColumns.Add(mappedField.Name);
                             item.MappedColumns.Add(mappedField.Name);
                         }
                         else
@@ -559,8 +558,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ColumnMappingDialog
 
         private void PrepareMappings()
         {
-            // The list is created once and reused across calls.
-            if (_columnMappings == null) _columnMappings = new List<SKFieldMappingInfo>();
+            // A fresh list is created on each call.
+            _columnMappings = new List<SKFieldMappingInfo>();
 
             foreach (var item in destinationColumns)
             {
