@@ -137,9 +137,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
             MigrationConfig = migrationBaseFactory.MigrationConfig;
             LoadingMsg = "Please wait this might take several seconds";
         }
-        public DialogBase(IMigrationBaseFactory migrationBaseFactory)
+        public DialogBase(IMigrationBaseFactory migrationBaseFactory) : this()
         {
-
+            MigrationBaseFactory = migrationBaseFactory;
         }
         public DialogBase(IEventAggregator eventAggregator, SKGovernance.Services.Factory.IGovernanceBaseFactory governanceBaseFactory) : this()
         {
