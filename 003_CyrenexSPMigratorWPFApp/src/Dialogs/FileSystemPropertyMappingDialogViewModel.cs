@@ -480,7 +480,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
             if (destColumn != null)
             {
                 destColumn.MappedColumn = null;
-                destColumn.MappedColumns = new BindableCollection<string>();
+                destColumn.MappedColumns = new BindableCollection<string>() { null };
                 destColumn.MappedFields = new List<SKField>();
             }
         }
@@ -494,7 +494,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                     // "Enterprise Keywords" is matched through the field named
                     // TaxKeywordTaxHTField, and other names are compared case-insensitively. With
                     // no match, removing null changes nothing.
-                    var removedValue = column.MappedFields.FirstOrDefault(i => columnName == "Enterprise Keywords" ? i.DisplayName.Equals("TaxKeywordTaxHTField") : i.DisplayName.ToLowerInvariant() == columnName.ToLowerInvariant());
+                    var removedValue = column.MappedFields.FirstOrDefault(i => columnName == "Enterprise Keywords" ? "TaxKeywordTaxHTField".Equals(i.DisplayName ?? i.InternalName) : (i.DisplayName ?? i.InternalName ?? string.Empty).ToLowerInvariant() == columnName.ToLowerInvariant());
                     // If no row matches, the next line throws, and the exception is logged.
                     var destColumn = DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name);
 
@@ -520,10 +520,15 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                 SourceColumns.Remove(property);
                 foreach (var column in DestinationColumns)
                 {
-                    if (column.MappedColumn == property)
+                    if (column.IsMulti && column.MappedColumns != null && column.MappedColumns.Contains(property))
+                    {
+                        RemoveMultiColumnMapping(property, column);
+                    }
+                    else if (column.MappedColumn == property)
                     {
                         column.MappedColumn = null;
-                        column.MappedColumns = new BindableCollection<string>();
+                        column.MappedColumns = new BindableCollection<string>() { null };
+                        column.MappedFields = new List<SKField>();
                     }
                 }
             }
