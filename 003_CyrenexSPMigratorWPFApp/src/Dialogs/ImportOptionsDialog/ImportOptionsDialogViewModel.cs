@@ -552,6 +552,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ImportOptionsDialog
         /// </summary>
         public async void PrepareColumnMappings()
         {
+            await PrepareColumnMappingsAsync();
+        }
+
+        private async Task PrepareColumnMappingsAsync()
+        {
             FileSystemColumnMappings = new List<SKFieldMappingInfo>();
             if (!IsMapFieldsClicked)
             {
@@ -591,7 +596,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ImportOptionsDialog
                 {
                     var powerShellScriptGenerationDialog =
                         new PowerShellScriptGenerationDialogViewModel(MigrationBaseFactory);
-                    PrepareColumnMappings();
+                    await PrepareColumnMappingsAsync();
                     using (var scriptGenerator = MigrationBaseFactory.GetInstance<ISKScriptGenerator>())
                     {
                         // Generation runs off the UI thread, and the generator is disposed once
