@@ -491,8 +491,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PropertyTemplateDialog
         }
 
         /// <summary>
-        /// The flag is cleared in finally so that a failure while opening does not leave further
-        /// openings blocked.
+        /// The flag is cleared when MapColumns finishes, or in catch if opening fails, so that a
+        /// failure while opening does not leave further openings blocked.
         /// </summary>
         public void MapFields()
         {
@@ -506,9 +506,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PropertyTemplateDialog
                 catch (Exception ex)
                 {
                     MigrationConfig.Logger.LogException(ex);
-                }
-                finally
-                {
                     isAlreadyPopupOpened = false;
                 }
             }
@@ -516,20 +513,31 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PropertyTemplateDialog
 
         public async void MapColumns()
         {
-            IsBusy = true;
-            var columnMappingDialog = new AlfrescoFieldMappingDialogViewModel(MigrationBaseFactory, EventAggregator, CurrentViewModelId, InputDataPackage, MigrationModule, _alfrescoService, _aspectNames, _aspectProperties);
-            // Data is loaded on a worker thread before the popup is shown.
-            await Task.Run(() => columnMappingDialog.PopulateData(false));
-            var dialogResult = await DialogManager.ShowModalPopup(columnMappingDialog, this);
-
-            // Only OK replaces ColumnMappings. On cancel the previous value stays. If that value
-            // is null, saved or automatic mappings are loaded when the copy starts.
-            if (dialogResult.Result == MetroDialogResult.Ok)
+            try
             {
-                var message = (ColumnMappingMessage)dialogResult.Data;
-                ColumnMappings = message.ColumnMappings;
+                IsBusy = true;
+                var columnMappingDialog = new AlfrescoFieldMappingDialogViewModel(MigrationBaseFactory, EventAggregator, CurrentViewModelId, InputDataPackage, MigrationModule, _alfrescoService, _aspectNames, _aspectProperties);
+                // Data is loaded on a worker thread before the popup is shown.
+                await Task.Run(() => columnMappingDialog.PopulateData(false));
+                var dialogResult = await DialogManager.ShowModalPopup(columnMappingDialog, this);
+
+                // Only OK replaces ColumnMappings. On cancel the previous value stays. If that value
+                // is null, saved or automatic mappings are loaded when the copy starts.
+                if (dialogResult.Result == MetroDialogResult.Ok)
+                {
+                    var message = (ColumnMappingMessage)dialogResult.Data;
+                    ColumnMappings = message.ColumnMappings;
+                }
             }
-            IsBusy = false;
+            catch (Exception ex)
+            {
+                MigrationConfig.Logger.LogException(ex);
+            }
+            finally
+            {
+                IsBusy = false;
+                isAlreadyPopupOpened = false;
+            }
         }
 
         public async void MapContentTypes()
