@@ -943,6 +943,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
             catch (Exception ex)
             {
                 MigrationConfig.Logger.LogException(ex, "");
+                throw;
             }
         }
 
@@ -1081,6 +1082,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
             catch (Exception ex)
             {
                 MigrationConfig.Logger.LogException(ex, "");
+                throw;
             }
             finally
             {
