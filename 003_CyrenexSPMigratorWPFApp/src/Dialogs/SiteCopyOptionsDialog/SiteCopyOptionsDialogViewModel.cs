@@ -404,7 +404,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.SiteCopyOptionsDialog
                 }
                 else
                 {
-                    canProceed = true;
+                    // A copy of several sites (IsMultipleList) is given no title.
+                    canProceed = canProceed || CanProceedCopyForMysites || IsMultipleList;
                 }
                 ProceedCopy(canProceed);
             }
