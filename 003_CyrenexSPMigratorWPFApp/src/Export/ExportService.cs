@@ -744,6 +744,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Export
             catch (Exception ex)
             {
                 MigrationConfig.Logger.LogException(ex, "While exporting data following exception occurred: ");
+                throw;
             }
         }
 
@@ -894,7 +895,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Export
                     var metadatFolderDetails = CheckForUrlLimit(srcfilePath + "\\_metainfo_", currentDestinationPath);
                     desPath = metadatFolderDetails.Item2;
                     parentfolder = metadatFolderDetails.Item1;
-                    desPath = Path.Combine(currentDestinationPath, (srcfilePath + "\\_metainfo_"));
                     CreateDirectoryIfNotExists(desPath, parentfolder);
                 }
                 await Task.Run(() => ExportListToExcel(listItems, library, desPath, parentfolder, srcWeb));
