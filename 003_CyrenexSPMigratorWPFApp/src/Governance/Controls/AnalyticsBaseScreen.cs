@@ -394,14 +394,18 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                     selectedItem = GraphItems.FirstOrDefault(s => s?.ID == chartCoreView.ViewModelId);
                 }
                 // Remove runs before the index check because InsertIndex is counted against the
-                // list as it was before the move. Example: with 5 widgets, dropping the first one
-                // after the last gives InsertIndex 5; after removal Count is 4, so 5 > 4 and the
-                // widget is appended instead of inserted out of range.
+                // list as it was before the move, so it is shifted down by one when the widget
+                // moves forward. Example: with 5 widgets, dropping the first one after the last
+                // gives InsertIndex 5, shifted to 4; after removal Count is 4, so the widget
+                // ends up last.
+                var insertIndex = dropInfo.InsertIndex;
+                var oldIndex = GraphItems.IndexOf(selectedItem);
+                if (oldIndex >= 0 && oldIndex < insertIndex) insertIndex--;
                 GraphItems.Remove(selectedItem);
-                if (dropInfo.InsertIndex > GraphItems.Count) {
+                if (insertIndex > GraphItems.Count) {
                     GraphItems.Add(selectedItem);
                 } else {
-                    GraphItems.Insert(dropInfo.InsertIndex, selectedItem);
+                    GraphItems.Insert(insertIndex, selectedItem);
                 }
             }
             catch (Exception ex)
