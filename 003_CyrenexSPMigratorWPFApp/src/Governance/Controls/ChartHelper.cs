@@ -16,10 +16,21 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
     public static class ChartHelper
     {
         /// <summary>
-        /// Power of ten removed by the last GetTrimmedValue call. Every generator returns this as
-        /// MaxY, so generations running at the same time overwrite each other's value.
+        /// Power of ten removed by the last GetTrimmedValue call. Generations running at the same
+        /// time overwrite each other's value, so generators compute their own MaxY.
         /// </summary>
         public static int MaxLimitY = 0;
+
+        private static int GetMaxLimitExponent(decimal maxValue)
+        {
+            int exponent = 0;
+            while (maxValue >= 10)
+            {
+                exponent++;
+                maxValue = maxValue / 10;
+            }
+            return exponent;
+        }
         /// <summary>
         /// To Find the Max Activity Count
         /// </summary>
@@ -131,8 +142,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                 foreach (var activity in activityData)
                 {
                     // Select is deferred, so trimming runs inside the dispatcher callback when
-                    // ChartValues enumerates it. Awaiting that callback is what makes MaxLimitY
-                    // current at the return.
+                    // ChartValues enumerates it.
                     var values = activity.Activities.Select(s => new ObservableValue { Value = GetTrimmedValue(s.Count, stackMaxValue) });
                     await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -144,7 +154,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                         });
                     }));
                 }
-                return (series, MaxLimitY);
+                return (series, GetMaxLimitExponent(stackMaxValue));
             }
             else
             {
@@ -218,7 +228,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                         }));
                     }
                 }
-                return (series, MaxLimitY);
+                return (series, GetMaxLimitExponent(maxValue));
             }
             else
             {
@@ -238,7 +248,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             SeriesCollection series = null;
             var maxValue = ChartHelper.GetMaxActivityDataCount(activities);
             // Unlike the other generators, there is no zero check here, so a collection is
-            // returned even without activity. MaxY then comes from whatever trim last ran.
+            // returned even without activity. MaxY is then 0.
             await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 series = new SeriesCollection
@@ -287,7 +297,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                     }));
                 }
             }
-            return (series, MaxLimitY);
+            return (series, GetMaxLimitExponent(maxValue));
         }
 
         /// <summary>
