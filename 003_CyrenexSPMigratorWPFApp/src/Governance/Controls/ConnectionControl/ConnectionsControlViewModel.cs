@@ -125,8 +125,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ConnectionControl
             ITemporaryMicrosoftConnectionManager _temporaryMicrosoftConnectionManager = IoC.Get<ITemporaryMicrosoftConnectionManager>();
             List<Cyrenex.SPMigrator.Helper.Common.MicrosoftConnection> allMicrosoftConnections = _temporaryMicrosoftConnectionManager.GetAllMicrosoftConnections();
             allMicrosoftConnections.AddRange(_microsoftConnectionManager.GetAllMicrosoftConnection());
-            // Select is lazy and is enumerated twice below. _allConnections and Connections
-            // therefore hold different Connection objects for the same tenant account.
+            // Materialised once, so _allConnections and Connections hold the same Connection
+            // objects for each tenant account.
             var fromMicrosoftConnections = allMicrosoftConnections.Select(user => new Cyrenex.SPMigrator.Helper.Common.Connection
             {
                 MicrosoftConnections = new List<MicrosoftConnection> { user },
@@ -142,7 +142,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ConnectionControl
                 AuthenticationType = user.AuthenticationType,
                 ConnectedDate = user.ConnectedDate,
                 Environment = SharePointEnvironment.Production
-            });
+            }).ToList();
 
             _allConnections.AddRange(fromMicrosoftConnections);
             Connections.AddRange(fromMicrosoftConnections);
@@ -270,9 +270,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ConnectionControl
                     _connectionManager.DeleteConnection(connection);
                 }
                 Connections.Remove(connection);
-                // The display list removes this object. The master list removes the first entry
-                // with the same SiteUrl.
-                _allConnections.Remove(_allConnections.FirstOrDefault(c => c.SiteUrl == connection.SiteUrl));
+                // The display list and the master list both remove this object.
+                _allConnections.Remove(connection);
                 // Mode Delete is not reloaded by this class's own AutoConnect handler.
                 EventAggregator.PublishOnBackgroundThread(new AutoConnectMessage { Connection = connection, Mode = ConnectionSaveMode.Delete });
                 HasItems = Connections.Count > 0;
