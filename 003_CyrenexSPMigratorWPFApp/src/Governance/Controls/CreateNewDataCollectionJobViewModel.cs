@@ -207,6 +207,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                                 // Sends the user back to the connection step; CurrentScreenNumber
                                 // is 2 at this point, so this goes to 1.
                                 NavigateToNextScreen(true);
+                                break;
                             }
                         }
                         JobVisibility = Visibility.Visible;
