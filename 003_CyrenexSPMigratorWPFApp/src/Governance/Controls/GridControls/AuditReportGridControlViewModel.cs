@@ -603,7 +603,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 (IsColumAvailable("Activity Path") && !string.IsNullOrEmpty(audit.ObjectId) && audit.ObjectId.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
                 (IsColumAvailable("Activity") && audit.Operation.GetEnumDescription().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
 
-                (IsColumAvailable("Site Url") && !string.IsNullOrEmpty(audit.Site) && audit.SiteUrl.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
+                (IsColumAvailable("Site Url") && !string.IsNullOrEmpty(audit.SiteUrl) && audit.SiteUrl.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
                 (IsColumAvailable("Site Collection Url") && !string.IsNullOrEmpty(audit.SiteCollectionUrl) && audit.SiteCollectionUrl.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
                 (IsColumAvailable("Site") && !string.IsNullOrEmpty(audit.Site) && audit.Site.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
                 (IsColumAvailable("Details") && !string.IsNullOrEmpty(audit.Details) && audit.Details.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
