@@ -96,7 +96,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     Items = CollectionViewSource.GetDefaultView(docAnalytics);
                     HasItems = docAnalytics.Count > 0;
                 }
-                if (IsViewAll)
+                if (IsViewAll && docAnalytics != null)
                 {
                     // Only the full view keeps the fetched list. Search, closing search and export
                     // all read it, and search never overwrites it.
@@ -138,7 +138,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     Items = CollectionViewSource.GetDefaultView(docAnalytics);
                     HasItems = docAnalytics.Count > 0;
                 }
-                if (IsViewAll)
+                if (IsViewAll && docAnalytics != null)
                 {
                     _documentAnalytics = docAnalytics;
                     Items.GroupDescriptions.Add(new PropertyGroupDescription("Web.WebTitle"));
