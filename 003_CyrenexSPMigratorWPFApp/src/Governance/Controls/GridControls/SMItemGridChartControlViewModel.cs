@@ -354,7 +354,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 var docs = await DocumentsAnalytics.GetUniquePermissionDocuments(Connection, SMResources, AuditFilter.Limit);
                 if (docs != null)
                 {
-                    Items = CollectionViewSource.GetDefaultView(docs);
+                    await Application.Current.Dispatcher.BeginInvoke(new Action(() => Items = CollectionViewSource.GetDefaultView(docs)));
                 }
                 if (IsViewAll)
                 {
@@ -388,7 +388,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 var docs = await DocumentsAnalytics.GetExternallySharedDocuments(Connection, SMResources, AuditFilter.Limit);
                 if (docs != null)
                 {
-                    Items = CollectionViewSource.GetDefaultView(docs);
+                    await Application.Current.Dispatcher.BeginInvoke(new Action(() => Items = CollectionViewSource.GetDefaultView(docs)));
                 }
                 if (IsViewAll)
                 {
