@@ -124,7 +124,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 if (popularUsers != null)
                 {
                     _smResources = popularUsers.Select(s => s.Property).ToList();
-                    Items = CollectionViewSource.GetDefaultView(popularUsers.Select(s => new SMResourceItem { SMResource = s.Property, Count = s.Count }));
+                    Application.Current.Dispatcher.Invoke(() => { Items = CollectionViewSource.GetDefaultView(popularUsers.Select(s => new SMResourceItem { SMResource = s.Property, Count = s.Count })); });
                 }
             }
             catch (Exception ex)
@@ -208,7 +208,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 case ReportItemType.SiteWithNoDocumentActivates:
                     // Only this report type is rebuilt, and Items becomes the full last-loaded
                     // set, not a page of it.
-                    Items = CollectionViewSource.GetDefaultView(_smResources.Select(s => new SMResourceItem { SMResource = s }));
+                    if (_smResources != null)
+                        Items = CollectionViewSource.GetDefaultView(_smResources.Select(s => new SMResourceItem { SMResource = s }));
                     break;
                 
             }
