@@ -200,7 +200,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
 
                     // The grid binds to the default view of the raw list itself. A later
                     // GetDefaultView on the same list returns this same view.
-                    Items = CollectionViewSource.GetDefaultView(_rawspWebs);
+                    Application.Current.Dispatcher.Invoke(new System.Action(() =>
+                    {
+                        Items = CollectionViewSource.GetDefaultView(_rawspWebs);
+                    }));
                 }
                 else
                 {
@@ -246,10 +249,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
 
                 SelectedColumnNames = new List<string>(GetSelectedColumnNames());
 
-                Items = CollectionViewSource.GetDefaultView(_rawspWebs);
-                // Rows are grouped by site collection, so subwebs of one collection appear
-                // together.
-                Items.GroupDescriptions.Add(new PropertyGroupDescription("SiteCollectionUrl"));
+                Application.Current.Dispatcher.Invoke(new System.Action(() =>
+                {
+                    Items = CollectionViewSource.GetDefaultView(_rawspWebs);
+                    // Rows are grouped by site collection, so subwebs of one collection appear
+                    // together.
+                    Items.GroupDescriptions.Add(new PropertyGroupDescription("SiteCollectionUrl"));
+                }));
             }
             catch (Exception ex) { GoverananceConfig.Logger.LogException(ex); }
             finally { IsBusy = false; }
@@ -475,6 +481,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                         switch (ReportItemType)
                         {
                             case ReportItemType.TopSitesBySize:
+                            case ReportItemType.TopEmptySites:
                             case ReportItemType.TopSharedSitesBySize:
                             case ReportItemType.WebsStatistics:
                                 // A row matches if any currently shown column contains the text,
@@ -551,6 +558,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     // Every report type here is shown grouped by site collection, including the
                     // size reports, whose first load is not grouped.
                     Items = CollectionViewSource.GetDefaultView(_rawspWebs);
+                    Items.GroupDescriptions.Clear();
                     Items.GroupDescriptions.Add(new PropertyGroupDescription("SiteCollectionUrl"));
                     HasItems = _rawspWebs.Count > 0;
                     break;
