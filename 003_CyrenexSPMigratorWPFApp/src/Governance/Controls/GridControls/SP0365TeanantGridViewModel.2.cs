@@ -152,6 +152,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 int limit = AuditFilter.Limit;
                 AuditFilter.Limit = 0;
                 IEnumerable<SPO365TenantSite> popularUsers = await SiteAnalytics.GetRecentActiveSites(SMResources, AuditFilter);
+                AuditFilter.Limit = limit;
                 popularUsers = popularUsers.OrderByDescending(s => s.LastActivityOn);
                 // HasItems is computed before Take, so it reflects the whole result. A limit of 0
                 // skips Take and keeps every site.
@@ -191,7 +192,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     DataGridColumnNames = new BindableCollection<DataGridHeader>(ModelHelper.GetSitesWithLastModifiedColumns());
                     Title = "Sites with last activity";
                     if (!string.IsNullOrEmpty(ViewFilterText))
-                        AuditFilter.ViewFilters.Add(new ViewFilter());
+                        PrepareViewFilters();
                     await Task.Run(PrepareSitesWithLastModified);
                     break;
                 case ReportItemType.TopSitesBySize:
