@@ -149,10 +149,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                          item.SubdomainName.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
                         (IsColumAvailable("Site created") && !string.IsNullOrEmpty(item.Created.ToString()) &&
                          item.Created.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
-                        (IsColumAvailable("Owner") &&
+                        (IsColumAvailable("Owner") && !string.IsNullOrEmpty(item.ManagedPath) &&
                          item.ManagedPath.Contains(SearchText,
                              StringComparison.InvariantCultureIgnoreCase)) ||
-                        (IsColumAvailable("URL") &&
+                        (IsColumAvailable("URL") && !string.IsNullOrEmpty(item.SubdomainName) &&
                          item.SubdomainName.Contains(SearchText,
                              StringComparison.InvariantCultureIgnoreCase)) 
                         )));
