@@ -227,7 +227,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                         (IsColumAvailable("Is built in") &&
                          BooleanToYesNoText(item.IsBuiltIn).Contains(SearchText,
                              StringComparison.InvariantCultureIgnoreCase)) ||
-                        (IsColumAvailable("Sortable") &&
+                        (IsColumAvailable("Sortable") && item.Sortable.HasValue &&
                          BooleanToYesNoText(item.Sortable.Value).Contains(SearchText,
                              StringComparison.InvariantCultureIgnoreCase)) ||
                         (IsColumAvailable("Sealed") &&
