@@ -205,7 +205,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                          item.SiteContentClass.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
                         (IsColumAvailable("Content Source") && !string.IsNullOrEmpty(item.ContentSource) &&
                          item.ContentSource.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)) ||
-                        (IsColumAvailable("Content Target") &&
+                        (IsColumAvailable("Content Target") && !string.IsNullOrEmpty(item.ContentTarget) &&
                          item.ContentTarget.Contains(SearchText,
                              StringComparison.InvariantCultureIgnoreCase)) ||
                         (IsColumAvailable("Different Hash") &&
