@@ -145,12 +145,16 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
             // The busy indicator stays on for at least 600 ms before the rows are restored.
             await Task.Delay(600);
 
-            Items = CollectionViewSource.GetDefaultView(_rawSPItemProperties);
-            // Restored rows and search hits are grouped by UserName. The first load is sorted but
-            // not grouped.
-            Items.GroupDescriptions.Add(new PropertyGroupDescription("UserName"));
+            if (_rawSPItemProperties != null)
+            {
+                Items = CollectionViewSource.GetDefaultView(_rawSPItemProperties);
+                // Restored rows and search hits are grouped by UserName. The first load is sorted but
+                // not grouped.
+                Items.GroupDescriptions.Clear();
+                Items.GroupDescriptions.Add(new PropertyGroupDescription("UserName"));
+            }
 
-            HasItems = _rawSPItemProperties.Count > 0;
+            HasItems = _rawSPItemProperties?.Count > 0;
             IsBusy = false;
         }
 
