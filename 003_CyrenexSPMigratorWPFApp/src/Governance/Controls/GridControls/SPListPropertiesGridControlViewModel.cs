@@ -943,17 +943,16 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 DateFilterVisibility = Visibility.Collapsed;
                 IsBusy = true;
                 FillAuditFilterDate();
-                // The limit is set before the query here, while columns and view filters are
-                // prepared after it, unlike the other Prepare methods.
-                if (IsViewAll)
-                    AuditFilter.Limit = 0;
-                var sharingLinks = await ListAnalytics.GetListLibrariesByUniqueItems(Connection, SMResources, AuditFilter);
+                // The limit, columns and view filters are set before the query, as in the other
+                // Prepare methods.
                 if (IsViewAll)
                 {
+                    AuditFilter.Limit = 0;
                     SelectedColumnNames = new List<string>(GetSelectedColumnNames());
                     PrepareViewFilters();
                 }
-                else
+                var sharingLinks = await ListAnalytics.GetListLibrariesByUniqueItems(Connection, SMResources, AuditFilter);
+                if (!IsViewAll)
                 {
                     TotalCountVisibility = Visibility.Visible;
                     TotalCountMessage = "Top List/Libraies with unique item permissions";
@@ -1273,6 +1272,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 case ReportItemType.TopLibrariesWithHighestDocuments:
                 case ReportItemType.HiddenListsAndLibraries:
                 case ReportItemType.EmptyLists:
+                case ReportItemType.ListStatistics:
+                case ReportItemType.Lists:
+                case ReportItemType.Libraries:
                     return "Web Title";
                 case ReportItemType.TopListsAndLibrarieshighestItems:
                 case ReportItemType.TopListsAndLibrariesBySettings:
