@@ -201,7 +201,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 case ReportItemType.UsersWithHighestPrevilege:
                     // Rebinds to the full list from the last view-all load.
                     Items = CollectionViewSource.GetDefaultView(_userPrevileges);
-                    Items.GroupDescriptions.Add(new PropertyGroupDescription("HighestPrevilege"));
+                    if (Items.GroupDescriptions.Count == 0)
+                        Items.GroupDescriptions.Add(new PropertyGroupDescription("HighestPrevilege"));
                     break;
             }
             HasItems = _userPrevileges.Count > 0;
