@@ -194,8 +194,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
             // Keeps the busy indicator up for 600 ms before the list is swapped back.
             await Task.Delay(600);
             // Rebinds to the full list from the last view-all load.
-            Items = CollectionViewSource.GetDefaultView(_rawUserStatistics);
-            HasItems = _rawUserStatistics.Count > 0;
+            if (_rawUserStatistics != null)
+            {
+                Items = CollectionViewSource.GetDefaultView(_rawUserStatistics);
+                HasItems = _rawUserStatistics.Count > 0;
+            }
             IsBusy = false;
         }
 
