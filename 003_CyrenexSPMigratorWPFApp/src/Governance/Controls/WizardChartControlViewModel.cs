@@ -167,7 +167,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             }
 
             // Reached only when UserName is empty and UserId is null.
-            return reportView.UserId?[0].ToString() ?? reportView.UserName?[0].ToString();
+            return reportView.UserId?[0].ToString() ?? (reportView.UserName?.Length > 0 ? reportView.UserName[0].ToString() : null);
         }
 
         public async void PrepareRecentSecurityActivities()
@@ -204,6 +204,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             catch (Exception ex)
             {
                 GovernanceConfig.Logger.LogException(ex);
+            }
+            finally
+            {
+                this.IsBusy = false;
             }
         }
 
