@@ -338,8 +338,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Reports
 
             childGovernanceConfig.Scope = governanceConfigPackage.Scope.BeginLifetimeScope(bulider =>
             {
-                bulider.RegisterInstance(GovernanceConfig);
-                bulider.RegisterInstance(GovernanceConfig)
+                bulider.RegisterInstance(childGovernanceConfig);
+                bulider.RegisterInstance(childGovernanceConfig)
                 .As<CyrenexBaseConfig>();
             });
             IGovernanceBaseFactory childFactory = childGovernanceConfig.Scope.Resolve<IGovernanceBaseFactory>();
