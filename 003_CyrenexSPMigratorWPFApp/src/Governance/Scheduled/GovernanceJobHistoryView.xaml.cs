@@ -11,6 +11,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
     {
         public GovernanceJobHistoryView()
         {
+            InitializeComponent();
         }
     }
 }
