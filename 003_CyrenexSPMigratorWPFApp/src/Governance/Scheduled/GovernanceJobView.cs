@@ -177,6 +177,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
                         return DateTime.MinValue;
                     case GovernanceScheduleInterval.Monthly:
                         var Month = JsonConvert.DeserializeObject<Monthly>(scheduledJobView.IntervalConfiguration);
+                        if (Month == null) return DateTime.MinValue;
                         var scheduledTime = Month.SchduleDate;
                         var monthStartsFrom = scheduledJobView.StartsFrom.ToLocalTime();
                         var localTime = Helper.DateTimeHelper.ConvertUTCTimeToLocal(Month.Time);
@@ -189,13 +190,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
 
                         // This month's scheduled day is used while that day and its time of day
                         // (UTC) have not passed.
-                        if (Month != null && Month.SchduleDate.Day >= DateTime.UtcNow.Day && scheduledTime.TimeOfDay >= DateTime.UtcNow.TimeOfDay)
+                        if (Month != null && Month.SchduleDate.Day <= DateTime.DaysInMonth(DateTime.UtcNow.Year, DateTime.UtcNow.Month) && (Month.SchduleDate.Day > DateTime.UtcNow.Day || (Month.SchduleDate.Day == DateTime.UtcNow.Day && scheduledTime.TimeOfDay >= DateTime.UtcNow.TimeOfDay)))
                             return new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
 
-                        // Scheduled on January 29 to 31, the next month may be a short February.
+                        // In January, a scheduled day of 29 to 31 may not fit a short February.
                         // Day 29 fits only in a leap year; otherwise the run skips two months
                         // ahead.
-                        if (scheduledTime.Month == 1 && scheduledTime.Day > 28)
+                        if (DateTime.UtcNow.Month == 1 && scheduledTime.Day > 28)
                         {
                             if (scheduledTime.Day == 29 && DateTime.DaysInMonth(DateTime.UtcNow.Year, 2) == 29)
                             {
