@@ -140,10 +140,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
                             if (Math.Abs((scheduledJobView.LastRan - DateTime.UtcNow).Days) < 8) return scheduledJobView.LastRan.AddDays(7);
                             // Example: today Wednesday (3) and Day Monday (1) gives 5 days. The
                             // same weekday gives 7, or 0 while today's slot is still ahead.
-                            var nextDayDifference = 7 - Math.Abs((int)Week.Day - (int)DateTime.UtcNow.DayOfWeek);
+                            var nextDayDifference = ((int)Week.Day - (int)DateTime.UtcNow.DayOfWeek + 6) % 7 + 1;
                             if (nextDayDifference == 7 && Week.Time >= DateTime.UtcNow.TimeOfDay) nextDayDifference = 0;
                             var nextDate = DateTime.UtcNow.AddDays(nextDayDifference);
-                            return new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, nextDate.Day, Week.Time.Hours, Week.Time.Minutes, Week.Time.Seconds, Week.Time.Milliseconds);
+                            return new DateTime(nextDate.Year, nextDate.Month, nextDate.Day, Week.Time.Hours, Week.Time.Minutes, Week.Time.Seconds, Week.Time.Milliseconds);
                         }
                         return DateTime.MinValue;
                     case GovernanceScheduleInterval.Monthly:
@@ -158,22 +158,23 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
                         if ((monthCurrentTime - DateTime.Now).TotalHours > 0)
                             return monthCurrentTime;
 
-                        if (Month != null && Month.SchduleDate.Day >= DateTime.UtcNow.Day && scheduledTime.TimeOfDay < DateTime.UtcNow.TimeOfDay)
+                        if (Month != null && (Month.SchduleDate.Day > DateTime.UtcNow.Day || (Month.SchduleDate.Day == DateTime.UtcNow.Day && scheduledTime.TimeOfDay >= DateTime.UtcNow.TimeOfDay)) && scheduledTime.Day <= DateTime.DaysInMonth(DateTime.UtcNow.Year, DateTime.UtcNow.Month))
                             return new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
 
                         // Scheduled on January 29 to 31: day 29 runs next month only in a leap
-                        // year, otherwise two months ahead.
+                        // year, otherwise in the first later month that has that day.
                         if (scheduledTime.Month == 1 && scheduledTime.Day > 28)
                         {
                             if (scheduledTime.Day == 29 && DateTime.DaysInMonth(DateTime.UtcNow.Year, 2) == 29)
                             {
                                 nextMonthDate = DateTime.UtcNow.AddMonths(1);
-                                return new DateTime(DateTime.UtcNow.Year, nextMonthDate.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
+                                return new DateTime(nextMonthDate.Year, nextMonthDate.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
                             }
                             else
                             {
-                                nextMonthDate = DateTime.UtcNow.AddMonths(2);
-                                return new DateTime(DateTime.UtcNow.Year, nextMonthDate.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
+                                nextMonthDate = DateTime.UtcNow.AddMonths(1);
+                                while (DateTime.DaysInMonth(nextMonthDate.Year, nextMonthDate.Month) < scheduledTime.Day) nextMonthDate = nextMonthDate.AddMonths(1);
+                                return new DateTime(nextMonthDate.Year, nextMonthDate.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
                             }
                         }
                         else if (scheduledTime.Day == 31)
@@ -190,7 +191,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
                                 case 10:
                                 case 12:
                                     nextMonthDate = DateTime.UtcNow.AddMonths(1);
-                                    return new DateTime(DateTime.UtcNow.Year, nextMonthDate.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
+                                    return new DateTime(nextMonthDate.Year, nextMonthDate.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
                                 default:
                                     nextMonthDate = DateTime.UtcNow.AddMonths(2);
                                     return new DateTime(DateTime.UtcNow.Year, nextMonthDate.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
@@ -198,8 +199,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
                         }
                         else
                         {
-                            // Every other scheduled day gives MinValue, so no next run is shown.
-                            return DateTime.MinValue;
+                            // Every other scheduled day runs in the next month that has that day.
+                            nextMonthDate = DateTime.UtcNow.AddMonths(1);
+                            while (DateTime.DaysInMonth(nextMonthDate.Year, nextMonthDate.Month) < scheduledTime.Day) nextMonthDate = nextMonthDate.AddMonths(1);
+                            return new DateTime(nextMonthDate.Year, nextMonthDate.Month, scheduledTime.Day, scheduledTime.Hour, scheduledTime.Minute, scheduledTime.Second);
                         }
                     default:
                         return DateTime.MinValue;
