@@ -27,7 +27,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
         /// </summary>
         public List<SKCloudItemInfo> FilterItems(List<SKCloudItemInfo> items, ContentMigrationTemplateMessage templateMsg)
         {
-            // Declared outside the try so the catch can return what was gathered before a failure.
+            // Collects the matching items and their parent items.
             var siteDataItems = new List<SKCloudItemInfo>();
             try
             {
@@ -97,8 +97,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
             }
             catch (Exception)
             {
-                // Any failure returns the items gathered so far instead of throwing.
-                return siteDataItems ?? new List<SKCloudItemInfo>();
+                // Any failure is passed on to the caller rather than returning an incomplete list.
+                throw;
             }
         }
     }
