@@ -202,7 +202,10 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         {
             if (e.SaveMode == SaveMode.Save)
             {
-                e.Report.Module = this.MigrationModule;
+                if (e.Report.Module != MigrationModule.BulkImport && e.Report.Module != MigrationModule.BulkExport)
+                {
+                    e.Report.Module = this.MigrationModule;
+                }
                 e.Report.CorrelationId = this.ViewModelId;
                 e.Report.IsTurboMode = false;
 
