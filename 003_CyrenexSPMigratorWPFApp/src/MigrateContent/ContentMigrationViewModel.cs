@@ -530,10 +530,11 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 var listOfDestinationIds = new List<string>();
                 if (TargetItemsExplorer.SelectedResources.Any())
                 {
-                    // The source table's ID index is reused for the target rows, so both tables
-                    // must place the ID column at the same position. When no target rows are
-                    // selected, an empty list is passed.
-                    listOfDestinationIds = TargetItemsExplorer.SelectedResources.Select(i => i.ItemArray[iDColumnIndex].ToString()).ToList();
+                    // The ID index is read from the target table, so its column position may
+                    // differ from the source. When no target rows are selected, an empty list is
+                    // passed.
+                    var destIdColumnIndex = TargetItemsExplorer.SelectedResources.FirstOrDefault().Table.Columns.IndexOf("ID");
+                    listOfDestinationIds = TargetItemsExplorer.SelectedResources.Select(i => i.ItemArray[destIdColumnIndex].ToString()).ToList();
                 }
                 // The listener is started before the migrator produces items. FinishAddItems must
                 // come before awaiting it, or the await never ends because the listener keeps
@@ -605,6 +606,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         // ActionType is set before Copy because StartMigration later routes on it
                         // to choose between copy and pre-check.
                         MigrationConfig.ActionType = ActionType = isPreCheck ? ActionType.Precheck : ActionType.Copy;
+                        try
+                        {
                         // The pitfall lookup runs off the UI thread because it queries the target
                         // list.
                         var skPitfall = await Task.Run(() =>
@@ -625,9 +628,17 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         else
                             await Copy();
 
-                        // Copy awaits the whole run, including the worker task, so the flags clear
-                        // only after the copy or pre-check has finished.
-                        IsBusy = IsAlreadyOpnedPopup = false;
+                        }
+                        catch (Exception ex)
+                        {
+                            MigrationConfig.Logger.LogException(ex);
+                        }
+                        finally
+                        {
+                            // Copy awaits the whole run, including the worker task, so the flags clear
+                            // only after the copy or pre-check has finished.
+                            IsBusy = IsAlreadyOpnedPopup = false;
+                        }
                     }
             }
 
@@ -685,7 +696,10 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             }
             catch (Exception ex)
             {
+                MigrationConfig.SPInventoryItems.CompleteAdding();
+                await BlockingCollectionHandle;
                 MigrationConfig.Logger.LogException(ex);
+                MigrationStatus = MigrationStatus.Error;
             }
             finally
             {
