@@ -430,13 +430,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         MigrationConfig.Report.Success++;
                         // Size adds up in megabytes: 5,242,880 bytes adds 5.0.
                         MigrationConfig.Report.Size += item.Size / 1024.0 / 1024.0;
-                        if (ActionType != ActionType.PreCheck || !(ActionType == ActionType.PostMigrationCheck))
+                        if (ActionType != ActionType.PreCheck && !(ActionType == ActionType.PostMigrationCheck))
                             UpdateDataConsumed(item.Size);
                         break;
                     case ItemMigrationStatus.PartiallyCopied:
                         MigrationConfig.Report.PartiallyCopied++;
                         MigrationConfig.Report.Size += item.Size / 1024.0 / 1024.0;
-                        if (ActionType != ActionType.PreCheck || !(ActionType == ActionType.PostMigrationCheck))
+                        if (ActionType != ActionType.PreCheck && !(ActionType == ActionType.PostMigrationCheck))
                             UpdateDataConsumed(item.Size);
                         break;
                     case ItemMigrationStatus.Warning:
