@@ -34,6 +34,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             if (await CheckAndShowLowDiskSpaceWarningDialog())
             {
 
+                if (IsAlreadyOpnedPopup)
+                    return;
                 try
                 {
                     ActionType = ActionType.PostCopy;
