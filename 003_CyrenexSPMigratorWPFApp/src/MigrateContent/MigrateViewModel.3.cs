@@ -97,6 +97,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             }
             catch (Exception ex)
             {
+                MigrationConfig.SPInventoryItems.CompleteAdding();
+                await BlockingCollectionHandle;
                 MigrationConfig.Logger.LogException(ex);
             }
             finally
@@ -201,6 +203,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             // true.
             if (await CheckAndShowLowDiskSpaceWarningDialog())
             {
+                bool checkStarted = false;
                 try
                 {
                     // ActionType is set before the selection guard, so it becomes PreCheck even
@@ -209,6 +212,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     if (SourceExplorer.SelectedResources.Count > 0 && !IsMigrationInProgress && !IsBusy)
                     {
                         IsBusy = true;
+                        checkStarted = true;
                         // Fetching the accessible parent webs runs on a worker thread, keeping the
                         // UI thread free while the target is queried.
                         List<string> webUrls = await Task.Run(() => SPContentFactory(TargetConnection, TargetExplorer.SiteUrl, MigrationBaseFactory).GetAccessibleParentWebs());
@@ -277,10 +281,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 }
                 finally
                 {
-                    // Both flags are cleared however the check ended, so the next check or
-                    // migration is not blocked.
-                    IsBusy = false;
-                    IsMigrationInProgress = false;
+                    // Both flags are cleared however the check ended, when this check set them,
+                    // so the next check or migration is not blocked.
+                    if (checkStarted)
+                    {
+                        IsBusy = false;
+                        IsMigrationInProgress = false;
+                    }
                 }
             }
         }
@@ -288,6 +295,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         {
             if (await CheckAndShowLowDiskSpaceWarningDialog())
             {
+                bool checkStarted = false;
                 try
                 {
                     // Set before the selection guard, so ActionType becomes PostCheck even when
@@ -296,6 +304,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     if (SourceExplorer.SelectedResources.Count > 0 && !IsMigrationInProgress && !IsBusy)
                     {
                         IsBusy = true;
+                        checkStarted = true;
                         List<string> webUrls = await Task.Run(() => SPContentFactory(TargetConnection, TargetExplorer.SiteUrl, MigrationBaseFactory).GetAccessibleParentWebs());
 
 
@@ -353,8 +362,11 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 }
                 finally
                 {
-                    IsBusy = false;
-                    IsMigrationInProgress = false;
+                    if (checkStarted)
+                    {
+                        IsBusy = false;
+                        IsMigrationInProgress = false;
+                    }
                 }
             }
         }
