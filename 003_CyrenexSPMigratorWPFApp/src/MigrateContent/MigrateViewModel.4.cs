@@ -36,7 +36,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 // A trailing slash is added only when missing, so "/sites/a" becomes "/sites/a/"
                 // and "/sites/a/" stays as it is.
                 MigrationConfig.CurrentSourceWeb = new SKWebInfo((SourceExplorer.SiteUrl.EndsWith("/") ? SourceExplorer.SiteUrl : SourceExplorer.SiteUrl + "/"), SourceExplorer.SiteName, SourceExplorer.WebId);
-                MigrationConfig.CurrentDestinationWeb = new SKWebInfo((TargetExplorer.SiteUrl.EndsWith("/") ? TargetExplorer.SiteUrl : TargetExplorer.SiteUrl + "/"), TargetExplorer.SiteName, SourceExplorer.WebId);
+                MigrationConfig.CurrentDestinationWeb = new SKWebInfo((TargetExplorer.SiteUrl.EndsWith("/") ? TargetExplorer.SiteUrl : TargetExplorer.SiteUrl + "/"), TargetExplorer.SiteName, TargetExplorer.WebId);
                 MigrationConfig.Template = MigrationTemplate;
                 MigrationConfig.CancellationToken = CancelSource.Token;
                 MigrationConfig.cts = CancelSource;
@@ -428,7 +428,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         // The target's accessible parent webs are fetched on a worker thread for
                         // the options dialog.
                         var webUrls = await Task.Run(() => SPContentFactory(TargetConnection, TargetConnection.SiteUrl, MigrationBaseFactory).GetAccessibleParentWebs());
-                        ViewListCopyOptionsDialog(webUrls, false, false, string.Empty, TargetSiteColumnExplorer.SiteUrl, TargetSiteColumnExplorer.SiteUrl, string.Empty, ListCopyOptionsFor.SiteColumn, SourceSiteColumnExplorer.SiteUrl);
+                        await ViewListCopyOptionsDialog(webUrls, false, false, string.Empty, TargetSiteColumnExplorer.SiteUrl, TargetSiteColumnExplorer.SiteUrl, string.Empty, ListCopyOptionsFor.SiteColumn, SourceSiteColumnExplorer.SiteUrl);
                         IsBusy = false;
                     }
                 }
