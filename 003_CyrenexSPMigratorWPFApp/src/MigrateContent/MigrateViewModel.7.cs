@@ -207,7 +207,16 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 MigrationConfig.CurrentSourceWeb = new SKWebInfo(SourceExplorer.SiteUrl.EndsWith("/") ? SourceExplorer.SiteUrl : SourceExplorer.SiteUrl + "/", SourceExplorer.SiteName, SourceExplorer.WebId);
                 MigrationConfig.CurrentDestinationWeb = new SKWebInfo(TargetExplorer.SiteUrl.EndsWith("/") ? TargetExplorer.SiteUrl : TargetExplorer.SiteUrl + "/", TargetExplorer.SiteName, TargetExplorer.WebId);
                 if (!IsBusy)
-                    await Copy();
+                {
+                    try
+                    {
+                        await Copy();
+                    }
+                    catch (WebException ex)
+                    {
+                        MigrationConfig.Logger.LogException(ex);
+                    }
+                }
             }
 		}
         public async Task Copy()
@@ -284,7 +293,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         else
                         {
                             await this.ViewListCopyOptionsDialog(webUrls, true, true, string.Empty, string.Empty, string.Empty,
-                                                                 destCrntWeb.Resource.Name, ListCopyOptionsFor.SingleList, SourceExplorer.SiteUrl);
+                                                                 destCrntWeb?.Resource?.Name, ListCopyOptionsFor.SingleList, SourceExplorer.SiteUrl);
                         }
                     }
                     // The explorer gives libraries as Library nodes; they are copied as lists are.
@@ -322,7 +331,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     {
                     }
 
-                throw ex;
+                throw;
             }
             catch (Exception ex)
             {
