@@ -591,11 +591,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         {
             if (await CheckAndShowLowDiskSpaceWarningDialog())
             {
+                if (IsAlreadyOpnedPopup)
+                    return;
                 try
                 {
 
-                    // This runs before the selection and popup checks, so it happens even when no
-                    // post-check starts.
+                    // This runs before the selection check, so it happens even when nothing is
+                    // selected.
                     PrepareForMigration();
 
                     if (SourceWorkflowExplorer.SelectedItems.Count > 0 && !IsAlreadyOpnedPopup)
