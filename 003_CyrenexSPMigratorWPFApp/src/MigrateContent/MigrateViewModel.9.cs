@@ -40,12 +40,14 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             // no completion dialog.
             if (await CheckAndShowLowDiskSpaceWarningDialog())
             {
+                if (IsAlreadyOpnedPopup)
+                    return;
                 try
                 {
                     PrepareForMigration();
                     // The finally block still runs when this condition is false. Every call that
-                    // passes the disk check therefore ends with a Return report and a completion
-                    // dialog, even if nothing was prechecked.
+                    // passes the disk check with no precheck open therefore ends with a Return
+                    // report and a completion dialog, even if nothing was prechecked.
                     if (sourceWorkflowExplorer.SelectedItems.Count > 0 && !IsAlreadyOpnedPopup)
                     {
                         ActionType = ActionType.Precheck;
@@ -296,6 +298,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
         {
             if (await CheckAndShowLowDiskSpaceWarningDialog())
             {
+                if (IsAlreadyOpnedPopup)
+                    return;
                 try
                 {
                     // ActionType is assigned before the guard. The completion dialog in finally
