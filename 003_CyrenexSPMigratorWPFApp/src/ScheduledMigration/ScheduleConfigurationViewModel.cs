@@ -202,13 +202,13 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     case ScheduleInterval.None:
                         // Reading this property writes the parent into OneTime. The Teams master
                         // parent takes precedence over ScheduleParent. SchduleDate is copied only
-                        // when neither parent object is set.
-                        if (IsTeamsModule && ScheduleMasterParent != null)
+                        // when no real parent (Id > 0) is chosen.
+                        if (IsTeamsModule && ScheduleMasterParent != null && ScheduleMasterParent.Id > 0)
                         {
                             OneTime.ParentId = ScheduleMasterParent.Id;
                             OneTime.ParentName = ScheduleMasterParent.Title;
                         }
-                        else if (ScheduleParent != null)
+                        else if (ScheduleParent != null && ScheduleParent.Id > 0)
                         {
                             OneTime.ParentId = ScheduleParent.Id;
                             OneTime.ParentName = ScheduleParent.Title;
@@ -348,7 +348,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             }
             else
             {
-                IsEnableScheduleAfterOption = true;
+                // Keeps the constructor's restriction for a job whose parent is a master job.
+                IsEnableScheduleAfterOption = IsEnableScheduleAfterOption && !isParentJobIsMaster;
                 // Teams modules other than Post and Planner go through the ordinary queue list and
                 // ScheduleParent, so the flag set by SetIsTeamsModule is cleared here.
                 IsTeamsModule = false;
