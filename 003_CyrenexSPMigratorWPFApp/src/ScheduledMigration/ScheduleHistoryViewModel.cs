@@ -277,7 +277,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 NotifyOfPropertyChange(() => ShowDestConnection);
                 // This must come after MigrationModule is assigned above, because the
                 // ScheduledConfig setter branches on it and reads ScheduledItem.AditionalInfo.
-                ScheduledConfig = JsonConvert.DeserializeObject<MigrationConfigPackage>(value.MigrationConfig);
+                ScheduledConfig = value != null ? JsonConvert.DeserializeObject<MigrationConfigPackage>(value.MigrationConfig) : null;
                 NotifyOfPropertyChange(() => ScheduledItem);
             }
         }
