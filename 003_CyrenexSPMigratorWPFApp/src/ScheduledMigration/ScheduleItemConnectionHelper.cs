@@ -63,9 +63,9 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                         // An access-token destination must have at least one Microsoft connection.
                         // Only the first one is checked.
                         MicrosoftConnection connection = config.DestinationConnection.MicrosoftConnections[0];
-                        notification = await CheckConnectionExpiredAndGetNotification(item.Name,
+                        notification = (await CheckConnectionExpiredAndGetNotification(item.Name,
                             GetReauthenticateMsg(masterJobId, connection.DisplayableId),
-                            ExplorerPosition.Right, config, microsoftConnection: connection);
+                            ExplorerPosition.Right, config, microsoftConnection: connection)) ?? notification;
                     }
                     // The config is written back into the item, but it is saved only when a
                     // notification is sent below.
@@ -86,9 +86,9 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                         config.DestinationConnection.AuthenticationType == AuthenticationType.AccessToken)
                     {
                         MicrosoftConnection connection = config.DestinationConnection.MicrosoftConnections[0];
-                        notification = await CheckConnectionExpiredAndGetNotification(item.Name,
+                        notification = (await CheckConnectionExpiredAndGetNotification(item.Name,
                             GetReauthenticateMsg(masterJobId, connection.DisplayableId),
-                            ExplorerPosition.Right, config, microsoftConnection: connection);
+                            ExplorerPosition.Right, config, microsoftConnection: connection)) ?? notification;
                     }
                     item.MigrationConfig = JsonConvert.SerializeObject(config);
                     break;
