@@ -588,7 +588,10 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     }
 
                     if (Scheduled.Any(s => s.InProgressJobs.Any(p => selectedScheduleItemsIds.Any(id => id == p.ScheduledItemId))))
+                    {
+                        IsEditingMultipleSchedules = false;
                         return;
+                    }
                     _eventAggregator.PublishOnUIThread(new OpenScheduleItemOperationMessage()
                     {
                         ScheduledItemOperation = ScheduledItemOperation.EditSchedule,
@@ -845,7 +848,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 }
                 else
                 {
-                    var scheduledItem = Scheduled.FirstOrDefault(s => s.ScheduledJobs[0].ScheduledItem.Id == SelectedScheduledItem.Id);
+                    var scheduledItem = Scheduled.FirstOrDefault(s => s.ScheduledJobs.Count > 0 && s.ScheduledJobs[0].ScheduledItem.Id == SelectedScheduledItem.Id);
                     if (scheduledItem != null && scheduledItem.ScheduledJobs[0].IsBrowserAuth)
                     {
                         var value = await IsBrowserAuthConnectionCookieExpiredAsync(scheduledItem.ScheduledJobs[0].ScheduledItem);
