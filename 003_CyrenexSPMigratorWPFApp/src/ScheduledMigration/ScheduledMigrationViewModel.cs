@@ -1353,7 +1353,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 MigrationConfig.Report.DestinationType = EnvironmentType.Teams;
                 MigrationConfig.Report.DestinationName = MigrationConfig.DestinationConnection.MicrosoftConnections.FirstOrDefault().TenantName;
                 // GenerateReport in CreateOnly mode below resets Module to SharePointMigration,
-                // and it is not set again in this method.
+                // so it is set again after that call.
                 MigrationConfig.Report.Module = MigrationModule.MigrateToTeams_SlackContentToTeams;
                 BlockingCollectionHandle = Task.Run(StartListening);
                 //Generate the report at first time because when user can't finish the migration, the jobs should be available in migration reports
@@ -1363,6 +1363,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     SaveMode = SaveMode.CreateOnly
                 });
 
+                MigrationConfig.Report.Module = MigrationModule.MigrateToTeams_SlackContentToTeams;
                 await UpdateScheduledItem();
                 CMTemplateMessage = slacktoTeamsAdditionalInfo.SlackMigrationInfo.MigrationTemplate;
 
@@ -1454,6 +1455,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                     SaveMode = SaveMode.CreateOnly
                 });
 
+                MigrationConfig.Report.Module = MigrationModule.MigrateToTeams_SlackChatsToTeams;
                 await UpdateScheduledItem();
                 CMTemplateMessage = slacktoTeamsAdditionalInfo.SlackMigrationInfo.MigrationTemplate;
                 List<SKChatMigrationInfo> selectedItems = JsonConvert.DeserializeObject<List<SKChatMigrationInfo>>(ScheduledItem.SelectedSourceItems);
@@ -1774,6 +1776,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                             {
                                 // Without a channel the run stops here; the finally block still
                                 // marks the job completed.
+                                MigrationConfig.FinishAddItems();
+                                await BlockingCollectionHandle;
                                 return;
                             }
                         }
@@ -2060,13 +2064,13 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             else
                 sourceFiles = zetaFileSystemManager.GetFiles(folderPath).Where(s => (s.Attributes & FileAttributes.System) != FileAttributes.System && (s.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden).ToList();
 
-            // The parent path may have special characters replaced, and "vti_" is removed from it
-            // entirely. Item names below replace "vti_" with ReplaceWith, or "_" when that is
-            // empty. With no ReplaceWith, a folder "a_vti_b" appears in paths as "a_b" but is
-            // named "a__b".
+            // The parent path may have special characters replaced, and "vti_" in it is replaced
+            // with ReplaceWith, or "_" when that is empty. Item names below use the same
+            // replacement, so with no ReplaceWith, a folder "a_vti_b" appears in paths and is
+            // named as "a__b".
             parentFolderUrl = (importoptions.ImportCopyOptions.CanAllowSpecialChars ? parentFolderUrl.ReplaceSpecialCharacters
             (importoptions.ImportCopyOptions.ReplaceWith, MigrationConfig.DestinationConnection.SPVersion)
-            : parentFolderUrl).Replace("vti_", string.Empty);
+            : parentFolderUrl).Replace("vti_", !string.IsNullOrEmpty(importoptions.ImportCopyOptions.ReplaceWith) ? importoptions.ImportCopyOptions.ReplaceWith : "_");
 
             foreach (var file in sourceFiles)
             {
