@@ -449,6 +449,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
             catch (Exception ex)
             {
                 MigrationConfig.Logger.LogException(ex);
+                throw;
             }
         }
 
