@@ -344,6 +344,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                 foreach (var item in ScheduledItems)
                 {
                     item.ModifiedOn = DateTime.Now;
+                    skChatMigrationInfo = new List<SKChatMigrationInfo>();
                     foreach (var chat in _skChats)
                     {
                         var chatMigrationInfo = new SKChatMigrationInfo
@@ -377,8 +378,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
                         }
                     }
 
-                    // Serialized after the chat loop, so each item stores the full list built so
-                    // far.
+                    // Serialized after the chat loop, so each item stores the full list built for
+                    // it.
                     item.SelectedSourceItems = JsonConvert.SerializeObject(skChatMigrationInfo);
                     item.AditionalInfo = JsonConvert.SerializeObject(_slackToTeamsAdditionalInfo);
                     item.MigrationConfig = JsonConvert.SerializeObject(MigrationConfig);
