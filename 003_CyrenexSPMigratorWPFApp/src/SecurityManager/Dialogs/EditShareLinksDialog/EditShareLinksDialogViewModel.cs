@@ -403,7 +403,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.EditShareLinksDialo
                             AddedPrincipals = AddedMembers.Select(s => s.Principal).ToList(),
                             Password = Password,
                             RemovedPrincipals = removedMembers,
-                            CanUpdatePassword = !string.IsNullOrEmpty(Password)
+                            CanUpdatePassword = !string.IsNullOrEmpty(Password) && Password != "XXXXXXXXXX"
                         });
                         // A null response counts as a failure.
                         if (response is not null)
