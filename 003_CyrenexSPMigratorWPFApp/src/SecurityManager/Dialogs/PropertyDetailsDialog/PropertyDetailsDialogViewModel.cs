@@ -66,6 +66,8 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.PropertyDetailsDial
         private async Task<List<CustomPropertyValue>> GetPropertyAndValue(object obj, OpenedFrom openedFrom)
         {
             List<CustomPropertyValue> detailsList = new List<CustomPropertyValue>();
+            if (obj == null)
+                return detailsList;
             PropertyInfo[] propInfo = obj.GetType().GetProperties();
 
             switch (openedFrom)
@@ -90,7 +92,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.PropertyDetailsDial
                             {
                                 propName = "User / Group";
                                 SMPrincipal member = (prop.GetValue(obj, null)) != null ? (SMPrincipal)prop.GetValue(obj, null) : null;
-                                detailsList.Add(new CustomPropertyValue() { Property = Regex.Replace(propName, SKConstant.CamelCaseRegExPattern, "$1 $2"), Value = member.Name });
+                                detailsList.Add(new CustomPropertyValue() { Property = Regex.Replace(propName, SKConstant.CamelCaseRegExPattern, "$1 $2"), Value = member != null ? member.Name : string.Empty });
                             }
                             if (
                                 propName == "Member" || propName == "Scope" || propName == "SPSiteObject" ||
