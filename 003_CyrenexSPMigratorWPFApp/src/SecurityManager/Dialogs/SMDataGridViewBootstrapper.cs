@@ -271,12 +271,12 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
                 case GridViewFor.UniquePermissions:
                     {
                         if (viewId == Constant.UPGrpBySiteUrlId) return GetGroupBySiteUrlView(GridViewFor.UniquePermissions, Constant.UPGrpBySiteUrlId, 1);
-                        else if (viewId == Constant.UPGrpByTypeId) return GetGroupByTypeView();
+                        else if (viewId == Constant.SLExpiredId) return GetGroupByTypeView();
                         else return GetGroupBySiteObjectsView(GridViewFor.UniquePermissions, 1);
                     }
                 case GridViewFor.UserMemberships:
                     {
-                        if (viewId == Constant.ARGrpBySiteurlId) return GetGroupBySiteUrlView(GridViewFor.UserMemberships, Constant.UMGrpBySiteUrlId, 1);
+                        if (viewId == Constant.UMGrpBySiteUrlId) return GetGroupBySiteUrlView(GridViewFor.UserMemberships, Constant.UMGrpBySiteUrlId, 1);
                         else return GetGroupByMemeberOfGroupView(GridViewFor.UserMemberships);
                     }
             }
@@ -811,8 +811,9 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs
             return dataGridView;
         }
         /// <summary>
-        /// UniquePermissions view grouped by "Type", with an empty filter. GetDataGridViewById
-        /// returns it when the id is UPGrpByTypeId.
+        /// UniquePermissions view grouped by "Type", with an empty filter. It is stored under
+        /// SLExpiredId (UPGrpByTypeId repeats UPGrpBySiteUrlId), and GetDataGridViewById returns
+        /// it for that id.
         /// </summary>
         private DataGridView GetGroupByTypeView()
         {
