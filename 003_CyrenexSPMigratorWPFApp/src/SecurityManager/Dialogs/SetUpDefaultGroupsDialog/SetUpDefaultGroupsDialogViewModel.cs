@@ -489,9 +489,18 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.SetUpDefaultGroupsD
         /// <returns></returns>
         private bool ValidateGroups()
         {
-            // Passes when every role uses an existing group, or when every role set to "new" has a
+            // Fails when a role that uses an existing group has none selected. Otherwise passes
+            // when every role uses an existing group, or when every role set to "new" has a
             // non-empty name. Only otherwise does the FluentValidation result decide, so its rules
             // never block a submit that meets either shortcut.
+            if ((!IsNewVisitorsGroup && SelectedVisitorsGrp == null) ||
+                (!IsNewMembersGroup && SelectedMembersGrp == null) ||
+                (!IsNewOwnersGroup && SelectedOwnersGrp == null))
+            {
+                NotifyError(new InvalidOperationException("Select an existing group or create a new group for each role."));
+                ShowNotification();
+                return false;
+            }
             if (!IsNewVisitorsGroup && !IsNewOwnersGroup && !IsNewMembersGroup)
                 return true;
 
