@@ -489,6 +489,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.SiteSharing
 
                 if (_tenantSharingSettings.SharingDomainRestrictionMode == SharingDomainRestrictionModes.AllowList)
                 {
+                    SelectedIndex = 1;
                     Domain = _tenantSharingSettings.SharingAllowedDomainList;
                     CanEnableAllowOrBlockedDomains = false;
                 }
