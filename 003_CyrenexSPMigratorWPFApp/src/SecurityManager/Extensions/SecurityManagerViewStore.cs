@@ -132,7 +132,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Extensions
                     }
                     // Only an entry that is not soft-deleted is removed. If none matches, Remove
                     // gets null and the list is left unchanged.
-                    dataGridviewInfo.DataGridViews.Remove(dataGridviewInfo.DataGridViews.FirstOrDefault(s => s.ViewId == gridView.ViewId && !s.IsSoftDeleted));
+                    dataGridviewInfo.DataGridViews.Remove(dataGridviewInfo.DataGridViews.FirstOrDefault(s => s.ViewId == gridView.ViewId && s.IsBuiltInView == gridView.IsBuiltInView && !s.IsSoftDeleted));
                 }
             }
             // This runs even when no file existed, which writes an empty list. Unlike saving, this
