@@ -290,7 +290,9 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
                     // A row matches when the search text appears in the member name, the owner
                     // title or the role definitions, ignoring case.
                     SearchText = SearchText.ToLower();
+                    var rawGroups = _rawGroups;
                     Groups = null;
+                    _rawGroups = rawGroups;
                     Groups = await Task.Run(() => new BindableCollection<SecurityGroup>(_rawGroups.Where(x => x.PermissionInfo.Member.Name.ToLower().Contains(SearchText, StringComparison.OrdinalIgnoreCase) || (!string.IsNullOrEmpty(x.OwnerTitle) && x.OwnerTitle.Contains(SearchText, StringComparison.OrdinalIgnoreCase)) || (!string.IsNullOrEmpty(x.PermissionInfo.RoleDefs) && x.PermissionInfo.RoleDefs.Contains(SearchText, StringComparison.OrdinalIgnoreCase))).ToList()));
                     HasItems = Groups.Count > 0;
                     CanShowSelectAll = HasItems && HasUniquePermission;
@@ -653,8 +655,8 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
         public void ViewMoreUsers(SecurityGroup group)
         {
             IsBusy = true;
-            // This checks the screen-level search flag, not the group's own IsSearchEnabled.
-            if (IsSearchEnabled)
+            // This checks the group's own search flag and that a user search text has been entered.
+            if (group.IsSearchEnabled && !string.IsNullOrEmpty(group.UserSearchText))
             {
                 group.Users = new BindableCollection<SecurityUser>(group.ViewMoreBtnName == "ViewMore" ? group.rawUsers.Where(x => x.User.Name.ToLower().Contains(group.UserSearchText, StringComparison.OrdinalIgnoreCase)) : group.rawUsers.Where(x => x.User.Name.ToLower().Contains(group.UserSearchText, StringComparison.OrdinalIgnoreCase)).Take(10));
             }
