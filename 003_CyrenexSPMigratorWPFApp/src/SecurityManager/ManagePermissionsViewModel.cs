@@ -260,7 +260,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
 
                         //If search is enabled apply the search criteria on the updated list pased on check box filtering 
                         if (IsSearchEnabled)
-                            Resources = new BindableCollection<ResourceNode>(lst.Where(x => x.Resource.Name.Contains(SearchText, StringComparison.OrdinalIgnoreCase)).ToList());
+                            Resources = new BindableCollection<ResourceNode>(lst.Where(x => x.Resource.Name.Contains(SearchText ?? string.Empty, StringComparison.OrdinalIgnoreCase)).ToList());
                         else
                             Resources = new BindableCollection<ResourceNode>(lst);
 
