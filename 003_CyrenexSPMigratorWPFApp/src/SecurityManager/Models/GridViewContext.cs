@@ -92,13 +92,14 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Models
             {
                 // Stores the view first, then syncs SelectedViewName with isUpdatingView raised,
                 // so handlers that check the flag can tell this sync from a user pick. A null view
-                // leaves the name as it was. The flag is false when the setter returns.
+                // leaves the name as it was. The flag has its prior value when the setter returns.
                 currentView = value;
                 if (value != null)
                 {
+                    var wasUpdatingView = isUpdatingView;
                     isUpdatingView = true;
                     SelectedViewName = value.ViewName;
-                    isUpdatingView = false;
+                    isUpdatingView = wasUpdatingView;
                 }
                 NotifyOfPropertyChange(() => CurrentView);
             }
@@ -195,8 +196,13 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Models
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _migrationConfig?.Logger?.LogException(ex);
+                if (HideColumns == null)
+                {
+                    HideColumns = new BindableCollection<string>(GetDefaultHideColumns());
+                }
             }
             finally
             {
