@@ -882,7 +882,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             string siteUrl = Resources?.FirstOrDefault()?.Resource?.SiteUrl;
             InitializeCancellationToken();
             AllResources.Clear();
-            Resources.Clear();
+            Resources?.Clear();
             SelectedResourceNodes.Clear();
             CanSelectAllList = false;
 
@@ -911,12 +911,22 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
 
         private async void LoadListResources(string siteUrl)
         {
-            using (var securityMngr = MigrationBaseFactory.GetInstance<ISecurityManager>())
+            try
             {
-                List<Resource> lists = (await securityMngr.GetLists(Connection, siteUrl)).Select(s => s.ToResource()).ToList();
-                Resources = new BindableCollection<ResourceNode>(lists.Select(s => new ResourceNode(s, null, false)));
-                RawResources = Resources.ToList();
-                AllResources.AddRange(Resources.Where(s => !string.IsNullOrEmpty(s.Resource.SiteUrl)));
+                using (var securityMngr = MigrationBaseFactory.GetInstance<ISecurityManager>())
+                {
+                    List<Resource> lists = (await securityMngr.GetLists(Connection, siteUrl)).Select(s => s.ToResource()).ToList();
+                    Resources = new BindableCollection<ResourceNode>(lists.Select(s => new ResourceNode(s, null, false)));
+                    RawResources = Resources.ToList();
+                    AllResources.AddRange(Resources.Where(s => !string.IsNullOrEmpty(s.Resource.SiteUrl)));
+                    HasItems = Resources.Any(s => s.CanHideNode == false);
+                }
+            }
+            catch (Exception ex)
+            {
+                MigrationConfig.Logger.LogException(ex);
+                HasErrors = true;
+                SetErrorResource(ex.Message);
                 HasItems = Resources.Any(s => s.CanHideNode == false);
             }
         }
