@@ -347,7 +347,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
             if (perv != null)
             {
                 perv.MappedColumn = null;
-                perv.MappedColumns = new BindableCollection<string>();
+                perv.MappedColumns = new BindableCollection<string> { (string)null };
                 perv.MappedFields = new List<SKField>();
             }
         }
@@ -365,7 +365,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
                     var mappedField = column.MappedFields.FirstOrDefault(i => columnName == "Enterprise Keywords" ? i.DisplayName.Equals("TaxKeywordTaxHTField") : i.DisplayName.ToLowerInvariant() == columnName.ToLowerInvariant());
                     var perv = DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name);
                     perv.MappedColumns.Remove(columnName);
-                    if (perv.MappedColumns.Contains(perv.MappedColumn)) perv.MappedColumn = null;
+                    if (!perv.MappedColumns.Contains(perv.MappedColumn)) perv.MappedColumn = null;
                     DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name).MappedFields.Remove(mappedField);
                     NotifyOfPropertyChange(() => DestinationColumns);
                 }
@@ -382,13 +382,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
             if (!SKConstant.FileSystemDefaultColumns.Contains(property))
             {
                 SourceColumns.Remove(property);
-                // Only columns whose MappedColumn equals the property are reset.
+                // The property is removed from every column's mapped lists and fields.
                 foreach (var col in DestinationColumns)
                 {
+                    col.MappedColumns?.Remove(property);
+                    col.MappedFields?.RemoveAll(f => f.InternalName == property);
                     if (col.MappedColumn == property)
                     {
-                        col.MappedColumn = null;
-                        col.MappedColumns = new BindableCollection<string>();
+                        col.MappedColumn = col.MappedColumns?.FirstOrDefault(s => !IsNullOrEmpty(s));
                     }
                 }
             }
@@ -432,6 +433,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
                         mappingsSelected.ColumnMappings.Add(new SKFieldMappingInfo { DestField = item.SourceField, MappedSourceFields = item.MappedFields });
                 }
                 mappingsSelected.ViewModelId = ParentViewModelId;
+                this.EventAggregator.PublishOnUIThread(mappingsSelected);
                 SKFileSystemPropertyMapping fileSystemMap = new SKFileSystemPropertyMapping()
                 {
                     Key = MappingsListUrlKey,
