@@ -265,10 +265,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemConfigExplorer
             if (CanEditRows)
             {
                 // Only rows marked for migration are re-flagged. The counts run over
-                // ChannelResources, which holds only rows that match the current search.
-                foreach (var item in ChannelResources.Where(s => s.CanMigrate))
+                // RawSlackChannelResources, which holds every row, including those hidden by the search.
+                foreach (var item in RawSlackChannelResources.Where(s => s.CanMigrate))
                 {
-                    var dupCount = ChannelResources.Count(s => s.DestName.EqualInvariant(item.DestName));
+                    var dupCount = RawSlackChannelResources.Count(s => s.DestName.EqualInvariant(item.DestName));
                     item.IsDuplicateChannelName = dupCount > 1 || item.DestName.EqualInvariant("General");
                 }
                 TeamsModuleValidator.ValidateChannelNames(channelResource);
