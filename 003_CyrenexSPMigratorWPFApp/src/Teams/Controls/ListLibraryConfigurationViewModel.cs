@@ -604,7 +604,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
                             // item has the same name. For example, two items named "Docs", both
                             // migrated as folders into a channel with the same display name, give
                             // a count of 2 and both get the warning.
-                            duplicateCountFolderTo = LibraryItems.Where(s => s.CustomName.EqualInvariant(item.CustomName) && s.SelectedChannel.DisplayName.EqualInvariant(item.SelectedChannel.DisplayName) && s.SPObjectMigrateAs == SPObjectMigrateAs.MigrateAsFolder).Count();
+                            duplicateCountFolderTo = LibraryItems.Where(s => s.CustomName.EqualInvariant(item.CustomName) && s.SelectedChannel != null && s.SelectedChannel.DisplayName.EqualInvariant(item.SelectedChannel.DisplayName) && s.SPObjectMigrateAs == SPObjectMigrateAs.MigrateAsFolder).Count();
                         }
                         else
                         {
