@@ -618,9 +618,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConfigExplorer
 
         public void Save()
         {
-            // Only rows marked to migrate in the current view are checked here.
+            // Rows marked to migrate in the full list are checked here, including rows hidden by a filter.
             // HasInvalidResourceNames checks every row in the full list.
-            if (ChannelResources.Where(s => s.CanMigrate == true).All(s => string.IsNullOrEmpty(s.ErrorMessage)))
+            if (RawSlackChannelResources.Where(s => s.CanMigrate == true).All(s => string.IsNullOrEmpty(s.ErrorMessage)))
             {
                 HasErrors = false;
 
