@@ -623,8 +623,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConfigExplorer
             return new TeamResourceViewModel
             {
                 Team = new SKTenantGroup { DisplayName = workSpace.Name, Id = workSpace.Id },
-                DestName = workSpace.Name?.Replace(" ", string.Empty),
-                GroupAlias = workSpace.Name.Trim(),
+                DestName = workSpace.Name?.Trim(),
+                GroupAlias = workSpace.Name?.Replace(" ", string.Empty),
                 CanMigrate = true,
                 Channels = new List<ChannelResource>(_rawConversations.Select(ConvertoToChannelResource))
             };
@@ -983,9 +983,15 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConfigExplorer
 
         private async Task<bool> IsChannelSettingsInvalid()
         {
-            LoadChannelConfiguration(SlackResources.FirstOrDefault());
-            await Task.Run(() => SlackChannelConfigurationViewModel.ValidateChannels());
-            return SlackChannelConfigurationViewModel.HasInvalidResourceNames();
+            foreach (var teamResource in _rawResources.Where(s => s.CanMigrate).ToList())
+            {
+                SlackChannelConfigurationViewModel = new SlackChannelConfigurationViewModel(EventAggregator, MigrationBaseFactory, ParentViewModelId, teamResource.Channels, true, false, 0, !MigrateWorkSpaceAsTeam, teamResource.Team.DisplayName);
+                await SlackChannelConfigurationViewModel.FetchTeamsChannels(teamResource.Team.DisplayName, MigrationConfig.DestinationConnection.MicrosoftConnections.FirstOrDefault());
+                await Task.Run(() => SlackChannelConfigurationViewModel.ValidateChannels());
+                if (SlackChannelConfigurationViewModel.HasInvalidResourceNames())
+                    return true;
+            }
+            return false;
         }
 
         public void Handle(CloseAddDialogMessage message)
