@@ -371,15 +371,20 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConnectionControls
                         {
                             SlackConnections.Add(connection);
                             _slackConnectionManager.SaveSlackConnection(connection);
+                            _allSlackConnections?.Add(connection);
                         }
                     }
                     // Runs whether or not a connection was returned.
                     BrowserExplorerVisibility = Visibility.Visible;
                 }
             }
-            catch (Exception)
+            catch (Exception exc)
             {
-
+                //Log Exception
+                MigrationBaseFactory.MigrationConfig.Logger.LogException(exc, "");
+                HasErrors = true;
+                ErrorMsg = exc.Message;
+                PublishErrorMsg(ErrorMsg);
             }
             finally
             {
