@@ -524,13 +524,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackToTeamsChatControls
             {
                 // _isAnyUserSelected, set from outside through SetIsAnyUserSelected, lets
                 // navigation pass even when no row here is selected.
-                if (!_isAnyUserSelected && !SlackUsers.Any(s => s.IsSelected))
+                if (!_isAnyUserSelected && !_rawConversations.Any(s => s.IsSelected))
                 {
                     ErrorMessage = "Please select at least one user";
                     ShowErrorMsg = true;
                     return;
                 }
-                else if (SlackUsers.Any(s => s.IsSelected && s.AuthenticationStatus != "101"))
+                else if (_rawConversations.Any(s => s.IsSelected && s.AuthenticationStatus != "101"))
                 {
                     // The dialog appears only when every listed user has status "102". The error
                     // message below is set in either case.
