@@ -221,7 +221,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamsConfigurationExplorer
                 canMigrateConversations = value;
                 // This overwrites ConversationsMigrateAs on every assignment, so a value set
                 // directly on ConversationsMigrateAs before this setter runs is lost.
-                ConversationsMigrateAs = value ? ConversationsMigrateAs.Disable : ConversationsMigrateAs.Enable;
+                ConversationsMigrateAs = value ? ConversationsMigrateAs.Enable : ConversationsMigrateAs.Disable;
                 NotifyOfPropertyChange(() => CanMigrateConversations);
             }
         }
