@@ -324,6 +324,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamsConfigurationExplorer
                             {
                                 NotAccessibleTeams.Add(teamResource);
                                 teams.Remove(teamResource);
+                                _rawTeams.Remove(teamResource);
                             }
                             // UserInfo is stored even on teams that were just removed.
                             teamResource.UserInfo = item.Value;
