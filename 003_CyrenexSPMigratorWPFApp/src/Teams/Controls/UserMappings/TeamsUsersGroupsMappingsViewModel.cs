@@ -273,7 +273,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
         private void AddRemovedGroups()
         {
             if (_removedGroupsForSPTeams != null)
+            {
                 MappedUsersOrGroups.AddRange(_removedGroupsForSPTeams);
+                _removedGroupsForSPTeams = null;
+            }
         }
         #endregion
 
@@ -446,7 +449,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
                     }
 
                     // SharePoint groups are never offered as sources.
-                    SourceUsersOrGroups = new BindableCollection<UsersOrGroupsResource>(results.Select(u => new UsersOrGroupsResource(u, false)).Where(s => s.SPSiteObject != SharePointSiteObject.SharePointGroup).ToList());
+                    if (_migrationModule != MigrationModule.SPGroups && _migrationModule != MigrationModule.SPPermissions)
+                        SourceUsersOrGroups = new BindableCollection<UsersOrGroupsResource>(results.Select(u => new UsersOrGroupsResource(u, false)).Where(s => s.SPSiteObject != SharePointSiteObject.SharePointGroup).ToList());
                     IsSearchDataEmpty = SourceUsersOrGroups.Count() < 1;
                 }
                 else
@@ -590,7 +594,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
                     var searchReult = new List<UsersOrGroupsResource>();
 
                     searchReult = (await GetTeamsUsers(MigrationConfig.DestinationConnection.MicrosoftConnections.FirstOrDefault(), destSearchTxt)).Select(u => new UsersOrGroupsResource(u, false)).ToList();
-                    if (_migrationModule == MigrationModule.SlackToSharePointChannels && _migrationModule == MigrationModule.TeamsUsersAndGroups)
+                    if (_migrationModule == MigrationModule.SlackToSharePointChannels || _migrationModule == MigrationModule.TeamsUsersAndGroups)
                     {
                         var searchReult2 = (await Task.Run(() => _destContentFactory.GetUserOrGroups(destSearchTxt))).Select(u => new UsersOrGroupsResource(u, false)).ToList();
                         searchReult.AddRange(searchReult2.Where(s => s.SPSiteObject == SharePointSiteObject.SharePointGroup)?.ToList());
@@ -850,7 +854,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
                 // fixed threshold of 3 also applies when there are three default rows.
                 if (MappedUsersOrGroups.Count > 3)
                 {
-                    await Task.Run(() =>
+                    var csvText = await Task.Run(() =>
                     {
                         var csv = new StringBuilder();
                         csv.Append("SourceUser,DestinationUser\n");
@@ -861,17 +865,18 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
                             // again. Default rows and the empty row are exported too.
                             csv.Append("\"" + mapping.MappedSourceUserOrGroup + "\",\"" + mapping.MappedDestUserOrGroup + "\"\n");
                         }
-                        var dlg = new SaveFileDialog
-                        {
-                            FileName = "Users",
-                            DefaultExt = ".csv",
-                            Filter = "CSV documents (.csv)|*.csv",
-                        };
-
-                        bool? result = dlg.ShowDialog();
-                        if (result == true)
-                            File.WriteAllText(dlg.FileName, csv.ToString());
+                        return csv.ToString();
                     });
+                    var dlg = new SaveFileDialog
+                    {
+                        FileName = "Users",
+                        DefaultExt = ".csv",
+                        Filter = "CSV documents (.csv)|*.csv",
+                    };
+
+                    bool? result = dlg.ShowDialog();
+                    if (result == true)
+                        File.WriteAllText(dlg.FileName, csvText);
                 }
             }
             catch (Exception ex)
@@ -1024,7 +1029,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
                                 };
                                 MappedUsersOrGroups.Add(new UsersOrGroupsResource(tempSrcUser, false));
                             }
-                            else
+                            else if (destUser != null)
                             {
                                 existingMapping.MappedDestUserOrGroup = destUser?.Name;
                                 existingMapping.DestUserOrGroup = new UsersOrGroupsResource(destUser, false);
@@ -1082,6 +1087,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
             {
                 MigrationConfig.Logger.LogException(ex);
                 // After cancelling, the button is shown again so the load can be retried.
+                IsShowAllUnresolvedUsers = true;
+            }
+            catch (Exception ex)
+            {
+                EventAggregator.PublishOnUIThread(new ExceptionPublishMessage { ViewModelId = MigrationConfig.Id, Exception = ex, ExceptionMsg = SKHelper.GetExceptionMessage(ex) });
+                MigrationConfig.Logger.LogException(ex);
                 IsShowAllUnresolvedUsers = true;
             }
             finally
