@@ -11,7 +11,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Dialogs
 	{
 		public TeamsIntroDialogView()
 		{
-
+			InitializeComponent();
 		}
 	}
 }
