@@ -221,6 +221,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                             }
                             else
                             {
+                                CurrentScreenNumber = (int)screenName;
+                                screenName = FileSystemContentToTeamsScreen.TargetConnection;
                                 NavigateToNextScreen(true);
                                 return;
                             }
@@ -329,7 +331,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                 {
                     // Iterates over a copy because steps are removed from the collection inside
                     // the loop.
-                    foreach (var item in WizardInfoViewModel.WizardSteps.Skip(2).ToList())
+                    foreach (var item in WizardInfoViewModel.WizardSteps.Skip(3).ToList())
                     {
                         if (item.TeamScreenName == FileSystemContentToTeamsScreen.FileSytemConfiguration.ToString())
                             WizardInfoViewModel.WizardSteps.Remove(item);
