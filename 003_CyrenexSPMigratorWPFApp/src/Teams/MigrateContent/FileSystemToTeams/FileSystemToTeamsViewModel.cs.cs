@@ -212,6 +212,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                                 // Without a license the configuration view model is not built;
                                 // navigation goes one step back and this call stops. The finally
                                 // block still runs for this call.
+                                CurrentScreenNumber = (int)screenName;
+                                screenName = screenName - 1;
                                 NavigateToNextScreen(true);
                                 return;
                             }
