@@ -945,14 +945,23 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
             {
                 isScheduled = false;
                 MigrationConfig.Logger.LogException(ex);
+                EventAggregator.PublishOnUIThread(new ExceptionPublishMessage
+                {
+                    ViewModelId = MigrationConfig.Id,
+                    Exception = ex,
+                    ExceptionMsg = SKHelper.GetExceptionMessage(ex),
+                });
             }
             finally
             {
                 IsBusy = false;
                 // The refresh message goes out only when every step above succeeded.
                 if (isScheduled) EventAggregator.PublishOnBackgroundThread(new UpdateScheduledMigrationsMessage() { CanUpdateTeams = true });
-                ScheduleInfoDialogViewModel messageDialog = new ScheduleInfoDialogViewModel(Constant.Info, SKConstant.MigrationScheduledMessage);
-                await DialogManager.ShowModalPopup(messageDialog, this);
+                if (isScheduled)
+                {
+                    ScheduleInfoDialogViewModel messageDialog = new ScheduleInfoDialogViewModel(Constant.Info, SKConstant.MigrationScheduledMessage);
+                    await DialogManager.ShowModalPopup(messageDialog, this);
+                }
                 // The dialog is awaited first, so the tab closes only after the user dismisses it.
                 if (isScheduled) EventAggregator.PublishOnUIThread(new Messages.CloseTeamsTabMessage()
                 {
