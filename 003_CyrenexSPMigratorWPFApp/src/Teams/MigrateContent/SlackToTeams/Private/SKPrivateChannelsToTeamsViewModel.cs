@@ -599,7 +599,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams.Private
         {
             ResetScreen(teamScreen);
             CollapseAllControls();
-            NavigateToScreen(teamScreen - 1);
+            NavigateToScreen(!_isChannelsSelectedInSource && teamScreen == SKPrivateChannelsToTeamsScreen.Mappings ? teamScreen - 2 : teamScreen - 1);
             EventAggregator.PublishOnUIThread(new ExceptionPublishMessage
             {
                 ViewModelId = MigrationConfig.Id,
