@@ -487,7 +487,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
         {
             ResetScreen(teamScreen);
             CollapseAllControls();
-            NavigateToScreen((SlackContentsToTeamsScreen)((int)teamScreen - 1));
+            NavigateToScreen(!_isChannelsSelectedInSource && teamScreen == SlackContentsToTeamsScreen.Mappings ? SlackContentsToTeamsScreen.DestinationItems : (SlackContentsToTeamsScreen)((int)teamScreen - 1));
             EventAggregator.PublishOnUIThread(new ExceptionPublishMessage() { ViewModelId = MigrationConfig.Id, Exception = ex, ExceptionMsg = msg + "-" + SKHelper.GetExceptionMessage(ex) });
         }
 
@@ -856,6 +856,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
             {
                 case SlackContentsToTeamsScreen.SourceConnection:
                     SlackExplorerViewModel = null;
+                    SlackChannelConfigurationViewModel = null;
                     TargetConnection = null;
                     TeamResourceExplorerViewModel = null;
                     MappingsViewModel = null;
