@@ -785,10 +785,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                                 if (user != null)
                                 {
                                     EncryptionService.DecryptTokenObject(user);
-                                    // The refresh request is made with the Slack OrganizationID as
+                                    // The refresh request is made with the destination connection's
                                     // tenant id. On success, GetRefreshedAccesssToken replaces it
                                     // with the tenant returned by the auth context.
-                                    user.TenantId = slackConnection.OrganizationID;
+                                    user.TenantId = migrationInfo.MicrosoftConnection.TenantId;
                                     // The synchronous token refresh runs on a pool thread so the
                                     // UI thread is not blocked.
                                     await Task.Run(() => GetRefreshedAccesssToken(user));
@@ -977,6 +977,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
             {
                 case SlackToTeamsMigrationScreen.SourceConnection:
                     TargetConnection = null;
+                    SlackTeamsUsersConfigurationViewModel = null;
                     MappingsViewModel = null;
                     SlackUsersExplorerViewModel = null;
                     SlackUsersExplorerViewModel = null;
@@ -985,6 +986,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                     SlackGlobalSettingsViewModel = null;
                     break;
                 case SlackToTeamsMigrationScreen.DestinationConnection:
+                    SlackTeamsUsersConfigurationViewModel = null;
                     MappingsViewModel = null;
                     SlackUsersExplorerViewModel = null;
                     SlackUsersExplorerViewModel = null;
