@@ -1343,7 +1343,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
             // rebuilt when revisited.
             ResetScreen(teamsToTeamsContentScreen);
             CollapseAllControls();
-            NavigateToScreen((TeamsToTeamsContentScreen)((int)teamsToTeamsContentScreen - ((_isChannelsSelectedInSource && teamsToTeamsContentScreen == TeamsToTeamsContentScreen.Mappings) ? 2 : 1)));
+            NavigateToScreen((TeamsToTeamsContentScreen)((int)teamsToTeamsContentScreen - ((!_isChannelsSelectedInSource && teamsToTeamsContentScreen == TeamsToTeamsContentScreen.Mappings) ? 2 : 1)));
             EventAggregator.PublishOnUIThread(new ExceptionPublishMessage() { ViewModelId = MigrationConfig.Id, Exception = ex, ExceptionMsg = SKHelper.GetExceptionMessage(ex) });
         }
 
