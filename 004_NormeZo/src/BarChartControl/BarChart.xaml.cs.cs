@@ -81,10 +81,13 @@ namespace NormeZo.BarChartControl
                 // setter then throws.
                 IsDataSourceBinded = value != null;
                 Refresh();
-                // The handler is attached each time the source is set and is never removed. A
-                // source that is set twice raises Refresh twice per change.
+                // The handler is attached once per source and removed from the previous source in
+                // the change callback.
                 if (ItemsSource != null)
+                {
+                    ItemsSource.CollectionChanged -= ItemsSource_CollectionChanged;
                     ItemsSource.CollectionChanged += ItemsSource_CollectionChanged;
+                }
             }
         }
 
@@ -94,6 +97,8 @@ namespace NormeZo.BarChartControl
         /// </summary>
         protected static void ItemsSourceChangedCallBack(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is ObservableCollection<Legend> oldSource)
+                oldSource.CollectionChanged -= (sender as BarChart).ItemsSource_CollectionChanged;
             (sender as BarChart).ItemsSource = (ObservableCollection<Legend>)e.NewValue;
         }
 
@@ -160,6 +165,8 @@ namespace NormeZo.BarChartControl
 
         private readonly Dictionary<Border, Legend> LegendDictionary = new Dictionary<Border, Legend>();
 
+        private readonly List<StackPanel> _xAxisNamePanels = new List<StackPanel>();
+
         private void SetAxisNames()
         {
             var xAxisName = CreateTextBlock(text: XAxisName,
@@ -192,6 +199,8 @@ namespace NormeZo.BarChartControl
                 // duplicated on redraw.
                 if (cnvMain.Children.Count == 0) SetAxisNames();
                 cnvMain.Children.Clear();
+                foreach (var panel in _xAxisNamePanels) mainGrid.Children.Remove(panel);
+                _xAxisNamePanels.Clear();
                 ClearLegendDictionary();
             }
         }
@@ -492,6 +501,7 @@ namespace NormeZo.BarChartControl
             };
 
             mainGrid.Children.Add(st);
+            _xAxisNamePanels.Add(st);
 
             Grid.SetRow(st, 2);
         }
