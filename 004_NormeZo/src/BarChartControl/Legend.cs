@@ -33,7 +33,7 @@ namespace NormeZo.BarChartControl
         public object LegendType
         {
             get { return _legend; }
-            set { _legend = value; Notify("Legend"); }
+            set { _legend = value; Notify("LegendType"); Notify("DisplayName"); }
         }
 
         /// <summary>
@@ -89,6 +89,9 @@ namespace NormeZo.BarChartControl
                 {
                     _isVisible = value;
                     Notify("IsVisible");
+                    RoutedEventHandler handler = IsVisibleChanged;
+                    if (handler != null)
+                        handler(this, new RoutedEventArgs());
                 }
             }
         }
