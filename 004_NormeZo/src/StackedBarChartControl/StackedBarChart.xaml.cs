@@ -47,6 +47,7 @@ namespace NormeZo.StackedBarChartControl
         private ObservableCollection<StackedLegend> _items;
         bool _isDataSourceBinded = false;
         readonly Dictionary<StackPanel, StackedLegend> LegendDictionary = new Dictionary<StackPanel, StackedLegend>();
+        readonly List<StackPanel> _legendNamePanels = new List<StackPanel>();
 
         const double _vertLineHorizontalMargin = 10;
         const double _legendsHorizontalMargin = 20;
@@ -231,6 +232,9 @@ namespace NormeZo.StackedBarChartControl
                 // Unhooks the mouse handlers from the old bars before the map is emptied, so the
                 // discarded panels no longer raise tooltip events.
                 ClearLegendDictionary();
+                foreach (var panel in _legendNamePanels)
+                    mainGrid.Children.Remove(panel);
+                _legendNamePanels.Clear();
             }
         }
 
@@ -297,6 +301,7 @@ namespace NormeZo.StackedBarChartControl
                 };
 
                 _ = mainGrid.Children.Add(legendBorder);
+                _legendNamePanels.Add(legendBorder);
                 Grid.SetRow(legendBorder, 2);
             }
         }
