@@ -21,6 +21,8 @@ namespace NormeZo.StackedBarChartControl
         /// </summary>
         protected static void ItemsSourceChangedCallBack(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is ObservableCollection<StackedLegend> oldSource)
+                oldSource.CollectionChanged -= (sender as StackedBarChart).ItemsSource_CollectionChanged;
             (sender as StackedBarChart).ItemsSource = (ObservableCollection<StackedLegend>)e.NewValue;
         }
 
@@ -116,7 +118,10 @@ namespace NormeZo.StackedBarChartControl
                 // Redraws on add, remove or reset of the collection only. Changing a property on
                 // an existing item does not redraw.
                 if (ItemsSource != null)
+                {
+                    ItemsSource.CollectionChanged -= ItemsSource_CollectionChanged;
                     ItemsSource.CollectionChanged += ItemsSource_CollectionChanged;
+                }
             }
         }
 
