@@ -103,6 +103,21 @@ namespace Cyrenex.SPMigrator.Tests.Caml
             Assert.Equal(expected.Split(','), table.Rows.Cast<DataRow>().Select(r => (string)r["Title"]));
         }
 
+        // A date and time field is compared with its time: from 3 PM on 2 January keeps the 4 PM item only.
+        [Fact]
+        public async Task A_date_and_time_filter_compares_the_time_too()
+        {
+            var tasks = _sp.FindWeb("/").GetListById(_list.Id);
+            tasks.AddField("Due", "Due", "DateTime");
+            tasks.AddItem(new Dictionary<string, string> { ["Title"] = "e", ["Due"] = "2024-01-02T14:00:00Z" });
+            tasks.AddItem(new Dictionary<string, string> { ["Title"] = "f", ["Due"] = "2024-01-02T16:00:00Z" });
+            var query = new Query { Filters = new BindableCollection<Filter> { QueryBuilderTests.Row("Due", "DateTime", FilterOperator.Geq, "1/2/2024 3:00:00 PM") } };
+
+            var table = await Run(new QueryBuilder().GetQuery(query));
+
+            Assert.Equal(new[] { "f" }, table.Rows.Cast<DataRow>().Select(r => (string)r["Title"]));
+        }
+
         [Fact]
         public async Task A_field_the_list_does_not_have_is_refused()
         {
