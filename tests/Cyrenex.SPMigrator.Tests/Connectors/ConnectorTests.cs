@@ -189,6 +189,19 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.DoesNotContain(_library.Items, i => i.Name == longName);
         }
 
+        // With shortening allowed, such a file is renamed into the library and its report row says so.
+        [Fact]
+        public async Task FileUrlOverTheLimitIsShortenedAndItsRenameReported()
+        {
+            _config.DestinationConnection.SPVersion = SharePointVersion.v16;
+            string longName = new string('n', 300) + ".txt";
+            using var migrator = Get<ISCContentMigrator>();
+            await migrator.StartContentMigration(Tuple.Create(new List<SCFolder>(), new List<SCFile> { PlanFile(longName) }), await DestList(_library), _library.Web.Url + "/Shared Documents",
+                Template(), new ImportCopyOptionsMessage { IsLimitto256 = true }, _alfresco.BaseUrl, "site", new List<SKField>());
+
+            Assert.Contains("renamed", Row(longName).Details);
+        }
+
         // Cancellation stops the run and reaches the caller.
         [Fact]
         public async Task CancelledMigrationThrows()
