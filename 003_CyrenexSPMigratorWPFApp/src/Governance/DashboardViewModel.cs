@@ -826,15 +826,18 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance {
                 } else if (dropInfo.Data is ChartCoreViewModel chartCore) {
                     item = GraphItems.FirstOrDefault(s => s.ID == chartCore.ViewModelId);
                 }
+                // InsertIndex is counted against the list before the move, so it is shifted down
+                // by one when the card moves forward. For example, with 5 cards, dropping the first
+                // after the last gives InsertIndex 5, shifted to 4, so the card goes to the end.
+                var insertIndex = dropInfo.InsertIndex;
+                var oldIndex = GraphItems.IndexOf(item);
+                if (oldIndex >= 0 && oldIndex < insertIndex) insertIndex--;
                 GraphItems.Remove(item);
-                // The card is removed before it is re-inserted, so an index past the shortened
-                // list appends instead. For example, with 5 cards and InsertIndex 5, the count is
-                // 4 after removal, so the card goes to the end.
-                if (dropInfo.InsertIndex > GraphItems.Count) {
+                if (insertIndex > GraphItems.Count) {
 
                     GraphItems.Add(item);
                 } else {
-                    GraphItems.Insert(dropInfo.InsertIndex, item);
+                    GraphItems.Insert(insertIndex, item);
 
                 }
             } catch (Exception ex) {
