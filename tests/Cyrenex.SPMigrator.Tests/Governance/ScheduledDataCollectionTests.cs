@@ -16,6 +16,7 @@ using Cyrenex.SPMigrator.Services;
 using Cyrenex.SPMigrator.Services.ScheduledMigration;
 using Cyrenex.SPMigrator.SKModels;
 using Cyrenex.SPMigrator.WPF.App.Governance.Controls;
+using Cyrenex.SPMigrator.WPF.App.Governance.Scheduled;
 using Newtonsoft.Json;
 using SharePointHost;
 using Xunit;
@@ -85,6 +86,22 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             Assert.NotEqual(DateTime.MinValue, ran.LastRan);
             Assert.Equal("admin@contoso.com", EncryptionHelper.Decrypt(ran.UserName));
             Assert.NotNull(await store.GetActiveSCBySiteColIdAsync(siteId));
+        }
+
+        [Fact]
+        public void MonthlyJobOnALaterDayOfThisMonthNextRunsOnThatDay()
+        {
+            // Tomorrow's day of the month at midnight UTC, a time of day already past today.
+            var tomorrow = DateTime.UtcNow.Date.AddDays(1);
+            var job = new ScheduleJobView
+            {
+                Status = ScheduledJobStatus.Scheduled,
+                ScheduleInterval = GovernanceScheduleInterval.monthly_run,
+                IntervalConfiguration = JsonConvert.SerializeObject(new Monthly { SchduleDate = DateTime.SpecifyKind(tomorrow, DateTimeKind.Utc) }),
+                StartsFrom = DateTime.UtcNow.AddMonths(-2)
+            };
+
+            Assert.Equal(tomorrow, new GovernanceJobView(job).NextRunTime.ToUniversalTime());
         }
 
         public void Dispose()
