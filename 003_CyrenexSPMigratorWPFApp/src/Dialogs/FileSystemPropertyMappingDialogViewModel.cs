@@ -499,7 +499,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs
                     var destColumn = DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name);
 
                     destColumn.MappedColumns.Remove(columnName);
-                    if (destColumn.MappedColumns.Contains(destColumn.MappedColumn)) destColumn.MappedColumn = null;
+                    if (!destColumn.MappedColumns.Contains(destColumn.MappedColumn)) destColumn.MappedColumn = null;
                     DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name).MappedFields.Remove(removedValue);
                     // Change notification is raised for the whole collection so bound views
                     // refresh the row.
