@@ -291,9 +291,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemConfigExplorer
 
         public void Save()
         {
-            // Checks only migrating rows in the current filtered view; passes false to the close
-            // message, where Close passes true.
-            if (ChannelResources.Where(s => s.CanMigrate).All(s => string.IsNullOrEmpty(s.ErrorMessage)))
+            // Checks every migrating row, including rows hidden by the search; passes false to the
+            // close message, where Close passes true.
+            if (RawSlackChannelResources.Where(s => s.CanMigrate).All(s => string.IsNullOrEmpty(s.ErrorMessage)))
             {
                 HasErrors = false;
                 EventAggregator.PublishOnUIThread(new CloseAddDialogMessage(ParentViewModelId, typeof(FSChannelConfigurationViewModel), false));
@@ -311,7 +311,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemConfigExplorer
 
         public bool HasInvalidResourceNames()
         {
-            // Unlike Save, this checks the full unfiltered list, so rows hidden by the search
+            // Like Save, this checks the full unfiltered list, so rows hidden by the search
             // still block navigation.
             return RawSlackChannelResources.Where(s => s.CanMigrate).Any(s => !string.IsNullOrEmpty(s.ErrorMessage));
         }
