@@ -499,13 +499,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConfigExplorer
         /// </summary>
         public void ValidateChannels()
         {
-            foreach (ChannelResource item in ChannelResources)
+            foreach (ChannelResource item in RawSlackChannelResources)
             {
-                // A row is flagged when another row in the current view has the same target name,
+                // A row is flagged when another row of the full list has the same target name,
                 // when the team already has a channel with that name (case-insensitive), or when
-                // the name is "General". Rows hidden by a filter are not compared. For example,
-                // two visible rows both named "dev" give a count of 2, and both are flagged.
-                item.IsDuplicateChannelName = ((ChannelResources.Count(s => s.DestName.EqualInvariant(item.DestName)) > 1)
+                // the name is "General". Rows hidden by a filter are compared too. For example,
+                // two rows both named "dev" give a count of 2, and both are flagged.
+                item.IsDuplicateChannelName = ((RawSlackChannelResources.Count(s => s.DestName.EqualInvariant(item.DestName)) > 1)
                     || (_teamChannelNames?.Count(channel => channel.EqualInvariant(item.DestName, StringComparison.InvariantCultureIgnoreCase)) > 0)
                                                   || item.DestName.EqualInvariant("General")) ? true : false;
 
@@ -522,7 +522,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConfigExplorer
                     SetBusy(true);
                     _isInProcess = true;
 
-                    // Duplicate flags and name errors are recomputed for every row in the view,
+                    // Duplicate flags and name errors are recomputed for every row, hidden ones too,
                     // because checking a row can change which names collide.
                     ValidateChannels();
 
@@ -549,9 +549,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackConfigExplorer
                 // Only rows marked to migrate get their duplicate flag recomputed. Unmarked rows
                 // keep whatever flag they had, and only the edited row is re-checked against the
                 // naming rules.
-                foreach (var item in ChannelResources.Where(s => s.CanMigrate == true))
+                foreach (var item in RawSlackChannelResources.Where(s => s.CanMigrate == true))
                 {
-                    item.IsDuplicateChannelName = ((ChannelResources.Count(s => s.DestName.EqualInvariant(item.DestName)) > 1)
+                    item.IsDuplicateChannelName = ((RawSlackChannelResources.Count(s => s.DestName.EqualInvariant(item.DestName)) > 1)
                     || (_teamChannelNames?.Count(channel => channel.EqualInvariant(item.DestName, StringComparison.InvariantCultureIgnoreCase)) > 0)
                                                   || item.DestName.EqualInvariant("General")) ? true : false;
 
