@@ -747,10 +747,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams.Private
                                 if (user != null)
                                 {
                                     EncryptionService.DecryptTokenObject(user);
-                                    // The Slack organisation ID is sent as the tenant for the
+                                    // The destination connection's tenant is sent for the
                                     // refresh request. After a successful refresh, TenantId is
                                     // replaced by the one on the returned connection.
-                                    user.TenantId = slackConnection.OrganizationID;
+                                    user.TenantId = migrationInfo.MicrosoftConnection.TenantId;
                                     await Task.Run(() => GetRefreshedAccesssToken(user));
                                 }
                             }
