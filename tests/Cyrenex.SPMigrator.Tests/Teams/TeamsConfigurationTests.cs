@@ -8,7 +8,9 @@ using Cyrenex.SPMigrator.Helper.Common;
 using Cyrenex.SPMigrator.Helper.Logger;
 using Cyrenex.SPMigrator.Helper.Migration;
 using Cyrenex.SPMigrator.Services.Factory;
+using Cyrenex.SPMigrator.SKModels.Teams;
 using Cyrenex.SPMigrator.Teams.Contracts;
+using Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamsConfigurationExplorer;
 using GraphHost;
 using Xunit;
 
@@ -63,6 +65,16 @@ namespace Cyrenex.SPMigrator.Tests.Teams
                 Assert.True(info[other].IsTemporaryOwner);
                 Assert.Contains(_graph.Items($"teams/{other}/members"), m => (string)m["userId"] == (string)admin["id"]);
             }
+        }
+
+        // A channel row's conversations box: ticked, the importers bring its conversations over (Enable); cleared, they don't.
+        [Fact]
+        public void TickingAChannelsConversationsEnablesTheirMigration()
+        {
+            var row = new ChannelResource { CanMigrateConversations = false };
+            Assert.Equal(ConversationsMigrateAs.Disable, row.ConversationsMigrateAs);
+            row.CanMigrateConversations = true;
+            Assert.Equal(ConversationsMigrateAs.Enable, row.ConversationsMigrateAs);
         }
     }
 }
