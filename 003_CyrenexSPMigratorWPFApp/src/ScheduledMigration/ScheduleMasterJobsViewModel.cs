@@ -212,6 +212,9 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
         {
             OverlayVisibility = Visibility.Collapsed;
             ScheduleJobConfiguration = null;
+            // A cancelled edit of several items must not leave the plan screen in that mode.
+            if (_editingMasterJob?.ScheduleMasterHomeViewModel != null)
+                _editingMasterJob.ScheduleMasterHomeViewModel.IsEditingMultipleSchedules = false;
             _editingMasterJob = null;
         }
 
