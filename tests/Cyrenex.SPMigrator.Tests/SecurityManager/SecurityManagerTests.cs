@@ -137,6 +137,29 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.Equal((screenId, _root.Title), (message.ViewModelId, message.Resource?.Name));
         }
 
+        // A pane's search opened with nothing typed yet narrows nothing: the lists pane's
+        // permission boxes still filter its lists, and a group's View more shows its users.
+        [Fact]
+        public async Task PanesWithSearchOpenedButEmptyKeepTheirRows()
+        {
+            _hr.AddList("Docs", "Docs", true);
+            var site = new Resource(SharePointSiteObject.Web) { SiteUrl = _hrUrl };
+            var lists = new ManagePermissionsViewModel(_run, new Caliburn.Micro.EventAggregator(), null, _connection, site, Guid.Empty);
+            await lists.GetLists();
+            lists.Search();
+            lists.IsUniquePermissionChecked = false;
+            while (lists.IsBusy)
+                await Task.Delay(10);
+            Assert.Equal("Docs", Assert.Single(lists.Resources).Resource.Name);
+
+            var groups = new GroupsViewModel(_run, new Caliburn.Micro.EventAggregator(), null, _connection, site, Guid.Empty);
+            var group = new SecurityGroup(new SKMRoleAssignment { Member = new SMGroup { Name = "HR Members" } }, true, null);
+            group.rawUsers.AddRange(Enumerable.Range(0, 12).Select(i => new SecurityUser(User("u" + i), group)));
+            groups.Search();
+            groups.ViewMoreUsers(group);
+            Assert.Equal(12, group.Users.Count);
+        }
+
         private class UiThread : SynchronizationContext
         {
             public readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
