@@ -414,6 +414,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             catch (Exception ex)
             {
                 HasErrors = true;
+                IsFetchingData = false;
                 MigrationConfig.Logger.LogException(ex);
                 ErrorMsg = ex.Message;
             }
