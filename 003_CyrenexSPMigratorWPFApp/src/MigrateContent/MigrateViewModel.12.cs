@@ -86,7 +86,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                             // Both webs are set before the dialog opens, so the dialog sees them.
                             MigrationConfig.CurrentSourceWeb = new SKWebInfo(SourceConnection.SiteUrl, SourceConnection.SiteName, SourceWorkflowExplorer.WebId);
                             MigrationConfig.CurrentDestinationWeb = new SKWebInfo(TargetConnection.SiteUrl, TargetConnection.SiteName, TargetWorkflowExplorer.WebId);
-                            ViewListCopyOptionsDialog(parentwebs, false, true, string.Empty, string.Empty, TargetWorkflowExplorer.SiteUrl, string.Empty, ListCopyOptionsFor.Site, SourceWorkflowExplorer.SiteUrl);
+                            await ViewListCopyOptionsDialog(parentwebs, false, true, string.Empty, string.Empty, TargetWorkflowExplorer.SiteUrl, string.Empty, ListCopyOptionsFor.Site, SourceWorkflowExplorer.SiteUrl);
                         }
                     }
                 }
