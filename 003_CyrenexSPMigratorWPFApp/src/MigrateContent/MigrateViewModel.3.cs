@@ -273,7 +273,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 {
                     // Web errors are passed on to the caller; all other errors are logged here and
                     // not rethrown.
-                    throw wex;
+                    throw;
                 }
                 catch (Exception ex)
                 {
@@ -354,7 +354,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 }
                 catch (WebException wex)
                 {
-                    throw wex;
+                    throw;
                 }
                 catch (Exception ex)
                 {
