@@ -494,7 +494,14 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         // IsAutoPostMigration is set only for the duration of the check started
                         // from the completion dialog.
                         IsAutoPostMigration = true;
-                        await PostMigrationCheck();
+                        try
+                        {
+                            await PostMigrationCheck();
+                        }
+                        catch (System.Net.WebException ex)
+                        {
+                            MigrationConfig.Logger.LogException(ex);
+                        }
                         IsAutoPostMigration = false;
                         break;
                     case 6:
