@@ -507,9 +507,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.ColumnMappingDialog
             {
                 try
                 {
-                    // The field is looked up by display name ignoring case. Only the named entry
-                    // is removed; other mapped names stay.
-                    var mappedField = column.MappedFields.FirstOrDefault(i => i.DisplayName.Equals(columnName, StringComparison.InvariantCultureIgnoreCase));
+                    // The field is looked up by display name (a source property's field has none:
+                    // then its title, or an added property's internal name) ignoring case. Only the
+                    // named entry is removed; other mapped names stay.
+                    var mappedField = column.MappedFields.FirstOrDefault(i => (i.DisplayName ?? i.Title ?? i.InternalName).EqualInvariant(columnName));
 
                     DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name).MappedColumns.Remove(columnName);
                     DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name).MappedFields.Remove(mappedField);
