@@ -362,7 +362,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
                     // For "Enterprise Keywords", the field is found by the display name
                     // TaxKeywordTaxHTField rather than by the column name. All other names compare
                     // case-insensitively.
-                    var mappedField = column.MappedFields.FirstOrDefault(i => columnName == "Enterprise Keywords" ? i.DisplayName.Equals("TaxKeywordTaxHTField") : i.DisplayName.ToLowerInvariant() == columnName.ToLowerInvariant());
+                    var mappedField = column.MappedFields.FirstOrDefault(i => columnName == "Enterprise Keywords" ? "TaxKeywordTaxHTField".Equals(i.DisplayName ?? i.InternalName) : (i.DisplayName ?? i.InternalName ?? string.Empty).ToLowerInvariant() == columnName.ToLowerInvariant());
                     var perv = DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name);
                     perv.MappedColumns.Remove(columnName);
                     if (!perv.MappedColumns.Contains(perv.MappedColumn)) perv.MappedColumn = null;
