@@ -827,7 +827,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                             await webMigrator.StartWebMigration(selectedItems);
                         }
                         break;
-                    // The site copy screen saves its jobs as Site (MigrateViewModel.2.cs).
+                    // The site copy screen saves its jobs as Site (MigrateViewModel.Scheduling.cs).
                     case SharePointSiteObject.Site:
                     case SharePointSiteObject.SiteCollection:
                         using (var siteCollectionMigrator = MigrationBaseFactory.GetInstance<ISKSiteCollectionMigrator>())
