@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Connections
 {
-    /// <summary>A1: the connection pickers list the unsaved connections of the run beside the saved ones.</summary>
+    /// <summary>The connection pickers list the unsaved connections of the run beside the saved ones.</summary>
     public class ConnectionStoreTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "cx-connections-" + Guid.NewGuid().ToString("N"));

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Connections
 {
-    /// <summary>A5: the list properties dialog reads one list's properties through the data provider.</summary>
+    /// <summary>The list properties dialog reads one list's properties through the data provider.</summary>
     public class ListPropertyProviderTests
     {
         private static int _port = 7880;

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Connections
 {
-    /// <summary>A1: a Microsoft connection signs in (consent, code, tokens), is checked for expiry and refreshes its token.</summary>
+    /// <summary>A Microsoft connection signs in (consent, code, tokens), is checked for expiry and refreshes its token.</summary>
     public class MicrosoftSignInTests
     {
         private static int _port = 7960;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Connections
 {
-    /// <summary>A5: the resource explorers read a site's webs, lists and site collections through the data provider.</summary>
+    /// <summary>The resource explorers read a site's webs, lists and site collections through the data provider.</summary>
     public class SiteExplorerProviderTests
     {
         private static int _port = 7710;

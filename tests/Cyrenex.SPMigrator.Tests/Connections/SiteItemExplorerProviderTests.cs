@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Connections
 {
-    /// <summary>A5: the site item and workflow explorers list and delete a site's groups, users, permission levels and workflows.</summary>
+    /// <summary>The site item and workflow explorers list and delete a site's groups, users, permission levels and workflows.</summary>
     public class SiteItemExplorerProviderTests
     {
         private static int _port = 7730;

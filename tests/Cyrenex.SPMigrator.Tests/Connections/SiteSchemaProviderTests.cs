@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Connections
 {
-    /// <summary>A5: the site column, content type and managed metadata explorers read a site's schema and term store.</summary>
+    /// <summary>The site column, content type and managed metadata explorers read a site's schema and term store.</summary>
     public class SiteSchemaProviderTests
     {
         private static int _port = 7760;

@@ -106,7 +106,7 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
 
         private TransferredItem Row(string title) => _config.ReportItems.Last(r => r.Title == title);
 
-        // C1: folders and files with their versions reach the library; the report row ends migrated.
+        // Folders and files with their versions reach the library; the report row ends migrated.
         [Fact]
         public async Task ContentMigrationCreatesFoldersAndFilesWithVersions()
         {
@@ -211,7 +211,7 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.Null(_library.GetItemByUrl("/Shared Documents/Reports/plan.txt"));
         }
 
-        // C2: each DataTable row becomes a list item with its mapped values.
+        // Each DataTable row becomes a list item with its mapped values.
         [Fact]
         public async Task ListItemsFromDataTableAreCreated()
         {
@@ -231,7 +231,7 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.Equal(ItemMigrationStatus.Success, Row("second").Status);
         }
 
-        // C3: an item's own Alfresco permissions, groups told from users.
+        // An item's own Alfresco permissions, groups told from users.
         [Fact]
         public async Task UniquePermissionsOfAnItemAreRead()
         {
@@ -257,7 +257,7 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.Equal("Editors", permissions[2].Name);
         }
 
-        // C4: a list missing at the destination is created and gets its columns; run again, it is reused (Skip).
+        // A list missing at the destination is created and gets its columns; run again, it is reused (Skip).
         [Fact]
         public async Task ListMigrationCreatesListWithColumnsThenReusesIt()
         {
@@ -274,7 +274,7 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.Equal(new[] { MigrateAction.ADD, MigrateAction.Skip }, _config.ReportItems.Where(r => r.Title == "Contacts").Select(r => r.Action).ToArray());
         }
 
-        // C5: Alfresco nodes chosen in the explorer are walked and migrated into the library.
+        // Alfresco nodes chosen in the explorer are walked and migrated into the library.
         [Fact]
         public async Task AlfrescoContentMigrationMigratesSelectedNodes()
         {
@@ -289,7 +289,7 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.Equal("v2", Encoding.UTF8.GetString(_library.GetItemByUrl("/Shared Documents/Reports/plan.txt").File.Content));
         }
 
-        // C6: the inventory lists each selected node followed by its descendants, with counts.
+        // The inventory lists each selected node followed by its descendants, with counts.
         [Fact]
         public async Task AlfrescoInventoryListsNodesWithTheirChildren()
         {

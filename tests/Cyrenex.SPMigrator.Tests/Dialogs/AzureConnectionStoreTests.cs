@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Dialogs
 {
-    /// <summary>A1: the Azure connection dialog saves the storage account turbo runs stage through.</summary>
+    /// <summary>The Azure connection dialog saves the storage account turbo runs stage through.</summary>
     public class AzureConnectionStoreTests : IDisposable
     {
         private readonly string _store = Path.Combine(Path.GetTempPath(), "azure-" + Guid.NewGuid().ToString("N"));

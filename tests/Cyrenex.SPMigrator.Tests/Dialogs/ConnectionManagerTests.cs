@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.Dialogs
 {
-    /// <summary>A1: the connection dialogs save connections through the connection manager and the screens read them back.</summary>
+    /// <summary>The connection dialogs save connections through the connection manager and the screens read them back.</summary>
     public class ConnectionManagerTests : IDisposable
     {
         private readonly string _store = Path.Combine(Path.GetTempPath(), "conn-" + Guid.NewGuid().ToString("N"));

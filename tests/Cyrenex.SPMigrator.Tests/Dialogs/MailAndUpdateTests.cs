@@ -12,8 +12,8 @@ using Xunit;
 namespace Cyrenex.SPMigrator.Tests.Dialogs
 {
     /// <summary>
-    /// A11 feedback / send report: mails go through EmailHelper to the mail server MailSettings
-    /// names (the mail stand-in here). A0: the start-up update check asks the update-server
+    /// Feedback / send report: mails go through EmailHelper to the mail server MailSettings
+    /// names (the mail stand-in here). The start-up update check asks the update-server
     /// stand-in through UpdateService.
     /// </summary>
     public class MailAndUpdateTests

@@ -21,7 +21,7 @@ using Xunit;
 namespace Cyrenex.SPMigrator.Tests.Dialogs
 {
     /// <summary>
-    /// A2/A3: what the mapping and import option dialogs rest on: the columns a column mapping
+    /// What the mapping and import option dialogs rest on: the columns a column mapping
     /// offers and their required flags, the content type ids the content type mapping pairs by, the
     /// file system columns kept between runs, and the sheets and headers of an imported workbook.
     /// </summary>

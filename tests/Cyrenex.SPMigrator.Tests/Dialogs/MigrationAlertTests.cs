@@ -13,7 +13,7 @@ using Xunit;
 namespace Cyrenex.SPMigrator.Tests.Dialogs
 {
     /// <summary>
-    /// A11 alerts: when a run ends, the saved rules watching its migration type and outcome get
+    /// Alerts: when a run ends, the saved rules watching its migration type and outcome get
     /// its summary through the mail server MailSettings names (the mail stand-in here).
     /// </summary>
     public class MigrationAlertTests : IDisposable

@@ -9,7 +9,7 @@ using Xunit;
 namespace Cyrenex.SPMigrator.Tests.Dialogs
 {
     /// <summary>
-    /// A0 close dialog / Teams intro: choices kept under a settings key. A11 alerts: the Settings
+    /// Close dialog / Teams intro: choices kept under a settings key. Alerts: the Settings
     /// screen's rules kept by the alert manager.
     /// </summary>
     public class SettingsAndAlertsTests : IDisposable

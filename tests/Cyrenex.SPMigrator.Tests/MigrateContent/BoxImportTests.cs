@@ -24,7 +24,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.MigrateContent
 {
-    /// <summary>The Box import screen's job (A3): Box folders and files listed by the Box service, imported into a library.</summary>
+    /// <summary>The Box import screen's job: Box folders and files listed by the Box service, imported into a library.</summary>
     public class BoxImportTests : IDisposable
     {
         private static int _port = 17340;

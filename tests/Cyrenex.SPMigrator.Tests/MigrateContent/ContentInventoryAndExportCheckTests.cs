@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.MigrateContent
 {
-    /// <summary>The content screen's item inventory (A2) and the export screen's post-check (A4), against the SharePoint stand-in.</summary>
+    /// <summary>The content screen's item inventory and the export screen's post-check, against the SharePoint stand-in.</summary>
     public class ContentInventoryAndExportCheckTests : IDisposable
     {
         private static int _port = 16100;

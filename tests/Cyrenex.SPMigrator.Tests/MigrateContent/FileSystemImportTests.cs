@@ -24,7 +24,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.MigrateContent
 {
-    /// <summary>The file system import screen's job (A3): a local tree checked, imported into a library, checked again; its inventory.</summary>
+    /// <summary>The file system import screen's job: a local tree checked, imported into a library, checked again; its inventory.</summary>
     public class FileSystemImportTests : IDisposable
     {
         private static int _port = 18460;

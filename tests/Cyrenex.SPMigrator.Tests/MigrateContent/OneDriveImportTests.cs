@@ -23,7 +23,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.MigrateContent
 {
-    /// <summary>The OneDrive import screen's job (A3): a drive folder with its files imported into a library, then post-checked.</summary>
+    /// <summary>The OneDrive import screen's job: a drive folder with its files imported into a library, then post-checked.</summary>
     public class OneDriveImportTests
     {
         private static int _port = 22760;

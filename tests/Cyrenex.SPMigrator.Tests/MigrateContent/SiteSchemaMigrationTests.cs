@@ -21,7 +21,7 @@ using Xunit;
 namespace Cyrenex.SPMigrator.Tests.MigrateContent
 {
     /// <summary>
-    /// SharePoint migration (A2) of site columns, content types and workflows as the migration
+    /// SharePoint migration of site columns, content types and workflows as the migration
     /// screen's tabs run them, between two SharePoint stand-ins.
     /// </summary>
     public class SiteSchemaMigrationTests : IDisposable

@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Cyrenex.SPMigrator.Tests.MigrateContent
 {
-    /// <summary>SharePoint migration (A2) of managed metadata, as the migration screen's term store tab runs it.</summary>
+    /// <summary>SharePoint migration of managed metadata, as the migration screen's term store tab runs it.</summary>
     public class TaxonomyMigrationTests : IDisposable
     {
         private static int _port = 10700;

@@ -22,7 +22,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
                 Directory.Delete(_folder, true);
         }
 
-        // A2: a run saves its report and rows, then updates a row; a new manager reads them back.
+        // A run saves its report and rows, then updates a row; a new manager reads them back.
         [Fact]
         public async Task RowsUpdatedByIdAreReadBackByReportAndStatus()
         {
@@ -56,7 +56,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Equal(new[] { reports[2].Id, reports[1].Id }, recent.ConvertAll(r => r.Id));
         }
 
-        // A0: a recent session no open tab shows (migrationhomeviewmodel.OpenRecentHistoryItem) opens its report tab.
+        // A recent session no open tab shows (migrationhomeviewmodel.OpenRecentHistoryItem) opens its report tab.
         [Fact]
         public async Task RecentSessionNoTabShowsOpensItsReportTab()
         {

@@ -21,7 +21,7 @@ using Xunit;
 namespace Cyrenex.SPMigrator.Tests.Migration
 {
     /// <summary>
-    /// SharePoint migration (A2) and file-system import (A3) as the migration screens run them:
+    /// SharePoint migration and file-system import as the migration screens run them:
     /// the run's factory gives the migrators, which copy between two SharePoint stand-ins.
     /// </summary>
     public class SharePointMigrationTests : IDisposable
@@ -66,7 +66,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             _dest.Stop();
         }
 
-        // A2 list copy: the list is created with its columns, and its items with their values.
+        // List copy: the list is created with its columns, and its items with their values.
         [Fact]
         public async Task ListWithItemsIsCopied()
         {
@@ -143,7 +143,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             }
         }
 
-        // A2 site copy: the web becomes a sub-site of the destination with its library, folders, files and sub-sites.
+        // Site copy: the web becomes a sub-site of the destination with its library, folders, files and sub-sites.
         [Fact]
         public async Task WebWithListsAndSubsitesIsCopied()
         {
@@ -163,7 +163,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Equal("Alpha", _dest.FindWeb("/projects/alpha").Title);
         }
 
-        // A2 site copy of one web with its options: the URL name and title given (its lists keep theirs); without Subsites its sub-sites stay behind.
+        // Site copy of one web with its options: the URL name and title given (its lists keep theirs); without Subsites its sub-sites stay behind.
         [Fact]
         public async Task SingleWebTakesItsOptionsNameAndTitle()
         {
@@ -182,7 +182,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Null(_dest.FindWeb("/archive/alpha"));
         }
 
-        // A2 list copy with Permissions (the dialog's default): a list with its own permissions keeps them, through the permission level mappings.
+        // List copy with Permissions (the dialog's default): a list with its own permissions keeps them, through the permission level mappings.
         [Fact]
         public async Task ListCopyBringsTheListsOwnPermissions()
         {
@@ -200,7 +200,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Equal(new[] { "i:0#.f|membership|hr1@contoso.com:Edit" }, copy.RoleAssignments.Select(a => a.Principal.LoginName + ":" + string.Join(",", a.Roles)));
         }
 
-        // A2 content copy with its options: an existing file stays (Keep both) and the copy beside it brings its last version only.
+        // Content copy with its options: an existing file stays (Keep both) and the copy beside it brings its last version only.
         [Fact]
         public async Task ContentCopyKeepsTheExistingFileAndLimitsVersions()
         {
@@ -226,7 +226,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Single(copy.Versions);
         }
 
-        // A2 content screen: its options dialog sets no behaviour column, so a plain item is known by its Title (Skip keeps it, Replace replaces it);
+        // Content screen: its options dialog sets no behaviour column, so a plain item is known by its Title (Skip keeps it, Replace replaces it);
         // its final row is a list item (the kind the screen counts) that is skipped or copied.
         [Fact]
         public async Task ContentCopyKnowsAPlainItemByItsTitle()
@@ -251,7 +251,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             }
         }
 
-        // A2 bulk edit: each item edited is a report row, sent first and then with its outcome (Append).
+        // Bulk edit: each item edited is a report row, sent first and then with its outcome (Append).
         [Fact]
         public async Task BulkEditReportsEachItem()
         {
@@ -274,7 +274,7 @@ namespace Cyrenex.SPMigrator.Tests.Migration
             Assert.Equal(ItemMigrationStatus.Success, _config.ReportItems.Single().Status);
         }
 
-        // A3: a local folder tree is imported into a library, folders first, files with their content.
+        // A local folder tree is imported into a library, folders first, files with their content.
         [Fact]
         public async Task LocalFolderTreeIsImportedIntoLibrary()
         {

@@ -22,7 +22,7 @@ using Xunit;
 namespace Cyrenex.SPMigrator.Tests.Migration
 {
     /// <summary>
-    /// SharePoint migration (A2) of site objects as the migration screen runs them: permission
+    /// SharePoint migration of site objects as the migration screen runs them: permission
     /// levels, users and groups copied between two SharePoint stand-ins, their pre-checks, and a
     /// SharePoint inventory.
     /// </summary>

@@ -25,7 +25,7 @@ using Xunit;
 namespace Cyrenex.SPMigrator.Tests.Scheduling
 {
     /// <summary>
-    /// A file system import scheduled from its screen (A10): the run config as MigrationBaseScreen builds it and
+    /// A file system import scheduled from its screen: the run config as MigrationBaseScreen builds it and
     /// the copy options are saved as ImportViewModel.ScheduleMigration saves them, read back as the scheduled run
     /// reads them (ScheduledBaseScreen.ScheduledItem, StartImport) and run.
     /// </summary>

@@ -23,7 +23,7 @@ using Xunit;
 namespace Cyrenex.SPMigrator.Tests.Scheduling
 {
     /// <summary>
-    /// The two spreadsheet imports (A3) that the import screens and the scheduled runner start:
+    /// The two spreadsheet imports that the import screens and the scheduled runner start:
     /// files listed by path with metadata into a library, and sheet rows into a list.
     /// </summary>
     public class SpreadsheetImportTests : IDisposable
