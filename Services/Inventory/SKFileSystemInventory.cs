@@ -37,7 +37,7 @@ namespace Cyrenex.SPMigrator.Services.Inventory
         }
 
         /// <summary>The URL length SharePoint allows: 256 when the options keep URLs to it, else 400.</summary>
-        internal static int UrlLimit(ImportCopyOptionsMessage importOptions) => importOptions?.IsLimitto256 == true ? 256 : 400;
+        internal static int UrlLimit(ImportCopyOptionsMessage importOptions) => importOptions?.IsLimitto256 == true ? 256 : SKConstant.O365UrlLimit;
 
         /// <summary>
         /// Where the importer would place item below baseFolder (destPath), and what stops it going

@@ -34,7 +34,7 @@ namespace Cyrenex.SPMigrator.Services.SharePoint
             var web = Web;
             lock (web.Server.SyncRoot)
                 return web.ContentTypes.OrderBy(c => c.Group).ThenBy(c => c.Name)
-                          .Select(c => (SKContentTypeBase)ToModel<SKContentTypeBase>(c, web, web.SiteFields, new Uri(web.Url))).ToList();
+                          .Select(c => ToModel<SKContentTypeBase>(c, web, web.SiteFields, new Uri(web.Url))).ToList();
         }
 
         public List<SKContentType> GetListContentTypes(Guid listId)

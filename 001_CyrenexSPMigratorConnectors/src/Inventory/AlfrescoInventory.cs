@@ -79,8 +79,7 @@ namespace Cyrenex.SPMigrator.Connectors.Inventory
                         if (node.NodeType.Equals("cm:folder") || node.ContentInfo is null)
                         {
                             // The count covers direct children only, not all descendants.
-                            int count = await GetFolderItems(sourceConnection, node, nodes);
-                            node.ItemsCount = count;
+                            node.ItemsCount = await GetFolderItems(sourceConnection, node, nodes);
                         }
                     }
                     #endregion
@@ -139,8 +138,7 @@ namespace Cyrenex.SPMigrator.Connectors.Inventory
                             node.IsSelectedResource = false;
                             if (node.NodeType.Equals("cm:folder") || node.ContentInfo is null)
                             {
-                                int childCount = await GetFolderItems(sourceConnection, node, nodes);
-                                node.ItemsCount = childCount;
+                                node.ItemsCount = await GetFolderItems(sourceConnection, node, nodes);
                             }
                         }
                     }

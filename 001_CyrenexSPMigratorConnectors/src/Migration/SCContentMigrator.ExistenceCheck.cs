@@ -186,7 +186,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
             {
                 using (IAlfrescoService alfrescoService = MigrationBaseFactory.GetInstance<IAlfrescoService>())
                 {
-                    (alfrescoService as ITokenService).Token = await alfrescoService.InitializeAccessToken(OMigrationConfigPackage.AlfrescoConnection);
+                    alfrescoService.Token = await alfrescoService.InitializeAccessToken(OMigrationConfigPackage.AlfrescoConnection);
                     fileVersionInfos = await alfrescoService.GetNodeVersions(OMigrationConfigPackage.ActionType, OMigrationConfigPackage.AlfrescoConnection.SiteUrl, srcFileId, destItemUrlFromList: destItemUrlFromList);
                     if (fileVersionInfos.Count > 0)
                     {
@@ -365,8 +365,8 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                 // cut to 16 characters (17 when negative, for the minus sign),
                                 // then the letter, sign and exponent are appended, e.g. "2.5E+20"
                                 // becomes "2.50000000000000E+20".
-                                double exponentiationValue = double.Parse(modifiedfieldValue.Substring(0, modifiedfieldValue.IndexOf('E')));
-                                string formattedValue = exponentiationValue.ToString("F15", CultureInfo.InvariantCulture);
+                                double mantissa = double.Parse(modifiedfieldValue.Substring(0, modifiedfieldValue.IndexOf('E')));
+                                string formattedValue = mantissa.ToString("F15", CultureInfo.InvariantCulture);
                                 formattedValue = numberValue < 0 ? formattedValue.Substring(0, 17) : formattedValue.Substring(0, 16);
                                 // The exponent is reparsed as an int so leading zeros drop, e.g.
                                 // "E+020" is rebuilt as "E+20".
@@ -383,12 +383,12 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                             int decimalPlace = 15;
                             if (numberValue > -1 && numberValue < 1)
                             {
-                                string temp1 = modifiedfieldValue.Substring(modifiedfieldValue.IndexOf('.') + 1);
+                                string fractionDigits = modifiedfieldValue.Substring(modifiedfieldValue.IndexOf('.') + 1);
                                 // Between -1 and 1, leading zeros after the point are added to the
                                 // precision, e.g. "0.00123" has two zeros, so decimalPlace becomes
                                 // 2 + 1 + 15 = 18. This assumes a '.' is present; without one
                                 // IndexOf returns -1 and the whole string is scanned.
-                                decimalPlace = temp1.IndexOf(temp1.FirstOrDefault(c => c != '0')) + 1 + decimalPlace;
+                                decimalPlace = fractionDigits.IndexOf(fractionDigits.FirstOrDefault(c => c != '0')) + 1 + decimalPlace;
                             }
                             if (numberValue < 0)
                             {

@@ -31,13 +31,11 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
         public async Task<List<FileVersionInfo>> MigrateFileInVersions(SCFile @file, SKCloudResource cloudResource, Dictionary<TransferredItem, string> reportItems, string destFolderUrl, int urlLimit,
             string destinationLibraryUrl, string srcSiteUrl, string srcSiteName, bool isVersionEnabled, ISKFileSystemToSPHelper fileSystemToSPHelper)
         {
-            var lt = this;
             var migratedVersions = new List<FileVersionInfo>();
             // The report item is found by value, so a file id that appears twice maps to the first
             // matching entry. If the id is absent, the default pair gives a null Key and the
             // status updates below throw.
-            var transItemTuple = reportItems.FirstOrDefault(f => f.Value == file.Id);
-            var transItem = transItemTuple.Key;
+            var transItem = reportItems.FirstOrDefault(f => f.Value == file.Id).Key;
             // #1 - Create File
             string extension = Path.GetExtension(file.Url);
             // A URL without an extension gets one derived from the MIME type. The extension is
@@ -45,7 +43,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
             // the same final name.
             if (String.IsNullOrEmpty(extension))
             {
-                extension = lt.GetFileExtensionByMimeType(file.MimeType);
+                extension = GetFileExtensionByMimeType(file.MimeType);
                 file.Url = $"{file.Url}{extension}";
                 file.Name = $"{file.Name}{extension}";
             }
@@ -66,7 +64,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
 
             // This call decides whether the URL fits urlLimit, possibly after shortening, and
             // returns the library-relative path that every later step uses.
-            var destFileCreationInfo = await lt.GetFileCreationInfo(skFileSystem, destFolderUrl, urlLimit,((SKImportToSpResource)cloudResource).DestList, ((SKImportToSpResource)cloudResource).ImportOptions.IsLimitto256,((SKImportToSpResource)cloudResource).ImportOptions);
+            var destFileCreationInfo = await GetFileCreationInfo(skFileSystem, destFolderUrl, urlLimit,cloudResource.DestList, cloudResource.ImportOptions.IsLimitto256,cloudResource.ImportOptions);
 
             // This is set before CanMigrateFile is checked, so a skipped file still leaves its
             // computed path in the shared field.
@@ -74,24 +72,24 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
             if (destFileCreationInfo.CanMigrateFile)
             {
                 transItem.Action = MigrateAction.Create;
-                var destFileInfo = await fileSystemToSPHelper.CanMigrateFileToSP(skFileSystem, destFileCreationInfo.DestFileUrlFromLibrary, destFileCreationInfo.AbsoluteDestFileUrl, ((SKImportToSpResource)cloudResource).DestList, ((SKImportToSpResource)cloudResource).MigrationTemplate);
+                var destFileInfo = await fileSystemToSPHelper.CanMigrateFileToSP(skFileSystem, destFileCreationInfo.DestFileUrlFromLibrary, destFileCreationInfo.AbsoluteDestFileUrl, cloudResource.DestList, cloudResource.MigrationTemplate);
                 if (destFileInfo.CanMigrateItem)
                 {
                     // ReplaceItem: the file in the target is deleted and copied again with the source's history.
-                    if (destFileInfo.IsFileExistsInTarget && ((SKImportToSpResource)cloudResource).MigrationTemplate.SilentModeActionBehaviour?.ItemExisitsCopyBehaviour == ItemExistsCopyBehaviour.ReplaceItem)
+                    if (destFileInfo.IsFileExistsInTarget && cloudResource.MigrationTemplate.SilentModeActionBehaviour?.ItemExisitsCopyBehaviour == ItemExistsCopyBehaviour.ReplaceItem)
                     {
                         using var listItemMigrator = MigrationBaseFactory.GetInstance<ISKListItemMigrator>();
-                        destFileInfo.IsFileExistsInTarget = !await listItemMigrator.DeleteItem(OMigrationConfigPackage.DestinationConnection, ((SKImportToSpResource)cloudResource).DestList.SiteUrl,
-                            ((SKImportToSpResource)cloudResource).DestList, destFileInfo.DestItemId);
+                        destFileInfo.IsFileExistsInTarget = !await listItemMigrator.DeleteItem(OMigrationConfigPackage.DestinationConnection, cloudResource.DestList.SiteUrl,
+                            cloudResource.DestList, destFileInfo.DestItemId);
                     }
                     // The destination check can change the target path, for example when a file
                     // with the same name already exists. The parent folder test and the upload
                     // must therefore use this returned path, not the earlier one.
                     destFileCreationInfo.DestFileUrlFromLibrary = destFileInfo.DestFilePath;
-                    transItem.DestinationPath = SKHelper.UrlCombine(SKHelper.GetAbsoultePathFromUrl(((SKImportToSpResource)cloudResource).DestList.SiteUrl), destFileInfo.DestFilePath);
+                    transItem.DestinationPath = SKHelper.UrlCombine(SKHelper.GetAbsoultePathFromUrl(cloudResource.DestList.SiteUrl), destFileInfo.DestFilePath);
 
                     //Reporting an error when the parent folder does not exist in the destination
-                    var isParentFolderExists =  await fileSystemToSPHelper.IsParentFolderExists(skFileSystem, cloudResource.Folders, destFileCreationInfo.DestFileUrlFromLibrary, ((SKImportToSpResource)cloudResource).DestList.SiteUrl);
+                    var isParentFolderExists =  await fileSystemToSPHelper.IsParentFolderExists(skFileSystem, cloudResource.Folders, destFileCreationInfo.DestFileUrlFromLibrary, cloudResource.DestList.SiteUrl);
                     if (!isParentFolderExists)
                     {
                         transItem.Status = ItemMigrationStatus.Error;
@@ -104,12 +102,12 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                     }
 
 
-                    await lt.CheckUrlLimitation(destFileCreationInfo,transItem,urlLimit,@file.Name); // URL Limit Check
+                    await CheckUrlLimitation(destFileCreationInfo,transItem,urlLimit,@file.Name); // URL Limit Check
 
-                    ((CyrenexBaseConfig)lt.OMigrationConfigPackage).Logger.LogInfoMessage($"GetFileVersionsInfo: Fetching of all Versions of File {skFileSystem.Name}");
+                    OMigrationConfigPackage.Logger.LogInfoMessage($"GetFileVersionsInfo: Fetching of all Versions of File {skFileSystem.Name}");
                     if (isVersionEnabled)
                     {
-                        migratedVersions = await lt.GetFileVersionsInfo(skFileSystem.ID, destFileCreationInfo.DestFileUrlFromLibrary);
+                        migratedVersions = await GetFileVersionsInfo(skFileSystem.ID, destFileCreationInfo.DestFileUrlFromLibrary);
                     }
 
                     //If version is not enabled then we should only report 1 item where as when version enabled we should get more than 1 verision mostly
@@ -118,11 +116,11 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                         // This runs when the version list is empty, either because versioning is
                         // disabled or because no versions were returned, so the file is still
                         // uploaded once.
-                        await lt.MigrateFile(cloudResource, srcSiteUrl,
+                        await MigrateFile(cloudResource, srcSiteUrl,
                             srcSiteName, destFileCreationInfo, skFileSystem, transItem);
                     }
 
-                    ((CyrenexBaseConfig)lt.OMigrationConfigPackage).CancellationToken.ThrowIfCancellationRequested();
+                    OMigrationConfigPackage.CancellationToken.ThrowIfCancellationRequested();
                     // Every version carries the target's existence and modified date, so that
                     // later per-version uploads can make the same overwrite decisions.
                     foreach (var version in migratedVersions)
@@ -136,11 +134,11 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                     // IF CanMigrateItem false for any exception reasons or migrating in the same name scenarion..etc.
                     if (destFileInfo.IsException)
                     {
-                        lt.MigrationHelper.ItemErrorStatusInitializer(transItem, destFileInfo.ExceptionMessage);
+                        MigrationHelper.ItemErrorStatusInitializer(transItem, destFileInfo.ExceptionMessage);
                     }
                     else
                     {
-                        lt.MigrationHelper.ItemSkipInitializer(skFileSystem.Name, SharePointSiteObject.DocFile,
+                        MigrationHelper.ItemSkipInitializer(skFileSystem.Name, SharePointSiteObject.DocFile,
                             destFileCreationInfo.DestFilePathToMigrate, transItem);
                     }
                 }
@@ -187,16 +185,16 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                 //Migrator starts to migrate files to SharePoint
                 MigratedItemInfo res = new MigratedItemInfo();
 
-                ((CyrenexBaseConfig)OMigrationConfigPackage).Logger.LogInfoMessage($"MigrateFileInTasks: Migration of Files in Task to the Destination '{((SKImportToSpResource)cloudResource).DestList.Title}' Started (MigrateFileinTask)");
+                OMigrationConfigPackage.Logger.LogInfoMessage($"MigrateFileInTasks: Migration of Files in Task to the Destination '{cloudResource.DestList.Title}' Started (MigrateFileinTask)");
                 res = await MigrateFilesToSP(t, batchFiles, destList, cloudResource, srcSiteUrl, destSiteUrl, reportItems);
-                ((CyrenexBaseConfig)OMigrationConfigPackage).Logger.LogInfoMessage($"MigrateFileInTasks: Migration of Files in Task to the Destination '{((SKImportToSpResource)cloudResource).DestList.Title}' Completed (MigrationFileinTask)");
+                OMigrationConfigPackage.Logger.LogInfoMessage($"MigrateFileInTasks: Migration of Files in Task to the Destination '{cloudResource.DestList.Title}' Completed (MigrationFileinTask)");
 
                 // The item is marked Migrated only when the batch ends with the last version.
                 // Earlier batches that succeed leave the status unchanged for a later call to
                 // complete.
                 if (t.Last().IsLastVersion && res.IsMigrated)
                 {
-                    ((CyrenexBaseConfig)OMigrationConfigPackage).Logger.LogInfoMessage($"MigrateFileInTasks: Updation of Files Report Log item Started after the Completion of all files versions");
+                    OMigrationConfigPackage.Logger.LogInfoMessage($"MigrateFileInTasks: Updation of Files Report Log item Started after the Completion of all files versions");
                     //Reporting the migrated file with latest version assumption(1.0,2.0//withOut version)
                     transItem.Status = ItemMigrationStatus.Migrated;
                     transItem.DestinationPath = t.Last().DestFileAbsoluteUrl;
@@ -205,15 +203,15 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                     // kept. The default text is used only when none exist.
                     transItem.Details = string.IsNullOrEmpty(transItem.Details) ? MigrationHelper.GetEnumDescription(MigrationItemDetail.Default) : transItem.Details;
                     OMigrationConfigPackage.NotifyItemTransferred(transItem, SaveMode.Info);
-                    ((CyrenexBaseConfig)OMigrationConfigPackage).Logger.LogInfoMessage($"MigrateFileInTasks: Updation of Files Report Log item Completed after the completion of all files versions");
+                    OMigrationConfigPackage.Logger.LogInfoMessage($"MigrateFileInTasks: Updation of Files Report Log item Completed after the completion of all files versions");
 
-                    ((CyrenexBaseConfig)OMigrationConfigPackage).CancellationToken.ThrowIfCancellationRequested();
+                    OMigrationConfigPackage.CancellationToken.ThrowIfCancellationRequested();
 
 
                 }
                 else if (!res.IsMigrated)
                 {
-                    ((CyrenexBaseConfig)OMigrationConfigPackage).Logger.LogInfoMessage($"MigrateFileInTasks: Updation of Files Report Log item Started if any File Verison Failed or the File Upload failed");
+                    OMigrationConfigPackage.Logger.LogInfoMessage($"MigrateFileInTasks: Updation of Files Report Log item Started if any File Verison Failed or the File Upload failed");
                     transItem.SourcePath = t.Last().SrcFileAbsoluteUrl;
                     transItem.DestinationPath = t.Last().DestFileAbsoluteUrl;
 
@@ -222,7 +220,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
 
 
                     OMigrationConfigPackage.NotifyItemTransferred(transItem, SaveMode.Info);
-                    ((CyrenexBaseConfig)OMigrationConfigPackage).Logger.LogInfoMessage($"MigrateFileInTasks: Updation of Files Report Log item Completed if any File Versions Failed or the File Upload Failed");
+                    OMigrationConfigPackage.Logger.LogInfoMessage($"MigrateFileInTasks: Updation of Files Report Log item Completed if any File Versions Failed or the File Upload Failed");
 
                 }
 
@@ -240,7 +238,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
             }
             catch (Exception ex)
             {
-                ((CyrenexBaseConfig)OMigrationConfigPackage).Logger.LogException(ex,
+                OMigrationConfigPackage.Logger.LogException(ex,
                     $"While Migrating file {transItem.Title} following exception occurred.");
                 // Other exceptions are only logged, and the report item is not updated here.
                 return null;

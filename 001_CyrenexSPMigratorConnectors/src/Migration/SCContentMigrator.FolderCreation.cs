@@ -300,14 +300,14 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
 
             if (!destItemExists.IsFileExistsInTarget)
             {
-                var urlLimit = OMigrationConfigPackage.DestinationConnection.SPVersion == SharePointVersion.Online || OMigrationConfigPackage.DestinationConnection.SPVersion == SharePointVersion.Dev ? SKConstant.O365FolderNameLimit : SKConstant.OnpremFolderNameLimit;
+                var folderNameLimit = OMigrationConfigPackage.DestinationConnection.SPVersion == SharePointVersion.Online || OMigrationConfigPackage.DestinationConnection.SPVersion == SharePointVersion.Dev ? SKConstant.O365FolderNameLimit : SKConstant.OnpremFolderNameLimit;
                 // Only the single folder name is checked against the limit here, not the full
                 // path; an over-long name returns 0 without creating anything.
-                if (folderName.Length > urlLimit)
+                if (folderName.Length > folderNameLimit)
                 {
                     item.Action = MigrateAction.Skip;
                     item.Status = ItemMigrationStatus.Failure;
-                    item.Details = $"Folder name must be equal to or less than {urlLimit} characters";
+                    item.Details = $"Folder name must be equal to or less than {folderNameLimit} characters";
                     OMigrationConfigPackage.Logger.LogError("CreateFolder: While Creating folder " + item.Title + " follwoing exception occurred - " + item.Details);
                     return itemId;
                 }

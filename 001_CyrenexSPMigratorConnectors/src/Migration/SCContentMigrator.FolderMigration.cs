@@ -82,10 +82,10 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                             };
                             // Passed to IsParentFolderExists as the whole source folder set, not
                             // just the current level.
-                            var folders1 = folders.Select(folder1 => new SKFileSystemTree
+                            var allFolders = folders.Select(sourceFolder => new SKFileSystemTree
                             {
-                                Url = folder1.Url,
-                                Name = folder1.Name,
+                                Url = sourceFolder.Url,
+                                Name = sourceFolder.Name,
                             });
                             try
                             {
@@ -95,7 +95,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                 {
                                     // When the parent is missing the item is marked failed and
                                     // skipped; the finally block still saves it.
-                                    if (!await fileSystemToSPHelper.IsParentFolderExists(folderInfo, folders1, fsFolderCreationInfo.FolderFullUrl, destList.SiteUrl))
+                                    if (!await fileSystemToSPHelper.IsParentFolderExists(folderInfo, allFolders, fsFolderCreationInfo.FolderFullUrl, destList.SiteUrl))
                                     {
                                         item.Status = ItemMigrationStatus.Failed;
                                         item.Action = MigrateAction.SkipItem;
@@ -310,8 +310,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
             {
                 return MigrationHelper.UrlCombine(filePath, fileName);
             }
-            filePath = MigrationHelper.UrlCombine(destListUrl, fileName);
-            return filePath;
+            return MigrationHelper.UrlCombine(destListUrl, fileName);
         }
 
         private async Task<Tuple<string, string>> MigrateFile(SKListOrLibrary destList, string destFilePath, SKFileSystemTree skFile, string versionId = null, string versionComment = null)

@@ -99,11 +99,11 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                         {
                             await listFileMigrator.UpdateMetadatInTask(new SKListOrLibrary(), cloudResource.DestList, srcSiteUrl,
                             destSiteUrl, results, migratedItemInfo, true);
-                            using (var destclient_SetSubSiteGroup = new SKClient(OMigrationConfigPackage.DestinationConnection, cloudResource.DestList.SiteUrl, OMigrationConfigPackage))
+                            using (var disableModerationClient = new SKClient(OMigrationConfigPackage.DestinationConnection, cloudResource.DestList.SiteUrl, OMigrationConfigPackage))
                             {
                                 await Task.Run(() =>
                                 {
-                                    destclient_SetSubSiteGroup.ToggleModeration(cloudResource.DestList, false);
+                                    disableModerationClient.ToggleModeration(cloudResource.DestList, false);
                                 });
                             }
                             // Only groups whose file has a migrated result for this batch get
@@ -115,7 +115,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                     {
                                         string sideUrl = SKHelper.GetAbsoultePathFromUrl(cloudResource.DestList.SiteUrl, DecodeType.FileName);
                                         var fileRelativeUrl = MigrationHelper.UrlCombine(sideUrl, destinationLibraryUrl);
-                                        using (var destclient_SetSubSiteGroup1 = new SKClient(OMigrationConfigPackage.DestinationConnection, cloudResource.DestList.SiteUrl, OMigrationConfigPackage))
+                                        using (var authorInfoClient = new SKClient(OMigrationConfigPackage.DestinationConnection, cloudResource.DestList.SiteUrl, OMigrationConfigPackage))
                                         {
                                             // The moderation comment is added to the author info,
                                             // so the same update call writes it.
@@ -130,7 +130,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                             {
                                                 await Task.Run<int>(() =>
                                                 {
-                                                    return destclient_SetSubSiteGroup1.UpdateEditorInfoStatusO365(t[0].AuthorInfo, fileRelativeUrl);
+                                                    return authorInfoClient.UpdateEditorInfoStatusO365(t[0].AuthorInfo, fileRelativeUrl);
                                                 });
                                             }
                                         }
@@ -148,11 +148,11 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                 })).ToArray());
                             // This client targets destSiteUrl, while the client that disabled
                             // moderation used the list's SiteUrl.
-                            using (var destclient_SetSubSiteGroup2 = new SKClient(OMigrationConfigPackage.DestinationConnection, destSiteUrl, OMigrationConfigPackage))
+                            using (var enableModerationClient = new SKClient(OMigrationConfigPackage.DestinationConnection, destSiteUrl, OMigrationConfigPackage))
                             {
                                 await Task.Run(() =>
                                 {
-                                    destclient_SetSubSiteGroup2.ToggleModeration(cloudResource.DestList, true);
+                                    enableModerationClient.ToggleModeration(cloudResource.DestList, true);
                                 });
                             }
                         }

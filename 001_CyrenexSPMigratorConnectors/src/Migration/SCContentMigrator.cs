@@ -213,7 +213,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                 file.DestSiteUrl = destUrl;
                 // DestVersion is set to 2.0 when the full destination path is longer than
                 // urlLimit, and to 1.0 otherwise.
-                file.DestVersion = (double)(file.DestPath.Length > urlLimit ? 2.0 : 1.0);
+                file.DestVersion = file.DestPath.Length > urlLimit ? 2.0 : 1.0;
                 if (!string.IsNullOrEmpty(OMigrationConfigPackage.ItemRollBackToken))
                 {
                     file.MigrationGroupToken = OMigrationConfigPackage.ItemRollBackToken;

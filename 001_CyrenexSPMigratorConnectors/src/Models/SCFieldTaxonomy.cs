@@ -38,7 +38,7 @@ namespace Cyrenex.SPMigrator.Connectors.Models
         /// <value>
         ///   <c>true</c> if this instance is cey word; otherwise, <c>false</c>.
         /// </value>
-        public bool ISCeyword { get; set; }
+        public bool IsKeyword { get; set; }
         /// <summary>
         /// Gets or sets the term set identifier.
         /// </summary>
@@ -108,7 +108,7 @@ namespace Cyrenex.SPMigrator.Connectors.Models
         /// <value>
         /// The name of the filter java script property.
         /// </value>
-        public string FilterJavaSCriptProperty { get; set; }
+        public string FilterJavascriptProperty { get; set; }
         /// <summary>
         /// Gets or sets a value indicating whether this instance is open.
         /// </summary>

@@ -4,15 +4,15 @@ namespace Cyrenex.SPMigrator.Connectors.Models
     using System.Collections.Generic;
     using System.Xml.Serialization;
     /// <summary>
-    /// SCFieldRatingSCale
+    /// SCFieldRatingScale
     /// </summary>
     /// <seealso cref="Cyrenex.SPMigrator.Connectors.Models.SCField" />
-    public class SCFieldRatingSCale : SCField
+    public class SCFieldRatingScale : SCField
     {
         /// <summary>
-        /// Initializes a new instance of the <see cref="SCFieldRatingSCale"/> class.
+        /// Initializes a new instance of the <see cref="SCFieldRatingScale"/> class.
         /// </summary>
-        public SCFieldRatingSCale()
+        public SCFieldRatingScale()
         {
             // The kind and type string are GridChoice, not the class name. Choices is XmlIgnore
             // and starts out null.
