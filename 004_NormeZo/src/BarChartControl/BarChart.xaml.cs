@@ -208,16 +208,16 @@ namespace NormeZo.BarChartControl
         private void SetMaxValue()
         {
             _maxYaxisValue = 0;
-            double _max = 0;
+            double max = 0;
             foreach (var legend in Items)
             {
-                if (legend.Value > _max) _max = legend.Value;
+                if (legend.Value > max) max = legend.Value;
             }
 
             // Pads the axis top above the largest value so the tallest bar stays below the max
             // line: an even max gets +2, any other value +3. For example 8 gives 10, 7 gives 10,
             // and 7.5 gives 10.5. With no items or all values at or below 0, the top is 2.
-            _maxYaxisValue = _max % 2 == 0 ? _max + 2 : _max + 3;
+            _maxYaxisValue = max % 2 == 0 ? max + 2 : max + 3;
         }
         private void DrawDefaultLegendValue()
         {
@@ -448,18 +448,18 @@ namespace NormeZo.BarChartControl
 
         private Line DrawLegendCenterLine(double HorItemWidth, int i)
         {
-            var lgc = new Line()
+            var centerLine = new Line()
             {
                 X1 = (HorItemWidth * i + VertLineHorMargin + ((1d * _maxBarWidth) / 2) + (i == 0 ? 0 : 10 * i)) + LegendsHorMargin
             };
 
-            lgc.X2 = lgc.X1;
-            lgc.Y1 = _xaxisLine.Y1;
-            lgc.Y2 = lgc.Y1 + 5;
+            centerLine.X2 = centerLine.X1;
+            centerLine.Y1 = _xaxisLine.Y1;
+            centerLine.Y2 = centerLine.Y1 + 5;
 
-            cnvMain.Children.Add(lgc);
+            cnvMain.Children.Add(centerLine);
 
-            return lgc;
+            return centerLine;
         }
 
         private void DrawXaxisLegendNames(int i, Line l)
@@ -475,7 +475,7 @@ namespace NormeZo.BarChartControl
                 return;
             }
 
-            var ltb = new TextBlock()
+            var nameText = new TextBlock()
             {
                 Text = Items[i].Name,
                 MaxWidth = _maxBarWidth + VertLineHorMargin,
@@ -483,21 +483,21 @@ namespace NormeZo.BarChartControl
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
 
-            ltb.LayoutTransform = new RotateTransform() { Angle = -35 };
+            nameText.LayoutTransform = new RotateTransform() { Angle = -35 };
 
-            var ltbFormattedText = GetFormattedText(ltb);
+            var nameTextFormattedText = GetFormattedText(nameText);
 
             // Short names are pushed right by half a bar so the rotated text starts nearer the bar
             // centre.
-            if (ltbFormattedText.Width < (((double)_maxBarWidth / 2) + VertLineHorMargin)) ltb.Margin = new Thickness(((double)_maxBarWidth / 2), 0, 0, 0);
+            if (nameTextFormattedText.Width < ((_maxBarWidth / 2) + VertLineHorMargin)) nameText.Margin = new Thickness((_maxBarWidth / 2), 0, 0, 0);
 
-            Canvas.SetLeft(ltb, l.X1 - _maxBarWidth / 2 - LegendsHorMargin);
-            Canvas.SetTop(ltb, l.Y2 + 5);
-            cnvMain.Children.Add(ltb);
+            Canvas.SetLeft(nameText, l.X1 - _maxBarWidth / 2 - LegendsHorMargin);
+            Canvas.SetTop(nameText, l.Y2 + 5);
+            cnvMain.Children.Add(nameText);
 
             StackPanel st = new StackPanel()
             {
-                Height = ltb.Width
+                Height = nameText.Width
             };
 
             mainGrid.Children.Add(st);
@@ -510,9 +510,9 @@ namespace NormeZo.BarChartControl
         {
             for (int i = 0; i < Items?.Count; i++)
             {
-                var lgc = DrawLegendCenterLine(_horItemWidth, i);
+                var centerLine = DrawLegendCenterLine(_horItemWidth, i);
 
-                DrawXaxisLegendNames(i, lgc);
+                DrawXaxisLegendNames(i, centerLine);
             }
         }
 

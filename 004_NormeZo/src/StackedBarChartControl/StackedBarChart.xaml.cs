@@ -187,8 +187,7 @@ namespace NormeZo.StackedBarChartControl
             Grid.SetColumnSpan(xAxisName, 3);
 
             var yAxisName = CreateTextBlock(YAxisName, FontWeights.SemiBold, HorizontalAlignment.Left, VerticalAlignment.Center, new Thickness(0, 0, 45, 0));
-            var rotateTransform1 = new RotateTransform { Angle = -90 };
-            yAxisName.LayoutTransform = rotateTransform1;
+            yAxisName.LayoutTransform = new RotateTransform { Angle = -90 };
             mainGrid.Children.Add(yAxisName);
             Grid.SetColumn(yAxisName, 0);
             Grid.SetRow(yAxisName, 0);
@@ -289,8 +288,7 @@ namespace NormeZo.StackedBarChartControl
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
                 //Rotate text
-                RotateTransform rotateTransform1 = new RotateTransform { Angle = -35 };
-                tbLegendName.LayoutTransform = rotateTransform1;
+                tbLegendName.LayoutTransform = new RotateTransform { Angle = -35 };
                 FormattedText formattedText = GetFormattedText(tbLegendName);
                 // Pushes a short name right by half the bar width so it starts nearer the bar's
                 // centre. Longer names keep the bar's left edge.
@@ -300,14 +298,14 @@ namespace NormeZo.StackedBarChartControl
                 Canvas.SetTop(tbLegendName, l.Y2 + 5);
                 _ = cnvMain.Children.Add(tbLegendName);
 
-                StackPanel legendBorder = new StackPanel()
+                StackPanel namePanel = new StackPanel()
                 {
                     Height = tbLegendName.Width,
                 };
 
-                _ = mainGrid.Children.Add(legendBorder);
-                _legendNamePanels.Add(legendBorder);
-                Grid.SetRow(legendBorder, 2);
+                _ = mainGrid.Children.Add(namePanel);
+                _legendNamePanels.Add(namePanel);
+                Grid.SetRow(namePanel, 2);
             }
         }
 
@@ -451,7 +449,7 @@ namespace NormeZo.StackedBarChartControl
 
         private void DrawXandYaxisLines()
         {
-            MaxValue();
+            SetMaxValue();
             _yaxisLine = new Line { X1 = _vertLineHorizontalMargin };
             _yaxisLine.X2 = _yaxisLine.X1;
             _yaxisLine.Y1 = _vertLineHorizontalMargin;
@@ -467,24 +465,24 @@ namespace NormeZo.StackedBarChartControl
             DrawDefaultLegendValue();
         }
 
-        private void MaxValue()
+        private void SetMaxValue()
         {
             _maxYaxisValue = 0;
-            var temp_max_value = 0.0;
+            var maxBarTotal = 0.0;
             foreach (var item in Items)
             {
-                var temp = 0.0;
+                var barTotal = 0.0;
                 foreach (var legend in item.LegendItems)
                 {
-                    temp += legend.Value;
+                    barTotal += legend.Value;
                 }
-                if (temp > temp_max_value)
-                    temp_max_value = temp;
+                if (barTotal > maxBarTotal)
+                    maxBarTotal = barTotal;
             }
             // Makes the scale top a little above the tallest bar's total: an even total gets 2
             // added, anything else 3. For example, 8 becomes 10 and 7 becomes 10. A fractional
             // total such as 7.5 is not even, so it becomes 10.5.
-            _maxYaxisValue = temp_max_value % 2 == 0 ? temp_max_value + 2 : temp_max_value + 3;
+            _maxYaxisValue = maxBarTotal % 2 == 0 ? maxBarTotal + 2 : maxBarTotal + 3;
         }
 
         private void DrawAvgValue(Line lAvg)
@@ -526,22 +524,22 @@ namespace NormeZo.StackedBarChartControl
         }
         private void ClearLegendDictionary()
         {
-            foreach (var path in LegendDictionary.Keys)
+            foreach (var panel in LegendDictionary.Keys)
             {
-                path.MouseEnter -= Path_MouseEnter;
-                path.MouseLeave -= Path_MouseLeave;
-                path.MouseMove -= Path_MouseMove;
+                panel.MouseEnter -= Path_MouseEnter;
+                panel.MouseLeave -= Path_MouseLeave;
+                panel.MouseMove -= Path_MouseMove;
             }
             LegendDictionary.Clear();
         }
 
-        private void AddLegendsToDictionary(StackPanel legendBorder, StackedLegend StackedLegend)
+        private void AddLegendsToDictionary(StackPanel legendPanel, StackedLegend legend)
         {
-            LegendDictionary.Add(legendBorder, StackedLegend);
+            LegendDictionary.Add(legendPanel, legend);
 
-            legendBorder.MouseEnter += Path_MouseEnter;
-            legendBorder.MouseLeave += Path_MouseLeave;
-            legendBorder.MouseMove += Path_MouseMove;
+            legendPanel.MouseEnter += Path_MouseEnter;
+            legendPanel.MouseLeave += Path_MouseLeave;
+            legendPanel.MouseMove += Path_MouseMove;
         }
 
         private void Path_MouseMove(object sender, MouseEventArgs e)
@@ -591,19 +589,19 @@ namespace NormeZo.StackedBarChartControl
             popupTooltips.MaxWidth = TooltipMaxWidth;
             // Looks up the bar under the pointer; only panels added through AddLegendsToDictionary
             // are hooked to this handler.
-            StackedLegend sa = LegendDictionary[sender as StackPanel];
+            StackedLegend legend = LegendDictionary[sender as StackPanel];
             // A non-empty single Tooltip takes priority; otherwise the Tooltips list is shown.
-            if (!string.IsNullOrEmpty(sa.Tooltip))
+            if (!string.IsNullOrEmpty(legend.Tooltip))
             {
                 popupTooltip.Visibility = Visibility.Visible;
-                popupTooltip.Text = sa.Tooltip;
+                popupTooltip.Text = legend.Tooltip;
                 popupTooltips.ItemsSource = null;
             }
             else
             {
                 popupTooltip.Visibility = Visibility.Hidden;
                 popupTooltip.Text = string.Empty;
-                popupTooltips.ItemsSource = sa.Tooltips;
+                popupTooltips.ItemsSource = legend.Tooltips;
             }
             PrepareTooltip(sender as StackPanel);
         }
