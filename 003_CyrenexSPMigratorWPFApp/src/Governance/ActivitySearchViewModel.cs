@@ -818,8 +818,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
                 // stripped path.
                 if (fileName.Contains(".xlsx"))
                 {
-                    string fName = fileName.Replace(".xlsx", "");
-                    fileName = fName;
+                    fileName = fileName.Replace(".xlsx", "");
                 }
                 string path = SelectedExcelFormatIndex == 0 ? fileName + ".xlsx" : fileName;
                 List<AuditReportView> auditReports = new List<AuditReportView>();
@@ -876,8 +875,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
                 // column holds strings.
                 foreach (var property in typeof(AuditReportView).GetProperties())
                 {
-                    var colName = property.Name;
-                    exportDataTable.Columns.Add(colName);
+                    exportDataTable.Columns.Add(property.Name);
                 }
 
                 IList<PropertyInfo> props = new List<PropertyInfo>(typeof(AuditReportView).GetProperties());

@@ -249,8 +249,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance
         
         private async Task ShowCookiesExpiredPopup(MicrosoftConnection connection)
         {
-            var temporaryConnectionManager = IoC.Get<IMicrosoftConnectionManager>();
-            temporaryConnectionManager.DeleteMicrosoftConnection(connection);
+            var microsoftConnectionManager = IoC.Get<IMicrosoftConnectionManager>();
+            microsoftConnectionManager.DeleteMicrosoftConnection(connection);
             await DialogManager.ShowModalPopup(new ExceptionDetailsDialogViewModel(EventAggregator, ViewModelId, null,
                     $"Cookies are expired. Please authenticate again."),
                 this);

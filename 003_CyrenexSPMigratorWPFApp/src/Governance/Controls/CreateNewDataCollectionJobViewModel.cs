@@ -514,8 +514,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                 {
                     using (var client = new GraphBaseClient(connection.MicrosoftConnections[0], _governanceConfigPackage))
                     {
-                        var url = await client.GetRootsiteurl();
-                        siteUrl = url;
+                        siteUrl = await client.GetRootsiteurl();
                     }
                 }
                 else

@@ -52,8 +52,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
 
         #region constructor   
 
-        public DoughnutChartControlViewModel(Guid parentId, IGovernanceBaseFactory governanceBaseFactory, IEventAggregator eventAggregator, List<SMResource> sMResource, ReportModule reportModule, ReportItemType reportItemType, Connection connction, AuditFilter auditFilter = null)
-            : base(parentId, governanceBaseFactory, eventAggregator, sMResource, reportModule, connction)
+        public DoughnutChartControlViewModel(Guid parentId, IGovernanceBaseFactory governanceBaseFactory, IEventAggregator eventAggregator, List<SMResource> sMResources, ReportModule reportModule, ReportItemType reportItemType, Connection connction, AuditFilter auditFilter = null)
+            : base(parentId, governanceBaseFactory, eventAggregator, sMResources, reportModule, connction)
         {
             SelectedReportItemType = reportItemType;
             // IsLoadedManually stays true while the date filter is set up, so DateFilterChanged
@@ -76,8 +76,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             // title as the view-all filter, whatever the report type.
             if (SelectedReportItemType != ReportItemType.PermLevelUsage && obj is ChartPoint chartPoint)
             {
-                string permissionLevel = chartPoint.SeriesView.Title;
-                PublishViewAllMessage(ChartControlType.ChartButtonClick, permissionLevel);
+                                PublishViewAllMessage(ChartControlType.ChartButtonClick, chartPoint.SeriesView.Title);
             }
         }
         #endregion

@@ -248,11 +248,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                                             {
                                                 // For Microsoft connections, only the first entry of
                                                 // MicrosoftConnections is checked.
-                                                isExpired = await connectionHelper.IsExpired(sitem.CreateAndGetConnection(sitem.SiteColUrl).MicrosoftConnections[0], GovernanceConfig as CyrenexBaseConfig);
+                                                isExpired = await connectionHelper.IsExpired(sitem.CreateAndGetConnection(sitem.SiteColUrl).MicrosoftConnections[0], GovernanceConfig);
                                             }
                                             else
                                             {
-                                                isExpired = await connectionHelper.IsExpired(sitem.CreateAndGetConnection(sitem.SiteColUrl), GovernanceConfig as CyrenexBaseConfig);
+                                                isExpired = await connectionHelper.IsExpired(sitem.CreateAndGetConnection(sitem.SiteColUrl), GovernanceConfig);
                                             }
                                         }
                                         catch (Exception ex)
@@ -295,7 +295,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                                         {
                                             using (var cloudStorage = GovernanceBaseFactory.GetInstance<ITableStorageContract>())
                                             {
-                                                cloudStorage.CyrenexBaseConfig = GovernanceConfig as CyrenexBaseConfig;
+                                                cloudStorage.CyrenexBaseConfig = GovernanceConfig;
                                                 await cloudStorage.SaveDataCollection(ModelViewHelper.GetDataCollectionFromScheduleJobView(sitem));
                                             }
                                         }

@@ -110,8 +110,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
                             if (Math.Abs((scheduledJobView.LastRan - DateTime.UtcNow).TotalDays) < hour.Hours + 1)
                             {
                                 var nextRunDate = scheduledJobView.LastRan.ToLocalTime().Date.AddDays(hour.Hours).Date;
-                                var internaltime = Helper.DateTimeHelper.ConvertUTCTimeToLocal(hour.Time);
-                                return new DateTime(nextRunDate.Year, nextRunDate.Month, nextRunDate.Day, internaltime.Hours, internaltime.Minutes, internaltime.Seconds).ToUniversalTime();
+                                var localRunTime = Helper.DateTimeHelper.ConvertUTCTimeToLocal(hour.Time);
+                                return new DateTime(nextRunDate.Year, nextRunDate.Month, nextRunDate.Day, localRunTime.Hours, localRunTime.Minutes, localRunTime.Seconds).ToUniversalTime();
                             }
                             else
                             {
@@ -120,8 +120,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Scheduled
                                 if ((currentTime - DateTime.Now).TotalDays > 0) return currentTime.ToUniversalTime();
                                 // Otherwise the next run is Hours days from today's local date.
                                 var nextRunDate = DateTime.Now.AddDays(hour.Hours).Date;
-                                var internaltime = Helper.DateTimeHelper.ConvertUTCTimeToLocal(hour.Time);
-                                return new DateTime(nextRunDate.Year, nextRunDate.Month, nextRunDate.Day, internaltime.Hours, internaltime.Minutes, internaltime.Seconds).ToUniversalTime();
+                                var localRunTime = Helper.DateTimeHelper.ConvertUTCTimeToLocal(hour.Time);
+                                return new DateTime(nextRunDate.Year, nextRunDate.Month, nextRunDate.Day, localRunTime.Hours, localRunTime.Minutes, localRunTime.Seconds).ToUniversalTime();
                             }
                         }
                     case GovernanceScheduleInterval.Daily:

@@ -235,7 +235,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.ConnectionControl
                     _governanceBaseFactory.GovernanceConfigPackage.Connection = connection;
                     this.AddGovernanceConnectionViewModel.SearchText = connection.SiteUrl;
                     this.AddGovernanceConnectionViewModel.IsSiteUrlDropDownOpen = false;
-                    Basic basic = (Basic)connection.Credentials;
+                    Basic basic = connection.Credentials;
                     this.AddGovernanceConnectionViewModel.AuthenticationType = connection.AuthenticationType;
                     this.AddGovernanceConnectionViewModel.IsAccessTokenAuth = connection.IsAccessTokenAuth;
                     this.AddGovernanceConnectionViewModel.SearchUserName = basic.UserName;

@@ -319,13 +319,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                         lstViewFilters.Add(CreateActivityFilter((ActivityText == "Granted permission activities") ? OperationConstant.GrantPermissionOperations : (ActivityText == "Modified permission activities") ? OperationConstant.ModifiedPermissionOperations : OperationConstant.RemovePermissionOperations));
                         break;
                     case ReportItemType.SiteCreationAndDeletion:
-                        List<AuditOperation> lstStr = new List<AuditOperation>();
-                        if (ViewFilterText == "Site administration activities") lstStr = OperationConstant.SiteAdministrationActivities;
-                        else if (ViewFilterText == "File & Page activities") lstStr = OperationConstant.PageAndFileActivities;
-                        else if (ViewFilterText == "Sharing link activities") lstStr = OperationConstant.ListOfSharingLinkActivities;
-                        else if (ViewFilterText == "Security activities") lstStr = OperationConstant.SecurityOperations;
-                        else if (ViewFilterText == "List/Library activities") lstStr = OperationConstant.ListOperations;
-                        else if (ViewFilterText == "Folder activities") lstStr = OperationConstant.FolderOperations;
+                        List<AuditOperation> categoryOperations = new List<AuditOperation>();
+                        if (ViewFilterText == "Site administration activities") categoryOperations = OperationConstant.SiteAdministrationActivities;
+                        else if (ViewFilterText == "File & Page activities") categoryOperations = OperationConstant.PageAndFileActivities;
+                        else if (ViewFilterText == "Sharing link activities") categoryOperations = OperationConstant.ListOfSharingLinkActivities;
+                        else if (ViewFilterText == "Security activities") categoryOperations = OperationConstant.SecurityOperations;
+                        else if (ViewFilterText == "List/Library activities") categoryOperations = OperationConstant.ListOperations;
+                        else if (ViewFilterText == "Folder activities") categoryOperations = OperationConstant.FolderOperations;
                         else
                         {
                             // Any category label not listed above is the "other" segment. It gets
@@ -333,16 +333,16 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                             // This branch is the only one that calls RemoveAll, and it works on a
                             // fresh list built from the enum, so the shared OperationConstant
                             // lists are never changed.
-                            lstStr = Enum.GetValues(typeof(AuditOperation)).Cast<AuditOperation>().ToList();
-                            lstStr.RemoveAll(o => OperationConstant.SiteAdministrationActivities.Contains(o));
-                            lstStr.RemoveAll(o => OperationConstant.PageAndFileActivities.Contains(o));
-                            lstStr.RemoveAll(o => OperationConstant.ListOfSharingLinkActivities.Contains(o));
-                            lstStr.RemoveAll(o => OperationConstant.SecurityOperations.Contains(o));
-                            lstStr.RemoveAll(o => OperationConstant.ListOperations.Contains(o));
-                            lstStr.RemoveAll(o => OperationConstant.FolderOperations.Contains(o));
+                            categoryOperations = Enum.GetValues(typeof(AuditOperation)).Cast<AuditOperation>().ToList();
+                            categoryOperations.RemoveAll(o => OperationConstant.SiteAdministrationActivities.Contains(o));
+                            categoryOperations.RemoveAll(o => OperationConstant.PageAndFileActivities.Contains(o));
+                            categoryOperations.RemoveAll(o => OperationConstant.ListOfSharingLinkActivities.Contains(o));
+                            categoryOperations.RemoveAll(o => OperationConstant.SecurityOperations.Contains(o));
+                            categoryOperations.RemoveAll(o => OperationConstant.ListOperations.Contains(o));
+                            categoryOperations.RemoveAll(o => OperationConstant.FolderOperations.Contains(o));
                         }
 
-                        lstViewFilters.Add(CreateActivityFilter(lstStr));
+                        lstViewFilters.Add(CreateActivityFilter(categoryOperations));
                         break;
                     case ReportItemType.ShareByGroupOrPermissionLevel:
                     case ReportItemType.Trend_DailyPermissionChanges:

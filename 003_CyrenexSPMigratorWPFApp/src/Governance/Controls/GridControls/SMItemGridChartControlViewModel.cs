@@ -628,7 +628,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                     await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         TotalItems = GridSettings.TotalRecords = gridItems.Count;
-                        GridSettings.ItemsPerPage = IsViewAll ? (int)CurrentItemsPerPage : 5;
+                        GridSettings.ItemsPerPage = IsViewAll ? CurrentItemsPerPage : 5;
                         GridSettings.TotalPages = (int)Math.Ceiling((float)GridSettings.TotalRecords / GridSettings.ItemsPerPage);
                         // This compares with the old TotalPages before it is updated below. Going
                         // back to page 1 when the page count changes keeps the index within range.

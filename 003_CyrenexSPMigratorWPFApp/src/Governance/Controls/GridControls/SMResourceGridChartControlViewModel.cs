@@ -239,13 +239,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                                         (IsColumAvailable("Site Url") && item.SiteUrl.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Site") && item.Title.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Template") && item.Template.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
-                                        || (IsColumAvailable("Primary Admin") && ((SP13Site)item).Owner.Name.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
+                                        || (IsColumAvailable("Primary Admin") && item.Owner.Name.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Last Modified") && item.LastContentModifiedDate.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Storage Used") && item.StorageUsage.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Date Created") && item.TimeCreated.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Created by") && !string.IsNullOrEmpty(item.CreatedBy?.Name) && item.CreatedBy.Name.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Site Id") && item.SiteId.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
-                                        || (IsColumAvailable("Secondary Admin") && !string.IsNullOrEmpty(((SP13Site)item).SecondaryContact?.Name) && ((SP13Site)item).SecondaryContact.Name.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
+                                        || (IsColumAvailable("Secondary Admin") && !string.IsNullOrEmpty(item.SecondaryContact?.Name) && item.SecondaryContact.Name.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Total Lists") && item.ListsCount.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Total Libraries") && item.LibraryCount.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
                                         || (IsColumAvailable("Total Items") && item.ItemsCount.ToString().Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))
@@ -314,7 +314,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                         TotalItems = GridSettings.TotalRecords = gridItems.Count;
                         // The card always shows 5 rows per page; only the full grid uses the
                         // chosen page size.
-                        GridSettings.ItemsPerPage = IsViewAll ? (int)CurrentItemsPerPage : 5;
+                        GridSettings.ItemsPerPage = IsViewAll ? CurrentItemsPerPage : 5;
                         // Float division then ceiling gives whole pages. 23 records at 10 per page
                         // is 2.3, so 3 pages; 0 records gives 0 pages.
                         GridSettings.TotalPages = (int)Math.Ceiling((float)GridSettings.TotalRecords / GridSettings.ItemsPerPage);

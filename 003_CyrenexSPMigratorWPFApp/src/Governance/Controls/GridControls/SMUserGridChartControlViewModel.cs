@@ -691,14 +691,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
         {
             using (var exportDataTable = new DataTable())
             {
-                foreach (var Properties in typeof(SMUser).GetProperties())
+                foreach (var property in typeof(SMUser).GetProperties())
                 {
-                    var colName = Properties.Name;
-                    exportDataTable.Columns.Add(colName);
+                    exportDataTable.Columns.Add(property.Name);
                 }
                 IList<PropertyInfo> properties = new List<PropertyInfo>(typeof(SMUser).GetProperties());
                 if (_smUsers != null)
-                    foreach (var drModelItem in _smUsers.Select(s => s.SMUser))
+                    foreach (var smUser in _smUsers.Select(s => s.SMUser))
                     {
                         try
                         {
@@ -710,9 +709,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                                 // from the default DateTime text. Null values and unset dates
                                 // therefore export as blank cells. A row that throws is logged and
                                 // skipped, so one bad user does not stop the export.
-                                if (info.GetValue(drModelItem, null) != null && info.GetValue(drModelItem, null).ToString() != "1/1/0001 12:00:00 AM")
+                                if (info.GetValue(smUser, null) != null && info.GetValue(smUser, null).ToString() != "1/1/0001 12:00:00 AM")
                                 {
-                                    row[info.Name] = info.GetValue(drModelItem, null);
+                                    row[info.Name] = info.GetValue(smUser, null);
                                 }
                             }
                             exportDataTable.Rows.Add(row);

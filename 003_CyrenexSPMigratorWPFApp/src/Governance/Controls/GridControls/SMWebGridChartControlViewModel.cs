@@ -618,8 +618,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 //Create Columns  
                 foreach (PropertyInfo propertyInfo in typeof(SPWebProperties).GetProperties())
                 {
-                    string propName = propertyInfo.Name;
-                    dt.Columns.Add(propName);
+                    dt.Columns.Add(propertyInfo.Name);
                 }
                 IList<PropertyInfo> props = new List<PropertyInfo>(typeof(SPWebProperties).GetProperties());
                 //Add Rows  

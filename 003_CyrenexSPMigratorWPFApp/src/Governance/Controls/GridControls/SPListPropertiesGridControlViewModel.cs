@@ -1320,10 +1320,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                                     HasItems = items.Count > 0;
                                     break;
                                 case ReportItemType.ListLibraryNoActivities:
-                                    var users = await GetSearchedItems();
-                                    Items = CollectionViewSource.GetDefaultView(users.Select(s => new SPListPropertyItem() { SPListProperties = s }));
+                                    var inactiveLists = await GetSearchedItems();
+                                    Items = CollectionViewSource.GetDefaultView(inactiveLists.Select(s => new SPListPropertyItem() { SPListProperties = s }));
                                     Items.GroupDescriptions.Add(new PropertyGroupDescription("SPListProperties.ListTitle"));
-                                    HasItems = users.Count > 0;
+                                    HasItems = inactiveLists.Count > 0;
                                     break;
                                 case ReportItemType.ListLibrariesByTemplates:
                                     var data = await GetSearchedItems();
@@ -1332,10 +1332,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                                     HasItems = data.Count > 0;
                                     break;
                                 case ReportItemType.DocumentsTopLibrarieswithHighestDocumentActivities:
-                                    var users2 = await GetSearchedItems();
-                                    Items = CollectionViewSource.GetDefaultView(users2.Select(s => new SPListPropertyItem() { SPListProperties = s }));
+                                    var topLibraries = await GetSearchedItems();
+                                    Items = CollectionViewSource.GetDefaultView(topLibraries.Select(s => new SPListPropertyItem() { SPListProperties = s }));
                                     Items.GroupDescriptions.Add(new PropertyGroupDescription("SPListProperties.WebTitle"));
-                                    HasItems = users2.Count > 0;
+                                    HasItems = topLibraries.Count > 0;
                                     break;
                             }
                         }
