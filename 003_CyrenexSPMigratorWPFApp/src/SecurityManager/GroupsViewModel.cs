@@ -416,7 +416,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
                             // the same permissions...".
                             selectedGroup.EditPrmsnTooltip = selectedGroup.CanEditPermissions ? "Edit permissions for the selected groups" : string.Format("This {0} site is using the same permissions as its parent site. To manage permissions directly for this {0}, use break permissions option", (listId == null ? "site" : "list/library"));
                             selectedGroup.CanEnableUsersLstView = group.CanCurrentUserEditMembership;
-                            selectedGroup.GetBtnTooltips(ListId);
+                            selectedGroup.SetBtnTooltips(ListId);
                         }
                         else
                         {
@@ -514,7 +514,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
                         }
                         else
                             NotifyError(null, string.Format(SMNotificationMessages.ErrorRemoveUserFromGroup, selectedGroup.PermissionInfo.Member.Name), "Remove User(s)",new OpenSMReportsMessage() { SecuritySessionReport = MigrationConfig.SecurityMangerReport });
-                        selectedGroup.GetBtnTooltips(ListId);
+                        selectedGroup.SetBtnTooltips(ListId);
                     }
                 }
                 catch (OperationCanceledException ex)
@@ -680,7 +680,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
                 if (selectedGroup.IsGroup && !selectedGroup.IsExpanded)
                 {
                     await GetCurrentUserPermissionsOnGroup(selectedGroup);
-                    selectedGroup.GetBtnTooltips(ListId);
+                    selectedGroup.SetBtnTooltips(ListId);
                 }
             }
             catch (Exception ex)

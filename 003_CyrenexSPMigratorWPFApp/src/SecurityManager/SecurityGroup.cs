@@ -27,7 +27,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
             // Rows can be checked (for edit or remove) only where the permissions are the site's own.
             CanVisibleCB = hasUniquePermission;
             CanEditPermissions = hasUniquePermission;
-            GetBtnTooltips(listId);
+            SetBtnTooltips(listId);
         }
 
         public SKMRoleAssignment PermissionInfo { get; }
@@ -62,7 +62,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
         public string RemoveUserTooltip { get { return removeUserTooltip; } set { removeUserTooltip = value; NotifyOfPropertyChange(() => RemoveUserTooltip); } }
 
         /// <summary>The row menu's tooltips follow what the current user may do on the group (read by GetCurrentUserPermissionsOnGroup).</summary>
-        public void GetBtnTooltips(string listId)
+        public void SetBtnTooltips(string listId)
         {
             string scope = string.IsNullOrEmpty(listId) ? "site" : "list/library";
             AddUserTooltip = CanEnableAddPermission ? "Add users to this group" : "You do not have permission to edit the membership of this group";

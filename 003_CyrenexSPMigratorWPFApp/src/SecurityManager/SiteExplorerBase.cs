@@ -50,14 +50,12 @@ public class SiteExplorerBase : ISiteExplorerBase
 
     async Task<List<Resource>> LoadWebsAsync(ISecurityManager securityManager)
     {
-        var webResources = (await securityManager.GetWebs(connection, siteUrl)).Select(SiteNode).ToList();
-        return webResources;
+        return (await securityManager.GetWebs(connection, siteUrl)).Select(SiteNode).ToList();
     }
 
     async Task<List<Resource>> LoadWebAppsAsync(ISecurityManager securityManager)
     {
-        var webApplicationList = (await securityManager.GetWebAppList(connection, siteUrl)).Select(r => r.ToResource()).ToList();
-        return webApplicationList;
+        return (await securityManager.GetWebAppList(connection, siteUrl)).Select(r => r.ToResource()).ToList();
     }
 
     async Task<List<Resource>> LoadSiteCollectionsAsync(ISecurityManager securityManager, Resource webAppResource)
@@ -96,13 +94,11 @@ public class SiteExplorerBase : ISiteExplorerBase
                 // the connected site.
                 if (resource == null && connection.IsCentralAdmin)
                 {
-                    var resources = await LoadWebAppsAsync(securityManager);
-                    return resources;
+                    return await LoadWebAppsAsync(securityManager);
                 }
                 else if (resource == null)
                 {
-                    var resources = canLoadSites ? await LoadWebAndListsAsync(securityManager) : await LoadWebsAsync(securityManager);
-                    return resources;
+                    return canLoadSites ? await LoadWebAndListsAsync(securityManager) : await LoadWebsAsync(securityManager);
                 }
 
                 // From here on resource is non-null, and children load from the node's own URL
@@ -134,14 +130,12 @@ public class SiteExplorerBase : ISiteExplorerBase
                     }
                     else
                     {
-                        var resources = await LoadSiteCollectionsAsync(securityManager, resource);
-                        return resources;
+                        return await LoadSiteCollectionsAsync(securityManager, resource);
                     }
                 }
                 else if (resource.NodeType == SharePointSiteObject.SiteCollection || resource.NodeType == SharePointSiteObject.Site || resource.NodeType == SharePointSiteObject.TenantRoot || resource.NodeType == SharePointSiteObject.Group)
                 {
-                    var resources = canLoadSites ? await LoadWebAndListsAsync(securityManager) : await LoadWebsAsync(securityManager);
-                    return resources;
+                    return canLoadSites ? await LoadWebAndListsAsync(securityManager) : await LoadWebsAsync(securityManager);
                 }
 
                 // Any other node type, such as a list, has no children.

@@ -406,14 +406,14 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
         /// Roots are always descended into, and other nodes only once their children are loaded.
         /// Afterwards every AllResources entry is cleared and the selection list is replaced.
         /// </summary>
-        private async Task ClearSelectedSites(List<ResourceNode> resourceNode)
+        private async Task ClearSelectedSites(List<ResourceNode> resourceNodes)
         {
             await Task.Run(async () =>
             {
-                foreach (ResourceNode resource in resourceNode)
+                foreach (ResourceNode resource in resourceNodes)
                 {
                     resource.IsSelected = false;
-                    if ((resourceNode != null && resource.HasDummyChild != true) || resource.Parent == null)
+                    if ((resourceNodes != null && resource.HasDummyChild != true) || resource.Parent == null)
                     {
                         foreach (ResourceNode childResource in resource.Children)
                         {

@@ -913,7 +913,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
                     var skPermissions = (List<SMPermissionLevel>)groupSettingsDialogResult.Data;
                     // The current selection is captured before the reload because the reload can
                     // replace the lists. New groups are added to it afterwards.
-                    var skpermsns = SelectedSKPermissions;
+                    var selection = SelectedSKPermissions;
                     await GetPermissionLevels(true, false, false);
                     if (skPermissions != null)
                         foreach (var skPermission in skPermissions)
@@ -925,11 +925,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
                             // the reload.
                             foreach (var item in SKPermissions.Where(u => u.Id == (!skPermission.ID.Contains("group") ? "group:" : string.Empty) + skPermission.ID + skPermission.SiteUrl))
                             {
-                                skpermsns.Add(item);
+                                selection.Add(item);
                             }
                         }
 
-                    SelectedSKPermissions = new ObservableCollection<MultiSelectComboBoxItem>(skpermsns);
+                    SelectedSKPermissions = new ObservableCollection<MultiSelectComboBoxItem>(selection);
                 }
                 groupSettingsDialog = null;
             }
@@ -972,7 +972,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
                 {
                     UserPermissions = null;
                     var skPermissions = (List<SMPermissionLevel>)addPermissionLevelDialogResult.Data;
-                    var skpermsns = SelectedUserPermissions;
+                    var selection = SelectedUserPermissions;
                     await GetPermissionLevels(false, true, false);
                     foreach (var skPermission in skPermissions)
                     {
@@ -985,7 +985,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
                             // DataItem is not always an SMPermissionLevel.
                             var item = UserPermissions.Where(s => s.ItemType != ComboBoxItemType.Header && s.ItemType != ComboBoxItemType.Button).FirstOrDefault(u => ((SMPermissionLevel)u.DataItem).Name.EqualInvariant(skPermission.Name + (string.IsNullOrEmpty(skPermission.Description) ? string.Empty : " - " + skPermission.Description)));
                             if (item != null)
-                                skpermsns.Add(item);
+                                selection.Add(item);
                         }
                         else
                         {
@@ -995,11 +995,11 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.CommonViews
                             // and DataItem is added rather than the found item itself.
                             var item = UserPermissions.FirstOrDefault(u => u.Id == (!skPermission.ID.Contains("role") ? "role:" : string.Empty) + skPermission.ID + skPermission.SiteUrl);
                             if (item != null)
-                                skpermsns.Add(new MultiSelectComboBoxItem() { DataItem = item.DataItem, Id = (!skPermission.ID.Contains("role") ? "role:" : string.Empty) + skPermission.ID + skPermission.SiteUrl });
+                                selection.Add(new MultiSelectComboBoxItem() { DataItem = item.DataItem, Id = (!skPermission.ID.Contains("role") ? "role:" : string.Empty) + skPermission.ID + skPermission.SiteUrl });
                         }
                     }
 
-                    SelectedUserPermissions = new ObservableCollection<MultiSelectComboBoxItem>(skpermsns);
+                    SelectedUserPermissions = new ObservableCollection<MultiSelectComboBoxItem>(selection);
                     // Newly created levels are applied as user permissions, so that option is
                     // switched on.
                     IsUserPermissionChecked = true;

@@ -96,29 +96,29 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager.Dialogs.InheritanceCheckDia
                 .Where(a => a.Member != null)
                 .GroupBy(a => a.Member.LoginName ?? a.Member.Name, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
-            var own = byLogin(site);
-            var inherited = byLogin(parent);
+            var siteByLogin = byLogin(site);
+            var parentByLogin = byLogin(parent);
             var result = new List<InheritanceCheckItem>();
-            foreach (var login in own.Keys.Union(inherited.Keys, StringComparer.OrdinalIgnoreCase))
+            foreach (var login in siteByLogin.Keys.Union(parentByLogin.Keys, StringComparer.OrdinalIgnoreCase))
             {
-                own.TryGetValue(login, out var mine);
-                inherited.TryGetValue(login, out var theirs);
-                var mineLevels = Levels(mine);
-                var theirLevels = Levels(theirs);
+                siteByLogin.TryGetValue(login, out var siteAssignment);
+                parentByLogin.TryGetValue(login, out var parentAssignment);
+                var siteLevels = Levels(siteAssignment);
+                var parentLevels = Levels(parentAssignment);
                 DifferentAccessLevel level;
-                if (mineLevels.SequenceEqual(theirLevels, StringComparer.OrdinalIgnoreCase))
+                if (siteLevels.SequenceEqual(parentLevels, StringComparer.OrdinalIgnoreCase))
                     level = DifferentAccessLevel.Common;
-                else if (!mineLevels.Except(theirLevels, StringComparer.OrdinalIgnoreCase).Any())
+                else if (!siteLevels.Except(parentLevels, StringComparer.OrdinalIgnoreCase).Any())
                     level = DifferentAccessLevel.WRTParent;
                 else
                     level = DifferentAccessLevel.WRTChild;
-                var member = (mine ?? theirs).Member;
+                var member = (siteAssignment ?? parentAssignment).Member;
                 result.Add(new InheritanceCheckItem
                 {
                     PrincipalName = member.Name,
                     LoginName = member.LoginName,
-                    SiteLevels = string.Join(", ", mineLevels),
-                    ParentLevels = string.Join(", ", theirLevels),
+                    SiteLevels = string.Join(", ", siteLevels),
+                    ParentLevels = string.Join(", ", parentLevels),
                     DifferentAccessLevel = level
                 });
             }
