@@ -18,9 +18,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
         private string displayName = "Completed History";
         private bool _isFirstTimeLoad;
         public string TabImage { get { return "/Cyrenex.SPMigrator.WPF.App;component/Images/history.png"; } }
-        private IEventAggregator _eventAggregator1; private IEventAggregator Get_eventAggregator() { return _eventAggregator1; }
+        private readonly IEventAggregator _eventAggregator;
 
-        private void Set_eventAggregator(IEventAggregator value) { _eventAggregator1 = value; }
         private IMigrationHistoryManager _migrationHistoryManager { get; set; }
         public bool IsSessionView { get { return true; } }
 
@@ -76,9 +75,9 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
 
         public CompletedJobsViewModel(IEventAggregator eventAggregator, IMigrationHistoryManager historyManger)
         {
-            this.Set_eventAggregator(eventAggregator);
+            _eventAggregator = eventAggregator;
             // Subscribing lets Handle receive UpdateScheduledMigrationsMessage.
-            this.Get_eventAggregator().Subscribe(this);
+            _eventAggregator.Subscribe(this);
             this._migrationHistoryManager = historyManger;
             // GridSettings must exist before CurrentItemsPerPage is set, because that setter
             // writes PageIndex.
@@ -132,7 +131,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
             {
                 var item = await _migrationHistoryManager.GetScheduledItemAsync(SelectedHistory.ScheduledItemId);
                 // PublishOnCurrentThread runs handlers synchronously before this method continues.
-                this.Get_eventAggregator().PublishOnCurrentThread(new OpenScheduledSession(item, SelectedHistory.ToHistory()));
+                _eventAggregator.PublishOnCurrentThread(new OpenScheduledSession(item, SelectedHistory.ToHistory()));
             }
         }
 

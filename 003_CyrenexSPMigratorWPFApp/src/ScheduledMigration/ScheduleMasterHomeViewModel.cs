@@ -1006,8 +1006,8 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 {
                     foreach (var deleteItem in SelectedItems)
                     {
-                        var isDeleted = await _migrationHistoryManager.DeleteScheduledItemAsync(deleteItem);
-                        if (isDeleted > 0)
+                        var deletedCount = await _migrationHistoryManager.DeleteScheduledItemAsync(deleteItem);
+                        if (deletedCount > 0)
                         {
                             _scheduledMigrations.Remove(_scheduledMigrations.FirstOrDefault(s => s.Id == deleteItem.Id));
                             ScheduleMasterItem.ScheduledItemsIds.Remove(deleteItem.Id);

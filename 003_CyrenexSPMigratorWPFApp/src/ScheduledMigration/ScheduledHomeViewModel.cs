@@ -226,7 +226,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 var job = ScheduleMasterJobsViewModel.MasterJobItems.FirstOrDefault(s => s.ScheduleMasterItem.Id == ScheduleMasterItem.Id);
                 if (job != null && job.ScheduleMasterItem.Id == ScheduleMasterItem.Id)
                     await Task.Run(() => ScheduleMasterJobsViewModel.ExpandRow(job));
-                ((IActivate)this.ScheduleMasterJobsViewModel).ActivateWith(this);
+                this.ScheduleMasterJobsViewModel.ActivateWith(this);
                 ScheduleMasterJobsViewModel.OpenMasterJobinfo(ScheduleMasterItem);
                 // Cleared so later tab switches do not reopen the same master job.
                 OpenScheduledJob = false;
@@ -875,9 +875,9 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                 var result = await _dialogManager.ShowModalPopup(new ConfirmDialogViewModel(SKConstant.Confirm, SKConstant.DeleteConfirmMessage, 80), this);
                 if (result == MetroDialogResult.Ok)
                 {
-                    int isDeleted = await _migrationHistoryManager.DeleteScheduledItemAsync(deleteItem);
+                    int deletedCount = await _migrationHistoryManager.DeleteScheduledItemAsync(deleteItem);
                     // The lists change only when the store reports at least one deleted row.
-                    if (isDeleted > 0)
+                    if (deletedCount > 0)
                     {
                         _scheduledMigrations.Remove(_scheduledMigrations.FirstOrDefault(s => s.Id == deleteItem.Id));
                         switch (deleteItem.MigrationStatus)

@@ -150,8 +150,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration.Settings
         /// </summary>
         protected Func<Connection, string, IMigrationBaseFactory, ISPDataProvider> SPContentFactory = (connection, siteurl, migrationBaseFactory) =>
         {
-            var spContent = new SPDataProvider(connection, siteurl, migrationBaseFactory);
-            return spContent;
+            return new SPDataProvider(connection, siteurl, migrationBaseFactory);
         };
 
         private Visibility reviewScreenVisibility = Visibility.Collapsed;
