@@ -100,12 +100,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
         {
             IEnumerable<Connection> found = _allConnections;
             if (!string.IsNullOrEmpty(SearchText))
-                found = _allConnections.Where(c => Contains(c.SiteUrl) || Contains(c.SiteName) || Contains(c.Credentials?.UserName));
+                found = _allConnections.Where(c => MatchesSearch(c.SiteUrl) || MatchesSearch(c.SiteName) || MatchesSearch(c.Credentials?.UserName));
             Connections = new BindableCollection<Connection>(found);
             HasItems = Connections.Count > 0;
         }
 
-        private bool Contains(string value)
+        private bool MatchesSearch(string value)
         {
             return !string.IsNullOrEmpty(value) && value.IndexOf(SearchText, StringComparison.InvariantCultureIgnoreCase) >= 0;
         }

@@ -258,7 +258,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
         {
             CallOutPathData = new Path();
             CallOutText = callOutText;
-            string data = "M {0},{1} L{2},{3} L{4},{5} L{6},{7} L{8},0 L0,0 L0,{9} L{10},{11}";
+            string callOutPathFormat = "M {0},{1} L{2},{3} L{4},{5} L{6},{7} L{8},0 L0,0 L0,{9} L{10},{11}";
             CallOutWidth = width;
             CallOutHeight = height;
             // The text area is 20 narrower than the callout. remainDiff is where the 20-wide tip
@@ -267,13 +267,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
             CallOutTxtblckWidth = width - 20;
             var remainDiff = (CallOutTxtblckWidth / 2) - 10;
             CalOutVerticalOffset = remainDiff + 30;
-            var height_5 = height - 5;
-            CallOutPathData.Data = System.Windows.Media.Geometry.Parse(string.Format(data, remainDiff, height_5,
-                remainDiff + 10, height_5 + 10,
-                remainDiff + 20, height_5,
-                CallOutTxtblckWidth, height_5,
-                CallOutTxtblckWidth, height_5,
-                remainDiff, height_5));
+            var boxBottom = height - 5;
+            CallOutPathData.Data = System.Windows.Media.Geometry.Parse(string.Format(callOutPathFormat, remainDiff, boxBottom,
+                remainDiff + 10, boxBottom + 10,
+                remainDiff + 20, boxBottom,
+                CallOutTxtblckWidth, boxBottom,
+                CallOutTxtblckWidth, boxBottom,
+                remainDiff, boxBottom));
         }
 
         /// <summary>

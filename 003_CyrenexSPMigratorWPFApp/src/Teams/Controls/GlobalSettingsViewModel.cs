@@ -409,7 +409,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
         {
             CallOutPathData = new Path();
             CallOutText = callOutText;
-            string isoscelesRightTriangle = "M {0},{1} L{2},{3} L{4},{5} L{6},{7} L{8},0 L0,0 L0,{9} L{10},{11}";
+            string callOutPathFormat = "M {0},{1} L{2},{3} L{4},{5} L{6},{7} L{8},0 L0,0 L0,{9} L{10},{11}";
             CallOutWidth = width;
             CallOutHeight = height;
             CallOutTxtblckWidth = width - 20;
@@ -418,7 +418,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls
             int x = (CallOutTxtblckWidth / 2) - 10;
             CalOutVerticalOffset = -x - 10;
             int y = height - 5;
-            CallOutPathData.Data = Geometry.Parse(string.Format(isoscelesRightTriangle, x, y, x + 10, y + 10, x + 20, y, CallOutTxtblckWidth, y, CallOutTxtblckWidth, y, x, y));
+            CallOutPathData.Data = Geometry.Parse(string.Format(callOutPathFormat, x, y, x + 10, y + 10, x + 20, y, CallOutTxtblckWidth, y, CallOutTxtblckWidth, y, x, y));
         }
 
         /// <summary>

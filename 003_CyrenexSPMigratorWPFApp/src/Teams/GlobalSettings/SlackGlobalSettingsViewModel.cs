@@ -692,24 +692,24 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.GlobalSettings
 		/// <summary>
 		/// Builds a callout outline: a rectangle (width - 20) wide and (height - 5) tall with a
 		/// 20-wide, 10-deep pointer below its middle. E.g. width 200, height 50: text width 180,
-		/// leftScale 80, topScale 45, offset -90, path M 80,45 L90,55 L100,45 L180,45 L180,0 L0,0
+		/// tipLeft 80, boxBottom 45, offset -90, path M 80,45 L90,55 L100,45 L180,45 L180,0 L0,0
 		/// L0,45 L80,45.
 		/// </summary>
 		public void MouseOverCallOut(int width, int height, string callOutText)
 		{
 			CallOutPathData = new Path();
 			CallOutText = callOutText;
-			string star = "M {0},{1} L{2},{3} L{4},{5} L{6},{7} L{8},0 L0,0 L0,{9} L{10},{11}";
+			string callOutPathFormat = "M {0},{1} L{2},{3} L{4},{5} L{6},{7} L{8},0 L0,0 L0,{9} L{10},{11}";
 
 			CallOutWidth = width;
 			CallOutHeight = height;
 			CallOutTxtblckWidth = width - 20;
 
 			// Integer division, so an odd text width is truncated when halved.
-			int leftScale = CallOutTxtblckWidth / 2 - 10;
-			int topScale = height - 5;
-			CalOutVerticalOffset = -leftScale - 10;
-			CallOutPathData.Data = Geometry.Parse(string.Format(star, leftScale, topScale, leftScale + 10, topScale + 10, leftScale + 20, topScale, CallOutTxtblckWidth, topScale, CallOutTxtblckWidth, topScale, leftScale, topScale));
+			int tipLeft = CallOutTxtblckWidth / 2 - 10;
+			int boxBottom = height - 5;
+			CalOutVerticalOffset = -tipLeft - 10;
+			CallOutPathData.Data = Geometry.Parse(string.Format(callOutPathFormat, tipLeft, boxBottom, tipLeft + 10, boxBottom + 10, tipLeft + 20, boxBottom, CallOutTxtblckWidth, boxBottom, CallOutTxtblckWidth, boxBottom, tipLeft, boxBottom));
 		}
 
 		public void NavigateToNextScreen()

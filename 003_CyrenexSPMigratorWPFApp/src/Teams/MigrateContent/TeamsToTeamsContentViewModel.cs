@@ -320,7 +320,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                     case TeamsToTeamsContentScreen.SourceConnection:
                         if (SourceConnection is null)
                         {
-                            SourceConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Source, ViewModelId, 2, DialogManager);
+                            SourceConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Source, ViewModelId, (int)TeamsToTeamsContentScreen.SourceItems, DialogManager);
                             SourceConnection.LoadConnections();
                         }
                         SourceConnectionControlVisibility = System.Windows.Visibility.Visible; break;
@@ -372,15 +372,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                         AddOrRemoveChannelSettings(!_isChannelsSelectedInSource);
                         if (TargetConnection is null)
                         {
-                            TargetConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Destination, ViewModelId, 4, DialogManager);
+                            TargetConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Destination, ViewModelId, (int)TeamsToTeamsContentScreen.DestinationItems, DialogManager);
                             TargetConnection.LoadConnections();
                         }
 
                         TargetConnectionControlVisibility = System.Windows.Visibility.Visible;
                         break;
                     case TeamsToTeamsContentScreen.DestinationItems:
-                        var destinationCredential = await IsBrowserAuthCookiesExpired(TargetConnection.SelectedTeamConnection, MigrationConfig);
-                        if (destinationCredential)
+                        if (await IsBrowserAuthCookiesExpired(TargetConnection.SelectedTeamConnection, MigrationConfig))
                         {
                             NavigateToNextScreen(true);
                             return;
@@ -417,8 +416,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
 
                         // Only the source connection is checked here, although the settings view
                         // below uses the target connection.
-                        var siteCredential = await IsBrowserAuthCookiesExpired(SourceConnection.SelectedTeamConnection, MigrationConfig);
-                        if (siteCredential)
+                        if (await IsBrowserAuthCookiesExpired(SourceConnection.SelectedTeamConnection, MigrationConfig))
                         {
                             NavigateToNextScreen(true);
                             return;
@@ -512,8 +510,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                         break;
                     case TeamsToTeamsContentScreen.StartMigration:
 
-                        var sourceCredential = await IsBrowserAuthCookiesExpired(SourceConnection.SelectedTeamConnection, MigrationConfig);
-                        if (sourceCredential)
+                        if (await IsBrowserAuthCookiesExpired(SourceConnection.SelectedTeamConnection, MigrationConfig))
                         {
                             // CurrentScreenNumber is set before ClearWizardSteps, which skips
                             // steps based on this value. Both credential branches follow this
@@ -524,8 +521,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                             NavigateToScreen(TeamsToTeamsContentScreen.SourceConnection);
                             return;
                         }
-                        var targetCredential = await IsBrowserAuthCookiesExpired(TargetConnection.SelectedTeamConnection, MigrationConfig);
-                        if (targetCredential)
+                        if (await IsBrowserAuthCookiesExpired(TargetConnection.SelectedTeamConnection, MigrationConfig))
                         {
                             CurrentScreenNumber = (int)TeamsToTeamsContentScreen.DestinationConnection;
                             ResetScreen(TeamsToTeamsContentScreen.DestinationConnection);
@@ -535,8 +531,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent
                         }
                         // When the disk-space check returns false, the wizard goes back one screen
                         // and no migration starts.
-                        var isBelowThreshold = await CheckAndShowLowDiskSpaceWarningDialog();
-                        if (!isBelowThreshold)
+                        if (!await CheckAndShowLowDiskSpaceWarningDialog())
                         {
                             NavigateToNextScreen(true);
                             return;

@@ -285,7 +285,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreen
                     case ScheduleInterval.Monthly:
                         // Only the day of SchduleDate is used, turned into an ordinal such as 22
                         // -> "22nd".
-                        AddGenralMessage($"Run migration on “{GetDaythOnDate(_globalSettingsViewModel.ScheduleJobConfiguration.Monthly.SchduleDate.Day)}” of every month at “{_globalSettingsViewModel.ScheduleJobConfiguration.Monthly.Time}” starting from “{_globalSettingsViewModel.ScheduleJobConfiguration.StartFrom}” and ending on “{_globalSettingsViewModel.ScheduleJobConfiguration.EndsOn}”.{GetJobName()}.");
+                        AddGenralMessage($"Run migration on “{ToOrdinalDay(_globalSettingsViewModel.ScheduleJobConfiguration.Monthly.SchduleDate.Day)}” of every month at “{_globalSettingsViewModel.ScheduleJobConfiguration.Monthly.Time}” starting from “{_globalSettingsViewModel.ScheduleJobConfiguration.StartFrom}” and ending on “{_globalSettingsViewModel.ScheduleJobConfiguration.EndsOn}”.{GetJobName()}.");
                         break;
                 }
             }
@@ -301,7 +301,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreen
             // a period; empty or null names add nothing.
             return string.IsNullOrEmpty(_globalSettingsViewModel.ScheduleJobConfiguration.ScheduleName) ? string.Empty : " Your migration job name is “" + _globalSettingsViewModel.ScheduleJobConfiguration.ScheduleName + ".”.";
         }
-        private string GetDaythOnDate(int day)
+        private string ToOrdinalDay(int day)
         {
             // 11, 12 and 13 fall through to "th" (11th, not 11st) because only 1, 21, 31, 2, 22, 3
             // and 23 get special suffixes.

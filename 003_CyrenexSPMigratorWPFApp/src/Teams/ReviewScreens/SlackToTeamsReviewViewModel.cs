@@ -287,7 +287,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreens
                     case ScheduleInterval.Monthly:
                         // Only the day part of SchduleDate is used, so a date on the 3rd reads
                         // "3rd" of every month.
-                        AddGenralMessage(string.Format("Run the migration on “{0}” of every month at “{1}” starting from “{2}” and ending on “{3}”.{4}", GetDaythOnDate(_globalSettingsViewModel.ScheduleJobConfiguration.Monthly.SchduleDate.Day), _globalSettingsViewModel.ScheduleJobConfiguration.Monthly.Time, _globalSettingsViewModel.ScheduleJobConfiguration.StartFrom,
+                        AddGenralMessage(string.Format("Run the migration on “{0}” of every month at “{1}” starting from “{2}” and ending on “{3}”.{4}", ToOrdinalDay(_globalSettingsViewModel.ScheduleJobConfiguration.Monthly.SchduleDate.Day), _globalSettingsViewModel.ScheduleJobConfiguration.Monthly.Time, _globalSettingsViewModel.ScheduleJobConfiguration.StartFrom,
                             _globalSettingsViewModel.ScheduleJobConfiguration.EndsOn, GetJobName()), false);
                         break;
                 }
@@ -300,7 +300,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.ReviewScreens
         /// Returns the day number with its English ordinal suffix: 21 gives "21st" and 22 gives
         /// "22nd". 11, 12 and 13 fall through to "th", as does any number outside 1 to 31.
         /// </summary>
-        private string GetDaythOnDate(int day)
+        private string ToOrdinalDay(int day)
         {
             if (new[] { 1, 21, 31 }.Contains(day))
                 return $"{day}st";

@@ -311,25 +311,25 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
                     {
                         // The lookup uses both internal and display name, compared ordinally and
                         // case-sensitively.
-                        var perv = DestinationColumns.FirstOrDefault(t => t.InternalName == targetCol.InternalName && t.Name == targetCol.Name);
-                        if (perv != null && perv.IsMulti)
+                        var destinationColumn = DestinationColumns.FirstOrDefault(t => t.InternalName == targetCol.InternalName && t.Name == targetCol.Name);
+                        if (destinationColumn != null && destinationColumn.IsMulti)
                         {
-                            if (!perv.MappedColumns.Contains(sourceString))
+                            if (!destinationColumn.MappedColumns.Contains(sourceString))
                             {
                                 // MappedColumn takes the first non-empty entry from before this
                                 // insert. If only the null entry is present, it becomes null.
-                                perv.MappedColumn = perv.MappedColumns.FirstOrDefault(s => !IsNullOrEmpty(s));
+                                destinationColumn.MappedColumn = destinationColumn.MappedColumns.FirstOrDefault(s => !IsNullOrEmpty(s));
                                 // Inserting at Count - 1 puts the dropped property just before the
                                 // trailing null entry. For example, [A, null] becomes [A, B,
                                 // null].
-                                perv.MappedColumns.Insert(perv.MappedColumns.Count - 1, sourceString);
-                                perv.MappedFields.Add(new SKField { InternalName = sourceString });
+                                destinationColumn.MappedColumns.Insert(destinationColumn.MappedColumns.Count - 1, sourceString);
+                                destinationColumn.MappedFields.Add(new SKField { InternalName = sourceString });
                             }
                         }
-                        else if (perv != null && (perv.MappedColumn != sourceString))
+                        else if (destinationColumn != null && (destinationColumn.MappedColumn != sourceString))
                         {
-                            perv.MappedColumn = sourceString;
-                            perv.MappedFields = new List<SKField> { new SKField { InternalName = sourceString } };
+                            destinationColumn.MappedColumn = sourceString;
+                            destinationColumn.MappedFields = new List<SKField> { new SKField { InternalName = sourceString } };
                         }
                     }
                 }
@@ -343,12 +343,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
 
         public void RemoveMapping(PropertiesColumnMapping column)
         {
-            var perv = DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name);
-            if (perv != null)
+            var destinationColumn = DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name);
+            if (destinationColumn != null)
             {
-                perv.MappedColumn = null;
-                perv.MappedColumns = new BindableCollection<string> { (string)null };
-                perv.MappedFields = new List<SKField>();
+                destinationColumn.MappedColumn = null;
+                destinationColumn.MappedColumns = new BindableCollection<string> { null };
+                destinationColumn.MappedFields = new List<SKField>();
             }
         }
 
@@ -363,9 +363,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
                     // TaxKeywordTaxHTField rather than by the column name. All other names compare
                     // case-insensitively.
                     var mappedField = column.MappedFields.FirstOrDefault(i => columnName == "Enterprise Keywords" ? "TaxKeywordTaxHTField".Equals(i.DisplayName ?? i.InternalName) : (i.DisplayName ?? i.InternalName ?? string.Empty).ToLowerInvariant() == columnName.ToLowerInvariant());
-                    var perv = DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name);
-                    perv.MappedColumns.Remove(columnName);
-                    if (!perv.MappedColumns.Contains(perv.MappedColumn)) perv.MappedColumn = null;
+                    var destinationColumn = DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name);
+                    destinationColumn.MappedColumns.Remove(columnName);
+                    if (!destinationColumn.MappedColumns.Contains(destinationColumn.MappedColumn)) destinationColumn.MappedColumn = null;
                     DestinationColumns.FirstOrDefault(t => t.InternalName == column.InternalName && t.Name == column.Name).MappedFields.Remove(mappedField);
                     NotifyOfPropertyChange(() => DestinationColumns);
                 }
@@ -408,7 +408,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.FileSystemColumnMappings
                 IsUnique = field.EnforceUniqueValues,
                 IsRequired = field.Required,
                 SourceField = field,
-                MappedColumns = new BindableCollection<string> { (string)null },
+                MappedColumns = new BindableCollection<string> { null },
                 MappedFields = new List<SKField>()
             });
         }

@@ -437,7 +437,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.SlackToTeamsChatControls
             if (!string.IsNullOrEmpty(SearchText))
             {
                 _isSearchApplied = true;
-                var searchText = (SearchText as string).ToLower();
                 // Matching is case-insensitive on Name, not DisplayName. Users with an empty Name
                 // never match.
                 _rawSearchConversations = _rawConversations.Where(c => !string.IsNullOrEmpty(c.Name) && c.Name.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)).ToList();

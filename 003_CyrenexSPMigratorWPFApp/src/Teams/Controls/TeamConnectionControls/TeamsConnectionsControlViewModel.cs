@@ -323,7 +323,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls
 
         /// <summary>
         /// Builds a box with a downward pointer centred under it. For width 200 and height 50: text
-        /// width 180, msgWidth 180/2-10 = 80, offset -90, msgHeight 45. The path is M 80,45 L90,55
+        /// width 180, tipLeft 180/2-10 = 80, offset -90, boxBottom 45. The path is M 80,45 L90,55
         /// L100,45 L180,45 L180,0 L0,0 L0,45 L80,45, a 180x45 box with a 10-high tip at x 90.
         /// Integer division drops odd halves.
         /// </summary>
@@ -331,15 +331,15 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls
         {
             CallOutPathData = new Path();
             CallOutText = callOutText;
-            string triangleData = "M {0},{1} L{2},{3} L{4},{5} L{6},{7} L{8},0 L0,0 L0,{9} L{10},{11}";
+            string callOutPathFormat = "M {0},{1} L{2},{3} L{4},{5} L{6},{7} L{8},0 L0,0 L0,{9} L{10},{11}";
             CallOutWidth = width;
             CallOutHeight = height;
             CallOutTxtblckWidth = width - 20;
-            int msgWidth = (CallOutTxtblckWidth / 2) - 10;//10 for trinagle
-            CalOutVerticalOffset = -msgWidth - 10; //10 for trinagle
-            int msgHeight = height - 5;
+            int tipLeft = (CallOutTxtblckWidth / 2) - 10;//10 for trinagle
+            CalOutVerticalOffset = -tipLeft - 10; //10 for trinagle
+            int boxBottom = height - 5;
 
-            CallOutPathData.Data = System.Windows.Media.Geometry.Parse(String.Format(triangleData, msgWidth, msgHeight, msgWidth + 10, msgHeight + 10, msgWidth + 20, msgHeight, CallOutTxtblckWidth, msgHeight, CallOutTxtblckWidth, msgHeight, msgWidth, msgHeight));
+            CallOutPathData.Data = System.Windows.Media.Geometry.Parse(String.Format(callOutPathFormat, tipLeft, boxBottom, tipLeft + 10, boxBottom + 10, tipLeft + 20, boxBottom, CallOutTxtblckWidth, boxBottom, CallOutTxtblckWidth, boxBottom, tipLeft, boxBottom));
         }
 
         public void AddNewConnection()
@@ -584,14 +584,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamConnectionControls
         /// Reads the requested scopes from the login response off the UI thread and clears the busy
         /// state before the modal opens.
         /// </summary>
-        private async Task<ModalPopupResult> ShowConsent(string oAuth2, SKPageResponse loginResponse)
+        private async Task<ModalPopupResult> ShowConsent(string appName, SKPageResponse loginResponse)
         {
             List<ADPermissionScope> scopes = await Task.Run(() => OAuth2.GetScopes(loginResponse));
-            TeamsConsentDialogViewModel consentDialog = new TeamsConsentDialogViewModel(SelectedTeamConnection.DisplayableId, oAuth2, scopes);
+            TeamsConsentDialogViewModel consentDialog = new TeamsConsentDialogViewModel(SelectedTeamConnection.DisplayableId, appName, scopes);
             SetBusy(false);
             IMetroDialogManager dialogManager = IoC.Get<IMetroDialogManager>();
-            ModalPopupResult consentDialogresult = await dialogManager.ShowModalPopup(consentDialog, this);
-            return consentDialogresult;
+            return await dialogManager.ShowModalPopup(consentDialog, this);
         }
 
         public void ClearSearchText()

@@ -416,7 +416,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamsConfigurationExplorer
                     // Filters the full _rawChannels list rather than the current view, so each
                     // search starts fresh. A row matches on its source display name or its
                     // destination name.
-                    Channels = new BindableCollection<ChannelResource>(_rawChannels.Where(c => (c.Resource != null && !string.IsNullOrEmpty((c.Resource as TeamsResource).DisplayName) && ((c.Resource as TeamsResource).DisplayName.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)))
+                    Channels = new BindableCollection<ChannelResource>(_rawChannels.Where(c => (c.Resource != null && !string.IsNullOrEmpty(c.Resource.DisplayName) && (c.Resource.DisplayName.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase)))
                                  || (!string.IsNullOrEmpty(c.DestName) && c.DestName.Contains(SearchText, StringComparison.InvariantCultureIgnoreCase))));
                 }
                 else

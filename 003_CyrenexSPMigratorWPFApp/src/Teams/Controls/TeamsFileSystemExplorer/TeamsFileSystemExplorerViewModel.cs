@@ -187,8 +187,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamsFileSystemExplorer
             this.ResourceList = null;
             // The full listing comes back as a new collection, so the raw list is not the instance
             // being shown. Setting the list to null first makes the view drop the filtered list.
-            var sD = new BindableCollection<FileInformation>(_rawResourceList);
-            this.ResourceList = sD;
+            this.ResourceList = new BindableCollection<FileInformation>(_rawResourceList);
             this.HasItems = this.ResourceList?.Count > 0;
             this.SetBusy(false, "");
         }

@@ -68,7 +68,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.TeamsResourceDrilldownExplor
         /// <summary>The row or channel the grid selects: a channel (or its rows) becomes the selection.</summary>
         public object SelectedBindedItems
         {
-            get => (object)SelectedChannel;
+            get => SelectedChannel;
             set
             {
                 if (value is SKChannel channel)

@@ -596,8 +596,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.UserMappings
                     searchReult = (await GetTeamsUsers(MigrationConfig.DestinationConnection.MicrosoftConnections.FirstOrDefault(), destSearchTxt)).Select(u => new UsersOrGroupsResource(u, false)).ToList();
                     if (_migrationModule == MigrationModule.SlackToSharePointChannels || _migrationModule == MigrationModule.TeamsUsersAndGroups)
                     {
-                        var searchReult2 = (await Task.Run(() => _destContentFactory.GetUserOrGroups(destSearchTxt))).Select(u => new UsersOrGroupsResource(u, false)).ToList();
-                        searchReult.AddRange(searchReult2.Where(s => s.SPSiteObject == SharePointSiteObject.SharePointGroup)?.ToList());
+                        var siteUsersOrGroups = (await Task.Run(() => _destContentFactory.GetUserOrGroups(destSearchTxt))).Select(u => new UsersOrGroupsResource(u, false)).ToList();
+                        searchReult.AddRange(siteUsersOrGroups.Where(s => s.SPSiteObject == SharePointSiteObject.SharePointGroup)?.ToList());
                     }
                     DestinationUsersOrGroups = new BindableCollection<UsersOrGroupsResource>(searchReult);
                     IsDestSearchDataEmpty = DestinationUsersOrGroups?.Count() < 1;

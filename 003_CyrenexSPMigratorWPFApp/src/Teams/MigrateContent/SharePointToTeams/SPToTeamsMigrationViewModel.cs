@@ -398,7 +398,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                         {
                             if (ConnectionsControlViewModel == null)
                             {
-                                ConnectionsControlViewModel = new ConnectionsControlViewModel(ConnectionsManager, EventAggregator, MigrationBaseFactory, viewModelId: ViewModelId, screenPosition: 2);
+                                ConnectionsControlViewModel = new ConnectionsControlViewModel(ConnectionsManager, EventAggregator, MigrationBaseFactory, viewModelId: ViewModelId, screenPosition: (int)TeamScreen.SourceItems);
                                 ConnectionsControlViewModel.LoadConnections();
                             }
                             ConnectionsControlViewModel?.ClearSearchText();
@@ -424,7 +424,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                                 MigrationBaseFactory.MigrationConfig.SourceConnection = ConnectionsControlViewModel.SelectedConnection;
                                 TeamsSPResourceExplorerViewModel = new TeamsSPResourceExplorerViewModel(MigrationBaseFactory,
                                     async (input) => await ResourceExplorerBase.LoadChildren(input, MigrationBaseFactory.MigrationConfig.SourceConnection, true),
-                                   EventAggregator, MigrationBaseFactory.MigrationConfig.SourceConnection, ViewModelId, screenPosition: 3);
+                                   EventAggregator, MigrationBaseFactory.MigrationConfig.SourceConnection, ViewModelId, screenPosition: (int)TeamScreen.DestinationConnection);
                                 await TeamsSPResourceExplorerViewModel.LoadRootResources();
                             }
                             TeamsSPResourceExplorerViewModel?.ClearSearchText();
@@ -437,7 +437,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                             {
                                 TeamsConnectionsControlViewModel = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory,
                                   MigrationConfig, ExplorerPosition.Right, ViewModelId,
-                                  4, DialogManager);
+                                  (int)TeamScreen.TeamExplorer, DialogManager);
                                 TeamsConnectionsControlViewModel.LoadConnections();
                             }
                             TeamsConnectionsControlViewModel.ClearSearchText();
@@ -467,7 +467,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                                     StartGraphApiOAuthRequest();
                                     // Needs a source resource selected on the second screen.
                                     TeamExplorerViewModel = new TeamExplorerViewModel(EventAggregator, MigrationBaseFactory, ViewModelId,
-                                        TeamsConnectionsControlViewModel.SelectedTeamConnection, screenPosition: 5,TeamsSPResourceExplorerViewModel.SelectedResource.Resource);
+                                        TeamsConnectionsControlViewModel.SelectedTeamConnection, screenPosition: (int)TeamScreen.ListLibrayConfiguration,TeamsSPResourceExplorerViewModel.SelectedResource.Resource);
                                     await TeamExplorerViewModel.FetchTeamsAsync();
                                 }
                                 else
@@ -531,7 +531,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                             if (UsersConfigurationViewModel == null)
                             {
                                 UsersConfigurationViewModel = new UsersConfigurationViewModel(EventAggregator, MigrationBaseFactory,
-                                 TeamsSPResourceExplorerViewModel.SelectedResource.Resource.SiteUrl, ViewModelId, screenPosition: 7);
+                                 TeamsSPResourceExplorerViewModel.SelectedResource.Resource.SiteUrl, ViewModelId, screenPosition: (int)TeamScreen.Mappings);
                                 await UsersConfigurationViewModel.GetUsersAsync();
                             }
                             UsersConfigurationViewModel?.ClearSearchText();
@@ -545,7 +545,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                                 MappingsViewModel = new MappingsViewModel(ViewModelId, EventAggregator,
                                       SPContentFactory(MigrationBaseFactory.MigrationConfig.SourceConnection, TeamsSPResourceExplorerViewModel.SiteUrl, MigrationBaseFactory),
                                       SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig.DestinationConnection?.SiteUrl, MigrationBaseFactory),
-                                      MigrationBaseFactory, 0, nextScreenNumber: 8);
+                                      MigrationBaseFactory, 0, nextScreenNumber: (int)TeamScreen.GlobalSettings);
                             }
                             // Unlike the view model, saved mappings and content reload on every
                             // visit, and both searches are reset to empty.
@@ -562,7 +562,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                             if (GobalSettingsViewModel == null)
                             {
                                 GobalSettingsViewModel = new GlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId,
-                                     nextScreenNumber: 9, hasAzureConnection: HasAzureConection);
+                                     nextScreenNumber: (int)TeamScreen.ReviewScreen, hasAzureConnection: HasAzureConection);
                             }
                             GobalSettingsViewModelVisibility = Visibility.Visible;
                         }
@@ -572,7 +572,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                         // and list collections are copied into new lists; the items themselves are
                         // shared.
                         ReviewScreenViewModel = new SPToTeamsReviewViewModel(EventAggregator, ViewModelId,
-                        screenPosition: 10, GobalSettingsViewModel,
+                        screenPosition: (int)TeamScreen.StartMigration, GobalSettingsViewModel,
                         ListLibraryConfigurationViewModel.GeneralSettingsViewModel, 
                         TeamExplorerViewModel.IsNewTeamCreated, ListLibraryConfigurationViewModel)
                         {
@@ -596,7 +596,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                             // Set before ResetScreen and ClearWizardSteps, because
                             // ClearWizardSteps chooses the steps to clear from
                             // CurrentScreenNumber.
-                            CurrentScreenNumber = 1;
+                            CurrentScreenNumber = (int)TeamScreen.SourceConnection;
                             ResetScreen(TeamScreen.SourceConnection);
                             ClearWizardSteps(TeamScreen.SourceConnection);
                             NavigateToScreen(TeamScreen.SourceConnection);
@@ -604,7 +604,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
                         }
                         if (await IsBrowserAuthCookiesExpired(teamsConnectionsControlViewModel.SelectedTeamConnection, MigrationConfig))
                         {
-                            CurrentScreenNumber = 3;
+                            CurrentScreenNumber = (int)TeamScreen.DestinationConnection;
                             ResetScreen(TeamScreen.DestinationConnection);
                             ClearWizardSteps(TeamScreen.DestinationConnection);
                             NavigateToScreen(TeamScreen.DestinationConnection);
@@ -692,7 +692,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
         {
             ResetScreen(teamScreen);
             CollapseAllControls();
-            NavigateToScreen((TeamScreen)teamScreen - 1);
+            NavigateToScreen(teamScreen - 1);
             EventAggregator.PublishOnUIThread(new ExceptionPublishMessage
             {
                 ViewModelId = MigrationConfig.Id,
@@ -1160,8 +1160,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SharePointToTeams
 
         private string GetSerializeTeamLibraryItem(TeamLibraryItem item)
         {
-            var itemString = JsonConvert.SerializeObject(item);
-            return itemString;
+            return JsonConvert.SerializeObject(item);
         }
 
         /// <summary>

@@ -260,7 +260,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                         if (SourceConnection == null)
                         {
                             // Connections load once, when the control is first built.
-                            SourceConnection = new SlackConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, DialogManager,ViewModelId,2);
+                            SourceConnection = new SlackConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, DialogManager,ViewModelId,(int)SlackContentsToTeamsScreen.SourceItems);
                             SourceConnection.LoadConnections();
                         }
                         SourceConnection?.ClearSearchText();
@@ -272,7 +272,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                             // Refreshes the tab title now that a source connection has been
                             // chosen.
                             NotifyOfPropertyChange(() => DisplayName);
-                            SlackExplorerViewModel = new SlackExplorerViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, 3, SourceConnection.SelectedSlackConnection);
+                            SlackExplorerViewModel = new SlackExplorerViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, (int)SlackContentsToTeamsScreen.DestinationConnection, SourceConnection.SelectedSlackConnection);
                             await SlackExplorerViewModel.LoadResources();
                         }
                         SlackExplorerViewModel?.ClearSearchText();
@@ -289,7 +289,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                             // built. Channel migration later looks up conversations by id in this
                             // list.
                             _rawSlackConversations = SlackExplorerViewModel.SlackConversations;
-                            TargetConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Target, ViewModelId, 4, DialogManager);
+                            TargetConnection = new TeamsConnectionsControlViewModel(EventAggregator, MigrationBaseFactory, MigrationConfig, ExplorerPosition.Target, ViewModelId, (int)SlackContentsToTeamsScreen.DestinationItems, DialogManager);
                             TargetConnection.LoadConnections();
                         }
                         TargetConnection?.ClearSearchText();
@@ -314,8 +314,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                                 NotifyOfPropertyChange(() => DisplayName);
                                 // The explorer's resource type follows the source mode; channel
                                 // mode and file mode each pass their own value.
-                                var resourceType = _isChannelsSelectedInSource ? 5 : 6;
-                                TeamResourceExplorerViewModel = new TeamResourceExplorerViewModel(EventAggregator, MigrationBaseFactory, ExplorerPosition.Target, ViewModelId, TargetConnection.SelectedTeamConnection, resourceType, true)
+                                var nextScreenNumber = _isChannelsSelectedInSource ? (int)SlackContentsToTeamsScreen.ChannelConfiguration : (int)SlackContentsToTeamsScreen.Mappings;
+                                TeamResourceExplorerViewModel = new TeamResourceExplorerViewModel(EventAggregator, MigrationBaseFactory, ExplorerPosition.Target, ViewModelId, TargetConnection.SelectedTeamConnection, nextScreenNumber, true)
                                 {
                                     Title = "Choose Content",
                                     ScreenDescription = "Choose the team where we migrate the selected channels.",
@@ -348,7 +348,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                             // fails, it sets the message that is shown with the error.
                             await AddOwnerIfNotExists();
                             SlackChannelConfigurationViewModel = new SlackChannelConfigurationViewModel(EventAggregator, MigrationBaseFactory,
-                                ViewModelId, SlackExplorerViewModel.SelectedSlackChannels.ToList(), false, true,6, false, TeamResourceExplorerViewModel.SelectedTeam.DisplayName);
+                                ViewModelId, SlackExplorerViewModel.SelectedSlackChannels.ToList(), false, true,(int)SlackContentsToTeamsScreen.Mappings, false, TeamResourceExplorerViewModel.SelectedTeam.DisplayName);
                             await SlackChannelConfigurationViewModel.FetchTeamsChannels(TeamResourceExplorerViewModel.SelectedTeam.Id, TargetConnection.SelectedTeamConnection);
                             // Validation runs on a pool thread, and awaiting it keeps the screen
                             // busy until it ends.
@@ -366,7 +366,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                             MappingsViewModel = new MappingsViewModel(ViewModelId, EventAggregator, SPContentFactory(
                                                 MigrationBaseFactory.MigrationConfig.SourceConnection, null, MigrationBaseFactory),
                                                 SPContentFactory(MigrationConfig?.DestinationConnection, MigrationConfig?.DestinationConnection?.SiteUrl, MigrationBaseFactory),
-                                                MigrationBaseFactory,0,7, false,SourceConnection.SelectedSlackConnection)
+                                                MigrationBaseFactory,0,(int)SlackContentsToTeamsScreen.GlobalSettings, false,SourceConnection.SelectedSlackConnection)
                             {
                                 PermissionMsVisibility = Visibility.Collapsed,
                                 HeaderDescription = "Perform User & Group mappings to handle unresolved users, if any."
@@ -384,14 +384,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                     case SlackContentsToTeamsScreen.GlobalSettings:
                         if (SlackGlobalSettingsViewModel == null)
                         {
-                            SlackGlobalSettingsViewModel = new SlackGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, 8, HasAzureConection);
+                            SlackGlobalSettingsViewModel = new SlackGlobalSettingsViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, (int)SlackContentsToTeamsScreen.ReviewScreen, HasAzureConection);
                         }
                         GlobalSettingsViewModelVisibility = Visibility.Visible;
                         break;
                     case SlackContentsToTeamsScreen.ReviewScreen:
                         // Always rebuilt, unlike the other screens, so the review reflects the
                         // current choices.
-                        SlackToTeamsReviewViewModel = new SlackToTeamsReviewViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, 9, SlackGlobalSettingsViewModel, true);
+                        SlackToTeamsReviewViewModel = new SlackToTeamsReviewViewModel(EventAggregator, MigrationBaseFactory, ViewModelId, (int)SlackContentsToTeamsScreen.StartMigration, SlackGlobalSettingsViewModel, true);
                         SlackToTeamsReviewViewModel.IsContentChannelMigration = _isChannelsSelectedInSource;
                         if (_isChannelsSelectedInSource)
                             SlackToTeamsReviewViewModel.ChannelResources = SlackChannelConfigurationViewModel.ChannelResources.ToList();
@@ -406,7 +406,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                     case SlackContentsToTeamsScreen.StartMigration:
                         if (await IsBrowserAuthCookiesExpired(TargetConnection.SelectedTeamConnection, MigrationConfig))
                         {
-                            CurrentScreenNumber = 3;
+                            CurrentScreenNumber = (int)SlackContentsToTeamsScreen.DestinationConnection;
                             ResetScreen(SlackContentsToTeamsScreen.DestinationConnection);
                             ClearWizardSteps(SlackContentsToTeamsScreen.DestinationConnection);
                             NavigateToScreen(SlackContentsToTeamsScreen.DestinationConnection);
@@ -515,8 +515,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                 BlockingCollectionHandle = Task.Run(StartListening);
                 var migrationInfo = PrepareAndGetSlackMigrationInfo();
 
-                List<SKChannelMigrationInfo> channelMigrationInfo = GetChannelMigrationInfo();
-                migrationInfo.ChannelMigrationInfos = channelMigrationInfo;
+                migrationInfo.ChannelMigrationInfos = GetChannelMigrationInfo();
                 // An empty team description falls back to the team's display name.
                 migrationInfo.Team = new SKTeam { Id = TeamResourceExplorerViewModel.SelectedTeam.Id, DisplayName = TeamResourceExplorerViewModel.SelectedTeam.DisplayName,Description=!string.IsNullOrEmpty(TeamResourceExplorerViewModel.SelectedTeam.Description)? TeamResourceExplorerViewModel.SelectedTeam.Description : TeamResourceExplorerViewModel.SelectedTeam.DisplayName };
 
@@ -660,8 +659,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                     SetScheduleTimeForMiration();
 
                     var migrationInfo = PrepareAndGetSlackMigrationInfo();
-                    List<SKChannelMigrationInfo> channelMigrationInfo = GetChannelMigrationInfo();
-                    migrationInfo.ChannelMigrationInfos = channelMigrationInfo;
+                    migrationInfo.ChannelMigrationInfos = GetChannelMigrationInfo();
                     migrationInfo.Team = new SKTeam { Id = TeamResourceExplorerViewModel.SelectedTeam.Id, DisplayName = TeamResourceExplorerViewModel.SelectedTeam.DisplayName,Description=!string.IsNullOrEmpty(TeamResourceExplorerViewModel.SelectedTeam.Description) ? TeamResourceExplorerViewModel.SelectedTeam.Description : TeamResourceExplorerViewModel.SelectedTeam.DisplayName };
 
                   

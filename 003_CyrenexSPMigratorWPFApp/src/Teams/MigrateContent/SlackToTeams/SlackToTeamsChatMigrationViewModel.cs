@@ -157,8 +157,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                         // When this returns true, the wizard steps back to the destination
                         // connection instead of loading users. CurrentScreenNumber is already
                         // Users at this point.
-                        var isButtonOkBtnClicked = await IsBrowserAuthCookiesExpired(TargetConnection.SelectedTeamConnection, MigrationConfig);
-                        if (isButtonOkBtnClicked)
+                        if (await IsBrowserAuthCookiesExpired(TargetConnection.SelectedTeamConnection, MigrationConfig))
                         {
                             NavigateToNextScreen(true);
                         }
@@ -275,8 +274,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                         SlackToTeamsReviewViewModelVisibility = Visibility.Visible;
                         break;
                     case SlackToTeamsMigrationScreen.StartMigration:
-                        var isButotnOkClicked = await IsBrowserAuthCookiesExpired(TargetConnection.SelectedTeamConnection, MigrationConfig);
-                        if (isButotnOkClicked)
+                        if (await IsBrowserAuthCookiesExpired(TargetConnection.SelectedTeamConnection, MigrationConfig))
                         {
                             // The step number must be set to 2 before ClearWizardSteps, which
                             // skips steps by CurrentScreenNumber. All state after the destination
@@ -943,7 +941,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
             // The previous screen is found by enum arithmetic. This relies on each screen's enum
             // value matching its wizard StepNumber, as CurrentScreenNumber and
             // GetScreenNameByStepNumber also do.
-            NavigateToScreen((SlackToTeamsMigrationScreen)(teamScreen - 1));
+            NavigateToScreen(teamScreen - 1);
             // With an empty msg, the published message starts with "-".
             EventAggregator.PublishOnUIThread(new WPF.App.Messages.ExceptionPublishMessage() { ViewModelId = MigrationConfig.Id, Exception = ex, ExceptionMsg = msg + "-" + SKHelper.GetExceptionMessage(ex) });
         }
