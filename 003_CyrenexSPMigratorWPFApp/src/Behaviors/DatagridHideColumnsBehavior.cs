@@ -87,26 +87,26 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
             {
                 if (e.NewValue != null)
                 {
-                    var newValue = e.NewValue as IList<String>;
-                    var listObject = target as DataGrid;
+                    var selectedColumns = e.NewValue as IList<String>;
+                    var grid = target as DataGrid;
                     // Every column with a header is hidden first, and only listed columns found
                     // below are shown again. Columns with a null header keep their visibility.
-                    foreach (var s in listObject.Columns.Where(s => s.Header != null))
+                    foreach (var s in grid.Columns.Where(s => s.Header != null))
                     {
                         s.Visibility = Visibility.Collapsed;
                     }
                     // Local copy, so this pass doesn't advance the shared start index.
-                    int indexNumber1 = indexNumber;
+                    int displayIndex = indexNumber;
                     // When Tag carries header settings, a column whose header matches a setting's
                     // Name takes that setting's ColumnIndex.
-                    if (listObject.Tag != null && listObject.Tag is IList<DataGridHeader>)
+                    if (grid.Tag != null && grid.Tag is IList<DataGridHeader>)
                     {
-                        List<DataGridHeader> headers = listObject.Tag as List<DataGridHeader>;
+                        List<DataGridHeader> headers = grid.Tag as List<DataGridHeader>;
                         // The loop walks the selected names, not the columns, so list order
                         // decides which column gets the next index.
-                        foreach (var item in newValue)
+                        foreach (var item in selectedColumns)
                         {
-                            var column = listObject.Columns.FirstOrDefault(s => s.Header != null && item.EqualInvariant(s.Header.ToString()));
+                            var column = grid.Columns.FirstOrDefault(s => s.Header != null && item.EqualInvariant(s.Header.ToString()));
                             if (column != null)
                             {
                                 var setting = headers.FirstOrDefault(s => s.Name.EqualInvariant(column.Header.ToString()));
@@ -118,10 +118,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
                                 {
                                     // Unsaved columns go after the saved ones. For example, with 5
                                     // headers and a start of 1 they get 6, 7, 8 and so on.
-                                    if (indexNumber1 < headers.Count)
-                                        indexNumber1 = headers.Count + 1;
-                                    column.DisplayIndex = indexNumber1;
-                                    indexNumber1++;
+                                    if (displayIndex < headers.Count)
+                                        displayIndex = headers.Count + 1;
+                                    column.DisplayIndex = displayIndex;
+                                    displayIndex++;
                                 }
                                 column.Visibility = Visibility.Visible;         
                             }
@@ -131,21 +131,21 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
                     {
                         // Without settings, listed columns take consecutive display indexes from
                         // the start index, in list order. For example, a start of 1 gives 1, 2, 3.
-                        foreach (var item in newValue)
+                        foreach (var item in selectedColumns)
                         {
-                            var column = listObject.Columns.FirstOrDefault(s => s.Header != null && item.EqualInvariant(s.Header.ToString()));
+                            var column = grid.Columns.FirstOrDefault(s => s.Header != null && item.EqualInvariant(s.Header.ToString()));
                             if (column != null)
                             {
-                                column.DisplayIndex = indexNumber1;
+                                column.DisplayIndex = displayIndex;
                                 column.Visibility = Visibility.Visible;
-                                indexNumber1 = indexNumber1 + 1;
+                                displayIndex = displayIndex + 1;
                             }
                         }
                         // The first column is pinned at position 0, and the third at 2 when the
                         // grid has more than two columns.
-                        listObject.Columns[0].DisplayIndex = 0;
-                        if (listObject.Columns.Count > 2)
-                            listObject.Columns[2].DisplayIndex = 2;
+                        grid.Columns[0].DisplayIndex = 0;
+                        if (grid.Columns.Count > 2)
+                            grid.Columns[2].DisplayIndex = 2;
                     }
                 }
             }

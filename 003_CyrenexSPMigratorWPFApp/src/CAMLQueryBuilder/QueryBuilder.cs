@@ -145,7 +145,7 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
                                     {
                                         foreach (var metaDataProperty in filterObj.SelectedFilterValue.MetaDataProperties.CustomValues)
                                         {
-                                            var metadata = SetSelectedFilterFieldValue(filterObj, metaDataProperty);
+                                            var metadata = GetCamlFieldProp(filterObj, metaDataProperty);
                                             tempFieldExtraParams = metadata.ExtraParam;
                                             // Values that come back empty are dropped. If all of
                                             // them do, the filter adds no clause.
@@ -169,14 +169,14 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
                                     {
                                         foreach (var selectedPeoplePicker in filterObj.SelectedFilterValue.MultiPeoplePicker.SelectedItems)
                                         {
-                                            var MultiPP = SetSelectedFilterFieldValue(filterObj, selectedPeoplePicker);
-                                            tempFieldExtraParams = MultiPP.ExtraParam;
-                                            if (!string.IsNullOrEmpty(MultiPP.Value))
+                                            var peopleValue = GetCamlFieldProp(filterObj, selectedPeoplePicker);
+                                            tempFieldExtraParams = peopleValue.ExtraParam;
+                                            if (!string.IsNullOrEmpty(peopleValue.Value))
                                             {
                                                 multiFilterStr.Append(string.Format(multiValueFormat,
-                                                    MultiPP.Date,
-                                                    MultiPP.Type,
-                                                    SecurityElement.Escape(MultiPP.Value)));
+                                                    peopleValue.Date,
+                                                    peopleValue.Type,
+                                                    SecurityElement.Escape(peopleValue.Value)));
                                             }
                                         }
                                     }
@@ -193,14 +193,14 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
                                 case FieldTypes.ExemptField:
                                     if (filterObj.FilterFieldValue != null)
                                     {
-                                        var BO = SetSelectedFilterFieldValue(filterObj, filterObj.FilterFieldValue);
-                                        tempFieldExtraParams = BO.ExtraParam;
-                                        if (!string.IsNullOrEmpty(BO.Value))
+                                        var booleanValue = GetCamlFieldProp(filterObj, filterObj.FilterFieldValue);
+                                        tempFieldExtraParams = booleanValue.ExtraParam;
+                                        if (!string.IsNullOrEmpty(booleanValue.Value))
                                         {
                                             multiFilterStr.Append(string.Format(multiValueFormat,
-                                            BO.Date,
-                                            BO.Type,
-                                            SecurityElement.Escape(BO.Value)));
+                                            booleanValue.Date,
+                                            booleanValue.Type,
+                                            SecurityElement.Escape(booleanValue.Value)));
                                         }
                                     }
                                     break;
@@ -209,14 +209,14 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
                                     {
                                         foreach (var selFieldValue in filterObj.SelectedFilterValue.SelectedFieldValues)
                                         {
-                                            var fv = SetSelectedFilterFieldValue(filterObj, selFieldValue);
-                                            tempFieldExtraParams = fv.ExtraParam;
-                                            if (!string.IsNullOrEmpty(fv.Value))
+                                            var fieldValue = GetCamlFieldProp(filterObj, selFieldValue);
+                                            tempFieldExtraParams = fieldValue.ExtraParam;
+                                            if (!string.IsNullOrEmpty(fieldValue.Value))
                                             {
                                                 multiFilterStr.Append(string.Format(multiValueFormat,
-                                                    fv.Date,
-                                                    fv.Type,
-                                                    SecurityElement.Escape(fv.Value)));
+                                                    fieldValue.Date,
+                                                    fieldValue.Type,
+                                                    SecurityElement.Escape(fieldValue.Value)));
                                             }
                                         }
                                     }
@@ -237,7 +237,7 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
                         }
                         else
                         {
-                            var selFieldValue = SetSelectedFilterFieldValue(filterObj);
+                            var selFieldValue = GetCamlFieldProp(filterObj);
 
                             if (!string.IsNullOrEmpty(selFieldValue.Value))
                             {
@@ -279,7 +279,7 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
         /// attribute for a single-value filter. Field types without a case keep their
         /// FieldTypeAsString as Type and the raw FilterFieldValue as Value.
         /// </summary>
-        private CamlFieldProp SetSelectedFilterFieldValue(Filter filter)
+        private CamlFieldProp GetCamlFieldProp(Filter filter)
         {
             string selectedFilterFieldValue = filter.FilterFieldValue;
             string type = filter.SelectedFilterValue.FilterSkField.SKField.FieldTypeAsString;
@@ -415,7 +415,7 @@ namespace Cyrenex.SPMigrator.WPF.App.CAMLQueryBuilder
         /// the single-value version. fieldValue must not be null, because ToString is called on it
         /// first.
         /// </summary>
-        private CamlFieldProp SetSelectedFilterFieldValue(Filter filter, object fieldValue)
+        private CamlFieldProp GetCamlFieldProp(Filter filter, object fieldValue)
         {
             string type = filter.SelectedFilterValue.FilterSkField.SKField.FieldTypeAsString;
             string extraParam = string.Empty;

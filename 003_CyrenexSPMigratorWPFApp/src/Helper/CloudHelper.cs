@@ -61,12 +61,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
                         }
                         // If parent item is not added to the list, check whether it exists. Some parents are excluded based on permission settings.
                         // Once added to the list, get the parent 
-                        var item1 = items.FirstOrDefault(f => f.Url.EqualInvariant(itemParentUrl));
+                        var parentItem = items.FirstOrDefault(f => f.Url.EqualInvariant(itemParentUrl));
                         // An ancestor missing from items is skipped, but the walk still climbs
                         // past it.
-                        if (item1 != null && siteDataItems.FirstOrDefault(f => f.Url.EqualInvariant(itemParentUrl)) == null)
+                        if (parentItem != null && siteDataItems.FirstOrDefault(f => f.Url.EqualInvariant(itemParentUrl)) == null)
                         {
-                            siteDataItems.Add(item1);
+                            siteDataItems.Add(parentItem);
                         }
 
                         itemParentUrl = SKHelper.GetParentFolderUrl(itemParentUrl);
@@ -84,10 +84,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
                         {
                             break;
                         }
-                        var folder1 = items.FirstOrDefault(f => f.Url.EqualInvariant(folderParentUrl));
-                        if (folder1 != null && siteDataItems.FirstOrDefault(f => f.Url.EqualInvariant(folderParentUrl)) == null)
+                        var parentFolder = items.FirstOrDefault(f => f.Url.EqualInvariant(folderParentUrl));
+                        if (parentFolder != null && siteDataItems.FirstOrDefault(f => f.Url.EqualInvariant(folderParentUrl)) == null)
                         {
-                            siteDataItems.Add(folder1);
+                            siteDataItems.Add(parentFolder);
                         }
 
                         folderParentUrl = SKHelper.GetParentFolderUrl(folderParentUrl);

@@ -100,13 +100,13 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 // With no connection the tab shows the generic source label. A null site name
                 // becomes an empty string.
-                var temp = SourceConnection == null ? Constant.Source : SourceConnection.SiteName;
+                var siteName = SourceConnection == null ? Constant.Source : SourceConnection.SiteName;
 
-                var tempmodulename = temp ?? "";
+                var displayName = siteName ?? "";
                 // The tooltip is rewritten on every read of DisplayName.
-                TabToolTip = SKConstant.SiteContentMigration + "\r\n" + tempmodulename;
+                TabToolTip = SKConstant.SiteContentMigration + "\r\n" + displayName;
 
-                return tempmodulename;
+                return displayName;
             }
         }
         public override bool IsMigrationInProgress
@@ -247,11 +247,11 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     if (IsCancelledByBehaviour)
                         await CnvrtStartedToCancel();
                 }
-                catch (Exception exe)
+                catch (Exception ex)
                 {
                     MigrationConfig.FinishAddItems();
                     await BlockingCollectionHandle;
-                    MigrationConfig.Logger.LogException(exe, "");
+                    MigrationConfig.Logger.LogException(ex, "");
                     MigrationStatus = MigrationStatus.Failed;
                 }
                 finally

@@ -149,10 +149,10 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 // The getter also sets TabToolTip, so the tooltip follows the tab title only when
                 // DisplayName is read. The TargetConnection setter triggers that read.
-                var selectedConnection = TargetConnection == null ? Constant.Target : TargetConnection.SiteName;
-                var customFuncName = $"Dropbox - {selectedConnection}";
-                TabToolTip = $"{SKConstant.DropboxToSharePoint}\r\n{customFuncName}";
-                return customFuncName;
+                var targetName = TargetConnection == null ? Constant.Target : TargetConnection.SiteName;
+                var displayName = $"Dropbox - {targetName}";
+                TabToolTip = $"{SKConstant.DropboxToSharePoint}\r\n{displayName}";
+                return displayName;
             }
         }
 
@@ -352,9 +352,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 }
 
             }
-            catch (Exception ew)
+            catch (Exception ex)
             {
-                MigrationConfig.Logger.LogException(ew);
+                MigrationConfig.Logger.LogException(ex);
             }
         }
 

@@ -150,10 +150,10 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 // The getter also sets TabToolTip, so the tooltip follows the tab title only when
                 // DisplayName is read. The TargetConnection setter triggers that read.
-                var selectedConnection = TargetConnection == null ? Constant.Target : TargetConnection.SiteName;
-                var customFuncName = $"Google Drive - {selectedConnection}";
-                TabToolTip = $"Google Drive to SharePoint\r\n{customFuncName}";
-                return customFuncName;
+                var targetName = TargetConnection == null ? Constant.Target : TargetConnection.SiteName;
+                var displayName = $"Google Drive - {targetName}";
+                TabToolTip = $"Google Drive to SharePoint\r\n{displayName}";
+                return displayName;
             }
         }
 
@@ -353,9 +353,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 }
 
             }
-            catch (Exception ew)
+            catch (Exception ex)
             {
-                MigrationConfig.Logger.LogException(ew);
+                MigrationConfig.Logger.LogException(ex);
             }
         }
 

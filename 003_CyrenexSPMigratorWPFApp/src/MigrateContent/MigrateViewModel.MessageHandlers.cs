@@ -515,7 +515,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             }
         }
 
-        private List<string> eex() => SPContentFactory(TargetConnection, TargetWorkflowExplorer.SiteUrl, MigrationBaseFactory).GetAccessibleParentWebs();
+        private List<string> GetTargetWorkflowParentWebs() => SPContentFactory(TargetConnection, TargetWorkflowExplorer.SiteUrl, MigrationBaseFactory).GetAccessibleParentWebs();
 
         #endregion
     }

@@ -432,9 +432,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 				{
 				case 0:
 				{
-					bool sourceNotNullAndTargetNotNull = SourceExplorer != null && TargetExplorer != null && !SourceExplorer.IsBusy && !TargetExplorer.IsBusy;
-					CanSwapConnections = sourceNotNullAndTargetNotNull;
-					if (sourceNotNullAndTargetNotNull && !SourceExplorer.HasErrors)
+					bool bothExplorersReady = SourceExplorer != null && TargetExplorer != null && !SourceExplorer.IsBusy && !TargetExplorer.IsBusy;
+					CanSwapConnections = bothExplorersReady;
+					if (bothExplorersReady && !SourceExplorer.HasErrors)
 					{
 						return !TargetExplorer.HasErrors;
 					}
@@ -442,9 +442,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 				}
 				case 1:
 				{
-					bool sourceNotNullAndTargetNotNull = SourceContentTypeExplorer != null && TargetContentTypeExplorer != null && !SourceContentTypeExplorer.IsBusy && !TargetContentTypeExplorer.IsBusy;
-					CanSwapConnections = sourceNotNullAndTargetNotNull;
-					if (sourceNotNullAndTargetNotNull && !SourceContentTypeExplorer.HasErrors)
+					bool bothExplorersReady = SourceContentTypeExplorer != null && TargetContentTypeExplorer != null && !SourceContentTypeExplorer.IsBusy && !TargetContentTypeExplorer.IsBusy;
+					CanSwapConnections = bothExplorersReady;
+					if (bothExplorersReady && !SourceContentTypeExplorer.HasErrors)
 					{
 						return !TargetContentTypeExplorer.HasErrors;
 					}
@@ -452,9 +452,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 				}
 				case 2:
 				{
-					bool sourceNotNullAndTargetNotNull = SourceSiteColumnExplorer != null && TargetSiteColumnExplorer != null && !SourceSiteColumnExplorer.IsBusy && !TargetSiteColumnExplorer.IsBusy;
-					CanSwapConnections = sourceNotNullAndTargetNotNull;
-					if (sourceNotNullAndTargetNotNull && !SourceSiteColumnExplorer.HasErrors)
+					bool bothExplorersReady = SourceSiteColumnExplorer != null && TargetSiteColumnExplorer != null && !SourceSiteColumnExplorer.IsBusy && !TargetSiteColumnExplorer.IsBusy;
+					CanSwapConnections = bothExplorersReady;
+					if (bothExplorersReady && !SourceSiteColumnExplorer.HasErrors)
 					{
 						return !TargetSiteColumnExplorer.HasErrors;
 					}
@@ -462,9 +462,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 				}
 				case 3:
 				{
-					bool sourceNotNullAndTargetNotNull = SourceUserExplorer != null && TargetUserExplorer != null && !SourceUserExplorer.IsBusy && !TargetUserExplorer.IsBusy;
-					CanSwapConnections = sourceNotNullAndTargetNotNull;
-					if (sourceNotNullAndTargetNotNull && !SourceUserExplorer.HasErrors)
+					bool bothExplorersReady = SourceUserExplorer != null && TargetUserExplorer != null && !SourceUserExplorer.IsBusy && !TargetUserExplorer.IsBusy;
+					CanSwapConnections = bothExplorersReady;
+					if (bothExplorersReady && !SourceUserExplorer.HasErrors)
 					{
 						return !TargetUserExplorer.HasErrors;
 					}
@@ -472,8 +472,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 				}
 				case 4:
 				{
-					bool sourceNotNullAndTargetNotNull = SourceGroupExplorer != null && TargetGroupExplorer != null && !SourceGroupExplorer.IsBusy && !TargetGroupExplorer.IsBusy;
-					if (sourceNotNullAndTargetNotNull && !SourceGroupExplorer.HasErrors)
+					bool bothExplorersReady = SourceGroupExplorer != null && TargetGroupExplorer != null && !SourceGroupExplorer.IsBusy && !TargetGroupExplorer.IsBusy;
+					if (bothExplorersReady && !SourceGroupExplorer.HasErrors)
 					{
 						return !TargetGroupExplorer.HasErrors;
 					}
@@ -481,9 +481,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 				}
 				case 5:
 				{
-					bool sourceNotNullAndTargetNotNull = SourcePermissionExplorer != null && TargetPermissionExplorer != null && !SourcePermissionExplorer.IsBusy && !TargetPermissionExplorer.IsBusy;
-					CanSwapConnections = sourceNotNullAndTargetNotNull;
-					if (sourceNotNullAndTargetNotNull && !SourcePermissionExplorer.HasErrors)
+					bool bothExplorersReady = SourcePermissionExplorer != null && TargetPermissionExplorer != null && !SourcePermissionExplorer.IsBusy && !TargetPermissionExplorer.IsBusy;
+					CanSwapConnections = bothExplorersReady;
+					if (bothExplorersReady && !SourcePermissionExplorer.HasErrors)
 					{
 						return !TargetPermissionExplorer.HasErrors;
 					}
@@ -491,9 +491,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 				}
 				case 6:
 				{
-					bool sourceNotNullAndTargetNotNull = SourceWorkflowExplorer != null && TargetWorkflowExplorer != null && !SourceWorkflowExplorer.IsBusy && !TargetWorkflowExplorer.IsBusy;
-					CanSwapConnections = sourceNotNullAndTargetNotNull;
-					if (sourceNotNullAndTargetNotNull && !SourceWorkflowExplorer.HasErrors)
+					bool bothExplorersReady = SourceWorkflowExplorer != null && TargetWorkflowExplorer != null && !SourceWorkflowExplorer.IsBusy && !TargetWorkflowExplorer.IsBusy;
+					CanSwapConnections = bothExplorersReady;
+					if (bothExplorersReady && !SourceWorkflowExplorer.HasErrors)
 					{
 						return !TargetWorkflowExplorer.HasErrors;
 					}
@@ -501,9 +501,9 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
 				}
 				case 7:
 				{
-					bool sourceNotNullAndTargetNotNull = SourceManagedMetadataExplorer != null && TargetManagedMetadataExplorer != null && !SourceManagedMetadataExplorer.IsBusy && !TargetManagedMetadataExplorer.IsBusy;
-					CanSwapConnections = sourceNotNullAndTargetNotNull;
-					if (sourceNotNullAndTargetNotNull && !SourceManagedMetadataExplorer.HasErrors)
+					bool bothExplorersReady = SourceManagedMetadataExplorer != null && TargetManagedMetadataExplorer != null && !SourceManagedMetadataExplorer.IsBusy && !TargetManagedMetadataExplorer.IsBusy;
+					CanSwapConnections = bothExplorersReady;
+					if (bothExplorersReady && !SourceManagedMetadataExplorer.HasErrors)
 					{
 						return !TargetManagedMetadataExplorer.HasErrors;
 					}

@@ -504,7 +504,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             // Web and list copies run as CopyMigration, site collections as TransferSiteCollection, the term store as Migrate.
             if ((ActionType == ActionType.Copy || ActionType == ActionType.Migrate || ActionType == ActionType.CopyMigration || ActionType == ActionType.TransferSiteCollection) && !IsCancelledByBehaviour)
             {
-                bool isTrue;
+                bool shouldCancel;
                 switch (SelectedTabIndex)
                 {
                     case 0:
@@ -515,7 +515,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     case 5:
                     case 6:
                     case 7:
-                        isTrue = false;
+                        shouldCancel = false;
                         // Export to Excel never cancels on errors or warnings.
                         if (_isMetaDataExport)
                             return;
@@ -523,15 +523,15 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                         // from the migration template. Any status other than Failed is judged by
                         // the warning behaviour.
                         if (_isMetaDataImport)
-                            isTrue = status == ItemMigrationStatus.Failed
+                            shouldCancel = status == ItemMigrationStatus.Failed
                                 ? _taxonomyImportOptions.SilentModeActionBehaviour.ErrorBehaviour == ErrorBehaviour.Cancel
                                 : _taxonomyImportOptions.SilentModeActionBehaviour.WarningBehaviour == WarningBehaviour.Cancel;
                         else
-                            isTrue = status == ItemMigrationStatus.Failed
+                            shouldCancel = status == ItemMigrationStatus.Failed
                                 ? MigrationTemplate.SilentModeActionBehaviour.ErrorBehaviour == ErrorBehaviour.Cancel
                                 : MigrationTemplate.SilentModeActionBehaviour.WarningBehaviour == WarningBehaviour.Cancel;
 
-                        if (!isTrue) return;
+                        if (!shouldCancel) return;
                         CancelSource.Cancel();
                         // Both flags are set together with the cancel. Later failures then skip
                         // this method, and the UI can show that cancellation is under way.

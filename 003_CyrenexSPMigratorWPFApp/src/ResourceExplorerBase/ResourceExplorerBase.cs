@@ -149,9 +149,9 @@ namespace Cyrenex.SPMigrator.WPF.App.ResourceExplorerBase
                             resources = await LoadOnlineSiteCollectionsAsync(client);
 
                             //override node type to O365 group if template id is GROUP#0
-                            foreach (var resource1 in resources.Where(r => !string.IsNullOrEmpty(r.webTemplateId) && r.webTemplateId.Equals("GROUP#0", System.StringComparison.InvariantCultureIgnoreCase)).ToList())
+                            foreach (var groupSite in resources.Where(r => !string.IsNullOrEmpty(r.webTemplateId) && r.webTemplateId.Equals("GROUP#0", System.StringComparison.InvariantCultureIgnoreCase)).ToList())
                             {
-                                resource1.NodeType = SharePointSiteObject.O365Group;
+                                groupSite.NodeType = SharePointSiteObject.O365Group;
                             }
 
                             //gets the onedriveResources resources

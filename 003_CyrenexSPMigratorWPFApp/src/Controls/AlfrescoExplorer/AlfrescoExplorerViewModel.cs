@@ -418,21 +418,21 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.AlfrescoExplorer
                     else
                     {
                         List<Cyrenex.SPMigrator.Alfresco.Models.Property> properties = new List<Alfresco.Models.Property>();
-                        foreach (var node1 in res)
+                        foreach (var child in res)
                         {
-                            if (node1.Properties == null)
+                            if (child.Properties == null)
                                 continue;
-                            foreach (var prop in node1.Properties)
+                            foreach (var prop in child.Properties)
                             {
                                 if (properties == null || !properties.Any(s => s.Id.EqualInvariant(prop.Key)))
                                 {
                                     properties.Add(new Cyrenex.SPMigrator.Alfresco.Models.Property()
                                     {
                                         Id = prop.Key,
-                                        Title = SKHelper.SplitColumnName(prop.Key, node1.NodeType),
+                                        Title = SKHelper.SplitColumnName(prop.Key, child.NodeType),
                                         DataType = "string",
                                         DefaultValue = prop.Value.ToString(),
-                                        NodeType = node1.NodeType
+                                        NodeType = child.NodeType
                                     });
                                 }
                             }
@@ -488,10 +488,10 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.AlfrescoExplorer
                     // back up through Parent, and IsDataListItem requires a Parent.
                     if (CurrentItem != null && node != null)
                     {
-                        foreach (var boardRoomItem in resorceNodes)
+                        foreach (var child in resorceNodes)
                         {
-                            boardRoomItem.Parent = CurrentItem;
-                            boardRoomItem.ParentNodeType = CurrentItem.NodeType;
+                            child.Parent = CurrentItem;
+                            child.ParentNodeType = CurrentItem.NodeType;
                         }
                     }
                     if (coreNodes.Count() > 0)
@@ -506,21 +506,21 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.AlfrescoExplorer
                         else
                         {
                             List<Cyrenex.SPMigrator.Alfresco.Models.Property> properties = new List<Alfresco.Models.Property>();
-                            foreach (var node1 in coreNodes)
+                            foreach (var child in coreNodes)
                             {
-                                if (node1.Properties == null)
+                                if (child.Properties == null)
                                     continue;
-                                foreach (var prop in node1.Properties)
+                                foreach (var prop in child.Properties)
                                 {
                                     if (properties == null || !properties.Any(s => s.Id.EqualInvariant(prop.Key)))
                                     {
                                         properties.Add(new Cyrenex.SPMigrator.Alfresco.Models.Property()
                                         {
                                             Id = prop.Key,
-                                            Title = SKHelper.SplitColumnName(prop.Key, node1.NodeType),
+                                            Title = SKHelper.SplitColumnName(prop.Key, child.NodeType),
                                             DataType = "string",
                                             DefaultValue = prop.Value.ToString(),
-                                            NodeType = node1.NodeType
+                                            NodeType = child.NodeType
                                         });
                                     }
                                 }
@@ -674,9 +674,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.AlfrescoExplorer
                                                                       .ToArray();
                         foreach (var dr in rows)
                         {
-                            DataRow item1 = dataTable.NewRow();
-                            item1.ItemArray = dr.ItemArray;
-                            dataTable.Rows.Add(item1);
+                            DataRow row = dataTable.NewRow();
+                            row.ItemArray = dr.ItemArray;
+                            dataTable.Rows.Add(row);
                         }
                         BindedItems = dataTable;
                         dataTable = null;

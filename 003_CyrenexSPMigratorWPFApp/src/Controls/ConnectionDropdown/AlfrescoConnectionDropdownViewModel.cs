@@ -158,17 +158,17 @@ namespace Cyrenex.SPMigrator.WPF.App.Controls.ConnectionDropdown
             // Temporary connections are added before saved ones, and each group is sorted by
             // SiteUrl.
             Connections = new BindableCollection<AlfrescoConnection>();
-            var temp = IoC.Get<ITemporaryAlfrescoConnectionManager>();
-            var tmpConnections = temp.GetAllAlfrescoConnections();
+            var temporaryConnectionManager = IoC.Get<ITemporaryAlfrescoConnectionManager>();
+            var temporaryConnections = temporaryConnectionManager.GetAllAlfrescoConnections();
 
-            tmpConnections.Insert(0, new AlfrescoConnection());
-            Connections.AddRange(tmpConnections.OrderBy(s => s.SiteUrl));
+            temporaryConnections.Insert(0, new AlfrescoConnection());
+            Connections.AddRange(temporaryConnections.OrderBy(s => s.SiteUrl));
 
             var savedConnections = ConnectionManager.GetAllAlfrescoConnections();
             AllConnections = new List<AlfrescoConnection>();
             // Skip(1) drops the blank entry inserted above, so the search source holds only real
             // connections.
-            AllConnections.AddRange(tmpConnections.Skip(1).OrderBy(s => s.SiteUrl));
+            AllConnections.AddRange(temporaryConnections.Skip(1).OrderBy(s => s.SiteUrl));
             AllConnections.AddRange(savedConnections.OrderBy(s => s.SiteUrl));
             Connections.AddRange(savedConnections.OrderBy(s => s.SiteUrl));
         }

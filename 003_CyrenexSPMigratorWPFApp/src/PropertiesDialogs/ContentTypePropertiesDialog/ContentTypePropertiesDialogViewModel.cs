@@ -96,10 +96,10 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.ContentTypePropertiesDial
             // Every property is listed, null or not; BuiltIn always shows as True or False.
             foreach (var item in properties)
             {
-                string arr = item.ToString().Split(' ').Last();
+                string propertyName = item.ToString().Split(' ').Last();
                 propertyValueList.Add(new PropertyValue()
                 {
-                    Property = Regex.Replace(arr, SKConstant.CamelCaseRegExPattern, "$1 $2"),
+                    Property = Regex.Replace(propertyName, SKConstant.CamelCaseRegExPattern, "$1 $2"),
                     Value = item.GetValue(contentTypeProperties, null) != null ? item.GetValue(contentTypeProperties, null).ToString() : string.Empty
                 });
             }

@@ -188,13 +188,13 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
                 // Hidden", so the last token is "Hidden". The regex then inserts a space between
                 // the two groups of each CamelCaseRegExPattern match. Value types are never null,
                 // so bool rows such as Required appear even when False.
-                string arr = item.ToString().Split(' ').Last();
+                string propertyName = item.ToString().Split(' ').Last();
 
                 //add the property only when it has a non-empty value
                 if (item.GetValue(obj, null) != null && !Equals(item.GetValue(obj, null), string.Empty))
                     propertyValueList.Add(new PropertyValue()
                     {
-                        Property = Regex.Replace(arr, SKConstant.CamelCaseRegExPattern, "$1 $2"),
+                        Property = Regex.Replace(propertyName, SKConstant.CamelCaseRegExPattern, "$1 $2"),
                         Value = item.GetValue(obj, null).ToString()
                     });
             }
