@@ -20,8 +20,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
         {
             DateTime dt = new DateTime(startfrom.Year, startfrom.Month, startfrom.Day, time.Hours, time.Minutes, time.Seconds);
             DateTime utcTime = dt.ToUniversalTime();
-            var converted = utcTime.TimeOfDay;
-            return converted;
+            return utcTime.TimeOfDay;
         }
 
         /// <summary>
@@ -30,8 +29,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
         /// </summary>
         public static TimeSpan ConvertUTCTimeToLocal(this TimeSpan time)
         {
-            var utcToLocal = DateTime.UtcNow.Date.Add(time).ToLocalTime().TimeOfDay;
-            return utcToLocal;
+            return DateTime.UtcNow.Date.Add(time).ToLocalTime().TimeOfDay;
 
         }
     }

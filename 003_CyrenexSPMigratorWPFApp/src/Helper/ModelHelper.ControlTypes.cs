@@ -78,8 +78,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
 
             // The first name match wins, so a default header with the same name as one added here
             // decides the type. When nothing matches, the result is Manual.
-            var existingControlType = allControlTypes.FirstOrDefault(s => s.Name.EqualInvariant(name))?.ControlType ?? SGFieldType.Manual;
-            return existingControlType;
+            return allControlTypes.FirstOrDefault(s => s.Name.EqualInvariant(name))?.ControlType ?? SGFieldType.Manual;
         }
 
         /// <summary>

@@ -205,7 +205,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
         /// </summary>
         public static ViewFilter PrepareViewFilter(GovernanceViewFilter viewFilter)
         {
-            var viewFilter1 = new ViewFilter
+            return new ViewFilter
             {
                 CustomValue = viewFilter.CustomValue,
                 DateTime = viewFilter.DateTime,
@@ -227,8 +227,6 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
                 PageRenderType = viewFilter.SKListPageRenderType,
                 SPOConditionalAccessPolicyType = viewFilter.SPOConditionalAccessPolicyType,
             };
-
-            return viewFilter1;
         }
         /// <summary>
         /// Multi-select items win over the single AuditOperation value. Each item's DataItem holds
@@ -241,15 +239,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
             {
                 if (viewFilter.SelectedMultiSelectComboBoxItems?.Count > 0)
                 {
-                    var list = viewFilter.SelectedMultiSelectComboBoxItems.Select(s => SKHelper.GetEnumFromDescription<AuditOperation>(s.DataItem.ToString())).ToList();
-                    return list;
+                    return viewFilter.SelectedMultiSelectComboBoxItems.Select(s => SKHelper.GetEnumFromDescription<AuditOperation>(s.DataItem.ToString())).ToList();
                 }
                 else
                 {
                     // EmptyItem stands for "no selection" and gives an empty list, not a one-item
                     // list.
-                    var result = viewFilter.AuditOperation != AuditOperation.EmptyItem ? new List<AuditOperation>() { viewFilter.AuditOperation } : new List<AuditOperation>();
-                    return result;
+                    return viewFilter.AuditOperation != AuditOperation.EmptyItem ? new List<AuditOperation>() { viewFilter.AuditOperation } : new List<AuditOperation>();
                 }
             }
             catch (Exception)
@@ -269,13 +265,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Helper
             {
                 if (viewFilter.SelectedMultiSelectComboBoxItems?.Count > 0)
                 {
-                    var list = viewFilter.SelectedMultiSelectComboBoxItems.Select(s => s.DataItem.ToString()).ToList();
-                    return list;
+                    return viewFilter.SelectedMultiSelectComboBoxItems.Select(s => s.DataItem.ToString()).ToList();
                 }
                 else
                 {
-                    var result = new List<string>();
-                    return result;
+                    return new List<string>();
                 }
             }
             catch (Exception)

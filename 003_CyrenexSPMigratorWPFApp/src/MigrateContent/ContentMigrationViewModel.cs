@@ -792,11 +792,10 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             // different key built from SiteUrl without adding slashes.
             UsersOrGroupsMappingMessage userOrGroupMappingInfo = MappingsStore.GetSavedMappings<UsersOrGroupsMappingMessage>(SKConstant.UsersOrGroupsPath, $"{SourceConnection.RootSiteUrl}{(SourceConnection.RootSiteUrl.EndsWith("/") ? "" : "/")}::{TargetConnection.RootSiteUrl}{(TargetConnection.RootSiteUrl.EndsWith("/") ? "" : "/")}");
             var mappings = userOrGroupMappingInfo?.UserOrGroupMappings;
-            var res = mappings;
             // The result is cached on the view model. When nothing is saved it stays null, so the
             // store is read again on the next call.
             PeopleOrGroupMappings = mappings;
-            return res;
+            return mappings;
         }
 
         public async Task StartItemMigration()
@@ -880,9 +879,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 // This runs on a worker thread and also sets PermisssionLevelMappings from there.
                 PermissionLevelMappingMessage prmissionMappingInfo = MappingsStore.GetSavedMappings<PermissionLevelMappingMessage>(SKConstant.PermissionLevelPath, $"{SourceConnection.SiteUrl}::{TargetConnection.SiteUrl}");
                 var mappings = prmissionMappingInfo?.PermissionMappings;
-                var res = mappings;
                 PermisssionLevelMappings = mappings;
-                return res;
+                return mappings;
             });
         }
         public async Task StartPreMigrationCheckForItems()

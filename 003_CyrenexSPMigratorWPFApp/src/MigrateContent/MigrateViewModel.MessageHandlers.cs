@@ -167,8 +167,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                     }
                     break;
             }
-            var result = await DialogManager.ShowModalPopup(vm, this);
-            return result;
+            return await DialogManager.ShowModalPopup(vm, this);
         }
 
         public async void Handle(SKMigrationTemplate migrationTemplate)

@@ -391,9 +391,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 var mappings = MappingsStore.GetSavedMappings<PermissionLevelMappingMessage>(SKConstant.PermissionLevelPath, SourceConnection.SiteUrl + "::" + TargetConnection.SiteUrl);
 
-                List<SKPermission> p = mappings?.PermissionMappings;
-
-                return PermisssionLevelMappings = (p);
+                return PermisssionLevelMappings = mappings?.PermissionMappings;
             });
         }
 
@@ -405,9 +403,8 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
                 // "R1/" both produce "R1/::R2/" against target "R2". Other mappings are keyed by
                 // SiteUrl instead.
                 var mappings = MappingsStore.GetSavedMappings<UsersOrGroupsMappingMessage>(SKConstant.UsersOrGroupsPath, SourceConnection.RootSiteUrl + (SourceConnection.RootSiteUrl.EndsWith("/") ? "" : "/") + "::" + TargetConnection.RootSiteUrl + (TargetConnection.RootSiteUrl.EndsWith("/") ? "" : "/"));
-                List<SKPeopleOrGroupInfo> p = mappings?.UserOrGroupMappings;
 
-                return PeopleOrGroupMappings = p;
+                return PeopleOrGroupMappings = mappings?.UserOrGroupMappings;
             });
         }
 

@@ -353,7 +353,7 @@ namespace Cyrenex.SPMigrator.WPF.App.MigrateContent
             {
                 case ItemMigrationStatus.Success:
                     report.Success++;
-                    report.Size += (double)item.Size / 1024 / 1024;
+                    report.Size += item.Size / 1024 / 1024;
                     UpdateDataConsumed(item.Size);
                     break;
                 case ItemMigrationStatus.Warning:

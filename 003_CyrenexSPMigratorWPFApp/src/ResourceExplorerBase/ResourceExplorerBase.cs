@@ -54,15 +54,13 @@ namespace Cyrenex.SPMigrator.WPF.App.ResourceExplorerBase
         private async Task<List<SKModels.Resource>> LoadWebsAsync(ISPDataProvider manager)
         {
             // Loading the Webs.
-            List<SKModels.Resource> webResources = await Task.Run(() => manager.GetWebs().Select(w => w.ToResource()).ToList());
-            return webResources;
+            return await Task.Run(() => manager.GetWebs().Select(w => w.ToResource()).ToList());
         }
 
         private async Task<List<SKModels.Resource>> LoadWebAppsAsync(ISPDataProvider manager)
         {
             // Loading the web applications.
-            List<SKModels.Resource> webApplicationList = await Task.Run(() => manager.GetWebAppList().Select(r => r.ToResource()).ToList());
-            return webApplicationList;
+            return await Task.Run(() => manager.GetWebAppList().Select(r => r.ToResource()).ToList());
         }
 
         private async Task<List<SKModels.Resource>> LoadSiteCollectionsAsync(ISPDataProvider manager, SKModels.Resource webAppResource)
@@ -118,8 +116,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ResourceExplorerBase
                     if (resource == null && connection.IsCentralAdmin)
                     {
                         // Loading the Root web application.
-                        var resources = await LoadWebAppsAsync(skContent);
-                        return resources;
+                        return await LoadWebAppsAsync(skContent);
                     }
                     else if (resource == null)
                     {
@@ -174,8 +171,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ResourceExplorerBase
 
                         //gets the site collections
                         {
-                            var resources = await LoadSiteCollectionsAsync(client, resource);
-                            return resources;
+                            return await LoadSiteCollectionsAsync(client, resource);
                         }
                     }
 

@@ -633,8 +633,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PropertyTemplateDialog
         {
             try
             {
-                var dstFields = await Task.Run(() => SPContentFactory(InputDataPackage.TargetConnection, InputDataPackage.TargetSiteUrl, MigrationBaseFactory).GetColumnMappingFields(InputDataPackage.TargetList.ID));
-                return dstFields;
+                return await Task.Run(() => SPContentFactory(InputDataPackage.TargetConnection, InputDataPackage.TargetSiteUrl, MigrationBaseFactory).GetColumnMappingFields(InputDataPackage.TargetList.ID));
             }
             catch (Exception ex)
             {
@@ -774,7 +773,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Dialogs.PropertyTemplateDialog
                 Id = field.Id,
                 Type = field.FieldTypeAsString,
                 IsMulti = field.AllowMultipleValues.GetValueOrDefault(),
-                IsUnique = (bool)field.EnforceUniqueValues,
+                IsUnique = field.EnforceUniqueValues,
                 SourceField = field,
                 MappedColumns = new BindableCollection<string>(),
             };

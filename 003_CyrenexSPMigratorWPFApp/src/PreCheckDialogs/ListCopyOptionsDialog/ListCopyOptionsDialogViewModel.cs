@@ -347,7 +347,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PreCheckDialogs.ListCopyOptionsDialog
             {
                 // The failure goes to the parent screen and the log; the dialog stays open.
                 this.EventAggregator.PublishOnUIThread(new ExceptionPublishMessage { ViewModelId = ParentViewModelId, Exception = ex, ExceptionMsg = ex.Message });
-                ((CyrenexBaseConfig)this.MigrationConfig).Logger.LogException(ex);
+                this.MigrationConfig.Logger.LogException(ex);
             }
 
         }

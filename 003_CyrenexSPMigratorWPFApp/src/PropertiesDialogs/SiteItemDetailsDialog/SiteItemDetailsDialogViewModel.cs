@@ -214,7 +214,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
             if (sKWorkFlow == null)
                 return null;
 
-            SKWorkFlow sKWorkFlow2 = new SKWorkFlow()
+            return new SKWorkFlow()
             {
                 ID = sKWorkFlow.ID,
                 Name = sKWorkFlow.Name,
@@ -228,7 +228,6 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
                 RestrictToType = sKWorkFlow.RestrictToType,
                 IsReusable = sKWorkFlow.IsReusable,
             };
-            return sKWorkFlow2;
         }
 
         /// <summary>
@@ -240,7 +239,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
             SKPeopleOrGroupInfo user = obj as SKPeopleOrGroupInfo;
             if (user == null)
                 return null;
-            SKUserProperties sKUserProperty = new SKUserProperties()
+            return new SKUserProperties()
             {
                 ID = Convert.ToString(user.ID),
                 Description = user.Description,
@@ -249,7 +248,6 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
                 Name = user.Name,
                 SPSiteObject = user.SPSiteObject
             };
-            return sKUserProperty;
         }
 
         /// <summary>
@@ -262,7 +260,7 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
             if (skField == null)
                 return null;
 
-            SKColumnProperties skColumnProperties = new SKColumnProperties()
+            return new SKColumnProperties()
             {
                 ID = Convert.ToString(skField.Id),
                 Name = skField.Title,
@@ -278,7 +276,6 @@ namespace Cyrenex.SPMigrator.WPF.App.PropertiesDialogs.SiteItemDetailsDialog
                 ValidationFormula = skField.ValidationInfo?.Formula,
                 ValidationMessage = skField.ValidationInfo?.Message
             };
-            return skColumnProperties;
         }
 
         /// <summary>
