@@ -33,10 +33,10 @@ namespace Cyrenex.SPMigrator.Connectors.Models
         /// </value>
         public bool CreateValuesInEditForm { get; set; }
         /// <summary>
-        /// Gets or sets a value indicating whether this instance is cey word.
+        /// Gets or sets a value indicating whether this instance is a keyword.
         /// </summary>
         /// <value>
-        ///   <c>true</c> if this instance is cey word; otherwise, <c>false</c>.
+        ///   <c>true</c> if this instance is a keyword; otherwise, <c>false</c>.
         /// </value>
         public bool IsKeyword { get; set; }
         /// <summary>

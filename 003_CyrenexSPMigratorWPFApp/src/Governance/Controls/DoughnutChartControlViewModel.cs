@@ -76,7 +76,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
             // title as the view-all filter, whatever the report type.
             if (SelectedReportItemType != ReportItemType.PermLevelUsage && obj is ChartPoint chartPoint)
             {
-                                PublishViewAllMessage(ChartControlType.ChartButtonClick, chartPoint.SeriesView.Title);
+                PublishViewAllMessage(ChartControlType.ChartButtonClick, chartPoint.SeriesView.Title);
             }
         }
         #endregion

@@ -312,8 +312,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                             if (hasLicense)
                             {
                                 NotifyOfPropertyChange(() => DisplayName);
-                                // The explorer's resource type follows the source mode; channel
-                                // mode and file mode each pass their own value.
+                                // The next screen follows the source mode: channel mode goes to
+                                // ChannelConfiguration, file mode to Mappings.
                                 var nextScreenNumber = _isChannelsSelectedInSource ? (int)SlackContentsToTeamsScreen.ChannelConfiguration : (int)SlackContentsToTeamsScreen.Mappings;
                                 TeamResourceExplorerViewModel = new TeamResourceExplorerViewModel(EventAggregator, MigrationBaseFactory, ExplorerPosition.Target, ViewModelId, TargetConnection.SelectedTeamConnection, nextScreenNumber, true)
                                 {
