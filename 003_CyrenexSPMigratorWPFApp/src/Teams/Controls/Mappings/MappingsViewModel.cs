@@ -253,9 +253,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.Mappings
         {
             try
             {
-                this.FieldMappingsViewModel = new FieldMappingsViewModel(this.MigrationBaseFactory, this.EventAggregator, this.ParentViewModelId, contentMigrationInputPackage, this.MigrationConfig.MigrationModule);
-                await this.FieldMappingsViewModel.PopulateData(false);
-                this.FieldMappingsVisibility = Visibility.Visible;
+                this.FileSystemMappingDialog = new FileSystemColumnMappingsViewModel(this.MigrationBaseFactory, this.EventAggregator, this.ParentViewModelId, contentMigrationInputPackage, this.MigrationConfig.MigrationModule);
+                await this.FileSystemMappingDialog.Initialize(this.ParentViewModelId);
+                this.FSMappingsVisibility = Visibility.Visible;
             }
             catch (Exception ex)
             {
