@@ -518,9 +518,9 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
                     PrepareForMigration();
                     var targetItemsExplorer = TeamTargetResourceExplorerViewModel.TeamItemsExplorerViewModel;
                     // Column and content type mappings are copied into the template before the
-                    // config is prepared.
-                    GlobalSettingsViewModel.ContentMigrationTemplateMessage.ColumnMappings = MappingsViewModel.FieldMappingsViewModel.ColumnMappings;
-                    GlobalSettingsViewModel.ContentMigrationTemplateMessage.ContentTypeMapping = MappingsViewModel.TeamsContentTypeMappingsViewModel.ContentTypeMappings;
+                    // config is prepared; this screen makes neither tab, so both stay null.
+                    GlobalSettingsViewModel.ContentMigrationTemplateMessage.ColumnMappings = MappingsViewModel.FieldMappingsViewModel?.ColumnMappings;
+                    GlobalSettingsViewModel.ContentMigrationTemplateMessage.ContentTypeMapping = MappingsViewModel.TeamsContentTypeMappingsViewModel?.ContentTypeMappings;
                     await PrepareConfigForMigration(ActionType.Content);
                     // This is set again after PrepareConfigForMigration, which may assign null.
                     // Null is replaced with an empty list.
@@ -597,8 +597,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.FileSystemToTeams
 
                 MigrationConfig.PeopleOrGroupMappings = MappingsViewModel.UsersGrpsMappingDialogView.PeopleOrGroupMappings ?? new List<SKPeopleOrGroupInfo>();
 
-                GlobalSettingsViewModel.ContentMigrationTemplateMessage.ColumnMappings = MappingsViewModel.FieldMappingsViewModel.ColumnMappings;
-                GlobalSettingsViewModel.ContentMigrationTemplateMessage.ContentTypeMapping = MappingsViewModel.TeamsContentTypeMappingsViewModel.ContentTypeMappings;
+                GlobalSettingsViewModel.ContentMigrationTemplateMessage.ColumnMappings = MappingsViewModel.FieldMappingsViewModel?.ColumnMappings;
+                GlobalSettingsViewModel.ContentMigrationTemplateMessage.ContentTypeMapping = MappingsViewModel.TeamsContentTypeMappingsViewModel?.ContentTypeMappings;
                 SetScheduleTimeForMiration();
                 MigrationConfig.ActionType = ActionType.Content;
                 // The job holds the picked files and folders (walked when it runs), the template, the
