@@ -402,7 +402,7 @@ namespace Cyrenex.SPMigrator.WPF.App.ScheduledMigration
                                         }
 
                                         var weekConfig = JsonConvert.DeserializeObject<Weekly>(sitem.ScheduleConfig);
-                                        var weekdiff = DateTime.Now.TimeOfDay - weekConfig.Time;
+                                        var weekdiff = weekConfig == null ? TimeSpan.Zero : DateTime.Now.TimeOfDay - weekConfig.Time;
 
                                         // Due when the weekday matches and the time of day rounds
                                         // to the same minute.
