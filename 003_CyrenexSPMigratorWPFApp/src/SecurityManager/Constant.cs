@@ -640,7 +640,7 @@ namespace Cyrenex.SPMigrator.WPF.App.SecurityManager
         public static Guid EUPGrpByUserId = new Guid("26eb36e2-3a99-4d52-aec8-e288c713b0cc");
         public static Guid UMGrpByMemeberOfGroupId = new Guid("91e080fc-df17-4368-b321-b44aa7c04a83");
         public static Guid GetCheckPermissionOnlyUniquePermissionsId = new Guid("70d8d801-17c2-443f-8be1-d0e116e61422");
-        public static Guid GetCheckPermissionOnlyInheritingPermissionsId = new Guid("70d8d801-17c2-443f-8be1-d0e116e61422");
+        public static Guid GetCheckPermissionOnlyInheritingPermissionsId = new Guid("32334fed-3a3f-47a2-93c5-26de6f1b5bb2");
         #endregion
 
         /// <summary>

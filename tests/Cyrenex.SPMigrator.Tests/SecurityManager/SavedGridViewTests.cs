@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Cyrenex.SPMigrator.SKModels;
@@ -37,6 +38,26 @@ namespace Cyrenex.SPMigrator.Tests.SecurityManager
             Assert.Equal(owners.ViewId, info.DefaultViewId);
             Assert.True(info.DataGridViews.Single(v => v.IsBuiltInView && v.ViewId == owners.ViewId).IsSoftDeleted);
             Assert.Equal("Mine", info.DataGridViews.Single(v => !v.IsBuiltInView && v.ViewId == owners.ViewId).ViewName);
+        }
+
+        [Fact]
+        public void EditingTheInheritingPermissionsViewLeavesTheUniquePermissionsViewShown()
+        {
+            var file = SKConstant.CheckPermssionsGridViewFilePath;
+            File.Delete(file);
+            SMDataGridViewBootstrapper.Initialize();
+            var info = SecurityManagerViewStore.GetSavedDaatGridViews<SMDataGridViewInfo>(file, nameof(GridViewFor.CheckPermssions));
+            var inheriting = info.DataGridViews.Single(v => v.ViewName == "Show inheriting permissions only");
+
+            // DataGridFilterDialogViewModel.CreateOrUpdateView on that built-in view.
+            inheriting.IsBuiltInViewCloned = true;
+            inheriting.IsBuiltInView = false;
+            SecurityManagerViewStore.UpdateBuiltInView(inheriting.ViewId, GridViewFor.CheckPermssions);
+            SecurityManagerViewStore.SaveDataGridView(inheriting, GridViewFor.CheckPermssions, Guid.Empty, false);
+
+            info = SecurityManagerViewStore.GetSavedDaatGridViews<SMDataGridViewInfo>(file, nameof(GridViewFor.CheckPermssions));
+            Assert.False(info.DataGridViews.Single(v => v.ViewName == "Show unique permissions only").IsSoftDeleted);
+            Assert.True(info.DataGridViews.Single(v => v.IsBuiltInView && v.ViewName == "Show inheriting permissions only").IsSoftDeleted);
         }
     }
 }
