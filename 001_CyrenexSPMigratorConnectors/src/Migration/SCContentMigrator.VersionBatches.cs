@@ -114,7 +114,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                     try
                                     {
                                         string sideUrl = SKHelper.GetAbsoultePathFromUrl(cloudResource.DestList.SiteUrl, DecodeType.FileName);
-                                        var fileRelativeUrl = MigrationHelper.UrlCombine(sideUrl, destinationLibraryUrl);
+                                        var fileRelativeUrl = MigrationHelper.UrlCombine(sideUrl, t[0].DestItemUrlFromList);
                                         using (var authorInfoClient = new SKClient(OMigrationConfigPackage.DestinationConnection, cloudResource.DestList.SiteUrl, OMigrationConfigPackage))
                                         {
                                             // The moderation comment is added to the author info,
@@ -141,7 +141,7 @@ namespace Cyrenex.SPMigrator.Connectors.Migration
                                             SharePointSiteObject.File, OMigrationConfigPackage, srcSiteUrl, cloudResource.DestList.SiteUrl, null, cloudResource.DestList?.Id,
                                             srcSiteUrl, destSiteUrl, "", "");
                                         MigrationHelper.ModifyItemDetails(migrationItemDetails, MigrateAction.Read,
-                                            ItemMigrationStatus.Failed, "Unable to update metadata of file " + destinationLibraryUrl + " in " + (cloudResource.DestList.Url));
+                                            ItemMigrationStatus.Failed, "Unable to update metadata of file " + t[0].DestItemUrlFromList + " in " + (cloudResource.DestList.Url));
                                         SKHelper.ExceptionLog(migrationItemDetails, OMigrationConfigPackage, SaveMode.Append,
                                             new ReportLogParams { Ex = ex });
                                     }

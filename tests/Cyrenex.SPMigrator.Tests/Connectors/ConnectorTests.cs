@@ -144,6 +144,18 @@ namespace Cyrenex.SPMigrator.Tests.Connectors
             Assert.Equal("2020-01-02T03:04:05Z", item.Values["Created"]);
         }
 
+        // On a moderated library each file's author is written onto the file itself, with no failed metadata row.
+        [Fact]
+        public async Task ModeratedLibraryFileKeepsItsAuthor()
+        {
+            _library.EnableModeration = true;
+            _alfresco.AddVersion(_file, Encoding.UTF8.GetBytes("v3"), true, "third", "jane");
+            await MigrateContent(Template(), PlanFile());
+
+            Assert.Equal("jane", _library.GetItemByUrl("/Shared Documents/Reports/plan.txt").Values["Editor"]);
+            Assert.DoesNotContain(_config.ReportItems, r => r.Title == "File Metadata");
+        }
+
         // A rerun with ReplaceItem replaces the file and its history; KeepBoth writes the next free name.
         [Fact]
         public async Task RerunReplacesTheFileOrKeepsBoth()
