@@ -130,14 +130,14 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams
         }  
 
         /// <summary>
-        /// The dialog opens only when CanShowTeamsIntroDialog returns false and it has not opened
+        /// The dialog opens only when CanShowTeamsIntroDialog returns true and it has not opened
         /// already.
         /// </summary>
         public async void ShowIntroDialog()
         {
             TeamsIntroDialogViewModel teamsIntroDialog = new TeamsIntroDialogViewModel();
             var canShowIntro = await teamsIntroDialog.CanShowTeamsIntroDialog();
-            if (!canShowIntro && !_isIntroDialogOpened)
+            if (canShowIntro && !_isIntroDialogOpened)
             {
                 // The flag is set before the await, so an activation during the check or the
                 // dialog does not open a second one.

@@ -46,8 +46,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Dialogs
 			{
 				dontShowAgain = value;
 				// The stored flag is the inverse of the checkbox. CanShowTeamsIntroDialog returns
-				// it unchanged, so ticking the box stops the dialog from showing. Settings must be
-				// loaded beforehand.
+				// it unchanged, so ticking the box stops the dialog from showing. Settings holds the
+				// defaults until stored ones are loaded.
 				Settings.NotShowTeamsIntro = !value;
 				NotifyOfPropertyChange(() => DontShowAgain);
 			}
@@ -68,6 +68,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Dialogs
 
 		public TeamsIntroDialogViewModel()
 		{
+			// Defaults are used when no stored settings exist: the unticked box, so the intro shows.
+			Settings = new AppSettings { NotShowTeamsIntro = true };
 			MigrationHistoryManager = IoC.Get<IMigrationHistoryManager>();
 		}
 		#endregion Constructors
