@@ -701,8 +701,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                         ChatType = ChatType.GroupChat
                     };
                     var groupConfiguration = GroupsConfigurationViewModel.GrpsConversations.FirstOrDefault(s => s.CanMigrate && s.Id == groupConversation.Id);
-                    // The configuration only sets the target chat and the flags here; the entry is
-                    // added after this block either way.
+                    // Selected group conversations without a CanMigrate configuration are not
+                    // queued, as in the immediate run.
                     if (groupConfiguration != null)
                     {
                         var destChat = GroupsConfigurationViewModel.DestinationChats.FirstOrDefault(s => s.Topic.EqualInvariant(groupConfiguration.DestName));
@@ -710,8 +710,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.MigrateContent.SlackToTeams
                         chatMigrationInfo.CanMigrateFiles = groupConfiguration.CanMigrateFiles;
                         chatMigrationInfo.CanMigrateConversationsAsPosts = groupConfiguration.CanMigrateConversations;
                         chatMigrationInfo.CanMigrate = true;
+                        skChatMigrationInfo.Add(chatMigrationInfo);
                     }
-                    skChatMigrationInfo.Add(chatMigrationInfo);
 
                 }
                 scheduledItem.SelectedSourceItems = JsonConvert.SerializeObject(skChatMigrationInfo);
