@@ -89,6 +89,48 @@ namespace Cyrenex.SPMigrator.Tests.Governance
         }
 
         [Fact]
+        public async Task DayBasedJobThatRanAMomentAgoIsNotDueAgainOnTheNextTick()
+        {
+            var store = new SqliteManager(_storeFolder);
+            // A job every day that ran a minute and a half ago, and a due job that runs on the same tick.
+            var ranLast = DateTime.UtcNow.AddSeconds(-90);
+            var daily = new ScheduleJobView
+            {
+                Id = Guid.NewGuid(),
+                SiteColUrl = _sp.BaseUrl + "/sites/ops",
+                Status = ScheduledJobStatus.Scheduled,
+                ScheduleInterval = GovernanceScheduleInterval.hourly_run,
+                IntervalConfiguration = JsonConvert.SerializeObject(new Hourly { Hours = 1, Interval = GovernanceInterval.day }),
+                StartsFrom = DateTime.UtcNow.AddDays(-3),
+                LastRan = ranLast,
+                MachineId = DeviceHelper.GetMachineId(),
+                UserName = EncryptionHelper.Encrypt("admin@contoso.com")
+            };
+            var due = new ScheduleJobView
+            {
+                Id = Guid.NewGuid(), SiteColUrl = daily.SiteColUrl, Status = ScheduledJobStatus.Scheduled, ScheduleInterval = GovernanceScheduleInterval.hourly_run,
+                IntervalConfiguration = JsonConvert.SerializeObject(new Hourly { Hours = 2, Interval = GovernanceInterval.hour }),
+                StartsFrom = DateTime.UtcNow.AddMinutes(-1), MachineId = daily.MachineId, UserName = daily.UserName
+            };
+            await store.SaveOrUpdateDataCollectionJobAsync(daily.GetDataCollectionJob(), false);
+            await store.SaveOrUpdateDataCollectionJobAsync(due.GetDataCollectionJob(), false);
+
+            MigratorClientContext.Current.LicenseInfo = new LicenseModel { Packages = SKConstant.Packages.Where(p => p.Module == MigrationModule.GovernanceStateless).Select(p => p.Id).ToList() };
+            var config = new GovernanceConfigPackage { Id = Guid.NewGuid(), Logger = new SKLogger(Guid.NewGuid()) };
+            config.Scope = _container.BeginLifetimeScope(b => b.RegisterInstance(config));
+            var scheduler = new GovernanceScheduledHomeViewModel(new EventAggregator(), null, store) { GovernanceConfig = config };
+            await scheduler.GetScheduledJobsAsync(true);
+            scheduler.Scheduler_Elapsed();
+
+            // The tick has looked at every job once the due job's run is over.
+            for (var i = 0; i < 100 && ((await store.GetDataCollectionJobsAsync()).Single(j => j.Id == due.Id).LastRan == DateTime.MinValue
+                                        || (await store.GetDataCollectionJobsAsync()).Single(j => j.Id == due.Id).Status != ScheduledJobStatus.Scheduled); i++)
+                await Task.Delay(100);
+            var stored = (await store.GetDataCollectionJobsAsync()).Single(j => j.Id == daily.Id);
+            Assert.True(Math.Abs((stored.LastRan.ToUniversalTime() - ranLast).TotalSeconds) < 1, $"LastRan moved to {stored.LastRan:o}");
+        }
+
+        [Fact]
         public void MonthlyJobOnALaterDayOfThisMonthNextRunsOnThatDay()
         {
             // Tomorrow's day of the month at midnight UTC, a time of day already past today.

@@ -145,12 +145,12 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
 
 
                                             // Outside Hour mode the Hours value is added as days, and
-                                            // only the time of day of that next run is compared with
-                                            // now. For example, a last run at 09:00 makes the job due
-                                            // from about 08:59:30 onward.
+                                            // that next run is compared with now. For example, a last
+                                            // run on 10 June at 09:00 with Hours 2 makes the job due
+                                            // from about 08:59:30 on 12 June.
                                             var nextDay = sitem.LastRan.ToLocalTime().AddDays(hourlyConfig.Hours);
 
-                                            var timediff = nextDay.TimeOfDay - DateTime.Now.TimeOfDay;
+                                            var timediff = nextDay - DateTime.Now;
 
                                             if (Convert.ToInt32(timediff.TotalMinutes) <= 0
                                                 || (sitem.LastRan.ToLocalTime() <= sitem.StartsFrom.ToLocalTime() && sitem.StartsFrom.ToLocalTime() < nextDay))
