@@ -273,8 +273,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 }
 
                 HasItems = _rawGroupStatistics.Count > 0;
-                IsBusy = false;
             }
+            IsBusy = false;
         }
 
         /// <summary>
