@@ -1011,13 +1011,13 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls.GridControls
                 if (IsViewAll)
                 {
                     AuditFilter.Limit = 0;
+                    PrepareViewFilters();
                 }
                 SelectedColumnNames = new List<string>(GetSelectedColumnNames());
                 var sharingLinks = await ListAnalytics.GetEmptyListProperties(SMResources, AuditFilter);
                 Items = CollectionViewSource.GetDefaultView(sharingLinks.Select(s => new SPListPropertyItem() { SPListProperties = s }));
                 if (IsViewAll)
                 {
-                    PrepareViewFilters();
                     _spListProperties = new List<SPListProperties>(sharingLinks);
                     await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
