@@ -146,6 +146,21 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             Assert.Equal(tomorrow, new GovernanceJobView(job).NextRunTime.ToUniversalTime());
         }
 
+        [Fact]
+        public void SavedScheduleIsRestoredIntoANewForm()
+        {
+            var saved = new ScheduleConfiguration { SelectedInterval = GovernanceScheduleInterval.weekly_run };
+            saved.Weekly.Day = DayOfWeek.Sunday;
+            saved.Weekly.Time = new TimeSpan(7, 30, 0);
+            saved.GetIntervalConfiguration(0);
+
+            var restored = new ScheduleConfiguration();
+            restored.DeserializeObject(JsonConvert.SerializeObject(saved));
+
+            Assert.Equal(DayOfWeek.Sunday, restored.Weekly.Day);
+            Assert.Equal(new TimeSpan(7, 30, 0), restored.Weekly.Time);
+        }
+
         public void Dispose()
         {
             MigratorClientContext.Current.LicenseInfo = _licence;

@@ -248,8 +248,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
 
         /// <summary>
         /// Restores from a serialized ScheduleConfiguration. Null data or a JSON null leaves this
-        /// instance unchanged. The interval object is rebuilt from this instance's
-        /// IntervalConfiguration, not from data.
+        /// instance unchanged. The interval object is rebuilt from data's IntervalConfiguration.
         /// </summary>
         public void DeserializeObject(string data)
         {
@@ -259,6 +258,7 @@ namespace Cyrenex.SPMigrator.WPF.App.Governance.Controls
                 if (scheduleConfiguration != null)
                 {
                     SelectedInterval = scheduleConfiguration.SelectedInterval;
+                    IntervalConfiguration = scheduleConfiguration.IntervalConfiguration;
                     FillIntervalConfiguration();
                     ScheduledDate = scheduleConfiguration.ScheduledDate;
                     // StartFrom before EndsOn, for the same ordering rule as the EndsOn setter.
