@@ -253,8 +253,8 @@ namespace Cyrenex.SPMigrator.WPF.App.Teams.Controls.Mappings
         {
             try
             {
+                // The caller loads it (Initialize) before the step shows.
                 this.FileSystemMappingDialog = new FileSystemColumnMappingsViewModel(this.MigrationBaseFactory, this.EventAggregator, this.ParentViewModelId, contentMigrationInputPackage, this.MigrationConfig.MigrationModule);
-                await this.FileSystemMappingDialog.Initialize(this.ParentViewModelId);
                 this.FSMappingsVisibility = Visibility.Visible;
             }
             catch (Exception ex)
