@@ -68,13 +68,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             var unreadable = new ScheduleJobView { Id = Guid.NewGuid(), SiteColUrl = job.SiteColUrl, Status = ScheduledJobStatus.Scheduled, ScheduleInterval = GovernanceScheduleInterval.daily_run, MachineId = job.MachineId };
             await store.SaveOrUpdateDataCollectionJobAsync(unreadable.GetDataCollectionJob(), false);
 
-            // The licence the test grants opens the scheduler's gate.
-            MigratorClientContext.Current.LicenseInfo = new LicenseModel { Packages = SKConstant.Packages.Where(p => p.Module == MigrationModule.GovernanceStateless).Select(p => p.Id).ToList() };
-            var config = new GovernanceConfigPackage { Id = Guid.NewGuid(), Logger = new SKLogger(Guid.NewGuid()) };
-            config.Scope = _container.BeginLifetimeScope(b => b.RegisterInstance(config));
-            var scheduler = new GovernanceScheduledHomeViewModel(new EventAggregator(), null, store) { GovernanceConfig = config };
-            await scheduler.GetScheduledJobsAsync(true);
-            scheduler.Scheduler_Elapsed();
+            await TickAsync(store);
 
             var siteId = _sp.FindWeb("/sites/ops").Id.ToString();
             // The run is not awaited by the tick: its end is when the job is stored as scheduled again with what it read.
@@ -115,12 +109,7 @@ namespace Cyrenex.SPMigrator.Tests.Governance
             await store.SaveOrUpdateDataCollectionJobAsync(daily.GetDataCollectionJob(), false);
             await store.SaveOrUpdateDataCollectionJobAsync(due.GetDataCollectionJob(), false);
 
-            MigratorClientContext.Current.LicenseInfo = new LicenseModel { Packages = SKConstant.Packages.Where(p => p.Module == MigrationModule.GovernanceStateless).Select(p => p.Id).ToList() };
-            var config = new GovernanceConfigPackage { Id = Guid.NewGuid(), Logger = new SKLogger(Guid.NewGuid()) };
-            config.Scope = _container.BeginLifetimeScope(b => b.RegisterInstance(config));
-            var scheduler = new GovernanceScheduledHomeViewModel(new EventAggregator(), null, store) { GovernanceConfig = config };
-            await scheduler.GetScheduledJobsAsync(true);
-            scheduler.Scheduler_Elapsed();
+            await TickAsync(store);
 
             // The tick has looked at every job once the due job's run is over.
             for (var i = 0; i < 100 && ((await store.GetDataCollectionJobsAsync()).Single(j => j.Id == due.Id).LastRan == DateTime.MinValue
@@ -159,6 +148,17 @@ namespace Cyrenex.SPMigrator.Tests.Governance
 
             Assert.Equal(DayOfWeek.Sunday, restored.Weekly.Day);
             Assert.Equal(new TimeSpan(7, 30, 0), restored.Weekly.Time);
+        }
+
+        /// <summary>One tick of the scheduler over the stored jobs; the licence the test grants opens its gate.</summary>
+        private async Task TickAsync(SqliteManager store)
+        {
+            MigratorClientContext.Current.LicenseInfo = new LicenseModel { Packages = SKConstant.Packages.Where(p => p.Module == MigrationModule.GovernanceStateless).Select(p => p.Id).ToList() };
+            var config = new GovernanceConfigPackage { Id = Guid.NewGuid(), Logger = new SKLogger(Guid.NewGuid()) };
+            config.Scope = _container.BeginLifetimeScope(b => b.RegisterInstance(config));
+            var scheduler = new GovernanceScheduledHomeViewModel(new EventAggregator(), null, store) { GovernanceConfig = config };
+            await scheduler.GetScheduledJobsAsync(true);
+            scheduler.Scheduler_Elapsed();
         }
 
         public void Dispose()
