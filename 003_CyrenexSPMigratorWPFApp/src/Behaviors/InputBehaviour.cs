@@ -18,11 +18,11 @@ namespace Cyrenex.SPMigrator.WPF.App.Behaviors
 
         public static readonly DependencyProperty IsNumberOnlyProperty = DependencyProperty.RegisterAttached("IsNumberOnly", typeof(bool), typeof(InputBehaviour), new UIPropertyMetadata(false, OnValueChanged));
         /// <summary>
-        /// No default is given, so an unset MaximumNumber reads as 0. Set it for an IsNumberOnly
-        /// field to accept anything above 0.
+        /// An unset MaximumNumber reads as int.MaxValue, so an IsNumberOnly field without it takes
+        /// any number that fits an int.
         /// </summary>
         public static readonly DependencyProperty MaximumNumberProperty = DependencyProperty.RegisterAttached("MaximumNumber", typeof(int), typeof(InputBehaviour),
-         new FrameworkPropertyMetadata(OnMaximumNumberChanged));
+         new FrameworkPropertyMetadata(int.MaxValue, OnMaximumNumberChanged));
 
         public static readonly DependencyProperty NumberZeroAllowedProperty = DependencyProperty.RegisterAttached("NumberZeroAllowed", typeof(bool), typeof(InputBehaviour),
            new FrameworkPropertyMetadata(false, FillNumberZeroAllowed));
